@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+using Models.AML.Head;
+
+namespace Aras.Client.JavaScript
+{
+    /// <summary>
+    /// Returns the names of methods that fail the check.
+    /// </summary>
+    internal interface ITypeSciptMethodChecker
+    {
+        IList<string> GetInvalidTypeScriptMethodNames(IList<MethodTemplate> templates);
+    }
+}

@@ -1,0 +1,15 @@
+using System;
+using System.Xml.Serialization;
+
+namespace Models.AML.Fields
+{
+    [Serializable]
+    public class LocalizeField : NullableField
+    {
+        /// <summary>
+        /// Written as an xml:lang attribute marking the language of this value.
+        /// </summary>
+        [XmlAttribute("xml:lang")]
+        public string Lang { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Aras.CMF.PublicAPI
+{
+    /// <summary>
+    /// Returns the controller that handles a given action name.
+    /// </summary>
+    public interface IControllerFactory
+    {
+        IActionController GetController(string action);
+    }
+}

@@ -1,0 +1,10 @@
+namespace Aras.Cryptography
+{
+    internal interface ICryptoAlgorithmDirector
+    {
+        /// <summary>
+        /// Runs Create and then Build on a builder that is still empty.
+        /// </summary>
+        void Construct(ICryptoAlgorithmBuilder cryptoAlgorithmBuilder);
+    }
+}

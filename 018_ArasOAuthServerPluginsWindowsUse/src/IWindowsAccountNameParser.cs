@@ -1,0 +1,6 @@
+namespace Aras.OAuth.Server.Plugins.WindowsUserByNameClaimMapper;
+
+internal interface IWindowsAccountNameParser
+{
+    ParsingResult Parse(string accountName);
+}

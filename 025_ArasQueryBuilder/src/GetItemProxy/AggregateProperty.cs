@@ -1,0 +1,30 @@
+using Aras.IOM;
+using Aras.QueryBuilder.DataModel;
+using Aras.Server.Core;
+using Aras.Server.Core.Abstractions.Internal;
+using Microsoft.Extensions.Logging;
+using System.Collections.Generic;
+
+namespace Aras.QueryBuilder.GetItemProxy
+{
+    /// <summary>
+    /// Integer property whose value is an aggregate over related query items, carrying the
+    /// collaborators needed to evaluate it. All fields are readonly, so they are fixed once the
+    /// instance is constructed.
+    /// </summary>
+    class AggregateProperty : IntegerPropertyInfo
+    {
+        /// <summary>
+        /// Ref ids leading to the target query item, in order.
+        /// </summary>
+        internal readonly IList<string> TargetQueryItemRefIdPath;
+        internal readonly ServerCoreObjects ServerCoreObjects;
+        internal readonly GetItemInternal GetItemInternal;
+        internal readonly VariableStorage VariableStorage;
+        internal readonly IInnovatorVariables Variables;
+        internal readonly Property Property;
+        internal readonly Innovator Innovator;
+        internal readonly ILoggerFactory LoggerFactory;
+        internal readonly string TargetPropertyName;
+    }
+}

@@ -1,0 +1,10 @@
+namespace Aras.Server.Configuration
+{
+  internal class AuthenticationOptions
+  {
+    /// <summary>
+    /// The default is true.
+    /// </summary>
+    public bool AuthenticateWithPasswordHash { get; set; } = true;
+  }
+}

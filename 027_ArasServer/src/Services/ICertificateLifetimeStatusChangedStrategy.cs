@@ -1,0 +1,14 @@
+using Aras.OAuth.Model.Consts;
+using Aras.OAuth.TokenValidation.Exceptions;
+using Aras.Server.Core;
+
+namespace Aras.Server.Services
+{
+    /// <summary>
+    /// A single reaction to a change in certificate lifetime status.
+    /// </summary>
+    internal interface ICertificateLifetimeStatusChangedStrategy
+    {
+        void Handle();
+    }
+}

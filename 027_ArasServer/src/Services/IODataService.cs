@@ -1,0 +1,32 @@
+using Aras.OAuth.Model.Consts;
+using Aras.OAuth.TokenValidation.Exceptions;
+using Aras.Server.Consts;
+using Aras.Server.OData;
+using Aras.Server.OData.Model;
+using Aras.Server.OData.VerifyRequestLocation;
+using Aras.Server.Security.Core.OAuth;
+using Aras.Telemetry.Activities.Wrappers;
+using IOM;
+using System;
+using System.Collections.Specialized;
+using SystemContract = System.ServiceModel;
+
+namespace Aras.Server.Services
+{
+    /// <summary>
+    /// Entry point for OData requests; the body, URI, HTTP method and headers are passed in raw
+    /// form.
+    /// </summary>
+    internal interface IODataService
+    {
+        /// <summary>
+        /// serviceRoot is the base address against which request paths are resolved.
+        /// </summary>
+        IODataResponse ProcessODataRequest(
+            string requestBody,
+            Uri requestUri, 
+            string requestMethod, 
+            NameValueCollection headers,
+            string serviceRoot);
+    }
+}

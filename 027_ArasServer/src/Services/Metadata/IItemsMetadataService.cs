@@ -1,0 +1,26 @@
+using Aras.AmlCommand;
+using Aras.Core;
+using Aras.Server.Consts.Metadata;
+using Aras.Server.MetadataCache.Abstractions.Internal.SchemaStorage;
+using Aras.Server.Repositories.Metadata;
+using System;
+using System.Xml;
+
+namespace Aras.Server.Services.Metadata
+{
+    /// <summary>
+    /// Reads item type metadata as XML documents.
+    /// </summary>
+    internal interface IItemsMetadataService
+    {
+        /// <summary>
+        /// Return list of item type metadata by item type name
+        /// </summary>
+        XmlDocument GetItemsTypeMetadata(string type);
+
+        /// <summary>
+        /// Builds document with item type names that was modified after specific date.
+        /// </summary>
+        XmlDocument GetItemsDateMetadata(DateTime cachedDate);
+    }
+}

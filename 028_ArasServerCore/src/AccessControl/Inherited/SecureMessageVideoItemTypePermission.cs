@@ -1,0 +1,38 @@
+using System.Collections.Generic;
+
+namespace Aras.Server.Core.AccessControl.Inherited
+{
+    /// <summary>
+    /// Video attachments inherit from the parent secure message in the same way that audio
+    /// attachments do.
+    /// </summary>
+    internal sealed class SecureMessageVideoItemTypePermission : ItemTypePermission
+    {
+        public override string Name { get; } = "SecureMessageVideo";
+
+        public override string InstanceData { get; } = "SecureMessageVideo";
+
+        public override IReadOnlyCollection<string> DependsOn { get; } = new List<string>
+        {
+            "SecureMessage"
+        };
+
+        public SecureMessageVideoItemTypePermission(
+            IDatabase database,
+            ICacheItemType cacheItemType,
+            ICacheProperties cacheProperties)
+            : base(database, cacheItemType, cacheProperties)
+        {
+        }
+
+        private const string SecuredFunctionBody = @"
+SELECT 
+	item.*, 
+	9 as id_$_permission 
+FROM innovator.[SECUREMESSAGEVIDEO] item
+WHERE EXISTS(SELECT id FROM secured.[SECUREMESSAGE](@type, @identity_list, @identity_list_id, @cur_user_id, @perms_having_can_get, @env_attrs) WHERE id = item.source_id)";
+
+        protected override SecuredFunction CreateSecuredFunctionWhenAllDependsOnExist()
+            => new(InstanceData, SecuredFunctionBody);
+    }
+}

@@ -1,0 +1,6 @@
+namespace Aras.Server.Core.Application.IdentityList.Configuration
+{
+    internal class Request
+    {
+    }
+}

@@ -1,0 +1,11 @@
+namespace Aras.Server.Security 
+{
+    /// <summary>
+    /// Byte backed; Granted is zero, so a default value means granted.
+    /// </summary>
+    internal enum IdentityGrant : byte
+    {
+        Granted, 
+        Revoked
+    }
+}

@@ -1,0 +1,25 @@
+using System;
+using Microsoft.AspNetCore.OData.Routing;
+
+namespace Aras.Server.ConfigurableWebServices
+{
+    /// <summary>
+    /// Validation rule to ensure that "edit" action is allowed for the Item Type for PATCH method. 
+    /// </summary>
+    internal class AllowedActionsRuleForHttpMethodPatch : IValidationRule
+    {
+        public ValidationResult Validate(ValidationContext context)
+        {
+            // A null list means no actions are defined, and that is treated the same as "edit"
+            // being absent.
+            var allowedActionsList = ItemTypeAllowedActionsProvider.GetAllowedActionsList(context.ODataPath, context.SchemaDefinition);
+            
+            if (allowedActionsList == null || !allowedActionsList.Contains("edit"))
+            {
+                return new FailedValidationResult(ValidationViolation.MethodIsNotAllowed);
+            }
+            
+            return new SuccessfulValidationResult();
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using Aras.IOM.OAuth;
+
+namespace Aras.Server.Jobs.BackgroundService.ServerConnectionFactory.DiscoveryDocumentFactory;
+
+internal class DiscoveryDocumentProviderFactory : IDiscoveryDocumentProviderFactory
+{
+	/// <summary>
+	/// A new provider per URL, since messages may name different servers.
+	/// </summary>
+	public IDiscoveryDocumentProvider Create(string innovatorUrl)
+	{
+		return new DiscoveryDocumentProvider(innovatorUrl);
+	}
+}

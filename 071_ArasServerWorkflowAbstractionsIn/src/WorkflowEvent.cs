@@ -1,0 +1,18 @@
+namespace Aras.Server.Workflow.Abstractions.Internal
+{
+    /// <summary>
+    /// Each member has a matching factory method in IWorkflowEventArgsImplFactory.
+    /// </summary>
+    public enum WorkflowEvent
+    {
+        OnActivate,
+        OnAssign,
+        OnClose,
+        OnDelegate,
+        OnDue,
+        OnEscalate,
+        OnRefuse,
+        OnRemind,
+        OnVote
+    }
+}
