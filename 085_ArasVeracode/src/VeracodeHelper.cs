@@ -20,7 +20,7 @@ namespace Aras.Veracode
         }
 
         [CRLFCleanser]
-        public static string RemoveCrLf(string input)
+        public static string RemoveCrLf(this string input)
         {
             // Null and empty input are returned as they are.
             if (!string.IsNullOrEmpty(input))
@@ -30,7 +30,7 @@ namespace Aras.Veracode
             return input;
         }
 
-        internal static string SanitizeString(string input)
+        internal static string SanitizeString(this string input)
         {
             // Line breaks are removed before XML escaping; a null input stays null.
             return SecurityElement.Escape(RemoveCrLf(input));
