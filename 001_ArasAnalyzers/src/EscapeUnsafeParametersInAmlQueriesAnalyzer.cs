@@ -69,13 +69,13 @@ namespace Aras.Analyzers
 																		new KnownSignature(SystemTypes.FormattableString(compilation), "Invariant"),
 																		new KnownSignature(InnovatorTypes.Innovator(compilation), "GetNewID")
 																	};
-									// The whole rule set is rebuilt for each method or
-									// constructor, because the type symbols belong to that node's
+									// The whole rule set is rebuilt for each invocation,
+									// because the type symbols belong to that node's
 									// compilation.
 									var queryExpressionValidator = new VariableValidator(safeExpressionTypes, escapingMethods, allowedMethodInvocations, safeMethods, DiagnosticDescriptor);
 									queryExpressionValidator.AnalyzeNode(syntaxNodeAnalysisContext);
 								},
-								SyntaxKind.MethodDeclaration, SyntaxKind.ConstructorDeclaration);
+								SyntaxKind.InvocationExpression);
 						});
 				});
 		}

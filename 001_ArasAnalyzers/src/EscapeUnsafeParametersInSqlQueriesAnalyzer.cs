@@ -83,7 +83,7 @@ namespace Aras.Analyzers
 									var typeValidator = new VariableValidator(safeExpressionTypes, escapingMethods, allowedMethodInvocations, safeMethods, DiagnosticDescriptor);
 									typeValidator.AnalyzeNode(syntaxNodeAnalysisContext);
 								},
-								SyntaxKind.MethodDeclaration, SyntaxKind.ConstructorDeclaration);
+								SyntaxKind.InvocationExpression);
 						});
 				});
 		}

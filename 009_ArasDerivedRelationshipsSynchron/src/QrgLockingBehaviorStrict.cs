@@ -4,11 +4,11 @@ namespace Aras.DerivedRelationships.Synchronization
     {
         public QrgLockMode GetOperationLockMode(QrgSynchronizationOperation operation)
         {
-            // Only patching takes an exclusive lock; every other operation reads under a shared
-            // lock.
+            // Only nodes queued for processing, whose records get patched, take an exclusive lock;
+            // every other operation reads under a shared lock.
             switch (operation)
             {
-                case QrgSynchronizationOperation.Patch:
+                case QrgSynchronizationOperation.AddToNodesToProcessList:
                     return QrgLockMode.Exclusive;
                 default:
                     return QrgLockMode.Shared;
