@@ -1,4 +1,3 @@
-using Aras.Telemetry.Traces;
 using Microsoft.AspNetCore.Http;
 using System;
 using System.Diagnostics;

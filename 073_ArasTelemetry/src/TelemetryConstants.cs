@@ -15,7 +15,7 @@ namespace Aras.Telemetry
         /// Hex strings of the default span and trace ids, usable to recognise values that carry no
         /// real id.
         /// </summary>
-        internal static readonly string EmptySpanId = default(ActivitySpanId).ToHexString();
-        internal static readonly string EmptyTraceId = default(ActivityTraceId).ToHexString();
+        internal const string EmptySpanId = "0000000000000000";
+        internal const string EmptyTraceId = "00000000000000000000000000000000";
     }
 }

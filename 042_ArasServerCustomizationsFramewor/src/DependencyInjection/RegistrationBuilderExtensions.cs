@@ -9,8 +9,8 @@ namespace Aras.Server.CustomizationsFramework.Autofac.DependencyInjection
   internal static class RegistrationBuilderExtensions
   {
     /// <summary>
-    /// Maps the AddOn attribute to a lifetime: Request is one per lifetime scope, Activity is new
-    /// on every resolve, and AppDomain is a single instance.
+    /// Maps the AddOn attribute to a lifetime: Scoped is one per lifetime scope, Transient is new
+    /// on every resolve, and Singleton is a single instance.
     /// </summary>
     internal static IRegistrationBuilder<object, ConcreteReflectionActivatorData, SingleRegistrationStyle>
       SetAddOnLifeTime(
@@ -19,9 +19,9 @@ namespace Aras.Server.CustomizationsFramework.Autofac.DependencyInjection
     {
       var result = GetAddOnLifeTimeFrom(type) switch
       {
-        AddOnLifeTime.Request => registrationBuilder.InstancePerLifetimeScope(),
-        AddOnLifeTime.Activity => registrationBuilder.InstancePerDependency(),
-        AddOnLifeTime.AppDomain => registrationBuilder.SingleInstance(),
+        AddOnLifeTime.Scoped => registrationBuilder.InstancePerLifetimeScope(),
+        AddOnLifeTime.Transient => registrationBuilder.InstancePerDependency(),
+        AddOnLifeTime.Singleton => registrationBuilder.SingleInstance(),
         _ => throw new ArgumentException("Parameter 'type' has invalid AddOnLifeTime value.")
       };
       return result;

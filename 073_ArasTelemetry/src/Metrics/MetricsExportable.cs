@@ -41,7 +41,7 @@ internal class MetricsExportable : TelemetryExportable<MetricsOptions>
                     .AddHttpClientInstrumentation()
                     .AddArasSqlClientInstrumentation();
 
-                  TryAddOtlpExporters(exporter => { meterProviderBuilder.AddOtlpExporter(exporter); });
+                  TryAddOtlpExporters(exporter => { meterProviderBuilder.AddOtlpExporter(exporter, _ => { }); });
                   // Adds the application's own meter only when a name was given; a null name adds
                   // nothing.
                   TryAddMeter(meterProviderBuilder);

@@ -43,7 +43,15 @@ namespace Aras.Telemetry.Traces
             {
                 // Relies on BindToTracingOptions having filled in SetDbStatementForText; unset,
                 // Value throws.
-                builder.AddSqlClientInstrumentation(opts => opts.SetDbStatementForText = sqlClient.SetDbStatementForText!.Value);
+                builder.AddSqlClientInstrumentation(opts =>
+                {
+                    // The library records the statement text itself; when the setting is off the
+                    // tags are removed again.
+                    if (!sqlClient.SetDbStatementForText!.Value)
+                    {
+                        opts.EnrichWithSqlCommand = (activity, _) => activity.SetTag("db.statement", null).SetTag("db.query.text", null);
+                    }
+                });
             }
 
             return builder;

@@ -58,7 +58,7 @@ internal class TracesExportable : TelemetryExportable<TracesOptions>
                 TryAddAppInsightsExporter(tracerProviderBuilder);
                 // Each enabled OTLP exporter gets its own exporter on the same tracer provider, so
                 // one span can go to several collectors.
-                TryAddOtlpExporters(exporter => { tracerProviderBuilder.AddOtlpExporter(exporter); });
+                TryAddOtlpExporters(exporter => { tracerProviderBuilder.AddOtlpExporter(exporter, _ => { }); });
             });
         }
     }

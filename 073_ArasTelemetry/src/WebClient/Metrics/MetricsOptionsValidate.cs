@@ -16,6 +16,6 @@ internal class MetricsOptionsValidate : OptionsValidate<MetricsOptions>
         // AppInsights is always refused for these metrics, even when the base rules accept the
         // exporter.
         return base.IsExporterSupported(exporter)
-               && !Exporters.TelemetryExporters.AppInsights.IsSupported(exporter);
+               && !TelemetryExporters.AppInsights.IsSupported(exporter);
     }
 }

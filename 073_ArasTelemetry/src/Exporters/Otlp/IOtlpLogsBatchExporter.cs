@@ -1,0 +1,9 @@
+using OpenTelemetry;
+using OpenTelemetry.Logs;
+
+namespace Aras.Telemetry.Exporters.Otlp;
+
+internal interface IOtlpLogsBatchExporter
+{
+    void Export(Batch<LogRecord> records);
+}
