@@ -1,0 +1,110 @@
+using System;
+using System.Xml;
+
+namespace Aras.IOM
+{
+    /// <summary>
+    /// Makes items and sends AML over one server connection.
+    /// </summary>
+    public class Innovator
+    {
+        private readonly IServerConnection _connection;
+
+        public Innovator(IServerConnection serverConnection)
+        {
+            _connection = serverConnection ?? throw new ArgumentNullException(nameof(serverConnection));
+        }
+
+        public IServerConnection getConnection()
+        {
+            return _connection;
+        }
+
+        public Item newItem()
+        {
+            return new Item(_connection);
+        }
+
+        public Item newItem(string itemTypeName)
+        {
+            return new Item(_connection, itemTypeName, null);
+        }
+
+        public Item newItem(string itemTypeName, string action)
+        {
+            return new Item(_connection, itemTypeName, action);
+        }
+
+        /// <summary>
+        /// The request's first Item, as a part of the request document.
+        /// </summary>
+        public Item getItemInDom(XmlDocument dom)
+        {
+            var item = new Item(_connection, dom);
+            return item.node != null || item.getItemCount() <= 0 ? item : item.getItemByIndex(0);
+        }
+
+        public Item applyAML(string aml)
+        {
+            var inDom = newXMLDocument();
+            inDom.LoadXml(aml);
+            return Item.Call(_connection, "ApplyAML", inDom);
+        }
+
+        /// <summary>
+        /// Runs a server method by name; body is the inner AML of its Item.
+        /// </summary>
+        public Item applyMethod(string methodName, string body)
+        {
+            var inDom = newXMLDocument();
+            inDom.LoadXml("<Item type=\"Method\" action=\"" + System.Security.SecurityElement.Escape(methodName) + "\">" + body + "</Item>");
+            return Item.Call(_connection, "ApplyMethod", inDom);
+        }
+
+        public Item getItemById(string itemTypeName, string id)
+        {
+            var item = newItem(itemTypeName, "get");
+            item.setID(id);
+            var result = item.apply();
+            return result.isError() ? null : result;
+        }
+
+        public Item newResult(string text)
+        {
+            var dom = newXMLDocument();
+            dom.LoadXml(Item.MakeResult(text));
+            return new Item(_connection, dom);
+        }
+
+        public XmlDocument newXMLDocument()
+        {
+            return new XmlDocument { XmlResolver = null };
+        }
+
+        public string getNewID()
+        {
+            return Guid.NewGuid().ToString("N").ToUpperInvariant();
+        }
+
+        public string getUserID()
+        {
+            return _connection.getUserID();
+        }
+
+        /// <summary>
+        /// Asks the server to consume a licence of the feature; the server's refusal is thrown.
+        /// </summary>
+        public string ConsumeLicense(string featureName)
+        {
+            var inDom = newXMLDocument();
+            inDom.LoadXml("<Item><feature_name/></Item>");
+            inDom.DocumentElement.FirstChild.InnerText = featureName;
+            var result = Item.Call(_connection, "ConsumeLicense", inDom);
+            if (result.isError())
+            {
+                throw new InvalidOperationException(result.getErrorString());
+            }
+            return result.getResult();
+        }
+    }
+}

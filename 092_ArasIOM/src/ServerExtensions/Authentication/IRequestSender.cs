@@ -1,0 +1,17 @@
+using System;
+using System.Net.Http;
+using System.Threading.Tasks;
+
+namespace Aras.IOM.ServerExtensions.Authentication
+{
+    /// <summary>
+    /// Sends a request built by the factory; an implementation may build and send it again, e.g.
+    /// with fresh credentials.
+    /// </summary>
+    public interface IRequestSender
+    {
+        HttpResponseMessage GetResponse(Func<HttpRequestMessage> createHttpRequestMessage, Func<HttpRequestMessage, HttpResponseMessage> sendAction);
+
+        Task<HttpResponseMessage> GetResponseAsync(Func<HttpRequestMessage> createHttpRequestMessage, Func<HttpRequestMessage, Task<HttpResponseMessage>> sendAction);
+    }
+}
