@@ -1,3 +1,5 @@
+using Aras.IOM.ServerExtensions.Authentication;
+
 namespace Aras.IOM.ServerExtensions
 {
 	internal class HttpServerConnectionCreator : IHttpServerConnectionCreator

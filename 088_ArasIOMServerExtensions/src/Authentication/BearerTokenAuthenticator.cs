@@ -1,6 +1,7 @@
 using System;
 using Aras.IOM.OAuth;
 using Aras.IOM.ServerExtensions.Authentication;
+using Aras.IOM.ServerExtensions.Authentication.Extensions;
 using System.Net;
 using System.Net.Http;
 using System.ServiceModel.Channels;
