@@ -24,6 +24,7 @@ namespace Aras.IOM
         private readonly ProtocolInfo _protocolInfo;
         private string _token;
         private string _userId;
+        private string _loginDatabase;
 
         public HttpServerConnection(string innovatorServerUrl, string database, string userName, string password, string culture, string timeZone)
             : this(innovatorServerUrl, database, culture, timeZone)
@@ -65,14 +66,20 @@ namespace Aras.IOM
             return _userId;
         }
 
+        /// <summary>
+        /// The database given, or else the one the login's reply names (a token names its own).
+        /// </summary>
         public override string GetDatabaseName()
         {
-            return _database;
+            return _database ?? _loginDatabase;
         }
 
+        /// <summary>The session's i18n context from the login's reply; null before a login.</summary>
+        internal I18NSessionContext I18NContext { get; private set; }
+
         /// <summary>
-        /// Validates the user on the server and keeps the user's id; the reply is returned, a
-        /// fault included.
+        /// Validates the user on the server and keeps the user's id, database and i18n context; the
+        /// reply is returned, a fault included.
         /// </summary>
         public Item Login()
         {
@@ -84,6 +91,8 @@ namespace Aras.IOM
             if (!result.isError())
             {
                 _userId = outDom.SelectSingleNode(Item.XPathResult + "/id")?.InnerText;
+                _loginDatabase = outDom.SelectSingleNode(Item.XPathResult + "/database")?.InnerText;
+                I18NContext = new I18NSessionContext(outDom.SelectSingleNode(Item.XPathResult + "/i18nsessioncontext") as XmlElement);
             }
             return result;
         }

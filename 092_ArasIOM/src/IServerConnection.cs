@@ -13,5 +13,7 @@ namespace Aras.IOM
         string getUserID();
 
         string GetDatabaseName();
+
+        string getFileUrl(string fileId, UrlType type, VaultUrlType vaultUrlType);
     }
 }

@@ -91,6 +91,31 @@ namespace Aras.IOM
             return _connection.getUserID();
         }
 
+        public string getFileUrl(string fileId, UrlType type, VaultUrlType vaultUrlType)
+        {
+            return _connection.getFileUrl(fileId, type, vaultUrlType);
+        }
+
+        /// <summary>
+        /// The session's locale and time zone: those the login kept, else the server's ValidateUser reply.
+        /// </summary>
+        public I18NSessionContext getI18NSessionContext()
+        {
+            var context = (_connection as HttpServerConnection)?.I18NContext;
+            if (context != null)
+            {
+                return context;
+            }
+            var inDom = newXMLDocument();
+            inDom.LoadXml("<Item/>");
+            var reply = Item.Call(_connection, "ValidateUser", inDom);
+            if (reply.isError())
+            {
+                throw new InvalidOperationException(reply.getErrorString());
+            }
+            return new I18NSessionContext(reply.dom.SelectSingleNode(Item.XPathResult + "/i18nsessioncontext") as XmlElement);
+        }
+
         /// <summary>
         /// Asks the server to consume a licence of the feature; the server's refusal is thrown.
         /// </summary>

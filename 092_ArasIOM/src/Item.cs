@@ -17,6 +17,8 @@ namespace Aras.IOM
         public const string XPathFault = "/*[local-name()='Envelope']/*[local-name()='Body']/*[local-name()='Fault']";
         private const string I18nNamespace = "http://www.aras.com/I18N";
         private static readonly string[] CollectionPaths = { XPathResultItem, "/Result/Item", "/AML/Item", "/Item" };
+        // The files attached to Item elements, uploaded to the vault when the item is applied.
+        private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<XmlElement, string> AttachedFiles = new();
 
         public XmlDocument dom;
         public XmlElement node;
@@ -419,17 +421,38 @@ namespace Aras.IOM
         #region Server calls
 
         /// <summary>
-        /// Sends the item (or all Items of the collection) as AML; the reply is a new item.
+        /// Sends the item (or all Items of the collection) as AML; the reply is a new item. When
+        /// files are attached to any of the Items, the AML goes to the vault with the files.
         /// </summary>
         public Item apply()
         {
             var inDom = new XmlDocument();
             var aml = inDom.AppendChild(inDom.CreateElement("AML"));
+            var files = new Dictionary<string, string>();
             foreach (var item in Items())
             {
+                foreach (var element in item.SelectNodes("descendant-or-self::Item").OfType<XmlElement>())
+                {
+                    if (AttachedFiles.TryGetValue(element, out var path))
+                    {
+                        files[element.GetAttribute("id")] = path;
+                    }
+                }
                 aml.AppendChild(inDom.ImportNode(item, true));
             }
-            return Call(_connection, "ApplyAML", inDom);
+            return files.Count == 0 ? Call(_connection, "ApplyAML", inDom) : ((ServerConnectionBase)_connection).ApplyWithFiles(inDom, files);
+        }
+
+        /// <summary>
+        /// Attaches a local file to this File item, which gets an id if it has none; apply uploads it.
+        /// </summary>
+        public void attachPhysicalFile(string filePath)
+        {
+            if (string.IsNullOrEmpty(getAttribute("id")))
+            {
+                setID(getInnovator().getNewID());
+            }
+            AttachedFiles.AddOrUpdate(Node(), filePath);
         }
 
         public Item apply(string action)

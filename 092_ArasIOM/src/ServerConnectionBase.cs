@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Net;
 using System.Net.Http;
 using System.Text;
@@ -50,7 +52,15 @@ namespace Aras.IOM
         {
             string body = "<SOAP-ENV:Envelope xmlns:SOAP-ENV=\"" + SoapNamespace + "\"><SOAP-ENV:Body><" + actionName + ">"
                 + inDom?.DocumentElement?.OuterXml + "</" + actionName + "></SOAP-ENV:Body></SOAP-ENV:Envelope>";
-            using var response = Send(actionName, body, true);
+            using var response = Send(HttpMethod.Post, Url, actionName, () => new StringContent(body, Encoding.UTF8, "text/xml"), true);
+            LoadReply(response, outDom);
+        }
+
+        /// <summary>
+        /// Loads the reply, a fault included, into outDom; a failed reply that is no XML becomes a fault.
+        /// </summary>
+        private void LoadReply(HttpResponseMessage response, XmlDocument outDom)
+        {
             string reply;
             using (var reading = new System.Threading.CancellationTokenSource(ReadWriteTimeout))
             {
@@ -68,19 +78,103 @@ namespace Aras.IOM
                 string.Format(System.Globalization.CultureInfo.InvariantCulture, "Response status code does not indicate success: {0} ({1}).", (int)response.StatusCode, response.ReasonPhrase)));
         }
 
+        /// <summary>The URL type used for the vault when a caller names none (uploads, downloads).</summary>
+        public VaultUrlType DefaultVaultUrlType { get; set; }
+
+        /// <summary>
+        /// A URL that reads the file from the first vault it is located in: the vault's internal URL
+        /// for InternalUrl when it has one, else its public URL. SecurityToken adds a download token
+        /// from the server's AuthenticationBroker, so the URL works without other credentials.
+        /// </summary>
+        public virtual string getFileUrl(string fileId, UrlType type, VaultUrlType vaultUrlType)
+        {
+            var file = GetItem("<Item type='File' action='get' select='filename'><Relationships><Item type='Located' action='get' select='related_id'/></Relationships></Item>", fileId);
+            var located = file.getRelationships("Located");
+            if (located.getItemCount() == 0)
+            {
+                throw new InvalidOperationException("File " + fileId + " is located in no vault.");
+            }
+            string vaultId = located.getItemByIndex(0).getProperty("related_id");
+            string database = GetDatabaseName();
+            string url = VaultUrl(vaultId, vaultUrlType) + "?dbName=" + Uri.EscapeDataString(database ?? string.Empty) + "&fileId=" + Uri.EscapeDataString(fileId)
+                + "&fileName=" + Uri.EscapeDataString(file.getProperty("filename", string.Empty)) + "&vaultId=" + Uri.EscapeDataString(vaultId);
+            if (type != UrlType.SecurityToken)
+            {
+                return url;
+            }
+            string json = System.Text.Json.JsonSerializer.Serialize(new { param = new { fileId, dbName = database } });
+            using var response = Send(HttpMethod.Post, new Uri(Url, "AuthenticationBroker.asmx/GetFileDownloadToken"), null, () => new StringContent(json, Encoding.UTF8, "application/json"), true);
+            response.EnsureSuccessStatusCode();
+            using var reply = System.Text.Json.JsonDocument.Parse(response.Content.ReadAsStringAsync().GetAwaiter().GetResult());
+            return url + "&token=" + Uri.EscapeDataString(reply.RootElement.GetProperty("d").GetString());
+        }
+
+        /// <summary>
+        /// Sends the AML with the files (file id to path) as one multipart POST to the user's
+        /// default vault: the AML in the XMLdata field, each file under its id. The vault stores
+        /// the files and applies the AML on the server; its reply is returned.
+        /// </summary>
+        internal Item ApplyWithFiles(XmlDocument inDom, IDictionary<string, string> files)
+        {
+            var user = GetItem("<Item type='User' action='get' select='default_vault'/>", getUserID());
+            var vaultUrl = new Uri(VaultUrl(user.getProperty("default_vault"), DefaultVaultUrlType));
+            var streams = new List<Stream>();
+            try
+            {
+                using var response = Send(HttpMethod.Post, vaultUrl, "ApplyAML", () =>
+                {
+                    var content = new MultipartFormDataContent { { new StringContent(inDom.OuterXml, Encoding.UTF8), "XMLdata" } };
+                    foreach (var file in files)
+                    {
+                        var stream = File.OpenRead(file.Value);
+                        streams.Add(stream);
+                        content.Add(new StreamContent(stream), file.Key, Path.GetFileName(file.Value));
+                    }
+                    return content;
+                }, true);
+                var outDom = new XmlDocument { XmlResolver = null };
+                LoadReply(response, outDom);
+                return new Item(this, outDom);
+            }
+            finally
+            {
+                streams.ForEach(s => s.Dispose());
+            }
+        }
+
+        private string VaultUrl(string vaultId, VaultUrlType vaultUrlType)
+        {
+            var vault = GetItem("<Item type='Vault' action='get' select='vault_url,vault_url_internal'/>", vaultId);
+            string url = vaultUrlType == VaultUrlType.InternalUrl ? vault.getProperty("vault_url_internal") : null;
+            return string.IsNullOrEmpty(url) ? vault.getProperty("vault_url") : url;
+        }
+
+        private Item GetItem(string aml, string id)
+        {
+            var inDom = new XmlDocument();
+            inDom.LoadXml(aml);
+            inDom.DocumentElement.SetAttribute("id", id);
+            var result = Item.Call(this, "ApplyItem", inDom);
+            if (result.isError())
+            {
+                throw new InvalidOperationException(result.getErrorString());
+            }
+            return result;
+        }
+
         /// <summary>
         /// Sends once with the credentials at hand; a reply refused as unauthenticated is sent
         /// once more with fresh ones when the subclass can renew them.
         /// </summary>
-        private HttpResponseMessage Send(string actionName, string body, bool firstTry)
+        internal HttpResponseMessage Send(HttpMethod method, Uri url, string actionName, Func<HttpContent> content, bool firstTry)
         {
             Func<HttpRequestMessage> create = () =>
             {
-                var request = new HttpRequestMessage(HttpMethod.Post, Url)
+                var request = new HttpRequestMessage(method, url) { Content = content?.Invoke() };
+                if (actionName != null)
                 {
-                    Content = new StringContent(body, Encoding.UTF8, "text/xml"),
-                };
-                request.Headers.Add("SOAPACTION", actionName);
+                    request.Headers.Add("SOAPACTION", actionName);
+                }
                 AddCredentials(request, !firstTry);
                 return request;
             };
@@ -93,7 +187,7 @@ namespace Aras.IOM
             if (firstTry && IsUnauthenticated(response) && CanRenewCredentials)
             {
                 response.Dispose();
-                return Send(actionName, body, false);
+                return Send(method, url, actionName, content, false);
             }
             return response;
         }

@@ -12,6 +12,7 @@ namespace Backend.Tests.ArasIOM
             public void CallAction(string actionName, XmlDocument inDom, XmlDocument outDom) => throw new System.NotSupportedException();
             public string getUserID() => "U1";
             public string GetDatabaseName() => "Main";
+            public string getFileUrl(string fileId, UrlType type, VaultUrlType vaultUrlType) => throw new System.NotSupportedException();
         }
 
         private static readonly Innovator Inn = new Innovator(new NoServer());
