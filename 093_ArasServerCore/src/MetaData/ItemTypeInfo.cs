@@ -1,0 +1,49 @@
+using System;
+using System.Collections;
+
+namespace Aras.Server.Core
+{
+    /// <summary>
+    /// The cached definition of one item type, filled from its ItemType row and relationships.
+    /// </summary>
+    [Serializable]
+    public class ItemTypeInfo : ICacheable
+    {
+        public string Id { get; set; }
+        public string Name { get; set; }
+        public string Label { get; set; }
+        /// <summary>The name of the table holding the instances.</summary>
+        public string InstanceData { get; set; }
+        public ImplementationType ImplementationType { get; set; }
+        public bool IsVersionable { get; set; }
+        public string VersioningDisciplineType { get; set; }
+        public string Revisions { get; set; }
+        public bool IsRelationship { get; set; }
+        public bool UseSrcAccess { get; set; }
+        public string SourceIdIfRelationship { get; set; }
+        public string DefaultPermissionId { get; set; }
+        public string OpenIcon { get; set; }
+        public string ClassStructure { get; set; }
+        public bool EnforceDiscovery { get; set; }
+        public bool HideItemTypeInstancesInWhereUsedAndStructure { get; set; }
+        /// <summary>For a polymorphic type, the ids of the types it joins.</summary>
+        public string[] MorphaeRelatedIds { get; set; } = [];
+        /// <summary>The ids of the polymorphic types this type is joined into.</summary>
+        public string[] MorphaeSourceIds { get; set; } = [];
+        /// <summary>The ids an item property pointing at this type may name as data source.</summary>
+        public string[] PossibleIDsInPropertyDataSource { get; set; } = [];
+        public LifeCycleMapIdList LCMapIDs { get; set; } = new LifeCycleMapIdList();
+
+        /// <summary>A relationship type whose items take their access from the source item.</summary>
+        public bool IsRelationshipAndUseSrcAccess => IsRelationship && UseSrcAccess;
+
+        public string GetLabelForDisplay() => string.IsNullOrEmpty(Label) ? Name : Label;
+
+        public static ArrayList GetKey(string itemTypeId) => new ArrayList(2) { "GetItemTypeFromCache", itemTypeId };
+
+        public static CacheItemTypeRegion GetItemTypeDependencies() =>
+            new CacheItemTypeRegion(["ItemType", "Morphae", "ItemType Life Cycle", "RelationshipType"]);
+
+        public string[] GetGuidsItemDependsOn() => [Id];
+    }
+}
