@@ -7,5 +7,5 @@ namespace Aras.Server.Lorrelin.Abstractions.Internal;
 /// <summary>
 /// Sent through the mediator; its handler answers with an IInnovatorDataSet.
 /// </summary>
-public sealed record GetUserInfoDataSet(string columnName, IList<string> idlist, string additionalWhereClause)
+public sealed record GetUserInfoDataSet(string columnName, IList<string> idlist, string additionalWhereClause = null)
     : IAction<IInnovatorDataSet>;
