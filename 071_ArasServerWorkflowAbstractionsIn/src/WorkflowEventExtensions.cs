@@ -12,11 +12,11 @@ namespace Aras.Server.Workflow.Abstractions.Internal
     {
         /// <summary>
         /// Any event kind not listed below, including values added to the enum later, maps to
-        /// EventSpecificData.Unspecified.
+        /// EventSpecificData.None.
         /// </summary>
         public static EventSpecificData ToEventSpecificData(this WorkflowEvent eventType)
         {
-            var result = EventSpecificData.Unspecified;
+            var result = EventSpecificData.None;
 
             switch (eventType)
             {

@@ -1,10 +1,8 @@
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
-using Aras.ConversionFramework.Constants;
 using Aras.ConversionFramework.Converter;
 using Aras.ConversionFramework.Exceptions;
-using Aras.ConversionFramework.Extensions;
 using Aras.ConversionFramework.Models.DAL;
 using Aras.I18NUtils;
 using Aras.IOM;
@@ -144,7 +142,7 @@ namespace Aras.ConversionFramework.Models
             try
             {
                 // StartedOn is set only on the first run; retries keep the original start time.
-                if (Status == ConversionTaskStatusType.Default)
+                if (Status == ConversionTaskStatusType.NotStarted)
                 {
                     StartedOn = DateTime.Now;
                 }
@@ -284,10 +282,10 @@ namespace Aras.ConversionFramework.Models
 
         private bool ExecuteEventHandlers(ConversionTaskEventType eventType)
         {
-            // Only Default, Failed or InProgress handlers run, so succeeded handlers are skipped
+            // Only NotStarted, Failed or InProgress handlers run, so succeeded handlers are skipped
             // on a retry; SortOrder sets the order inside one event type.
             var handlers = ConversionTaskEventHandlers
-                .Where(handler => handler.EventType == eventType && (handler.Status == ConversionTaskHandlerStatusType.Default || handler.Status == ConversionTaskHandlerStatusType.Failed || handler.Status == ConversionTaskHandlerStatusType.InProgress))
+                .Where(handler => handler.EventType == eventType && (handler.Status == ConversionTaskHandlerStatusType.NotStarted || handler.Status == ConversionTaskHandlerStatusType.Failed || handler.Status == ConversionTaskHandlerStatusType.InProgress))
                 .OrderBy(handler => handler.SortOrder)
                 .ToList();
             using (new ItemContextGroupLock<ConversionTaskEventHandler>(handlers))
