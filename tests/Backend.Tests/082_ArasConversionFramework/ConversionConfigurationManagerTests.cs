@@ -9,6 +9,7 @@ using Xunit;
 
 namespace Backend.Tests.ConversionFramework
 {
+    [Collection("ConversionServer.xml")]
     public class ConversionConfigurationManagerTests
     {
         private const string Config = "<?xml version=\"1.0\"?><configuration><configSections>"
@@ -18,6 +19,22 @@ namespace Backend.Tests.ConversionFramework
 
         private static string ConverterType(ConversionServerConfigurationSection section) =>
             section.Converters.Where(converter => converter.Name == "Test").Select(converter => converter.Type).SingleOrDefault();
+
+        /// <summary>
+        /// The section once the manager's reload shows the converter type; a read while the file
+        /// is being replaced throws until the reload.
+        /// </summary>
+        private static ConversionServerConfigurationSection WaitForConverter(ConversionConfigurationManager manager, string type)
+        {
+            ConversionServerConfigurationSection section = null;
+            for (int i = 0; i < 100 && ConverterType(section ?? new ConversionServerConfigurationSection()) != type; i++)
+            {
+                Thread.Sleep(50);
+                try { section = (ConversionServerConfigurationSection)manager.GetConverterConfiguration()?.GetSection("ConversionServer"); }
+                catch (ConfigurationErrorsException) { }
+            }
+            return section;
+        }
 
         /// <summary>
         /// The locator ConversionServer.xml beside the application's folder names the config; the
@@ -33,18 +50,13 @@ namespace Backend.Tests.ConversionFramework
             try
             {
                 var manager = ConversionConfigurationManager.GetInstance();
-                var section = (ConversionServerConfigurationSection)manager.GetConverterConfiguration().GetSection("ConversionServer");
+                var section = WaitForConverter(manager, "First, Converters");
                 Assert.Equal(new Uri("http://localhost/InnovatorServer/Server/InnovatorServer.aspx"), section.InnovatorServer.Url);
                 Assert.Null(section.InnovatorClient.PublicUrl);
                 Assert.Equal("First, Converters", ConverterType(section));
 
-                var first = manager.GetConverterConfiguration();
                 File.WriteAllText(config, string.Format(Config, Server, "Second, Converters"));
-                for (int i = 0; i < 100 && manager.GetConverterConfiguration() == first; i++)
-                {
-                    Thread.Sleep(50);
-                }
-                Assert.Equal("Second, Converters", ConverterType((ConversionServerConfigurationSection)manager.GetConverterConfiguration().GetSection("ConversionServer")));
+                Assert.Equal("Second, Converters", ConverterType(WaitForConverter(manager, "Second, Converters")));
             }
             finally
             {

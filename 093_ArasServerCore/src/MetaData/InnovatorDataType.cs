@@ -1,0 +1,31 @@
+namespace Aras.Server.Core
+{
+	/// <summary>
+	/// Data type of an item property. default(InnovatorDataType) names no type.
+	/// </summary>
+	public enum InnovatorDataType
+	{
+		String = 1,
+		Text,
+		Integer,
+		Float,
+		Decimal,
+		Date,
+		Boolean,
+		Item,
+		List,
+		FilterList,
+		Color,
+		ColorList,
+		Image,
+		MD5,
+		Sequence,
+		Federated,
+		Foreign,
+		FormattedText,
+		MultilingualString,
+		MultiValueList,
+		GlobalVersion,
+		Id,
+	}
+}
