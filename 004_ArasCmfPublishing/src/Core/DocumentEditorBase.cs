@@ -123,8 +123,8 @@ namespace Aras.Cmf.Publishing.Core
             {
                 gridData.Add(
                     storeFormatTransformer.transformToGridRow(
-                        currentElement: rootElements[i],
-                        columnGroups: columnGroupCollection.ColumnGroups,
+                        rootNode: rootElements[i],
+                        columnGroupCollection: columnGroupCollection.ColumnGroups,
                         docElemCollection: tree.getDocElemCollection(),
                         dataStore: dataStore));
             }

@@ -5,7 +5,6 @@ using System.Linq;
 
 namespace Aras.Cmf.Publishing.Core;
 
-using SubRowDictionary = Dictionary<string, TableItemModel>;
 
 /// <summary>
 /// Turns a document tree node into one grid row made of stacked sub-rows. Cells span several

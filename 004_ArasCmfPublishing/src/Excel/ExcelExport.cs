@@ -467,7 +467,7 @@ namespace Aras.Cmf.Publishing.Excel
             ImagePart imagePart;
             Xdr.WorksheetDrawing worksheetDrawing;
 
-            ImagePartType imageParttype;
+            PartTypeInfo imageParttype;
             switch (Path.GetExtension(sImagePath).ToUpperInvariant())
             {
                 case ".PNG":
