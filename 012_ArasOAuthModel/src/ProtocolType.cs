@@ -12,6 +12,11 @@ namespace Aras.OAuth.Model
         Standard,
 
         Custom,
+
+        /// <summary>
+        /// Another name of Standard, as in the object model's enum.
+        /// </summary>
+        OAuth = Standard,
     }
 
     /// <summary>

@@ -29,7 +29,7 @@ namespace Aras.OAuth.Server
             AuthorizationRequest authorizationRequest = await _interaction.GetAuthorizationContextAsync(returnUrl);
             // Silent requests and the IOMApp client get the error as query parameters on their own
             // redirect URI, with no page shown.
-            if (action == "silent" || authorizationRequest.Client.ClientId == "IOMApp")
+            if (action == "silent" || authorizationRequest.ClientId == "IOMApp")
             {
                 var parameters = new Dictionary<string, string>()
                 {

@@ -24,7 +24,7 @@ using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using Microsoft.IdentityModel.Tokens;
 using ApiResource = IdentityServer4.Models.ApiResource;
-using ApiScope = IdentityServer4.Models.ApiScope;
+using ApiScope = IdentityServer4.Models.Scope;
 using Client = IdentityServer4.Models.Client;
 using IdentityResource = IdentityServer4.Models.IdentityResource;
 using Secret = IdentityServer4.Models.Secret;
@@ -44,7 +44,7 @@ namespace Aras.OAuth.Server
         {
             // The returned flag says whether the "oauth" section exists; the reader is only used
             // when it is true.
-            var oauthXmlSectionExists = Utils.TryInitializeConfigurationReader(configPath, "oauth", out Configuration.IConfigurationReader configurationReader);
+            var oauthXmlSectionExists = Configuration.Utils.TryInitializeConfigurationReader(configPath, "oauth", out Configuration.IConfigurationReader configurationReader);
 
             AddClientConfiguration(services, configuration, configurationReader, oauthXmlSectionExists);
             var serverConfiguration = AddServerConfiguration(services, configuration, configurationReader, oauthXmlSectionExists);
@@ -172,12 +172,8 @@ namespace Aras.OAuth.Server
                     {
                         CheckSessionCookieName = serverConfiguration.AuthenticationCookie.CheckSessionCookieName,
                         CookieLifetime = TimeSpan.FromSeconds(serverConfiguration.AuthenticationCookie.CookieLifetime),
-                        CookieSlidingExpiration = !serverConfiguration.AuthenticationCookie.CookieAbsoluteExpiration,
-                        CookieSameSiteMode = SameSiteMode.Lax,
-                        CheckSessionCookieSameSiteMode = SameSiteMode.Lax
+                        CookieSlidingExpiration = !serverConfiguration.AuthenticationCookie.CookieAbsoluteExpiration
                     };
-                    // Adds a static audience claim to access tokens.
-                    options.EmitStaticAudienceClaim = true;
                     // The UserName length in Innovator is 128, so we should allow no more than it.
                     options.InputLengthRestrictions.UserName = 128;  // The UserName length in Innovator is 128, so we should allow no more than it
                 })

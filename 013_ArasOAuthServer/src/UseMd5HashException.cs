@@ -9,7 +9,7 @@ namespace Aras.OAuth.Server
     /// </summary>
     internal class UseMd5HashException : OAuthServerException
     {
-        internal UseMd5HashException() : base("incompatible_hash_use_md5", null)
+        internal UseMd5HashException() : base("incompatible_hash_use_md5", (string)null)
         {
         }
 

@@ -9,7 +9,7 @@ namespace Aras.OAuth.Server
     /// </summary>
     internal class UseSha256HashException : OAuthServerException
     {
-        internal UseSha256HashException() : base("incompatible_hash_use_sha256", null)
+        internal UseSha256HashException() : base("incompatible_hash_use_sha256", (string)null)
         {
         }
 

@@ -3,6 +3,7 @@ using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.Extensions.DependencyInjection;
 
+[assembly: HostingStartup(typeof(Aras.OAuth.Server.Plugins.CustomProtocol.HostingStartup))]
 namespace Aras.OAuth.Server.Plugins.CustomProtocol;
 
 internal class HostingStartup : IHostingStartup

@@ -1,13 +1,13 @@
 using System.Reflection;
 using System.Runtime.Versioning;
 using Aras.OAuth.Server.Infrastructure;
-using Aras.Plugins.Infrastructure;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 
+[assembly: HostingStartup(typeof(Aras.OAuth.Server.Plugins.WindowsAuthentication.HostingStartup))]
 namespace Aras.OAuth.Server.Plugins.WindowsAuthentication;
 
 /// <summary>

@@ -3,8 +3,8 @@ using Aras.OAuth.Server.Infrastructure;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
-using Aras.Plugins.Infrastructure;
 
+[assembly: HostingStartup(typeof(Aras.OAuth.Server.Plugins.WindowsUserByNameClaimMapper.HostingStartup))]
 namespace Aras.OAuth.Server.Plugins.WindowsUserByNameClaimMapper;
 
 /// <summary>

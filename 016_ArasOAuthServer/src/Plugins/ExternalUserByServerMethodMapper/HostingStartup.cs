@@ -4,7 +4,6 @@ using Aras.OAuth.Server.Plugins.ExternalUserByServerMethodMapper;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
-using Aras.Plugins.Infrastructure;
 
 [assembly: HostingStartup(typeof(HostingStartup))]
 namespace Aras.OAuth.Server.Plugins.ExternalUserByServerMethodMapper
