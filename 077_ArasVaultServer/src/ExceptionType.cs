@@ -14,7 +14,7 @@ internal record ExceptionType
         try
         {
             Type = Type.GetType(type) ?? throw new ArgumentNullException(nameof(type));
-            Condition = new RetryCondition(errorCodes, RetryCondition.Selector.All);
+            Condition = new RetryCondition(errorCodes);
         }
         catch (Exception ex)
         {

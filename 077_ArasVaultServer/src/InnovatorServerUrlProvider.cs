@@ -31,9 +31,9 @@ internal sealed class InnovatorServerUrlProvider : IInnovatorServerUrlProvider
         }
 
         string? innovatorServerUrl = CoreCommonUtilities.TransformUrlPatternToUrl(
-            innovatorServerUrlPattern: _vaultServerOptions.InnovatorServerUrl, 
-            templateVariables: GetTemplateVariables(httpContext.Request),
-            newPath: null);
+            urlPattern: _vaultServerOptions.InnovatorServerUrl, 
+            patternValueCollection: GetTemplateVariables(httpContext.Request),
+            patternValueProvider: null);
             
         return new Uri(innovatorServerUrl);
     }

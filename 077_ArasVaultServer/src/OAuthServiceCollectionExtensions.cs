@@ -2,6 +2,7 @@ using System;
 using System.Configuration;
 using Aras.OAuth.Configuration;
 using Aras.OAuth.TokenValidation;
+using RequiredScope = Aras.OAuth.TokenValidation.RequiredScope;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -62,7 +63,7 @@ namespace Aras.Vault.Server
 
         private static ClientConfiguration TryGetXmlOAuthClientConfiguration(string configPath)
         {
-            bool success = Utils.TryInitializeConfigurationReader(configPath, "oauth", out IConfigurationReader reader);
+            bool success = Aras.OAuth.Configuration.Utils.TryInitializeConfigurationReader(configPath, "oauth", out IConfigurationReader reader);
             if (!success || !reader.HasClientConfiguration)
             {
                 return null;
@@ -73,7 +74,7 @@ namespace Aras.Vault.Server
 
         private static TokenValidationConfiguration TryGetXmlTokenValidationConfiguration(string configPath)
         {
-            bool success = Utils.TryInitializeConfigurationReader(configPath, "oauth", out IConfigurationReader reader);
+            bool success = Aras.OAuth.Configuration.Utils.TryInitializeConfigurationReader(configPath, "oauth", out IConfigurationReader reader);
             if (!success || !reader.HasTokenValidationConfiguration)
             {
                 return null;
@@ -90,7 +91,7 @@ namespace Aras.Vault.Server
         {
             var requiredScopes = new[]
                 {
-                    new RequiredScope("Innovator")
+                    new RequiredScope("Innovator", null, null)
                 };
 
             CacheConfiguration cacheConfiguration = tokenValidationConfiguration.CacheConfiguration;

@@ -12,6 +12,7 @@ using Microsoft.Extensions.Caching.Memory;
 using Aras.Vault.Server.Plugins.Abstractions;
 using Aras.Vault.Server.Transaction;
 using ProtocolType = Aras.OAuth.Model.ProtocolType;
+using ProtocolInfo = Aras.OAuth.Model.ProtocolInfo;
 
 namespace Aras.Vault.Server;
 
@@ -213,7 +214,7 @@ internal sealed class PreAuthenticationMiddleware : IMiddleware
         };
         var loginName = _applicationState.VaultLoginName;
         using var authenticationBroker = _authenticationBrokerFactory.CreateBroker(_innovatorServerUrl, null,
-            OAuthAuthenticatorFactory.CreateImpersonateAuthenticator(loginName, databaseName));
+            OAuthAuthenticatorFactory.CreateImpersonateAuthenticator(loginName, databaseName, null));
         string token = authenticationBroker.ValidateFileDownloadTokenAndPromoteAccessToken(fileToken, fileParams);
         return token;
     }

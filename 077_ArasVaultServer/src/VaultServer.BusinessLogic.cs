@@ -490,7 +490,7 @@ namespace Aras.Vault.Server
             {
                 try
                 {
-                    await ((IStoredFile)file).DeleteAsync();
+                    await ((Plugins.Abstractions.IStoredFile)file).DeleteAsync();
                 }
                 catch (Exception ex)
                 {
@@ -504,7 +504,7 @@ namespace Aras.Vault.Server
             _vaultTransactionsStorage.DeleteTransaction(Transaction.Id);
         }
 
-        internal static void ThrowIfFileFailures(List<Exception> errors, string operation)
+        internal static bool ThrowIfFileFailures(List<Exception> errors, string operation)
         {
             if (errors.Count > 0)
             {
@@ -512,6 +512,8 @@ namespace Aras.Vault.Server
                     ? new SoapFaultException($"An error occurred while {operation}:", errors[0])
                     : new SoapFaultException($"Multiple errors occurred while {operation}:", new AggregateException(errors));
             }
+
+            return false;
         }
 
         private void SendOnDemandEvent()

@@ -587,8 +587,8 @@ namespace Aras.PDFTron
                     var geometry = new MagickGeometry(
                         (int)Math.Round(x),
                         (int)Math.Round(y),
-                        (int)Math.Round(width),
-                        (int)Math.Round(height));
+                        (uint)Math.Round(width),
+                        (uint)Math.Round(height));
                     image.Crop(geometry);
                     if (!string.IsNullOrWhiteSpace(zoom))
                     {

@@ -70,7 +70,7 @@ namespace Aras.Vault.Server.Exceptions
         /// <summary>
         /// No message is passed, so the base message is the runtime's default text.
         /// </summary>
-        public SoapFaultException(IXPathNavigable xml, HttpStatusCode httpStatus)
+        public SoapFaultException(IXPathNavigable xml, HttpStatusCode httpStatus = default)
         {
             Status = httpStatus;
             XmlDoc = xml;

@@ -1,7 +1,6 @@
 using System.Diagnostics;
 using System.Globalization;
 using System.Xml;
-using Aras.IO;
 using Aras.Vault.Server.Exceptions;
 using Aras.Vault.Server.Interface;
 using Aras.Vault.Server.ModelBinding;
@@ -136,7 +135,7 @@ namespace Aras.Vault.Server.HttpMethodController {
                 {
                     // A SOAP fault means the apply was refused, so the implicit transaction is
                     // rolled back and its files are undone.
-                    _ = await Vault.RollbackImplicitTransaction(transactionFiles);
+                    await Vault.RollbackImplicitTransaction(transactionFiles);
                     throw;
                 }
                 catch (Exception exception)

@@ -1,5 +1,6 @@
 using System.Net.Http.Headers;
 using Aras.Vault.Server.HttpMethodController;
+using Range = Aras.Vault.Server.HttpMethodController.Range;
 using Microsoft.AspNetCore.Http;
 
 namespace Aras.Vault.Server.ModelBinding

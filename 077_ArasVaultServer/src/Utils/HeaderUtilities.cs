@@ -2,7 +2,7 @@ namespace Aras.Vault.Server.Utils
 {
 	internal static class HeaderUtilities
 	{
-		public static string RemoveQuotes(string input)
+		public static string RemoveQuotes(this string input)
 		{
 			// Only a pair of quotes wrapping both ends is removed, so "\"a\"" becomes "a" while a
 			// lone quote or a single character stays as it is.

@@ -12,6 +12,8 @@ using Aras.Vault.Server.Plugins.SimpleFileUpload.Extensions;
 using System.Net.Http;
 using System.Reflection;
 
+[assembly: HostingStartup(typeof(Aras.Vault.Server.Plugins.SimpleFileUpload.HostingStartup))]
+
 namespace Aras.Vault.Server.Plugins.SimpleFileUpload
 {
   internal class HostingStartup : IHostingStartup

@@ -6,6 +6,8 @@ using Aras.ConfigurableWebServices.Models;
 using Aras.IOM.OAuth;
 using Aras.IOM.ServerExtensions;
 using Aras.OAuth.Model;
+using ProtocolInfo = Aras.OAuth.Model.ProtocolInfo;
+using ProtocolType = Aras.OAuth.Model.ProtocolType;
 using Aras.Vault.Server.Plugins.Abstractions;
 using Aras.Vault.Server.Plugins.SimpleFileUpload.Extensions;
 using System;

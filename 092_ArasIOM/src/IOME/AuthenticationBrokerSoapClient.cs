@@ -9,6 +9,7 @@ namespace Aras.IOME
         {
         }
         
+#if NETFRAMEWORK // ClientBase reads no endpoint configuration by name on .NET
         public AuthenticationBrokerSoapClient(string endpointConfigurationName) : 
                 base(endpointConfigurationName)
         {
@@ -24,6 +25,8 @@ namespace Aras.IOME
         {
         }
         
+#endif
+
         public AuthenticationBrokerSoapClient(System.ServiceModel.Channels.Binding binding, System.ServiceModel.EndpointAddress remoteAddress) : 
                 base(binding, remoteAddress)
         {
