@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading;
 using Aras.ConversionFramework.ConversionServer.Configuration;
 using Aras.ConversionFramework.Converter;
+using Backend.Tests.Support;
 using Xunit;
 
 namespace Backend.Tests.ConversionFramework
@@ -21,48 +22,18 @@ namespace Backend.Tests.ConversionFramework
             section.Converters.Where(converter => converter.Name == "Test").Select(converter => converter.Type).SingleOrDefault();
 
         /// <summary>
-        /// The section once the manager's reload shows the converter type; a read while the file
-        /// is being replaced throws until the reload.
-        /// </summary>
-        private static ConversionServerConfigurationSection WaitForConverter(ConversionConfigurationManager manager, string type)
-        {
-            ConversionServerConfigurationSection section = null;
-            for (int i = 0; i < 100 && ConverterType(section ?? new ConversionServerConfigurationSection()) != type; i++)
-            {
-                Thread.Sleep(50);
-                try { section = (ConversionServerConfigurationSection)manager.GetConverterConfiguration()?.GetSection("ConversionServer"); }
-                catch (ConfigurationErrorsException) { }
-            }
-            return section;
-        }
-
-        /// <summary>
-        /// The locator ConversionServer.xml beside the application's folder names the config; the
-        /// manager reads it once and again when the config changes.
+        /// The locator beside the application's folder names the config; the manager reads it
+        /// and again when the config changes.
         /// </summary>
         [Fact]
         public void GetConverterConfiguration_ReadsTheLocatedConfigAndReloadsItWhenItChanges()
         {
-            string locator = Path.Combine(Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..")), "ConversionServer.xml");
-            string config = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".config");
-            File.WriteAllText(config, string.Format(Config, Server, "First, Converters"));
-            File.WriteAllText(locator, "<ConfigFilePath value=\"" + config + "\"/>");
-            try
-            {
-                var manager = ConversionConfigurationManager.GetInstance();
-                var section = WaitForConverter(manager, "First, Converters");
-                Assert.Equal(new Uri("http://localhost/InnovatorServer/Server/InnovatorServer.aspx"), section.InnovatorServer.Url);
-                Assert.Null(section.InnovatorClient.PublicUrl);
-                Assert.Equal("First, Converters", ConverterType(section));
+            var section = ConversionServerConfig.Write(string.Format(Config, Server, "First, Converters"), s => ConverterType(s) == "First, Converters");
+            Assert.Equal(new Uri("http://localhost/InnovatorServer/Server/InnovatorServer.aspx"), section.InnovatorServer.Url);
+            Assert.Null(section.InnovatorClient.PublicUrl);
 
-                File.WriteAllText(config, string.Format(Config, Server, "Second, Converters"));
-                Assert.Equal("Second, Converters", ConverterType(WaitForConverter(manager, "Second, Converters")));
-            }
-            finally
-            {
-                File.Delete(locator);
-                File.Delete(config);
-            }
+            var changed = ConversionServerConfig.Write(string.Format(Config, Server, "Second, Converters"), s => ConverterType(s) == "Second, Converters");
+            Assert.NotNull(changed);
         }
 
         [Fact]

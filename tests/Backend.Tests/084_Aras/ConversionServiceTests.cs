@@ -21,6 +21,7 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging.Abstractions;
 using Microsoft.Extensions.Options;
+using Backend.Tests.Support;
 using Xunit;
 
 namespace Backend.Tests.ConversionServer
@@ -55,8 +56,6 @@ namespace Backend.Tests.ConversionServer
             + "<section name=\"ConversionServer\" type=\"Aras.ConversionFramework.ConversionServer.Configuration.ConversionServerConfigurationSection, Aras.ConversionFramework\"/>"
             + "</configSections><ConversionServer><InnovatorServer url=\"{0}\"/><Converters><Converter name=\"Test\" type=\"Backend.Tests.ConversionServer.TestConverter, Backend.Tests\"/></Converters></ConversionServer></configuration>";
         private const string Envelope = "<SOAP-ENV:Envelope xmlns:SOAP-ENV=\"http://schemas.xmlsoap.org/soap/envelope/\"><SOAP-ENV:Body>{0}</SOAP-ENV:Body></SOAP-ENV:Envelope>";
-        private readonly string _locator = Path.Combine(Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..")), "ConversionServer.xml");
-        private readonly string _config = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".config");
         private int _tokens;
 
         public ConversionServerFixture()
@@ -79,12 +78,7 @@ namespace Backend.Tests.ConversionServer
                 }
                 return (200, string.Empty);
             });
-            File.WriteAllText(_config, string.Format(Config, Server.Url));
-            File.WriteAllText(_locator, "<ConfigFilePath value=\"" + _config + "\"/>");
-            for (int i = 0; i < 100 && !Loaded(); i++)
-            {
-                Thread.Sleep(50);
-            }
+            ConversionServerConfig.Write(string.Format(Config, Server.Url), section => section.InnovatorServer.Url.AbsoluteUri == Server.Url);
             using var rsa = RSA.Create(2048);
             var certificate = new CertificateRequest("CN=ConversionServer", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
                 .CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(1));
@@ -95,24 +89,9 @@ namespace Backend.Tests.ConversionServer
 
         internal ClientConfiguration Client { get; }
 
-        private bool Loaded()
-        {
-            try
-            {
-                var section = ConversionConfigurationManager.GetInstance().GetConverterConfiguration()?.GetSection("ConversionServer") as ConversionServerConfigurationSection;
-                return section?.InnovatorServer.Url.AbsoluteUri == Server.Url;
-            }
-            catch (ConfigurationErrorsException)
-            {
-                return false;
-            }
-        }
-
         public void Dispose()
         {
             Server.Dispose();
-            File.Delete(_locator);
-            File.Delete(_config);
         }
     }
 
