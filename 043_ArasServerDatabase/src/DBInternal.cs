@@ -17,7 +17,7 @@ namespace Aras.Server.Database
     /// Resolved once per lifetime scope, so it initialises the same scoped IDatabase that other
     /// handlers in that scope use.
     /// </summary>
-    [ActionHandlerLifetime(ActionHandlerLifetime.InstancePerLifetimeScope)]
+    [ActionHandlerLifetime(ActionHandlerLifetime.Scoped)]
     internal sealed class InitDatabaseHandler : IActionHandler<InitDatabase, bool>
     {
         private readonly IDatabase _database;
@@ -396,9 +396,9 @@ namespace Aras.Server.Database
             var commandParameters = new InnovatorDBCommandParameterCollection
             {
                 { "@id", InnovatorDataType.String, itemTypeId },
-                { "@is_keyed", InnovatorDataType.Char, "1" },
-                { "@dt1", InnovatorDataType.Integer, "foreign" },
-                { "@is_federated", InnovatorDataType.Char, "1" }
+                { "@is_keyed", InnovatorDataType.Boolean, "1" },
+                { "@dt1", InnovatorDataType.String, "foreign" },
+                { "@is_federated", InnovatorDataType.Boolean, "1" }
             };
 
             if (!string.IsNullOrEmpty(propertyToExcludeId))

@@ -10,7 +10,6 @@ using Aras.Server.Core;
 using Aras.Server.Core.Abstractions.Internal;
 using Aras.Veracode;
 using Aras.VisualBasic.CompilerServices;
-using Innovator.HTTPConnector.Application_Templates;
 using Microsoft.Extensions.Logging;
 
 namespace Aras.Server.Core

@@ -1,4 +1,3 @@
-using System.Reflection;
 using Autofac;
 
 namespace Aras.Server.Core
@@ -57,6 +56,10 @@ namespace Aras.Server.Core
 
             builder.RegisterType<RabbitMQBroker.RabbitMQCacheInvalidationConnectionFactory>()
                    .As<RabbitMQBroker.ICacheInvalidationConnectionFactory>()
+                   .SingleInstance();
+
+            builder.RegisterType<Configuration.InnovatorServerConfigProvider>()
+                   .As<Configuration.IInnovatorServerConfigProvider>()
                    .SingleInstance();
         }
     }

@@ -40,6 +40,20 @@ namespace Aras.Client
             });
         }
 
+        internal static IApplicationBuilder UseRootSlashMiddleware(this IApplicationBuilder app) => app.UseMiddleware<RootSlashMiddleware>();
+
+        internal static IApplicationBuilder UseCachingMiddleware(this IApplicationBuilder app) => app.UseMiddleware<CachingMiddleware>();
+
+        /// <summary>
+        /// Sends the method bundle's JavaScript URLs, such as "/javascript/Methods" or
+        /// "/javascript/GetMapFile", to the TypeScript controller that builds them.
+        /// </summary>
+        internal static IApplicationBuilder UseJavaScriptToTypeScriptUrlRewriterMiddleware(this IApplicationBuilder app)
+        {
+            return Microsoft.AspNetCore.Builder.RewriteBuilderExtensions.UseRewriter(app, Microsoft.AspNetCore.Rewrite.RewriteOptionsExtensions.AddRewrite(new Microsoft.AspNetCore.Rewrite.RewriteOptions(),
+                "^javascript/(GetMethodsKey|Methods|GetMapFile)$", "typescript/$1", skipRemainingRules: true));
+        }
+
         internal static IApplicationBuilder UseTokenValidation(this IApplicationBuilder appBuilder, TokenValidationOptions options)
         {
             // Clearing the map keeps JWT claim types as they appear in the token instead of

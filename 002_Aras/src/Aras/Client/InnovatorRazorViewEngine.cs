@@ -54,9 +54,9 @@ namespace Aras.Client
                 return defaultResult;
             }
 
-            // A missing routeType gives null, which falls to the default branch and reuses the
-            // view name unchanged as the path.
-            var route = context.RouteData.Values["routeType"]?.ToString().ToUpperInvariant();
+            // The Modules and Solutions routes set the area; a missing area gives null, which falls
+            // to the default branch and reuses the view name unchanged as the path.
+            var route = context.RouteData.Values["area"]?.ToString().ToUpperInvariant();
 
             var path = route switch
             {

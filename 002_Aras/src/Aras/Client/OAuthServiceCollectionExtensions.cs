@@ -52,7 +52,7 @@ namespace Aras.Client
         private static TokenValidationOptions GetTokenValidationOptions(TokenValidationConfiguration tokenValidationConfiguration)
         {
             // Only the "Innovator" scope is required; a token without it fails validation.
-            IEnumerable<RequiredScope> requiredScopes = new RequiredScope[] { new RequiredScope("Innovator", null, null) };
+            IEnumerable<OAuth.TokenValidation.RequiredScope> requiredScopes = new OAuth.TokenValidation.RequiredScope[] { new OAuth.TokenValidation.RequiredScope("Innovator", null, null) };
             CacheConfiguration cacheConfig = tokenValidationConfiguration.CacheConfiguration;
 
             // The issuer is taken from the configured server id, and the cache flag and duration

@@ -97,7 +97,7 @@ namespace Aras.Client
                     // scripts and config files resolve relative to where the process was started.
                     webBuilder
                         .UseContentRoot(Directory.GetCurrentDirectory())
-                        .UsePluginsConfiguration(PluginsConfigPath, loadPluginsEnvironmentConfig: true)
+                        .UsePluginsConfiguration(PluginsConfigPath, true)
                         .UseStartup<Startup>()
                         .UseWebRoot(Environment.CurrentDirectory);
                 });

@@ -27,8 +27,6 @@ using Microsoft.Extensions.Diagnostics.HealthChecks;
 using System.Net.Http;
 using Aras.OAuth.Configuration;
 using Aras.Telemetry;
-using Aras.Net.Logging;
-using Aras.Net.HealthChecks;
 using Microsoft.Extensions.Hosting;
 using Serilog;
 using Microsoft.AspNetCore.Mvc.RazorPages;

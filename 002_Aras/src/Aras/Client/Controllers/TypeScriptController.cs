@@ -92,7 +92,7 @@ namespace Aras.Client.Controllers
                     string typescriptBundle = this._typeScriptBundleProvider.GetBundleContent(database);
                     (CompilerProcessCode resultCompileCode, string compiledMethodsContent, string methodsMapFileContent, string errorCompile) = this._javaScriptCompiler.CompileTypescriptMethods(typescriptBundle);
 
-                    if (resultCompileCode == CompilerProcessCode.Ok)
+                    if (resultCompileCode == CompilerProcessCode.OK)
                     {
                         // The appended comment points browsers to GetMapFile for the same
                         // database.

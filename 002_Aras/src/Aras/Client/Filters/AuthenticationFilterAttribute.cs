@@ -32,7 +32,7 @@ namespace Aras.Client.Filters
                 throw new ArgumentException("database");
             }
 
-            TokenValidationInfo validationInfo = context.HttpContext.Get();
+            TokenValidationInfo validationInfo = TokenValidationInfoHelper.Get(context.HttpContext);
             var cache = context.HttpContext.RequestServices.GetRequiredService<IDistributedCache>();
             var cacheCookie = context.HttpContext.Request.Cookies["TsMethodsKey"];
             string cacheKey = CheckTokenValidationAndSetTempCookieFilterAttribute.GetCookieCacheKey(database, cacheCookie);

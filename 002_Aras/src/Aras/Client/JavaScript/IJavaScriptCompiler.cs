@@ -9,7 +9,7 @@ namespace Aras.Client.JavaScript
         /// </summary>
         bool IsCompilationEnabled(bool osPlatformIsWindows);
 
-        (CompilerProcessCode, string, string, string) CompileTypescriptMethods(string bundleContent);
+        (CompilerProcessCode exitCode, string outputData, string sourceMap, string errorData) CompileTypescriptMethods(string bundleContent);
 
         bool OutputFolderExists();
     }

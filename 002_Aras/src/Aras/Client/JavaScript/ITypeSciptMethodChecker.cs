@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Models.AML.Head;
 
 namespace Aras.Client.JavaScript
 {

@@ -17,8 +17,8 @@ namespace Aras.Client.pages
         /// These files are read from the working directory each time a model is constructed; a
         /// missing file throws from the constructor.
         /// </summary>
-        public string Copyright { get; } = File.ReadAllText("scripts/include/copyright.inc");
-        public string MSBuildNumber { get; } = File.ReadAllText("scripts/include/MSBuildNumber.inc");
+        public string Copyright { get; } = System.IO.File.ReadAllText("scripts/include/copyright.inc");
+        public string MSBuildNumber { get; } = System.IO.File.ReadAllText("scripts/include/MSBuildNumber.inc");
         public string ExternalVersion { get; } = GetAssemblyMetadata("Aras.Innovator.Version.ExternalVersion", "Development");
 
         public InitialSetupHeaderModel(string requestUri)

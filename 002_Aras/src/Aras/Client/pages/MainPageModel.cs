@@ -1,6 +1,5 @@
 using System;
 using System.Text.Json;
-using Aras.OAuth.DiscoveryWrappers;
 using Aras.Telemetry;
 using Aras.Telemetry.Exporters.AppInsights;
 using Aras.Telemetry.Traces;
@@ -59,7 +58,7 @@ namespace Aras.Client.pages
         {
             // Without a registered TelemetryOptions the page still gets JSON built from default
             // options, so the client script always receives an object.
-            var telemetryOptions = serviceProvider.GetService<TelemetryOptions>() ?? new TelemetryOptions();
+            var telemetryOptions = serviceProvider.GetService<Telemetry.WebClient.TelemetryOptions>() ?? new Telemetry.WebClient.TelemetryOptions();
             TelemetryOptionsJson = JsonSerializer.Serialize(telemetryOptions, Aras.Telemetry.TelemetryOptionsJson.SerializerOptions);
         }
     }

@@ -1,0 +1,12 @@
+namespace Aras.Server.Core
+{
+    /// <summary>
+    /// The user's session state; a missing key reads null.
+    /// </summary>
+    public interface IInnovatorSession
+    {
+        object this[string key] { get; set; }
+
+        string ArasSessionId { get; set; }
+    }
+}

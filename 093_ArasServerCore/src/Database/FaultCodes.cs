@@ -1,0 +1,10 @@
+namespace Aras.Server.Core
+{
+	/// <summary>
+	/// SOAP fault codes the server answers with.
+	/// </summary>
+	public static class FaultCodes
+	{
+		public const string Aras_GeneralServerFault = "SOAP-ENV:Server";
+	}
+}

@@ -1,0 +1,34 @@
+using System.Collections.Generic;
+
+namespace Aras.Server.Core
+{
+	/// <summary>
+	/// One named value of a SQL command, with the property data type it is sent as.
+	/// </summary>
+	public class InnovatorDBCommandParameter
+	{
+		public InnovatorDBCommandParameter(string name, InnovatorDataType dataType, object value)
+		{
+			Name = name;
+			DataType = dataType;
+			Value = value;
+		}
+
+		public string Name { get; }
+
+		public InnovatorDataType DataType { get; }
+
+		public object Value { get; }
+	}
+
+	/// <summary>
+	/// The parameters of one SQL command, in the order they were added.
+	/// </summary>
+	public class InnovatorDBCommandParameterCollection : List<InnovatorDBCommandParameter>
+	{
+		public void Add(string name, InnovatorDataType dataType, object value)
+		{
+			Add(new InnovatorDBCommandParameter(name, dataType, value));
+		}
+	}
+}

@@ -1,0 +1,255 @@
+using System;
+using System.Data;
+using System.Data.Common;
+using System.Globalization;
+
+namespace Aras.Server.Core
+{
+	/// <summary>
+	/// One connection to a database in the innovator schema, with at most one open transaction.
+	/// A provider supplies the connection; commands open it when it is not open yet.
+	/// </summary>
+	public abstract class InnovatorDatabase : IInnovatorDatabase, IDisposable
+	{
+		private const string Schema = "innovator";
+
+		private DbConnection _connection;
+		private DbTransaction _transaction;
+
+		protected InnovatorDatabase(ApplicationIntent applicationIntent)
+		{
+			ApplicationIntent = applicationIntent;
+		}
+
+		public ApplicationIntent ApplicationIntent { get; }
+
+		/// <summary>Used by the next BeginTransaction; Unspecified keeps the connection's default.</summary>
+		public IsolationLevel IsolationLevel { get; set; } = IsolationLevel.Unspecified;
+
+		/// <summary>Seconds a command may run.</summary>
+		public int CommandTimeout { get; set; } = 30;
+
+		public DbConnection CurrentConnection => _connection ??= CreateConnection();
+
+		public DbTransaction CurrentTransaction => _transaction;
+
+		public ConnectionState ConnectionState => _connection?.State ?? ConnectionState.Closed;
+
+		public bool HasActiveTransaction => _transaction != null;
+
+		protected abstract DbConnection CreateConnection();
+
+		public void OpenConnection()
+		{
+			if (CurrentConnection.State != ConnectionState.Open)
+				CurrentConnection.Open();
+		}
+
+		/// <summary>An open transaction is rolled back by the server when its connection closes.</summary>
+		public void CloseConnection()
+		{
+			_transaction?.Dispose();
+			_transaction = null;
+			_connection?.Close();
+		}
+
+		public void BeginTransaction()
+		{
+			OpenConnection();
+			_transaction = IsolationLevel == IsolationLevel.Unspecified
+				? CurrentConnection.BeginTransaction()
+				: CurrentConnection.BeginTransaction(IsolationLevel);
+		}
+
+		public void CommitTransaction() => EndTransaction(true);
+
+		public void RollbackTransaction() => EndTransaction(false);
+
+		private void EndTransaction(bool commit)
+		{
+			if (_transaction == null)
+				throw new InvalidOperationException("There is no active transaction.");
+			try
+			{
+				if (commit)
+					_transaction.Commit();
+				else
+					_transaction.Rollback();
+			}
+			finally
+			{
+				_transaction.Dispose();
+				_transaction = null;
+			}
+		}
+
+		#region SQL text
+
+		/// <summary>For example, "Part BOM" becomes "PART_BOM".</summary>
+		public string GenerateTableName(string itemTypeName)
+		{
+			return itemTypeName.Replace(" ", "_").ToUpper(CultureInfo.InvariantCulture);
+		}
+
+		public string GetTableName(string tableName)
+		{
+			return QuoteName(Schema) + "." + QuoteName(GenerateTableName(tableName));
+		}
+
+		public string GetTableName(ItemTypeInfo itemType)
+		{
+			return GetTableName(itemType.InstanceData);
+		}
+
+		/// <summary>A closing bracket is doubled, so a]b becomes [a]]b].</summary>
+		public string QuoteName(string name)
+		{
+			return "[" + name.Replace("]", "]]") + "]";
+		}
+
+		/// <summary>The value for use between single quotes: each quote is doubled.</summary>
+		public string QuoteValue(string value)
+		{
+			return value?.Replace("'", "''");
+		}
+
+		/// <summary>The name of the function that replaces NULL with a default.</summary>
+		public string sqlNull()
+		{
+			return "ISNULL";
+		}
+
+		#endregion
+
+		#region Commands
+
+		/// <summary>The command runs on this connection, in its transaction if one is open.</summary>
+		public DbCommand CreateCommand(string sql, InnovatorDBCommandParameterCollection parameters)
+		{
+			DbCommand command = CurrentConnection.CreateCommand();
+			command.CommandText = sql;
+			command.CommandTimeout = CommandTimeout;
+			command.Transaction = _transaction;
+			if (parameters != null)
+			{
+				foreach (InnovatorDBCommandParameter parameter in parameters)
+				{
+					DbParameter dbParameter = command.CreateParameter();
+					dbParameter.ParameterName = parameter.Name;
+					dbParameter.DbType = GetDbType(parameter.DataType);
+					dbParameter.Value = parameter.Value ?? DBNull.Value;
+					command.Parameters.Add(dbParameter);
+				}
+			}
+			return command;
+		}
+
+		/// <summary>Booleans travel as the "0"/"1" text they are stored as.</summary>
+		private static DbType GetDbType(InnovatorDataType dataType)
+		{
+			switch (dataType)
+			{
+				case InnovatorDataType.Integer: return DbType.Int32;
+				case InnovatorDataType.Float: return DbType.Double;
+				case InnovatorDataType.Decimal: return DbType.Decimal;
+				case InnovatorDataType.Date: return DbType.DateTime;
+				default: return DbType.String;
+			}
+		}
+
+		public static InnovatorDataSet ExecuteSelectCommand(DbCommand command)
+		{
+			using (command)
+			{
+				OpenConnection(command);
+				using (DbDataReader reader = command.ExecuteReader())
+				{
+					return new InnovatorDataSet(reader);
+				}
+			}
+		}
+
+		private static void OpenConnection(DbCommand command)
+		{
+			if (command.Connection.State != ConnectionState.Open)
+				command.Connection.Open();
+		}
+
+		public InnovatorDataSet ExecuteSelectCommand(string sql)
+		{
+			return ExecuteSelectCommand(sql, null);
+		}
+
+		public InnovatorDataSet ExecuteSelectCommand(string sql, InnovatorDBCommandParameterCollection parameters)
+		{
+			return ExecuteSelectCommand(CreateCommand(sql, parameters));
+		}
+
+		public int ExecuteSQL(string sql)
+		{
+			return ExecuteSQL(sql, null);
+		}
+
+		public int ExecuteSQL(string sql, InnovatorDBCommandParameterCollection parameters)
+		{
+			using (DbCommand command = CreateCommand(sql, parameters))
+			{
+				OpenConnection(command);
+				return command.ExecuteNonQuery();
+			}
+		}
+
+		#endregion
+
+		#region Schema
+
+		public bool TableExists(string tableName)
+		{
+			using InnovatorDataSet rs = ExecuteSelectCommand(
+				"SELECT 1 FROM INFORMATION_SCHEMA.TABLES WHERE [TABLE_SCHEMA]=@schema AND [TABLE_NAME]=@table",
+				SchemaTableParameters(tableName));
+			return !rs.Eof;
+		}
+
+		/// <summary>The name of the table's unique constraint, or null when it has none.</summary>
+		public string GetExistentUConstrName(string tableName)
+		{
+			using InnovatorDataSet rs = ExecuteSelectCommand(
+				"SELECT [CONSTRAINT_NAME] FROM INFORMATION_SCHEMA.TABLE_CONSTRAINTS WHERE [TABLE_SCHEMA]=@schema AND [TABLE_NAME]=@table AND [CONSTRAINT_TYPE]='UNIQUE'",
+				SchemaTableParameters(tableName));
+			return rs.Eof ? null : rs.GetValue<string>("CONSTRAINT_NAME");
+		}
+
+		private InnovatorDBCommandParameterCollection SchemaTableParameters(string tableName)
+		{
+			return new InnovatorDBCommandParameterCollection
+			{
+				{ "@schema", InnovatorDataType.String, Schema },
+				{ "@table", InnovatorDataType.String, GenerateTableName(tableName) },
+			};
+		}
+
+		public string GetNewUConstrName()
+		{
+			return "UC_" + Guid.NewGuid().ToString("N").ToUpper(CultureInfo.InvariantCulture);
+		}
+
+		#endregion
+
+		public void Dispose()
+		{
+			Dispose(true);
+			GC.SuppressFinalize(this);
+		}
+
+		protected virtual void Dispose(bool disposing)
+		{
+			if (disposing)
+			{
+				CloseConnection();
+				_connection?.Dispose();
+				_connection = null;
+			}
+		}
+	}
+}

@@ -1,0 +1,26 @@
+using System;
+
+namespace Aras.Server.Core
+{
+	/// <summary>
+	/// A server fault reported to the client, with its SOAP fault code.
+	/// </summary>
+	public class InnovatorServerException : Exception
+	{
+		public InnovatorServerException(string message) : this(FaultCodes.Aras_GeneralServerFault, message)
+		{
+		}
+
+		public InnovatorServerException(string message, Exception innerException) : base(message, innerException)
+		{
+			FaultCode = FaultCodes.Aras_GeneralServerFault;
+		}
+
+		public InnovatorServerException(string faultCode, string message) : base(message)
+		{
+			FaultCode = faultCode;
+		}
+
+		public string FaultCode { get; }
+	}
+}
