@@ -130,6 +130,7 @@ namespace Backend.Tests.Database
             public DbConnectionConfig GetDbConnectionConfig(string databaseId) => null;
             public System.Collections.Generic.IEnumerable<DbConnectionConfig> GetDbConnectionConfigs() => Array.Empty<DbConnectionConfig>();
             public string GetDBListAsXml() => "<DBList />";
+            public Aras.Server.Core.ConfigSections.CacheConfig GetCacheSettings() => null;
         }
 
         private static DBInternal Create() => new DBInternal(new ServerConfig(), new RefusingLicense(), NullLogger<DBInternal>.Instance);
