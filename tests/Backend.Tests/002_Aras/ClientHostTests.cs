@@ -39,7 +39,7 @@ public sealed class ClientHost : IDisposable
     public ClientHost()
     {
         string part = AppContext.BaseDirectory;
-        while (!Directory.Exists(Path.Combine(part, "002_Aras"))) part = Path.GetDirectoryName(part.TrimEnd('/'));
+        while (!File.Exists(Path.Combine(part, "002_Aras", "002_Aras.csproj"))) part = Path.GetDirectoryName(part.TrimEnd('/'));
         part = Path.Combine(part, "002_Aras");
         foreach (var link in new[] { "pages", "scripts", "nodejs", "Modules/aras.innovator.core.Form", "Modules/aras.innovator.core.License" })
         {
