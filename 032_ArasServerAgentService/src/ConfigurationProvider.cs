@@ -5,6 +5,7 @@ using System.Xml;
 using System.Xml.Serialization;
 using Aras.ConversionFramework.Settings;
 using Aras.OAuth.Configuration;
+using Aras.Server.Agent.Configuration;
 using Aras.Server.Configuration;
 
 namespace Aras.Server.Agent.Service
@@ -28,7 +29,7 @@ namespace Aras.Server.Agent.Service
         {
             ExeConfigurationFileMap map = new() { ExeConfigFilename = configPath };
             global::System.Configuration.Configuration config = ConfigurationManager.OpenMappedExeConfiguration(map, ConfigurationUserLevel.None);
-            InnovatorConversionConfigurationSection conversionConfigurationSection = InnovatorConfigurationSection.LoadConversionConfiguration(config.GetSection("Innovator"));
+            InnovatorConversionConfiguration conversionConfigurationSection = InnovatorConfigurationSection.LoadConversionConfiguration(config.GetSection("Innovator"));
 
             return conversionConfigurationSection.Conversion;
         }

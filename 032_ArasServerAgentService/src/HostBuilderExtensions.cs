@@ -6,6 +6,7 @@ using Aras.IOM.ServerExtensions.Authentication;
 using Aras.OAuth.Configuration;
 using Aras.OAuth.TokenValidation;
 using Aras.Server.Agent.Jobs;
+using Aras.Server.Agent.Jobs.Infrastructure;
 using Aras.ConversionFramework.Processing;
 using Aras.ConversionFramework.Settings;
 using Microsoft.Extensions.Configuration;
@@ -13,6 +14,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Options;
 using Aras.IOM.OAuth;
+using RequiredScope = Aras.OAuth.TokenValidation.RequiredScope;
 
 namespace Aras.Server.Agent.Service
 {
@@ -146,7 +148,7 @@ namespace Aras.Server.Agent.Service
         private static TokenValidationOptions GetTokenValidationOptions(TokenValidationConfiguration tokenValidationConfiguration)
         {
             CacheConfiguration cacheConfiguration = tokenValidationConfiguration.CacheConfiguration;
-            RequiredScope[] requiredScopes = new[] { new RequiredScope("Innovator") };
+            RequiredScope[] requiredScopes = new[] { new RequiredScope("Innovator", null, null) };
 
             return new TokenValidationOptions
             {

@@ -1,4 +1,5 @@
 using Aras.Server.Agent.Jobs;
+using Aras.Server.Agent.Jobs.Infrastructure;
 using Aras.IOM.ServerExtensions;
 using Aras.Veracode;
 

@@ -111,7 +111,7 @@ namespace Aras.Server.Agent.Service
                         ManageEventLogSource = builderContext.IsService
                     }));
                 })
-                .ConfigureAgentService(builderContext.AgentServiceConfigPath)
+                .ConfigureAgentService()
                 .ConfigureOAuthClient(builderContext.AgentServiceConfigPath)
                 .ConfigureTokenValidation(builderContext.AgentServiceConfigPath)
                 .ConfigureReplication(builderContext.ReplicationConfigPath)

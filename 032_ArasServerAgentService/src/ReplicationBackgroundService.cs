@@ -57,8 +57,8 @@ namespace Aras.Server.Agent.Service
 
             // Invariant formatting keeps the numbers culture-neutral in the AML; with defaults
             // this yields max_batch='25' max_pending='50' vault_timeout='5000'.
-            var aml = FormattableString.Invariant($"<Item max_batch='{_replicationCycle.MaxBatch}' " +
-                $"max_pending='{_replicationCycle.MaxPending}' vault_timeout='{_replicationCycle.VaultTimeout}' />");
+            var aml = FormattableString.Invariant($"<Item max_batch='{_replicationCycle.MaxBatch}' ") +
+                FormattableString.Invariant($"max_pending='{_replicationCycle.MaxPending}' vault_timeout='{_replicationCycle.VaultTimeout}' />");
             
             StartReplication(connection, aml);
 

@@ -2,6 +2,7 @@ using Aras.ConversionFramework.Processing;
 using Aras.ConversionFramework.Settings;
 using Aras.IOM.ServerExtensions;
 using Aras.Server.Agent.Jobs;
+using Aras.Server.Agent.Jobs.Infrastructure;
 using Aras.Veracode;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;

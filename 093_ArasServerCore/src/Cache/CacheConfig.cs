@@ -9,7 +9,6 @@ namespace Aras.Server.Core.ConfigSections
             HttpRuntimeInvalidationBroker,
             /// <summary>Several nodes: invalidations travel through the RabbitMQ broker.</summary>
             MessageQueueInvalidationBroker,
-            RabbitMq = MessageQueueInvalidationBroker,
         }
 
         public CacheInvalidationBrokerType InvalidationBrokerType { get; set; }
