@@ -117,7 +117,7 @@ namespace Aras.IOM
         }
 
         /// <summary>
-        /// Asks the server to consume a licence of the feature; the server's refusal is thrown.
+        /// Asks the server to consume a licence of the feature; the server's refusal is thrown as a SOAP fault.
         /// </summary>
         public string ConsumeLicense(string featureName)
         {
@@ -127,7 +127,7 @@ namespace Aras.IOM
             var result = Item.Call(_connection, "ConsumeLicense", inDom);
             if (result.isError())
             {
-                throw new InvalidOperationException(result.getErrorString());
+                throw new System.ServiceModel.FaultException(result.getErrorString());
             }
             return result.getResult();
         }

@@ -1,6 +1,6 @@
 // Stand-in for the pdftron PDF SDK, a native document renderer that no package registry serves.
-// It holds only the members the PDF viewer (Aras.PDFTron.XODConverter) calls, so that code builds
-// and runs up to the SDK: it renders nothing, and every document operation refuses with
+// It holds only the members the PDF viewer (Aras.PDFTron.XODConverter) and the watermark converter
+// (Aras.PDF.Watermarking.PdfWatermarkConverter) call, so that code builds and runs up to the SDK: it renders nothing, and every document operation refuses with
 // NotSupportedException.
 using System;
 using System.IO;
@@ -96,6 +96,8 @@ namespace pdftron.PDF
 
         public PDFDoc(byte[] buf, int bufSize) => throw PDFNet.NoRenderer();
 
+        public PDFDoc(string filepath) => throw PDFNet.NoRenderer();
+
         public bool InitSecurityHandler() => throw PDFNet.NoRenderer();
 
         public bool InitStdSecurityHandler(string password) => throw PDFNet.NoRenderer();
@@ -113,6 +115,46 @@ namespace pdftron.PDF
         public void PagePushBack(Page page) => throw PDFNet.NoRenderer();
 
         public void Save(Stream stream, SDF.SDFDoc.SaveOptions flags) => throw PDFNet.NoRenderer();
+
+        public void Save(string path, SDF.SDFDoc.SaveOptions flags) => throw PDFNet.NoRenderer();
+
+        public void Dispose() { }
+    }
+
+    public sealed class PageSet : IDisposable
+    {
+        public enum Filter { e_all, e_even, e_odd }
+
+        public PageSet() { }
+
+        public PageSet(int onePage) { }
+
+        public PageSet(int rangeStart, int rangeEnd, Filter filter) { }
+
+        public void AddPage(int onePage) { }
+
+        public void Dispose() { }
+    }
+
+    public sealed class Stamper : IDisposable
+    {
+        public enum SizeType { e_relative_scale }
+
+        public enum HorizontalAlignment { e_horizontal_center }
+
+        public enum VerticalAlignment { e_vertical_center }
+
+        public Stamper(SizeType sizeType, double a, double b) { }
+
+        public void SetOpacity(double opacity) { }
+
+        public void SetAlignment(HorizontalAlignment horizontalAlignment, VerticalAlignment verticalAlignment) { }
+
+        public void SetAsBackground(bool background) { }
+
+        public void StampPage(PDFDoc dest, Page src, PageSet destPages) => throw PDFNet.NoRenderer();
+
+        public static void DeleteStamps(PDFDoc doc, PageSet pageSet) => throw PDFNet.NoRenderer();
 
         public void Dispose() { }
     }

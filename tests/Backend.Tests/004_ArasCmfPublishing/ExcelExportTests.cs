@@ -203,7 +203,7 @@ namespace Backend.Tests.CmfPublishing
         {
             using var server = new SoapServer((action, body) => action == "ConsumeLicense" ? string.Format(Fault, "No free licence") : Answer(action, body, null, null));
 
-            var error = Assert.Throws<InvalidOperationException>(() => Convert(server));
+            var error = Assert.Throws<System.ServiceModel.FaultException>(() => Convert(server));
 
             Assert.Contains("No free licence", error.Message);
             Assert.Equal(new[] { "ValidateUser", "ConsumeLicense" }, server.Requests.Select(r => r.Action));
