@@ -20,5 +20,7 @@ namespace Aras.Server.Core
 		string GetDBListAsXml();
 
 		CacheConfig GetCacheSettings();
+
+		ReportingServicesConfig GetReportingServicesConfig();
 	}
 }

@@ -131,6 +131,7 @@ namespace Backend.Tests.Database
             public System.Collections.Generic.IEnumerable<DbConnectionConfig> GetDbConnectionConfigs() => Array.Empty<DbConnectionConfig>();
             public string GetDBListAsXml() => "<DBList />";
             public Aras.Server.Core.ConfigSections.CacheConfig GetCacheSettings() => null;
+            public Aras.Server.Core.ConfigSections.ReportingServicesConfig GetReportingServicesConfig() => null;
         }
 
         private static DBInternal Create() => new DBInternal(new ServerConfig(), new RefusingLicense(), NullLogger<DBInternal>.Instance);
