@@ -4,7 +4,7 @@ using Aras.Mediator.Autofac;
 
 namespace Aras.Server.ConflictDetection.DependencyInjection;
 
-internal sealed class ConflictDetectionModule : Module
+internal sealed class ConflictDetectionModule : Autofac.Module
 {
     protected override void Load(ContainerBuilder builder)
     {
