@@ -4,13 +4,10 @@ using Aras.Mediator;
 using Aras.Server.Core;
 using Aras.Server.Core.Abstractions.Internal;
 using Aras.Server.Security;
-using Common;
 using System;
 using System.Globalization;
 using System.Linq;
 using System.Xml;
-using VersionControl;
-using IDbConnectionExtensions = Aras.Server.Core.IDbConnectionExtensions;
 
 /// <summary>
 /// Fetches Activity2 items in the requested states that are assigned to, or managed by, one of the

@@ -38,7 +38,7 @@ namespace Aras.Server.InBasket.GetAssignedTasksInternal {
       actAssignItemXml.Append("<td><![CDATA[" + actAssign.getProperty("milestone_due_date") + "]]></td>");
       actAssignItemXml.Append("<td><![CDATA[]]></td>");
       var ownedById = actAssign.getProperty("owned_by_id");
-      var identityInfo = _cacheIdentity.GetIdentityInfo(CriteriaType.ID, ownedById, true);
+      var identityInfo = _cacheIdentity.GetIdentityInfo(CriteriaType.Id, ownedById, true);
       actAssignItemXml.Append("<td><![CDATA[" + (identityInfo != null ? identityInfo.KeyedName : string.Empty) + "]]></td>");
       actAssignItemXml.Append("<userdata key=\"actionSourceName\"   value=\"" + wfProj + "\" />");
       actAssignItemXml.Append("<userdata key=\"actionSourceType\"   value=\"" + wfProjType + "\" />");

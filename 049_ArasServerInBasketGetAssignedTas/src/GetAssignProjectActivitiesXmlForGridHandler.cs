@@ -45,7 +45,7 @@ internal sealed class GetAssignProjectActivitiesXmlForGridHandler : IActionHandl
         }
         else if (activityNode.SelectSingleNode("managed_by_id") is not null)
         {
-            var identity = _cacheIdentity.GetIdentityInfo(CriteriaType.ById, activityNode.SelectSingleNode("managed_by_id").InnerText, true);
+            var identity = _cacheIdentity.GetIdentityInfo(CriteriaType.Id, activityNode.SelectSingleNode("managed_by_id").InnerText, true);
             assignedTo = identity?.KeyedName ?? string.Empty;
         }
 

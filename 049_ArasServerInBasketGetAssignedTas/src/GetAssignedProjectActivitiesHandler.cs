@@ -4,12 +4,9 @@ using Aras.Mediator;
 using Aras.Server.Core;
 using Aras.Server.Core.Abstractions.Internal;
 using Aras.Server.Security;
-using Common;
 using System.Linq;
 using System.Text;
 using System.Xml;
-using VersionControl;
-using IDbConnectionExtensions = Aras.Server.Core.IDbConnectionExtensions;
 
 /// <summary>
 /// Builds grid XML for the user's project activities, keeping only those whose project appears in

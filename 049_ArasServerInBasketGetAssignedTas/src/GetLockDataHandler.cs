@@ -12,7 +12,7 @@ namespace Aras.Server.InBasket.GetAssignedTasksInternal
         public (string lockStateValue, string lockPicValue) Invoke(GetLockData action)
         {
             var lockedById = action.LockedById;
-            var lockOwnerId = action.LockedById;
+            var lockOwnerId = action.ArasUserId;
 
             // A null or empty holder id means unlocked, which has no icon.
             if (string.IsNullOrEmpty(lockedById))

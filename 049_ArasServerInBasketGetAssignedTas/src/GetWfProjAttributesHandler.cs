@@ -4,10 +4,7 @@ using Aras.Mediator;
 using Aras.Server.Core;
 using Aras.Server.Core.Abstractions.Internal;
 using Aras.Server.Security;
-using Common;
 using System.Data;
-using VersionControl;
-using IDbConnectionExtensions = Aras.Server.Core.IDbConnectionExtensions;
 
 /// <summary>
 /// Resolves a workflow activity to its DFMEA item, or failing that its Process Planner item; if

@@ -25,7 +25,7 @@ internal sealed class SelectDFMEAHandler(IDatabase db) : IActionHandler<SelectDF
     {
       {
         "@id",
-        InnovatorDataType.dStringTable,
+        InnovatorDataType.String,
         actAssignId
       }
     };

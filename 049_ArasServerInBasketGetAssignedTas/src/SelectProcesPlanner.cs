@@ -27,7 +27,7 @@ internal sealed class SelectProcesPlannerHandler(IDatabase db) : IActionHandler<
     {
       {
         "@id",
-        InnovatorDataType.dStringTable,
+        InnovatorDataType.String,
         actAssignId
       }
     };

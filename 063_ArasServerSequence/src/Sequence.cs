@@ -41,7 +41,7 @@ namespace Aras.Server.Sequence
                 var sql = "SELECT [ID] FROM " + _database.InnDatabase.GetTableName("Sequence") + " WHERE [NAME]=@name";
 
                 var parameters = new InnovatorDBCommandParameterCollection();
-                parameters.Add("@name", InnovatorDataType.ndtString, name);
+                parameters.Add("@name", InnovatorDataType.String, name);
 
                 results = database.ExecuteSelectCommand(sql, parameters);
                 // No row with that name means the sequence does not exist, and the name goes into

@@ -199,6 +199,27 @@ namespace Aras.Server.Core
 			}
 		}
 
+		/// <summary>
+		/// Steps the current value of the Sequence row whose column criteriaName equals criteriaValue
+		/// and answers it as PREFIX, the number left-padded with PAD_WITH to PAD_TO places, SUFFIX;
+		/// an empty string when no row matches.
+		/// </summary>
+		public string GetNextSequenceValue(string criteriaName, string criteriaValue)
+		{
+			string table = GetTableName("Sequence");
+			string where = " WHERE " + QuoteName(criteriaName.ToUpper(CultureInfo.InvariantCulture)) + "=@value";
+			var parameters = new InnovatorDBCommandParameterCollection { { "@value", InnovatorDataType.String, criteriaValue } };
+			ExecuteSQL("UPDATE " + table + " SET [CURRENT_VALUE]=[CURRENT_VALUE]+[STEP]" + where, parameters);
+			using InnovatorDataSet rs = ExecuteSelectCommand("SELECT [PREFIX],[SUFFIX],[PAD_TO],[PAD_WITH],[CURRENT_VALUE] FROM " + table + where, parameters);
+			if (rs.Eof)
+				return string.Empty;
+			string number = rs.GetValue<long>("CURRENT_VALUE").ToString(CultureInfo.InvariantCulture);
+			string padWith = rs.GetValue<string>("PAD_WITH");
+			if (!string.IsNullOrEmpty(padWith))
+				number = number.PadLeft(rs.GetValue<int>("PAD_TO"), padWith[0]);
+			return rs.GetValue<string>("PREFIX") + number + rs.GetValue<string>("SUFFIX");
+		}
+
 		#endregion
 
 		#region Schema

@@ -1,0 +1,29 @@
+namespace Aras.Server.Core
+{
+    using System.Linq;
+    using System.Reflection;
+
+    using Abstractions.Internal;
+
+    using Autofac;
+
+    using Mediator;
+
+    public static class ActionHandlingContainerBuilderExtensions
+    {
+        /// <summary>
+        /// Registers each class of the assembly that carries a SoapAction attribute as an IAction keyed by
+        /// its action name, so a SOAP action of that name resolves to it with InDom and OutDom as parameters.
+        /// </summary>
+        public static void RegisterSoapActions(this ContainerBuilder builder, Assembly assembly)
+        {
+            foreach (var type in assembly.GetTypes().Where(t => t.IsClass && !t.IsAbstract))
+            {
+                foreach (var attribute in type.GetCustomAttributes<SoapActionAttribute>())
+                {
+                    builder.RegisterType(type).Keyed<IAction>(attribute.ActionName);
+                }
+            }
+        }
+    }
+}

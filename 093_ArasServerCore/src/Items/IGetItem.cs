@@ -1,0 +1,32 @@
+using System.Collections.Generic;
+using System.Xml;
+
+namespace Aras.Server.Core.Abstractions.Internal
+{
+	/// <summary>
+	/// Runs AML get queries and item reads for the server's handlers.
+	/// </summary>
+	public interface IGetItem
+	{
+		/// <summary>Runs the get query in inDom; the SOAP answer (result or fault) goes to outDom.</summary>
+		void GetItem(XmlDocument inDom, XmlDocument outDom);
+
+		/// <summary>Runs the get query and answers with the SOAP response document.</summary>
+		XmlDocument GetItem(XmlDocument inDom);
+
+		/// <summary>Runs the get query with its property conditions, as the AML GET endpoint asks.</summary>
+		XmlDocument GetItemWithPropertyConditions(XmlDocument inDom);
+
+		/// <summary>Gets the items of the named type whose criteria property matches, selecting the given properties.</summary>
+		XmlDocument GetItemByCriteria(string itemTypeName, CriteriaType criteriaType, string criteria, string select);
+
+		/// <summary>Gets one item of the named type by id into outDom; a null select reads every property.</summary>
+		void GetSingleItem(string itemTypeName, string id, string select, XmlDocument outDom);
+
+		/// <summary>Runs the get of one Item element into outDom.</summary>
+		void GetItem_Implementation(XmlElement item, bool checkPermissions, int levels, int maxRecords, bool resultOnly, XmlDocument outDom);
+
+		/// <summary>The given columns of the item with that id, read from its table.</summary>
+		IInnovatorDataSet GetItemInfoFromDatabaseById(ItemTypeInfo itemType, IEnumerable<string> properties, string id);
+	}
+}

@@ -1,0 +1,83 @@
+using System.Xml;
+
+namespace Aras.Server.Core
+{
+	/// <summary>
+	/// Reads and writes the server's SOAP answers: a Result or a Fault in the envelope's Body.
+	/// </summary>
+	public static class Soap
+	{
+		public const string EnvelopeNamespace = "http://schemas.xmlsoap.org/soap/envelope/";
+		private const string BodyPath = "/*[local-name()='Envelope']/*[local-name()='Body']";
+		private const string FaultPath = BodyPath + "/*[local-name()='Fault']";
+
+		/// <summary>The request's first Item element; a request without one is refused.</summary>
+		public static XmlElement GetNotNullRequestItem(XmlDocument requestDom, Abstractions.Internal.IErrorLookup errorLookup)
+		{
+			return requestDom?.SelectSingleNode("//Item") as XmlElement
+				?? throw new InnovatorServerException(errorLookup.Lookup("Soap_RequestItemNotFound"));
+		}
+
+		/// <summary>Makes responseDom an empty envelope and answers its Body's new Result element.</summary>
+		public static XmlElement MakeBordersImplementation(XmlDocument responseDom)
+		{
+			responseDom.RemoveAll();
+			var envelope = responseDom.AppendChild(responseDom.CreateElement("SOAP-ENV", "Envelope", EnvelopeNamespace));
+			var body = envelope.AppendChild(responseDom.CreateElement("SOAP-ENV", "Body", EnvelopeNamespace));
+			return (XmlElement)body.AppendChild(responseDom.CreateElement("Result"));
+		}
+
+		/// <summary>Makes responseDom a fault answer with this code and message.</summary>
+		public static void SetErrorMessage(XmlDocument responseDom, string faultCode, string faultString)
+		{
+			var body = MakeBordersImplementation(responseDom).ParentNode;
+			body.RemoveAll();
+			var fault = body.AppendChild(responseDom.CreateElement("SOAP-ENV", "Fault", EnvelopeNamespace));
+			fault.AppendChild(responseDom.CreateElement("faultcode")).InnerText = faultCode;
+			fault.AppendChild(responseDom.CreateElement("faultstring")).InnerText = faultString;
+		}
+
+		/// <summary>Replaces the code of the fault responseDom holds; no fault, no change.</summary>
+		public static void SetFaultCode(XmlDocument responseDom, string faultCode)
+		{
+			var code = responseDom.SelectSingleNode(FaultPath + "/faultcode");
+			if (code != null)
+				code.InnerText = faultCode;
+		}
+
+		public static bool HasAnyFault(XmlDocument responseDom)
+		{
+			return responseDom?.SelectSingleNode(FaultPath) != null;
+		}
+
+		/// <summary>A fault with code 0, the answer for "no items found".</summary>
+		public static bool HasZeroFault(XmlDocument responseDom)
+		{
+			return responseDom?.SelectSingleNode(FaultPath + "/faultcode")?.InnerText.Trim() == "0";
+		}
+
+		/// <summary>
+		/// Sets &lt;event name="name" value="value"/&gt; in the &lt;Message&gt; of the response body,
+		/// replacing an event of that name; a document without a SOAP body is left as is.
+		/// </summary>
+		public static void SetMessage(XmlDocument responseDom, string name, string value)
+		{
+			var body = responseDom?.DocumentElement?.SelectSingleNode("*[local-name()='Body']") as XmlElement;
+			if (body == null)
+			{
+				return;
+			}
+
+			var message = body.SelectSingleNode("Message") as XmlElement ?? (XmlElement)body.AppendChild(responseDom.CreateElement("Message"));
+			foreach (XmlElement old in message.SelectNodes("event[@name=" + (name.Contains('\'') ? "\"" + name + "\"" : "'" + name + "'") + "]"))
+			{
+				message.RemoveChild(old);
+			}
+
+			var evt = responseDom.CreateElement("event");
+			evt.SetAttribute("name", name);
+			evt.SetAttribute("value", value);
+			message.AppendChild(evt);
+		}
+	}
+}
