@@ -54,7 +54,7 @@ internal class VaultFileManager : IVaultFileManager
         var vaultInfoList = new List<VaultInfo>();
         string sqlCommand;
         var parameters = new InnovatorDBCommandParameterCollection();
-        parameters.Add("@id", InnovatorDataType.Varchar, fileId);
+        parameters.Add("@id", InnovatorDataType.String, fileId);
         var locatedTableName = _database.InnDatabase.GetTableName("Located");
         var vaultTableName = _database.InnDatabase.GetTableName("Vault");
         // Both queries skip vaults whose vault_url_pattern is null.
@@ -119,8 +119,8 @@ internal class VaultFileManager : IVaultFileManager
         InnovatorDatabase db = _database.InnDatabase;
         var parameters = new InnovatorDBCommandParameterCollection
         {
-            { "@fid", InnovatorDataType.Varchar, fileId },
-            { "@uid", InnovatorDataType.Varchar, _logonUserInfo.ArasUserId },
+            { "@fid", InnovatorDataType.String, fileId },
+            { "@uid", InnovatorDataType.String, _logonUserInfo.ArasUserId },
             { "@int_1", InnovatorDataType.Integer, 1 },
         };
 
@@ -179,8 +179,8 @@ internal class VaultFileManager : IVaultFileManager
         InnovatorDatabase db = _database.InnDatabase;
         var parameters = new InnovatorDBCommandParameterCollection
         {
-            { "@userId", InnovatorDataType.Varchar, _logonUserInfo.ArasUserId },
-            { "@fileId", InnovatorDataType.Varchar, fileId },
+            { "@userId", InnovatorDataType.String, _logonUserInfo.ArasUserId },
+            { "@fileId", InnovatorDataType.String, fileId },
         };
 
         // The user's default vault sorts first; otherwise the lowest Located sort_order wins. No

@@ -92,7 +92,7 @@ namespace Aras.Server.MethodEvaluation.MethodExecution
                     {
                         // Only a database exception the normaliser can convert is replaced; any
                         // other is rethrown with its original stack.
-                        IExceptionNormalizer exceptionNormalizer = new ExceptionNormalizer(_errorLookup, _serverEnvironment.ServerConfig, _securityPermissions, null, null, null, null, null, null, null);
+                        IExceptionNormalizer exceptionNormalizer = new ExceptionNormalizer();
                         if (!exceptionNormalizer.TryGetValidException(idbEx, out var validEx))
                         {
                             throw;

@@ -13,7 +13,7 @@ namespace Aras.Server.MethodEvaluation.MethodExecution
     internal class MethodExecutionFactory : IMethodExecutionFactory
     {
         /// <summary>
-        /// Each EventSpecificData value maps to exactly one interface and, except ServerMethod, to
+        /// Each EventSpecificData value maps to exactly one interface and, except None, to
         /// one event-args type. An enum value with no case here throws ArgumentOutOfRangeException
         /// only when it is first requested.
         /// </summary>
@@ -23,35 +23,35 @@ namespace Aras.Server.MethodEvaluation.MethodExecution
             {
                 // Plain server methods get no event data, so the built call passes three arguments
                 // instead of four.
-                case EventSpecificData.ServerMethod:
+                case EventSpecificData.None:
                     return GetMethodExecutionLambda<IInnovatorServerMethod>();
-                case EventSpecificData.OnSuccessfulLogin:
+                case EventSpecificData.SuccessfulLogin:
                     return GetMethodExecutionLambda<IOnSuccessfulLoginInnovatorServerMethod, SuccessfulLoginEventArgs>();
-                case EventSpecificData.OnFailedLogin:
+                case EventSpecificData.FailedLogin:
                     return GetMethodExecutionLambda<IOnFailedLoginInnovatorServerMethod, FailedLoginEventArgs>();
-                case EventSpecificData.OnLogout:
+                case EventSpecificData.Logout:
                     return GetMethodExecutionLambda<IOnLogoutInnovatorServerMethod, LogoutEventArgs>();
                 case EventSpecificData.OnAfterMainTransactionSuccess:
                     return GetMethodExecutionLambda<IOnAfterMainTransactionSuccessServerMethod, OnAfterMainTransactionSuccessEventArgs>();
                 case EventSpecificData.OnAfterVersion:
                     return GetMethodExecutionLambda<IOnAfterVersionServerMethod, AfterVersionEventArgs>();
-                case EventSpecificData.OnActivateServerMethod:
+                case EventSpecificData.OnActivate:
                     return GetMethodExecutionLambda<Aras.Workflow.IOnActivateServerMethod, Aras.Workflow.OnActivateEventArgs>();
-                case EventSpecificData.OnAssignServerMethod:
+                case EventSpecificData.OnAssign:
                     return GetMethodExecutionLambda<Aras.Workflow.IOnAssignServerMethod, Aras.Workflow.OnAssignEventArgs>();
-                case EventSpecificData.OnCloseServerMethod:
+                case EventSpecificData.OnClose:
                     return GetMethodExecutionLambda<Aras.Workflow.IOnCloseServerMethod, Aras.Workflow.OnCloseEventArgs>();
-                case EventSpecificData.OnDelegateServerMethod:
+                case EventSpecificData.OnDelegate:
                     return GetMethodExecutionLambda<Aras.Workflow.IOnDelegateServerMethod, Aras.Workflow.OnDelegateEventArgs>();
-                case EventSpecificData.OnDueServerMethod:
+                case EventSpecificData.OnDue:
                     return GetMethodExecutionLambda<Aras.Workflow.IOnDueServerMethod, Aras.Workflow.OnDueEventArgs>();
-                case EventSpecificData.OnEscalateServerMethod:
+                case EventSpecificData.OnEscalate:
                     return GetMethodExecutionLambda<Aras.Workflow.IOnEscalateServerMethod, Aras.Workflow.OnEscalateEventArgs>();
-                case EventSpecificData.OnRefuseServerMethod:
+                case EventSpecificData.OnRefuse:
                     return GetMethodExecutionLambda<Aras.Workflow.IOnRefuseServerMethod, Aras.Workflow.OnRefuseEventArgs>();
-                case EventSpecificData.OnRemindServerMethod:
+                case EventSpecificData.OnRemind:
                     return GetMethodExecutionLambda<Aras.Workflow.IOnRemindServerMethod, Aras.Workflow.OnRemindEventArgs>();
-                case EventSpecificData.OnVoteServerMethod:
+                case EventSpecificData.OnVote:
                     return GetMethodExecutionLambda<Aras.Workflow.IOnVoteServerMethod, Aras.Workflow.OnVoteEventArgs>();
                 case EventSpecificData.OnGet:
                     return GetMethodExecutionLambda<IOnGetServerMethod, OnGetEventArgs>();

@@ -12,7 +12,7 @@ namespace Aras.Server.Vault.BrokerService {
     /// Broker variant for a temporary context; it adds no behaviour of its own and differs from the
     /// base only in the constructor flag.
     /// </summary>
-    internal class TempContextAuthenticationBrokerImplementation: AuthenticationBrokerImplementation {
+    internal class TempContextAuthenticationBrokerImplementation: AuthenticationBrokerImplementation, ITempContextAuthenticationBrokerImplementation {
         /// <summary>
         /// All dependencies pass straight to the base, followed by a trailing true flag; the only
         /// thing this subclass changes is that flag value.

@@ -26,6 +26,24 @@ namespace Aras.Server.Core
 	/// </summary>
 	public class InnovatorDBCommandParameterCollection : List<InnovatorDBCommandParameter>
 	{
+		public InnovatorDBCommandParameterCollection()
+		{
+		}
+
+		/// <summary>Starts with the parameters of the criteria's clause.</summary>
+		public InnovatorDBCommandParameterCollection(ItemCriteria criteria)
+		{
+			Add(criteria);
+		}
+
+		public void Add(ItemCriteria criteria)
+		{
+			AddRange(criteria.Parameters);
+		}
+
+		/// <summary>The parameter of that name, or null.</summary>
+		public InnovatorDBCommandParameter this[string name] => Find(p => p.Name == name);
+
 		public void Add(string name, InnovatorDataType dataType, object value)
 		{
 			Add(new InnovatorDBCommandParameter(name, dataType, value));

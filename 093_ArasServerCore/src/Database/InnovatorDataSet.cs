@@ -63,6 +63,8 @@ namespace Aras.Server.Core
 			return (T)Convert.ChangeType(value, target, CultureInfo.InvariantCulture);
 		}
 
+		public T GetValue<T>(int index) => GetValue(_table.Columns[index].ColumnName, default(T));
+
 		public IEnumerable<IInnovatorDataSet> Enumerate()
 		{
 			for (; !Eof; MoveNext())

@@ -113,6 +113,19 @@ namespace Aras.Server.Core
 			return value?.Replace("'", "''");
 		}
 
+		/// <summary>
+		/// "@" + prefix + "_" + name, with the first number from 0 up that no parameter in parameters
+		/// has yet; for example @A_source_type0.
+		/// </summary>
+		public string GetUniqueParameterName(string prefix, string name, InnovatorDBCommandParameterCollection parameters)
+		{
+			string baseName = "@" + prefix + "_" + name;
+			int i = 0;
+			while (parameters[baseName + i.ToString(CultureInfo.InvariantCulture)] != null)
+				i++;
+			return baseName + i.ToString(CultureInfo.InvariantCulture);
+		}
+
 		/// <summary>The name of the function that replaces NULL with a default.</summary>
 		public string sqlNull()
 		{

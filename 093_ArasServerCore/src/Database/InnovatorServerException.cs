@@ -16,6 +16,13 @@ namespace Aras.Server.Core
 			FaultCode = FaultCodes.Aras_GeneralServerFault;
 		}
 
+		/// <summary>The fault that a SOAP answer holds.</summary>
+		public InnovatorServerException(System.Xml.XmlDocument faultDom)
+			: this(faultDom.SelectSingleNode("//*[local-name()='Fault']/faultcode")?.InnerText ?? FaultCodes.Aras_GeneralServerFault,
+				faultDom.SelectSingleNode("//*[local-name()='Fault']/faultstring")?.InnerText)
+		{
+		}
+
 		public InnovatorServerException(string faultCode, string message) : base(message)
 		{
 			FaultCode = faultCode;

@@ -28,5 +28,11 @@ namespace Aras.Server.Core.Abstractions.Internal
 
 		/// <summary>The given columns of the item with that id, read from its table.</summary>
 		IInnovatorDataSet GetItemInfoFromDatabaseById(ItemTypeInfo itemType, IEnumerable<string> properties, string id);
+
+		/// <summary>The given columns of the items matching the criteria, read from their table.</summary>
+		IInnovatorDataSet GetItemInfoFromDatabase(ItemTypeInfo itemType, IEnumerable<string> properties, ItemCriteria criteria);
+
+		/// <summary>The given columns of the items matching the criteria that the current user may get.</summary>
+		IInnovatorDataSet GetItemInfoFromDatabaseWithPermissionsCheck(ItemTypeInfo itemType, IEnumerable<string> properties, ItemCriteria criteria);
 	}
 }

@@ -13,6 +13,8 @@ namespace Aras.Server.Core
 		public string Name { get; set; }
 		/// <summary>The display pattern, such as a date pattern name.</summary>
 		public string Pattern { get; set; }
+		/// <summary>For an extended property, the table its values are stored in.</summary>
+		public string StorageTable { get; set; }
 	}
 
 	/// <summary>The properties of one item type.</summary>

@@ -14,15 +14,27 @@ namespace Aras.Server.Core
 			return new XmlDocument { PreserveWhitespace = true, XmlResolver = null };
 		}
 
-		/// <summary>The text of the item's child element of that name, or an empty string.</summary>
-		public static string GetNodeElement(XmlNode item, string name)
+		/// <summary>The text of the item's child element of that name, or null when it has none.</summary>
+		public static string GetNodeElement(this XmlNode item, string name)
 		{
 			foreach (XmlNode child in item.ChildNodes)
 			{
 				if (child.NodeType == XmlNodeType.Element && child.LocalName == name)
 					return child.InnerText;
 			}
-			return string.Empty;
+			return null;
+		}
+
+		/// <summary>Appends a new element of that name to the parent and answers it.</summary>
+		public static XmlElement AppendNewNode(XmlNode parent, string name)
+		{
+			return (XmlElement)parent.AppendChild((parent.OwnerDocument ?? (XmlDocument)parent).CreateElement(name));
+		}
+
+		/// <summary>Imports the node, with its children, into the document and appends it to the parent; answers the copy.</summary>
+		public static XmlNode ImportNode(XmlNode node, XmlDocument document, XmlNode parent)
+		{
+			return parent.AppendChild(document.ImportNode(node, true));
 		}
 
 		/// <summary>The text with the five XML special characters escaped; null stays null.</summary>

@@ -12,14 +12,14 @@ namespace Aras.Server.Core
 		private const string FaultPath = BodyPath + "/*[local-name()='Fault']";
 
 		/// <summary>The request's first Item element; a request without one is refused.</summary>
-		public static XmlElement GetNotNullRequestItem(XmlDocument requestDom, Abstractions.Internal.IErrorLookup errorLookup)
+		public static XmlElement GetNotNullRequestItem(this XmlDocument requestDom, Abstractions.Internal.IErrorLookup errorLookup)
 		{
 			return requestDom?.SelectSingleNode("//Item") as XmlElement
 				?? throw new InnovatorServerException(errorLookup.Lookup("Soap_RequestItemNotFound"));
 		}
 
 		/// <summary>Makes responseDom an empty envelope and answers its Body's new Result element.</summary>
-		public static XmlElement MakeBordersImplementation(XmlDocument responseDom)
+		public static XmlElement MakeBordersImplementation(this XmlDocument responseDom)
 		{
 			responseDom.RemoveAll();
 			var envelope = responseDom.AppendChild(responseDom.CreateElement("SOAP-ENV", "Envelope", EnvelopeNamespace));
@@ -28,13 +28,28 @@ namespace Aras.Server.Core
 		}
 
 		/// <summary>Makes responseDom a fault answer with this code and message.</summary>
-		public static void SetErrorMessage(XmlDocument responseDom, string faultCode, string faultString)
+		public static void SetErrorMessage(this XmlDocument responseDom, string faultCode, string faultString)
 		{
 			var body = MakeBordersImplementation(responseDom).ParentNode;
 			body.RemoveAll();
 			var fault = body.AppendChild(responseDom.CreateElement("SOAP-ENV", "Fault", EnvelopeNamespace));
 			fault.AppendChild(responseDom.CreateElement("faultcode")).InnerText = faultCode;
 			fault.AppendChild(responseDom.CreateElement("faultstring")).InnerText = faultString;
+		}
+
+		/// <summary>Makes responseDom a fault answer with this code and message, and the detail under detail/message.</summary>
+		public static void SetErrorMessage(XmlDocument responseDom, string faultCode, string faultString, string detail)
+		{
+			SetErrorMessage(responseDom, faultCode, faultString);
+			var fault = responseDom.SelectSingleNode(FaultPath);
+			fault.AppendChild(responseDom.CreateElement("detail")).AppendChild(responseDom.CreateElement("message")).InnerText = detail;
+		}
+
+		/// <summary>The Message element of the response body, added when there is none yet.</summary>
+		public static XmlElement GetMessageNode(XmlDocument responseDom)
+		{
+			var body = (XmlElement)responseDom.SelectSingleNode(BodyPath);
+			return body.SelectSingleNode("Message") as XmlElement ?? (XmlElement)body.AppendChild(responseDom.CreateElement("Message"));
 		}
 
 		/// <summary>Replaces the code of the fault responseDom holds; no fault, no change.</summary>
@@ -45,9 +60,23 @@ namespace Aras.Server.Core
 				code.InnerText = faultCode;
 		}
 
-		public static bool HasAnyFault(XmlDocument responseDom)
+		public static bool HasAnyFault(this XmlDocument responseDom)
 		{
 			return responseDom?.SelectSingleNode(FaultPath) != null;
+		}
+
+		/// <summary>A fault with a code other than 0, that is a real error rather than "no items found".</summary>
+		public static bool HasNonZeroFault(XmlDocument responseDom)
+		{
+			return HasAnyFault(responseDom) && !HasZeroFault(responseDom);
+		}
+
+		/// <summary>Makes responseDom an answer whose Result holds the message text, and answers that Result.</summary>
+		public static XmlElement MakeResponseMessage(this XmlDocument responseDom, string message, string soapAction, SoapActions.ISoapActionNameTransformer soapActionNameTransformer)
+		{
+			var result = MakeBordersImplementation(responseDom);
+			result.InnerText = message;
+			return result;
 		}
 
 		/// <summary>A fault with code 0, the answer for "no items found".</summary>

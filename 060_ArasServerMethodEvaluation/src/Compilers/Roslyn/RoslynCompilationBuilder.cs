@@ -124,7 +124,7 @@ namespace Aras.Server.MethodEvaluation.Compilers.Roslyn
                 GetAssemblyReferences(CompilationPayload.References, CompilationPayload.ReferencedAssembliesRoot);
             // MetadataReference.CreateFromFile throws if a resolved path does not exist, so an
             // unresolved reference fails the build here.
-            return allReferences.Values.Select(x => MetadataReference.CreateFromFile(x)).ToList();
+            return allReferences.Values.Select(x => MetadataReference.CreateFromFile(x)).ToList<MetadataReference>();
         }
 
         /// <summary>

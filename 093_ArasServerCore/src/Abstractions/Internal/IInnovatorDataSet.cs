@@ -37,6 +37,9 @@ namespace Aras.Server.Core.Abstractions.Internal
 
         T GetValue<T>(string name, T defaultValue);
 
+        /// <summary>The value of the column at that position converted to T; default(T) when it is NULL.</summary>
+        T GetValue<T>(int index);
+
         /// <summary>Moves through the remaining rows, yielding this set positioned on each.</summary>
         IEnumerable<IInnovatorDataSet> Enumerate();
     }

@@ -1,0 +1,22 @@
+using System.Xml;
+
+namespace Aras.Server.Core.Abstractions.Internal
+{
+	/// <summary>Runs the one Item request in inDom; the SOAP answer goes to outDom.</summary>
+	public interface IApplyItem
+	{
+		void ApplyItem(XmlDocument inDom, XmlDocument outDom);
+	}
+
+	/// <summary>Adds the Item in inDom; the SOAP answer goes to outDom.</summary>
+	public interface IAddItem
+	{
+		void AddItem(XmlDocument inDom, XmlDocument outDom);
+	}
+
+	/// <summary>Deletes the Item in inDom; the SOAP answer goes to outDom.</summary>
+	public interface IDelete
+	{
+		void DeleteItem(XmlDocument inDom, XmlDocument outDom);
+	}
+}

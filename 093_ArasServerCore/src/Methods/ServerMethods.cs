@@ -1,0 +1,202 @@
+using System.Xml;
+using Aras.IOM;
+
+namespace Aras.Server.Core
+{
+    // The contracts a compiled server method class implements (method-config.xml templates name them
+    // as $(interfacename)): a plain method, or a method run for an event with that event's data. The
+    // server builds the event data; each event-args class is the data of one event.
+
+    public interface IInnovatorServerMethod
+    {
+        void FNCMethod(IServerConnection InnovatorServerASP, XmlDocument inDom, XmlDocument outDom);
+    }
+
+    public interface IOnSuccessfulLoginInnovatorServerMethod
+    {
+        void FNCMethod(IServerConnection InnovatorServerASP, XmlDocument inDom, SuccessfulLoginEventArgs eventData, XmlDocument outDom);
+    }
+
+    public interface IOnFailedLoginInnovatorServerMethod
+    {
+        void FNCMethod(IServerConnection InnovatorServerASP, XmlDocument inDom, FailedLoginEventArgs eventData, XmlDocument outDom);
+    }
+
+    public interface IOnLogoutInnovatorServerMethod
+    {
+        void FNCMethod(IServerConnection InnovatorServerASP, XmlDocument inDom, LogoutEventArgs eventData, XmlDocument outDom);
+    }
+
+    public interface IOnAfterMainTransactionSuccessServerMethod
+    {
+        void FNCMethod(IServerConnection InnovatorServerASP, XmlDocument inDom, OnAfterMainTransactionSuccessEventArgs eventData, XmlDocument outDom);
+    }
+
+    public interface IOnAfterVersionServerMethod
+    {
+        void FNCMethod(IServerConnection InnovatorServerASP, XmlDocument inDom, AfterVersionEventArgs eventData, XmlDocument outDom);
+    }
+
+    public interface IOnGetServerMethod
+    {
+        void FNCMethod(IServerConnection InnovatorServerASP, XmlDocument inDom, OnGetEventArgs eventData, XmlDocument outDom);
+    }
+
+    public interface IOnAfterAddServerMethod
+    {
+        void FNCMethod(IServerConnection InnovatorServerASP, XmlDocument inDom, OnAfterAddEventArgs eventData, XmlDocument outDom);
+    }
+
+    public interface IOnAfterCopyServerMethod
+    {
+        void FNCMethod(IServerConnection InnovatorServerASP, XmlDocument inDom, OnAfterCopyEventArgs eventData, XmlDocument outDom);
+    }
+
+    public interface IOnBeforeUpdateServerMethod
+    {
+        void FNCMethod(IServerConnection InnovatorServerASP, XmlDocument inDom, OnBeforeUpdateEventArgs eventData, XmlDocument outDom);
+    }
+
+    public interface IOnAfterUpdateServerMethod
+    {
+        void FNCMethod(IServerConnection InnovatorServerASP, XmlDocument inDom, OnAfterUpdateEventArgs eventData, XmlDocument outDom);
+    }
+
+    public interface IOnBeforeDeleteServerMethod
+    {
+        void FNCMethod(IServerConnection InnovatorServerASP, XmlDocument inDom, OnBeforeDeleteEventArgs eventData, XmlDocument outDom);
+    }
+
+    public interface IOnAfterDeleteServerMethod
+    {
+        void FNCMethod(IServerConnection InnovatorServerASP, XmlDocument inDom, OnAfterDeleteEventArgs eventData, XmlDocument outDom);
+    }
+
+    public interface IOnDeleteServerMethod
+    {
+        void FNCMethod(IServerConnection InnovatorServerASP, XmlDocument inDom, OnDeleteEventArgs eventData, XmlDocument outDom);
+    }
+
+    public interface IOnUpdateServerMethod
+    {
+        void FNCMethod(IServerConnection InnovatorServerASP, XmlDocument inDom, OnUpdateEventArgs eventData, XmlDocument outDom);
+    }
+
+    public interface IOnBeforePromoteServerMethod
+    {
+        void FNCMethod(IServerConnection InnovatorServerASP, XmlDocument inDom, OnBeforePromoteEventArgs eventData, XmlDocument outDom);
+    }
+
+    public interface IOnPromoteServerMethod
+    {
+        void FNCMethod(IServerConnection InnovatorServerASP, XmlDocument inDom, OnPromoteEventArgs eventData, XmlDocument outDom);
+    }
+
+    public interface IOnAfterPromoteServerMethod
+    {
+        void FNCMethod(IServerConnection InnovatorServerASP, XmlDocument inDom, OnAfterPromoteEventArgs eventData, XmlDocument outDom);
+    }
+
+    public interface IOnAfterResetLifecycleServerMethod
+    {
+        void FNCMethod(IServerConnection InnovatorServerASP, XmlDocument inDom, OnAfterResetLifecycleEventArgs eventData, XmlDocument outDom);
+    }
+
+    public interface IOnAddServerMethod
+    {
+        void FNCMethod(IServerConnection InnovatorServerASP, XmlDocument inDom, OnAddEventArgs eventData, XmlDocument outDom);
+    }
+
+    public interface IOnAfterSyncAddServerMethod
+    {
+        void FNCMethod(IServerConnection InnovatorServerASP, XmlDocument inDom, OnAfterSyncAddEventArgs eventData, XmlDocument outDom);
+    }
+
+    public interface IOnBeforeSyncUpdateServerMethod
+    {
+        void FNCMethod(IServerConnection InnovatorServerASP, XmlDocument inDom, OnBeforeSyncUpdateEventArgs eventData, XmlDocument outDom);
+    }
+
+    public interface IOnAfterSyncUpdateServerMethod
+    {
+        void FNCMethod(IServerConnection InnovatorServerASP, XmlDocument inDom, OnAfterSyncUpdateEventArgs eventData, XmlDocument outDom);
+    }
+
+    public interface IOnBeforeSyncPurgeServerMethod
+    {
+        void FNCMethod(IServerConnection InnovatorServerASP, XmlDocument inDom, OnBeforeSyncPurgeEventArgs eventData, XmlDocument outDom);
+    }
+
+    public interface IOnAfterSyncPurgeServerMethod
+    {
+        void FNCMethod(IServerConnection InnovatorServerASP, XmlDocument inDom, OnAfterSyncPurgeEventArgs eventData, XmlDocument outDom);
+    }
+
+    public interface IOnLockServerMethod
+    {
+        void FNCMethod(IServerConnection InnovatorServerASP, XmlDocument inDom, OnLockEventArgs eventData, XmlDocument outDom);
+    }
+
+    public interface IOnUnlockServerMethod
+    {
+        void FNCMethod(IServerConnection InnovatorServerASP, XmlDocument inDom, OnUnlockEventArgs eventData, XmlDocument outDom);
+    }
+
+    public abstract class SuccessfulLoginEventArgs { }
+
+    public abstract class FailedLoginEventArgs { }
+
+    public abstract class LogoutEventArgs { }
+
+    public abstract class OnAfterMainTransactionSuccessEventArgs { }
+
+    public abstract class AfterVersionEventArgs { }
+
+    public abstract class OnGetEventArgs { }
+
+    public abstract class OnAfterAddEventArgs { }
+
+    public abstract class OnAfterCopyEventArgs { }
+
+    public abstract class OnBeforeUpdateEventArgs { }
+
+    public abstract class OnAfterUpdateEventArgs { }
+
+    public abstract class OnBeforeDeleteEventArgs { }
+
+    public abstract class OnAfterDeleteEventArgs { }
+
+    public abstract class OnDeleteEventArgs { }
+
+    public abstract class OnUpdateEventArgs { }
+
+    public abstract class OnBeforePromoteEventArgs { }
+
+    public abstract class OnPromoteEventArgs { }
+
+    public abstract class OnAfterPromoteEventArgs { }
+
+    public abstract class OnAfterResetLifecycleEventArgs { }
+
+    /// <summary>The add that an onAdd method replaces, to run when it chooses, and that add's answer.</summary>
+    public abstract class OnAddEventArgs
+    {
+        public abstract System.Xml.XmlDocument OutDom { get; }
+
+        public abstract void BaseAddItem(bool addMode);
+    }
+
+    public abstract class OnAfterSyncAddEventArgs { }
+
+    public abstract class OnBeforeSyncUpdateEventArgs { }
+
+    public abstract class OnAfterSyncUpdateEventArgs { }
+
+    public abstract class OnBeforeSyncPurgeEventArgs { }
+
+    public abstract class OnAfterSyncPurgeEventArgs { }
+
+    public abstract class OnLockEventArgs { }
+
+    public abstract class OnUnlockEventArgs { }
+}

@@ -1,0 +1,13 @@
+namespace Aras.Server.Core.GetItem.QueryDataInfo
+{
+	/// <summary>One property a select reads.</summary>
+	public class SelectedColumnInfo
+	{
+		public SelectedColumnInfo(PropertyInfo propertyInfo)
+		{
+			PropertyInfo = propertyInfo;
+		}
+
+		public PropertyInfo PropertyInfo { get; }
+	}
+}
