@@ -25,5 +25,20 @@ namespace Aras.Server.Core
                 }
             }
         }
+
+        /// <summary>
+        /// Registers each class of the assembly that carries an ItemAction attribute as an IAction keyed by
+        /// its action name, as RegisterSoapActions does for SOAP actions.
+        /// </summary>
+        public static void RegisterItemActions(this ContainerBuilder builder, Assembly assembly)
+        {
+            foreach (var type in assembly.GetTypes().Where(t => t.IsClass && !t.IsAbstract))
+            {
+                foreach (var attribute in type.GetCustomAttributes<ItemActionAttribute>())
+                {
+                    builder.RegisterType(type).Keyed<IAction>(attribute.ActionName);
+                }
+            }
+        }
     }
 }

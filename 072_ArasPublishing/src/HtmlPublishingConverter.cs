@@ -20,7 +20,7 @@ namespace Aras.Publishing
 
         public HtmlPublishingConverter() {}
 
-        public HtmlPublishingConverter(VaultManager vaultManager, Configuration configuration) : base(vaultManager, configuration)
+        public HtmlPublishingConverter(VaultManager vaultManager, System.Configuration.Configuration configuration) : base(vaultManager, configuration)
         {
         }
 

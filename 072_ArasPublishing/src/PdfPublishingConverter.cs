@@ -5,7 +5,7 @@ using System.IO;
 using System.Xml;
 using System.Linq;
 using Aras.ConversionFramework.Converter;
-using Aras.ConversionFramework.Exception;
+using Aras.ConversionFramework.Exceptions;
 using Aras.ConversionFramework.Utilities;
 using Aras.IOM;
 using Aras.Publishing.Rendering;
@@ -148,7 +148,7 @@ namespace Aras.Publishing
                         fileInfo.CopyTo(Path.Combine(outputDirectoryPath, fileInfo.Name), true);
                     }
                 }
-                if (this.ConversionSettings.ResourceAllocation == ResourceAllocationType.SaveInside)
+                if (this.ConversionSettings.ResourceAllocation == ResourceAllocationType.Standalone)
                 {
                     this.CopyDirectory(this.ResourceDirectory.FullName, outputDirectoryPath);
                 }

@@ -1,4 +1,3 @@
-using Aras.ConversionFramework.Constants;
 using Aras.ConversionFramework.ConversionServer.Configuration;
 using Aras.ConversionFramework.Converter;
 using Aras.ConversionFramework.Utilities;
@@ -30,14 +29,14 @@ namespace Aras.Publishing
     public class PublishingConverter : IConverter
     {
         private bool _disposed;
-        private Configuration converterConfiguration;
+        private System.Configuration.Configuration converterConfiguration;
         private string _clientUrl;
 
         #region props
         internal virtual string FeatureName => "Aras.PublishingService";
         public VaultManager VaultManager { get; protected set; }
 
-        public Configuration ConverterConfiguration
+        public System.Configuration.Configuration ConverterConfiguration
         {
             // When no configuration was given to the constructor, the shared converter
             // configuration is read again on every access.
@@ -101,7 +100,7 @@ namespace Aras.Publishing
             LinkTargetUrlsCache = new Hashtable();
         }
 
-        public PublishingConverter(VaultManager vaultManager, Configuration configuration) : this()
+        public PublishingConverter(VaultManager vaultManager, System.Configuration.Configuration configuration) : this()
         {
             VaultManager = vaultManager;
             ConverterConfiguration = configuration;
@@ -142,7 +141,7 @@ namespace Aras.Publishing
 
             if (Initialize(context))
             {
-                DocumentConversionInfo info = new DocumentConversionInfo(InnovatorInstance, ConversionSettings.DocumentId, ConversionSettings.LanguageCode, ConversionSettings);
+                DocumentConversionInfo info = new DocumentConversionInfo(InnovatorInstance, ConversionSettings.DocumentId, ConversionSettings.LanguageCode, ConversionSettings, 1);
                 AddToConversionGroup(info);
                 string zipUrl = ExecuteConversion();
                 if (!string.IsNullOrEmpty(zipUrl))
@@ -405,8 +404,8 @@ namespace Aras.Publishing
             foreach (DictionaryEntry entry in ConversionGroup)
             {
                 DocumentConversionInfo info = (DocumentConversionInfo)entry.Value;
-                // A document is output only when some link targets it. The root must gain a count
-                // from its own links, or the list is empty and the conversionList[0] lookup fails.
+                // A document is output only when some link targets it; the root is added with a count
+                // of 1, so it is always first in the list.
                 if (info.LinksCount > 0)
                 {
                     conversionList.Add(info);
@@ -652,7 +651,7 @@ namespace Aras.Publishing
 
                     ConversionSettings settings = Aras.Publishing.ConversionSettings.FromDictionary(linkedDocData);
 
-                    refDocInfo = new DocumentConversionInfo(InnovatorInstance, docId, settings.LanguageCode, settings);
+                    refDocInfo = new DocumentConversionInfo(InnovatorInstance, docId, settings.LanguageCode, settings, 0);
 
                     // With Skip the document is still loaded, so its target can be checked, but it
                     // is not added to the output group.
@@ -887,7 +886,7 @@ namespace Aras.Publishing
 
                 if (vaultResources.Count > 0)
                 {
-                    Dictionary<string, FileInfo> downloadedFiles = Converter.VaultManager.DownloadFiles(vaultResources);
+                    IDictionary<string, FileInfo> downloadedFiles = Converter.VaultManager.DownloadFiles(vaultResources);
                     foreach (string fileId in downloadedFiles.Keys)
                     {
                         FileInfo file = downloadedFiles[fileId];
