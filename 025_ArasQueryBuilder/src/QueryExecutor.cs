@@ -4,7 +4,6 @@ using System.Globalization;
 using System.Linq;
 using Aras.Server.Core;
 using Aras.Server.Core.Abstractions.Internal;
-using Aras.QueryBuilder.Debug;
 using Aras.QueryBuilder.Export;
 using Aras.QueryBuilder.Formatters;
 using Microsoft.Extensions.Logging;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Aras.QueryBuilder.Exceptions;
 using Aras.QueryBuilder.Formatters;
 using Aras.QueryBuilder.Formatters.Converters;
 using Aras.QueryBuilder.GetItemProxy;

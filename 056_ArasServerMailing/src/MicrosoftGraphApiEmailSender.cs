@@ -1,7 +1,8 @@
 using System.Net.Mail;
 using Aras.Server.Mailing.Abstractions;
 using Aras.Server.Mailing.MicrosoftGraphApiMessageMapper;
-using Microsoft.Graph;
+using Microsoft.Graph.Users.Item.SendMail;
+using Microsoft.Kiota.Abstractions;
 
 namespace Aras.Server.Mailing;
 
@@ -25,15 +26,14 @@ internal class MicrosoftGraphApiEmailSender(
 
         try
         {
-            // Wait blocks the calling thread until the post completes; a ServiceException is
+            // Wait blocks the calling thread until the post completes; an ApiException is
             // swallowed only when the caller asked to ignore it.
             graphClient.Users[msg.From.Address]
-                .SendMail(graphMessage)
-                .Request()
-                .PostAsync()
+                .SendMail
+                .PostAsync(new SendMailPostRequestBody { Message = graphMessage })
                 .Wait();
         }
-        catch (ServiceException) when (ignoreServiceException)
+        catch (ApiException) when (ignoreServiceException)
         {
         }
     }

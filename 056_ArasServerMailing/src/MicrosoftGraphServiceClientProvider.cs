@@ -1,6 +1,7 @@
 using Aras.Server.Core.ConfigSections;
 using Aras.Server.Mailing.Abstractions;
 using Azure.Identity;
+using System.Net.Http;
 using Microsoft.Graph;
 
 namespace Aras.Server.Mailing;
@@ -9,10 +10,10 @@ namespace Aras.Server.Mailing;
 /// Builds a fresh Graph client on every call from the tenant, client id and secret held in the SMTP
 /// config section.
 /// </summary>
-internal class MicrosoftGraphServiceClientProvider(SmtpServerConfig smtpServerConfig, IHttpProvider httpProvider) : IMicrosoftGraphServiceClientProvider
+internal class MicrosoftGraphServiceClientProvider(SmtpServerConfig smtpServerConfig, HttpClient httpClient) : IMicrosoftGraphServiceClientProvider
 {
     private readonly SmtpServerConfig _smtpServerConfig = smtpServerConfig;
-    private readonly IHttpProvider _httpProvider = httpProvider;
+    private readonly HttpClient _httpClient = httpClient;
 
     public GraphServiceClient GetClient()
     {
@@ -26,6 +27,6 @@ internal class MicrosoftGraphServiceClientProvider(SmtpServerConfig smtpServerCo
         var clientSecretCredential = new ClientSecretCredential(
             _smtpServerConfig.TenantId, _smtpServerConfig.ClientId, _smtpServerConfig.ClientSecret, options);
 
-        return new GraphServiceClient(clientSecretCredential, httpProvider: _httpProvider);
+        return new GraphServiceClient(_httpClient, clientSecretCredential);
     }
 }

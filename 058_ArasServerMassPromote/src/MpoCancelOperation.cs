@@ -61,8 +61,8 @@ namespace Aras.Server.MassPromote
                     }
                 }
 
-            // The result reuses the records fetched at the start, so it shows the status from
-            // before this call, not "Cancelled".
+            // The result reuses the records fetched at the start, whose nodes the loop changed, so
+            // a record cancelled here shows "Cancelled".
             SetResult(outDom, massPromotion);
         }
 

@@ -20,9 +20,12 @@ namespace Aras.IOM
             return _connection;
         }
 
+        /// <summary>
+        /// A new Item with neither type nor action yet, which its setters fill in.
+        /// </summary>
         public Item newItem()
         {
-            return new Item(_connection);
+            return new Item(_connection, null, null);
         }
 
         public Item newItem(string itemTypeName)

@@ -1,9 +1,11 @@
 using Autofac;
+using System.Net.Http;
 using Microsoft.Graph;
 using System.Reflection;
 using Aras.Mediator.Autofac;
 using Aras.Server.Core;
 using Aras.Server.Core.Abstractions.Internal;
+using ConfigSections = Aras.Server.Core.ConfigSections;
 using Aras.Server.Mailing.ApplyItem;
 using Aras.Server.Mailing.Abstractions;
 using Aras.Server.Mailing.Abstractions.ApplyItem;
@@ -29,9 +31,9 @@ namespace Aras.Server.Mailing.DependencyInjection
 
         private static void RegisterEmailClasses(ContainerBuilder builder)
         {
-            // One HTTP provider is shared by the whole container, while the Graph client and
+            // One HTTP client is shared by the whole container, while the Graph client and
             // senders are per lifetime scope.
-            builder.RegisterType<HttpProvider>().As<IHttpProvider>().SingleInstance();
+            builder.Register(_ => GraphClientFactory.Create()).As<HttpClient>().SingleInstance();
             builder.RegisterType<MicrosoftGraphServiceClientProvider>().As<IMicrosoftGraphServiceClientProvider>().InstancePerLifetimeScope();
             builder.RegisterType<MicrosoftGraphApiEmailSender>().Keyed<IEmailSender>(ConfigSections.MailDeliveryMethod.MicrosoftGraphApi).InstancePerLifetimeScope();
             // SMTP covers network delivery and both pickup-directory methods; each method needs

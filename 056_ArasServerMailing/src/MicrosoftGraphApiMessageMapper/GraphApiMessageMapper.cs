@@ -3,7 +3,7 @@ using System.Net.Mail;
 
 using Aras.Mediator;
 
-using Microsoft.Graph;
+using Microsoft.Graph.Models;
 
 namespace Aras.Server.Mailing.MicrosoftGraphApiMessageMapper;
 

@@ -1,12 +1,13 @@
 using Aras.Mediator;
-using Microsoft.Graph;
+using Microsoft.Graph.Models;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Mail;
-using Attachment = Microsoft.Graph.Attachment;
+using Attachment = Microsoft.Graph.Models.Attachment;
 using MailAttachment = System.Net.Mail.Attachment;
+using LinkedResource = System.Net.Mail.LinkedResource;
 
 namespace Aras.Server.Mailing.MicrosoftGraphApiMessageMapper
 {
@@ -87,7 +88,7 @@ namespace Aras.Server.Mailing.MicrosoftGraphApiMessageMapper
             graphApiMessage.Subject = msg.Subject;
             // Created before the body step because the alternate-view conversion adds inline
             // resources to this collection.
-            graphApiMessage.Attachments ??= new MessageAttachmentsCollectionPage();
+            graphApiMessage.Attachments ??= new List<Attachment>();
             // A non-empty Body takes priority, and the alternate views are then ignored.
             if (!string.IsNullOrEmpty(msg.Body))
             {

@@ -1,5 +1,6 @@
 using Aras.Mediator.Autofac;
 using Aras.Server.Core;
+using Aras.Server.Core.GetItem.QueryDataInfo;
 using Aras.Server.WhereUsed.Abstractions.Internal;
 using Autofac;
 
@@ -20,6 +21,7 @@ namespace Aras.Server.WhereUsed.DependencyInjection
             builder.RegisterCacheDependencies(implementationAssembly);
             builder.RegisterSoapActions(whereUsedAbstractionsAssembly);
             builder.RegisterItemActions(whereUsedAbstractionsAssembly);
+            builder.RegisterType<QueryDataInfoFactory>().As<IQueryDataInfoFactory>();
         }
     }
 }

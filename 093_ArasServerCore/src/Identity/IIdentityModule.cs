@@ -7,7 +7,7 @@ namespace Aras.Server.Core
 	/// </summary>
 	public interface IIdentityModule
 	{
-		/// <summary>The identity a system identity name (such as Creator or Owner) stands for on the item; other names come back as given.</summary>
+		/// <summary>The name of the identity that identityName stands for on the item.</summary>
 		string GetSystemIdentity(string identityName, XmlElement item);
 
 		/// <summary>The id of the user's alias identity.</summary>

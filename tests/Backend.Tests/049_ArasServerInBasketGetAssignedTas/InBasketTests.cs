@@ -173,6 +173,8 @@ namespace Backend.Tests.InBasket
             public void GetSingleItem(string itemTypeName, string id, string select, XmlDocument outDom) => throw new NotSupportedException();
             public void GetItem_Implementation(XmlElement item, bool checkPermissions, int levels, int maxRecords, bool resultOnly, XmlDocument outDom) => throw new NotSupportedException();
             public IInnovatorDataSet GetItemInfoFromDatabaseById(ItemTypeInfo itemType, IEnumerable<string> properties, string id) => throw new NotSupportedException();
+            public IInnovatorDataSet GetItemInfoFromDatabase(ItemTypeInfo itemType, IEnumerable<string> properties, ItemCriteria criteria) => throw new NotSupportedException();
+            public IInnovatorDataSet GetItemInfoFromDatabaseWithPermissionsCheck(ItemTypeInfo itemType, IEnumerable<string> properties, ItemCriteria criteria) => throw new NotSupportedException();
         }
 
         /// <summary>The innovator schema in an in-memory SQLite database.</summary>

@@ -36,7 +36,7 @@ namespace Aras.Server.WhereUsed.Helpers.DataAccess
             var queryBuilder = new StringBuilder(60000);
             InnovatorDBCommandParameterCollection cmdParms = new InnovatorDBCommandParameterCollection
             {
-                { "@id", InnovatorDataType.idTypeString, itemIdToCheck }
+                { "@id", InnovatorDataType.Id, itemIdToCheck }
             };
             int itemTypeCounter = 0;
             var whereBuilder = new StringBuilder(60000);
@@ -124,7 +124,7 @@ namespace Aras.Server.WhereUsed.Helpers.DataAccess
                 {
                     // The item type id parameter is added only when a join was emitted, because
                     // only the join clause refers to it.
-                    cmdParms.Add(itemTypeParamName, InnovatorDataType.idTypeString, itemType.ItemTypeId);
+                    cmdParms.Add(itemTypeParamName, InnovatorDataType.Id, itemType.ItemTypeId);
                 }
                 itemTypeCounter++;
 

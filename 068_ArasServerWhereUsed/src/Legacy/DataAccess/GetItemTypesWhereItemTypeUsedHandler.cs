@@ -37,8 +37,8 @@ internal sealed class GetItemTypesWhereItemTypeUsedHandler : IActionHandler<GetI
 			""";
 		var sqlparams = new InnovatorDBCommandParameterCollection()
 		{
-			{"@id", InnovatorDataType.IOM_TYPE_STRING, itemType.Id },
-			{"@search_center_it_id", InnovatorDataType.IOM_TYPE_STRING, "B5048D604A6A4D53B3FC6C3BF3D81157" }
+			{"@id", InnovatorDataType.String, itemType.Id },
+			{"@search_center_it_id", InnovatorDataType.String, "B5048D604A6A4D53B3FC6C3BF3D81157" }
 		};
 		var ds = innDb.ExecuteSelectCommand(sql, sqlparams);
 		while (!ds.Eof)

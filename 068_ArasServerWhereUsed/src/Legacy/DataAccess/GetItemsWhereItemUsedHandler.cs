@@ -34,7 +34,7 @@ internal sealed class GetItemsWhereItemUsedHandler : IActionHandler<GetItemsWher
 			""";
 		var sqlparams = new InnovatorDBCommandParameterCollection()
 		{
-			{"@id", InnovatorDataType.IOM_TYPE_STRING, itemId }
+			{"@id", InnovatorDataType.String, itemId }
 		};
 		var ds = innDb.ExecuteSelectCommand(sql, sqlparams);
 		while (!ds.Eof)

@@ -21,7 +21,7 @@ internal sealed class GetSmtpClientHandler(IActionProcessor actionProcessor) : I
             Port = config.SmtpServerPort,
             EnableSsl = config.IsSslEnabled,
             Credentials = _actionProcessor.Process(new GetSmtpCredential(config)),
-            DeliveryMethod = config.DeliveryMethod,
+            DeliveryMethod = (System.Net.Mail.SmtpDeliveryMethod)config.DeliveryMethod,
             PickupDirectoryLocation = config.PickupDirectoryLocation
         };
 

@@ -116,13 +116,13 @@ ORDER BY i.[NAME], p.[ID]");
 
             var queryParams = new InnovatorDBCommandParameterCollection();
             queryParams.Add(criteria);
-            queryParams.Add("@polymorphic", InnovatorDataType.LongString, "polymorphic");
-            queryParams.Add("@p1", InnovatorDataType.LongString, "source_id");
-            queryParams.Add("@p2", InnovatorDataType.LongString, "id");
-            queryParams.Add("@p3", InnovatorDataType.LongString, "config_id");
-            queryParams.Add("@p4", InnovatorDataType.LongString, "related_id");
-            queryParams.Add("@p5", InnovatorDataType.LongString, "propertytype_id");
-            queryParams.Add("@item", InnovatorDataType.LongString, "item");
+            queryParams.Add("@polymorphic", InnovatorDataType.Text, "polymorphic");
+            queryParams.Add("@p1", InnovatorDataType.Text, "source_id");
+            queryParams.Add("@p2", InnovatorDataType.Text, "id");
+            queryParams.Add("@p3", InnovatorDataType.Text, "config_id");
+            queryParams.Add("@p4", InnovatorDataType.Text, "related_id");
+            queryParams.Add("@p5", InnovatorDataType.Text, "propertytype_id");
+            queryParams.Add("@item", InnovatorDataType.Text, "item");
 
             var rs = database.InnDatabase.ExecuteSelectCommand(propByDataSourcesSql, queryParams);
             // The whole result is read into a list before it is cached, so the cached value does

@@ -110,9 +110,6 @@ namespace Aras.Server.WhereUsed.Implementation.CommonWhereUsed.DataAccess
                     continue;
 
                 var criteria = new ItemCriteria(_errorLookup, "[id]", item.Value.ToArray());
-                // The index suffix keeps each item type's criteria parameter distinct, because all
-                // the SELECTs share one parameter collection.
-                criteria.ParamName += i.ToString();
                 var itemTypeParamName = "@itemTypeName_" + i;
                 // The type name is passed as a parameter so every branch of the union returns the
                 // same column layout.

@@ -41,7 +41,7 @@ namespace Aras.Server.WhereUsed.Implementation.FileWhereUsed.DataAccess
                 new ItemCriteria(
                     _errorLookup,
                     propertyAttributeName,
-                    filesContainersIdsList));
+                    new List<string>(filesContainersIdsList)));
 
             while (!containerItemsDataSet.Eof)
             {

@@ -41,13 +41,13 @@ namespace Aras.Server.WhereUsed.Implementation.CommonWhereUsed.DataAccess.Sqls
                 List<RelationshipTypeInfo> usedalsRelTypesList = _cacheRelationshipType.GetUsedasRelTypesList(possibleItemTypeId);
 
                 RelationshipTypeInfo relationshipRelTypeInfo = null;
-                ItemTypeInfo relationshipTypeInfo = _cacheItemType.GetItemType(CriteriaType.ID, possibleItemTypeId);
+                ItemTypeInfo relationshipTypeInfo = _cacheItemType.GetItemType(CriteriaType.Id, possibleItemTypeId);
 
                 // When the possible type is itself a relationship with a source, its own
                 // relationship type is queried as well, matched on [id] instead of [related_id].
                 if (relationshipTypeInfo.IsRelationship)
                 {
-                    relationshipRelTypeInfo = _cacheRelationshipType.GetRelTypeInfo(CriteriaForRelationshipType.RelTypeName, relationshipTypeInfo.Name);
+                    relationshipRelTypeInfo = _cacheRelationshipType.GetRelTypeInfo(CriteriaForRelationshipType.Name, relationshipTypeInfo.Name);
                     if (!string.IsNullOrEmpty(relationshipRelTypeInfo.SourceId))
                     {
                         usedalsRelTypesList.Add(relationshipRelTypeInfo);

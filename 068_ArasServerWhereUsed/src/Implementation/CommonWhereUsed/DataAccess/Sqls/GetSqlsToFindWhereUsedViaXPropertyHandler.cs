@@ -8,6 +8,7 @@ using Aras.Server.Core.AccessControl.Mandatory;
 using Aras.Server.Core.Abstractions.Internal;
 using Aras.Server.WhereUsed.Abstractions.Internal.Helpers.DataAccess;
 using Aras.Server.WhereUsed.Abstractions.Internal.Helpers.DataAccess.DTO;
+using PermissionsImplementation = Aras.Server.Core.PermissionsImplementation;
 
 namespace Aras.Server.WhereUsed.Implementation.CommonWhereUsed.DataAccess.Sqls
 {
