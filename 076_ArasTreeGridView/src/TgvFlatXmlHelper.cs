@@ -4,6 +4,7 @@ using Microsoft.Extensions.Logging;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using QueryDefinition = Aras.QueryBuilder.QueryDefinition;
 
 namespace Aras.TreeGridView
 {

@@ -6,6 +6,7 @@ namespace Aras.TreeGridView.GetTreeGridData
     using System.Linq;
     using System.Security;
     using Aras.TreeGridView.Model;
+    using CellView = Aras.TreeGridView.Model.CellView;
 
     /// <summary>
     /// Turns tree rows into grid rows, replacing repeated icon and query paths with short numeric
