@@ -15,7 +15,7 @@ using Microsoft.Extensions.Hosting;
 namespace Aras.Server.Jobs
 {
     /// <summary> Autofac module for IOM.dll jobs services. </summary>
-    internal sealed class ArasJobsModule : Module
+    internal sealed class ArasJobsModule : Autofac.Module
     {
         protected override void Load(ContainerBuilder builder)
         {

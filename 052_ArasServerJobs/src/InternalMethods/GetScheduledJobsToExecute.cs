@@ -40,8 +40,8 @@ internal class GetScheduledJobsToExecute : IInternalMethod
 
     var parameters = new InnovatorDBCommandParameterCollection
     {
-        { "@executeOnDay", InnovatorDataType.Int, executeOnDay },
-        { "@executeOnTime", InnovatorDataType.Int, executeOnTime }
+        { "@executeOnDay", InnovatorDataType.Integer, executeOnDay },
+        { "@executeOnTime", InnovatorDataType.Integer, executeOnTime }
     };
 
     var dataSet = _database.InnDatabase.ExecuteSelectCommand(sql, parameters);

@@ -45,7 +45,7 @@ namespace Aras.Server.Jobs.InternalMethods
         void IInternalMethod.Main(XmlDocument inDom, XmlDocument outDom, object eventData)
         {
             XmlElement itemNode = Soap.GetNotNullRequestItem(inDom, _errorLookup);
-            string scheduledJobId = XmlItem.GetItemProperty(itemNode, "scheduled_job_id");
+            string scheduledJobId = AmlXml.GetItemProperty(itemNode, "scheduled_job_id");
 
             ProcessScheduledJobMain(scheduledJobId);
         }

@@ -42,7 +42,7 @@ namespace Aras.Server.Jobs.InternalMethods
         void IInternalMethod.Main(XmlDocument inDom, XmlDocument outDom, object eventData)
         {
             XmlElement itemNode = Soap.GetNotNullRequestItem(inDom, _errorLookup);
-            string jobId = XmlItem.GetItemProperty(itemNode, "job_id");
+            string jobId = AmlXml.GetItemProperty(itemNode, "job_id");
 
             RunJobMain(jobId);
         }
@@ -123,7 +123,7 @@ namespace Aras.Server.Jobs.InternalMethods
             // READCOMMITTEDLOCK makes the status check read committed data under a shared lock.
             string sql = "SELECT user_id, parameters, status FROM innovator.[CJS_JOB] WITH (READCOMMITTEDLOCK) WHERE id=@id";
             InnovatorDBCommandParameterCollection parameters = new InnovatorDBCommandParameterCollection();
-            parameters.Add("@id", InnovatorDataType.DataTypeString, jobId);
+            parameters.Add("@id", InnovatorDataType.String, jobId);
             var innovatorDataSet = _database.InnDatabase.ExecuteSelectCommand(sql, parameters);
             foreach (var row in innovatorDataSet.Enumerate())
             {

@@ -16,8 +16,8 @@ internal sealed class InsertRowToScheduledJobsTableHandler(IDatabase _database)
         var sqlParameters = new InnovatorDBCommandParameterCollection
         {
             { "@jobId", InnovatorDataType.String, action.JobId },
-            { "@executeOnDay", InnovatorDataType.Int, action.ExecuteOnDay },
-            { "@executeOnTime", InnovatorDataType.Int, action.ExecuteOnTime }
+            { "@executeOnDay", InnovatorDataType.Integer, action.ExecuteOnDay },
+            { "@executeOnTime", InnovatorDataType.Integer, action.ExecuteOnTime }
         };
 
         _database.InnDatabase.ExecuteSQL(sql, sqlParameters);

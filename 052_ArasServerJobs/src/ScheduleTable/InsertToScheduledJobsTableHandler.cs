@@ -36,8 +36,8 @@ namespace Aras.Server.Jobs.ScheduleTable
                 // parsed, so a partial row is never requested.
                 _actionProcessor.Process(new InsertRowToScheduledJobsTable(
                     JobId: jobId,
-                    ExecuteOnDayInt: executeOnDayInt,
-                    ExecuteOnTimeInt: executeOnTimeInt));
+                    ExecuteOnDay: executeOnDayInt,
+                    ExecuteOnTime: executeOnTimeInt));
             }
         }
     }

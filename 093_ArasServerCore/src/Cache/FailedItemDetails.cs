@@ -17,6 +17,12 @@ namespace Aras.Server.Core
         {
         }
 
+        /// <summary>The items the criteria select.</summary>
+        public FailedItemDetails(string itemTypeName, ItemCriteria criteria)
+            : this(itemTypeName, criteria.CriteriaType == ItemCriteriaType.WhereClause ? CriteriaType.Property : CriteriaType.Id, criteria.CriteriaValue)
+        {
+        }
+
         public string ItemTypeName { get; }
 
         public CriteriaType CriteriaType { get; }

@@ -12,6 +12,9 @@ namespace Aras.Server.Core
 
 		string GetTableName(ItemTypeInfo itemType);
 
+		/// <summary>The table of the relationship type's items.</summary>
+		string GetTableName(RelationshipTypeInfo relationshipType);
+
 		/// <summary>The name as a bracketed SQL identifier.</summary>
 		string QuoteName(string name);
 
@@ -25,5 +28,8 @@ namespace Aras.Server.Core
 		int ExecuteSQL(string sql);
 
 		int ExecuteSQL(string sql, InnovatorDBCommandParameterCollection parameters);
+
+		/// <summary>The table hint that keeps a cache query to committed rows; empty when none is needed.</summary>
+		string GetIsolationLevelSqlHintsForCacheQueries(bool withClause);
 	}
 }

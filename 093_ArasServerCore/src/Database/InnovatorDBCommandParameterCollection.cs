@@ -44,9 +44,22 @@ namespace Aras.Server.Core
 		/// <summary>The parameter of that name, or null.</summary>
 		public InnovatorDBCommandParameter this[string name] => Find(p => p.Name == name);
 
-		public void Add(string name, InnovatorDataType dataType, object value)
+		/// <summary>Answers the collection, so adds can be chained.</summary>
+		public InnovatorDBCommandParameterCollection Add(string name, InnovatorDataType dataType, object value)
 		{
 			Add(new InnovatorDBCommandParameter(name, dataType, value));
+			return this;
+		}
+
+		/// <summary>Adds the value under "@" + baseName and the first free number; answers that name.</summary>
+		public string AddUnique(string baseName, InnovatorDataType dataType, object value)
+		{
+			int i = 0;
+			while (this["@" + baseName + i.ToString(System.Globalization.CultureInfo.InvariantCulture)] != null)
+				i++;
+			string name = "@" + baseName + i.ToString(System.Globalization.CultureInfo.InvariantCulture);
+			Add(name, dataType, value);
+			return name;
 		}
 	}
 }

@@ -101,6 +101,11 @@ namespace Aras.Server.Core
 			return GetTableName(itemType.InstanceData);
 		}
 
+		public string GetTableName(RelationshipTypeInfo relationshipType)
+		{
+			return GetTableName(relationshipType.InstanceData);
+		}
+
 		/// <summary>A closing bracket is doubled, so a]b becomes [a]]b].</summary>
 		public string QuoteName(string name)
 		{
@@ -130,6 +135,18 @@ namespace Aras.Server.Core
 		public string sqlNull()
 		{
 			return "ISNULL";
+		}
+
+		/// <summary>
+		/// The table hint that keeps a cache query to committed rows: READCOMMITTED while this
+		/// connection reads uncommitted data, else none. withClause gives it as " WITH (...)" to follow
+		/// a table name; without, the bare hint joins a caller's own WITH list.
+		/// </summary>
+		public string GetIsolationLevelSqlHintsForCacheQueries(bool withClause)
+		{
+			if (IsolationLevel != IsolationLevel.ReadUncommitted)
+				return string.Empty;
+			return withClause ? " WITH (READCOMMITTED)" : "READCOMMITTED";
 		}
 
 		#endregion

@@ -20,6 +20,12 @@ namespace Aras.Server.Core.Abstractions.Internal
 		/// <summary>Gets the items of the named type whose criteria property matches, selecting the given properties.</summary>
 		XmlDocument GetItemByCriteria(string itemTypeName, CriteriaType criteriaType, string criteria, string select);
 
+		/// <summary>Gets the items of the type with those ids as a SOAP answer; a null select reads every property.</summary>
+		XmlDocument GetItem(ItemTypeInfo itemType, string[] idlist, string select, string orderBy, string levels, string language);
+
+		/// <summary>Puts the items of the type with those ids, as a SOAP answer, into outDom.</summary>
+		void FillItem(ItemTypeInfo itemType, IList<string> idlist, string select, string orderBy, string levels, string language, string serverEvents, XmlDocument outDom);
+
 		/// <summary>Gets one item of the named type by id into outDom; a null select reads every property.</summary>
 		void GetSingleItem(string itemTypeName, string id, string select, XmlDocument outDom);
 

@@ -6,6 +6,11 @@ namespace Aras.Server.Core
 		public ItemIsLockedException(string message) : base(message)
 		{
 		}
+
+		public static ItemIsLockedException Create(Abstractions.Internal.IErrorLookup errorLookup, FailedItemDetails details)
+		{
+			return new ItemIsLockedException(errorLookup.Lookup("ItemIsLocked", details.ItemTypeName, details.Criteria));
+		}
 	}
 
 	/// <summary>The item to be locked already holds a lock.</summary>

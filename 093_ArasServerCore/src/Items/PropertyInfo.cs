@@ -15,6 +15,14 @@ namespace Aras.Server.Core
 		public string Pattern { get; set; }
 		/// <summary>For an extended property, the table its values are stored in.</summary>
 		public string StorageTable { get; set; }
+		public string DefaultValue { get; set; }
+		/// <summary>A column holding one language's value of a multilingual property.</summary>
+		public bool IsTranslation { get; set; }
+		/// <summary>For a translation column, the name of its multilingual property.</summary>
+		public string MlPropName { get; set; }
+		public InnovatorDataType DataType { get; set; }
+		/// <summary>For an item property, the id of the item type it points at.</summary>
+		public string DataSource { get; set; }
 	}
 
 	/// <summary>The properties of one item type.</summary>

@@ -39,6 +39,17 @@ namespace Aras.Server.Core
 
         public string GetLabelForDisplay() => string.IsNullOrEmpty(Label) ? Name : Label;
 
+        /// <summary>The table of this type's items in that database.</summary>
+        public string TableName(IInnovatorDatabase database) => database.GetTableName(this);
+
+        /// <summary>An item type's keyed name is its name.</summary>
+        public string KeyedName => Name;
+
+        /// <summary>The named property of this type, or null.</summary>
+        public PropertyInfo GetProperty(ICacheProperties cacheProperties, string propertyName) => cacheProperties.GetPropertyInfo(Id, propertyName);
+
+        public PropertiesList GetProperties(ICacheProperties cacheProperties) => cacheProperties.GetPropertiesList(Id);
+
         public static ArrayList GetKey(string itemTypeId) => new ArrayList(2) { "GetItemTypeFromCache", itemTypeId };
 
         public static CacheItemTypeRegion GetItemTypeDependencies() =>

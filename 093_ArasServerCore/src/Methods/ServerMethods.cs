@@ -150,7 +150,11 @@ namespace Aras.Server.Core
 
     public abstract class OnAfterMainTransactionSuccessEventArgs { }
 
-    public abstract class AfterVersionEventArgs { }
+    /// <summary>The id of the version an item's versioning made.</summary>
+    public abstract class AfterVersionEventArgs
+    {
+        public abstract string NewItemId { get; }
+    }
 
     public abstract class OnGetEventArgs { }
 
@@ -170,13 +174,37 @@ namespace Aras.Server.Core
 
     public abstract class OnUpdateEventArgs { }
 
-    public abstract class OnBeforePromoteEventArgs { }
+    /// <summary>The transition each item (by id) is about to be promoted along.</summary>
+    public class OnBeforePromoteEventArgs(System.Collections.Generic.IDictionary<string, LifeCycleTransitionInfo> itemTransitions)
+    {
+        public System.Collections.Generic.IDictionary<string, LifeCycleTransitionInfo> ItemTransitions { get; } = itemTransitions;
+    }
 
-    public abstract class OnPromoteEventArgs { }
+    /// <summary>The promotion an onPromote method replaces, to run when it chooses.</summary>
+    public class OnPromoteEventArgs(ItemTypeInfo itemType, ItemCriteria itemCriteria, string toState, string comments,
+        System.Action<ItemTypeInfo, ItemCriteria, string, string> basePromote)
+    {
+        public ItemTypeInfo ItemType { get; } = itemType;
+        public ItemCriteria ItemCriteria { get; } = itemCriteria;
+        public string ToState { get; } = toState;
+        public string Comments { get; } = comments;
 
-    public abstract class OnAfterPromoteEventArgs { }
+        public void BasePromoteItem() => basePromote(ItemType, ItemCriteria, ToState, Comments);
+    }
 
-    public abstract class OnAfterResetLifecycleEventArgs { }
+    /// <summary>The transition each item (by id) was promoted along.</summary>
+    public class OnAfterPromoteEventArgs(System.Collections.Generic.IDictionary<string, LifeCycleTransitionInfo> itemTransitions)
+    {
+        public System.Collections.Generic.IDictionary<string, LifeCycleTransitionInfo> ItemTransitions { get; } = itemTransitions;
+    }
+
+    /// <summary>The lifecycle and state each item (by id) was reset from and to.</summary>
+    public class OnAfterResetLifecycleEventArgs(System.Collections.Generic.Dictionary<string, ResetDefaultLifecycleInfo> itemResetInfoDict,
+        ResetDefaultLifecycleInfo.LifecycleResetType resetType)
+    {
+        public System.Collections.Generic.Dictionary<string, ResetDefaultLifecycleInfo> ItemResetInfoDict { get; } = itemResetInfoDict;
+        public ResetDefaultLifecycleInfo.LifecycleResetType ResetType { get; } = resetType;
+    }
 
     /// <summary>The add that an onAdd method replaces, to run when it chooses, and that add's answer.</summary>
     public abstract class OnAddEventArgs
@@ -186,15 +214,42 @@ namespace Aras.Server.Core
         public abstract void BaseAddItem(bool addMode);
     }
 
-    public abstract class OnAfterSyncAddEventArgs { }
+    /// <summary>The item a sync add inserted.</summary>
+    public class OnAfterSyncAddEventArgs(string itemTypeId, string itemId)
+    {
+        public string ItemTypeId { get; } = itemTypeId;
+        public string ItemId { get; } = itemId;
+    }
 
-    public abstract class OnBeforeSyncUpdateEventArgs { }
+    /// <summary>The item a sync update is about to change, among all the ids it updates.</summary>
+    public class OnBeforeSyncUpdateEventArgs(string itemTypeId, string itemId, string[] idList)
+    {
+        public string ItemTypeId { get; } = itemTypeId;
+        public string ItemId { get; } = itemId;
+        public string[] IdList { get; } = idList;
+    }
 
-    public abstract class OnAfterSyncUpdateEventArgs { }
+    /// <summary>The ids a sync update changed.</summary>
+    public class OnAfterSyncUpdateEventArgs(string itemTypeId, string itemId, string[] idList)
+    {
+        public string ItemTypeId { get; } = itemTypeId;
+        public string ItemId { get; } = itemId;
+        public string[] IdList { get; } = idList;
+    }
 
-    public abstract class OnBeforeSyncPurgeEventArgs { }
+    /// <summary>The ids a sync purge is about to remove.</summary>
+    public class OnBeforeSyncPurgeEventArgs(string itemTypeId, string[] idList)
+    {
+        public string ItemTypeId { get; } = itemTypeId;
+        public string[] IdList { get; } = idList;
+    }
 
-    public abstract class OnAfterSyncPurgeEventArgs { }
+    /// <summary>The ids a sync purge removed.</summary>
+    public class OnAfterSyncPurgeEventArgs(string itemTypeId, string[] idList)
+    {
+        public string ItemTypeId { get; } = itemTypeId;
+        public string[] IdList { get; } = idList;
+    }
 
     public abstract class OnLockEventArgs { }
 

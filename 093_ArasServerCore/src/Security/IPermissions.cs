@@ -14,5 +14,14 @@ namespace Aras.Server.Core.Abstractions.Internal
 		/// the type's default permission.
 		/// </summary>
 		string GetSecuredFunctionClauseForItemType(string permType, ItemTypeInfo itemType, QueryDataInfo queryDataInfo);
+
+		/// <summary>
+		/// Sets the permission of the relationships of the items (and theirs, down the structure) that
+		/// take their access from their source; propsForUpdate are further columns to set.
+		/// </summary>
+		void UpdateRelationshipsPerms(string itemTypeId, string[] idList, string newPermissionId, bool includeForAll, System.Collections.Generic.Dictionary<string, string> propsForUpdate);
+
+		/// <summary>The permission a new item of the type gets when the request names none.</summary>
+		string CalculatePermissionIdForAddItem(ItemTypeInfo itemType, LifeCycleMapInfo defaultLcMap);
 	}
 }

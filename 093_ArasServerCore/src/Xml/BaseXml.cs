@@ -14,6 +14,14 @@ namespace Aras.Server.Core
 			return new XmlDocument { PreserveWhitespace = true, XmlResolver = null };
 		}
 
+		/// <summary>Such a document loaded with the XML text.</summary>
+		public static XmlDocument CreateNewXMLDocument(string xml)
+		{
+			var document = CreateNewXMLDocument();
+			document.LoadXml(xml);
+			return document;
+		}
+
 		/// <summary>The text of the item's child element of that name, or null when it has none.</summary>
 		public static string GetNodeElement(this XmlNode item, string name)
 		{
@@ -35,6 +43,12 @@ namespace Aras.Server.Core
 		public static XmlNode ImportNode(XmlNode node, XmlDocument document, XmlNode parent)
 		{
 			return parent.AppendChild(document.ImportNode(node, true));
+		}
+
+		/// <summary>Replaces the target document's content with a copy of the source document.</summary>
+		public static void CopyXmlDocument(XmlDocument target, XmlDocument source)
+		{
+			target.LoadXml(source.OuterXml);
 		}
 
 		/// <summary>The text with the five XML special characters escaped; null stays null.</summary>

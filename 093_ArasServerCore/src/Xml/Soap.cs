@@ -18,6 +18,20 @@ namespace Aras.Server.Core
 				?? throw new InnovatorServerException(errorLookup.Lookup("Soap_RequestItemNotFound"));
 		}
 
+		/// <summary>The answer's first Item element; a fault is thrown and an answer without an Item is refused.</summary>
+		public static XmlElement GetNotNullResponseItem(XmlDocument responseDom, Abstractions.Internal.IErrorLookup errorLookup)
+		{
+			if (responseDom.SelectSingleNode(FaultPath) != null)
+			{
+				throw new InnovatorServerException(responseDom);
+			}
+			return responseDom.SelectSingleNode(BodyPath + "/Result/Item") as XmlElement
+				?? throw new InnovatorServerException(errorLookup.Lookup("Soap_ResponseItemNotFound"));
+		}
+
+		/// <summary>The message of the answer's fault as a user reads it.</summary>
+		public static string GetHumanReadableFaultMessage(XmlDocument responseDom) => responseDom.GetFaultString();
+
 		/// <summary>Makes responseDom an empty envelope and answers its Body's new Result element.</summary>
 		public static XmlElement MakeBordersImplementation(this XmlDocument responseDom)
 		{
@@ -25,6 +39,12 @@ namespace Aras.Server.Core
 			var envelope = responseDom.AppendChild(responseDom.CreateElement("SOAP-ENV", "Envelope", EnvelopeNamespace));
 			var body = envelope.AppendChild(responseDom.CreateElement("SOAP-ENV", "Body", EnvelopeNamespace));
 			return (XmlElement)body.AppendChild(responseDom.CreateElement("Result"));
+		}
+
+		/// <summary>Sets the text of the answer's Result, making responseDom an answer when it has no Result yet.</summary>
+		public static void SetResult(XmlDocument responseDom, string result)
+		{
+			(responseDom.GetResultNodeFromResponse() ?? responseDom.MakeBordersImplementation()).InnerText = result;
 		}
 
 		/// <summary>Makes responseDom a fault answer with this code and message.</summary>

@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Xml;
 using Aras.Server.Core.Abstractions.Internal;
 
@@ -15,11 +18,56 @@ namespace Aras.Server.Core
 			property.InnerText = value;
 		}
 
+		/// <summary>
+		/// Appends a new Item of the type with a fresh id to doc (as its root when doc is empty). The
+		/// item holds no property values yet.
+		/// </summary>
+		public static XmlElement CreateNewItem(XmlDocument doc, ItemTypeInfo itemType, PropertiesList properties, IGuidModule guid)
+		{
+			var item = doc.CreateElement("Item");
+			item.SetAttribute("type", itemType.Name);
+			item.SetAttribute("typeId", itemType.Id);
+			item.SetAttribute("id", guid.NewId());
+			item.SetAttribute("isNew", "1");
+			return (XmlElement)((XmlNode)doc.DocumentElement ?? doc).AppendChild(item);
+		}
+
 		/// <summary>The item's id attribute; an item without one is refused.</summary>
 		public static string GetNotEmptyId(this XmlElement item, IErrorLookup errorLookup)
 		{
 			string id = item.GetAttribute("id");
 			return string.IsNullOrEmpty(id) ? throw new InnovatorServerException(errorLookup.Lookup("XmlItem_IdIsEmpty")) : id;
+		}
+
+		/// <summary>Every Item element of the document, at any depth, whose action is actionName (any case).</summary>
+		public static List<XmlElement> GetItemsWithAction(XmlDocument document, string actionName)
+		{
+			return document.GetElementsByTagName("Item").OfType<XmlElement>()
+				.Where(item => string.Equals(item.GetAttribute("action"), actionName, StringComparison.OrdinalIgnoreCase))
+				.ToList();
+		}
+
+		/// <summary>Removes the property element of that name from each item.</summary>
+		public static void RemovePropertyFromItems(IEnumerable<XmlElement> items, string propertyName)
+		{
+			foreach (XmlElement item in items)
+			{
+				foreach (XmlElement property in item.ChildNodes.OfType<XmlElement>().Where(p => p.LocalName == propertyName).ToList())
+					item.RemoveChild(property);
+			}
+		}
+
+		/// <summary>True when the item has a property element of that name.</summary>
+		public static bool ItemPropertyExists(this XmlElement item, string propertyName)
+		{
+			return item.ChildNodes.OfType<XmlElement>().Any(p => p.LocalName == propertyName);
+		}
+
+		/// <summary>True when the property is missing, marked is_null="1" or empty.</summary>
+		public static bool IsItemPropertyNull(this XmlElement item, string propertyName)
+		{
+			XmlElement property = item.ChildNodes.OfType<XmlElement>().FirstOrDefault(p => p.LocalName == propertyName);
+			return property == null || property.GetAttribute("is_null") == "1" || !property.HasChildNodes;
 		}
 	}
 }

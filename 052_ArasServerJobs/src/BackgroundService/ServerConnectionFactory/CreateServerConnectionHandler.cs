@@ -28,8 +28,8 @@ internal class CreateServerConnectionHandler : IActionHandlerAsync<CreateServerC
 	/// </summary>
 	public async Task<IServerConnection> InvokeAsync(CreateServerConnection action, CancellationToken cancellationToken)
 	{
-		// The discovery document is fetched on every call, so each job costs one extra request
-		// before connecting.
+		// The discovery document is asked for on every call; the provider answers it from its
+		// caches once the server's URLs and document have been read.
 		var discoveryDocument =
 			await _discoveryDocumentProviderFactory.Create(action.InnovatorUrl).GetDiscoveryDocumentAsync(cancellationToken);
 

@@ -108,6 +108,6 @@ namespace Aras.Server.Jobs.InternalMethods.Validation
         }
 
         private static string GetProperty(XmlElement item, string propertyName)
-            => XmlItem.GetItemProperty(item, propertyName);
+            => AmlXml.GetItemProperty(item, propertyName);
     }
 }

@@ -12,5 +12,11 @@ namespace Aras.Server.Core.Abstractions.Internal
 
 		/// <summary>The folder the server writes its temporary files to.</summary>
 		string GetTempFolderPath();
+
+		/// <summary>The server's own URL as this machine reaches it, which services of the server call back on.</summary>
+		System.Uri LoopbackUrl { get; }
+
+		/// <summary>The URL pattern with its placeholders filled for this server.</summary>
+		string TransformUrl(string urlPattern);
 	}
 }

@@ -1,4 +1,5 @@
 using Aras.IOM.OAuth;
+using Aras.IOM.ServerExtensions.Authentication;
 
 namespace Aras.Server.Jobs.BackgroundService.ServerConnectionFactory.DiscoveryDocumentFactory;
 
@@ -9,6 +10,6 @@ internal class DiscoveryDocumentProviderFactory : IDiscoveryDocumentProviderFact
 	/// </summary>
 	public IDiscoveryDocumentProvider Create(string innovatorUrl)
 	{
-		return new DiscoveryDocumentProvider(innovatorUrl);
+		return new CacheableDiscoveryDocumentProvider(innovatorUrl);
 	}
 }

@@ -42,7 +42,7 @@ internal sealed class ValidateActivatedScheduledJobUpdateHandler : IActionHandle
         foreach(var property in _propertiesToValidate)
         {
             var oldValue = existingItem.getProperty(property);
-            var newValue = XmlItem.GetItemProperty(action.UpdatedScheduledJobItem, property);
+            var newValue = AmlXml.GetItemProperty(action.UpdatedScheduledJobItem, property);
 
             // This is a plain string comparison, so a null stored value against an empty new value
             // counts as a change. The first differing property in list order is the one named in

@@ -1,0 +1,22 @@
+using Aras.Server.Security;
+
+namespace Aras.Server.Core
+{
+	/// <summary>
+	/// The system identities that server code grants to the current user for a while.
+	/// </summary>
+	public static class SysIdentities
+	{
+		/// <summary>The Administrators identity, found by its name when it is granted.</summary>
+		public static Identity Administrators => Identity.GetByName("Administrators");
+
+		/// <summary>The Conversion Manager identity, found by its name when it is granted.</summary>
+		public static Identity ConversionManager => Identity.GetByName("Conversion Manager");
+
+		/// <summary>The ES Administrator identity, found by its name when it is granted.</summary>
+		public static Identity EsAdministrator => Identity.GetByName("ES Administrator");
+
+		/// <summary>The File Administrators identity, found by its name when it is granted.</summary>
+		public static Identity FileAdministrators => Identity.GetByName("File Administrators");
+	}
+}

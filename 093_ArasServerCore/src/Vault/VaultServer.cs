@@ -1,0 +1,70 @@
+using System;
+using System.Collections.Generic;
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
+using System.Xml;
+using Aras.Server.Core.Abstractions.Internal;
+
+namespace Aras.Server.Core
+{
+	/// <summary>
+	/// The server's link to its vault servers over HTTP.
+	/// </summary>
+	public class VaultServer : IVaultServer
+	{
+		private readonly IDatabase _database;
+		private readonly IServerEnvironment _serverEnvironment;
+		private readonly IErrorLookup _errorLookup;
+		private readonly ILogonUserInfo _logonUserInfo;
+
+		public VaultServer(IDatabase database, IServerEnvironment serverEnvironment, IErrorLookup errorLookup, ILogonUserInfo logonUserInfo)
+		{
+			_database = database;
+			_serverEnvironment = serverEnvironment;
+			_errorLookup = errorLookup;
+			_logonUserInfo = logonUserInfo;
+		}
+
+		public void TransformVaultServerUrl(XmlDocument inDom, XmlDocument outDom)
+		{
+			string vaultId = inDom.GetNotNullRequestItem(_errorLookup).GetNotEmptyId(_errorLookup);
+			VaultInfo vault = VaultInfo.GetInstance(vaultId, _database.InnDatabase)
+				?? throw new InnovatorServerException(_errorLookup.Lookup("VaultNotFound", vaultId));
+			Soap.SetResult(outDom, _serverEnvironment.TransformUrl(vault.VaultUrlPattern));
+		}
+
+		/// <summary>Not brought in: running File server events needs the server's event pipeline.</summary>
+		public void ApplyVaultServerEvents(XmlDocument inDom, XmlDocument outDom)
+		{
+			throw new NotSupportedException("Vault server events are not brought in.");
+		}
+
+		public void SendRequestToVaultServer(VaultInfo vaultInfo, string requestXml, string soapAction, XmlDocument replyDom,
+			IEnumerable<KeyValuePair<string, string>> headers, string userName, bool throwOnError, int timeout)
+		{
+			try
+			{
+				using var client = new HttpClient { Timeout = TimeSpan.FromMilliseconds(timeout) };
+				using var request = new HttpRequestMessage(HttpMethod.Post, vaultInfo.VaultUrlPattern)
+				{
+					Content = new StringContent(requestXml, Encoding.UTF8, "text/xml"),
+				};
+				request.Headers.Add("SOAPACTION", soapAction);
+				request.Headers.Add("AUTHUSER", userName);
+				request.Headers.Add("DATABASE", _logonUserInfo.ArasDataBaseName);
+				foreach (var header in headers ?? Array.Empty<KeyValuePair<string, string>>())
+				{
+					request.Headers.Add(header.Key, header.Value);
+				}
+				using HttpResponseMessage response = client.Send(request);
+				replyDom.LoadXml(response.Content.ReadAsStringAsync().GetAwaiter().GetResult());
+			}
+			catch (Exception ex) when (!throwOnError && ex is HttpRequestException or TaskCanceledException or XmlException)
+			{
+				Soap.SetErrorMessage(replyDom, FaultCodes.Aras_GeneralServerFault,
+					$"The vault server '{vaultInfo.Name}' did not answer: {ex.Message}");
+			}
+		}
+	}
+}
