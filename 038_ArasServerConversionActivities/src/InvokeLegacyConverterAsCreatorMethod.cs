@@ -23,8 +23,8 @@ namespace Aras.Server.Conversion.Activities
         {
             (ConversionTask ctask, XmlElement itemNode) = _actionProcessor.Process(new InvokeStandardConverterSetUp(inDom, outDom));
 
-            // sync: false is passed on as the action's nonblocking flag.
-            _actionProcessor.Process(new InvokeStandardConverter(inDom, ctask, asCreator: true, sync: false));
+            // Asynchronous: the conversion server only queues the task and posts its result back later.
+            _actionProcessor.Process(new InvokeStandardConverter(inDom, ctask, AsCreator: true, EnableNonblockingMode: true));
             
             Soap.MakeBordersImplementation(outDom).AppendChild(outDom.ImportNode(itemNode, deep: true));
         }

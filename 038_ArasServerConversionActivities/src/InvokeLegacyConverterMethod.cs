@@ -24,7 +24,7 @@ namespace Aras.Server.Conversion.Activities
         {
             (ConversionTask ctask, XmlElement itemNode) = _actionProcessor.Process(new InvokeStandardConverterSetUp(inDom, outDom));
 
-            _actionProcessor.Process(new InvokeStandardConverter(inDom, ctask, asCreator: false, sync: false));
+            _actionProcessor.Process(new InvokeStandardConverter(inDom, ctask, AsCreator: false, EnableNonblockingMode: true));
             
             Soap.MakeBordersImplementation(outDom).AppendChild(outDom.ImportNode(itemNode, deep: true));
         }

@@ -22,7 +22,7 @@ namespace Aras.Server.Conversion.Activities
         {
             (ConversionTask ctask, XmlElement itemNode) = _actionProcessor.Process(new InvokeStandardConverterSetUp(inDom, outDom));
 
-            _actionProcessor.Process(new InvokeStandardConverter(inDom, ctask, asCreator: true, sync: true));
+            _actionProcessor.Process(new InvokeStandardConverter(inDom, ctask, AsCreator: true, EnableNonblockingMode: false));
             
             Soap.MakeBordersImplementation(outDom).AppendChild(outDom.ImportNode(itemNode, deep: true));
         }

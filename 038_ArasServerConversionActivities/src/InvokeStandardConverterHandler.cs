@@ -68,7 +68,7 @@ namespace Aras.Server.Conversion.Activities
                 conversionOperationContext, 
                 urlPattern,
                 protocolInfo,
-                requireStreams: true,
+                IsFirstTry: true,
                 action.EnableNonblockingMode));
         }
     }

@@ -22,7 +22,7 @@ namespace Aras.Server.Conversion.Activities
         {
             var (ctask, itemNode) = _actionProcessor.Process(new InvokeStandardConverterSetUp(inDom, outDom));
 
-            _actionProcessor.Process(new InvokeStandardConverter(inDom, ctask, asCreator: false, sync: true));
+            _actionProcessor.Process(new InvokeStandardConverter(inDom, ctask, AsCreator: false, EnableNonblockingMode: false));
 
             Soap.MakeBordersImplementation(outDom).AppendChild(outDom.ImportNode(itemNode, deep: true));
         }

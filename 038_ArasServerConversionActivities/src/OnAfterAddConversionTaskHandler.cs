@@ -69,7 +69,7 @@ namespace Aras.Server.Conversion.Activities
             
             XmlDocument faultDom2 = null;
             // Stops at the first handler error and throws that error's document.
-            if (!conversionRule.ExecuteEventHandlers(ConversionRuleEventType.DuringAddition, item,
+            if (!conversionRule.ExecuteEventHandlers(ConversionRuleEventType.OnTaskAfterCreate, item,
                 result =>
                 {
                     if (result.isError())

@@ -27,14 +27,15 @@ namespace Aras.Server.Core
         }
 
         /// <summary>
-        /// Registers each class of the assembly that carries an ItemAction attribute as an IAction keyed by
-        /// its action name, as RegisterSoapActions does for SOAP actions.
+        /// Registers each class of the assembly that carries an ItemAction or ItemRelationshipAction
+        /// attribute as an IAction keyed by its action name, as RegisterSoapActions does for SOAP actions.
         /// </summary>
         public static void RegisterItemActions(this ContainerBuilder builder, Assembly assembly)
         {
             foreach (var type in assembly.GetTypes().Where(t => t.IsClass && !t.IsAbstract))
             {
-                foreach (var attribute in type.GetCustomAttributes<ItemActionAttribute>())
+                foreach (INamedActionAttribute attribute in type.GetCustomAttributes<ItemActionAttribute>()
+                    .Concat<INamedActionAttribute>(type.GetCustomAttributes<ItemRelationshipActionAttribute>()))
                 {
                     builder.RegisterType(type).Keyed<IAction>(attribute.ActionName);
                 }

@@ -171,7 +171,7 @@ namespace Aras.Server.DataSynchronizationServices
         {
             if (itemTypeInfo.IsVersionable)
             {
-                parameters.Add(new InnovatorDBCommandParameter("@ARAS:UNIQUENESS_HELPER", InnovatorDataType.COLUMN_STRING_ML, itemId));
+                parameters.Add(new InnovatorDBCommandParameter("@ARAS:UNIQUENESS_HELPER", InnovatorDataType.MultilingualString, itemId));
             }
         }
 
@@ -196,7 +196,7 @@ namespace Aras.Server.DataSynchronizationServices
             dictParams.Add(inDom, null);
 
             // The whole request document is the event input, with no extra event arguments.
-            _serverEvents.ExecuteSyncEvents(itemTypeInfo, dictParams, "onBeforeSyncAdd", EventSpecificData.None);
+            _serverEvents.ExecuteSyncEvents(itemTypeInfo, dictParams, "onBeforeSyncAdd", ServerEventOptions.None);
         }
 
         private void OnAfterSyncAdd(ItemTypeInfo itemTypeInfo, string itemId)
@@ -211,7 +211,7 @@ namespace Aras.Server.DataSynchronizationServices
 
             _serverEvents.ExecuteSyncEvents(itemTypeInfo, dictParams,
                 "onAfterSyncAdd",
-                EventSpecificData.LeaveInputInElement | EventSpecificData.RunInCurrentTransaction | EventSpecificData.IgnoreMethodResult | EventSpecificData.SkipServerEventValidation);
+                ServerEventOptions.LeaveInputInElement | ServerEventOptions.RunInCurrentTransaction | ServerEventOptions.IgnoreMethodResult | ServerEventOptions.SkipServerEventValidation);
         }
 
         private static bool IsItemActionSyncAdd(XmlElement item)
@@ -381,7 +381,7 @@ namespace Aras.Server.DataSynchronizationServices
                 // using the last generation of its version family.
                 propertyValue.Value = "1";
             }
-            else if (string.Equals("new_version", propName, StringComparison.Ordinal) && propDataType == InnovatorDataType.COLUMN_LIST_BOOLEAN)
+            else if (string.Equals("new_version", propName, StringComparison.Ordinal) && propDataType == InnovatorDataType.Boolean)
             {
                 // new_version was stripped from the input, so its value always comes from the item
                 // type's versioning discipline.
@@ -389,7 +389,7 @@ namespace Aras.Server.DataSynchronizationServices
 
                 propertyValue.Value = versioningDiscipline.GetNewVersionValueForNewItem(item, _getItem).ToString();
             }
-            else if (string.Equals(propName, "is_released", StringComparison.Ordinal) && propDataType == InnovatorDataType.COLUMN_LIST_BOOLEAN)
+            else if (string.Equals(propName, "is_released", StringComparison.Ordinal) && propDataType == InnovatorDataType.Boolean)
             {
                 // if it is not specified, then set default value to 0.
                 if (String.IsNullOrEmpty(propValue))
@@ -397,7 +397,7 @@ namespace Aras.Server.DataSynchronizationServices
                     propertyValue.Value = "0";
                 }
             }
-            else if ((propDataType == InnovatorDataType.COLUMN_STRING_ML)
+            else if ((propDataType == InnovatorDataType.MultilingualString)
                 && ItemPropertyIsLabel(propName, propDescr))
             {
                 if (string.IsNullOrEmpty(propValue))

@@ -52,7 +52,7 @@ namespace Aras.Server.DataSynchronizationServices
             Dictionary<XmlDocument, object> dictParams = new Dictionary<XmlDocument, object>();
             dictParams.Add(eventEmptyDom, new OnBeforeSyncPurgeEventArgs(itemTypeInfo.Id, idList));
 
-            _serverEvents.ExecuteSyncEvents(itemTypeInfo, dictParams, "onBeforeSyncPurge", EventSpecificData.ExecuteOnlyCustomEvents);
+            _serverEvents.ExecuteSyncEvents(itemTypeInfo, dictParams, "onBeforeSyncPurge", ServerEventOptions.ExecuteOnlyCustomEvents);
         }
 
         private void OnAfterSyncPurge(ItemTypeInfo itemTypeInfo, string[] idList)
@@ -64,7 +64,7 @@ namespace Aras.Server.DataSynchronizationServices
             dictParams.Add(eventEmptyDom, new OnAfterSyncPurgeEventArgs(itemTypeInfo.Id, idList));
 
             // Unlike the before event, the input is left in place for the after event.
-            _serverEvents.ExecuteSyncEvents(itemTypeInfo, dictParams, "onAfterSyncPurge", EventSpecificData.ExecuteOnlyCustomEvents | EventSpecificData.LeaveInputInElement);
+            _serverEvents.ExecuteSyncEvents(itemTypeInfo, dictParams, "onAfterSyncPurge", ServerEventOptions.ExecuteOnlyCustomEvents | ServerEventOptions.LeaveInputInElement);
         }
     }
 }

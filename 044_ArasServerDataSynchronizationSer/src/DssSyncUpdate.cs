@@ -139,7 +139,7 @@ namespace Aras.Server.DataSynchronizationServices
                 isOverride = true;
             }
 
-            if (dataType == InnovatorDataType.PTPermissionSource)
+            if (dataType == InnovatorDataType.Item)
             {
                 // Only replaced when the caller sent a value or an explicit null; an absent
                 // permission_id is left alone.
@@ -318,7 +318,7 @@ namespace Aras.Server.DataSynchronizationServices
                 }
             };
             _serverEvents.ExecuteSyncEvents(itemTypeInfo, dic, "onBeforeSyncUpdate",
-                EventSpecificData.SetNewMethodName | EventSpecificData.SetNewExecutedMethod);
+                ServerEventOptions.SetNewMethodName | ServerEventOptions.SetNewExecutedMethod);
         }
 
         /// <summary>
@@ -340,7 +340,7 @@ namespace Aras.Server.DataSynchronizationServices
                 }
             };
             _serverEvents.ExecuteSyncEvents(itemTypeInfo, dic, "onAfterSyncUpdate",
-                EventSpecificData.SetEventData | EventSpecificData.SetNewMethodName | EventSpecificData.SetNewExecutedMethod);
+                ServerEventOptions.SetEventData | ServerEventOptions.SetNewMethodName | ServerEventOptions.SetNewExecutedMethod);
         }
     }
 }

@@ -67,7 +67,7 @@ namespace Aras.Server.Core
 
             // The isolation hints come from the connection, and the query joins the caller's
             // current transaction.
-            using (SqlCommand command = new SqlCommand("SELECT [ID],[CRAWLER_AGENT],[CRAWLER_TYPE],[CRAWLER_PARAMETERS] FROM [ES_CRAWLER]" + connection.GetIsolationLevelSqlHintsForCacheQueries(true), connection.CurrentConnection, connection.CurrentTransaction))
+            using (SqlCommand command = new SqlCommand("SELECT [ID],[CRAWLER_AGENT],[CRAWLER_TYPE],[CRAWLER_PARAMETERS] FROM [ES_CRAWLER]" + connection.GetIsolationLevelSqlHintsForCacheQueries(true), (SqlConnection)connection.CurrentConnection, (SqlTransaction)connection.CurrentTransaction))
             using (var reader = command.ExecuteReader())
             {
                 while (reader.Read())

@@ -305,7 +305,7 @@ namespace Aras.Server.GraphNavigation
         /// </summary>
         private static List<QueryReference> FindQueryReferencePath(ParsedQueryDefinition queryDefinition, string startQueryItemRefId, string endQueryItemRefId, List<string> refToIgnore = null, int minRefCount = 0)
         {
-            var incomingRefs = queryDefinition.QueryItemsByRefId[startQueryItemRefId].IncomingReferences;
+            IEnumerable<QueryReference> incomingRefs = queryDefinition.QueryItemsByRefId[startQueryItemRefId].IncomingReferences;
             // The start item needs more than minRefCount incoming references. The recursion search
             // passes 1, because an item with a single incoming reference cannot close a loop.
             if (incomingRefs.Count() > minRefCount)

@@ -345,7 +345,7 @@ namespace Aras.Server.GraphNavigation
 					// item type or list it among its MorphaeRelatedIds.
 					var outgoingReferenceTypeId = outgoingReference.IsReferencingItem ? "source_id" : "related_id";
 					var correspondingProperty = isTargetItemTypeRelationship.GetProperty(cacheProperties, outgoingReferenceTypeId);
-					if (correspondingProperty != null && correspondingProperty.DataType == PropertyDataType.Item && !String.IsNullOrEmpty(correspondingProperty.DataSource))
+					if (correspondingProperty != null && correspondingProperty.DataType == InnovatorDataType.Item && !String.IsNullOrEmpty(correspondingProperty.DataSource))
 					{
 						var dataSourceId = correspondingProperty.DataSource;
 						var dataSourceItemTypeInfo = cacheItemType.GetItemType(CriteriaType.Id, dataSourceId);

@@ -73,5 +73,7 @@ namespace Aras.Server.GraphNavigation
         {
             return _keyGetter.GetKey(items);
         }
+
+        public IDictionary<string, string> GetKey(params Item[] items) => GetKey((IList<Item>)items);
     }
 }

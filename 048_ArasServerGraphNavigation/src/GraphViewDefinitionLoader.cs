@@ -89,7 +89,7 @@ internal static class GraphViewDefinitionLoader
             Item itemTypeRelationship = itemTypeRelationships.getItemByIndex(i);
 
             string itemTypeId = itemTypeRelationship.getProperty("related_id");
-            ItemTypeInfo itemTypeInfo = cacheItemType.GetItemType(CriteriaType.ById, itemTypeId);
+            ItemTypeInfo itemTypeInfo = cacheItemType.GetItemType(CriteriaType.Id, itemTypeId);
 
             string nodeDefinitionId = itemTypeRelationship.getProperty("entry_graph_view_node_id");
             // First throws if the entry node id names no loaded node; an empty id means no entry
@@ -158,7 +158,7 @@ internal static class GraphViewDefinitionLoader
 
             // A node type with no item type id gets a null item type rather than a cache lookup.
             ItemTypeInfo? itemTypeInfo = !string.IsNullOrEmpty(itemTypeId)
-                ? cacheItemType.GetItemType(CriteriaType.ById, itemTypeId)
+                ? cacheItemType.GetItemType(CriteriaType.Id, itemTypeId)
                 : null;
 
             string valueBuilderMethodId = typeProperty.getProperty("value_builder_method_id");
@@ -233,7 +233,7 @@ internal static class GraphViewDefinitionLoader
                 // Like nodes, query item references require a query definition, and the query item
                 // must carry an item type id.
                 startQueryItem = queryDefinition!.QueryItemsByRefId[startQueryItemProperty.getProperty("ref_id")];
-                startQueryItemType = cacheItemType.GetItemType(CriteriaType.ById, startQueryItem.ItemTypeId!);
+                startQueryItemType = cacheItemType.GetItemType(CriteriaType.Id, startQueryItem.ItemTypeId!);
             }
 
             var endQueryItemProperty = connector.getPropertyItem("end_query_item_id");
@@ -242,7 +242,7 @@ internal static class GraphViewDefinitionLoader
             if (endQueryItemProperty is not null)
             {
                 endQueryItem = queryDefinition!.QueryItemsByRefId[endQueryItemProperty.getProperty("ref_id")];
-                endQueryItemType = cacheItemType.GetItemType(CriteriaType.ById, endQueryItem.ItemTypeId!);
+                endQueryItemType = cacheItemType.GetItemType(CriteriaType.Id, endQueryItem.ItemTypeId!);
             }
 
             // The connector type gets an item type only when both ends resolve to the same one; if

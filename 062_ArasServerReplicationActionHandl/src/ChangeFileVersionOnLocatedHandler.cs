@@ -39,8 +39,8 @@ internal sealed class ChangeFileVersionOnLocatedHandler : IActionHandler<ChangeF
             + " WHERE [ID] = @id";
         var cpc = new InnovatorDBCommandParameterCollection
         {
-            { "@fv", InnovatorDataType.dbInt, action.NewFileVersion },
-            { "@id", InnovatorDataType.dbUniqueIdentifier, locatedId },
+            { "@fv", InnovatorDataType.Integer, action.NewFileVersion },
+            { "@id", InnovatorDataType.Id, locatedId },
         };
         dbase.ExecuteSQL(sql, cpc);
     }

@@ -36,7 +36,7 @@ namespace Aras.Server.Replication.ActionHandlers
             var onDemand = string.Equals(action.InitiatingEvent, "onDemand", StringComparison.Ordinal);
             // The file must exist; the lookup fails rather than returning an empty type when the
             // File item is not found.
-            var fileTypeId = BaseXml.GetNodeElement(Soap.GetNotNullResponseItem(_getItem.GetItemByCriteria("File", CriteriaType.ById, action.FileId, "file_type"), _errorLookup), "file_type");
+            var fileTypeId = BaseXml.GetNodeElement(Soap.GetNotNullResponseItem(_getItem.GetItemByCriteria("File", CriteriaType.Id, action.FileId, "file_type"), _errorLookup), "file_type");
             var replicationRuleItem = _innovator.newItem("ReplicationRule", "get");
             replicationRuleItem.setAttribute("select", "initiator_type, replication_mode, replication_time, related_id(id)");
             replicationRuleItem.setAttribute("expandRelated", "0");

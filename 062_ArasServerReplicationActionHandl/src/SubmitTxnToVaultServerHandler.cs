@@ -50,7 +50,7 @@ internal sealed class SubmitTxnToVaultServerHandler : IActionHandler<SubmitTxnTo
         // The request body is built as a File item, with "replicate" as its action and the file id
         // as its id.
         XmlDocument nodeDoc = BaseXml.CreateNewXMLDocument();
-        ItemTypeInfo fileTypeInfo = _cacheItemType.GetItemType(CriteriaType.Abstract, "File");
+        ItemTypeInfo fileTypeInfo = _cacheItemType.GetItemType(CriteriaType.Name, "File");
         PropertiesList fileProperties = fileTypeInfo.GetProperties(_cacheProperties);
         XmlItem.CreateNewItem(nodeDoc, fileTypeInfo, fileProperties, _guid);
 

@@ -81,6 +81,16 @@ namespace Aras.IOM
             return new Innovator(_connection);
         }
 
+        public Item newItem()
+        {
+            return new Item(_connection, null, null);
+        }
+
+        public Item newItem(string itemTypeName)
+        {
+            return new Item(_connection, itemTypeName, null);
+        }
+
         public Item newItem(string itemTypeName, string action)
         {
             return new Item(_connection, itemTypeName, action);

@@ -176,8 +176,8 @@ namespace Aras.Server.Core.EnterpriseSearch
         {
             StringBuilder sql = itemTypeConfiguration.DiscoveryPath.GetTrackingRelationshipIdsQuery(_innovatorDatabase, _currentItemTypeInfo, itemCriteria);
             var parameters = new InnovatorDBCommandParameterCollection(itemCriteria);
-            parameters.Add("@rootId", Aras.Server.Core.InnovatorDataType.dtString, rootId);
-            parameters.Add("@indexedId", Aras.Server.Core.InnovatorDataType.dtString, indexedId);
+            parameters.Add("@rootId", Aras.Server.Core.InnovatorDataType.String, rootId);
+            parameters.Add("@indexedId", Aras.Server.Core.InnovatorDataType.String, indexedId);
 
             var rootIds = new List<string>();
             var rs = Aras.Server.Core.InnovatorDatabase.ExecuteSelectCommand(_innovatorDatabase.CreateCommand(sql.ToString(), parameters));

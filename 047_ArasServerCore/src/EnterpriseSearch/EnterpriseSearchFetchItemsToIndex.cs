@@ -429,19 +429,19 @@ namespace Aras.Server.Core.EnterpriseSearch
             if (sqlQuery != null)
             {
                 var parameters = new InnovatorDBCommandParameterCollection()
-                    .Add("@pageBeginNumber", InnovatorDataType.Int, inputParams.PageBeginNumber)
-                    .Add("@pageEndNumber", InnovatorDataType.Int, inputParams.PageEndNumber);
+                    .Add("@pageBeginNumber", InnovatorDataType.Integer, inputParams.PageBeginNumber)
+                    .Add("@pageEndNumber", InnovatorDataType.Integer, inputParams.PageEndNumber);
 
                 if (inputParams.IndexedBeforeDateTime != null)
                 {
-                    parameters.Add("@indexedBefore", InnovatorDataType.DateTime, inputParams.IndexedBeforeDateTime.Value);
+                    parameters.Add("@indexedBefore", InnovatorDataType.Date, inputParams.IndexedBeforeDateTime.Value);
                 }
 
                 // Each parameter is passed as text, which covers both the id lists and the size
                 // limit.
                 foreach (var parameter in fileTypeIDs)
                 {
-                    parameters.Add(parameter.Key, InnovatorDataType.Character, parameter.Value);
+                    parameters.Add(parameter.Key, InnovatorDataType.String, parameter.Value);
                 }
 
                 var dataset = InnovatorDatabase.ExecuteSelectCommand(database.CreateCommand(sqlQuery.ToString(), parameters));
@@ -477,24 +477,24 @@ namespace Aras.Server.Core.EnterpriseSearch
             var query = GetSqlForGettingRootItems(rootTableName, inputParams, isFile, fileTypeCriteria);
 
             var parameters = new InnovatorDBCommandParameterCollection()
-                  .Add("@pageBeginNumber", InnovatorDataType.Int, inputParams.PageBeginNumber)
-                  .Add("@pageEndNumber", InnovatorDataType.Int, inputParams.PageEndNumber);
+                  .Add("@pageBeginNumber", InnovatorDataType.Integer, inputParams.PageBeginNumber)
+                  .Add("@pageEndNumber", InnovatorDataType.Integer, inputParams.PageEndNumber);
 
             if (inputParams.IndexedBeforeDateTime != null)
             {
-                parameters.Add("@indexedBefore", InnovatorDataType.DateTime, inputParams.IndexedBeforeDateTime.Value);
+                parameters.Add("@indexedBefore", InnovatorDataType.Date, inputParams.IndexedBeforeDateTime.Value);
             }
 
             if (fileTypeCriteria != null)
             {
-                parameters.Add(fileTypeCriteria.ParamName, InnovatorDataType.Character, fileTypeCriteria.ParamValue);
+                parameters.Add(fileTypeCriteria);
             }
 
             // This must match the condition in GetSqlForGettingRootItems, because the size
             // parameter is added under the same rule.
             if (isFile && !string.IsNullOrEmpty(_maxFileSize))
             {
-                parameters.Add(MaxFileSizeParam, InnovatorDataType.Character, _maxFileSize);
+                parameters.Add(MaxFileSizeParam, InnovatorDataType.String, _maxFileSize);
             }
 
             var rootItemsResultSet = InnovatorDatabase.ExecuteSelectCommand(database.CreateCommand(query, parameters));
@@ -526,7 +526,7 @@ namespace Aras.Server.Core.EnterpriseSearch
             var parameters = new InnovatorDBCommandParameterCollection();
             if (indexedBeforeDateTime.HasValue)
             {
-                parameters.Add("@indexedBefore", InnovatorDataType.DateTime, indexedBeforeDateTime.Value);
+                parameters.Add("@indexedBefore", InnovatorDataType.Date, indexedBeforeDateTime.Value);
             }
 
             var dataset = database.ExecuteSelectCommand(query, parameters);

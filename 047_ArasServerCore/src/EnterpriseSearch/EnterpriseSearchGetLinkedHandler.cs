@@ -100,7 +100,7 @@ namespace Aras.Server.Core.EnterpriseSearch
 
         internal void FillResult(XmlDocument document, IDictionary<string, List<EnterpriseSearchLinkedObject>> ids, string linkedItemTagName)
         {
-            XmlElement resultNode = Soap.GetResultNodeFromResponse(document);
+            XmlElement resultNode = document.GetResultNodeFromResponse();
 
             foreach (KeyValuePair<string, List<EnterpriseSearchLinkedObject>> parentIdToLinkIdsObjectPair in ids)
             {
@@ -147,15 +147,15 @@ namespace Aras.Server.Core.EnterpriseSearch
             }
             bool isFile =
                 string.Equals("File", configuration.IndexedType.Name, StringComparison.Ordinal);
-            var criteria = new ItemCriteria(_errorLookup, GetCriteriaTableAlias() + ".[ID]", allIds);
+            var criteria = new ItemCriteria(_errorLookup, "[" + GetCriteriaTableAlias() + "].[ID]", allIds);
             var queryBuilder = configuration.DiscoveryPath.GetItemsQuery(database, criteria, fileTypeCriteria, maxFileSizeCriteria);
 
 
             var parameters = new InnovatorDBCommandParameterCollection();
-            parameters.Add(criteria.ParamName, InnovatorDataType.idtString, criteria.ParamValue);
+            parameters.Add(criteria);
             if (fileTypeCriteria != null)
             {
-                parameters.Add(fileTypeCriteria.ParamName, InnovatorDataType.idtString, fileTypeCriteria.ParamValue);
+                parameters.Add(fileTypeCriteria);
             }
 
             if (maxFileSizeCriteria != null)
@@ -163,7 +163,7 @@ namespace Aras.Server.Core.EnterpriseSearch
                 // The original string is sent, not the parsed number; it has already passed
                 // int.TryParse, so only digits with optional sign and surrounding spaces reach the
                 // query.
-                parameters.Add("@max_size_value", InnovatorDataType.idtString, maxFileSize);
+                parameters.Add("@max_size_value", InnovatorDataType.String, maxFileSize);
             }
             
             var resultDataSet = InnovatorDatabase.ExecuteSelectCommand(database.CreateCommand(queryBuilder.ToString(), parameters));

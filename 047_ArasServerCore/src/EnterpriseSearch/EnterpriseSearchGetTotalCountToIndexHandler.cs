@@ -232,7 +232,7 @@ namespace Aras.Server.Core.EnterpriseSearch
                 var sqlParams = new InnovatorDBCommandParameterCollection();
                 foreach(var fileTypeId in fileTypeIds)
                 {
-                    sqlParams.Add(fileTypeId.Key, InnovatorDataType.idtString, fileTypeId.Value);
+                    sqlParams.Add(fileTypeId.Key, InnovatorDataType.String, fileTypeId.Value);
                 }
 
                 var resultsDb = InnovatorDatabase.ExecuteSelectCommand(database.CreateCommand(sqlQuery.ToString(), sqlParams));

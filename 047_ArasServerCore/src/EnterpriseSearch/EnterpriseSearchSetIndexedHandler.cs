@@ -66,11 +66,8 @@ namespace Aras.Server.Core.EnterpriseSearch
                 
             var parameters = new InnovatorDBCommandParameterCollection();
             // The id list goes to SQL as a parameter, not as literal text.
-            parameters.Add(new InnovatorDBCommandParameter(itemCriteria.ParamName, itemCriteria.ParamType, itemCriteria.ParamValue));
-            var queryCommand = _innovatorDatabase.CreateCommand(
-                queryString,
-                parameters);
-            _innovatorDatabase.ExecuteSQL(queryCommand);
+            parameters.Add(itemCriteria);
+            _innovatorDatabase.ExecuteSQL(queryString, parameters);
         }
 
         /// <summary>

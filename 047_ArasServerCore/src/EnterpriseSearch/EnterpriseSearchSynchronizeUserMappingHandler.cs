@@ -102,7 +102,7 @@ namespace Aras.Server.Core.EnterpriseSearch
                 var userDataSet = _innovatorDatabase.ExecuteSelectCommand(userQuery);
                 while (!userDataSet.Eof)
                 {
-                    string idValue = userDataSet["ID"];
+                    string idValue = userDataSet.GetValue<string>("ID");
                     userIds.Add(idValue);
                     userDataSet.MoveNext();
                 }

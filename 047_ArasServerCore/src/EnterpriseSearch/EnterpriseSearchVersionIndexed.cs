@@ -49,7 +49,7 @@ namespace Aras.Server.Core.EnterpriseSearch
                 @"UPDATE innovator.{0} SET [INDEXED_ON] = NULL WHERE [ID] in
 				(SELECT[ID] FROM [innovator].[GenerateTableOfIDs](@id))", tableName);
             var parameters =
-                new InnovatorDBCommandParameterCollection { { "@id", InnovatorDataType.StringType, itemId } };
+                new InnovatorDBCommandParameterCollection { { "@id", InnovatorDataType.String, itemId } };
 
             innovatorDatabase.ExecuteSQL(updateQuery, parameters);
         }

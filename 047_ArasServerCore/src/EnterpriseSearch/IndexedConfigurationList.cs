@@ -118,9 +118,9 @@ namespace Aras.Server.Core.EnterpriseSearch
             var indexedConfigurationData = getIndexedConfigurations(connection);
             while (!indexedConfigurationData.Eof)
             {
-                string indexedConfigurationId = indexedConfigurationData[EsConstants.PropertyId];
-                string rootTypeId = indexedConfigurationData[EsConstants.PropertyRootType];
-                string indexedConfigurationName = indexedConfigurationData[EsConstants.PropertyName];
+                string indexedConfigurationId = indexedConfigurationData.GetValue<string>(EsConstants.PropertyId);
+                string rootTypeId = indexedConfigurationData.GetValue<string>(EsConstants.PropertyRootType);
+                string indexedConfigurationName = indexedConfigurationData.GetValue<string>(EsConstants.PropertyName);
 
                 var indexedConfig = new IndexedConfiguration(
                     indexedConfigurationId,
@@ -134,10 +134,10 @@ namespace Aras.Server.Core.EnterpriseSearch
 
                 while (!indexedTypeData.Eof)
                 {
-                    string itrId = indexedTypeData[PropertyRid];
-                    string itId = indexedTypeData[PropertyIid];
-                    string discoveryPath = indexedTypeData[EsConstants.PropertyDiscoveryPath];
-                    string indexedTypeId = indexedTypeData[EsConstants.PropertyIndexedType];
+                    string itrId = indexedTypeData.GetValue<string>(PropertyRid);
+                    string itId = indexedTypeData.GetValue<string>(PropertyIid);
+                    string discoveryPath = indexedTypeData.GetValue<string>(EsConstants.PropertyDiscoveryPath);
+                    string indexedTypeId = indexedTypeData.GetValue<string>(EsConstants.PropertyIndexedType);
 
                     var indexedType = cacheItemType.GetItemType(CriteriaType.Id, indexedTypeId);
 
@@ -150,7 +150,7 @@ namespace Aras.Server.Core.EnterpriseSearch
 
                     while (!indexedPropertyData.Eof)
                     {
-                        string indexedPropertyId = indexedPropertyData[EsConstants.PropertyId];
+                        string indexedPropertyId = indexedPropertyData.GetValue<string>(EsConstants.PropertyId);
                         idsToUpdate.Add(indexedPropertyId);
                         indexedPropertyData.MoveNext();
                     }
@@ -165,9 +165,9 @@ namespace Aras.Server.Core.EnterpriseSearch
                 var indexedFileData = getIndexedFiles(connection, indexedConfigurationId);
                 while (!indexedFileData.Eof)
                 {
-                    string indexedFileId = indexedFileData[EsConstants.PropertyId];
-                    string discoveryPath = indexedFileData[EsConstants.PropertyDiscoveryPath];
-                    string extensions = indexedFileData[EsConstants.PropertyExtensions];
+                    string indexedFileId = indexedFileData.GetValue<string>(EsConstants.PropertyId);
+                    string discoveryPath = indexedFileData.GetValue<string>(EsConstants.PropertyDiscoveryPath);
+                    string extensions = indexedFileData.GetValue<string>(EsConstants.PropertyExtensions);
 
                     indexedConfig.IndexedFiles.Add(
                         new FileConfiguration(indexedConfig, indexedFileId, discoveryPath, cacheItemType, cacheProperties, extensions));
@@ -205,7 +205,7 @@ where R.[{EsConstants.PropertySourceId}] = @sourceId".ToString(CultureInfo.Invar
 
             var parameters = new InnovatorDBCommandParameterCollection();
             // Ids are bound as GUID parameters, so a value that is not a GUID fails here.
-            parameters.Add("@sourceId", InnovatorDataType.GuidType, indexedConfigurationId);
+            parameters.Add("@sourceId", InnovatorDataType.Id, indexedConfigurationId);
             return InnovatorDatabase.ExecuteSelectCommand(connection.CreateCommand(query, parameters));
         }
 
@@ -219,7 +219,7 @@ from {_tableNameIndexedFile} {connection.GetIsolationLevelSqlHintsForCacheQuerie
 where [{EsConstants.PropertySourceId}] = @sourceId".ToString(CultureInfo.InvariantCulture);
 
             var parameters = new InnovatorDBCommandParameterCollection();
-            parameters.Add("@sourceId", InnovatorDataType.GuidType, indexedConfigurationId);
+            parameters.Add("@sourceId", InnovatorDataType.Id, indexedConfigurationId);
             return InnovatorDatabase.ExecuteSelectCommand(connection.CreateCommand(query, parameters));
         }
 
@@ -232,7 +232,7 @@ from {_tableNameIndexedProperty} {connection.GetIsolationLevelSqlHintsForCacheQu
 where [{EsConstants.PropertySourceId}] = @sourceId".ToString(CultureInfo.InvariantCulture);
 
             var parameters = new InnovatorDBCommandParameterCollection();
-            parameters.Add("@sourceId", InnovatorDataType.GuidType, indexedTypeId);
+            parameters.Add("@sourceId", InnovatorDataType.Id, indexedTypeId);
             return InnovatorDatabase.ExecuteSelectCommand(connection.CreateCommand(query, parameters));
         }
 

@@ -53,7 +53,7 @@ internal sealed class PromoteItemByItemCriteriaHandler : IActionHandler<PromoteI
             itemType, 
             xmlDom, 
             BaseXml.CreateNewXMLDocument(), 
-            Core.Abstractions.Internal.EventSpecificData.PromoteBefore, 
+            Core.Abstractions.Internal.EventSpecificData.OnPromote, 
             eventData);
         // A true result means the event did the promotion itself or deliberately suppressed it,
         // and the default promotion is skipped.

@@ -81,7 +81,7 @@ namespace Aras.Server.Lifecycle.ItemPromotion
         _actionProcessor.Process(
           new Abstractions.Internal.ItemStateSetting.SetItemState(itemType, itemIdsByTransition[transition],
             transition.Id, transition.ToState.Id,
-            new SetItemStateInstructions(versionOfLatestGeneration: false)));
+            new SetItemStateInstructions(LeaveNewVersionValueAsIs: false)));
 
         _actionProcessor.Process(new PostMethods(itemType, itemIdsByTransition[transition], transition));
       }

@@ -63,7 +63,7 @@ internal sealed class ResetLifecycleDefaultImplementationHandler
         idList,
         null,
         resetInfo.NewLifecycleStateId,
-        new SetItemStateInstructions(invokeOnBeforeSetItemLifecycleState: false)));
+        new SetItemStateInstructions(LeaveNewVersionValueAsIs: false)));
 
       if (!temporary)
       {

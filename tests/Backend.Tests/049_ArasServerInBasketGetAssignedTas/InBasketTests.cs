@@ -171,6 +171,8 @@ namespace Backend.Tests.InBasket
             public XmlDocument GetItemWithPropertyConditions(XmlDocument inDom) => throw new NotSupportedException();
             public XmlDocument GetItemByCriteria(string itemTypeName, CriteriaType criteriaType, string criteria, string select) => throw new NotSupportedException();
             public void GetSingleItem(string itemTypeName, string id, string select, XmlDocument outDom) => throw new NotSupportedException();
+            public XmlDocument GetItem(ItemTypeInfo itemType, string[] idlist, string select, string orderBy, string levels, string language) => throw new NotSupportedException();
+            public void FillItem(ItemTypeInfo itemType, IList<string> idlist, string select, string orderBy, string levels, string language, string serverEvents, XmlDocument outDom) => throw new NotSupportedException();
             public void GetItem_Implementation(XmlElement item, bool checkPermissions, int levels, int maxRecords, bool resultOnly, XmlDocument outDom) => throw new NotSupportedException();
             public IInnovatorDataSet GetItemInfoFromDatabaseById(ItemTypeInfo itemType, IEnumerable<string> properties, string id) => throw new NotSupportedException();
             public IInnovatorDataSet GetItemInfoFromDatabase(ItemTypeInfo itemType, IEnumerable<string> properties, ItemCriteria criteria) => throw new NotSupportedException();

@@ -33,7 +33,7 @@ namespace Aras.Server.Lifecycle.ItemPromotion.ItemTypeEvents
             var eventAction = _itemTypeLifecycleEventsActionFactory.CreateOnAfterPromoteAction(
                 itemTypeInfo,
                 eventContextDom,
-                Core.Abstractions.Internal.EventSpecificData.ONAFTERPROMOTESPECIFICDATA,
+                Core.Abstractions.Internal.EventSpecificData.OnAfterPromote,
                 eventArgsData);
             // The event action returns a bool, but this handler discards it, so the after event
             // cannot stop anything here.

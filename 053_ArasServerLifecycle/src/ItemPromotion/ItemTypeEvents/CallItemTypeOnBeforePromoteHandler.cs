@@ -41,7 +41,7 @@ namespace Aras.Server.Lifecycle.ItemPromotion.ItemTypeEvents
             var eventAction = _itemTypeLifecycleEventsActionFactory.CreateOnBeforePromoteAction(
                 itemTypeInfo,
                 eventContextDom,
-                Core.Abstractions.Internal.EventSpecificData.ONBEFOREPROMOTESPECIFICDATA,
+                Core.Abstractions.Internal.EventSpecificData.OnBeforePromote,
                 eventArgsData);
 
             _actionProcessor.Process(eventAction);

@@ -57,20 +57,20 @@ not_lockable = @not_lockable,
 modified_by_id = @modified_by_id, 
 modified_on = @utcNow";
             InnovatorDBCommandParameterCollection parameters = new InnovatorDBCommandParameterCollection(ic);
-            parameters.Add("@current_state", InnovatorDataType.GUID, newLifeCycleStateId);
-            parameters.Add("@state", InnovatorDataType.VARCHAR, newLifeCycleState.Name);
+            parameters.Add("@current_state", InnovatorDataType.Id, newLifeCycleStateId);
+            parameters.Add("@state", InnovatorDataType.String, newLifeCycleState.Name);
             // Flags are written as "1" or "0", so an empty state clears both release and
             // non-lockable.
-            parameters.Add("@is_released", InnovatorDataType.BOOLEAN, newLifeCycleState.SetIsReleased ? "1" : "0");
-            parameters.Add("@not_lockable", InnovatorDataType.BOOLEAN, newLifeCycleState.SetNotLockable ? "1" : "0");
-            parameters.Add("@modified_by_id", InnovatorDataType.GUID, _logonUserInfo.ArasUserId);
+            parameters.Add("@is_released", InnovatorDataType.Boolean, newLifeCycleState.SetIsReleased ? "1" : "0");
+            parameters.Add("@not_lockable", InnovatorDataType.Boolean, newLifeCycleState.SetNotLockable ? "1" : "0");
+            parameters.Add("@modified_by_id", InnovatorDataType.Id, _logonUserInfo.ArasUserId);
 
             string newPermissionId = newLifeCycleState.StatePermissionId;
             // The permission changes only when the state defines one; otherwise the item keeps its
             // existing permission_id. Relationship permissions are updated before the UPDATE runs.
             if (!string.IsNullOrEmpty(newPermissionId)) {
                 sqlText += ", permission_id=@permission_id";
-                parameters.Add("@permission_id", InnovatorDataType.GUID, newPermissionId);
+                parameters.Add("@permission_id", InnovatorDataType.Id, newPermissionId);
 
                 _permissions.UpdateRelationshipsPerms(
                     itemTypeDef.Id,
@@ -89,7 +89,7 @@ modified_on = @utcNow";
 
             sqlText = sqlText + " WHERE " + ic.SqlClause;
 
-            parameters.Add("@utcNow", InnovatorDataType.DATETIME, DateTime.UtcNow);
+            parameters.Add("@utcNow", InnovatorDataType.Date, DateTime.UtcNow);
             _db.InnDatabase.ExecuteSQL(sqlText, parameters);
 
             // The cache is cleared after the write, so readers reload the new state instead of

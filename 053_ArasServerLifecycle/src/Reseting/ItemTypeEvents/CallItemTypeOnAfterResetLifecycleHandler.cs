@@ -38,7 +38,7 @@ internal sealed class CallItemTypeOnAfterResetLifecycleHandler : IActionHandler<
     var eventArgs = new OnAfterResetLifecycleEventArgs(resetDefaultLifecycleInfoByItemId, resetType);
     // The result document handed to the event starts out as a fresh empty XML document.
     var beforeSetLcsOnAfterEvent = _itemTypeLifecycleEventsActionFactory.CreateOnAfterResetLifecycleAction(itemType,
-      queryXmldoc, BaseXml.CreateNewXMLDocument(), EventSpecificData.CallingInterface, eventArgs);
+      queryXmldoc, BaseXml.CreateNewXMLDocument(), EventSpecificData.OnAfterResetLifecycle, eventArgs);
 
     _actionProcessor.Process(beforeSetLcsOnAfterEvent);
   }

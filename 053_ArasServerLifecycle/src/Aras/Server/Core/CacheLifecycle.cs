@@ -2,8 +2,6 @@ using Aras.Mediator;
 using Aras.Server.Core.Abstractions.Internal;
 using Aras.Server.Lifecycle.Abstractions.Internal;
 using Aras.Server.Lifecycle.Abstractions.Internal.Cache;
-using Aras.Server.MetadataCache.Abstractions.Internal;
-using Innovator.Server;
 using System.Collections;
 
 namespace Aras.Server.Core

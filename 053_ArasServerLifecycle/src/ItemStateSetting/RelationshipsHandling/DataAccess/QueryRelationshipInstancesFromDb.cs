@@ -49,7 +49,7 @@ A.relship_idx
 FROM   ({string.Join(" UNION ALL ", relationship_instance_query_blocks)}) AS A ";
             // Query criteria act as a row source to join against. Otherwise SqlClause must be a
             // single value compared with SOURCE_ID.
-            if (source_items_criteria.CriteriaType == ItemCriteriaType.Query)
+            if (source_items_criteria.CriteriaType == ItemCriteriaType.SqlClause)
             {
                 query_relationship_instances_sql += $@"       INNER JOIN {source_items_criteria.SqlClause} AS B
 ON A.[SOURCE_ID] = B.[ID]";

@@ -38,7 +38,7 @@ WHERE  {criteria.SqlClause}";
             parms.Add(criteria);
             // The behavior travels as a parameter; only the table name and criteria clause are
             // spliced into the SQL text.
-            parms.Add("@behavior", InnovatorDataType.idtString, lifeCycleState.ItemBehavior);
+            parms.Add("@behavior", InnovatorDataType.String, lifeCycleState.ItemBehavior);
             _db.InnDatabase.ExecuteSQL(sql, parms);
         }
     }

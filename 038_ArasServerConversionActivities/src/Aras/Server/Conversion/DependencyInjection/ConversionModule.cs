@@ -12,7 +12,7 @@ namespace Aras.Server.Conversion.DependencyInjection
     /// Registers the conversion services and every action handler found in this assembly, so a new
     /// handler class here is picked up without an explicit registration.
     /// </summary>
-    internal sealed class ConversionModule : Module
+    internal sealed class ConversionModule : Autofac.Module
     {
         protected override void Load(ContainerBuilder builder)
         {
@@ -20,6 +20,7 @@ namespace Aras.Server.Conversion.DependencyInjection
 
             builder.RegisterType<ConversionServerSender>().As<IConversionServerSender>();
             builder.RegisterType<HandleConversionResultProcessor>().As<IHandleConversionResultProcessor>();
+            builder.RegisterType<Activities.AgentService.AgentClient>().As<Activities.AgentService.IAgentClient>();
             
             builder.RegisterActionHandlers(conversionAssembly);
             // One connection factory per lifetime scope, shared by the result processor and the

@@ -41,6 +41,13 @@ namespace Aras.Server.Core.Abstractions.Internal.ObjectModel.Generic
             }
         }
 
+        /// <summary>Drops the value: HasValue is false again.</summary>
+        public void Cleanup()
+        {
+            _value = default;
+            HasValue = false;
+        }
+
         public void SetValue(object value)
         {
             if (value != null && !_type.IsInstanceOfType(value)) throw new InvalidCastException();

@@ -4,7 +4,7 @@ using Aras.Server.Core;
 
 namespace Aras.Server.EnterpriseSearch.DependencyInjection
 {
-    internal sealed class ArasServerEnterpriseSearchModule : Module
+    internal sealed class ArasServerEnterpriseSearchModule : Autofac.Module
     {
         protected override void Load(ContainerBuilder builder)
         {

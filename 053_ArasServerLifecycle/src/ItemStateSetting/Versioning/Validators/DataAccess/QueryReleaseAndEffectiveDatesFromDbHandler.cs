@@ -33,8 +33,8 @@ WHERE  [EFFECTIVE_DATE] IS NOT NULL
 AND {_db.InnDatabase.sqlNull()}([IS_RELEASED], @str_zero) = @is_released 
 AND {ic.SqlClause}";
             InnovatorDBCommandParameterCollection parameters = new InnovatorDBCommandParameterCollection(ic) {
-                { "@is_released", InnovatorDataType.BOOLEAN, "0" },
-                { "@str_zero", InnovatorDataType.VARCHAR, "0" }
+                { "@is_released", InnovatorDataType.Boolean, "0" },
+                { "@str_zero", InnovatorDataType.String, "0" }
             };
 
             return _db.InnDatabase.ExecuteSelectCommand(sqlText, parameters);
