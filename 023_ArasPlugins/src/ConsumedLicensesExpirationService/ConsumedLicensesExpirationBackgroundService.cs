@@ -195,7 +195,7 @@ namespace Aras.Plugins.ConsumedLicensesExpirationService
         {
             var parameters = new InnovatorDBCommandParameterCollection();
             // Ids go in as one comma-joined string that the database function splits into rows.
-            parameters.Add("@ids", InnovatorDataType.DTString, string.Join(',', licenseHoldersToCheck));
+            parameters.Add("@ids", InnovatorDataType.String, string.Join(',', licenseHoldersToCheck));
 
             // cast ids of license holders that are present in GenerateTableOfIDs UDF
             // with ACTIVEUSER rows per left join to find sessions, that do not exist in
@@ -206,7 +206,7 @@ namespace Aras.Plugins.ConsumedLicensesExpirationService
                 // Example: with a 30-minute timeout at 12:00 UTC, sessions last active before
                 // 11:30 count as expired.
                 var expirationThreshold = DateTime.UtcNow.Subtract(this._expirationTimeout.Value);
-                parameters.Add("@expiration_threshold", InnovatorDataType.DTDateTime, expirationThreshold);
+                parameters.Add("@expiration_threshold", InnovatorDataType.Date, expirationThreshold);
             }
 
             using var result = db.ExecuteSelectCommand(

@@ -4,6 +4,8 @@ using Aras.Plugins.Infrastructure;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.Extensions.Configuration;
 
+[assembly: HostingStartup(typeof(Aras.Plugins.ConsumedLicensesExpirationService.HostingStartup))]
+
 namespace Aras.Plugins.ConsumedLicensesExpirationService
 {
     public class HostingStartup : IHostingStartup

@@ -16,6 +16,11 @@ namespace Aras.Server.Core
             ItemTypeDependenciesMethod = itemTypeDependenciesMethod;
         }
 
+        /// <summary>An item-segment dependency whose type names its regions in GetItemTypeDependencies().</summary>
+        public CacheDependencyAttribute(Type cacheable) : this(CacheSegmentType.Item, cacheable, "GetItemTypeDependencies")
+        {
+        }
+
         public CacheSegmentType CacheSegmentType { get; }
 
         public Type Cacheable { get; }

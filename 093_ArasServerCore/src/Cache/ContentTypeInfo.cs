@@ -8,7 +8,7 @@ namespace Aras.Server.Core
     /// as; a change to any content type metadata drops it.
     /// </summary>
     [Serializable]
-    public class ContentTypeInfo : ICacheable
+    public partial class ContentTypeInfo : ICacheable
     {
         internal const string RegionId = "ContentTypeInfo";
 

@@ -6,5 +6,8 @@ namespace Aras.Server.Core
 	public static class FaultCodes
 	{
 		public const string Aras_GeneralServerFault = "SOAP-ENV:Server";
+
+		/// <summary>No item matches a get's criteria.</summary>
+		public const string GetItem_NoItemsFound = "0";
 	}
 }

@@ -18,7 +18,7 @@ namespace Aras.Server.Core
 
 		public InnovatorDataType DataType { get; }
 
-		public object Value { get; }
+		public object Value { get; set; }
 	}
 
 	/// <summary>

@@ -131,6 +131,26 @@ namespace Aras.Server.Core
 			return baseName + i.ToString(CultureInfo.InvariantCulture);
 		}
 
+		/// <summary>
+		/// True when idList is a comma-separated list of standard ids (32 hexadecimal characters);
+		/// then idList is trimmed of blanks and formatted is a subquery that splits the parameter
+		/// named paramName, which the caller sends with idList as its value.
+		/// </summary>
+		public bool IsIdListStandard(ref string idList, string paramName, ref string formatted)
+		{
+			var ids = (idList ?? string.Empty).Split(',');
+			for (int i = 0; i < ids.Length; i++)
+			{
+				ids[i] = ids[i].Trim();
+				if (ids[i].Length != 32 || !System.Linq.Enumerable.All(ids[i], Uri.IsHexDigit))
+					return false;
+			}
+
+			idList = string.Join(",", ids);
+			formatted = "SELECT value FROM STRING_SPLIT(" + paramName + ", ',')";
+			return true;
+		}
+
 		/// <summary>The name of the function that replaces NULL with a default.</summary>
 		public string sqlNull()
 		{

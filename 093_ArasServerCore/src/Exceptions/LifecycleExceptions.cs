@@ -39,6 +39,12 @@ namespace Aras.Server.Core
 		{
 			return new InsufficientPermissionsException(errorLookup.Lookup("InsufficientPermissions"));
 		}
+
+		/// <summary>The message names the permission, the item type and the item ids.</summary>
+		public static InsufficientPermissionsException Create(IErrorLookup errorLookup, FailedPermissionDetails details)
+		{
+			return new InsufficientPermissionsException(errorLookup.Lookup("InsufficientPermissions", details.PermissionType, details.ItemTypeName, string.Join(",", details.Ids)));
+		}
 	}
 
 	/// <summary>An item's effective date lies before the date the state change allows.</summary>

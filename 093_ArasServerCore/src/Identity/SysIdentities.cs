@@ -16,6 +16,9 @@ namespace Aras.Server.Core
 		/// <summary>The ES Administrator identity, found by its name when it is granted.</summary>
 		public static Identity EsAdministrator => Identity.GetByName("ES Administrator");
 
+		/// <summary>The Super User identity, found by its name when it is granted.</summary>
+		public static Identity SuperUser => Identity.GetByName("Super User");
+
 		/// <summary>The File Administrators identity, found by its name when it is granted.</summary>
 		public static Identity FileAdministrators => Identity.GetByName("File Administrators");
 	}

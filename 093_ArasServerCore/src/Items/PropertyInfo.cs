@@ -20,6 +20,8 @@ namespace Aras.Server.Core
 		public bool IsTranslation { get; set; }
 		/// <summary>For a translation column, the name of its multilingual property.</summary>
 		public string MlPropName { get; set; }
+		/// <summary>The language of a translation column; empty for the property itself.</summary>
+		public string LangCode { get; set; }
 		public InnovatorDataType DataType { get; set; }
 		/// <summary>For an item property, the id of the item type it points at.</summary>
 		public string DataSource { get; set; }

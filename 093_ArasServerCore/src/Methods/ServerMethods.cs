@@ -156,7 +156,15 @@ namespace Aras.Server.Core
         public abstract string NewItemId { get; }
     }
 
-    public abstract class OnGetEventArgs { }
+    /// <summary>The OnGet event's data: the handler runs the get it replaces through BaseGetItem.</summary>
+    public abstract class OnGetEventArgs
+    {
+        /// <summary>Set by a handler that post-processes the result, so the base get writes faults to outDom rather than throwing.</summary>
+        public bool TemporaryFlagForIR058161PreventsExceptionThrownFromGetItem { get; set; }
+
+        /// <summary>Runs the get the event replaces, with the (possibly adjusted) request, into outDom.</summary>
+        public abstract void BaseGetItem(System.Xml.XmlDocument outDom);
+    }
 
     public abstract class OnAfterAddEventArgs { }
 
@@ -170,9 +178,19 @@ namespace Aras.Server.Core
 
     public abstract class OnAfterDeleteEventArgs { }
 
-    public abstract class OnDeleteEventArgs { }
+    /// <summary>The OnDelete event's data: the handler runs the delete it replaces through BaseDeleteItem.</summary>
+    public abstract class OnDeleteEventArgs
+    {
+        /// <summary>Runs the delete the event replaces into outDom; without doThrowException a fault is written to outDom.</summary>
+        public abstract void BaseDeleteItem(System.Xml.XmlDocument outDom, bool doThrowException);
+    }
 
-    public abstract class OnUpdateEventArgs { }
+    /// <summary>The OnUpdate event's data: the handler runs the update it replaces through BaseUpdateItem.</summary>
+    public abstract class OnUpdateEventArgs
+    {
+        /// <summary>Runs the update the event replaces into outDom; without doThrowException a fault is written to outDom.</summary>
+        public abstract void BaseUpdateItem(System.Xml.XmlDocument outDom, bool doThrowException);
+    }
 
     /// <summary>The transition each item (by id) is about to be promoted along.</summary>
     public class OnBeforePromoteEventArgs(System.Collections.Generic.IDictionary<string, LifeCycleTransitionInfo> itemTransitions)

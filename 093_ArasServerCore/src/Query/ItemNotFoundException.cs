@@ -10,6 +10,10 @@ namespace Aras.Server.Core
 			Details = details;
 		}
 
+		public ItemNotFoundException(string message = null) : base("0", message)
+		{
+		}
+
 		public FailedItemDetails Details { get; }
 
 		public static ItemNotFoundException Create(IErrorLookup errorLookup, FailedItemDetails details)

@@ -33,6 +33,26 @@ namespace Aras.Server.Core
 			return null;
 		}
 
+		/// <summary>The first node the XPath selects under the parent, or null; all the matches come out.</summary>
+		public static XmlNode GetNodeIfExists(XmlNode parent, string xpath, out XmlNodeList nodes)
+		{
+			nodes = parent?.SelectNodes(xpath);
+			return nodes != null && nodes.Count > 0 ? nodes[0] : null;
+		}
+
+		/// <summary>Whether the item has a child element of that name with text; the text comes out.</summary>
+		public static bool TryGetNotEmptyElementValue(XmlNode item, string name, out string value)
+		{
+			value = item?.GetNodeElement(name);
+			return !string.IsNullOrEmpty(value);
+		}
+
+		/// <summary>The parent's child element of that name, appended first when it has none.</summary>
+		public static XmlElement AppendNewElementIfNotExist(this XmlNode parent, string name)
+		{
+			return parent.SelectSingleNode(name) as XmlElement ?? AppendNewNode(parent, name);
+		}
+
 		/// <summary>Appends a new element of that name to the parent and answers it.</summary>
 		public static XmlElement AppendNewNode(XmlNode parent, string name)
 		{

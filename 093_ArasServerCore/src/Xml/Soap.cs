@@ -11,6 +11,9 @@ namespace Aras.Server.Core
 		private const string BodyPath = "/*[local-name()='Envelope']/*[local-name()='Body']";
 		private const string FaultPath = BodyPath + "/*[local-name()='Fault']";
 
+		/// <summary>The Result element of the answer's Body, or null when it has none.</summary>
+		public static XmlElement GetResultNodeFromResponse(XmlDocument responseDom) => AmlXml.GetResultNodeFromResponse(responseDom);
+
 		/// <summary>The request's first Item element; a request without one is refused.</summary>
 		public static XmlElement GetNotNullRequestItem(this XmlDocument requestDom, Abstractions.Internal.IErrorLookup errorLookup)
 		{

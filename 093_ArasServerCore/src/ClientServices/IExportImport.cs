@@ -1,0 +1,10 @@
+using System.Xml;
+
+namespace Aras.Server.Core.Abstractions.Internal
+{
+	/// <summary>Copies the item that inDom names and writes the unsaved copy, or a fault, into outDom.</summary>
+	public interface IExportImport
+	{
+		void CopyItem2Internal(XmlDocument inDom, XmlDocument outDom);
+	}
+}

@@ -1,0 +1,187 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Data.Common;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using Aras.Server.Core;
+using Aras.Server.Core.ConfigSections;
+using Aras.Server.Licensing;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.TestHost;
+using Microsoft.Data.Sqlite;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
+using Xunit;
+
+namespace Backend.Tests.ConsumedLicensesExpiration
+{
+    public sealed class ConsumedLicensesExpirationTests : IDisposable
+    {
+        private const string Plugin = "Aras.Plugins.ConsumedLicensesExpirationService";
+        private static readonly DateTime Recent = DateTime.UtcNow.AddMinutes(-1);
+        private static readonly DateTime Idle = DateTime.UtcNow.AddHours(-2);
+
+        private readonly Dictionary<string, SqliteDatabase> _databases = new Dictionary<string, SqliteDatabase>();
+        private readonly Storage _storage = new Storage();
+        private int _passes;
+
+        public void Dispose()
+        {
+            foreach (var db in _databases.Values)
+                db.Dispose();
+        }
+
+        /// <summary>The plug-in as the server loads it by name; answers after its first pass is over.</summary>
+        private void RunFirstPass(string expirationTimeout, params string[] databaseIds)
+        {
+            var settings = new Dictionary<string, string>
+            {
+                ["Plugins:0:Name"] = Plugin,
+                ["Plugins:0:Enabled"] = "true",
+                ["Plugins:0:Options:CheckInterval"] = "00:00:00.01",
+            };
+            if (expirationTimeout != null)
+                settings["Plugins:0:Options:ExpirationTimeout"] = expirationTimeout;
+            var config = Fake.Create<IInnovatorServerConfig>((name, args) =>
+            {
+                Assert.Equal("GetDbConnectionConfigs", name);
+                Interlocked.Increment(ref _passes);
+                return databaseIds.Select(id => new DbConnectionConfig { Id = id }).ToList();
+            });
+            var database = Fake.Create<IDatabase>((name, args) => name switch
+            {
+                "InitGlobalDBVariables" => _databases[(string)args[0]],
+                "CloseDBConnections" => null,
+                _ => throw new NotSupportedException(name),
+            });
+
+            using var host = new HostBuilder()
+                .ConfigureAppConfiguration(c => c.AddInMemoryCollection(settings))
+                .ConfigureServices(s => s.AddSingleton(config).AddSingleton(database).AddSingleton<ILicenseStorage>(_storage))
+                .ConfigureWebHost(w => w.UseTestServer()
+                    .UseSetting(WebHostDefaults.HostingStartupAssembliesKey, Plugin)
+                    .Configure(app => { }))
+                .Build();
+            host.Start();
+            Assert.True(SpinWait.SpinUntil(() => Volatile.Read(ref _passes) > 1, TimeSpan.FromSeconds(10)));
+            host.StopAsync().Wait();
+        }
+
+        private void Consume(params string[] holders)
+        {
+            foreach (var holder in holders)
+                _storage.Held[holder] = new[] { "Innovator" };
+        }
+
+        [Fact]
+        public void Pass_ReleasesLicencesOfSessionsIdlePastTimeoutOrInNoDatabase()
+        {
+            _databases["A"] = new SqliteDatabase(true, ("S1", Recent), ("S2", Idle));
+            _databases["B"] = new SqliteDatabase(true, ("S3", Idle), ("S5", Recent));
+            Consume("S1", "S2", "S3", "S4", "S5");
+
+            RunFirstPass("00:30:00", "A", "B");
+
+            Assert.Equal(new[] { "S1", "S5" }, _storage.Held.Keys.OrderBy(k => k));
+        }
+
+        [Fact]
+        public void Pass_WithoutTimeoutReleasesOnlySessionsInNoDatabase()
+        {
+            _databases["A"] = new SqliteDatabase(true, ("S1", Idle));
+            Consume("S1", "S2");
+
+            RunFirstPass(null, "A");
+
+            Assert.Equal(new[] { "S1" }, _storage.Held.Keys);
+        }
+
+        [Fact]
+        public void Pass_SkipsDatabasesThatFailOrLackTheIdFunction()
+        {
+            _databases["A"] = new SqliteDatabase(false, ("S1", Recent));
+            _databases["B"] = new SqliteDatabase(true, ("S2", Recent));
+            Consume("S1", "S2");
+
+            RunFirstPass("00:30:00", "missing", "A", "B");
+
+            Assert.Equal(new[] { "S2" }, _storage.Held.Keys);
+        }
+
+        private sealed class Storage : ILicenseStorage
+        {
+            public readonly ConcurrentDictionary<string, IReadOnlyCollection<string>> Held = new ConcurrentDictionary<string, IReadOnlyCollection<string>>();
+
+            public IReadOnlyDictionary<string, IReadOnlyCollection<string>> GetConsumedLicenses() =>
+                new Dictionary<string, IReadOnlyCollection<string>>(Held);
+
+            public void ReleaseAllLicenses(string licenseHolderId) => Held.TryRemove(licenseHolderId, out _);
+        }
+
+        /// <summary>
+        /// An in-memory database with the server's ACTIVEUSER table; initialized, it lists the
+        /// GenerateTableOfIDs function in sys.objects.
+        /// </summary>
+        private sealed class SqliteDatabase : InnovatorDatabase
+        {
+            public SqliteDatabase(bool initialized, params (string Session, DateTime LastActivity)[] sessions)
+                : base(ApplicationIntent.ReadWrite)
+            {
+                ((SqliteConnection)CurrentConnection).CreateFunction("OBJECT_ID", (string name) => name);
+                ExecuteSQL("ATTACH DATABASE ':memory:' AS sys");
+                ExecuteSQL("ATTACH DATABASE ':memory:' AS application");
+                ExecuteSQL("CREATE TABLE sys.objects (object_id TEXT)");
+                ExecuteSQL("CREATE TABLE application.ACTIVEUSER (ARAS_SESSION_ID TEXT, LAST_ACTIVITY_TIME TEXT)");
+                if (initialized)
+                    ExecuteSQL("INSERT INTO sys.objects VALUES ('innovator.[GenerateTableOfIDs]')");
+                foreach (var (session, lastActivity) in sessions)
+                    ExecuteSQL("INSERT INTO application.ACTIVEUSER VALUES (@id, @time)", new InnovatorDBCommandParameterCollection
+                    {
+                        { "@id", InnovatorDataType.String, session },
+                        { "@time", InnovatorDataType.Date, lastActivity },
+                    });
+            }
+
+            protected override DbConnection CreateConnection() => new TSqlConnection();
+        }
+
+        /// <summary>Runs the server's T-SQL on SQLite: the id list function becomes json_each, hints and N'' go.</summary>
+        private sealed class TSqlConnection : SqliteConnection
+        {
+            public TSqlConnection() : base("Data Source=:memory:") { }
+
+            public override SqliteCommand CreateCommand() => new TSqlCommand { Connection = this };
+        }
+
+        private sealed class TSqlCommand : SqliteCommand
+        {
+            public override string CommandText
+            {
+                get => base.CommandText;
+                set => base.CommandText = value
+                    .Replace("N'", "'")
+                    .Replace(" WITH(NOLOCK)", string.Empty)
+                    .Replace("innovator.GenerateTableOfIDs(@ids)",
+                        "(SELECT value AS ID FROM json_each('[\"' || replace(@ids, ',', '\",\"') || '\"]'))");
+            }
+        }
+
+        private class Fake : DispatchProxy
+        {
+            private Func<string, object[], object> _handler;
+
+            protected override object Invoke(MethodInfo targetMethod, object[] args) => _handler(targetMethod.Name, args);
+
+            public static T Create<T>(Func<string, object[], object> handler)
+            {
+                var proxy = DispatchProxy.Create<T, Fake>();
+                ((Fake)(object)proxy)._handler = handler;
+                return proxy;
+            }
+        }
+    }
+}
