@@ -362,7 +362,7 @@ namespace Aras.CMF.PublicAPI
       }
 
       // The document id must pass the GUID check as well as be present.
-      if (!GuidModule.IsIdValid(documentId, false))
+      if (!GuidModuleInternal.IsIdValid(documentId, false))
       {
         throw _exceptionModule.GetItemPropertyHasInvalidValue("document_id");
       }

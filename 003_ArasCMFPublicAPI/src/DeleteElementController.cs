@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using Aras.IOM;
+using Aras.Server.Core;
 
 namespace Aras.CMF.PublicAPI
 {

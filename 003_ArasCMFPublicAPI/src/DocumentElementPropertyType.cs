@@ -461,7 +461,7 @@ namespace Aras.CMF.PublicAPI
                     // property are deleted. Nothing remains to lift, which is why the loop stops
                     // here.
                     string thisTableName = database.GenerateTableName(this.GeneratedType.Name);
-                    this.migrationParentClear(innDatabase, thisTableName);
+                    migrationParentClear(innDatabase, thisTableName);
                     break;
                 }
             }
@@ -480,8 +480,8 @@ namespace Aras.CMF.PublicAPI
 
             // The ids are passed as parameters rather than formatted into the statement.
             InnovatorDBCommandParameterCollection storedProceduteParameterCollection = new InnovatorDBCommandParameterCollection();
-            storedProceduteParameterCollection.Add("@sourceId", InnovatorDataType.idt, newParent.ID);
-            storedProceduteParameterCollection.Add("@id", InnovatorDataType.idt, this.ID);
+            storedProceduteParameterCollection.Add("@sourceId", InnovatorDataType.Id, newParent.ID);
+            storedProceduteParameterCollection.Add("@id", InnovatorDataType.Id, this.ID);
 
             // Change source_id from "item"/old_structure_id to new_structure_id
             innDatabase.ExecuteSQL(

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Aras.IOM;
+using Aras.Server.Core;
 
 namespace Aras.CMF.PublicAPI
 {

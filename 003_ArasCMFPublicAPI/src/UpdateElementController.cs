@@ -406,7 +406,7 @@ namespace Aras.CMF.PublicAPI
             {
                 throw this._exceptionModule.GetItemPropertyIsRequired("document_id");
             }
-            if (!GuidModule.IsIdValid(documentId, false))
+            if (!GuidModuleInternal.IsIdValid(documentId, false))
             {
                 throw this._exceptionModule.GetItemPropertyHasInvalidValue("document_id");
             }

@@ -215,14 +215,14 @@ internal class ChangeTracker : IDerivedRelationshipsChangeTracker
         // is not a Dictionary.
         _newIdByOldIdInfos.Add(new ItemTypeChangedIds(itemType, (Dictionary<string, string>)newIdByOldId));
         this
-            .CreateTemporaryUnidrQrgDataSaver(itemType, newIdByOldId, Api.PersistenceKind.ChangeTrackerAddTemporaryUnidr)
+            .CreateTemporaryUnidrQrgDataSaver(itemType, newIdByOldId, Api.PersistenceKind.AddSystemTemporary)
             .Persist(null, null, null);
     }
 
     private void DeleteTemporaryUnidrRelationships(ItemTypeInfo itemType, IReadOnlyDictionary<string, string> newIdByOldId)
     {
         this
-            .CreateTemporaryUnidrQrgDataSaver(itemType, newIdByOldId, Api.PersistenceKind.ChangeTrackerDeleteTemporaryUnidr)
+            .CreateTemporaryUnidrQrgDataSaver(itemType, newIdByOldId, Api.PersistenceKind.DeleteSystemTemporary)
             .Persist(null, null, null);
     }
 

@@ -5,6 +5,7 @@ using Aras.DerivedRelationships.Extensions;
 using Aras.DerivedRelationships.Helpers;
 using Aras.IOM;
 using Aras.QueryBuilder;
+using QueryItem = Aras.QueryBuilder.QueryItem;
 using Aras.QueryBuilder.Cache.QueryDefinition;
 using Aras.QueryBuilder.Extensions;
 using Aras.Server.Core;

@@ -80,8 +80,8 @@ internal class GenerateDerivedRelationships : IInternalMethod
 		// A non-empty remediation_created_on switches to best-effort persistence, which is also
 		// the only mode that reports counts back.
 		PersistenceKind persistenceKind = !string.IsNullOrEmpty(reqItem.GetItemProperty("remediation_created_on"))
-			? PersistenceKind.BestEffortPersistence
-			: PersistenceKind.NormalPersistence;
+			? PersistenceKind.Remediate
+			: PersistenceKind.Regular;
 		string relationshipFamilyId = reqItem.GetNotEmptyId(_errorLookup);
 		// First throws if the family id is not among persistent families, so the request fails
 		// rather than doing nothing.
@@ -115,7 +115,7 @@ internal class GenerateDerivedRelationships : IInternalMethod
 		QrgSynchronizationResult qrgSynchronizationResult = qrgSynchronizer.Execute();
 		// Both additions and deletions from the synchronization are persisted in one call.
 		qrgDataSaver.Persist(qrgSynchronizationResult.UnidrInfosToAdd, qrgSynchronizationResult.UnidrInfosToDelete, null);
-		if (persistenceKind == PersistenceKind.BestEffortPersistence)
+		if (persistenceKind == PersistenceKind.Remediate)
 		{
 			// Result text looks like "added_count:3;removed_count:1".
 			Soap.SetResult(outDom, $"added_count:{qrgDataSaver.RemediationAddedUnidrsCount.ToString(CultureInfo.InvariantCulture)}" +

@@ -94,8 +94,8 @@ internal sealed class GetPersistingStatusQuery : IQuery<GetPersistingStatusConte
 		int departureCount = orderedTasks.SelectMany(FetchDepartureIds).Count();
 		DateTime startDate = orderedTasks.Min(t => GetCreatedOn(t));
 		DateTime? endDate = relationshipFamily.State.Name == RelationshipFamilyLifeCycleState.Active ? relationshipFamily.ModifiedOn : null;
-		// Cancelled tasks are reported as failed as well.
-		List<string> failedConversionTasks = orderedTasks.Where(t => t.Status == ConversionTaskStatusType.Failed || t.Status == ConversionTaskStatusType.Cancelled).Select(t => t.ID).ToList();
+		// Discarded tasks are reported as failed as well.
+		List<string> failedConversionTasks = orderedTasks.Where(t => t.Status == ConversionTaskStatusType.Failed || t.Status == ConversionTaskStatusType.Discarded).Select(t => t.ID).ToList();
 
 		return new PersistingStatus(
 			percentComplete,

@@ -12,7 +12,7 @@ namespace Aras.DerivedRelationships
         QrgSynchronizerContainer CreateQrgSynchronizerContainer(string relationshipFamilyId
             = null,
             PersistenceKind persistenceKind
-                = PersistenceKind.OnlyNonPersistent,
+                = PersistenceKind.None,
             List<string> departureIds
                 = null,
             bool isAutoRemediation = false);

@@ -87,13 +87,13 @@ namespace Aras.DerivedRelationships
         /// only that family.
         /// </summary>
         public QrgSynchronizerContainer CreateQrgSynchronizerContainer(string relationshipFamilyId = null,
-            PersistenceKind persistenceKind = PersistenceKind.PersistentUnidrRecords, List<string> departureIds = null,
+            PersistenceKind persistenceKind = PersistenceKind.Regular, List<string> departureIds = null,
             bool isAutoRemediation = false)
         {
             UnidrRecordProvider unidrRecordProvider;
             switch (persistenceKind)
             {
-                case PersistenceKind.Remediation:
+                case PersistenceKind.Remediate:
                     // Remediation must be scoped to one family and an explicit list of departure
                     // ids; without both it is refused with NotSupportedException.
                     if (string.IsNullOrEmpty(relationshipFamilyId) || departureIds == null)
@@ -105,11 +105,11 @@ namespace Aras.DerivedRelationships
                         new System.Lazy<IInnovatorDatabase>(() => _database.InnDatabase), relationshipFamilyId,
                         departureIds);
                     break;
-                case PersistenceKind.EmptyUnidrRecords:
+                case PersistenceKind.Activate:
                     unidrRecordProvider = new EmptyUnidrRecordProvider(
                         new System.Lazy<IInnovatorDatabase>(() => _database.InnDatabase), departureIds);
                     break;
-                case PersistenceKind.PersistentUnidrRecords:
+                case PersistenceKind.Regular:
                     unidrRecordProvider = new UnidrRecordProvider(
                         new System.Lazy<IInnovatorDatabase>(() => _database.InnDatabase), _permissionsChecker,
                         departureIds);

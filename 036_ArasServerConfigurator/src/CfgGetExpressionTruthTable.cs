@@ -11,7 +11,6 @@ namespace Aras.Server.Configurator
     using Aras.Server.Core;
     using Aras.Server.Core.Abstractions.Internal;
     using Aras.Server.Core.Configurator;
-    using Aras.Server.Core.Configurator.Abstractions;
 
     /// <summary>
     /// Builds a truth table for a condition. Each distinct term becomes a boolean variable, and
@@ -148,12 +147,12 @@ namespace Aras.Server.Configurator
                     throw new NotSupportedException("The right operand of the Expression cannot be differ from the 'Named Constant' type");
                 }
 
-                if (term.Operator != TermOperator.EQ)
+                if (term.Operator != TermOperator.Equal)
                 {
                     throw new NotSupportedException("Term operator cannot be differ from the 'EQ' one");
                 }
 
-                return new ExpressionTerm(TermOperator.EQ, new TermOperandVariable(variable.Id), new TermOperandNamedConstant("TRUE"));
+                return new ExpressionTerm(TermOperator.Equal, new TermOperandVariable(variable.Id), new TermOperandNamedConstant("TRUE"));
             }
 
             return inputExpression;

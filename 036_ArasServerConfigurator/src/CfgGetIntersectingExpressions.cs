@@ -1,10 +1,8 @@
 using Aras.IOM;
 using Aras.Server.Configurator.Abstractions.Internal;
-using Aras.Server.Configurator.Abstractions.Internal.Compilers;
 using Aras.Server.Core;
 using Aras.Server.Core.Abstractions.Internal;
 using Aras.Server.Core.Configurator;
-using Aras.Server.Core.WrappedEnumerable;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -88,7 +86,7 @@ namespace Aras.Server.Configurator
 			// Find out what output format is required by the client code.
 			// "responseFormat" is not required to simplify switching to JSON from XML output.
 			// Default to JSON.
-			if (!Enum.TryParse(methodItem.GetAttribute("responseFormat"), out ResponseFormat outputFormat))
+			if (!System.Enum.TryParse(methodItem.GetAttribute("responseFormat"), out ResponseFormat outputFormat))
 				outputFormat = ResponseFormat.JSON;
 
 			// The JSON writer appends comma-separated tuple fragments to the result node's
@@ -336,7 +334,7 @@ namespace Aras.Server.Configurator
 		{
 			// The cortege members are joined by AND, so the condition holds only when every cached
 			// expression holds together.
-			var filter = new ExpressionLogical(ExpressionType.And);
+			var filter = new ExpressionLogical(ExpressionType.Conjunction);
 			filter.InnerExpressions.Capacity = cortege.Count;
 			filter.InnerExpressions.AddRange(cortege.Select(incomingExpression => incomingExpression.Expression));
 			return filter;

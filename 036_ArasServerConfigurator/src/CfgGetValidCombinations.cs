@@ -41,7 +41,7 @@ namespace Aras.Server.Configurator
 
       // A missing or unrecognised "responseFormat" falls back to JSON rather than failing;
       // Enum.TryParse is case-sensitive here, so "xml" also yields JSON.
-      var hasResponseFormatParameter = Enum.TryParse(thisItem.getAttribute("responseFormat"), out ResponseFormat responseFormat);
+      var hasResponseFormatParameter = System.Enum.TryParse(thisItem.getAttribute("responseFormat"), out ResponseFormat responseFormat);
       responseFormat = hasResponseFormatParameter ? responseFormat : ResponseFormat.JSON;
 
       var fetchParam = thisItem.getAttribute("fetch");
@@ -85,7 +85,7 @@ namespace Aras.Server.Configurator
       // so the transform must stay here while the solver is alive.
       using (var solver = _configurator.CreateSolver(scope))
       {
-        var combinations = ((ISolver)solver).FindAllCombinations(selectVariables, conditionExpression);
+        var combinations = solver.FindAllCombinations(selectVariables, conditionExpression);
         // Offset is applied before fetch, so offset=10 and fetch=5 return combinations 11 to 15 in
         // solver order.
         if (offset.HasValue)

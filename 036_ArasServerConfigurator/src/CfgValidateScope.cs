@@ -103,7 +103,7 @@ namespace Aras.Server.Configurator
         {
           var ncOperandNamedConstant = new TermOperandNamedConstant(namedConstant.Id);
           var term = ExpressionTermFlyweightFactory.Instance.GetExpressionTerm(
-                                                                      TermOperator.Equality,
+                                                                      TermOperator.Equal,
                                                                       varOperandVariable,
                                                                       ncOperandNamedConstant);
           // The indexer is safe here because BuildAvailability added a key for every enum term of
@@ -161,7 +161,7 @@ namespace Aras.Server.Configurator
     {
       using (var solver = _configurator.CreateSolver(_scope))
       {
-        return ((ISolver)solver).FindAllCombinations(null, ConvertTermsToConditionExpression(solutionToCheck))
+        return solver.FindAllCombinations(null, ConvertTermsToConditionExpression(solutionToCheck))
                      .FirstOrDefault();
       }
     }
@@ -186,7 +186,7 @@ namespace Aras.Server.Configurator
         {
           var ncOperandNamedConstant = new TermOperandNamedConstant(namedConstant.Id);
           var term = ExpressionTermFlyweightFactory.Instance.GetExpressionTerm(
-                                                                      TermOperator.Equality,
+                                                                      TermOperator.Equal,
                                                                       varOperandVariable,
                                                                       ncOperandNamedConstant);
           if (availability.ContainsKey(term))
@@ -213,7 +213,7 @@ namespace Aras.Server.Configurator
       {
         return null;
       }
-      var condition = new ExpressionLogical(ExpressionType.And);
+      var condition = new ExpressionLogical(ExpressionType.Conjunction);
       condition.InnerExpressions.AddRange(terms);
       return condition;
     }

@@ -38,7 +38,7 @@ namespace Aras.Server.Configurator
 													"'Named Constant' type" );
 				}
 
-				if( clause.Literal.Operator != TermOperator.EQ )
+				if( clause.Literal.Operator != TermOperator.Equal )
 				{
 					throw new NotSupportedException( "Term operator cannot be differ from the 'EQ' one" );
 				}

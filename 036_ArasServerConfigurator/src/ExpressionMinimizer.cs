@@ -444,14 +444,14 @@ internal class ExpressionMinimizer
     private static ExpressionLogical GetExpressionFromImplicants(List<ExpressionTerm> uniqueTerms, List<List<string>> simpleImplicants, List<int> indexesForMinimization)
     {
         // If the solver finds no combinations, the lists stay empty and the result is an empty OR.
-        var result = new ExpressionLogical(ExpressionType.Or);
+        var result = new ExpressionLogical(ExpressionType.Disjunction);
         var innerTermsCount = uniqueTerms.Count;
         foreach (int indexRow in indexesForMinimization)
         {
             // Each implicant becomes an AND of its terms, with "1" giving the term and "0" giving
             // NOT of the term. Dash positions are left out. An implicant made only of dashes gives
             // an empty AND.
-            var negativeExpression = new ExpressionLogical(ExpressionType.And);
+            var negativeExpression = new ExpressionLogical(ExpressionType.Conjunction);
             var simpleImplicant = simpleImplicants.ElementAt(indexRow);
             for (int i = 0; i < innerTermsCount; i++)
             {
@@ -462,7 +462,7 @@ internal class ExpressionMinimizer
                         negativeExpression.InnerExpressions.Add(uniqueTerms.ElementAt(i));
                         break;
                     case "0":
-                        var notLogical = new ExpressionLogical(ExpressionType.Not);
+                        var notLogical = new ExpressionLogical(ExpressionType.Negation);
                         notLogical.InnerExpressions.Add(uniqueTerms.ElementAt(i));
                         negativeExpression.InnerExpressions.Add(notLogical);
                         break;

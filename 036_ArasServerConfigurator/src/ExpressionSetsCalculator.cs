@@ -56,7 +56,7 @@ namespace Aras.Server.Configurator
 
 				foreach (var expressionSetCortege in expressionSetCorteges)
 				{
-					var expression = new ExpressionLogical(ExpressionType.And);
+					var expression = new ExpressionLogical(ExpressionType.Conjunction);
 					expression.InnerExpressions.AddRange(expressionSetCortege.Select(element => element.Expression));
 
 					if (_solver.FindAllCombinations(variableList, expression).Any())

@@ -23,7 +23,7 @@ namespace Aras.Server.Configurator
 
         private readonly SatSolver _solver = new SatSolver(new MinisatSolver.NET.MinisatSolver());
 
-        private ISolverStateSnapshot _solverStateCondition = null;
+        private MinisatSolver.NET.ISolverStateSnapshot _solverStateCondition = null;
         private bool _disposed = false;
 
         internal ExpressionSolver()

@@ -51,7 +51,7 @@ namespace Aras.Server.Configurator
                         yield return item;
                     }
                     break;
-                case ExpressionType.Variant:
+                case ExpressionType.Term:
                     foreach (var item in LeftIsVariant(innerLeft, innerRight, isLeftNegation))
                     {
                         yield return item;
@@ -82,7 +82,7 @@ namespace Aras.Server.Configurator
             // one-variant case instead, because OneVariantHelper handles a Negation wrapper
             // itself.
             if (right.ExpressionType == ExpressionType.Negation &&
-                right.InnerExpressions[0].ExpressionType != ExpressionType.Variant)
+                right.InnerExpressions[0].ExpressionType != ExpressionType.Term)
             {
                 var tmp = right.InnerExpressions[0];
                 switch (tmp.ExpressionType)
@@ -105,9 +105,9 @@ namespace Aras.Server.Configurator
             // This is a separate if rather than a switch case. The negated-group block above exits
             // with yield break only for Disjunction and Conjunction, so a negated variant still
             // reaches this point.
-            if (right.ExpressionType == ExpressionType.Variant ||
+            if (right.ExpressionType == ExpressionType.Term ||
                 right.ExpressionType == ExpressionType.Negation &&
-                right.InnerExpressions[0].ExpressionType == ExpressionType.Variant)
+                right.InnerExpressions[0].ExpressionType == ExpressionType.Term)
             {
                 foreach (var item in AndImplicationOneVariant(left, right, isLeftNegation))
                 {
@@ -132,14 +132,14 @@ namespace Aras.Server.Configurator
                         yield return item;
                     }
                     yield break;
-                case ExpressionType.Variant:
+                case ExpressionType.Term:
                     foreach (var item in OrImplicationOneVariant(left, right, isLeftNegation))
                     {
                         yield return item;
                     }
                     yield break;
                 case ExpressionType.Negation:
-                    if (right.InnerExpressions[0].ExpressionType != ExpressionType.Variant)
+                    if (right.InnerExpressions[0].ExpressionType != ExpressionType.Term)
                     {
                         var tmp = right.InnerExpressions[0];
                         switch (tmp.ExpressionType)
@@ -187,7 +187,7 @@ namespace Aras.Server.Configurator
                         yield return item;
                     }
                     break;
-                case ExpressionType.Variant:
+                case ExpressionType.Term:
                     foreach (var item in OneVariantImplicationOneVariant(left, right, isLeftNegation))
                     {
                         yield return item;
@@ -209,7 +209,7 @@ namespace Aras.Server.Configurator
                                 yield return item;
                             }
                             break;
-                        case ExpressionType.Variant:
+                        case ExpressionType.Term:
                             // This passes the Negation node itself, not tmp.
                             // OneVariantImplicationNotOneVariant indexes InnerExpressions[0] to
                             // reach the term.
@@ -246,8 +246,8 @@ namespace Aras.Server.Configurator
                     {
                         yield return new List<ClauseLiteral>
                         {
-                            leftInner.ExpressionType == ExpressionType.Variant ? new ClauseLiteral(leftInner as ExpressionTerm, false, false) : new ClauseLiteral(leftInner.InnerExpressions[0] as ExpressionTerm, true, false),
-                            rightInner.ExpressionType == ExpressionType.Variant ? new ClauseLiteral(rightInner as ExpressionTerm, false, false) : new ClauseLiteral(rightInner.InnerExpressions[0] as ExpressionTerm, true, false)
+                            leftInner.ExpressionType == ExpressionType.Term ? new ClauseLiteral(leftInner as ExpressionTerm, false, false) : new ClauseLiteral(leftInner.InnerExpressions[0] as ExpressionTerm, true, false),
+                            rightInner.ExpressionType == ExpressionType.Term ? new ClauseLiteral(rightInner as ExpressionTerm, false, false) : new ClauseLiteral(rightInner.InnerExpressions[0] as ExpressionTerm, true, false)
                         };
                     }
                 }
@@ -298,8 +298,8 @@ namespace Aras.Server.Configurator
                     {
                         yield return new List<ClauseLiteral>
                         {
-                            innerLeft.ExpressionType == ExpressionType.Variant ? new ClauseLiteral(innerLeft as ExpressionTerm, false, false) : new ClauseLiteral(innerLeft.InnerExpressions[0] as ExpressionTerm, true, false),
-                            innerRight.ExpressionType == ExpressionType.Variant ? new ClauseLiteral(innerRight as ExpressionTerm, true, false) : new ClauseLiteral(innerRight.InnerExpressions[0] as ExpressionTerm, false, false)
+                            innerLeft.ExpressionType == ExpressionType.Term ? new ClauseLiteral(innerLeft as ExpressionTerm, false, false) : new ClauseLiteral(innerLeft.InnerExpressions[0] as ExpressionTerm, true, false),
+                            innerRight.ExpressionType == ExpressionType.Term ? new ClauseLiteral(innerRight as ExpressionTerm, true, false) : new ClauseLiteral(innerRight.InnerExpressions[0] as ExpressionTerm, false, false)
                         };
                     }
                 }
@@ -364,8 +364,8 @@ namespace Aras.Server.Configurator
                     {
                         yield return new List<ClauseLiteral>
                         {
-                            innerLeft.ExpressionType == ExpressionType.Variant ? new ClauseLiteral(innerLeft as ExpressionTerm, true, false) : new ClauseLiteral(innerLeft.InnerExpressions[0] as ExpressionTerm, false, false),
-                            innerRight.ExpressionType == ExpressionType.Variant ? new ClauseLiteral(innerRight as ExpressionTerm, false, false) : new ClauseLiteral(innerRight.InnerExpressions[0] as ExpressionTerm, true, false)
+                            innerLeft.ExpressionType == ExpressionType.Term ? new ClauseLiteral(innerLeft as ExpressionTerm, true, false) : new ClauseLiteral(innerLeft.InnerExpressions[0] as ExpressionTerm, false, false),
+                            innerRight.ExpressionType == ExpressionType.Term ? new ClauseLiteral(innerRight as ExpressionTerm, false, false) : new ClauseLiteral(innerRight.InnerExpressions[0] as ExpressionTerm, true, false)
                         };
                     }
                 }
@@ -412,8 +412,8 @@ namespace Aras.Server.Configurator
                     {
                         yield return new List<ClauseLiteral>
                         {
-                            innerLeft.ExpressionType == ExpressionType.Variant ? new ClauseLiteral(innerLeft as ExpressionTerm, true, false) : new ClauseLiteral(innerLeft.InnerExpressions[0] as ExpressionTerm, false, false),
-                            innerRight.ExpressionType == ExpressionType.Variant ? new ClauseLiteral(innerRight as ExpressionTerm, true, false) : new ClauseLiteral(innerRight.InnerExpressions[0] as ExpressionTerm, false, false)
+                            innerLeft.ExpressionType == ExpressionType.Term ? new ClauseLiteral(innerLeft as ExpressionTerm, true, false) : new ClauseLiteral(innerLeft.InnerExpressions[0] as ExpressionTerm, false, false),
+                            innerRight.ExpressionType == ExpressionType.Term ? new ClauseLiteral(innerRight as ExpressionTerm, true, false) : new ClauseLiteral(innerRight.InnerExpressions[0] as ExpressionTerm, false, false)
                         };
                     }
                 }
@@ -559,7 +559,7 @@ namespace Aras.Server.Configurator
                     case ExpressionType.Negation:
                         list.Add(new ClauseLiteral(item.InnerExpressions[0] as ExpressionTerm, false, false));
                         break;
-                    case ExpressionType.Variant:
+                    case ExpressionType.Term:
                         list.Add(new ClauseLiteral(item as ExpressionTerm, true, false));
                         break;
                     default:
@@ -600,7 +600,7 @@ namespace Aras.Server.Configurator
                     case ExpressionType.Negation:
                         list.Add(new ClauseLiteral(item.InnerExpressions[0] as ExpressionTerm, true, false));
                         break;
-                    case ExpressionType.Variant:
+                    case ExpressionType.Term:
                         list.Add(new ClauseLiteral(item as ExpressionTerm, false, false));
                         break;
                     default:
@@ -622,7 +622,7 @@ namespace Aras.Server.Configurator
             {
                 yield return new List<ClauseLiteral>(list)
                 {
-                    item.ExpressionType == ExpressionType.Variant ? new ClauseLiteral(item as ExpressionTerm, false, false) : new ClauseLiteral(item.InnerExpressions[0] as ExpressionTerm, true, false)
+                    item.ExpressionType == ExpressionType.Term ? new ClauseLiteral(item as ExpressionTerm, false, false) : new ClauseLiteral(item.InnerExpressions[0] as ExpressionTerm, true, false)
                 };
             }
         }
@@ -645,7 +645,7 @@ namespace Aras.Server.Configurator
             {
                 yield return new List<ClauseLiteral>(list)
                 {
-                    item.ExpressionType == ExpressionType.Variant ? new ClauseLiteral(item as ExpressionTerm, true, false) : new ClauseLiteral(item.InnerExpressions[0] as ExpressionTerm, false, false)
+                    item.ExpressionType == ExpressionType.Term ? new ClauseLiteral(item as ExpressionTerm, true, false) : new ClauseLiteral(item.InnerExpressions[0] as ExpressionTerm, false, false)
                 };
             }
         }
@@ -670,7 +670,7 @@ namespace Aras.Server.Configurator
                 case ExpressionType.Negation:
                     literal = new ClauseLiteral(expression.InnerExpressions[0] as ExpressionTerm, true, false);
                     break;
-                case ExpressionType.Variant:
+                case ExpressionType.Term:
                     literal = new ClauseLiteral(expression as ExpressionTerm, false, false);
                     break;
                 default:

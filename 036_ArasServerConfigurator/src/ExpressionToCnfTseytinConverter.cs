@@ -41,7 +41,7 @@ namespace Aras.Server.Configurator
         /// </summary>
         public override IEnumerable<List<ClauseLiteral>> GetClauses()
         {
-            _clauseExpressionSystem = new ExpressionLogical(ExpressionType.AND);
+            _clauseExpressionSystem = new ExpressionLogical(ExpressionType.Conjunction);
             _serviceComplementaryTerms = new HashSet<ExpressionTerm>();
             _originalDisjunctionByReplacementTerm = new Dictionary<ExpressionTerm, ExpressionBase>();
 
@@ -71,15 +71,15 @@ namespace Aras.Server.Configurator
             // here. Other kinds yield no clause at all.
             switch (simplifiedExpression.ExpressionType)
             {
-                case ExpressionType.TERM:
-                case ExpressionType.NOT:
+                case ExpressionType.Term:
+                case ExpressionType.Negation:
                     var singleExpressionClauseLiterals = new List<ClauseLiteral>();
                     AddClauseLiteral(simplifiedExpression, singleExpressionClauseLiterals);
 
                     yield return singleExpressionClauseLiterals;
                     yield break;
 
-                case ExpressionType.AND:
+                case ExpressionType.Conjunction:
                     foreach (var wrapper in simplifiedExpression.InnerExpressions)
                     {
                         foreach (var cnfArr in GetClausesFromExpression(wrapper))
@@ -89,7 +89,7 @@ namespace Aras.Server.Configurator
                     }
                     yield break;
 
-                case ExpressionType.OR:
+                case ExpressionType.Disjunction:
                     var innerExpressions = simplifiedExpression.InnerExpressions;
                     // An empty OR yields no clause rather than an empty, unsatisfiable one.
                     if (innerExpressions.Count == 0)
@@ -124,14 +124,14 @@ namespace Aras.Server.Configurator
         {
             switch (expression.ExpressionType)
             {
-                case ExpressionType.TERM:
+                case ExpressionType.Term:
                     return expression;
 
-                case ExpressionType.IMPLICATION:
+                case ExpressionType.Implication:
                     var conjunctionRepresentingImplication = TransformImplication(expression);
                     return TransformToPrimitiveBooleanOperatorsExpression(conjunctionRepresentingImplication);
 
-                case ExpressionType.NOT:
+                case ExpressionType.Negation:
                     var negation = TransformNegation(expression);
                     // A NOT over a plain term comes back as the same object, and returning it
                     // stops the recursion.
@@ -141,15 +141,15 @@ namespace Aras.Server.Configurator
                     }
                     return TransformToPrimitiveBooleanOperatorsExpression(negation);
 
-                case ExpressionType.EXACTLY_ONE:
-                case ExpressionType.AT_MOST_ONE:
-                case ExpressionType.AT_LEAST_ONE:
+                case ExpressionType.ExactlyOne:
+                case ExpressionType.AtMostOne:
+                case ExpressionType.AtLeastOne:
                     // Macro operators return early, so their children are not transformed again.
                     // They are expected to contain only terms.
                     return TransformMacroOperator(expression);
 
-                case ExpressionType.AND:
-                case ExpressionType.OR:
+                case ExpressionType.Conjunction:
+                case ExpressionType.Disjunction:
                     ExpressionBase tempExpression;
                     var transformedExpression = new ExpressionLogical(expression.ExpressionType);
                     foreach (var innerExpression in expression.InnerExpressions)
@@ -166,7 +166,7 @@ namespace Aras.Server.Configurator
 
                         // A non-term with no children is dropped, whatever operator it is.
                         // Dropping it keeps it out of the clauses.
-                        if (tempExpression.ExpressionType != ExpressionType.TERM && tempExpression.InnerExpressions.Count == 0) // TRUE / FALSE
+                        if (tempExpression.ExpressionType != ExpressionType.Term && tempExpression.InnerExpressions.Count == 0) // TRUE / FALSE
                         {
                             continue;
                         }
@@ -198,15 +198,15 @@ namespace Aras.Server.Configurator
             ExpressionBase transformedExpression;
             switch (macroOperatorExpression.ExpressionType)
             {
-                case ExpressionType.AT_LEAST_ONE:
+                case ExpressionType.AtLeastOne:
                     transformedExpression = TransformMacroOperatorAtLeastOne(macroOperatorExpression);
                     break;
 
-                case ExpressionType.AT_MOST_ONE:
+                case ExpressionType.AtMostOne:
                     transformedExpression = TransformMacroOperatorAtMostOne(macroOperatorExpression);
                     break;
 
-                case ExpressionType.EXACTLY_ONE:
+                case ExpressionType.ExactlyOne:
                     transformedExpression = TransformMacroOperatorExactlyOne(macroOperatorExpression);
                     break;
 
@@ -227,7 +227,7 @@ namespace Aras.Server.Configurator
                 return discjunctionTerms[0];
             }
 
-            var transformedExpression = new ExpressionLogical(ExpressionType.OR);
+            var transformedExpression = new ExpressionLogical(ExpressionType.Disjunction);
             transformedExpression.InnerExpressions.AddRange(discjunctionTerms);
 
             return transformedExpression;
@@ -246,7 +246,7 @@ namespace Aras.Server.Configurator
             // Adds the at-least-one OR, so with terms A, B the result is (A' OR B') AND (A OR B).
             if (atMostOneTerms.Count > 1)
             {
-                var transformedExpression = new ExpressionLogical(ExpressionType.OR);
+                var transformedExpression = new ExpressionLogical(ExpressionType.Disjunction);
                 transformedExpression.InnerExpressions.AddRange(atMostOneTerms);
 
                 atMostOneTransformExpression.InnerExpressions.Add(transformedExpression);
@@ -286,14 +286,14 @@ namespace Aras.Server.Configurator
         /// </remarks>
         private static ExpressionBase GetConjunctionRepresentingMacroOperatorAtMostOne(IList<ExpressionBase> terms)
         {
-            var atMostOneResultExpression = new ExpressionLogical(ExpressionType.AND);
+            var atMostOneResultExpression = new ExpressionLogical(ExpressionType.Conjunction);
             // Every unordered pair gets a clause, so n terms give n(n-1)/2 clauses. For example, 4
             // terms give 6 clauses.
             for (var x = 0; x < terms.Count - 1; x++)
             {
                 for (var y = x + 1; y < terms.Count; y++)
                 {
-                    var discjunction = new ExpressionLogical(ExpressionType.OR);
+                    var discjunction = new ExpressionLogical(ExpressionType.Disjunction);
                     discjunction.InnerExpressions.Add(CreateExpressionNegation(terms[x]));
                     discjunction.InnerExpressions.Add(CreateExpressionNegation(terms[y]));
 
@@ -306,7 +306,7 @@ namespace Aras.Server.Configurator
 
         private static IEnumerable<ExpressionBase> GetDistinctDirectChildTerms(ExpressionBase expression)
         {
-            return expression.InnerExpressions.Where(x => x.ExpressionType == ExpressionType.TERM).Distinct();
+            return expression.InnerExpressions.Where(x => x.ExpressionType == ExpressionType.Term).Distinct();
         }
 
         private static ExpressionBase TransformImplication(ExpressionBase implication)
@@ -318,7 +318,7 @@ namespace Aras.Server.Configurator
 
             var negation = CreateExpressionNegation(implication.InnerExpressions[0]);
 
-            var transformedExpression = new ExpressionLogical(ExpressionType.OR);
+            var transformedExpression = new ExpressionLogical(ExpressionType.Disjunction);
             transformedExpression.InnerExpressions.Add(negation);
             transformedExpression.InnerExpressions.Add(implication.InnerExpressions[1]);
 
@@ -345,27 +345,27 @@ namespace Aras.Server.Configurator
 
             switch (innerExpression.ExpressionType)
             {
-                case ExpressionType.TERM:
+                case ExpressionType.Term:
                     return expression;
 
-                case ExpressionType.NOT:
+                case ExpressionType.Negation:
                     return TransformNegation(innerExpression, true);
 
-                case ExpressionType.AND:
+                case ExpressionType.Conjunction:
                     // De Morgan's law: NOT(A AND B) becomes (NOT A OR NOT B). The caller processes
                     // the new NOTs again.
-                    return GetTransformedNegationExpression(ExpressionType.OR, innerExpression.InnerExpressions);
+                    return GetTransformedNegationExpression(ExpressionType.Disjunction, innerExpression.InnerExpressions);
 
-                case ExpressionType.OR:
-                    return GetTransformedNegationExpression(ExpressionType.AND, innerExpression.InnerExpressions);
+                case ExpressionType.Disjunction:
+                    return GetTransformedNegationExpression(ExpressionType.Conjunction, innerExpression.InnerExpressions);
 
-                case ExpressionType.IMPLICATION:
-                case ExpressionType.EXACTLY_ONE:
-                case ExpressionType.AT_LEAST_ONE:
-                case ExpressionType.AT_MOST_ONE:
+                case ExpressionType.Implication:
+                case ExpressionType.ExactlyOne:
+                case ExpressionType.AtLeastOne:
+                case ExpressionType.AtMostOne:
                     // The operator is first rewritten into primitives and then negated, so De
                     // Morgan's law can apply to the result.
-                    var negationInnerConvertedExpression = CreateExpressionNegation(innerExpression.ExpressionType == ExpressionType.IMPLICATION
+                    var negationInnerConvertedExpression = CreateExpressionNegation(innerExpression.ExpressionType == ExpressionType.Implication
                                     ? TransformImplication(innerExpression)
                                     : TransformMacroOperator(innerExpression));
                     return TransformNegation(negationInnerConvertedExpression);
@@ -398,7 +398,7 @@ namespace Aras.Server.Configurator
         /// </summary>
         private ExpressionBase ReplaceLeafConjunctionsAndDisjunctionsRecursively(ExpressionBase expression, int expressionNestingLevel = 0)
         {
-            if (expression.ExpressionType == ExpressionType.AND || expression.ExpressionType == ExpressionType.OR)
+            if (expression.ExpressionType == ExpressionType.Conjunction || expression.ExpressionType == ExpressionType.Disjunction)
             {
                 var expressionNestedLevel = expressionNestingLevel + 1;
                 for (var index = 0; index < expression.InnerExpressions.Count; index++)
@@ -440,19 +440,19 @@ namespace Aras.Server.Configurator
 
         private static bool IsLeafConjunction(ExpressionBase expression)
         {
-            return expression.ExpressionType == ExpressionType.AND && IsInnerExpressionsAreTermsOrTermNegations(expression);
+            return expression.ExpressionType == ExpressionType.Conjunction && IsInnerExpressionsAreTermsOrTermNegations(expression);
         }
 
         private static bool IsLeafDisjunction(ExpressionBase expression)
         {
-            return expression.ExpressionType == ExpressionType.OR && IsInnerExpressionsAreTermsOrTermNegations(expression);
+            return expression.ExpressionType == ExpressionType.Disjunction && IsInnerExpressionsAreTermsOrTermNegations(expression);
         }
 
         private static bool IsInnerExpressionsAreTermsOrTermNegations(ExpressionBase expression)
         {
             // Assumes every NOT has an operand at index 0. An operator with no children counts as
             // a leaf.
-            return expression.InnerExpressions.All(x => x.ExpressionType == ExpressionType.TERM || (x.ExpressionType == ExpressionType.NOT && x.InnerExpressions[0].ExpressionType == ExpressionType.TERM));
+            return expression.InnerExpressions.All(x => x.ExpressionType == ExpressionType.Term || (x.ExpressionType == ExpressionType.Negation && x.InnerExpressions[0].ExpressionType == ExpressionType.Term));
         }
 
         private ExpressionBase GetLeafConjunctionReplacement(ExpressionBase leafConjunction)
@@ -482,12 +482,12 @@ namespace Aras.Server.Configurator
 
             foreach (var innerTerm in leafConjunction.InnerExpressions)
             {
-                var disjunction = new ExpressionLogical(ExpressionType.OR);
+                var disjunction = new ExpressionLogical(ExpressionType.Disjunction);
                 disjunction.InnerExpressions.Add(termReplacementNegation);
 
                 // Only terms registered as OR replacements are spliced. A replacement term used
                 // anywhere else stays an unconstrained literal.
-                if (innerTerm.ExpressionType == ExpressionType.TERM && _originalDisjunctionByReplacementTerm.TryGetValue(innerTerm as ExpressionTerm, out var originalDisjunction))
+                if (innerTerm.ExpressionType == ExpressionType.Term && _originalDisjunctionByReplacementTerm.TryGetValue(innerTerm as ExpressionTerm, out var originalDisjunction))
                 {
                     // Place inner OR expressions directly to outter OR instead of nesting (A OR (B OR C)).
                     disjunction.InnerExpressions.AddRange(originalDisjunction.InnerExpressions);
@@ -503,7 +503,7 @@ namespace Aras.Server.Configurator
 
         private static ExpressionBase CreateExpressionNegation(ExpressionBase expression)
         {
-            var negation = new ExpressionLogical(ExpressionType.NOT);
+            var negation = new ExpressionLogical(ExpressionType.Negation);
             negation.InnerExpressions.Add(expression);
 
             return negation;
@@ -514,7 +514,7 @@ namespace Aras.Server.Configurator
             var leafName = GenerateNewId();
             // The term is built as "variable != constant" on the same fresh name, which gives it a
             // unique identity for the solver.
-            return ExpressionTermCreator.Instance.CreateTerm(TermOperator.NOT_EQUAL, new TermOperandVariable(leafName), new TermOperandNamedConstant(leafName));
+            return ExpressionTermFlyweightFactory.Instance.GetExpressionTerm(TermOperator.NotEqual, new TermOperandVariable(leafName), new TermOperandNamedConstant(leafName));
         }
 
         private ExpressionTerm CreateServiceComplementaryTerm()
@@ -545,12 +545,12 @@ namespace Aras.Server.Configurator
         {
             switch (expression.ExpressionType)
             {
-                case ExpressionType.NOT:
+                case ExpressionType.Negation:
                     // Assumes the NOT wraps a term. Other operand types become null through the
                     // cast.
                     clause.Add(GetClauseLiteral(expression.InnerExpressions[0] as ExpressionTerm, isNegatedLiteral: true));
                     break;
-                case ExpressionType.TERM:
+                case ExpressionType.Term:
                     clause.Add(GetClauseLiteral(expression as ExpressionTerm, isNegatedLiteral: false));
                     break;
             }

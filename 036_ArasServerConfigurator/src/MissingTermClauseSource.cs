@@ -4,6 +4,15 @@ namespace Aras.Server.Configurator
 {
     internal class MissingTermClauseSource : ExpressionClauseSource
 	{
+		/// <summary>
+		/// A term for an option the scope lacks can never hold, so the source states its negation.
+		/// </summary>
+		internal MissingTermClauseSource( ExpressionTerm term, bool supportExtendedTermForms )
+			: base( new ExpressionLogical( ExpressionType.Negation ) { InnerExpressions = { term } }, supportExtendedTermForms )
+		{
+			Term = term;
+		}
+
 		#region Internal Properties
 
 		/// <summary>

@@ -138,7 +138,7 @@ namespace Aras.Server.Configurator
 					{
 						var rightOperandConstant = new TermOperandNamedConstant( namedConstant.Id );
 						var term = ExpressionTermFlyweightFactory
-										.Instance.GetExpressionTerm( TermOperator.EQ, leftTermOperandVariable, rightOperandConstant );
+										.Instance.GetExpressionTerm( TermOperator.Equal, leftTermOperandVariable, rightOperandConstant );
 						yield return context.ConvertToBoolean( term );
 					}
 				}

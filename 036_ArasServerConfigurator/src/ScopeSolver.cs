@@ -207,7 +207,7 @@ namespace Aras.Server.Configurator
                             var operandRightType = term.OperandRight.OperandType;
                             return
                                 boolean.Value && operandRightType == TermOperandType.Variable ||
-                                operandRightType == TermOperandType.Constant && !_missingTermsHunter.GetMissingTerms(term).Any();
+                                operandRightType != TermOperandType.Variable && !_missingTermsHunter.GetMissingTerms(term).Any();
                         });
                     }
 

@@ -24,13 +24,13 @@ namespace Aras.Server.Configurator
         {
             // The root must have exactly one child, and that child must be an IMPLICATION. The
             // implication's operand count is not checked here.
-            if (expression.InnerExpressions.Count == 1 && expression.InnerExpressions[0].ExpressionType == ExpressionType.IMPLICATION)
+            if (expression.InnerExpressions.Count == 1 && expression.InnerExpressions[0].ExpressionType == ExpressionType.Implication)
             {
                 foreach (var innerExpression in expression.InnerExpressions[0].InnerExpressions)
                 {
                     switch (innerExpression.ExpressionType)
                     {
-                        case ExpressionType.NOT:
+                        case ExpressionType.Negation:
                             // On either side of the implication, a NOT may wrap a term or a flat
                             // AND/OR.
                             if (!IsNegationCorrespondsToTemplate(innerExpression, true))
@@ -38,14 +38,14 @@ namespace Aras.Server.Configurator
                                 return false;
                             }
                             break;
-                        case ExpressionType.OR:
-                        case ExpressionType.AND:
+                        case ExpressionType.Disjunction:
+                        case ExpressionType.Conjunction:
                             if (!IsOrAndCorrespondsToTemplate(innerExpression))
                             {
                                 return false;
                             }
                             break;
-                        case ExpressionType.TERM:
+                        case ExpressionType.Term:
                             break;
                         default:
                             return false;
@@ -67,10 +67,10 @@ namespace Aras.Server.Configurator
             var innerExpression = expression.InnerExpressions[0];
             switch (innerExpression.ExpressionType)
             {
-                case ExpressionType.TERM:
+                case ExpressionType.Term:
                     return true;
-                case ExpressionType.OR:
-                case ExpressionType.AND:
+                case ExpressionType.Disjunction:
+                case ExpressionType.Conjunction:
                     return allowOrAnd && IsOrAndCorrespondsToTemplate(innerExpression);
                 default:
                     return false;
@@ -81,14 +81,14 @@ namespace Aras.Server.Configurator
         {
             // An AND/OR must be flat: no nested AND, OR or IMPLICATION. Other kinds, such as macro
             // operators, are not rejected here.
-            if (expression.InnerExpressions.Any(inner => inner.ExpressionType == ExpressionType.OR ||
-                inner.ExpressionType == ExpressionType.AND ||
-                inner.ExpressionType == ExpressionType.IMPLICATION))
+            if (expression.InnerExpressions.Any(inner => inner.ExpressionType == ExpressionType.Disjunction ||
+                inner.ExpressionType == ExpressionType.Conjunction ||
+                inner.ExpressionType == ExpressionType.Implication))
             {
                 return false;
             }
 
-            foreach (var innerNegation in expression.InnerExpressions.Where(inner => inner.ExpressionType == ExpressionType.NOT))
+            foreach (var innerNegation in expression.InnerExpressions.Where(inner => inner.ExpressionType == ExpressionType.Negation))
             {
                 if (!IsNegationCorrespondsToTemplate(innerNegation, false))
                 {

@@ -47,7 +47,7 @@ namespace Aras.Server.Configurator
 			{
 				var namedConstantTermOperand = new TermOperandNamedConstant( namedConstant.Id );
 				var expressionTerm = ExpressionTermFlyweightFactory.Instance
-																	.GetExpressionTerm( TermOperator.EQ,
+																	.GetExpressionTerm( TermOperator.Equal,
 																						variableTermOperand,
 																						namedConstantTermOperand );
 				variableExpression.InnerExpressions.Add( expressionTerm );
@@ -61,11 +61,11 @@ namespace Aras.Server.Configurator
 			switch( behaviorType )
 			{
 				case BehaviorType.Switch:
-					return ExpressionType.ExclusiveOr;
+					return ExpressionType.ExactlyOne;
 				case BehaviorType.Select:
-					return ExpressionType.InclusiveOr;
+					return ExpressionType.Disjunction;
 				case BehaviorType.Modeling:
-					return ExpressionType.OR;
+					return ExpressionType.Disjunction;
 				default:
 					// Any other behavior type is rejected rather than given a default.
 					throw new InvalidEnumArgumentException( nameof( behaviorType ), (int)behaviorType, typeof( BehaviorType ) );

@@ -40,5 +40,13 @@ namespace Aras.Server.EffectivityServices
 
             return value;
         }
+
+        /// <summary>
+        /// Adds the item to the list stored under the key, creating the list first when the key is new.
+        /// </summary>
+        internal static void AddToList<TKey, TItem>(this IDictionary<TKey, List<TItem>> dictionary, TKey key, TItem item)
+        {
+            dictionary.GetOrCreateValue(key).Add(item);
+        }
     }
 }

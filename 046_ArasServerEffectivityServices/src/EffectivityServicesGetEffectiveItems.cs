@@ -145,7 +145,7 @@ namespace Aras.Server.EffectivityServices
           baseRequestItemXml,
           getInt32ItemIds
             .Cast<XmlNode>()
-            .Select(itemNode => XmlItem.GetItemProperty(itemNode, "id")));
+            .Select(itemNode => AmlXml.GetItemProperty(itemNode, "id")));
         onGetEventArgs.BaseGetItem(outDom);
       }
 
@@ -185,7 +185,7 @@ namespace Aras.Server.EffectivityServices
       // The parent ids are passed through unchanged as the value of an "in" condition on
       // source_id.
       XmlItem.SetItemProperty(requestItemXml, "source_id", sourceIds);
-      XmlItem.SetItemPropertyAttribute(
+      AmlXml.SetItemPropertyAttribute(
         requestItemXml,
         "source_id",
         "condition",
@@ -234,7 +234,7 @@ namespace Aras.Server.EffectivityServices
       // For ids a and b the value is 'a','b'; with no ids it is ''.
       XmlItem.SetItemProperty(itemXmlElement, "id",
         string.Format(CultureInfo.InvariantCulture, "'{0}'", string.Join("','", effectiveItemIds)));
-      XmlItem.SetItemPropertyAttribute(itemXmlElement, "id", "condition", "in");
+      AmlXml.SetItemPropertyAttribute(itemXmlElement, "id", "condition", "in");
       itemXmlElement.SetAttribute("select", "id");
     }
 

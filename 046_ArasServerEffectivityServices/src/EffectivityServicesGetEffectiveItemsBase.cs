@@ -42,7 +42,7 @@ namespace Aras.Server.EffectivityServices
                 if (_effsExpressionPolyItemMorphaeRelatedIds != null)
                     return _effsExpressionPolyItemMorphaeRelatedIds;
 
-                var effsExpressionItemType = _cacheItemType.GetItemType(CriteriaType.TypeName, effsExpressionPolyItemTypeName);
+                var effsExpressionItemType = _cacheItemType.GetItemType(CriteriaType.Name, effsExpressionPolyItemTypeName);
                 _effsExpressionPolyItemMorphaeRelatedIds = new HashSet<string>(effsExpressionItemType.MorphaeRelatedIds);
 
                 return _effsExpressionPolyItemMorphaeRelatedIds;
@@ -76,7 +76,7 @@ namespace Aras.Server.EffectivityServices
                     throw new ArgumentNullException("The 'typeId' or 'type' attributes are not defined for the request item", innerException: null);
             }
 
-            return _cacheItemType.GetItemType(CriteriaType.TypeId, typeId);
+            return _cacheItemType.GetItemType(CriteriaType.Id, typeId);
         }
 
         protected internal static XmlElement SelectSingleNodeOrThrowException(XmlElement itemXmlElement, SelectNodeVerificationBehavior selectNodeVerificationBehavior, string nodeSelectXPath)

@@ -52,7 +52,7 @@ namespace Aras.Server.EffectivityServices
                          @" WHERE [id] = @scopeId";
 
             var dbCommandParameters = new InnovatorDBCommandParameterCollection();
-            dbCommandParameters.Add("@scopeId", InnovatorDataType.DataTypeCharacter, scopeId);
+            dbCommandParameters.Add("@scopeId", InnovatorDataType.String, scopeId);
 
             using (var itemsDs = innovatorDb.ExecuteSelectCommand(sql, dbCommandParameters))
             {

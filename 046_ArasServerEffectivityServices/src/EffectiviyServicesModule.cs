@@ -8,7 +8,7 @@ namespace Aras.Server.EffectivityServices
 	/// Registers the cache service once per lifetime scope, so all resolutions within one scope
 	/// share a single instance.
 	/// </summary>
-	internal class EffectiviyServicesModule : Module
+	internal class EffectiviyServicesModule : Autofac.Module
 	{
 		protected override void Load(ContainerBuilder builder)
 		{

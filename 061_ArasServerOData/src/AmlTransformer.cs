@@ -147,7 +147,7 @@ namespace Aras.Server.OData
                 if (string.IsNullOrEmpty(propItemId))
                 {
                     XmlDocument searchItemDoc = BaseXml.CreateNewXMLDocument(propertyElement["Item"].OuterXml);
-                    propItemId = XmlItem.GetItemProperty(requestExecutor.ApplyAML(searchItemDoc, HttpRequestMethod.Get), "//Result/Item/id");
+                    propItemId = AmlXml.GetItemProperty(requestExecutor.ApplyAML(searchItemDoc, HttpRequestMethod.Get), "//Result/Item/id");
                 }
 
                 if (string.IsNullOrEmpty(propItemId))
@@ -356,7 +356,7 @@ namespace Aras.Server.OData
                 {
                     // Trimmed so that empty item headers leave no blank line. A blank line would
                     // end the part's header block early.
-                    var itemHeaders = "Content-Type: application/json\r\n" + XmlItem.GetItemProperty(item, "headers");
+                    var itemHeaders = "Content-Type: application/json\r\n" + AmlXml.GetItemProperty(item, "headers");
                     itemHeaders = itemHeaders.Trim('\r', '\n');
                     requestBody.AppendFormat(CultureInfo.InvariantCulture, "--{0}", changesetBoundary);
                     requestBody.AppendWindowsLine();
@@ -366,13 +366,13 @@ namespace Aras.Server.OData
                     requestBody.AppendWindowsLine();
                     requestBody.AppendWindowsLine();
 
-                    requestBody.AppendFormat(CultureInfo.InvariantCulture, "{0} {1} HTTP/1.1", XmlItem.GetItemProperty(item, "method"), XmlItem.GetItemProperty(item, "url"));
+                    requestBody.AppendFormat(CultureInfo.InvariantCulture, "{0} {1} HTTP/1.1", AmlXml.GetItemProperty(item, "method"), AmlXml.GetItemProperty(item, "url"));
                     requestBody.AppendWindowsLine();
                     requestBody.Append(itemHeaders);
                     requestBody.AppendWindowsLine();
                     requestBody.AppendWindowsLine();
 
-                    requestBody.Append(XmlItem.GetItemProperty(item, "request_body"));
+                    requestBody.Append(AmlXml.GetItemProperty(item, "request_body"));
                     requestBody.AppendWindowsLine();
                     contentId++;
                 }

@@ -473,7 +473,6 @@ namespace Aras.Server.OData
                     format = "\"value\":{0}";
                     break;
                 case InnovatorDataType.Decimal:
-                case InnovatorDataType.Long:
                     if (_oDataRules.IEEE754Compatible)
                     {
                         format = "\"value\":\"{0}\"";
@@ -659,7 +658,7 @@ namespace Aras.Server.OData
                 {
                     XmlElement propertyNode = itemNode[propertyName];
                     propertyInfo = GetInnovatorPropertyInfo(itemTypePropertiesInfo, propertyName, propertyNode);
-                    if (propertyInfo.Type == InnovatorDataType.MLString)
+                    if (propertyInfo.Type == InnovatorDataType.MultilingualString)
                     {
                         // Multilingual strings can appear as several elements with the same local
                         // name, one unprefixed and others in the i18n namespace. Matching on local
@@ -777,7 +776,7 @@ namespace Aras.Server.OData
                 const string multilangAttributeFormat = "\"{0}@aras.{1}#aras.lang.{2}\":\"{3}\",";
                 // Only the prefixed, language-specific copy of a multilingual string qualifies its
                 // annotations with the language code. The unprefixed default uses the plain form.
-                bool isMultilang = propertyInfo.Type == InnovatorDataType.MLString && !string.IsNullOrEmpty(propertyNode.Prefix);
+                bool isMultilang = propertyInfo.Type == InnovatorDataType.MultilingualString && !string.IsNullOrEmpty(propertyNode.Prefix);
                 string langCode = null;
                 if (isMultilang)
                 {
@@ -906,7 +905,7 @@ namespace Aras.Server.OData
                 case InnovatorDataType.Item:
                     ProcessItemPropertyValue(result, itemNode, propertyInfo, propertyNode, presentsNavigationProperties, queryOptions);
                     break;
-                case InnovatorDataType.MLString:
+                case InnovatorDataType.MultilingualString:
                     ProcessMLStringPropertyValue(result, propertyInfo, propertyNode);
                     break;
                 default:
@@ -922,14 +921,13 @@ namespace Aras.Server.OData
                         case InnovatorDataType.Integer:
                             ProcessNumberPropertyValue(result, propertyInfo, propertyNode);
                             break;
-                        case InnovatorDataType.Long:
                         case InnovatorDataType.Decimal:
                             ProcessLargeNumberPropertyValue(result, propertyInfo, propertyNode);
                             break;
                         case InnovatorDataType.Boolean:
                             ProcessBooleanPropertyValue(result, propertyInfo, propertyNode, _options.UseNativeFormatForBoolean);
                             break;
-                        case InnovatorDataType.Datetime:
+                        case InnovatorDataType.Date:
                             ProcessDatetimePropertyValue(result, propertyInfo, propertyNode, _options.FormatDateTimeWithTimeOffset, _options.RequestTimeZone);
                             break;
                         default:
@@ -1067,7 +1065,7 @@ namespace Aras.Server.OData
         }
         internal void InsertMetadataForAbsentNavigationProperties(StringBuilder result, XmlElement itemElement, IEnumerable<string> presentsNavigationProperties, IQueryOptions queryOptions)
         {
-            IList<string> itemTypeProperties = _metadata.GetItemPropertiesAndRelationshipsNamesForItemType(itemElement.GetAttribute("type"));
+            IList<string> itemTypeProperties = _metadata.GetItemPropertiesAndRelationshipsNamesForItemType(itemElement.GetAttribute("type")).ToList();
             // Every item property or relationship that was not written as a navigation property
             // still receives its links when the metadata level calls for them.
             foreach (string property in itemTypeProperties.Except(presentsNavigationProperties))
@@ -1244,12 +1242,12 @@ namespace Aras.Server.OData
                 result.AppendFormat(CultureInfo.InvariantCulture, "\"@odata.context\":\"{0}$metadata#{1}{2}\",", _oDataRules.ServiceRootUrl, resourcePath, (isEntity ? "/$entity" : string.Empty));
             }
         }
-        internal static string FormatErrorMessage(string errorCode, string errorDescription, bool wrapInCurlyBraces)
+        internal static string FormatErrorMessage(string errorCode, string errorDescription, bool isJson)
         {
             return string.Format(CultureInfo.InvariantCulture,
                                  "{2}\"error\":{{\"code\":\"{0}\",\"message\":\"{1}\"}}{3}", errorCode,
-                                 EscapeJSON(errorDescription), wrapInCurlyBraces ? "{" : string.Empty,
-                                 wrapInCurlyBraces ? "}" : string.Empty);
+                                 EscapeJSON(errorDescription), isJson ? "{" : string.Empty,
+                                 isJson ? "}" : string.Empty);
         }
         internal static string EscapeJSON(string data)
         {

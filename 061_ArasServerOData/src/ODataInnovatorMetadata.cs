@@ -247,7 +247,7 @@ namespace Aras.Server.OData
 
             propertyNames = _cacheProperties
                 .GetPropertiesList(itemType.Id)
-                .Where(x => string.IsNullOrEmpty(x.LangCode) && x.DataType != InnovatorDataType.Filter)
+                .Where(x => string.IsNullOrEmpty(x.LangCode) && x.DataType != InnovatorDataType.FilterList)
                 .Select(x => x.Name).ToHashSet();
 
             _allPropertiesNames.Add(itemTypeName, propertyNames);
@@ -275,7 +275,7 @@ namespace Aras.Server.OData
 
             propertyNames = _xProperties
                 .GetAllowedXProperties(itemType.Id, true)
-                .Where(x => string.IsNullOrEmpty(x.LangCode) && x.DataType != InnovatorDataType.Filter)
+                .Where(x => string.IsNullOrEmpty(x.LangCode) && x.DataType != InnovatorDataType.FilterList)
                 .Select(x => x.Name).ToHashSet();
 
             _allXPropertiesNames.Add(itemTypeName, propertyNames);
@@ -336,7 +336,7 @@ namespace Aras.Server.OData
             // the same name as a regular one), and nothing is cached for this type in that case.
             propertyInfos = _cacheProperties
                 .GetPropertiesList(itemType.Id).Concat(xProperties)
-                .Where(x => string.IsNullOrEmpty(x.LangCode) && x.DataType != InnovatorDataType.Filter)
+                .Where(x => string.IsNullOrEmpty(x.LangCode) && x.DataType != InnovatorDataType.FilterList)
                 .Select(x =>
                 {
                     // "id" is reported as a String even when its stored data type is Item, so it

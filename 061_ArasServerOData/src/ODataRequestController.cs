@@ -80,11 +80,11 @@ namespace Aras.Server.OData {
             part.ResponseData.ContainsError = true;
           }
           else{
-            XmlNode resultNode = Soap.GetResultNodeFromResponse(responseAml);
+            XmlNode resultNode = responseAml.GetResultNodeFromResponse();
             foreach(IBatchRequestPart changesetPart in part.Changesets){
               XmlNode changesetPartNode = resultNode.SelectSingleNode(string.Format(CultureInfo.InvariantCulture, "changeset_part_result[content_id='{0}']", changesetPart.ContentId));
-              changesetPart.ResponseData.StatusCode = int.Parse(XmlItem.GetItemProperty(changesetPartNode, "status_code"), CultureInfo.InvariantCulture);
-              changesetPart.ResponseData.ResponseContent = XmlItem.GetItemProperty(changesetPartNode, "response_content");
+              changesetPart.ResponseData.StatusCode = int.Parse(AmlXml.GetItemProperty(changesetPartNode, "status_code"), CultureInfo.InvariantCulture);
+              changesetPart.ResponseData.ResponseContent = AmlXml.GetItemProperty(changesetPartNode, "response_content");
               changesetPart.ResponseData.Headers = new NameValueCollection();
               foreach(XmlElement headerNode in changesetPartNode.SelectNodes("./headers/header")){
                 changesetPart.ResponseData.Headers.Add(headerNode.GetAttribute("name"), headerNode.GetAttribute("value"));
@@ -237,7 +237,7 @@ namespace Aras.Server.OData {
         if (!Soap.HasAnyFault(amlCopy)) {
           //can be related item without id in request document, build xpath to this element
           var notIdendifiedElements = amlDocument.SelectNodes("//Item[not(@id) and name(..)!='Relationships']");
-          var resultItem = Soap.GetResultNodeFromResponse(amlCopy);
+          var resultItem = amlCopy.GetResultNodeFromResponse();
           foreach (XmlElement element in notIdendifiedElements) {
             var xpath = GetXPathForRelatedItemNode(element);
             var itemInTempResponse = resultItem.SelectSingleNode(xpath) as XmlElement;
@@ -270,7 +270,7 @@ namespace Aras.Server.OData {
     internal static string GetNewRelationshipId(XmlElement relationshipNode, IInnovatorRequestsExecutor requestsExecutor, string newSourceId, ILogger logger) {
       var type = relationshipNode.GetAttribute("type");
       var oldId = relationshipNode.GetAttribute("id");
-      var sortOrder = XmlItem.GetItemProperty(relationshipNode, "sort_order");
+      var sortOrder = AmlXml.GetItemProperty(relationshipNode, "sort_order");
 
       //get new relationship Id
       XmlDocument amlRequestDocument = BaseXml.CreateNewXMLDocument("<Item action='get' />");
@@ -294,7 +294,7 @@ namespace Aras.Server.OData {
       if (Soap.HasAnyFault(nextVersion)) {
         throw new ArgumentException("New version of relationship was not found");
       }
-      var possibleRelationships = Soap.GetResultNodeFromResponse(nextVersion).SelectNodes("./Item");
+      var possibleRelationships = nextVersion.GetResultNodeFromResponse().SelectNodes("./Item");
       if (possibleRelationships.Count > 1) {
         logger.LogError(
           $"Item[{newSourceId}] has {possibleRelationships.Count} relationships with the same sort_order value. " +
@@ -432,7 +432,7 @@ namespace Aras.Server.OData {
           if (Soap.HasAnyFault(relatedItemResponse)) {
             throw new ArgumentException("Can not get new version of related item");
           }
-          string relatedItemId = XmlItem.GetItemProperty(relatedItemResponse.SelectSingleNode("//Result/Item") as XmlElement, itemPropertyName);
+          string relatedItemId = AmlXml.GetItemProperty(relatedItemResponse.SelectSingleNode("//Result/Item") as XmlElement, itemPropertyName);
           itemPropertyValue.SetAttribute("id", relatedItemId);
           EnumeratePropertiesAndUpdateTheirRelationshipsIDs(itemPropertyValue, requestsExecutor, metadata, logger);
         }

@@ -442,7 +442,8 @@ namespace Aras.Server.OData
         /// </summary>
         private static IFilterTreeNode ProcessFilterTreeFunctionNode(Queue<FilterToken> tokens)
         {
-            var openedParentheses = 0;
+            // The skipped opening parenthesis is counted, so the loop ends at its own close.
+            var openedParentheses = 1;
             var token = tokens.Dequeue();
             var functionNode = new FunctionCallNode(token.Value, token);
             tokens.Dequeue();

@@ -34,7 +34,7 @@ namespace Aras.Server.OData
         {
             if (oDataRules.RequestHttpMethod == HttpRequestMethod.Get || oDataRules.RequestHttpMethod == HttpRequestMethod.Delete)
             {
-                if (oDataRules.Preferences.Return == PreferReturn.Minimal)
+                if (oDataRules.Preferences.Return == ReturnPreference.Minimal)
                 {
                     throw new System.ArgumentException(string.Format(CultureInfo.InvariantCulture, "return=minimal prefer value is not allowed for '{0}' request method", oDataRules.RequestHttpMethod.ToString().ToUpperInvariant()));
                 }

@@ -38,7 +38,7 @@ namespace Aras.CMF.PublicAPI.InternalMethods
             {
                 criteria, 
                 { "@tracking_mode", InnovatorDataType.String, stateSetting.Replace("Force", string.Empty, StringComparison.InvariantCultureIgnoreCase) }, 
-                { "@force_life_cycle_value", InnovatorDataType.Character, forceLifeCycle },
+                { "@force_life_cycle_value", InnovatorDataType.String, forceLifeCycle ? "T" : "F" },
             };
             foreach (var tableInfo in boundItemTypes.Values)
             {

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.ObjectModel;
 using System.Globalization;
-using Aras.Client.Core.Unsecure.DBClasses;
 using Aras.DerivedRelationships.DataModel;
 using Aras.IOME;
 using Aras.Server.Core;

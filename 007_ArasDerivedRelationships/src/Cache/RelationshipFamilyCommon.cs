@@ -1,5 +1,4 @@
 using System.Globalization;
-using Aras.Client.Core.Unsecure.DBClasses;
 using Aras.Server.Core;
 using Aras.Server.Core.Abstractions;
 using Aras.Server.Core.Abstractions.Internal;

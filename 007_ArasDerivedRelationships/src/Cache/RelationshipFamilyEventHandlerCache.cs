@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Globalization;
 using System.Linq;
-using Aras.Client.Core.Unsecure.DBClasses;
 using Aras.DerivedRelationships.DataModel;
 using Aras.IOME;
 using Aras.Server.Core;

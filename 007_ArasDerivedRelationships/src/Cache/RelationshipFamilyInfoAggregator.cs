@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Aras.Client.Core.Unsecure.DBClasses;
 using Aras.DerivedRelationships.DataModel;
 using Aras.QueryBuilder;
 using Aras.QueryBuilder.Cache.QueryDefinition;

@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.ComponentModel.DataAnnotations;
 using System.Data.SqlTypes;
 using System.Linq;
-using Aras.Client.Core.Unsecure.DBClasses;
 using Aras.IOME;
 using Aras.Server.Core;
 using Aras.Server.Core.Abstractions;

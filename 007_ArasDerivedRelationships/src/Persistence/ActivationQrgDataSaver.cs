@@ -42,7 +42,7 @@ namespace Aras.DerivedRelationships.Persistence
 		{
 			get
 			{
-				return PersistenceKind.Activation;
+				return PersistenceKind.Activate;
 			}
 		}
 

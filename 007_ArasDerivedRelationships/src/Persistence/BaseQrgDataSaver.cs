@@ -125,7 +125,7 @@ namespace Aras.DerivedRelationships.Persistence
 
             // Counts are taken before storing, so they are the planned changes even if storing
             // throws.
-            if (PersistenceKind == PersistenceKind.Remediation)
+            if (PersistenceKind == PersistenceKind.Remediate)
             {
                 RemediationAddedUnidrsCount = unidrRecordsToAdd.Count;
                 RemediationRemovedUnidrsCount = unidrRecordsToDelete.Count;

@@ -39,7 +39,7 @@ namespace Aras.DerivedRelationships.Persistence
             _relationshipFamilyIds = relationshipFamilyIds;
         }
 
-        protected override PersistenceKind PersistenceKind => PersistenceKind.Deactivation;
+        protected override PersistenceKind PersistenceKind => PersistenceKind.Deactivate;
 
         /// <summary>
         /// Gives null, so the handlers of a switch-off get no add or delete lists.

@@ -71,9 +71,8 @@ namespace Aras.DerivedRelationships.Persistence
                 _unidrRecordBulkDataAccess.Add(unidrRecordsToAdd);
             }
 
-            // Only a plain remediation run logs counts. The orphan-relationship remediation kind
-            // persists without logging, and zero counts are still logged when a set is empty.
-            var isAdditionalLoggingRequired = PersistenceKind == Api.PersistenceKind.Remediating;
+            // Only a remediation run logs counts; zero counts are still logged when a set is empty.
+            var isAdditionalLoggingRequired = PersistenceKind == Api.PersistenceKind.Remediate;
             if (isAdditionalLoggingRequired)
             {
                 _remediationProcessLogger.LogRemovedUnidrRecordsByRemediation(unidrRecordsToDelete.Count, _isAutoRemediation);
@@ -83,17 +82,16 @@ namespace Aras.DerivedRelationships.Persistence
 
         protected override IEnumerable<RelationshipFamily> GetRelationshipFamilies()
         {
-            // Updating covers every persistent family that is Active or Persisting. Both
-            // remediation kinds narrow this to the one family whose id matches exactly, so an
+            // Regular covers every persistent family that is Active or Persisting. Remediation
+            // narrows this to the one family whose id matches exactly, so an
             // unknown id yields an empty sequence.
             switch (PersistenceKind)
             {
-                case Api.PersistenceKind.Updating:
+                case Api.PersistenceKind.Regular:
                     return _relationshipFamilyInfoAggregator.GetRelationshipFamilies(PersistentType.Persistent).Where(
                         drf => drf.State.Name == RelationshipFamilyLifeCycleState.Active
                             || drf.State.Name == RelationshipFamilyLifeCycleState.Persisting);
-                case Api.PersistenceKind.RemediatingPlannedOrphanRelationships:
-                case Api.PersistenceKind.Remediating:
+                case Api.PersistenceKind.Remediate:
                     return _relationshipFamilyInfoAggregator.GetRelationshipFamilies(PersistentType.Persistent).Where(
                         drf => string.Equals(drf.Id, _relationshipFamilyId, StringComparison.Ordinal));
             }
@@ -113,14 +111,13 @@ namespace Aras.DerivedRelationships.Persistence
             List<UnidrRelationship> obsoleteRelationships,
             ItemChange[] drfItemChanges)
         {
-            // Remediation always raises event handlers. Updating raises them only when the family
+            // Remediation always raises event handlers. Regular raises them only when the family
             // items themselves changed.
             switch (PersistenceKind)
             {
-                case Api.PersistenceKind.Remediating:
-                case Api.PersistenceKind.RemediatingPlannedOrphanRelationships:
+                case Api.PersistenceKind.Remediate:
                     return true;
-                case Api.PersistenceKind.Updating:
+                case Api.PersistenceKind.Regular:
                     // While updating, relationship changes without any family item change are
                     // treated as a broken state and stop the save.
                     if (!drfItemChanges.Any())

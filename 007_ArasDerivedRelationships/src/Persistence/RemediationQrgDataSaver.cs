@@ -35,6 +35,6 @@ namespace Aras.DerivedRelationships.Persistence
         /// Overrides the activation value so the base saver records this work as remediation rather
         /// than activation.
         /// </summary>
-        protected override PersistenceKind PersistenceKind => PersistenceKind.Remediation;
+        protected override PersistenceKind PersistenceKind => PersistenceKind.Remediate;
     }
 }

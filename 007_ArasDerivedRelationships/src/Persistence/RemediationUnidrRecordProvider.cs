@@ -44,8 +44,8 @@ namespace Aras.DerivedRelationships.Persistence
 
         internal override HashSet<UnidrRecord> GetExistingUnidrRecords()
         {
-            // PredecessorRead adds no lock hint, so this read takes no HOLDLOCK or XLOCK.
-            var sql = GetUnidrTableSelectPortion(QrgLockMode.PredecessorRead);
+            // Default adds no lock hint, so this read takes no HOLDLOCK or XLOCK.
+            var sql = GetUnidrTableSelectPortion(QrgLockMode.Default);
             var sqlParams = new InnovatorDBCommandParameterCollection();
 
             sql += $"WHERE unidr.dr_relationship_id IN " +

@@ -216,15 +216,15 @@ namespace Aras.DerivedRelationships.Persistence
         {
             var unidrTable = _db.Value.GetTableName("unidr_Relationship");
             string sql = $"SELECT dr_relationship_id, departure_id, destination_id FROM {unidrTable} unidr ";
-            // SuccessorWrite holds shared locks to the end of the transaction, and
-            // SerializableWrite also takes exclusive locks; any other mode adds no hint.
-            if (lockMode == QrgLockMode.SuccessorWrite)
+            // Shared holds shared locks to the end of the transaction, and
+            // Exclusive also takes exclusive locks; any other mode adds no hint.
+            if (lockMode == QrgLockMode.Shared)
             {
                 // The trailing space matters: callers append WHERE or INNER JOIN directly after
                 // it.
                 sql += "WITH (HOLDLOCK) ";
             }
-            else if (lockMode == QrgLockMode.SerializableWrite)
+            else if (lockMode == QrgLockMode.Exclusive)
             {
                 sql += "WITH (HOLDLOCK, XLOCK) ";
             }

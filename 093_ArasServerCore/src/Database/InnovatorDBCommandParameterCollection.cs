@@ -61,5 +61,21 @@ namespace Aras.Server.Core
 			Add(name, dataType, value);
 			return name;
 		}
+
+		/// <summary>The constants a query may take as parameters.</summary>
+		public enum ConstantParams
+		{
+			Zero,
+			One,
+		}
+
+		/// <summary>Adds the constant's parameter unless the collection holds it; answers its name.</summary>
+		public string AddConstantIfNeed(ConstantParams constant)
+		{
+			string name = constant == ConstantParams.One ? "@const_one" : "@const_zero";
+			if (this[name] == null)
+				Add(name, InnovatorDataType.Boolean, constant == ConstantParams.One ? "1" : "0");
+			return name;
+		}
 	}
 }

@@ -23,6 +23,10 @@ namespace Aras.Server.Core
 
 		public bool Eof => _position >= _table.Rows.Count;
 
+		public int FieldCount => _table.Columns.Count;
+
+		public string GetName(int index) => _table.Columns[index].ColumnName;
+
 		public bool HasRows => _table.Rows.Count > 0;
 
 		public int RowsNumber => _table.Rows.Count;

@@ -21,5 +21,13 @@ namespace Aras.Server.Core
 
 		/// <summary>The File Administrators identity, found by its name when it is granted.</summary>
 		public static Identity FileAdministrators => Identity.GetByName("File Administrators");
+
+		// The ids of the identities that stand for an item's creator, manager and owner, as the
+		// permission SQL of the access control names them.
+		public const string Creator = "8FE5430B42014D94AE83246F299D9CC4";
+
+		public const string Manager = "9200A800443E4A5AAA80D0BCE5760307";
+
+		public const string Owner = "538B300BB2A347F396C436E9EEE1976C";
 	}
 }

@@ -9,6 +9,27 @@ namespace Aras.Server.Core
 	[Serializable]
 	public class PropertyInfo
 	{
+		/// <summary>The namespace of the i18n elements that carry a multilingual property's translations.</summary>
+		public const string I18nNamespace = "http://www.aras.com/I18N";
+
+		/// <summary>True when the property is a column of its item type's table (neither federated nor foreign).</summary>
+		public bool CanBeSelectedFromDatabase => !IsFederated && DataType != InnovatorDataType.Federated && DataType != InnovatorDataType.Foreign;
+
+		/// <summary>
+		/// The element that holds this property in the item, appended when missing and
+		/// fillDocFromPropertyInfo is set (else null). A translation column (one with a language
+		/// code) read without language nodes gets a new i18n element of its multilingual property
+		/// in its language.
+		/// </summary>
+		public System.Xml.XmlElement XmlElement(System.Xml.XmlElement item, bool fillDocFromPropertyInfo, bool useLangNodes, ISessionI18nContext i18nContext)
+		{
+			if (useLangNodes || string.IsNullOrEmpty(LangCode) || string.IsNullOrEmpty(MlPropName))
+				return item.SelectSingleNode(Name) as System.Xml.XmlElement ?? (fillDocFromPropertyInfo ? item.AppendNewNode(Name) : null);
+			var element = item.OwnerDocument.CreateElement("i18n", MlPropName, I18nNamespace);
+			element.SetAttribute("lang", "http://www.w3.org/XML/1998/namespace", LangCode);
+			return (System.Xml.XmlElement)item.AppendChild(element);
+		}
+
 		public string Id { get; set; }
 		public string Name { get; set; }
 		/// <summary>The display pattern, such as a date pattern name.</summary>
@@ -25,6 +46,18 @@ namespace Aras.Server.Core
 		public InnovatorDataType DataType { get; set; }
 		/// <summary>For an item property, the id of the item type it points at.</summary>
 		public string DataSource { get; set; }
+		public string Label { get; set; }
+		public int? SortOrder { get; set; }
+		/// <summary>The path of the class in the item type's class structure the property belongs to.</summary>
+		public string ClassPath { get; set; }
+		public bool NotUpdatable { get; set; }
+		public bool IsFederated { get; set; }
+		public bool IsRequired { get; set; }
+		public int? StoredLength { get; set; }
+		/// <summary>The id of the item type the property belongs to.</summary>
+		public string SourceId { get; set; }
+		/// <summary>Hidden in relationship grids.</summary>
+		public bool IsHidden2 { get; set; }
 	}
 
 	/// <summary>The properties of one item type.</summary>

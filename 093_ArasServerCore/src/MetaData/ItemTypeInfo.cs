@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Linq;
 
 namespace Aras.Server.Core
 {
@@ -23,7 +24,9 @@ namespace Aras.Server.Core
         public string SourceIdIfRelationship { get; set; }
         public string DefaultPermissionId { get; set; }
         public string OpenIcon { get; set; }
-        public string ClassStructure { get; set; }
+        public ClassStructure ClassStructure { get; set; }
+        /// <summary>Its items exist only under a source item.</summary>
+        public bool IsDependent { get; set; }
         public bool EnforceDiscovery { get; set; }
         public bool HideItemTypeInstancesInWhereUsedAndStructure { get; set; }
         /// <summary>For a polymorphic type, the ids of the types it joins.</summary>
@@ -49,6 +52,10 @@ namespace Aras.Server.Core
         public PropertyInfo GetProperty(ICacheProperties cacheProperties, string propertyName) => cacheProperties.GetPropertyInfo(Id, propertyName);
 
         public PropertiesList GetProperties(ICacheProperties cacheProperties) => cacheProperties.GetPropertiesList(Id);
+
+        /// <summary>The bracketed names of the properties that are columns of the item type's table, comma-separated.</summary>
+        public string GetPropertyNamesForSelectAll(ICacheProperties cacheProperties) =>
+            string.Join(",", GetProperties(cacheProperties).Where(p => p.CanBeSelectedFromDatabase).Select(p => "[" + p.Name + "]"));
 
         public static ArrayList GetKey(string itemTypeId) => new ArrayList(2) { "GetItemTypeFromCache", itemTypeId };
 

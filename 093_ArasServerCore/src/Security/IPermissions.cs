@@ -8,6 +8,9 @@ namespace Aras.Server.Core.Abstractions.Internal
 	{
 		ISecurityPermissions CurrentSecurityPermissions { get; }
 
+		/// <summary>Writes the current user's identity ids, comma-separated, as the Result of responseDom.</summary>
+		void GetIdentityList(System.Xml.XmlDocument itemDom, System.Xml.XmlDocument responseDom);
+
 		/// <summary>
 		/// The secured function call that reads the item type's table filtered to the rows the
 		/// current user may access; its parameters go into queryDataInfo. A null permType reads with

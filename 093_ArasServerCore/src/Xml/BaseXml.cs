@@ -54,7 +54,7 @@ namespace Aras.Server.Core
 		}
 
 		/// <summary>Appends a new element of that name to the parent and answers it.</summary>
-		public static XmlElement AppendNewNode(XmlNode parent, string name)
+		public static XmlElement AppendNewNode(this XmlNode parent, string name)
 		{
 			return (XmlElement)parent.AppendChild((parent.OwnerDocument ?? (XmlDocument)parent).CreateElement(name));
 		}

@@ -35,6 +35,18 @@ namespace Aras.Server.Core
 		/// <summary>The message of the answer's fault as a user reads it.</summary>
 		public static string GetHumanReadableFaultMessage(XmlDocument responseDom) => responseDom.GetFaultString();
 
+		/// <summary>
+		/// Makes doc an empty envelope and answers its Body element, holding an empty Result when
+		/// withResult is set.
+		/// </summary>
+		public static XmlElement MakeBody(XmlDocument doc, bool withResult)
+		{
+			var body = (XmlElement)MakeBordersImplementation(doc).ParentNode;
+			if (!withResult)
+				body.RemoveAll();
+			return body;
+		}
+
 		/// <summary>Makes responseDom an empty envelope and answers its Body's new Result element.</summary>
 		public static XmlElement MakeBordersImplementation(this XmlDocument responseDom)
 		{

@@ -12,10 +12,33 @@ namespace Aras.Server.Core
 	public static class XmlItem
 	{
 		/// <summary>Sets the text of the item's property element, creating it when it is missing.</summary>
-		public static void SetItemProperty(this XmlElement item, string name, string value)
+		public static XmlElement SetItemProperty(this XmlElement item, string name, string value)
 		{
 			var property = item.SelectSingleNode(name) as XmlElement ?? (XmlElement)item.AppendChild(item.OwnerDocument.CreateElement(name));
 			property.InnerText = value;
+			return property;
+		}
+
+		/// <summary>The text of the item's property element, or null when it has none.</summary>
+		public static string GetItemProperty(XmlElement item, string name) => AmlXml.GetItemProperty(item, name);
+
+		/// <summary>Removes the item's property elements of that name.</summary>
+		public static void RemoveItemProperty(this XmlElement item, string name) => RemovePropertyFromItems([item], name);
+
+		/// <summary>
+		/// The item's value of the property: for a multilingual property, its value in the session's
+		/// language when the item holds one, else the plain property's text.
+		/// </summary>
+		public static string GetPropertyValue(PropertyInfo property, XmlElement item, ISessionI18nContext i18nContext)
+		{
+			if (property.DataType == InnovatorDataType.MultilingualString && i18nContext != null)
+			{
+				var ns = new XmlNamespaceManager(item.OwnerDocument.NameTable);
+				ns.AddNamespace("i18n", PropertyInfo.I18nNamespace);
+				if (item.SelectSingleNode("i18n:" + property.Name + "[@xml:lang='" + i18nContext.GetLanguageCode() + "']", ns) is XmlElement translated)
+					return translated.InnerText;
+			}
+			return AmlXml.GetItemProperty(item, property.Name);
 		}
 
 		/// <summary>

@@ -9,7 +9,7 @@ using Veracode.Attributes;
 
 namespace Aras.Server.Core
 {
-    internal class GuidModuleInternal
+    internal class GuidModuleInternal : Abstractions.Internal.IGuidModule
     {
         private const string IdRegexPattern = "^[0-9A-F]{32}$";
 

@@ -1,0 +1,54 @@
+using System.Collections.Specialized;
+
+namespace Aras.Server.OData
+{
+    /// <summary>A JSON answer; its content type names the OData metadata level.</summary>
+    public class JSONResponse : IODataResponse
+    {
+        public JSONResponse(string responseContent, int statusCode)
+        {
+            ResponseContent = responseContent;
+            StatusCode = statusCode;
+        }
+
+        public JSONResponse(string responseContent, int statusCode, bool isIeee754Compatible)
+            : this(responseContent, statusCode)
+        {
+            IsIeee754Compatible = isIeee754Compatible;
+        }
+
+        /// <summary>Large numbers in the body are written as strings, as the client asked.</summary>
+        public bool IsIeee754Compatible { get; set; }
+
+        public MetadataLevel MetadataLevel { get; set; } = MetadataLevel.Minimal;
+
+        public string Charset { get; set; }
+
+        public virtual string ContentType => "application/json;odata.metadata=" + MetadataLevel.ToString().ToLowerInvariant() + (IsIeee754Compatible ? ";IEEE754Compatible=true" : string.Empty);
+
+        public NameValueCollection Headers { get; } = new NameValueCollection();
+
+        public string ResponseContent { get; set; }
+
+        public int StatusCode { get; set; }
+
+        public NameValueCollection GetResponseHeaders() =>
+            new NameValueCollection
+            {
+                Headers,
+                { "OData-Version", "4.0" },
+                { "Content-Type", ContentType },
+            };
+    }
+
+    /// <summary>A plain text answer: a $count or $value, or an empty redirect.</summary>
+    public class TextResponse : JSONResponse
+    {
+        public TextResponse(string responseContent, int statusCode)
+            : base(responseContent, statusCode)
+        {
+        }
+
+        public override string ContentType => "text/plain";
+    }
+}
