@@ -17,6 +17,10 @@ namespace Aras.Server.Client
             builder.RegisterType<CacheDates>().As<ICacheDates>().InstancePerLifetimeScope();
             builder.RegisterType<CacheForm>().As<ICacheForm>().InstancePerLifetimeScope();
             builder.RegisterType<CacheClientMethods>().As<ICacheClientMethods>().InstancePerLifetimeScope();
+            builder.RegisterType<CacheList>().As<ICacheList>().InstancePerLifetimeScope();
+            builder.RegisterType<ServerInfoProvider>().As<IServerInfoProvider>().SingleInstance();
+            builder.RegisterType<VersionConfig>().As<IVersionConfig>().SingleInstance();
+            builder.RegisterType<StatisticsManager>().As<Core.Statistics.IStatisticsManager>().SingleInstance();
             builder.RegisterSoapActions(asm);
             builder.RegisterActionHandlers(asm);
 

@@ -7,5 +7,5 @@ namespace Aras.Server.Client.Abstractions.Internal;
 /// </summary>
 internal sealed record ApplyAmlExtension(
   string Template,
-  string[] Args)
+  params string[] Args)
   : IAction;

@@ -28,7 +28,7 @@ namespace Aras.Server.Client.SoapActions
       PropertyInfo prop = action.Prop;
       StringBuilder lists = action.Lists;
       StringBuilder xml = action.ListsXML;
-      ListInfo listInfo = _cacheList.GetList(prop.DataSource, CriteriaType.None);
+      ListInfo listInfo = _cacheList.GetList(prop.DataSource);
       if (listInfo == null)
       {
         return;
@@ -36,7 +36,7 @@ namespace Aras.Server.Client.SoapActions
       XmlElement[] relationships;
       // Filter lists also carry the filter column, so they read every relationship type, while
       // other lists read only regular ones.
-      if (prop.DataType == ArasType.FilterList)
+      if (prop.DataType == InnovatorDataType.FilterList)
       {
         relationships = listInfo.GetRelationships(
           ListInfo.TypeOfRelationship.Any,
@@ -63,7 +63,7 @@ namespace Aras.Server.Client.SoapActions
       xml.Append("</Relationships></Item>");
       // Every list except a Boolean one gets a leading blank option so the field can be left
       // empty.
-      if (prop.DataType != ArasType.Boolean)
+      if (prop.DataType != InnovatorDataType.Boolean)
       {
         lists.Append("<listitem value='' label=''/>");
       }
@@ -78,9 +78,9 @@ namespace Aras.Server.Client.SoapActions
           label = value;
         }
         lists.Append("<listitem value=\"");
-        lists.Append(BaseXml.Escape4XML(value));
+        lists.Append(BaseXml.EscapeXml(value));
         lists.Append("\" label=\"");
-        lists.Append(BaseXml.Escape4XML(label));
+        lists.Append(BaseXml.EscapeXml(label));
         lists.Append("\"/>");
       }
     }

@@ -75,7 +75,7 @@ namespace Aras.Server.Client.SoapActions
 
       string relatedId;
 
-      var itemType = _cacheItemType.GetItemType(CriteriaType.ByName, "CuiDependency");
+      var itemType = _cacheItemType.GetItemType(CriteriaType.Name, "CuiDependency");
 
       var parameters = new InnovatorDBCommandParameterCollection();
 

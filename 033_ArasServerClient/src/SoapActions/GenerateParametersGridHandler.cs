@@ -129,13 +129,13 @@ namespace Aras.Server.Client.SoapActions
 
                     switch (dataType)
                     {
-                        case InnovatorDataType.UmItem:
+                        case InnovatorDataType.List:
                         case InnovatorDataType.Item:
                         // The dataSource guard applies only to ItemList; the other list types
                         // enter even without a data source.
-                        case InnovatorDataType.ItemList
+                        case InnovatorDataType.FilterList
                             when !string.IsNullOrEmpty(dataSource):
-                        case InnovatorDataType.BooleanColl:
+                        case InnovatorDataType.Boolean:
                         {
                             var selectListKey = Conversions.ToString(dataType) + ":" + dataSource;
                             object[] listInfo;
@@ -153,7 +153,7 @@ namespace Aras.Server.Client.SoapActions
 
                                 // Every list except BooleanColl gets a leading blank option so the
                                 // value can be cleared.
-                                if (dataType != InnovatorDataType.BooleanColl)
+                                if (dataType != InnovatorDataType.Boolean)
                                 {
                                     listitemElement.SetAttribute("value", string.Empty);
                                     listitemElement.SetAttribute("label", string.Empty);
@@ -167,7 +167,7 @@ namespace Aras.Server.Client.SoapActions
                                 // option, or empty for BooleanColl.
                                 if (!ReferenceEquals(listInfo1, null))
                                 {
-                                    var relationship = dataType == InnovatorDataType.ItemList
+                                    var relationship = dataType == InnovatorDataType.FilterList
                                         ? ListInfo.TypeOfRelationship.ItemsAndFiltersList
                                         : ListInfo.TypeOfRelationship.ListValues;
                                     var listValuesRelationships =

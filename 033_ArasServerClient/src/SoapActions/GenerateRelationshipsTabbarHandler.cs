@@ -123,8 +123,8 @@ internal sealed class GenerateRelationshipsTabbarHandler : IActionHandler<Genera
             // anything else stops the request with an exception instead of running the SQL.
             if (ConnectionHandler.IsIdListStandard(ref relTypeIdForHideInStr, "@ids", ref relTypeIdsForHideInFormattedStr))
             {
-                _ = cmd.Clear();
-                _ = cmd.Add("@ids", InnovatorDataType.TextColumn, relTypeIdForHideInStr);
+                cmd.Clear();
+                _ = cmd.Add("@ids", InnovatorDataType.Text, relTypeIdForHideInStr);
             }
             else
             {
@@ -141,7 +141,7 @@ internal sealed class GenerateRelationshipsTabbarHandler : IActionHandler<Genera
 
             // The @ids parameter is added first and @hide_in after it, on the same collection, so
             // both travel with this one query.
-            _ = cmd.Add("@hide_in", InnovatorDataType.StandardColumn, "tab view");
+            _ = cmd.Add("@hide_in", InnovatorDataType.String, "tab view");
 
             rs = ConnectionHandler.ExecuteSelectCommand(strSql, cmd);
 
@@ -192,8 +192,8 @@ internal sealed class GenerateRelationshipsTabbarHandler : IActionHandler<Genera
 
             if (_database.InnDatabase.IsIdListStandard(ref relTypeIdsForHideInStr, "@ids", ref relTypeIdsForHideInFormattedStr))
             {
-                _ = cmd.Clear();
-                _ = cmd.Add("@ids", InnovatorDataType.TextColumn, relTypeIdsForHideInStr);
+                cmd.Clear();
+                _ = cmd.Add("@ids", InnovatorDataType.Text, relTypeIdsForHideInStr);
             }
             else
             {
@@ -261,7 +261,7 @@ internal sealed class GenerateRelationshipsTabbarHandler : IActionHandler<Genera
                     for (int j = 0; j < relTypesAll.Count; j++)
                     {
                         var relType = relTypesAll[j];
-                        if (Operators.CompareString(tabIdsList[i], relType.Id, TextCompare: false) == 0)
+                        if (Operators.CompareString(tabIdsList[i], relType.Id, false) == 0)
                         {
                             if (tabIndexesStr.Length > 0)
                             {
@@ -274,8 +274,8 @@ internal sealed class GenerateRelationshipsTabbarHandler : IActionHandler<Genera
                     }
                 }
 
-                _ = cmd.Clear();
-                _ = cmd.Add("@id", InnovatorDataType.ForeignKeyColumn, id);
+                cmd.Clear();
+                _ = cmd.Add("@id", InnovatorDataType.Id, id);
                 // UNION ALL keeps one count row per SELECT even when counts repeat; UNION would
                 // merge equal counts and shift the index mapping below.
                 rs = ConnectionHandler.ExecuteSelectCommand(tabIndexesStr.ToString(), cmd);

@@ -171,10 +171,10 @@ internal sealed class GenerateRelationshipsTableHandler : IActionHandler<Generat
             JSstring += "propsArr[0]=new Object();propsArr[0].name='L';propsArr[0].DRL='L';propsArr[0].data_type='';propsArr[0].data_source='';propsArr[0].propID='';";
 
             //generate unite select ID its an item properties(rel & src) and and its property_opt - using two SELECTS in two cols with ORDER BY too
-            _ = cmd.Add("@relship_id_id", InnovatorDataType.ForeignKeyColumn, relTypeRelId);
-            _ = cmd.Add("@related_id_id", InnovatorDataType.ForeignKeyColumn, relTypeRelatedId);
+            _ = cmd.Add("@relship_id_id", InnovatorDataType.Id, relTypeRelId);
+            _ = cmd.Add("@related_id_id", InnovatorDataType.Id, relTypeRelatedId);
             // @int_two is added only on this branch because only the related-side SELECT uses it.
-            _ = cmd.Add("@int_two", InnovatorDataType.IntegerColumn, 2);
+            _ = cmd.Add("@int_two", InnovatorDataType.Integer, 2);
 
             // UNION also removes rows that are identical in every selected column; the ordering by
             // prior1 sets which side's columns come first.
@@ -199,7 +199,7 @@ internal sealed class GenerateRelationshipsTableHandler : IActionHandler<Generat
         }
         else
         {
-            _ = cmd.Add("@relship_id_id", InnovatorDataType.ForeignKeyColumn, relTypeRelId);
+            _ = cmd.Add("@relship_id_id", InnovatorDataType.Id, relTypeRelId);
 
             strSql = " SELECT * FROM (" +
 "   SELECT " + ConnectionHandler.sqlNull() + "(label,name) header, name, id, " +
@@ -214,14 +214,14 @@ internal sealed class GenerateRelationshipsTableHandler : IActionHandler<Generat
 
         // These shared parameters are added after the branch-specific ones; both SQL texts use
         // them, and the second one simply leaves @str_one unused.
-        _ = cmd.Add("@date_pattern", InnovatorDataType.StandardColumn, "MM/dd/yyyy");
-        _ = cmd.Add("@str_left", InnovatorDataType.StandardColumn, "left");
-        _ = cmd.Add("@str_zero", InnovatorDataType.StandardColumn, "0");
-        _ = cmd.Add("@str_one", InnovatorDataType.StandardColumn, "1");
-        _ = cmd.Add("@int_120", InnovatorDataType.IntegerColumn, 120);
-        _ = cmd.Add("@int_1000000", InnovatorDataType.IntegerColumn, 1000000);
-        _ = cmd.Add("@is_hidden2", InnovatorDataType.BooleanColumn, "0");
-        _ = cmd.Add("@str_whitespace", InnovatorDataType.StandardColumn, " ");
+        _ = cmd.Add("@date_pattern", InnovatorDataType.String, "MM/dd/yyyy");
+        _ = cmd.Add("@str_left", InnovatorDataType.String, "left");
+        _ = cmd.Add("@str_zero", InnovatorDataType.String, "0");
+        _ = cmd.Add("@str_one", InnovatorDataType.String, "1");
+        _ = cmd.Add("@int_120", InnovatorDataType.Integer, 120);
+        _ = cmd.Add("@int_1000000", InnovatorDataType.Integer, 1000000);
+        _ = cmd.Add("@is_hidden2", InnovatorDataType.Boolean, "0");
+        _ = cmd.Add("@str_whitespace", InnovatorDataType.String, " ");
 
         var rs = ConnectionHandler.ExecuteSelectCommand(strSql, cmd);
         while (!rs.Eof)

@@ -50,7 +50,7 @@ namespace Aras.Server.Client.SoapActions
             XmlDocument outDoc = action.OutDom;
 
             XmlElement requestItem = _actionProcessor.Process(new GetNotNullRequestItem(action.InDom));
-            string queryTypeString = XmlItem.GetItemProperty(requestItem, "query_type");
+            string queryTypeString = AmlXml.GetItemProperty(requestItem, "query_type");
             // A missing or empty query_type is rejected before parsing.
             if (string.IsNullOrEmpty(queryTypeString))
             {

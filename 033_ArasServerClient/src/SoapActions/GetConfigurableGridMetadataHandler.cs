@@ -158,16 +158,9 @@ namespace Aras.Server.Client.SoapActions
 				string sortAttri = string.Empty;
 				string dataType = BaseXml.GetNodeElement(el, "datatype");
 
-				var propInfo = new PropertyInfo(
-					new PropertyInfoDescriptor(
-						null, null, null, null, null, null, null, null, null, null,
-						default(InnovatorDataType), false, null, null, null, null, null, null, null,
-						false, false, false, false, false, false, false, false, false,
-						null, null, null, null, null, null, null, null, null, null, null,
-						propName, false, null, null, null, false, null, null, null, false,
-						false, null, null, null, null, null, null, null, false, null));
-				// This descriptor is built with only the property name set, so this check depends
-				// only on how PropertyInfo reads that descriptor.
+				var propInfo = new PropertyInfo { Name = propName };
+				// This property is built with only its name set, so this check depends
+				// only on what PropertyInfo defaults to.
 				if (propInfo.NotUpdatable)
 				{
 					edit_attr = "NOEDIT";
@@ -250,15 +243,15 @@ namespace Aras.Server.Client.SoapActions
 						{
 							var cacheType = cacheProp.DataType;
 							props[i] = cacheProp;
-							if (cacheProp.IsFederated || (cacheType == InnovatorDataType.IOM_DT_FOREIGN) ||
-								(cacheType == InnovatorDataType.IOM_DT_SEQUENCE))
+							if (cacheProp.IsFederated || (cacheType == InnovatorDataType.Foreign) ||
+								(cacheType == InnovatorDataType.Sequence))
 							{
 								edit_attr = "NOEDIT";
 							}
-							else if ((cacheType == InnovatorDataType.IOM_DT_COLORLIST) ||
-								(cacheType == InnovatorDataType.IOM_DT_LIST) ||
-								(cacheType == InnovatorDataType.IOM_DT_FILTERLIST) ||
-								(cacheType == InnovatorDataType.IOM_DT_MVLIST))
+							else if ((cacheType == InnovatorDataType.ColorList) ||
+								(cacheType == InnovatorDataType.List) ||
+								(cacheType == InnovatorDataType.FilterList) ||
+								(cacheType == InnovatorDataType.MultiValueList))
 							{
 								// The list id equals the column index. The COMBO:/MV_LIST: edit
 								// value refers back to it, so both must use the same i.
@@ -268,30 +261,30 @@ namespace Aras.Server.Client.SoapActions
 								_actionProcessor.Process(new AppendListValues(sbLists, sbExtraColumnInfo, cacheProp));
 								sbLists.Append("</list>");
 								edit_attr = "COMBO:" + i.ToString(CultureInfo.InvariantCulture);
-								if (cacheType == InnovatorDataType.IOM_DT_MVLIST)
+								if (cacheType == InnovatorDataType.MultiValueList)
 								{
 									edit_attr = "MV_LIST:" + i.ToString(CultureInfo.InvariantCulture);
 								}
 								listAdded = true;
 							}
-							else if (cacheType == InnovatorDataType.IOM_DT_DATE)
+							else if (cacheType == InnovatorDataType.Date)
 							{
 								sortAttri = string.Format(CultureInfo.InvariantCulture, " sort='DATE' inputformat='{0}' locale='{1}'",
-									BaseXml.Escape4XML(innovator.getI18NSessionContext().GetUIDatePattern(cacheProp.Pattern)),
-									BaseXml.Escape4XML(_sessionI18NProvider.GetSessionI18nContext().GetLocale()));
+									BaseXml.EscapeXml(innovator.getI18NSessionContext().GetUIDatePattern(cacheProp.Pattern)),
+									BaseXml.EscapeXml(_sessionI18NProvider.GetSessionI18nContext().GetLocale()));
 								edit_attr = "FIELD";
 							}
-							else if ((cacheType == InnovatorDataType.IOM_DT_INT) ||
-								(cacheType == InnovatorDataType.IOM_DT_FLOAT) ||
-								(cacheType == InnovatorDataType.IOM_DT_DECIMAL))
+							else if ((cacheType == InnovatorDataType.Integer) ||
+								(cacheType == InnovatorDataType.Float) ||
+								(cacheType == InnovatorDataType.Decimal))
 							{
 								sortAttri = string.Format(CultureInfo.InvariantCulture, " sort='NUMERIC' locale='{0}'",
-									BaseXml.Escape4XML(_sessionI18NProvider.GetSessionI18nContext().GetLocale()));
+									BaseXml.EscapeXml(_sessionI18NProvider.GetSessionI18nContext().GetLocale()));
 								edit_attr = "FIELD";
 							}
-							else if (cacheType == InnovatorDataType.IOM_DT_ITEM)
+							else if (cacheType == InnovatorDataType.Item)
 							{
-								ItemTypeInfo dataSourceInfo = _cacheItemType.GetItemType(CriteriaType.ID, cacheProp.DataSource);
+								ItemTypeInfo dataSourceInfo = _cacheItemType.GetItemType(CriteriaType.Id, cacheProp.DataSource);
 								dataSourceName = dataSourceInfo.Name;
 								edit_attr = (dataSourceInfo != null && dataSourceInfo.Name == "File") ? "File" : "FIELD";
 							}
@@ -299,12 +292,12 @@ namespace Aras.Server.Client.SoapActions
 							{
 								edit_attr = "FIELD";
 							}
-							if (!cacheProp.IsFederated && ((cacheType == InnovatorDataType.IOM_DT_ITEM) ||
-								(cacheType == InnovatorDataType.IOM_DT_DATE) ||
-								(cacheType == InnovatorDataType.IOM_DT_COLOR) ||
-								(cacheType == InnovatorDataType.IOM_DT_IMAGE) ||
-								(cacheType == InnovatorDataType.IOM_DT_TEXT) ||
-								(cacheType == InnovatorDataType.IOM_DT_FORMATTEDTEXT)))
+							if (!cacheProp.IsFederated && ((cacheType == InnovatorDataType.Item) ||
+								(cacheType == InnovatorDataType.Date) ||
+								(cacheType == InnovatorDataType.Color) ||
+								(cacheType == InnovatorDataType.Image) ||
+								(cacheType == InnovatorDataType.Text) ||
+								(cacheType == InnovatorDataType.FormattedText)))
 							{
 								// There is special processing for these data types in the client
 								cLabel += " [...]";
@@ -347,7 +340,7 @@ namespace Aras.Server.Client.SoapActions
 				}
 
 				sbHeaders.Append("<th align='c'>");
-				sbHeaders.Append(BaseXml.Escape4XML(cLabel));
+				sbHeaders.Append(BaseXml.EscapeXml(cLabel));
 				sbHeaders.Append("</th>");
 				string sAlign = BaseXml.GetNodeElement(el, "align");
 				string sVisible = BaseXml.GetNodeElement(el, "visible");
@@ -462,7 +455,7 @@ namespace Aras.Server.Client.SoapActions
 					}
 
 					sbOut.Append(@"<xsl:for-each select=""");
-					sbOut.Append(BaseXml.Escape4XML(xpath));
+					sbOut.Append(BaseXml.EscapeXml(xpath));
 					sbOut.Append("[not(ancestor-or-self::Item[@action='delete' or @action='purge'])]");
 					sbOut.Append(@"""><xsl:variable name='");
 					sbOut.Append(varXPath);
@@ -491,7 +484,7 @@ namespace Aras.Server.Client.SoapActions
 					xpath = ".";
 				}
 
-				string escapedXpath = BaseXml.Escape4XML(xpath);
+				string escapedXpath = BaseXml.EscapeXml(xpath);
 				// escapedXpath is taken before the property name is added. The CSS placeholder
 				// gets the item path, while the variable gets the path to the property.
 				xpath += @"/" + name;
@@ -511,7 +504,7 @@ namespace Aras.Server.Client.SoapActions
 				sbOut.Append(@"<xsl:variable name='");
 				sbOut.Append(varname);
 				sbOut.Append(@"' select=""");
-				sbOut.Append(BaseXml.Escape4XML(xpath));
+				sbOut.Append(BaseXml.EscapeXml(xpath));
 				// Only the multi-value types filter out deleted or purged items, because their
 				// node set can hold several related items.
 				if (string.Equals(type, "bound_multi", StringComparison.Ordinal) ||
@@ -527,7 +520,7 @@ namespace Aras.Server.Client.SoapActions
 
 				// Process multi-value nodes.
 				bool multiNodeWrapped = !string.Equals(type, "default", StringComparison.Ordinal) ||
-					(dataType != InnovatorDataType.IOM_DT_BOOLEAN);
+					(dataType != InnovatorDataType.Boolean);
 				if (multiNodeWrapped)
 				{
 					sbOut.Append(@"<xsl:choose><xsl:when test='not($");
@@ -557,7 +550,7 @@ namespace Aras.Server.Client.SoapActions
 				{
 					// The checkbox is written as escaped markup, so it reaches the client as text
 					// inside the prop element and not as an XSLT element.
-					if ((dataType == InnovatorDataType.IOM_DT_BOOLEAN))
+					if ((dataType == InnovatorDataType.Boolean))
 					{
 						sbOut.Append(@"&lt;checkbox state=""<xsl:choose><xsl:when test='$");
 						sbOut.Append(varname);
@@ -572,7 +565,7 @@ namespace Aras.Server.Client.SoapActions
 					}
 					else
 					{
-						if ((dataType == InnovatorDataType.IOM_DT_IMAGE))
+						if ((dataType == InnovatorDataType.Image))
 						{
 							sbOut.Append(@"&lt;img src=""<xsl:value-of select='$");
 							sbOut.Append(varname);
@@ -580,11 +573,11 @@ namespace Aras.Server.Client.SoapActions
 						}
 						else
 						{
-							if ((dataType == InnovatorDataType.IOM_DT_ITEM))
+							if ((dataType == InnovatorDataType.Item))
 							{
 								// Add link to other form
-								string escapedXpathToItem = BaseXml.Escape4XML(xpath);
-								ItemTypeInfo typeInfo = _cacheItemType.GetItemType(CriteriaType.ID, prop.DataSource);
+								string escapedXpathToItem = BaseXml.EscapeXml(xpath);
+								ItemTypeInfo typeInfo = _cacheItemType.GetItemType(CriteriaType.Id, prop.DataSource);
 								// A discover-only reference gets no link. The link is
 								// 'TypeName','id', taken from the property text when the item is
 								// not expanded, or from the nested Item's id when it is.
@@ -612,14 +605,14 @@ namespace Aras.Server.Client.SoapActions
 							}
 							else
 							{
-								if (dataType == InnovatorDataType.IOM_DT_MD5)
+								if (dataType == InnovatorDataType.MD5)
 								{
 									sbOut.Append(@"***");
 								}
 								else
 								{
-									if ((dataType == InnovatorDataType.IOM_DT_COLORLIST) ||
-										(dataType == InnovatorDataType.IOM_DT_COLOR))
+									if ((dataType == InnovatorDataType.ColorList) ||
+										(dataType == InnovatorDataType.Color))
 									{
 										sbOut.Append(@"<xsl:attribute name='bgColor'><xsl:value-of select='$");
 										sbOut.Append(varname);
@@ -677,7 +670,7 @@ namespace Aras.Server.Client.SoapActions
 				PropertyInfo prop = props[i];
 
 				sbOut.Append("<column xpath='");
-				sbOut.Append(BaseXml.Escape4XML(xpaths[i]));
+				sbOut.Append(BaseXml.EscapeXml(xpaths[i]));
 				sbOut.Append("' ");
 				if (prop != null)
 				{
@@ -696,10 +689,10 @@ namespace Aras.Server.Client.SoapActions
 						sbOut.Append(dataSource);
 						sbOut.Append("' ");
 
-						if ((dataType == InnovatorDataType.IOM_DT_ITEM))
+						if ((dataType == InnovatorDataType.Item))
 						{
 							// Add source item type name to simplify type matching
-							ItemTypeInfo dataSourceInfo = _cacheItemType.TryGetItemType(CriteriaType.ID, dataSource);
+							ItemTypeInfo dataSourceInfo = _cacheItemType.TryGetItemType(CriteriaType.Id, dataSource);
 							if (dataSourceInfo != null)
 							{
 								sbOut.Append("type='");
@@ -740,24 +733,24 @@ namespace Aras.Server.Client.SoapActions
 					if (!string.IsNullOrEmpty(prop.DefaultValue))
 					{
 						sbOut.Append("default_value='");
-						sbOut.Append(BaseXml.Escape4XML(prop.DefaultValue));
+						sbOut.Append(BaseXml.EscapeXml(prop.DefaultValue));
 						sbOut.Append("' ");
 					}
 					dataSource = prop.Name;
 					if (!string.IsNullOrEmpty(dataSource))
 					{
 						sbOut.Append("name='");
-						sbOut.Append(BaseXml.Escape4XML(dataSource));
+						sbOut.Append(BaseXml.EscapeXml(dataSource));
 						sbOut.Append("' ");
 					}
 					dataSource = prop.SourceId;
 					if (!string.IsNullOrEmpty(dataSource))
 					{
-						ItemTypeInfo sourceItemTypeInfo = _cacheItemType.TryGetItemType(CriteriaType.ID, dataSource);
+						ItemTypeInfo sourceItemTypeInfo = _cacheItemType.TryGetItemType(CriteriaType.Id, dataSource);
 						if (sourceItemTypeInfo != null)
 						{
 							sbOut.Append("source_it_name='");
-							sbOut.Append(BaseXml.Escape4XML(sourceItemTypeInfo.Name));
+							sbOut.Append(BaseXml.EscapeXml(sourceItemTypeInfo.Name));
 							sbOut.Append("' ");
 						}
 					}

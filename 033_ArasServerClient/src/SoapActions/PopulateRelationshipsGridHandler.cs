@@ -82,7 +82,7 @@ namespace Aras.Server.Client.SoapActions
       // the database table which stores those relationships. relTypeID is a
       // relationship type so we need to find the actual table
       // Query for RelationshipType
-      RelationshipTypeInfo relationshipInfo = _cacheRelationshipType.GetRelTypeInfo(CriteriaForRelationshipType.ByName, relTypeName);
+      RelationshipTypeInfo relationshipInfo = _cacheRelationshipType.GetRelTypeInfo(CriteriaForRelationshipType.Name, relTypeName);
       var relTypeId = relationshipInfo.RelationshipId;
       var nameRelType = relationshipInfo.Name;
       var theInstanceTableName = _database.InnDatabase.GetTableName(relationshipInfo.InstanceData);
@@ -134,7 +134,7 @@ namespace Aras.Server.Client.SoapActions
         }
         else
         {
-          var tmpPropInfo = _cacheItemType.GetItemType(CriteriaType.ById, relTypeId).GetProperties(_cacheProperties);
+          var tmpPropInfo = _cacheItemType.GetItemType(CriteriaType.Id, relTypeId).GetProperties(_cacheProperties);
 
           foreach (var tmpRelProp in tmpPropInfo)
           {
@@ -237,7 +237,7 @@ namespace Aras.Server.Client.SoapActions
         }
         else
         {
-          var oItemType1 = _cacheItemType.GetItemType(CriteriaType.ById, theRelatedIdForRelType);
+          var oItemType1 = _cacheItemType.GetItemType(CriteriaType.Id, theRelatedIdForRelType);
           var tmpPropInfo = oItemType1.GetProperties(_cacheProperties);
 
           foreach (var tmpRelProp in tmpPropInfo)

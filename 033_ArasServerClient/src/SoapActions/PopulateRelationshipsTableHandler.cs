@@ -362,13 +362,13 @@ namespace Aras.Server.Client.SoapActions
                                     InnovatorDataType valPrpPropertyType = DataTypesConverter.StringToInnDataTypes(BaseXml.GetNodeElement(relNode, "data_type"));
                                     switch (valPrpPropertyType)
                                     {
-                                        case InnovatorDataType.ListType:
-                                        case InnovatorDataType.Filter:
+                                        case InnovatorDataType.List:
+                                        case InnovatorDataType.FilterList:
                                         case InnovatorDataType.ColorList:
-                                        case InnovatorDataType.UniqueId:
+                                        case InnovatorDataType.Sequence:
                                         case InnovatorDataType.Color:
                                             string tableName = _database.InnDatabase.GetTableName("LIST");
-                                            if (valPrpPropertyType == InnovatorDataType.UniqueId)
+                                            if (valPrpPropertyType == InnovatorDataType.Sequence)
                                             {
                                                 tableName = _database.InnDatabase.GetTableName("SEQUENCE");
                                             }
@@ -388,7 +388,7 @@ namespace Aras.Server.Client.SoapActions
                                 }
                             }
                         }
-                        else if (propType == InnovatorDataType.ListType)
+                        else if (propType == InnovatorDataType.List)
                         {
                             ListInfo currListInfo = _cacheList.GetList(strValueListName, CriteriaType.Id);
                             ListInfo.value currValue = null;

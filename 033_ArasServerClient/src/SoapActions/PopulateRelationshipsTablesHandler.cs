@@ -44,7 +44,7 @@ namespace Aras.Server.Client.SoapActions
       // search all relTypes for this item type
       string itemTypeName = tableElem.SelectSingleNode("type").InnerText;
 
-      ItemTypeInfo itemTypeInfo = _cacheItemType.GetItemType(CriteriaType.ByName, itemTypeName);
+      ItemTypeInfo itemTypeInfo = _cacheItemType.GetItemType(CriteriaType.Name, itemTypeName);
 
       List<RelationshipTypeInfo> relTypes = _cacheRelationshipType.GetRelTypesList(itemTypeInfo.Id, false);
       if (relTypes != null)

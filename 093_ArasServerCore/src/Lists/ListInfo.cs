@@ -44,7 +44,8 @@ namespace Aras.Server.Core
 		/// <summary>Null when no List or Filter List matches.</summary>
 		public static ListInfo GetInstance(string criteriaValue, CriteriaType criteria, IInnovatorDatabase database)
 		{
-			string column = criteria switch { CriteriaType.Id => "id", CriteriaType.Name => "name", _ => "keyed_name" };
+			// A list's keyed name is its name.
+			string column = criteria == CriteriaType.Id ? "id" : "name";
 			foreach (var (listTable, valueTable) in new[] { ("List", "Value"), ("Filter List", "Filter Value") })
 			{
 				using var rs = database.ExecuteSelectCommand(
