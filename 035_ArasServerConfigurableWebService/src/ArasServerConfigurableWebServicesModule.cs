@@ -1,6 +1,5 @@
 using Aras.Mediator.Autofac;
 using Autofac;
-using OData = Aras.Server.ConfigurableWebServices.Services.RequestProcessing.OData;
 
 namespace Aras.Server.ConfigurableWebServices;
 

@@ -131,12 +131,12 @@ namespace Aras.Server.ConfigurableWebServices
 					if (_schemaDefinition.Types.TryGetValue(type, out var referencedType))
 					{
 						// Handle item
-						return new InnovatorPropertyInfo(group.Key, InnovatorDataType.dtItem, referencedType.ItemType);
+						return new InnovatorPropertyInfo(group.Key, InnovatorDataType.Item, referencedType.ItemType);
 					}
 					else
 					{
 						// Handle list/Enum
-						return new InnovatorPropertyInfo(group.Key, InnovatorDataType.dtList, _schemaDefinition.Lists[type].ListType);
+						return new InnovatorPropertyInfo(group.Key, InnovatorDataType.List, _schemaDefinition.Lists[type].ListType);
 					}
 				});
 		}
@@ -146,7 +146,7 @@ namespace Aras.Server.ConfigurableWebServices
 			// The item type name comes from the cache, and the schema's own spelling of it is
 			// returned; if no schema type matches, FirstOrDefault yields a default pair and
 			// reading ItemType throws.
-			var itemTypeInfo = _cacheItemType.GetItemType(CriteriaType.ById, itemtypeId);
+			var itemTypeInfo = _cacheItemType.GetItemType(CriteriaType.Id, itemtypeId);
 
 			return _schemaDefinition.Types.FirstOrDefault(typeDefinition => string.Equals(typeDefinition.Value.ItemType, itemTypeInfo.Name, StringComparison.OrdinalIgnoreCase)).Value.ItemType;
 		}
@@ -158,7 +158,7 @@ namespace Aras.Server.ConfigurableWebServices
 
 		public bool IsItemTypeVersionable(string itemTypeName)
 		{
-			return _cacheItemType.GetItemType(CriteriaType.ByName, itemTypeName).IsVersionable;
+			return _cacheItemType.GetItemType(CriteriaType.Name, itemTypeName).IsVersionable;
 		}
 
 		public string GetDisplayNameForRelationship(string relationshipName, XmlNode itemNode)

@@ -29,7 +29,7 @@ namespace Aras.Server.ConfigurableWebServices
                     return EdmPrimitiveTypeKind.Decimal;
                 // ForeignKey is the only type that throws, because it is exposed as a navigation
                 // property and has no primitive kind.
-                case InnovatorDataType.ForeignKey:
+                case InnovatorDataType.Foreign:
                     throw new ArgumentException($"\"{innovatorPropertyType}\" is navigation property type.");
                 // Every other listed type, and any value not listed here, falls through to String.
                 case InnovatorDataType.String:
@@ -40,7 +40,7 @@ namespace Aras.Server.ConfigurableWebServices
                 case InnovatorDataType.SimpleSearch:
                 case InnovatorDataType.FormatString:
                 case InnovatorDataType.Item:
-                case InnovatorDataType.MVList:
+                case InnovatorDataType.MultiValueList:
                 case InnovatorDataType.Grid:
                 case InnovatorDataType.FSN:
                 case InnovatorDataType.Federated:
@@ -55,7 +55,7 @@ namespace Aras.Server.ConfigurableWebServices
                 case InnovatorDataType.Sequence:
                 case InnovatorDataType.ColorList:
                 case InnovatorDataType.ItemIsVersionable:
-                case InnovatorDataType.Filter:
+                case InnovatorDataType.FilterList:
                 default:
                     return EdmPrimitiveTypeKind.String;
             }

@@ -17,6 +17,18 @@ namespace Aras.Server.OData
             IsIeee754Compatible = isIeee754Compatible;
         }
 
+        /// <summary>An OData error body whose code is the status code and whose message is the exception's.</summary>
+        public JSONResponse(System.Exception exception, int statusCode, bool isIeee754Compatible)
+            : this(JSONBuilder.FormatErrorMessage(statusCode.ToString(System.Globalization.CultureInfo.InvariantCulture), exception.Message, true), statusCode, isIeee754Compatible)
+        {
+        }
+
+        /// <summary>An OData error body with the given message.</summary>
+        public static JSONResponse FromErrorMessage(string errorMessage, int statusCode)
+        {
+            return new JSONResponse(new System.InvalidOperationException(errorMessage), statusCode, false);
+        }
+
         /// <summary>Large numbers in the body are written as strings, as the client asked.</summary>
         public bool IsIeee754Compatible { get; set; }
 

@@ -1,12 +1,6 @@
 using System.Text.Encodings.Web;
-using Aras.AccessControl.Cache;
 using Aras.Mediator;
-using Aras.OAuth.Extensions;
 using Aras.Server.Core;
-using Aras.Server.Core.Abstractions.Internal.App;
-using Aras.Server.Core.Abstractions.Internal.UserIdentity;
-using Aras.Server.Security.Identification;
-using Aras.TokenValidation;
 using Microsoft.AspNetCore.Authentication;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Logging;

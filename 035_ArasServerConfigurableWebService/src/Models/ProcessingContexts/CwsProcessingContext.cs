@@ -4,19 +4,11 @@ using System.Text;
 using Aras.Server.OData;
 using Microsoft.OData.Edm;
 using Microsoft.Extensions.Logging;
-using Aras.Core;
-using Aras.ConfigurableWebServices.Constants;
-using Aras.ConfigurableWebServices.Attributes;
-using Aras.ConfigurableWebServices.Models.GetOperationHandler;
 using System.Linq;
-using Aras.ConfigurableWebServices.Constants.Aml;
-using Aras.Server.Core.Handlers;
 using Microsoft.OData.UriParser;
 using Aras.Server.Core;
 using System.Xml;
 using Aras.Mediator;
-using Aras.Server.Core.DependencyStorages;
-using Aras.Server.OData.Http.Extensions;
 
 namespace Aras.Server.ConfigurableWebServices.Models.ProcessingContexts
 {

@@ -4,7 +4,6 @@ using System.Text;
 using Microsoft.OData;
 using Microsoft.OData.Edm;
 using Aras.Server.OData;
-using Aras.Core;
 using Aras.Server.ConfigurableWebServices.Extensions;
 using Microsoft.OData.UriParser;
 using Aras.Server.Core;

@@ -64,7 +64,7 @@ namespace Aras.Server.ConfigurableWebServices.Services.RequestProcessing
 				// All change-set parts go to the server method as one AML call so they run as a
 				// single transaction.
 				XmlDocument changesetRequest = CreateChangesetRequest(processingContext, requestPart);
-				return ParseXmlResponse(_innovatorRequestsExecutor.ApplyAML(changesetRequest, HttpRequestMethod.POST), requestPart);
+				return ParseXmlResponse(_innovatorRequestsExecutor.ApplyAML(changesetRequest, HttpRequestMethod.Post), requestPart);
 			}
 
 			IODataResponse singleRequestResponse = await CwsExceptionExtensions.ProcessRequestWithCatchingExceptions(async () =>

@@ -141,8 +141,8 @@ WHERE ApiKey.APIKEY = @apiKey;";
 		private InnovatorDBCommandParameterCollection SqlParameters(string apiKey)
 		{
 			var sqlParameterCollection = new InnovatorDBCommandParameterCollection();
-			sqlParameterCollection.Add("@token", InnovatorDataType.STRING, _tokenProtectedFunctions.FunctionProtectionToken);
-			sqlParameterCollection.Add("@apiKey", InnovatorDataType.STRING, apiKey);
+			sqlParameterCollection.Add("@token", InnovatorDataType.String, _tokenProtectedFunctions.FunctionProtectionToken);
+			sqlParameterCollection.Add("@apiKey", InnovatorDataType.String, apiKey);
 
 			return sqlParameterCollection;
 		}

@@ -1,0 +1,9 @@
+using Aras.ConfigurableWebServices;
+using Aras.Server.Core;
+
+namespace Aras.Server.ConfigurableWebServices;
+
+internal interface IUserPasswordGenerator
+{
+    string Generate();
+}

@@ -1,0 +1,7 @@
+namespace Aras.Server.ConfigurableWebServices.Models.ProcessingContexts
+{
+    internal record CwsMetadataProcessingContext : CwsProcessingContextBase
+    {
+        public string Metadata { get; set; }
+    }
+}
