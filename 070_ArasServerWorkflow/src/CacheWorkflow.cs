@@ -30,7 +30,7 @@ namespace Aras.Server.Workflow
 		/// </summary>
 		public WorkflowMapInfo GetWorkflowMapInfo(CriteriaType criteriaType, string criteriaValue)
 		{
-			if (criteriaType != CriteriaType.byName && criteriaType != CriteriaType.byId)
+			if (criteriaType != CriteriaType.Name && criteriaType != CriteriaType.Id)
 			{
 				throw new ArgumentOutOfRangeException(nameof(criteriaType));
 			}

@@ -55,7 +55,7 @@ namespace Aras.Server.Workflow
 		internal void CopyRelationshipsFromTemplate(Dictionary<string, XmlElement> dictionary, ItemTypeInfo templateRelationship, string relationshipName, string itemPropertyMode)
 		{
 			XmlDocument doc = BaseXml.CreateNewXMLDocument();
-			ItemTypeInfo itt = _cacheItemType.GetItemType(CriteriaType.byName, relationshipName);
+			ItemTypeInfo itt = _cacheItemType.GetItemType(CriteriaType.Name, relationshipName);
 
 			// The query is limited to the dictionary keys, so only rows whose source is being
 			// copied come back.

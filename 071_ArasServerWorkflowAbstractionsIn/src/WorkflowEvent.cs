@@ -13,6 +13,12 @@ namespace Aras.Server.Workflow.Abstractions.Internal
         OnEscalate,
         OnRefuse,
         OnRemind,
-        OnVote
+        OnVote,
+        // The events below are told apart by the e-mail handlers; no factory method
+        // raises them.
+        WorkflowStart,
+        Complete,
+        Reassign,
+        ProjectAbort
     }
 }

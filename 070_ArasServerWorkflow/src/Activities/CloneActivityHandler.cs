@@ -50,7 +50,7 @@ internal sealed class CloneActivityHandler : IActionHandler<CloneActivity, Workf
     _actionProcessor.Process(new CopyActivityAssignments(activity.Id, clonedActivityNode, xDoc));
     _actionProcessor.Process(new CopyAcitvityEmails(activity.Id, clonedActivityNode, xDoc));
 
-    _editItem.EditItem(editNode, xDoc);
+    _editItem.EditItem(editNode, new EditItemInstructions(new UpdateItemInstructions()), xDoc);
 
     // A nonzero fault aborts before the clone is read back by id.
     if (Soap.HasNonZeroFault(xDoc))

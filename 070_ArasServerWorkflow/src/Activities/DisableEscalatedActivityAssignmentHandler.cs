@@ -36,7 +36,7 @@ WHERE  [id] = @act_id ";
             InnovatorDBCommandParameterCollection parms =
                     new InnovatorDBCommandParameterCollection();
             parms.Clear();
-            parms.Add("@true", InnovatorDataType.Char, "1");
+            parms.Add("@true", InnovatorDataType.String, "1");
             parms.Add("@act_id", InnovatorDataType.String, action.ActivityId);
             parms.Add("@act_assnmt_id", InnovatorDataType.String, action.OldAssignmentId);
 

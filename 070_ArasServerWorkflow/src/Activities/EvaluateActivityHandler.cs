@@ -72,10 +72,10 @@ internal sealed class EvaluateActivityHandler : Mediator.IActionHandler<Evaluate
         var userPaths = pathsResult.Item1;
         var running = pathsResult.Item2;
 
-        _ = _actionProcessor.Process(
+        _actionProcessor.Process(
             new ValidateTasksList(args.Tasks, currentProcessActivity.Id, outDom)
             );
-        _ = _actionProcessor.Process(
+        _actionProcessor.Process(
             new ValidateVariablesList(args.Variables, currentProcessActivity.Id, outDom)
             );
 
@@ -136,7 +136,7 @@ internal sealed class EvaluateActivityHandler : Mediator.IActionHandler<Evaluate
             // userPaths[0] is the first chosen path and is recorded as the assignment's path, so
             // the list must not be empty at this point.
             _actionProcessor.Process(
-                new CloseActivityAssignment(assignmentInfo, userPaths[0].Name, args.Comments, newIteration: false)
+                new CloseActivityAssignment(assignmentInfo, userPaths[0].Name, args.Comments, disableAssignment: false)
                 );
 
             if (_actionProcessor.Process(new TryFollowOverridenPathAndComplete(currentProcessActivity, assignmentInfo, workflowProcessValidation, userPaths)))

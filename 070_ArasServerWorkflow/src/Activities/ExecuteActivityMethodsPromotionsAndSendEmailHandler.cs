@@ -35,15 +35,15 @@ internal sealed class ExecuteActivityMethodsPromotionsAndSendEmailHandler : Medi
         IWorkflowEventArgsImplementation workflowEventArgs,
         bool ignoreActivityState = false)
     {
-        _ = _actionProcessor.Process(
+        _actionProcessor.Process(
             new ExecuteActivityMethods(workflowEventArgs)
             );
 
-        _ = _actionProcessor.Process(
+        _actionProcessor.Process(
             new ExecuteActivityPromotions(workflowProcess, workflowEventArgs, ignoreActivityState)
             );
 
-        _ = _actionProcessor.Process(
+        _actionProcessor.Process(
             new SendWorkflowEmails(workflowProcess, workflowEventArgs)
             );
     }

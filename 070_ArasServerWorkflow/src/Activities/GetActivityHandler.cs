@@ -25,7 +25,7 @@ internal sealed class GetActivityHandler : Mediator.IActionHandler<GetActivity, 
 
     public WorkflowProcessActivity Invoke(GetActivity action)
     {
-        var databaseInfo = _cacheItemType.GetItemType(CriteriaType.ByName, "Activity");
+        var databaseInfo = _cacheItemType.GetItemType(CriteriaType.Name, "Activity");
         // Every property the parser reads must appear in this column list, or it will be absent
         // from the dataset.
         var activityData = _getItem.GetItemInfoFromDatabase(

@@ -27,14 +27,14 @@ internal sealed class GetAndEscalateActivityHandler : Mediator.IActionHandler<Ge
         {
             var currentProcessActivity = _actionProcessor.Process(new GetActivity(escalation.ActivityId));
             var oldAssignmentInfo = _actionProcessor.Process(new GetActivityAssignmentById(escalation.OldAssignmentId));
-            _ = _actionProcessor.Process(
+            _actionProcessor.Process(
                 new EscalateActivity(
                     currentProcessActivity,
                     escalation.CurrentProcess,
                     oldAssignmentInfo,
-                    deleteOldAssignment: false,
+                    IgnoreActivityState: false,
                     escalation.EscalateTo,
-                    includeCurrentUser: true,
+                    IsRequired: true,
                     escalation.Weight)
                 );
         }

@@ -38,15 +38,15 @@ internal sealed class PromoteActivityHandler : Mediator.IActionHandler<PromoteAc
 
         var parameters = new InnovatorDBCommandParameterCollection
         {
-            { "@utcNow", InnovatorDataType.DT_Date, DateTime.UtcNow },
-            { "@activity_id", InnovatorDataType.DT_Text, activityId },
+            { "@utcNow", InnovatorDataType.Date, DateTime.UtcNow },
+            { "@activity_id", InnovatorDataType.Text, activityId },
         };
 
         // The date is written before the promotion, so it is set even when the promotion then
         // fails.
         _ = _connection.ExecuteSQL(cmd, parameters);
-        _ = _actionProcessor.Process(
-            new PromoteItemByIdList("Activity", activityId, toState)
+        _actionProcessor.Process(
+            new PromoteItemByIdList("Activity", activityId, toState, null)
             );
     }
 }

@@ -69,8 +69,8 @@ internal sealed class AddActivityAssignmentHandler : IActionHandler<AddActivityA
 
     // Template variable and task values are copied onto the new assignment before it is saved, so
     // they are created in the same add request.
-    _actionProcessor.Process(new CopyRelationshipsFromTemplate(itemNode, sourceId, _cacheItemType.GetItemType(CriteriaType.ItemType, "Activity Variable"), "Activity Variable Value", "variable"));
-    _actionProcessor.Process(new CopyRelationshipsFromTemplate(itemNode, sourceId, _cacheItemType.GetItemType(CriteriaType.ItemType, "Activity Task"), "Activity Task Value", "task"));
+    _actionProcessor.Process(new CopyRelationshipsFromTemplate(itemNode, sourceId, _cacheItemType.GetItemType(CriteriaType.Name, "Activity Variable"), "Activity Variable Value", "variable"));
+    _actionProcessor.Process(new CopyRelationshipsFromTemplate(itemNode, sourceId, _cacheItemType.GetItemType(CriteriaType.Name, "Activity Task"), "Activity Task Value", "task"));
 
     _addItem.AddItem(xDoc, resultXml);
 

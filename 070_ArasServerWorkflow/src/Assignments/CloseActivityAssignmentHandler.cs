@@ -39,7 +39,7 @@ WHERE  [id] = @id ";
       { "@is_disabled", InnovatorDataType.Boolean, "1" },
       { "@path", InnovatorDataType.Text, action.PathName },
       { "@comments", InnovatorDataType.Text, action.Comments },
-      { "@utcNow", InnovatorDataType.DateTime, DateTime.UtcNow }
+      { "@utcNow", InnovatorDataType.Date, DateTime.UtcNow }
     };
     innDatabase.ExecuteSQL(sql, parameters);
   }

@@ -29,7 +29,7 @@ namespace Aras.Server.Workflow.Assignments
                     new InnovatorDBCommandParameterCollection();
             parms.Add("@id", InnovatorDataType.String, action.AssignmentId);
             // The disabled flag is stored as the character "1", bound as Char.
-            parms.Add("@is_disabled", InnovatorDataType.Char, "1");
+            parms.Add("@is_disabled", InnovatorDataType.String, "1");
             db.ExecuteSQL(sql, parms);
         }
     }

@@ -19,7 +19,7 @@ internal sealed class GetActivityAssignmentByIdHandler : IActionHandler<GetActiv
 
   public ActivityAssignment Invoke(GetActivityAssignmentById action)
   {
-    ItemTypeInfo itemTypeInfo = _cacheItemType.GetItemType(CriteriaType.ItemType, "Activity Assignment");
+    ItemTypeInfo itemTypeInfo = _cacheItemType.GetItemType(CriteriaType.Name, "Activity Assignment");
     // Only the columns in PropertiesToSelect are read, and ActivityAssignmentHelper expects each
     // of them.
     return ActivityAssignmentHelper.ParseFromDataSetRecord(_getItem.GetItemInfoFromDatabaseById(itemTypeInfo, ActivityAssignment.PropertiesToSelect, action.Id));

@@ -16,7 +16,7 @@ namespace Aras.Server.Workflow.DependencyInjection
   /// <summary>
   /// Registers the workflow services, the cache dependencies and the action handlers with Autofac.
   /// </summary>
-  internal sealed class WorkflowModule : Module
+  internal sealed class WorkflowModule : Autofac.Module
   {
     protected override void Load(ContainerBuilder builder)
     {
@@ -41,6 +41,10 @@ namespace Aras.Server.Workflow.DependencyInjection
       builder.RegisterType<CacheWorkflow>()
         .As<ICacheWorkflow>()
         .As<ICacheWorkflowPublic>()
+        .InstancePerLifetimeScope();
+      // Only the workflow handlers build relationships through the item type module.
+      builder.RegisterType<ItemTypeModule>()
+        .As<IItemTypeModule>()
         .InstancePerLifetimeScope();
       ActionHandlingContainerBuilderExtensions.RegisterItemActions(builder, actionAssambly);
       ActionHandlingContainerBuilderExtensions.RegisterSoapActions(builder, actionAssambly);

@@ -30,7 +30,7 @@ namespace Aras.Server.Workflow.Identities
 
       InnovatorDBCommandParameterCollection parms = new InnovatorDBCommandParameterCollection();
       parms.Add("@wid", InnovatorDataType.Id, action.ProcessId);
-      parms.Add("@int_1", InnovatorDataType.Int, 1);
+      parms.Add("@int_1", InnovatorDataType.Integer, 1);
 
       IInnovatorDataSet rs = _database.InnDatabase.ExecuteSelectCommand(sqlSourceId, parms);
 

@@ -35,8 +35,8 @@ internal sealed class PromoteProcessHandler : IActionHandler<PromoteProcess>
 
         var parms = new InnovatorDBCommandParameterCollection
         {
-            { "@id", InnovatorDataType.IDT_ID, action.Process.Id },
-            { "@utcNow", InnovatorDataType.IDT_TIMESTAMP, DateTime.UtcNow }
+            { "@id", InnovatorDataType.Id, action.Process.Id },
+            { "@utcNow", InnovatorDataType.Date, DateTime.UtcNow }
         };
 
         // The date is written before promotion, so it stays even if the promotion fails.

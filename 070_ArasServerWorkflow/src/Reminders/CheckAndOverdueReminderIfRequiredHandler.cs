@@ -38,7 +38,7 @@ namespace Aras.Server.Workflow.Reminders
                     new ExecuteActivityMethodsPromotionsAndSendEmail(
                         reminder.CurrentProcess,
                         _eventArgsImplFactory.CreateForOnDue(reminder.Activity, reminder.Assignment),
-                        isInboxes: false));
+                        ignoreActivityState: false));
 
                 // Runs after the event so a failing event leaves the flag unset and the reminder
                 // is tried again on the next run.

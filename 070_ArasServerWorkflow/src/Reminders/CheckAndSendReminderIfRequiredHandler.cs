@@ -42,7 +42,7 @@ namespace Aras.Server.Workflow.Reminders
                         new ExecuteActivityMethodsPromotionsAndSendEmail(
                             reminder.CurrentProcess,
                             _eventArgsImplFactory.CreateForOnRemind(reminder.Activity, reminder.Assignment),
-                            isInboxes: false));
+                            ignoreActivityState: false));
                 }
                 catch (InnovatorServerException)
                 {

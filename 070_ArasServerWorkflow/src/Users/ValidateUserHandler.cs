@@ -5,6 +5,7 @@ using Aras.Server.Core.Abstractions.Internal;
 using Aras.Server.Workflow.Abstractions.Internal;
 using Aras.Server.Workflow.Abstractions.Internal.Users;
 using System.Data;
+using System.Data.Common;
 
 namespace Aras.Server.Workflow.Users
 {
@@ -62,15 +63,16 @@ namespace Aras.Server.Workflow.Users
                 new InnovatorDBCommandParameterCollection
                 {
                     { "@accessToken", InnovatorDataType.String, _tokenProtectedFunctions.FunctionProtectionToken },
-                    { "@logonEnabled", InnovatorDataType.MappedBoolean, "1" },
+                    { "@logonEnabled", InnovatorDataType.Boolean, "1" },
                     { "@userId", InnovatorDataType.String, _logonUserInfo.ArasUserId },
                     { incomingParameterName, InnovatorDataType.String, action.Incoming }
                 };
 
             string sqlQuery = innDatabase.QuoteName(storedProcedureName);
 
-            using (InnovatorDBCommand command = innDatabase.CreateCommand(sqlQuery, CommandType.StoredProcedure, parameters))
+            using (DbCommand command = innDatabase.CreateCommand(sqlQuery, parameters))
             {
+                command.CommandType = CommandType.StoredProcedure;
                 // Any returned row means a match; an empty result set means invalid credentials,
                 // not an error.
                 return InnovatorDatabase.ExecuteSelectCommand(command).Eof == false;

@@ -54,7 +54,7 @@ namespace Aras.Server.Workflow.Activities.Activation
             // An activity without a subflow is left untouched, and it is not promoted either.
             if (string.IsNullOrEmpty(activity.Subflow))
                 return;
-            var workflowMapItemType = _cacheItemType.GetItemType(CriteriaType.IdOrName, "Workflow Map");
+            var workflowMapItemType = _cacheItemType.GetItemType(CriteriaType.Name, "Workflow Map");
             // Reads the map's id from the database to resolve the Subflow value to an existing
             // Workflow Map.
             var workflowMapId = ((IInnovatorDataSet)_getItem

@@ -7,7 +7,7 @@ using Aras.Mediator;
 
 namespace Aras.Server.Workflow.Activities.Activation
 {
-  [ActionHandler(ActionHandlerLifestyle.InstancePerRequest)]
+  [ActionHandler]
   internal sealed class CloneActivityIfClosedHandler
     : IActionHandler<CloneActivityIfClosed, WorkflowProcessActivity>
   {

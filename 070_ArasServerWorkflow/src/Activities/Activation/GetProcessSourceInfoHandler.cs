@@ -6,7 +6,7 @@ using Aras.Server.Core.Abstractions.Internal;
 
 namespace Aras.Server.Workflow.Activities.Activation
 {
-  [ActionHandler(ActionHandlerLifestyle.InstancePerRequest)]
+  [ActionHandler]
   internal sealed class GetProcessSourceInfoHandler
     : IActionHandler<GetProcessSourceInfo, ProcessSourceInfo>
   {

@@ -5,7 +5,7 @@ using Aras.Mediator;
 
 namespace Aras.Server.Workflow.Activities.Activation
 {
-  [ActionHandler(ActionHandlerLifestyle.InstancePerRequest)]
+  [ActionHandler]
   internal sealed class UpdateActivitySpecialAssignmentsHandler
     : IActionHandler<UpdateActivitySpecialAssignments>
   {

@@ -27,7 +27,7 @@ namespace Aras.Server.Workflow.Activities.Cloning
 
         public void Invoke(CopyAcitvityEmails action)
         {
-            var activityEmailItemType = _cacheItemType.GetItemType(CriteriaType.IdOrName, "Activity Email");
+            var activityEmailItemType = _cacheItemType.GetItemType(CriteriaType.Name, "Activity Email");
             var activityEmails = _actionProcessor.Process(
                 new GetActivityEmailsToCopyDataSet(activityEmailItemType, action.OriginalActivityId));
 

@@ -30,7 +30,7 @@ namespace Aras.Server.Workflow.Activities.Cloning
         public void Invoke(CopyActivityAssignments action)
         {
             var activityAssignmentItType = _cacheItemType.GetItemType(
-                CriteriaType.IdOrName, _activityAssignment);
+                CriteriaType.Name, _activityAssignment);
             var actAssignments = _actionProcessor.Process(
                 new GetAssignmentsToCopyDataSet(activityAssignmentItType, action.OriginalActivityId));
 

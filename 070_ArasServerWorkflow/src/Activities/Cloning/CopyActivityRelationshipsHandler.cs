@@ -41,7 +41,7 @@ namespace Aras.Server.Workflow.Activities.Cloning
             // The item type is looked up by the same name that is passed as the relationship name,
             // so each name must match an existing item type.
             _actionProcessor.Process(new CopyRelationshipsFromTemplate(clonedActivity, originalActivityId,
-                _cacheItemType.GetItemType(CriteriaType.IdOrName, relationshipName), relationshipName, string.Empty));
+                _cacheItemType.GetItemType(CriteriaType.Name, relationshipName), relationshipName, string.Empty));
         }
     }
 }

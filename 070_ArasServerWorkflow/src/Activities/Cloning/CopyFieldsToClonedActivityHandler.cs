@@ -27,7 +27,7 @@ namespace Aras.Server.Workflow.Activities.Cloning
         public void Invoke(CopyFieldsToClonedActivity action)
         {
             var clonedActivity = action.ClonedActivity;
-            var activityItemType =_cacheItemType.GetItemType(CriteriaType.IdOrName, "Activity");
+            var activityItemType =_cacheItemType.GetItemType(CriteriaType.Name, "Activity");
             var actFields = _actionProcessor.Process(
                 new GetActivitiyFieldsToCopyDataSet( activityItemType, action.OriginalActivityId));
 

@@ -23,7 +23,7 @@ namespace Aras.Server.Workflow.Activities.Cloning
         public void Invoke(SetActivityClonedAs action)
         {
             var innDatabase = _db.InnDatabase;
-            var activityItemType = _cacheItemType.GetItemType(CriteriaType.IdOrName, "Activity");
+            var activityItemType = _cacheItemType.GetItemType(CriteriaType.Name, "Activity");
             var tableName = innDatabase.GetTableName(activityItemType);
             // Only the table name is spliced into the text. Both ids go in as parameters.
             var query = $@"UPDATE {tableName}

@@ -26,7 +26,7 @@ namespace Aras.Server.Workflow.Activities.Evaluation
       if (overridenPath is not null)
       {
         _actionProcessor.Process(
-          new CompleteActivity(action.Activity, action.ActivityAssignment, overridenPath, action.WorkflowValidator));
+          new CompleteActivity(action.Activity, action.ActivityAssignment, [overridenPath], action.WorkflowValidator));
         return true;
       }
 

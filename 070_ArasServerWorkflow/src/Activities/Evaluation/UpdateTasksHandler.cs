@@ -43,8 +43,8 @@ namespace Aras.Server.Workflow.Activities.Evaluation
               updateCommandText = String.Format(CultureInfo.InvariantCulture,
                 "UPDATE {0} SET completed_by=@completed_by, completed_on=@utcNow, comments=@comments " +
                 "WHERE task=@task AND source_id=@source_id AND completed_by IS NULL", tableName);
-              parameters.Add("@completed_by", InnovatorDataType.idtString, _logonUserInfo.ArasUserId);
-              parameters.Add("@utcNow", InnovatorDataType.idtDateTime, DateTime.UtcNow);
+              parameters.Add("@completed_by", InnovatorDataType.String, _logonUserInfo.ArasUserId);
+              parameters.Add("@utcNow", InnovatorDataType.Date, DateTime.UtcNow);
             }
             else
             {
@@ -55,11 +55,11 @@ namespace Aras.Server.Workflow.Activities.Evaluation
                 "WHERE task=@task AND source_id=@source_id", tableName);
             }
 
-            parameters.Add("@comments", InnovatorDataType.idtMultiLineText, task.Comments);
-            parameters.Add("@task", InnovatorDataType.idtString, task.Id);
+            parameters.Add("@comments", InnovatorDataType.Text, task.Comments);
+            parameters.Add("@task", InnovatorDataType.String, task.Id);
             // Rows are keyed by the assignment id as source_id, so only task values of this
             // assignment change.
-            parameters.Add("@source_id", InnovatorDataType.idtString, action.AssignmentId);
+            parameters.Add("@source_id", InnovatorDataType.String, action.AssignmentId);
             innDatabase.ExecuteSQL(updateCommandText, parameters);
           }
         }

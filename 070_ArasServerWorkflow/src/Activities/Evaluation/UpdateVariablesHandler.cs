@@ -27,8 +27,8 @@ namespace Aras.Server.Workflow.Activities.Evaluation
                 var parameters = new InnovatorDBCommandParameterCollection
                 {
                     { "@value", InnovatorDataType.String, variable.Value },
-                    { "@variable", InnovatorDataType.Identifier, variable.Id },
-                    { "@source_id", InnovatorDataType.Identifier, action.AssignmentId }
+                    { "@variable", InnovatorDataType.Id, variable.Id },
+                    { "@source_id", InnovatorDataType.Id, action.AssignmentId }
                 };
 
                 // UPDATE never inserts: a variable without a stored row for this assignment stays

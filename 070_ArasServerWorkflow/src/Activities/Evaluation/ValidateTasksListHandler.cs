@@ -35,7 +35,7 @@ namespace Aras.Server.Workflow.Activities.Evaluation
         {
           // AddUnique gives each id its own parameter name, so the IN list stays parameterized for
           // any number of tasks.
-          var pName = sqlParameters.AddUnique("taks_id", InnovatorDataType.idtString, task.Id);
+          var pName = sqlParameters.AddUnique("taks_id", InnovatorDataType.String, task.Id);
           sql += pName + ",";
         }
 
@@ -44,7 +44,7 @@ namespace Aras.Server.Workflow.Activities.Evaluation
         sql += ") " +
                "AND source_id=@id";
 
-        sqlParameters.Add("@id", InnovatorDataType.idtString, action.ActivityId);
+        sqlParameters.Add("@id", InnovatorDataType.String, action.ActivityId);
         IInnovatorDataSet idset = _database.InnDatabase.ExecuteSelectCommand(sql, sqlParameters);
 
         if (idset.Eof)

@@ -35,7 +35,7 @@ namespace Aras.Server.Workflow.Activities.Evaluation
         {
           // Each variable id gets its own uniquely named parameter rather than being spliced into
           // the SQL text.
-          var pName = sqlParameters.AddUnique("variable_id", InnovatorDataType.idtString, variable.Id);
+          var pName = sqlParameters.AddUnique("variable_id", InnovatorDataType.String, variable.Id);
           sql += pName + ",";
         }
 
@@ -44,7 +44,7 @@ namespace Aras.Server.Workflow.Activities.Evaluation
         sql += ") " +
                "AND source_id=@id";
 
-        sqlParameters.Add("@id", InnovatorDataType.idtString, action.ActivityId);
+        sqlParameters.Add("@id", InnovatorDataType.String, action.ActivityId);
         IInnovatorDataSet idset = _database.InnDatabase.ExecuteSelectCommand(sql, sqlParameters);
 
         if (idset.Eof)

@@ -37,7 +37,7 @@ namespace Aras.Server.Workflow.Activities.Paths
 				" WHERE " + pathCriteria.SqlClause;
 			var cParameters = new InnovatorDBCommandParameterCollection();
 			cParameters.Add(pathCriteria);
-			cParameters.Add("@is_complete", InnovatorDataType.DT_Boolean, "1");
+			cParameters.Add("@is_complete", InnovatorDataType.Boolean, "1");
 			_database.InnDatabase.ExecuteSQL(strSQL, cParameters);
 		}
 	}

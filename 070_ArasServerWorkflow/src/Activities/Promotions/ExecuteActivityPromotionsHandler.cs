@@ -37,11 +37,11 @@ namespace Aras.Server.Workflow.Activities.Promotions
 			// check activity status
 			if (!ignoreActivityState)
 			{
-				// OnStart and OnCreate events skip the state check, since the activity may not be
+				// OnActivate and OnAssign events skip the state check, since the activity may not be
 				// "Active" yet when they fire; every other event requires State to equal "Active"
 				// exactly, compared ordinally and so case-sensitively.
-				if (workflowEventArgs.EventType != WorkflowEvent.OnStart &&
-					workflowEventArgs.EventType != WorkflowEvent.OnCreate &&
+				if (workflowEventArgs.EventType != WorkflowEvent.OnActivate &&
+					workflowEventArgs.EventType != WorkflowEvent.OnAssign &&
 					!string.Equals(activity.State, "Active", System.StringComparison.Ordinal))
 				{
 					var strMsg = _errorLookup.Lookup("ExecuteActivityMethods_ActivityNotActive");

@@ -38,6 +38,6 @@ internal sealed class RestoreActivitiesIfRequiresHandler : Mediator.IActionHandl
             new GetMustCompletePathsIds(toBeCompletedPaths, processValidation)
             );
         // Completing paths is the last step, so it runs only after every clone exists.
-        _ = _actionProcessor.Process(new CompletePaths(toBeCompletedPathsIds.ToArray()));
+        _actionProcessor.Process(new CompletePaths(toBeCompletedPathsIds.ToArray()));
     }
 }

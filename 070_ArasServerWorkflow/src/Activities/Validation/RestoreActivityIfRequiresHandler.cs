@@ -28,7 +28,7 @@ internal sealed class RestoreActivityIfRequiresHandler : Mediator.IActionHandler
             activities.Add(action.FromActivity);
         }
 
-        _ = _actionProcessor.Process(
+        _actionProcessor.Process(
             new RestoreActivitiesIfRequires(activities, action.WorkflowProcessValidation)
             );
     }

@@ -93,7 +93,7 @@ namespace Aras.Workflow
 	/// </summary>
 	internal sealed class EventWithPublicAssignementWithNoValidationImpl : WorkflowEventArgsImpl
 	{
-		internal EventWithPublicAssignementWithNoValidationImpl(WorkflowProcessActivity activity, WorkflowEvent eventType, ActivityAssignment activityAssignment, ActivityAssignment toActivityAssignment, string delegateTo) : base(activity, eventType, activityAssignment, toActivityAssignment, delegateTo)
+		internal EventWithPublicAssignementWithNoValidationImpl(WorkflowProcessActivity activity, WorkflowEvent eventType, ActivityAssignment activityAssignment, ActivityAssignment toActivityAssignment = null, string delegateTo = null) : base(activity, eventType, activityAssignment, toActivityAssignment, delegateTo)
 		{
 		}
 		
@@ -108,7 +108,7 @@ namespace Aras.Workflow
 
 	internal sealed class OnCloseEventArgsImpl : WorkflowEventArgsImpl
 	{
-		internal OnCloseEventArgsImpl(WorkflowProcessActivity activity, WorkflowEvent eventType, ActivityAssignment activityAssignment, ActivityAssignment toActivityAssignment, string delegateTo) 
+		internal OnCloseEventArgsImpl(WorkflowProcessActivity activity, WorkflowEvent eventType, ActivityAssignment activityAssignment, ActivityAssignment toActivityAssignment = null, string delegateTo = null) 
 			: base(activity, eventType, activityAssignment, toActivityAssignment, delegateTo)
 		{
 		}
@@ -129,7 +129,7 @@ namespace Aras.Workflow
 	/// </summary>
 	internal sealed class OnDelegateEventArgsImpl : WorkflowEventArgsImpl
 	{
-		internal OnDelegateEventArgsImpl(WorkflowProcessActivity activity, WorkflowEvent eventType, ActivityAssignment activityAssignment, ActivityAssignment toActivityAssignment, string delegateTo) : base(activity, eventType, activityAssignment, toActivityAssignment, delegateTo)
+		internal OnDelegateEventArgsImpl(WorkflowProcessActivity activity, WorkflowEvent eventType, ActivityAssignment activityAssignment, ActivityAssignment toActivityAssignment = null, string delegateTo = null) : base(activity, eventType, activityAssignment, toActivityAssignment, delegateTo)
 		{
 		}
 		

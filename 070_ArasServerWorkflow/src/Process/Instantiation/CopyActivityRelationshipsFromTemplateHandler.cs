@@ -32,11 +32,11 @@ internal sealed class CopyActivityRelationshipsFromTemplateHandler : IActionHand
     // copy below reads the same dictionary, so it must already hold all cloned activities.
     Dictionary<string, XmlElement> act_dict = action.DictionaryOfActivities;
 
-    var itemType_MethodTemplate = _cacheItemType.GetItemType(CriteriaType.ByName, "Activity Template Method");
-    var itemType_TaskTemplate = _cacheItemType.GetItemType(CriteriaType.ByName, "Activity Template Task");
-    var itemType_VariableTemplate = _cacheItemType.GetItemType(CriteriaType.ByName, "Activity Template Variable");
-    var itemType_EmailTemplate = _cacheItemType.GetItemType(CriteriaType.ByName, "Activity Template Email");
-    var itemType_TransitionTemplate = _cacheItemType.GetItemType(CriteriaType.ByName, "Activity Template Transition");
+    var itemType_MethodTemplate = _cacheItemType.GetItemType(CriteriaType.Name, "Activity Template Method");
+    var itemType_TaskTemplate = _cacheItemType.GetItemType(CriteriaType.Name, "Activity Template Task");
+    var itemType_VariableTemplate = _cacheItemType.GetItemType(CriteriaType.Name, "Activity Template Variable");
+    var itemType_EmailTemplate = _cacheItemType.GetItemType(CriteriaType.Name, "Activity Template Email");
+    var itemType_TransitionTemplate = _cacheItemType.GetItemType(CriteriaType.Name, "Activity Template Transition");
 
     // Each call pairs a template relationship type with the name of the matching relationship type
     // on the new activity, for example "Activity Template Task" becomes "Activity Task".

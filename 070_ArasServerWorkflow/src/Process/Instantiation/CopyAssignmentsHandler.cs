@@ -57,7 +57,7 @@ internal sealed class CopyAssignmentsHandler : IActionHandler<CopyAssignments>
       // dictionary.
       System.Xml.XmlElement act_root = act_dict[rs_assignment.GetValue<string>("source_id")];
       IdentityInfo rs_related_info = _cacheIdentity.GetIdentityInfo(
-        CriteriaType.ById,
+        CriteriaType.Id,
         related_id,
         true);
 

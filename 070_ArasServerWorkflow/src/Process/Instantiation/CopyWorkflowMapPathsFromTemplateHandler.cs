@@ -40,8 +40,8 @@ internal sealed class CopyWorkflowMapPathsFromTemplateHandler : IActionHandler<C
     // With no path rows nothing is created and the pre and post item types are never looked up.
     if(!workflowMapPathRs.Eof)
     {
-      ItemTypeInfo itemType_WorkflowMapPathPre = _cacheItemType.GetItemType(CriteriaType.ByName, "Workflow Map Path Pre");
-      ItemTypeInfo itemType_WorkflowMapPathPost = _cacheItemType.GetItemType(CriteriaType.ByName, "Workflow Map Path Post");
+      ItemTypeInfo itemType_WorkflowMapPathPre = _cacheItemType.GetItemType(CriteriaType.Name, "Workflow Map Path Pre");
+      ItemTypeInfo itemType_WorkflowMapPathPost = _cacheItemType.GetItemType(CriteriaType.Name, "Workflow Map Path Post");
 
       // Keys are the original path ids, so pre and post templates can be matched to the new path
       // nodes.

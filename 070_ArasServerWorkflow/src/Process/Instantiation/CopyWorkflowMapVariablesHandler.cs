@@ -28,7 +28,7 @@ internal sealed class CopyWorkflowMapVariablesHandler : IActionHandler<CopyWorkf
   //       these to the new workflow process.
   public void Invoke(CopyWorkflowMapVariables action)
   {
-    ItemTypeInfo itemTypeWfMapVar = _cacheItemType.GetItemType(CriteriaType.ByName, "Workflow Map Variable");
+    ItemTypeInfo itemTypeWfMapVar = _cacheItemType.GetItemType(CriteriaType.Name, "Workflow Map Variable");
 
     // The source is the workflow map id alone, not the activity dictionary, because variables hang
     // off the map itself.

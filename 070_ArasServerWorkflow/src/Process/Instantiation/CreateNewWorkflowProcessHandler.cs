@@ -40,7 +40,7 @@ internal sealed class CreateNewWorkflowProcessHandler : IActionHandler<CreateNew
   public XmlElement Invoke(CreateNewWorkflowProcess action)
   {
     //create new Workflow Process by cloning existing Workflow Map
-    ItemTypeInfo itemType_WorkflowProcess = _cacheItemType.GetItemType(CriteriaType.ByName, "Workflow Process");
+    ItemTypeInfo itemType_WorkflowProcess = _cacheItemType.GetItemType(CriteriaType.Name, "Workflow Process");
     PropertiesList properties_WorkflowProcess = itemType_WorkflowProcess.GetProperties(_cacheProperties);
     XmlElement workflowProcessNode = XmlItem.CreateNewItem(
       action.ResponseDom,

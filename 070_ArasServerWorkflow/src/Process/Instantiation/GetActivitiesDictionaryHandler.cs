@@ -38,14 +38,14 @@ internal sealed class GetActivitiesDictionaryHandler : IActionHandler<GetActivit
   
   public Dictionary<string, XmlElement> Invoke(GetActivitiesDictionary action)
   {
-    ItemTypeInfo itemTypeActivity = _cacheItemType.GetItemType(CriteriaType.ByName, "Activity");
+    ItemTypeInfo itemTypeActivity = _cacheItemType.GetItemType(CriteriaType.Name, "Activity");
 
     //Create hash for to store cloned activities...
     Dictionary<string, XmlElement> clonedActivitiesDictionary = new Dictionary<string, XmlElement>();
 
     //we will need this value later for new (cloned) activities
     string owner_id = XmlItem.GetPropertyValue(
-      _cacheItemType.GetItemType(CriteriaType.ByName, "Workflow Process")
+      _cacheItemType.GetItemType(CriteriaType.Name, "Workflow Process")
         .GetProperty(_cacheProperties, "process_owner"),
       action.WorkflowProcess,
       _sessionI18NProvider.GetSessionI18nContext());

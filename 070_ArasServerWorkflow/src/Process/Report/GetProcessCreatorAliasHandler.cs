@@ -34,7 +34,7 @@ namespace Aras.Server.Workflow.Process.Report
             var param = new InnovatorDBCommandParameterCollection();
 
             // The id is bound as a Guid parameter rather than concatenated into the SQL text.
-            param.Add("@id", InnovatorDataType.Guid, createdById);
+            param.Add("@id", InnovatorDataType.Id, createdById);
 
             return _conn.ExecuteSelectCommand(sql, param);
         }

@@ -26,8 +26,8 @@ internal sealed class SetAssigmentIsOverdueHandler(IDatabase database) : IAction
 
         var updateActAssParams = new InnovatorDBCommandParameterCollection
         {
-            { "@id", InnovatorDataType.DatabaseDataTypeText, action.AssignmentId },
-            { "@is_overdue", InnovatorDataType.DatabaseDataTypeBoolean, "1" }
+            { "@id", InnovatorDataType.Text, action.AssignmentId },
+            { "@is_overdue", InnovatorDataType.Boolean, "1" }
         };
 
         dbConnection.ExecuteSQL(updateActAssCommand, updateActAssParams);

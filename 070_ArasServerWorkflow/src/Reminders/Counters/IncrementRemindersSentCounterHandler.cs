@@ -25,7 +25,7 @@ SET    [reminders_sent] = [reminders_sent] + 1
 WHERE  id = @id ";
         var cmdParams = new InnovatorDBCommandParameterCollection
         {
-            { "@id", InnovatorDataType.DatabaseDataTypeText, action.AssignmentId }
+            { "@id", InnovatorDataType.Text, action.AssignmentId }
         };
 
         db.ExecuteSQL(updateAssignmentSql, cmdParams);

@@ -52,9 +52,9 @@ WHERE  aa.[closed_on] IS NULL
         // the WHERE clause.
         var cmdParams = new InnovatorDBCommandParameterCollection
         {
-            { "@is_disabled", InnovatorDataType.DatabaseDataTypeBoolean, "0" },
-            { "@state", InnovatorDataType.DatabaseDataTypeString, "Active" },
-            { "@cancelled_state", InnovatorDataType.DatabaseDataTypeString, "Cancelled" }
+            { "@is_disabled", InnovatorDataType.Boolean, "0" },
+            { "@state", InnovatorDataType.String, "Active" },
+            { "@cancelled_state", InnovatorDataType.String, "Cancelled" }
         };
 
         // InvariantCulture keeps the composed SQL independent of server culture. Rows are ordered

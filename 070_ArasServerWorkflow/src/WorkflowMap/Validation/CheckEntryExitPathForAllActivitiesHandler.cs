@@ -44,9 +44,9 @@ internal sealed class CheckEntryExitPathForAllActivitiesHandler(IDatabase databa
 
         var queryParams = new InnovatorDBCommandParameterCollection
         {
-            { "@source_id", InnovatorDataType.DatabaseDataTypeText, action.WorkflowMapId },
-            { "@is_start", InnovatorDataType.DatabaseDataTypeBoolean, "1" },
-            { "@is_end", InnovatorDataType.DatabaseDataTypeBoolean, "1" }
+            { "@source_id", InnovatorDataType.Text, action.WorkflowMapId },
+            { "@is_start", InnovatorDataType.Boolean, "1" },
+            { "@is_end", InnovatorDataType.Boolean, "1" }
         };
 
         var resultDataSet = _database.InnDatabase.ExecuteSelectCommand(selectCommand, queryParams);

@@ -36,7 +36,7 @@ internal sealed class CheckPathHasNotNullNameHandler(IDatabase database) : IActi
 
         var queryParams = new InnovatorDBCommandParameterCollection
         {
-            { "@id", InnovatorDataType.DatabaseDataTypeText, action.WorkflowMapId }
+            { "@id", InnovatorDataType.Text, action.WorkflowMapId }
         };
 
         var resultDataSet = dbConnection.ExecuteSelectCommand(selectCommand, queryParams);

@@ -8,7 +8,7 @@ using Aras.Mediator;
 
 namespace Aras.Server.Workflow.Activities.Activation.Assignments
 {
-  [ActionHandler(ActionHandlerLifestyle.InstancePerRequest)]
+  [ActionHandler]
   internal sealed class CreateAssignmentsHandler
     : IActionHandler<CreateAssignments>
   {

@@ -10,7 +10,7 @@ using Aras.VisualBasic.CompilerServices;
 
 namespace Aras.Server.Workflow.Activities.Activation.Assignments
 {
-  [ActionHandler(ActionHandlerLifestyle.InstancePerRequest)]
+  [ActionHandler]
   internal sealed class GetAssignmentsToCreateHandler
     : IActionHandler<GetAssignmentsToCreate, IEnumerable<CreateAssignmentInfo>>
   {

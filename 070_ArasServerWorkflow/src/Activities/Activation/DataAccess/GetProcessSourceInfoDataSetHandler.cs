@@ -28,7 +28,7 @@ FROM   " + innDb.GetTableName("WORKFLOW") + @"
 WHERE [related_id] = @process_id and ([behavior] = 'float' OR [behavior] = 'hard_float')";
 
         var parms = new InnovatorDBCommandParameterCollection();
-        parms.Add("@process_id", InnovatorDataType.IDT_Item, action.ProcessId);
+        parms.Add("@process_id", InnovatorDataType.Item, action.ProcessId);
 
         return innDb.ExecuteSelectCommand(sql, parms);
     }

@@ -9,7 +9,7 @@ using Aras.Server.Core.Abstractions.Internal;
 
 namespace Aras.Server.Workflow.Activities.Activation.Identities
 {
-  [ActionHandler(ActionHandlerLifestyle.InstancePerRequest)]
+  [ActionHandler]
   internal sealed class GetAssignmentsForSpecialIdentitiesHandler
     : IActionHandler<GetAssignmentsForSpecialIdentities, IEnumerable<AssignmentInfo>>
   {

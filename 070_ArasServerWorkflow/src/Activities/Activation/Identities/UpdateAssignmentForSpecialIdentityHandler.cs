@@ -36,10 +36,10 @@ internal sealed class UpdateAssignmentForSpecialIdentityHandler : IActionHandler
 
         if (relatedId != null)
         {
-            parms.Add(@"@related_id", InnovatorDataType.IDT_Item, relatedId);
+            parms.Add(@"@related_id", InnovatorDataType.Item, relatedId);
         }
 
-        parms.Add("@id", InnovatorDataType.IDT_Item, assignment.Id);
+        parms.Add("@id", InnovatorDataType.Item, assignment.Id);
 
         innDb.ExecuteSQL(sql, parms);
     }

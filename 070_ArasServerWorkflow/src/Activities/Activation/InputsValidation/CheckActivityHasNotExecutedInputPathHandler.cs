@@ -34,9 +34,9 @@ internal sealed class CheckActivityHasNotExecutedInputPathHandler : IActionHandl
             $"       AND act.cloned_as IS NULL ";
 
         var parms = new InnovatorDBCommandParameterCollection();
-        parms.Add("@false", InnovatorDataType.IDT_Bool, "0");
-        parms.Add("@str_0", InnovatorDataType.IDT_String, "0");
-        parms.Add("@activity_id", InnovatorDataType.IDT_Item, action.ActivityId);
+        parms.Add("@false", InnovatorDataType.Boolean, "0");
+        parms.Add("@str_0", InnovatorDataType.String, "0");
+        parms.Add("@activity_id", InnovatorDataType.Item, action.ActivityId);
 
         IInnovatorDataSet set = innDb.ExecuteSelectCommand(sql, parms);
 

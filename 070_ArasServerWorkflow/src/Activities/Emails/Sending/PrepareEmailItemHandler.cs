@@ -41,7 +41,7 @@ namespace Aras.Server.Workflow.Activities.Emails.Sending
         XmlItem.SetItemProperty(emailItem, "AssignmentId", eventArgs.CurrentAssignment.Id);
       // Only delegation, escalation and reassignment set ToAssignmentId, and for these
       // NewAssignment must not be null.
-      if (eventType == WorkflowEvent.AssignmentDelegation || eventType == WorkflowEvent.Escalate || eventType == WorkflowEvent.Reassign)
+      if (eventType == WorkflowEvent.OnDelegate || eventType == WorkflowEvent.OnEscalate || eventType == WorkflowEvent.Reassign)
         XmlItem.SetItemProperty(emailItem, "ToAssignmentId", eventArgs.NewAssignment.Id);
 
       // The activity id is placed into the query text as it stands, without escaping.

@@ -67,7 +67,7 @@ WHERE  [aa].[source_id] = [a].[id]
         { "@false", InnovatorDataType.Boolean, "0" },
         { "@tz_name", InnovatorDataType.String, _sessionI18NProvider.GetSessionI18nContext().GetTimeZone() },
         { "@active_state", InnovatorDataType.String, "Active" },
-        { "@utcNow", InnovatorDataType.DateTime, DateTime.UtcNow }
+        { "@utcNow", InnovatorDataType.Date, DateTime.UtcNow }
       };
       return database.ExecuteSelectCommand(sqlCommandText, parameters);
     }

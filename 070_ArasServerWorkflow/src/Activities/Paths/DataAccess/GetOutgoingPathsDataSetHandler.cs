@@ -35,7 +35,7 @@ ORDER  BY wpp.[SORT_ORDER] ";
         // The activity id is bound as an IdType parameter rather than written into the SQL text.
         var parms = new InnovatorDBCommandParameterCollection
         {
-            { "@activity_id", InnovatorDataType.IdType, action.ActivityId },
+            { "@activity_id", InnovatorDataType.Id, action.ActivityId },
         };
 
         return db.ExecuteSelectCommand(sql, parms);

@@ -6,7 +6,7 @@ using Autofac;
 
 namespace Aras.Server.Workflow.Activities.Validation.DataAccess;
 
-[AutofacRegister(typeof(IActionHandler<GetAllPathsDataSet, IInnovatorDataSet>))]
+[ActionHandler]
 internal sealed class GetAllPathsDataSetHandler : IActionHandler<GetAllPathsDataSet, IInnovatorDataSet>
 {
     private readonly IDatabase _db;

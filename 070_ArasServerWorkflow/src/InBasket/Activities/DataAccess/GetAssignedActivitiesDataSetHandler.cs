@@ -47,7 +47,7 @@ namespace Aras.Server.Workflow.InBasket.Activities.DataAccess
       // bound only when it reports the standard form.
       if (db.IsIdListStandard(ref idenListUsesTemp, "@idens_list", ref idenListUsesCte))
       {
-        parms.Add("@idens_list", InnovatorDataType.CommaSeparatedIds, idenListUsesTemp);
+        parms.Add("@idens_list", InnovatorDataType.String, idenListUsesTemp);
       }
 
       //Filtering by state

@@ -24,13 +24,13 @@ namespace Aras.Server.Workflow.Process.Instantiation.Assignments
         public void Invoke(CreateActivityAssignmentCopy action)
         {
             var newDom = BaseXml.CreateNewXMLDocument();
-            var assignmentItemTypeInfo = _cacheItemType.GetItemType(Core.CriteriaType.ItemTypeName, "Activity Assignment");
+            var assignmentItemTypeInfo = _cacheItemType.GetItemType(Core.CriteriaType.Name, "Activity Assignment");
 
             var relationshipNode = _itemTypeModule.CreateNewRelationship("Activity Assignment", action.Activity, action.RelatedId, newDom);
             XmlItem.SetItemProperty(relationshipNode, "is_disabled", "0");
             XmlItem.SetItemProperty(relationshipNode, "sort_order", action.SortOrder.ToString(CultureInfo.InvariantCulture));
 
-            _actionProcessor.Process(new FillNodeWithNonSystemProps(action.Rs, assignmentItemTypeInfo, relationshipNode));
+            _actionProcessor.Process(new FillNodeWithNonSystemProps((InnovatorDataSet)action.Rs, assignmentItemTypeInfo, relationshipNode));
         }
     }
 }

@@ -32,8 +32,8 @@ internal sealed class GetActivityTemplateDataSetHandler
   public IInnovatorDataSet Invoke(GetActivityTemplateDataSet action)
   {
     InnovatorDatabase connection = _database.InnDatabase;
-    ItemTypeInfo actTmplItemType = _cacheItemType.GetItemType(CriteriaType.ByName, "Activity Template");
-    ItemTypeInfo wfmActivityItemType = _cacheItemType.GetItemType(CriteriaType.ByName, "Workflow Map Activity");
+    ItemTypeInfo actTmplItemType = _cacheItemType.GetItemType(CriteriaType.Name, "Activity Template");
+    ItemTypeInfo wfmActivityItemType = _cacheItemType.GetItemType(CriteriaType.Name, "Workflow Map Activity");
     string actTmplTableName = connection.GetTableName(actTmplItemType);
 
     // Table and column names come from cached item type metadata; the map id goes in only as the

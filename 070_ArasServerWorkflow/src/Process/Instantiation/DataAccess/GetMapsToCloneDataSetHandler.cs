@@ -30,8 +30,8 @@ AND aw.related_id = @wfm_id ";
 
             // Both ids are bound as GUID parameters, never pasted into the SQL text.
             var parameters = new InnovatorDBCommandParameterCollection();
-            parameters.Add("@it_id", InnovatorDataType.GUID, action.ItemTypeId);
-            parameters.Add("@wfm_id", InnovatorDataType.GUID, action.WorkflowMapId);
+            parameters.Add("@it_id", InnovatorDataType.Id, action.ItemTypeId);
+            parameters.Add("@wfm_id", InnovatorDataType.Id, action.WorkflowMapId);
 
             var map = innDb.ExecuteSelectCommand(query, parameters);
             return map;

@@ -29,7 +29,7 @@ internal sealed class GetWorkflowMapForCopyDataSetHandler
   
   public IInnovatorDataSet Invoke(GetWorkflowMapForCopyDataSet action)
   {
-    ItemTypeInfo workflowMapItemType = _cacheItemType.GetItemType(CriteriaType.ByName, "Workflow Map");
+    ItemTypeInfo workflowMapItemType = _cacheItemType.GetItemType(CriteriaType.Name, "Workflow Map");
     InnovatorDatabase connection = _database.InnDatabase;
 
     // The map id is passed as a parameter; an unknown id gives an empty data set rather than an

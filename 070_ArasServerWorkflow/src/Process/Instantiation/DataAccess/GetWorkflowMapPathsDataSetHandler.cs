@@ -27,7 +27,7 @@ namespace Aras.Server.Workflow.Process.Instantiation.DataAccess
         public IInnovatorDataSet Invoke(GetWorkflowMapPathsDataSet action)
         {
             var innDatabase = _database.InnDatabase;
-            var propertyNames = _cacheItemType.GetItemType(CriteriaType.ItemTypeName, "Workflow Map Path").GetPropertyNamesForSelectAll(_cacheProperties);
+            var propertyNames = _cacheItemType.GetItemType(CriteriaType.Name, "Workflow Map Path").GetPropertyNamesForSelectAll(_cacheProperties);
             
             var activityTemplateIdsCriteria = new ItemCriteria(_errorLookup, "[SOURCE_ID]", action.ActivityTemplateIds);
 

@@ -34,7 +34,7 @@ internal sealed class PreparePathsDictionaryHandler
   {
     var workflowMapPathRs = action.WorkflowMapPathRs;
     var activityNodes = action.DictionaryOfActivities;
-    var workflowProcessPathType = _cacheItemType.GetItemType(CriteriaType.ByName, "Workflow Process Path");
+    var workflowProcessPathType = _cacheItemType.GetItemType(CriteriaType.Name, "Workflow Process Path");
     var pathNodes = new Dictionary<string, XmlElement>(workflowMapPathRs.RowsNumber);
     
     // Reads until Eof rather than by count, so the rows must be positioned at the start.

@@ -55,7 +55,7 @@ ORDER  BY act.x, act.y, act.active_date ";
 
             var param = new InnovatorDBCommandParameterCollection();
 
-            param.Add("@id", InnovatorDataType.Guid, action.ProcessId);
+            param.Add("@id", InnovatorDataType.Id, action.ProcessId);
 
             return conn.ExecuteSelectCommand(sql, param);
         }

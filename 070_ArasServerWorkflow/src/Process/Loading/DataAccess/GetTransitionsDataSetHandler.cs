@@ -56,7 +56,7 @@ namespace Aras.Server.Workflow.Process.Loading.DataAccess
             // The IN-clause parameters are added before @pid; both sets must be present for the
             // SQL to bind.
             param.Add(inClause);
-            param.Add("@pid", InnovatorDataType.Guid, pid);
+            param.Add("@pid", InnovatorDataType.Id, pid);
 
 
             return conn.ExecuteSelectCommand(sql, param);

@@ -23,7 +23,7 @@ namespace Aras.Server.Workflow.Process.Report.Assignments
 
             var param = new InnovatorDBCommandParameterCollection();
 
-            param.Add("@id", InnovatorDataType.Guid, action.ClosedById);
+            param.Add("@id", InnovatorDataType.Id, action.ClosedById);
 
             var dsUsersAlias = _conn.ExecuteSelectCommand(usersAliasSql, param);
 

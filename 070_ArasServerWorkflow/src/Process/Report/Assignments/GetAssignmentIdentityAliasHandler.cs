@@ -22,7 +22,7 @@ namespace Aras.Server.Workflow.Process.Report.Assignments
 
             var param = new InnovatorDBCommandParameterCollection();
 
-            param.Add("@id", InnovatorDataType.Guid, action.IdentityId);
+            param.Add("@id", InnovatorDataType.Id, action.IdentityId);
 
             var dsA = _conn.ExecuteSelectCommand(sql, param);
 

@@ -26,7 +26,7 @@ namespace Aras.Server.Workflow.Process.Report.DataAccess
 
             var param = new InnovatorDBCommandParameterCollection();
 
-            param.Add("@id", InnovatorDataType.Guid, action.ProcessId);
+            param.Add("@id", InnovatorDataType.Id, action.ProcessId);
             param.Add("@state", InnovatorDataType.String, "Pending");
 
             return _conn.ExecuteSelectCommand(sql, param);

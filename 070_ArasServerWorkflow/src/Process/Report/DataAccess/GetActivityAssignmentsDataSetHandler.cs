@@ -24,7 +24,7 @@ namespace Aras.Server.Workflow.Process.Report.DataAccess
 
             var param = new InnovatorDBCommandParameterCollection();
 
-            param.Add("@id", InnovatorDataType.Guid, action.ActivityId);
+            param.Add("@id", InnovatorDataType.Id, action.ActivityId);
 
             return _conn.ExecuteSelectCommand(sql, param);
         }

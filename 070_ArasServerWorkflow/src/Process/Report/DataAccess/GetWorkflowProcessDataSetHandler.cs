@@ -24,7 +24,7 @@ namespace Aras.Server.Workflow.Process.Report.DataAccess
 
             var param = new InnovatorDBCommandParameterCollection();
 
-            param.Add("@id", InnovatorDataType.Guid, action.ProcessId);
+            param.Add("@id", InnovatorDataType.Id, action.ProcessId);
 
             return _conn.ExecuteSelectCommand(sql, param);
         }

@@ -25,8 +25,8 @@ namespace Aras.Server.Workflow.Process.Starting.DataAccess
 
             var cmdParams = new InnovatorDBCommandParameterCollection
             {
-               {"@id", InnovatorDataType.dtString, action.ProcessId },
-               {"@true", InnovatorDataType.dtBoolean, "1"}
+               {"@id", InnovatorDataType.String, action.ProcessId },
+               {"@true", InnovatorDataType.Boolean, "1"}
             };
 
             // All matching rows come back, so the set may be empty or hold several.

@@ -8,7 +8,7 @@ using Aras.VisualBasic.CompilerServices;
 
 namespace Aras.Server.Workflow.Activities.Activation.Assignments.Creation
 {
-  [ActionHandler(ActionHandlerLifestyle.InstancePerRequest)]
+  [ActionHandler]
   internal sealed class DivideAssignmentByMembersHandler
     : IActionHandler<DivideAssignmentByMembers>
   {

@@ -6,7 +6,7 @@ using Aras.Mediator;
 
 namespace Aras.Server.Workflow.Activities.Activation.Assignments.Creation
 {
-  [ActionHandler(ActionHandlerLifestyle.InstancePerRequest)]
+  [ActionHandler]
   internal sealed class GetEscalateToIdentityIdHandler
     : IActionHandler<GetEscalateToIdentityId, string>
   {

@@ -33,7 +33,7 @@ internal sealed class GetCreateActivityAssigmentsDataSetHandler : IActionHandler
             "WHERE  [SOURCE_ID] = @id ";
 
         var dbParams = new InnovatorDBCommandParameterCollection();
-        dbParams.Add("@id", InnovatorDataType.IDT_Item, action.ActivityId);
+        dbParams.Add("@id", InnovatorDataType.Item, action.ActivityId);
         return innDb.ExecuteSelectCommand(sql, dbParams);
     }
 }

@@ -33,13 +33,13 @@ WHERE  ass.source_id = @activity_id
               OR ident.name = @manager ) ";
 
         var parms = new InnovatorDBCommandParameterCollection();
-        parms.Add("@activity_id", InnovatorDataType.IDT_Item, action.ActivityId);
+        parms.Add("@activity_id", InnovatorDataType.Item, action.ActivityId);
         // These names must match the ordinal comparisons in
         // UpdateAssignmentForSpecialIdentityHandler exactly, or rows found here will not be
         // remapped.
-        parms.Add("@creator", InnovatorDataType.IDT_String, "Creator");
-        parms.Add("@owner", InnovatorDataType.IDT_String, "Owner");
-        parms.Add("@manager", InnovatorDataType.IDT_String, "Manager");
+        parms.Add("@creator", InnovatorDataType.String, "Creator");
+        parms.Add("@owner", InnovatorDataType.String, "Owner");
+        parms.Add("@manager", InnovatorDataType.String, "Manager");
 
         return innDb.ExecuteSelectCommand(sql, parms);
     }

@@ -25,10 +25,10 @@ namespace Aras.Server.Workflow.Activities.Emails.Sending.DataAccess
       // tables. TARGET tells the caller which identity query to run.
       var sql = $"SELECT body_plain, \r\n       body_html, \r\n       query_string, \r\n       from_user, \r\n       subject, \r\n       alternate_identity, \r\n       event, \r\n       TARGET \r\nFROM   {innovatorDatabase.GetTableName("ACTIVITY_EMAIL")} act, \r\n       {innovatorDatabase.GetTableName("EMAIL_MESSAGE")} email \r\nWHERE  act.source_id = @id \r\n       AND act.related_id = email.id \r\n       AND event = @name ";
       var collection = new InnovatorDBCommandParameterCollection();
-      collection.Add("@id", InnovatorDataType.IdType, action.ActivityId);
+      collection.Add("@id", InnovatorDataType.Id, action.ActivityId);
       // The event filter is compared as a string. WorkflowEventToString must produce the same text
       // that is stored in event.
-      collection.Add("@name", InnovatorDataType.StringType, action.EventType.WorkflowEventToString());
+      collection.Add("@name", InnovatorDataType.String, action.EventType.WorkflowEventToString());
       return innovatorDatabase.ExecuteSelectCommand(sql, collection);
     }
   }

@@ -22,7 +22,7 @@ namespace Aras.Server.Workflow.Activities.Emails.Sending.Transformation
       var innovatorDatabase = this._database.InnDatabase;
       var sql = "SELECT login_name FROM " + innovatorDatabase.GetTableName("USER") + " WHERE id=@id";
       var collection = new InnovatorDBCommandParameterCollection();
-      collection.Add("@id", InnovatorDataType.IdType, action.UserId);
+      collection.Add("@id", InnovatorDataType.Id, action.UserId);
       var dataSet = innovatorDatabase.ExecuteSelectCommand(sql, collection);
       // Returns null both when no user row matches and when login_name is NULL. Only the first row
       // is read.

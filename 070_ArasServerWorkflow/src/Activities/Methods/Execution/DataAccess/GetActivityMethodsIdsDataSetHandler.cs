@@ -25,8 +25,8 @@ ORDER  BY [SORT_ORDER] ";
         // the query.
         var dbCommand = new InnovatorDBCommandParameterCollection
         {
-            { "@id", InnovatorDataType.IdType, action.ActivityId },
-            { "@name", InnovatorDataType.NameType, action.EventName }
+            { "@id", InnovatorDataType.Id, action.ActivityId },
+            { "@name", InnovatorDataType.String, action.EventName }
         };
 
         return db.ExecuteSelectCommand(selectSql, dbCommand);

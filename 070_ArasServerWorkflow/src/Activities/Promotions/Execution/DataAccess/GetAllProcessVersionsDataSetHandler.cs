@@ -24,7 +24,7 @@ WHERE  [RELATED_ID] = @id";
         // a typed IdType parameter.
         var dbCommand = new InnovatorDBCommandParameterCollection
         {
-            { "@id", InnovatorDataType.IdType, action.WorkflowProcessId }
+            { "@id", InnovatorDataType.Id, action.WorkflowProcessId }
         };
 
         return db.ExecuteSelectCommand(selectCommand, dbCommand);

@@ -52,12 +52,12 @@ namespace Aras.Server.Workflow.Activities.Promotions.Execution.DataAccess
 
 			var dbParameters = new InnovatorDBCommandParameterCollection();
 			dbParameters.Add(instanceCriteria);
-			dbParameters.Add("@id", InnovatorDataType.DT_ID, action.ActivityId);
-			dbParameters.Add("@type_id", InnovatorDataType.DT_ID, action.TypeId);
-			dbParameters.Add("@name", InnovatorDataType.DT_String, action.EventName);
+			dbParameters.Add("@id", InnovatorDataType.Id, action.ActivityId);
+			dbParameters.Add("@type_id", InnovatorDataType.Id, action.TypeId);
+			dbParameters.Add("@name", InnovatorDataType.String, action.EventName);
 			// Boolean parameters are passed as the string "1"; only the current version of each
 			// item is considered.
-			dbParameters.Add("@is_current", InnovatorDataType.DT_Boolean, "1");
+			dbParameters.Add("@is_current", InnovatorDataType.Boolean, "1");
 
 			return db.ExecuteSelectCommand(strSQL, dbParameters);
 		}

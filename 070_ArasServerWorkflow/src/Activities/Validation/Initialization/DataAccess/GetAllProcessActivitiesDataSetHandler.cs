@@ -6,7 +6,7 @@ using Autofac;
 
 namespace Aras.Server.Workflow.Activities.Validation.Initialization.DataAccess;
 
-[AutofacRegister(typeof(IActionHandler<GetAllProcessActivitiesDataSet, IInnovatorDataSet>))]
+[ActionHandler]
 internal sealed class GetAllProcessActivitiesDataSetHandler : IActionHandler<GetAllProcessActivitiesDataSet, IInnovatorDataSet>
 {
     private readonly IDatabase _db;

@@ -36,7 +36,7 @@ namespace Aras.Server.Workflow.Activities.Validation.Restoration.Paths
 
         public string Invoke(ClonePath action)
         {
-            var itemType = _cacheItemType.GetItemType(CriteriaType.ItemTypeName, "Workflow Process Path");
+            var itemType = _cacheItemType.GetItemType(CriteriaType.Name, "Workflow Process Path");
             // Only properties that can be selected from the database are read, so the query
             // matches what the table actually holds.
             var selectedProperties = itemType.GetProperties(_cacheProperties)
@@ -66,12 +66,12 @@ namespace Aras.Server.Workflow.Activities.Validation.Restoration.Paths
             //remove management
             XmlItem.RemoveItemProperty(xmlItemProxy, "act_permission_id");
             //post and pre conditions
-            var itemPre = _cacheItemType.GetItemType(CriteriaType.ItemTypeName, "Workflow Process Path Pre");
+            var itemPre = _cacheItemType.GetItemType(CriteriaType.Name, "Workflow Process Path Pre");
             // Pre and post condition rows are copied from the old path id so the clone keeps the
             // same conditions.
             _actionProcessor.Process
                 (new CopyRelationshipsFromTemplate(xmlItemProxy, currentId, itemPre, "Workflow Process Path Pre", string.Empty));
-            var itemPost = _cacheItemType.GetItemType(CriteriaType.ItemTypeName, "Workflow Process Path Post");
+            var itemPost = _cacheItemType.GetItemType(CriteriaType.Name, "Workflow Process Path Post");
             _actionProcessor.Process
                 (new CopyRelationshipsFromTemplate(xmlItemProxy, currentId, itemPost, "Workflow Process Path Post", string.Empty));
 

@@ -26,7 +26,7 @@ namespace Aras.Server.Workflow.Process.Instantiation.Assignments.DataAccess
 
         public IInnovatorDataSet Invoke(GetActivityAssignmentsTemplatesDataSet action)
         {
-            var activityAssignmentTemplateInfo = _cacheItemType.GetItemType(CriteriaType.ItemTypeName, "Activity Template Assignment");
+            var activityAssignmentTemplateInfo = _cacheItemType.GetItemType(CriteriaType.Name, "Activity Template Assignment");
             var assignmentTemplateIdsCriteria = new ItemCriteria(_errorLookup, "source_id", action.Ids);
             var sqlParams = new InnovatorDBCommandParameterCollection(assignmentTemplateIdsCriteria);
 

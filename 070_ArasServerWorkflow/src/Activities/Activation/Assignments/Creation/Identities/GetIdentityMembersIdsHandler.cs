@@ -7,7 +7,7 @@ using Aras.Mediator;
 
 namespace Aras.Server.Workflow.Activities.Activation.Assignments.Creation.Identities
 {
-  [ActionHandler(ActionHandlerLifestyle.InstancePerRequest)]
+  [ActionHandler]
   internal sealed class GetIdentityMembersIdsHandler
     : IActionHandler<GetIdentityMembersIds, IEnumerable<string>>
   {

@@ -26,10 +26,10 @@ namespace Aras.Server.Workflow.Activities.Delegation.Assignments.Identities.Data
 				" AND member.related_id NOT IN (@aliasIdList)";
 
 			var cParameters = new InnovatorDBCommandParameterCollection();
-			cParameters.Add("@id", InnovatorDataType.DT_ID, action.IdentityId);
+			cParameters.Add("@id", InnovatorDataType.Id, action.IdentityId);
 			// The alias identity ids are joined by commas into a single string parameter, so NOT
 			// IN compares each related_id against that one whole string value.
-			cParameters.Add("@aliasIdList", InnovatorDataType.DT_String, string.Join(",", _secutiryPermissions.GetIsAliasIdentitiesList()));
+			cParameters.Add("@aliasIdList", InnovatorDataType.String, string.Join(",", _secutiryPermissions.GetIsAliasIdentitiesList()));
 
 			var rs = innDb.ExecuteSelectCommand(strSQL, cParameters);
 

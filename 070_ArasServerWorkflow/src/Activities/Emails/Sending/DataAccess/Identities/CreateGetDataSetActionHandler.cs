@@ -55,9 +55,9 @@ internal sealed class CreateGetDataSetActionHandler : IActionHandler<CreateGetDa
         {
             switch (eventType)
             {
-                case WorkflowEvent.Delegate:
-                case WorkflowEvent.Refuse:
-                case WorkflowEvent.Escalate:
+                case WorkflowEvent.OnDelegate:
+                case WorkflowEvent.OnRefuse:
+                case WorkflowEvent.OnEscalate:
                     return new GetIdentityNamesForFromIdentityTargetOnDelegateRefuseEscalateDataSet(eventArgs.CurrentAssignment.Id);
             }
 
@@ -68,12 +68,12 @@ internal sealed class CreateGetDataSetActionHandler : IActionHandler<CreateGetDa
         // for Refuse or Escalate. For other events the result is null.
         if (string.Equals(target, "to_identity", StringComparison.Ordinal))
         {
-            if (eventType == WorkflowEvent.Delegate)
+            if (eventType == WorkflowEvent.OnDelegate)
             {
                 return new GetIdentityNamesForToIdentityTargetOnDelegateDataSet(eventArgs.DelegateTo);
             }
 
-            if (eventType == WorkflowEvent.Escalate || eventType == WorkflowEvent.Refuse)
+            if (eventType == WorkflowEvent.OnEscalate || eventType == WorkflowEvent.OnRefuse)
             {
                 return new GetIdentityNamesForToIdentityTargetOnRefuseOrEscalateDataSet(eventArgs.NewAssignment.Id);
             }

@@ -24,10 +24,10 @@ namespace Aras.Server.Workflow.Activities.Emails.Sending.DataAccess.Identities
       var collection = new InnovatorDBCommandParameterCollection();
       // DISTINCT collapses an identity assigned more than once to one name.
       var selectCommand = " SELECT DISTINCT [i].[name]  FROM " + innovatorDatabase.GetTableName("ACTIVITY_ASSIGNMENT") + " AS [a], " + innovatorDatabase.GetTableName("IDENTITY") + " AS [i]  WHERE [a].[source_id] = @id AND [a].[related_id]=[i].[id]  AND [a].[is_disabled] = @is_disabled";
-      collection.Add("@id", InnovatorDataType.IdType, (object) action.ActivityId);
+      collection.Add("@id", InnovatorDataType.Id, (object) action.ActivityId);
       // is_disabled is compared as a number. Passing "0" as a decimal keeps only enabled
       // assignments.
-      collection.Add("@is_disabled", InnovatorDataType.DecimalType, "0");
+      collection.Add("@is_disabled", InnovatorDataType.Decimal, "0");
       return innovatorDatabase.ExecuteSelectCommand(selectCommand, collection);
     }
   }

@@ -25,7 +25,7 @@ namespace Aras.Server.Workflow.Activities.Emails.Sending.DataAccess.Identities
       // Matches at most one identity by id. An unknown id gives an empty data set rather than an
       // error.
       var selectCommand = "SELECT [name] FROM " + innovatorDatabase.GetTableName("IDENTITY") + " WHERE [id]=@id";
-      collection.Add("@id", InnovatorDataType.IdType, (object) action.AlternateIdentity);
+      collection.Add("@id", InnovatorDataType.Id, (object) action.AlternateIdentity);
       return innovatorDatabase.ExecuteSelectCommand(selectCommand, collection);
     }
   }

@@ -25,8 +25,8 @@ namespace Aras.Server.Workflow.Activities.Emails.Sending.DataAccess.Identities
       // A non-null closed_on marks an assignment as closed. DISTINCT collapses duplicate
       // identities, and disabled assignments are excluded.
       var selectCommand = " SELECT DISTINCT [i].[name]  FROM " + innovatorDatabase.GetTableName("ACTIVITY_ASSIGNMENT") + " AS [a], " + innovatorDatabase.GetTableName("IDENTITY") + " AS [i]  WHERE [a].[source_id]=@id AND [a].[related_id]=[i].[id]    AND [a].[is_disabled] = @is_disabled AND [a].[closed_on] IS NOT NULL";
-      collection.Add("@id", InnovatorDataType.IdType, (object) action.ActivityId);
-      collection.Add("@is_disabled", InnovatorDataType.DecimalType, (object) "0");
+      collection.Add("@id", InnovatorDataType.Id, (object) action.ActivityId);
+      collection.Add("@is_disabled", InnovatorDataType.Decimal, (object) "0");
       return innovatorDatabase.ExecuteSelectCommand(selectCommand, collection);
     }
   }

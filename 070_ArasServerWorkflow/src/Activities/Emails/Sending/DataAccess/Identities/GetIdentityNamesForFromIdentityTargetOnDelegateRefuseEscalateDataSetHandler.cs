@@ -27,7 +27,7 @@ internal sealed class GetIdentityNamesForFromIdentityTargetOnDelegateRefuseEscal
             "   SELECT [related_id] " +
             "   FROM " + innovatorDatabase.GetTableName("ACTIVITY_ASSIGNMENT") +
             "   WHERE [id]=@id)";
-        parameters.Add("@id", InnovatorDataType.idtOther, action.ActivityAssignmentId);
+        parameters.Add("@id", InnovatorDataType.Id, action.ActivityAssignmentId);
         return innovatorDatabase.ExecuteSelectCommand(innovatorDbCommand, parameters);
     }
 }

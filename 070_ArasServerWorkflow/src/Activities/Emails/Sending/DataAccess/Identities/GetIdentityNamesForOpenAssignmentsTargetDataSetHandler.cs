@@ -23,9 +23,9 @@ internal sealed class GetIdentityNamesForOpenAssignmentsTargetDataSetHandler(IDa
             "   AND [a].[is_disabled] = @is_disabled AND [a].[closed_on] IS NULL";
         // Filters by the activity (source_id), not by one assignment, so all of its assignments
         // are considered.
-        innovatorDbCommandParameterCollection.Add("@id", InnovatorDataType.idtOther, action.ActivityId);
+        innovatorDbCommandParameterCollection.Add("@id", InnovatorDataType.Id, action.ActivityId);
         // Bound as the string "0", so only assignments whose is_disabled equals "0" are included.
-        innovatorDbCommandParameterCollection.Add("@is_disabled", InnovatorDataType.idtString, "0");
+        innovatorDbCommandParameterCollection.Add("@is_disabled", InnovatorDataType.String, "0");
         return innovatorDatabase.ExecuteSelectCommand(innovatorDbCommand, innovatorDbCommandParameterCollection);
     }
 }

@@ -20,7 +20,7 @@ internal sealed class GetIdentityNamesForToIdentityTargetOnDelegateDataSetHandle
         // The lookup goes straight to the identity by id. No assignment is involved, and an
         // unknown id returns no row.
         string innovatorDbCommand = "SELECT [name] FROM " + innovatorDatabase.GetTableName("IDENTITY") + " WHERE [id]=@id";
-        parameters.Add("@id", InnovatorDataType.idtOther, action.DelegateTo);
+        parameters.Add("@id", InnovatorDataType.Id, action.DelegateTo);
         return innovatorDatabase.ExecuteSelectCommand(innovatorDbCommand, parameters);
     }
 }

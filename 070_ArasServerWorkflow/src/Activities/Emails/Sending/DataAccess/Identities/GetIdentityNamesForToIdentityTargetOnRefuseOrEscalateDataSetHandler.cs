@@ -26,7 +26,7 @@ internal sealed class GetIdentityNamesForToIdentityTargetOnRefuseOrEscalateDataS
             "   SELECT [related_id] " +
             "   FROM " + innovatorDatabase.GetTableName("ACTIVITY_ASSIGNMENT") +
             "   WHERE [id] = @id)";
-        parameters.Add("@id", InnovatorDataType.idtOther, action.ActivityAssignmentId);
+        parameters.Add("@id", InnovatorDataType.Id, action.ActivityAssignmentId);
         return innovatorDatabase.ExecuteSelectCommand(innovatorDbCommand, parameters);
     }
 }

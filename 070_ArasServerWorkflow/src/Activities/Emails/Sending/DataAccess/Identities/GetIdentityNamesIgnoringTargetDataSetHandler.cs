@@ -24,9 +24,9 @@ WHERE  [a].[id] = @id
        AND [a].[related_id] = [i].[id] 
        AND [a].[is_disabled] = @is_disabled 
 """;
-        innovatorDbCommandParameterCollection.Add("@id", InnovatorDataType.idtOther, action.ActivityAssignmentId);
+        innovatorDbCommandParameterCollection.Add("@id", InnovatorDataType.Id, action.ActivityAssignmentId);
         // Same "0" string as the open-assignments query, so only enabled assignments match.
-        innovatorDbCommandParameterCollection.Add("@is_disabled", InnovatorDataType.idtString, "0");
+        innovatorDbCommandParameterCollection.Add("@is_disabled", InnovatorDataType.String, "0");
         return innovatorDatabase.ExecuteSelectCommand(innovatorDbCommand, innovatorDbCommandParameterCollection);
     }
 }

@@ -31,7 +31,7 @@ namespace Aras.Server.Workflow.Activities.Emails.Sending.Preparation.Attachments
         var id = items[index].Id;
         // AddUnique gives each id its own parameter name, so any number of ids can go into one IN
         // list.
-        var parameterName = collection.AddUnique("id", InnovatorDataType.IdType, (object) id);
+        var parameterName = collection.AddUnique("id", InnovatorDataType.Id, (object) id);
         strArray[index] = parameterName;
       }
       var constantIfNeed = collection.AddConstantIfNeed(InnovatorDBCommandParameterCollection.ConstantParams.One);

@@ -29,7 +29,7 @@ namespace Aras.Server.Workflow.Activities.Evaluation.Delegation.Assignments.Addi
 
       // For an assignee that is not an alias identity, each identity it has a membership row for
       // also gets its own assignment before the delegate's assignment is added.
-      if (!_cacheIdentity.GetIdentityInfo(CriteriaType.ById, action.AssigneeId, true).IsAlias)
+      if (!_cacheIdentity.GetIdentityInfo(CriteriaType.Id, action.AssigneeId, true).IsAlias)
       {
         foreach (string identityId in _actionProcessor.Process(new EvaluationDelegation.Assignments.Adding.Identities.GetIdentityMemberships(action.AssigneeId)))
           AddNewAssignment(action.Activity.Id, identityId, votingWeight, isRequired);

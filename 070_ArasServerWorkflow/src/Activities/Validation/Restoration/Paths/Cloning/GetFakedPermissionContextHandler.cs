@@ -32,7 +32,7 @@ namespace Aras.Server.Workflow.Activities.Validation.Restoration.Paths.Cloning
             // Null when no data set comes back; a returned but empty data set is still read.
             if (data != null)
             {
-                var defaultPermissionId = _cacheItemType.GetItemType(CriteriaType.ItemTypeName, "Activity")
+                var defaultPermissionId = _cacheItemType.GetItemType(CriteriaType.Name, "Activity")
                     .DefaultPermissionId;
 
                 var activityPermissionId = data.GetValue<string>("permission_id");

@@ -28,7 +28,7 @@ namespace Aras.Server.Workflow.Activities.Validation.Restoration.Paths.Cloning
             if (fakedPermissionContext.IsFaked)
             {
                 var innovator = _db.InnDatabase;
-                var itemType = _cacheItemType.GetItemType(CriteriaType.ItemTypeName, "Activity");
+                var itemType = _cacheItemType.GetItemType(CriteriaType.Name, "Activity");
                 var tableName = innovator.GetTableName(itemType);
                 // The update only applies while the row still holds the default permission, so a
                 // permission changed meanwhile by someone else is not overwritten.

@@ -30,7 +30,7 @@ namespace Aras.Server.Workflow.Activities.Validation.Restoration.Paths.Cloning
             if (fakedPermissionContext.IsFaked)
             {
                 var innovator = _db.InnDatabase;
-                var itemType = _cacheItemType.GetItemType(CriteriaType.ItemTypeName, "Activity");
+                var itemType = _cacheItemType.GetItemType(CriteriaType.Name, "Activity");
                 var tableName = innovator.GetTableName(itemType);
                 // Unlike the restore, this update is unconditional on the current permission
                 // value.

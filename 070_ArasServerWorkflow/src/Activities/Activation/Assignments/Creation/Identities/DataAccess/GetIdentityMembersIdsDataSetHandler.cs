@@ -24,7 +24,7 @@ internal sealed class GetIdentityMembersIdsDataSetHandler(IDatabase database)
                             @" WHERE member.source_id=@id AND ident.id=member.source_id";
         InnovatorDBCommandParameterCollection parameters = new InnovatorDBCommandParameterCollection();
         // The id is bound as a parameter, so it never enters the SQL text.
-        parameters.Add("@id", InnovatorDataType.IdType, action.IdentityId);
+        parameters.Add("@id", InnovatorDataType.Id, action.IdentityId);
         return innDb.ExecuteSelectCommand(sqlCommand, parameters);
     }
 }

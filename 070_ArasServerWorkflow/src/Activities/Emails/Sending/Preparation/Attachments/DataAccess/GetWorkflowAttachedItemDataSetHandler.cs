@@ -26,7 +26,7 @@ namespace Aras.Server.Workflow.Activities.Emails.Sending.Preparation.Attachments
       // instance data.
       var selectCommand = $"SELECT WORK.source_id   AS id, \r\n       it.name          AS ItemTypeName, \r\n       it.instance_data AS InstanceData \r\nFROM   {innovatorDatabase.GetTableName("WORKFLOW")} WORK, \r\n       {innovatorDatabase.GetTableName("ITEMTYPE")} it \r\nWHERE  WORK.related_id = @id \r\n       AND WORK.source_type = it.id ";
       var collection = new InnovatorDBCommandParameterCollection();
-      collection.Add("@id", InnovatorDataType.IdType, action.WorkflowProcessId);
+      collection.Add("@id", InnovatorDataType.Id, action.WorkflowProcessId);
       return innovatorDatabase.ExecuteSelectCommand(selectCommand, collection);
     }
   }

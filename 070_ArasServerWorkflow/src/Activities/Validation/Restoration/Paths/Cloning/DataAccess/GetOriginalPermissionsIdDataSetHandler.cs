@@ -23,7 +23,7 @@ namespace Aras.Server.Workflow.Activities.Validation.Restoration.Paths.Cloning.D
         public IInnovatorDataSet Invoke(GetOriginalPermissionsIdDataSet action)
         {
             var innovator = _db.InnDatabase;
-            var itemType = _cacheItemType.GetItemType(CriteriaType.ItemTypeName, "Activity");
+            var itemType = _cacheItemType.GetItemType(CriteriaType.Name, "Activity");
             var tableName = innovator.GetTableName(itemType);
             // The table name is spliced into the SQL text; only the id is passed as a parameter.
             var sql = "SELECT permission_id \r\nFROM   " + tableName + "WHERE  id = @id";

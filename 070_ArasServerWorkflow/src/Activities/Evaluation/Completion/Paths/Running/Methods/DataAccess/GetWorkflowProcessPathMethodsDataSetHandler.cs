@@ -50,7 +50,7 @@ namespace Aras.Server.Workflow.Activities.Evaluation.Completion.Paths.Running.Me
         + "AND [mt].[ID] = [pt].[RELATED_ID] \r\n"
         + "ORDER  BY [pt].[SEQUENCE] ";
       InnovatorDBCommandParameterCollection parameters = new InnovatorDBCommandParameterCollection();
-      parameters.Add("@path_id", InnovatorDataType.StaticString, pathId);
+      parameters.Add("@path_id", InnovatorDataType.String, pathId);
      
       return _innovatorDatabase.ExecuteSelectCommand(strSql, parameters);
     }

@@ -32,7 +32,7 @@ namespace Aras.Server.Workflow.Activities.Evaluation.Delegation.Assignments.Addi
 
             var parms = new InnovatorDBCommandParameterCollection();
             parms.Add("@id", InnovatorDataType.String, action.AssignmentId);
-            parms.Add("@voting_weight", InnovatorDataType.Int, 0);
+            parms.Add("@voting_weight", InnovatorDataType.Integer, 0);
 
             return inDatabase.ExecuteSelectCommand(sql, parms);
         }

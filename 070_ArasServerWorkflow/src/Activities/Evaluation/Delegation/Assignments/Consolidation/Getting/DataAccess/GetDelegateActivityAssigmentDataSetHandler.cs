@@ -30,9 +30,9 @@ namespace Aras.Server.Workflow.Activities.Evaluation.Delegation.Assignments.Cons
             parms.Add("@delegate_to_id", InnovatorDataType.String, action.DelegateTo);
             // Rows with is_disabled = 1 are skipped. A NULL flag counts as enabled, which is why
             // the query also tests IS NULL: <> against NULL never matches.
-            parms.Add("@is_disabled", InnovatorDataType.Bool, "1");
+            parms.Add("@is_disabled", InnovatorDataType.Boolean, "1");
             parms.Add("@path", InnovatorDataType.Text, string.Empty);
-            parms.Add("@voting_weight", InnovatorDataType.Int, 0);
+            parms.Add("@voting_weight", InnovatorDataType.Integer, 0);
 
             // A NULL voting_weight comes back as 0 and a NULL path as empty text. [id]<>@asmnt_id
             // keeps the assignment being delegated out of its own result.
