@@ -1,7 +1,10 @@
 using System.Linq.Expressions;
 using System.Reflection;
 using Aras.QueryBuilder;
-using Aras.Server.Core.Common;
+using Expression = System.Linq.Expressions.Expression;
+using MethodCallExpression = System.Linq.Expressions.MethodCallExpression;
+using UnaryExpression = System.Linq.Expressions.UnaryExpression;
+using BinaryExpression = System.Linq.Expressions.BinaryExpression;
 
 namespace Aras.Server.Core
 {
@@ -207,7 +210,7 @@ namespace Aras.Server.Core
 
             private static Expression GetUserVisibilityPolicyAccessIdentityIdsExpression(ParameterExpression currentItemExpression)
             {
-                PropertyInfo currentItemPropertyInfo = typeof(ItemWithProperties).GetProperty("UserVisibilityIdentityIds", BindingFlags.Instance | BindingFlags.Public);
+                System.Reflection.PropertyInfo currentItemPropertyInfo = typeof(ItemWithProperties).GetProperty("UserVisibilityIdentityIds", BindingFlags.Instance | BindingFlags.Public);
                 return Expression.Property(currentItemExpression, currentItemPropertyInfo);
             }
 

@@ -1,4 +1,5 @@
 using Aras.QueryBuilder;
+using Expression = System.Linq.Expressions.Expression;
 using System.Linq.Expressions;
 
 namespace Aras.Server.Core

@@ -2,7 +2,9 @@ using System.ComponentModel;
 using System.Globalization;
 using System.Linq.Expressions;
 using Aras.QueryBuilder;
+using Expression = System.Linq.Expressions.Expression;
 using Aras.I18NUtils;
+using DateTimeConverter = Aras.I18NUtils.DateTimeConverter;
 
 namespace Aras.Server.Core
 {

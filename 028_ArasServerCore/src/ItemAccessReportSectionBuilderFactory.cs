@@ -1,6 +1,4 @@
 using Aras.Server.Core.Abstractions;
-using Aras.Server.Core.AccessControl.Abstractions.Internal.Caching;
-using Aras.Server.Core.Enums;
 using Aras.IOM;
 
 namespace Aras.Server.Core

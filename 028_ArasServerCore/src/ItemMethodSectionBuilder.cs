@@ -1,10 +1,7 @@
 using Aras.Mediator;
 using Aras.Server.Core.Abstractions;
-using Aras.Server.Core.AccessControl.Extensions;
-using Aras.Server.Core.AccessControl.Messages.Queries;
 using Aras.Server.Core.AccessControl.Reports.ItemAccessReport.Extensions;
 using Aras.Server.Core.AccessControl.Reports.ItemAccessReport.Models;
-using Aras.Server.Core.Enums;
 using Aras.IOM;
 using Models = Aras.Server.Core.AccessControl.Reports.ItemAccessReport.Models;
 

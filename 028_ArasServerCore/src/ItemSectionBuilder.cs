@@ -1,7 +1,6 @@
 using Aras.Server.Core.Abstractions;
 using Aras.Server.Core.AccessControl.Reports.ItemAccessReport.Extensions;
 using Aras.Server.Core.AccessControl.Reports.ItemAccessReport.Models;
-using Aras.Server.Core.Enums;
 using Aras.IOM;
 using Models = Aras.Server.Core.AccessControl.Reports.ItemAccessReport.Models;
 

@@ -87,7 +87,7 @@ namespace Aras.Server.Core
       // to pass.
       if (!PermissionsImplementation.PermissionTypeConvert.TryParse(permType, out var permTypeEnum))
       {
-        permTypeEnum = PermissionType.can_get;
+        permTypeEnum = PermissionType.Get;
       }
       var rs = extPerm.GetAllowingPermissions(permTypeEnum, CurrentSecurityPermissions);
       if (rs.Count > 0)
@@ -153,7 +153,7 @@ namespace Aras.Server.Core
         foreach (string currAccessType in accessTypes)
         {
           PermissionType permType = PermissionsInternalExtension.StringToPermissionType(currAccessType);
-          if (permType == PermissionType.can_add)
+          if (permType == PermissionType.Add)
           {
             throw new ArgumentException("'can_add' access_type and 'idlist' cannot be passed at the same time. Use 'id' instead of 'idlist'.");
           }
@@ -205,12 +205,12 @@ namespace Aras.Server.Core
         PermissionType permType = PermissionsInternalExtension.StringToPermissionType(currAccessType);
         // For can_add the request id names the item type, so the type is looked up by that id
         // rather than from the request item.
-        ItemTypeInfo itemTypeInfo = permType == PermissionType.can_add
-          ? (_cacheItemType.GetItemType(CriteriaType.oldTop, id))
+        ItemTypeInfo itemTypeInfo = permType == PermissionType.Add
+          ? (_cacheItemType.GetItemType(CriteriaType.Id, id))
           : _cacheItemType.GetItemType(item);
 
         bool hasPermissions = false;
-        if (permType == PermissionType.can_add)
+        if (permType == PermissionType.Add)
         {
           // can_add on a relationship that uses source access is left false here, because no
           // source details are available to check.
@@ -260,7 +260,7 @@ namespace Aras.Server.Core
       string sql = "UPDATE " + tableName + "\r\n" + "SET    permission_id = @permission_id " + "\r\n" + "WHERE  id = @id ";
       InnovatorDBCommandParameterCollection parameters = new InnovatorDBCommandParameterCollection()
   {
-        { "@permission_id", InnovatorDataType.ID, itemType_defPerm }, { "@id", InnovatorDataType.ID, itemId },
+        { "@permission_id", InnovatorDataType.Id, itemType_defPerm }, { "@id", InnovatorDataType.Id, itemId },
       };
 
       _transactionManager.InnovatorDatabase.ExecuteSQL(sql, parameters);
@@ -291,7 +291,7 @@ namespace Aras.Server.Core
                 "FROM   " + _transactionManager.InnovatorDatabase.GetTableName(itemType.InstanceData) + "\r\n" +
                 "WHERE  id = @id ";
       InnovatorDBCommandParameterCollection parameters = new InnovatorDBCommandParameterCollection();
-      parameters.Add("@id", InnovatorDataType.ID, itemId);
+      parameters.Add("@id", InnovatorDataType.Id, itemId);
       var ids = _transactionManager.InnovatorDatabase.ExecuteSelectCommand(sql, parameters);
       if (!ids.Eof)
       {
@@ -314,7 +314,7 @@ namespace Aras.Server.Core
                 "FROM   " + _transactionManager.InnovatorDatabase.GetTableName("Permission") + "\r\n" +
                 "WHERE  id = @id ";
       InnovatorDBCommandParameterCollection parameters = new InnovatorDBCommandParameterCollection();
-      parameters.Add("@id", InnovatorDataType.ID, permissionId);
+      parameters.Add("@id", InnovatorDataType.Id, permissionId);
       var ids = _transactionManager.InnovatorDatabase.ExecuteSelectCommand(sql, parameters);
       // A missing permission row counts as not private.
       return !ids.Eof && Conversions.ToBoolean(ids["is_private", false]);
@@ -353,8 +353,8 @@ namespace Aras.Server.Core
       if (!onlyPermissionId)
       {
         sqlExec = sqlTop1 + "WHERE EXISTS(SELECT id FROM " + innovatorDb.GetTableName("allowed_permission") + " WHERE related_id=@id)";
-        idList.Add("@id", InnovatorDataType.ID, permissionId);
-        idList.Add("@int_1", InnovatorDataType.Int, 1);
+        idList.Add("@id", InnovatorDataType.Id, permissionId);
+        idList.Add("@int_1", InnovatorDataType.Integer, 1);
 
         var ex = innovatorDb.ExecuteSelectCommand(sqlExec, idList);
 
@@ -394,11 +394,11 @@ namespace Aras.Server.Core
       int i = 0;
       idList.Clear();
 
-      idList.Add("@id", InnovatorDataType.ID, permissionId);
-      idList.Add("@int_1", InnovatorDataType.Int, 1);
+      idList.Add("@id", InnovatorDataType.Id, permissionId);
+      idList.Add("@int_1", InnovatorDataType.Integer, 1);
       for (int j = 0; j < skipIds.Count; j++)
       {
-        idList.Add("@skip_id" + j.ToString(), InnovatorDataType.ID, skipIds[j]);
+        idList.Add("@skip_id" + j.ToString(), InnovatorDataType.Id, skipIds[j]);
       }
 
       // Walks every item type's instance table and ORs one EXISTS clause per table; once more than
@@ -471,7 +471,7 @@ namespace Aras.Server.Core
       if (itemType_defPerm != null)
       {
         sql = sql + " AND " + tblName + ".permission_id != @id";
-        parameters.Add("@id", InnovatorDataType.ID, itemType_defPerm);
+        parameters.Add("@id", InnovatorDataType.Id, itemType_defPerm);
       }
       string itemIds = string.Empty;
       var ids = innovatorDb.ExecuteSelectCommand(sql, parameters);
@@ -493,7 +493,7 @@ namespace Aras.Server.Core
       if (itemType_defPerm != null)
       {
         sql = sql + " AND " + tblName + ".permission_id != @id";
-        parameters.Add("@id", InnovatorDataType.ID, itemType_defPerm);
+        parameters.Add("@id", InnovatorDataType.Id, itemType_defPerm);
       }
       ids = innovatorDb.ExecuteSelectCommand(sql, parameters);
       while (!ids.Eof)
@@ -508,8 +508,8 @@ namespace Aras.Server.Core
         {
           parameters.Clear();
           sql = "UPDATE " + innovatorDb.GetTableName(instanceDataName) + " SET permission_id=@permission_id WHERE permission_id=@permission_id_def";
-          parameters.Add("@permission_id", InnovatorDataType.ID, itemType_defPerm);
-          parameters.Add("@permission_id_def", InnovatorDataType.ID, PermId);
+          parameters.Add("@permission_id", InnovatorDataType.Id, itemType_defPerm);
+          parameters.Add("@permission_id_def", InnovatorDataType.Id, PermId);
 
           innovatorDb.ExecuteSQL(sql, parameters);
 
@@ -600,10 +600,10 @@ namespace Aras.Server.Core
       {
         sqlPerformer += "\r\n" + ", modified_by_id = @modified_by_id" +
           "\r\n" + ", modified_on = @utcNow";
-        parameters.Add("@modified_by_id", InnovatorDataType.ID, _logonUserInfo.ArasUserId);
+        parameters.Add("@modified_by_id", InnovatorDataType.Id, _logonUserInfo.ArasUserId);
         parameters.Add("@utcNow", InnovatorDataType.Date, DateTime.UtcNow);
       }
-      parameters.Add("@permission_id", InnovatorDataType.ID, permissionToSet);
+      parameters.Add("@permission_id", InnovatorDataType.Id, permissionToSet);
       sqlPerformer = sqlPerformer + " WHERE " + itemCriteriaPerform.SqlClause;
       // set permission for all items
       innovatorDb.ExecuteSQL(sqlPerformer, parameters);
@@ -651,11 +651,11 @@ namespace Aras.Server.Core
         string sql = string.Format(System.Globalization.CultureInfo.InvariantCulture, updateSql, _transactionManager.InnovatorDatabase.GetTableName(rsType.InstanceData), criteria.SqlClause);
 
         InnovatorDBCommandParameterCollection parameters = new InnovatorDBCommandParameterCollection(criteria);
-        parameters.Add("@permission_id", InnovatorDataType.ID, newPermissionId);
+        parameters.Add("@permission_id", InnovatorDataType.Id, newPermissionId);
 
         foreach (var prop in propsForUpdate)
         {
-          parameters.Add("@" + prop.Key, InnovatorDataType.ID, prop.Value);
+          parameters.Add("@" + prop.Key, InnovatorDataType.Id, prop.Value);
         }
 
         _transactionManager.InnovatorDatabase.ExecuteSQL(sql, parameters);
@@ -688,7 +688,7 @@ namespace Aras.Server.Core
         if (rsType.UseSrcAccess)
         {
           var indexParam = "@index_" + i.ToString();
-          parameters.Add(indexParam, InnovatorDataType.Int, i);
+          parameters.Add(indexParam, InnovatorDataType.Integer, i);
           // Only types flagged UseSrcAccess are included. With none flagged, the UNION ALL list is
           // empty, and the SQL is built with an empty FROM subquery.
           relshipTableQueresList.Add(" SELECT [ID], \r\n" + //<- Select all Relationship Item IDs
@@ -705,7 +705,7 @@ namespace Aras.Server.Core
 
       // An inline view criterion is a row source and must be joined; otherwise the clause is a
       // comparison that can follow SOURCE_ID =.
-      if (criteria.CriteriaType == ItemCriteriaType.inlineView)
+      if (criteria.CriteriaType == ItemCriteriaType.SqlClause)
       {
         sql = sql + "       INNER JOIN " + criteria.SqlClause + " AS B\r\nON A.source_id = B.ID ";//using inline view definitely means having condition there
       }
@@ -838,7 +838,7 @@ namespace Aras.Server.Core
     }
 
     /// <summary>
-    /// if idList is null then check PermissionType.can_add permission
+    /// if idList is null then check PermissionType.Add permission
     /// </summary>
     /// <param name="itemTypeInfo"></param>
     /// <param name="idList"></param>
@@ -854,7 +854,7 @@ namespace Aras.Server.Core
     }
 
     /// <summary>
-    /// if idList is null then check PermissionType.can_add permission
+    /// if idList is null then check PermissionType.Add permission
     /// </summary>
     /// <param name="itemTypeInfo"></param>
     /// <param name="classification">Is used for 'can_add' to choose permissions for 'for_all' RelationshipType</param>
@@ -885,9 +885,9 @@ namespace Aras.Server.Core
 
       // Adding a relationship that uses source access needs can_update on the source item, so the
       // check moves to the source item type and the source id.
-      if (itemTypeInfo.IsRelationshipAndUseSrcAccess && permissionType == PermissionType.can_add)
+      if (itemTypeInfo.IsRelationshipAndUseSrcAccess && permissionType == PermissionType.Add)
       {
-        permissionType = PermissionType.can_update;
+        permissionType = PermissionType.Update;
         if (addRelshipPermInfo == null || string.IsNullOrEmpty(addRelshipPermInfo.SourceId))
         {
           throw new ArgumentException("addRelshipPermInfo is not specified or its sourceID is empty");
@@ -899,13 +899,13 @@ namespace Aras.Server.Core
           throw new ArgumentException("addRelshipPermInfo has empty sourceTypeID4ForAllRelationshipType, but item is 'for_all' relationship");
         }
 
-        itemTypeInfo = _cacheItemType.GetItemType(CriteriaType.oldTop, sourceTypeId);
+        itemTypeInfo = _cacheItemType.GetItemType(CriteriaType.Id, sourceTypeId);
         comparedToSourcePerms = new string[] { addRelshipPermInfo.SourceId };
       }
 
       // After the rewrite above, this branch is reached only for types that do not use source
       // access; each id is checked through HasCanAdd on a stub Item element.
-      if (permissionType == PermissionType.can_add)
+      if (permissionType == PermissionType.Add)
       {
         foreach (string id in comparedToSourcePerms)
         {
@@ -967,7 +967,7 @@ namespace Aras.Server.Core
 
         // For a rewritten can_add only the source rows found are reported, so a missing source
         // gives an empty result, and HasPermissions treats an empty result as a denial.
-        if (originalPermType != PermissionType.can_add)
+        if (originalPermType != PermissionType.Add)
         {
           foreach (var id in diff)
           {
@@ -988,7 +988,7 @@ namespace Aras.Server.Core
       var accessDict = new Dictionary<string, int>();
 
       // check can_update for private permission
-      if (permissionType == PermissionType.can_update && string.Equals(itemTypeInfo.Name, "Permission", StringComparison.Ordinal) && CurrentSecurityPermissions.UserHasAdminIdentity())
+      if (permissionType == PermissionType.Update && string.Equals(itemTypeInfo.Name, "Permission", StringComparison.Ordinal) && CurrentSecurityPermissions.UserHasAdminIdentity())
       {
         ItemCriteria criteria = new ItemCriteria(_errorLookup, "[ID]", idList);
         InnovatorDBCommandParameterCollection parameters = new InnovatorDBCommandParameterCollection();

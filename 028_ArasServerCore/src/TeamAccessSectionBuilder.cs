@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using Aras.Server.Core.Abstractions;
-using Aras.Server.Core.AccessControl.Messages.Queries;
 using Aras.Server.Core.AccessControl.Reports.ItemAccessReport.Models;
-using Aras.Server.Core.Enums;
 using Aras.IOM;
 using Models = Aras.Server.Core.AccessControl.Reports.ItemAccessReport.Models;
 

@@ -26,7 +26,7 @@ namespace Aras.Server.LORRELIN
       XmlDocument outDom = action.OutDom;
       // The licence check runs before the request is read, so an unlicensed call fails before any
       // item lookup.
-      _actionProcessor.Process(new LorrelinManager.EnsureConsumeLicense());
+      _actionProcessor.Process(new Lorrelin.LorrelinManager.EnsureConsumeLicense());
       var item = Soap.GetNotNullRequestItem(inDom, _errorLookup);
       var containerId = item.GetItemProperty("tooltip_container_id");
       var containerName = item.GetItemProperty("tooltip_container_name");
@@ -66,7 +66,7 @@ namespace Aras.Server.LORRELIN
 
         if(!String.IsNullOrEmpty(tooltipTemplate))
         {
-          tooltipTemplate = _actionProcessor.Process(new LorrelinManager.TooltipTemplate.GetTooltipTemplate(tooltipTemplate, propertiesToTypesMap, itemTypeName));
+          tooltipTemplate = _actionProcessor.Process(new Lorrelin.LorrelinManager.TooltipTemplate.GetTooltipTemplate(tooltipTemplate, propertiesToTypesMap, itemTypeName));
         }
       }
       // The response is rebuilt from scratch, which discards anything the caller had already
@@ -162,7 +162,7 @@ namespace Aras.Server.LORRELIN
     {
       var inDom = action.InDom;
       var outDom = action.OutDom;
-      _actionProcessor.Process(new LorrelinManager.EnsureConsumeLicense());
+      _actionProcessor.Process(new Lorrelin.LorrelinManager.EnsureConsumeLicense());
       XmlElement element = Soap.GetNotNullRequestItem(inDom, _errorLookup);
       var type = element.GetAttribute("type");
 
@@ -179,7 +179,7 @@ namespace Aras.Server.LORRELIN
         id = _actionProcessor.Process(new GetItemConfigId(type, sourceId));
       }
 
-      var isEnabled = _actionProcessor.Process(new LorrelinManager.IsLORRELINEnabled(type, typeId, id, null));
+      var isEnabled = _actionProcessor.Process(new Lorrelin.LorrelinManager.IsLORRELINEnabled(type, typeId, id, null));
       // The boolean is written in lower case ("true"/"false") so the result has a fixed textual
       // form independent of culture.
       Soap.SetResult(outDom, isEnabled.ToString().ToLower(CultureInfo.InvariantCulture));
@@ -258,18 +258,18 @@ namespace Aras.Server.LORRELIN
 
         {
           "@itemConfigId",
-          InnovatorDataType.DATATYPE_STRING,
+          InnovatorDataType.String,
           id
         },
         {
 
           "@sourceId",
-          InnovatorDataType.DATATYPE_STRING,
+          InnovatorDataType.String,
           discussionTemplateId
         },
         {
           "@classPath",
-          InnovatorDataType.DATATYPE_STRING,
+          InnovatorDataType.String,
           classPath
         }
       };

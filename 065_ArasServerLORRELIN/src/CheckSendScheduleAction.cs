@@ -1,4 +1,3 @@
-using Aras.Server.AccessControl.Abstractions;
 using Aras.Server.Core.Abstractions;
 using Aras.Mediator;
 using System.Xml;

@@ -40,7 +40,7 @@ namespace Aras.Server.LORRELIN
             string physicalApplicationPath = _context.PhysicalApplicationPath;
 
             _actionProcessor.Process(new SendEmailNotification(
-                NotificationType.Email,
+                NotificationType.ImmediateNotification,
                 targetUsers,
                 [emailMsgItemNd],
                 _logonUserInfo.ArasUserId,

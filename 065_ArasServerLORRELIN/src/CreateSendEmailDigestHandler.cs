@@ -8,7 +8,6 @@ using Aras.Mediator;
 using Aras.Server.Core;
 using Aras.Server.Core.Abstractions.Internal;
 using Aras.Server.Lorrelin.Abstractions.Internal.Notifications;
-using Aras.Server.Lorrelin.Abstractions.Notifications;
 
 namespace Aras.Server.LORRELIN
 {
@@ -78,7 +77,7 @@ namespace Aras.Server.LORRELIN
 
                             _actionProcessor.Process(
                                 new SendEmailNotification(
-                                    NotificationType.EmailDigest,
+                                    NotificationType.DigestNotification,
                                     new[] { user },
                                     collectedMessages,
                                     _logonUserInfo.ArasUserId,

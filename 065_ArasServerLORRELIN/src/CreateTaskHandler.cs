@@ -1,3 +1,4 @@
+using System.Linq;
 using Aras.ConversionFramework.Management;
 using Aras.ConversionFramework.Models;
 using Aras.ConversionFramework.Models.DAL;

@@ -64,13 +64,13 @@ namespace Aras.Server.LORRELIN
                     comments,                                                           // {0}
                     XmlItem.GetItemProperty(messageNd, "item_id"),                      // {1}
                     XmlItem.GetItemProperty(messageNd, "item_config_id"),               // {2}
-                    BaseXml.Escape4XML(XmlItem.GetItemProperty(messageNd, "item_keyed_name")), // {3}
+                    BaseXml.EscapeXml(XmlItem.GetItemProperty(messageNd, "item_keyed_name")), // {3}
                     XmlItem.GetItemProperty(messageNd, "item_type_id"),                 // {4}
                     XmlItem.GetItemProperty(messageNd, "item_major_rev"),               // {5}
-                    BaseXml.Escape4XML(XmlItem.GetItemProperty(messageNd, "item_state")),// {6}
+                    BaseXml.EscapeXml(XmlItem.GetItemProperty(messageNd, "item_state")),// {6}
                     XmlItem.GetItemProperty(messageNd, "item_version"),                 // {7}
-                    BaseXml.Escape4XML(XmlItem.GetItemProperty(messageNd, "classification")), // {8}
-                    BaseXml.Escape4XML(createdByKeyedName),                             // {9}
+                    BaseXml.EscapeXml(XmlItem.GetItemProperty(messageNd, "classification")), // {8}
+                    BaseXml.EscapeXml(createdByKeyedName),                             // {9}
                     XmlItem.GetItemProperty(messageNd, "created_by_id"),                // {10}
                     XmlItem.GetItemProperty(messageNd, "created_on"),                   // {11}
                     XmlItem.GetItemProperty(messageNd, "created_on_tick"),              // {12}

@@ -311,7 +311,7 @@ namespace Aras.Server.LORRELIN
                     {
                         throw new Exception(errorLookup.Lookup("LORRELIN_GetMessagesForFMGAmlIsEmpty"));
                     }
-                    var requestDom = XML.CreateNewXMLDocument(itemString);
+                    var requestDom = BaseXml.CreateNewXMLDocument(itemString);
                     ItemAnalysisRequestXmlValidator.Validate(requestDom);
                 }
 

@@ -49,7 +49,7 @@ internal sealed class GetItemHandler: IActionHandler<GetItem, Item>
         {
             // Any error from the get, not only a missing row, is reported as item not found for
             // the resolved id.
-            throw ItemNotFoundException.Create(_errorLookup, new FailedItemDetails(itemType, CriteriaType.ID, itemId));
+            throw ItemNotFoundException.Create(_errorLookup, new FailedItemDetails(itemType, CriteriaType.Id, itemId));
         }
 
         return itemFromDb;

@@ -49,11 +49,11 @@ internal sealed class GetTargetIdentitiesHandler :
     InnovatorDBCommandParameterCollection parameters = new InnovatorDBCommandParameterCollection();
     // The same item ID is tested both as a forum ID and through itemConfigId; the query matches
     // whichever applies.
-    parameters.Add("@forumId", InnovatorDataType.StringType, (object) itemId);
-    parameters.Add("@itemConfigId", InnovatorDataType.StringType, (object) itemConfigId);
+    parameters.Add("@forumId", InnovatorDataType.String, (object) itemId);
+    parameters.Add("@itemConfigId", InnovatorDataType.String, (object) itemConfigId);
     // The creator fills the user criteria and is also excluded as the owner, so people are not
     // told about their own messages.
-    parameters.Add("@userId", InnovatorDataType.StringType, (object) createdById);
+    parameters.Add("@userId", InnovatorDataType.String, (object) createdById);
     IInnovatorDataSet innovatorDataSet = this._database.InnDatabase.ExecuteSelectCommand(innDbQuery, parameters);
     // An empty result returns an empty list rather than null.
     if (!innovatorDataSet.Eof)
@@ -85,7 +85,7 @@ internal sealed class GetTargetIdentitiesHandler :
           this._getItem.GetItem(queryDom, resultDom);
           // A fault in the lookup stops the whole resolution instead of returning a partial list.
           if (Soap.HasAnyFault(resultDom))
-            throw new InnovatorServerException((XmlNode) resultDom);
+            throw new InnovatorServerException(resultDom);
           foreach (XmlElement selectNode in resultDom.SelectNodes(ResultItemsPath))
           {
             // This reuses the loop variable; the row's own identity is not added unless the query

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Aras.Mediator;
 using Aras.Server.Core.Abstractions.Internal;
@@ -30,26 +31,26 @@ internal sealed class GetTargetUsersHandler(IActionProcessor actionProcessor) : 
             {
                 // Each flag is set only when its column is exactly Constants.One, so null or other
                 // values count as off.
-                var notificationFlags = NotificationType.None;
+                var notificationFlags = default(NotificationType);
 
                 if ((string)dataSet["enable_email_digest_notification"] == Constants.One)
                 {
-                    notificationFlags |= NotificationType.EmailDigest;
+                    notificationFlags |= NotificationType.DigestNotification;
                 }
 
                 if ((string)dataSet["enable_immediate_notifications"] == Constants.One)
                 {
-                    notificationFlags |= NotificationType.Email;
+                    notificationFlags |= NotificationType.ImmediateNotification;
                 }
 
                 if ((string)dataSet["enable_in_app_notifications"] == Constants.One)
                 {
-                    notificationFlags |= NotificationType.InApp;
+                    notificationFlags |= NotificationType.InAppNotification;
                 }
 
                 // The permission check runs only for users with at least one channel on, avoiding
                 // a call for everyone else.
-                if (notificationFlags > NotificationType.None &&
+                if (notificationFlags > default(NotificationType) &&
                     actionProcessor.Process(new CheckUserPermissions(userId, messageId)))
                 {
                     var targetUser = new TargetUser

@@ -24,7 +24,7 @@ namespace Aras.Server.LORRELIN
             var setting = _cachePreference.GetLorrelinPreferenceByIdentity(SysIdentities.World);
             if (setting is null)
             {
-                throw ItemNotFoundException.Create(_errorLookup, new FailedItemDetails("LORRELIN_Preferences", CriteriaType.ID, null));
+                throw ItemNotFoundException.Create(_errorLookup, new FailedItemDetails("LORRELIN_Preferences", CriteriaType.Id, null));
             }
             return setting.UseLegacy3dViewFiles;
         }

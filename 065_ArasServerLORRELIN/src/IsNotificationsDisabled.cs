@@ -1,3 +1,4 @@
+using System;
 using Aras.Mediator;
 using Aras.Server.Core.Abstractions.Internal;
 

@@ -83,12 +83,10 @@ namespace Aras.Server.LORRELIN
             var sqlQuery = _actionProcessor.Process(new GetSqlQueryForAddHistoryNotificationTask());
 
             var database = _database.InnDatabase;
-            // The action name is bound as NChar, so the database may pad it to the column width
-            // when comparing.
             var queryParams = new InnovatorDBCommandParameterCollection
             {
-                { "@historyId", InnovatorDataType.NVarChar, historyId },
-                { "@historyActionName", InnovatorDataType.NChar, actionName }
+                { "@historyId", InnovatorDataType.String, historyId },
+                { "@historyActionName", InnovatorDataType.String, actionName }
             };
 
             return database.ExecuteSelectCommand(sqlQuery, queryParams);

@@ -34,7 +34,7 @@ namespace Aras.Server.LORRELIN
     {
         internal string ConfigId { get; set; }
         internal string ItemTypeId { get; set; }
-        internal System.Xml.XPath.IXPathNavigable Item { get; set; }
+        internal System.Xml.XmlNode Item { get; set; }
         internal string ItemTypeName { get; set; }
     }
 

@@ -8,7 +8,6 @@ using System.Xml;
 using System.Xml.XPath;
 using Aras.Server.Core;
 using Aras.Server.Core.Abstractions.Internal;
-using Aras.Server.AccessControl.Abstractions.Internal;
 using Aras.Mediator;
 
 #endregion

@@ -53,20 +53,20 @@ namespace Aras.Server.LORRELIN
         /// </summary>
         private static NotificationType GetNotificationFlags(IInnovatorDataSet rs)
         {
-            var notificationFlags = NotificationType.None;
+            var notificationFlags = default(NotificationType);
             if ((string)rs["enable_email_digest_notification"] == "1")
             {
-                notificationFlags |= NotificationType.Daily;
+                notificationFlags |= NotificationType.DigestNotification;
             }
 
             if ((string)rs["enable_immediate_notifications"] == "1")
             {
-                notificationFlags |= NotificationType.Immediate;
+                notificationFlags |= NotificationType.ImmediateNotification;
             }
 
             if ((string)rs["enable_in_app_notifications"] == "1")
             {
-                notificationFlags |= NotificationType.InApp;
+                notificationFlags |= NotificationType.InAppNotification;
             }
 
             return notificationFlags;

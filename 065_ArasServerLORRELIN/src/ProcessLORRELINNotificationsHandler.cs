@@ -58,7 +58,7 @@ namespace Aras.Server.LORRELIN
 
                 // Process Email Notifications (Email)
                 var targetUsers = allTargetUsers
-                    .Where(user => user.NotificationFlags.HasFlag(NotificationType.Email))
+                    .Where(user => user.NotificationFlags.HasFlag(NotificationType.ImmediateNotification))
                     .ToArray();
 
                 // Each channel has its own try block, so a failure in one does not stop the
@@ -75,7 +75,7 @@ namespace Aras.Server.LORRELIN
 
                 // Process Email Notifications (Email Digest)
                 targetUsers = allTargetUsers
-                    .Where(user => user.NotificationFlags.HasFlag(NotificationType.EmailDigest))
+                    .Where(user => user.NotificationFlags.HasFlag(NotificationType.DigestNotification))
                     .ToArray();
 
                 try
@@ -90,7 +90,7 @@ namespace Aras.Server.LORRELIN
 
                 // Process In App Notifications
                 targetUsers = allTargetUsers
-                    .Where(user => user.NotificationFlags.HasFlag(NotificationType.InApp))
+                    .Where(user => user.NotificationFlags.HasFlag(NotificationType.InAppNotification))
                     .ToArray();
 
                 try

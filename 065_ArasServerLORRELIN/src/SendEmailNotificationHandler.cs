@@ -79,7 +79,7 @@ namespace Aras.Server.LORRELIN
         private static (string msgSubject, string messageBodyFormat) GetNotificationDetails(NotificationType notificationType, Item preferences)
         {
             // Every type other than Immediate uses the digest subject and body.
-            return notificationType == NotificationType.Immediate
+            return notificationType == NotificationType.ImmediateNotification
                 ? (preferences.getProperty("subject_single_notifications"), preferences.getProperty("desc_single_notifications"))
                 : (preferences.getProperty("subject_digest_notifications"), preferences.getProperty("desc_digest_notifications"));
         }

@@ -26,7 +26,7 @@ namespace Aras.Server.LORRELIN
       // rather than parsed into the request item.
       var requestDoc = BaseXml.CreateNewXMLDocument(
         "\r\n<Item type='ConversionTask' action='update' id='" + taskId + "'>\r\n\t<user_data>" +
-        BaseXml.Escape4XML(userData) +
+        BaseXml.EscapeXml(userData) +
         "</user_data>\r\n</Item>");
 
       _updateItem.UpdateItem(requestDoc, resultDoc);

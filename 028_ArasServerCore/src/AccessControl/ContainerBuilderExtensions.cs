@@ -1,6 +1,7 @@
 using Autofac;
 using Aras.Server.Core.AccessControl.Cache;
 using Aras.Server.Core.AccessControl.Domain;
+using Aras.Server.Core.AccessControl.Mandatory;
 
 namespace Aras.Server.Core.AccessControl
 {

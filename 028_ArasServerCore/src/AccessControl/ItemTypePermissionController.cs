@@ -58,7 +58,7 @@ namespace Aras.Server.Core.AccessControl
         {
             // Default path: regenerate dependents too and only touch functions whose statement
             // differs from the database.
-            RegenerateSecuredFunctions(securedFunctions, RegenerationStrategy.TryAll, RegenerationMode.Compare);
+            RegenerateSecuredFunctions(securedFunctions, RegenerationStrategy.All, RegenerationMode.Optimized);
         }
 
         /// <summary>
@@ -83,14 +83,14 @@ namespace Aras.Server.Core.AccessControl
 
             // For the TryAll strategy, you will need to receive the entire list of permissions,
             // since in this case, a search for dependent permissions is going to be carried out.
-            if (strategy == RegenerationStrategy.TryAll)
+            if (strategy == RegenerationStrategy.All)
             {
                 allPermissions = _itemTypePermissionFactory.GetAllPermissions();
             }
 
             // For the Compare mode you need to receive the map of hte existing secured functions,
             // since in this case, the comparison of the secured functions will happen.
-            if (mode == RegenerationMode.Compare)
+            if (mode == RegenerationMode.Optimized)
             {
                 securedStatementMap = _sqlFunctionHelper.GetFunctionStatementMap("secured");
             }
@@ -181,7 +181,7 @@ namespace Aras.Server.Core.AccessControl
                 var isNeedToBeApplied = true;
                 var isExist = false;
 
-                if (mode == RegenerationMode.Compare)
+                if (mode == RegenerationMode.Optimized)
                 {
                     // Keyed by InstanceData, the function name, not by the item type name; a
                     // missing key leaves existingStatement null.
@@ -197,7 +197,7 @@ namespace Aras.Server.Core.AccessControl
                     // Marked first so a dependent enqueued below can find this type in the set.
                     temporarySecuredFunctions.Add(currentPermission.Name);
 
-                    if (mode == RegenerationMode.Compare)
+                    if (mode == RegenerationMode.Optimized)
                     {
                         // A function that already exists is altered, not created, since CREATE
                         // fails on an existing name.
@@ -214,14 +214,14 @@ namespace Aras.Server.Core.AccessControl
                         ApplySecuredFunction(statement, currentPermission.InstanceData);
                     }
 
-                    if (mode == RegenerationMode.Compare)
+                    if (mode == RegenerationMode.Optimized)
                     {
                         // Keeps the map in step, so a later visit with the same statement counts
                         // as up to date.
                         securedStatementMap[currentPermission.InstanceData] = statement;
                     }
 
-                    if (strategy == RegenerationStrategy.TryAll)
+                    if (strategy == RegenerationStrategy.All)
                     {
                         // Take only those ItemTypes that depend on the currentPermission
                         var dependentPermissions

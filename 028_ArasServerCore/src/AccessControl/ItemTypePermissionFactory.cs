@@ -156,7 +156,7 @@ namespace Aras.Server.Core.AccessControl
         private IEnumerable<IItemTypePermission> GetPermissions(IEnumerable<string> itemTypeIds)
         {
             var itemTypes = itemTypeIds
-                .Select(id => _cacheItemType.TryGetItemType(CriteriaType.ServerInternal, id))
+                .Select(id => _cacheItemType.TryGetItemType(CriteriaType.Id, id))
                 .Where(it => it != null);
             // Active policies are fetched once per call, not per item type.
             var macPolicies = _macService.GetActiveMacPolicies();

@@ -7,6 +7,7 @@ using Aras.QueryBuilder;
 using Aras.Server.Core.Abstractions.Internal;
 using Aras.Server.Core.AccessControl.Mandatory;
 using Microsoft.SqlServer.TransactSql.ScriptDom;
+using MultiPartIdentifier = Microsoft.SqlServer.TransactSql.ScriptDom.MultiPartIdentifier;
 using ArasPropertyInfo = Aras.Server.Core.PropertyInfo;
 using BinaryExpression = Aras.QueryBuilder.BinaryExpression;
 

@@ -41,13 +41,13 @@ WHERE id = @messageId";
             identitiesSqlList = identitiesSqlList.Replace("'", string.Empty);
 
             var parameters = new InnovatorDBCommandParameterCollection();
-            parameters.Add("@userIdentityList", InnovatorDataType.ixd_mltString, identitiesSqlList);
-            parameters.Add("@userId", InnovatorDataType.ixd_mltString, userId);
-            parameters.Add("@environmentAttributes", InnovatorDataType.ixd_mltString, _environmentAttribute.SerializeEvaluatedEnvironmentAttributes());
-            parameters.Add("@messageId", InnovatorDataType.ixd_id, messageId);
+            parameters.Add("@userIdentityList", InnovatorDataType.MultilingualString, identitiesSqlList);
+            parameters.Add("@userId", InnovatorDataType.MultilingualString, userId);
+            parameters.Add("@environmentAttributes", InnovatorDataType.MultilingualString, _environmentAttribute.SerializeEvaluatedEnvironmentAttributes());
+            parameters.Add("@messageId", InnovatorDataType.Id, messageId);
             // The identity-list id is derived from the same unquoted list, so both parameters
             // describe one identity set.
-            parameters.Add("@userIdentityListId", InnovatorDataType.ixd_mltString, _identityListDbContainer.GetIdentityListId(identitiesSqlList));
+            parameters.Add("@userIdentityListId", InnovatorDataType.MultilingualString, _identityListDbContainer.GetIdentityListId(identitiesSqlList));
 
             // A non-empty result means read access; a missing message and a denied message both
             // give false.

@@ -29,5 +29,8 @@ namespace Aras.Server.Core
 		public const string Manager = "9200A800443E4A5AAA80D0BCE5760307";
 
 		public const string Owner = "538B300BB2A347F396C436E9EEE1976C";
+
+		/// <summary>The id of the World identity, which every user is a member of.</summary>
+		public const string World = "A73B655731924CD0B027E4F4D5FCC0A9";
 	}
 }

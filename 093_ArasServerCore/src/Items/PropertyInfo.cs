@@ -12,6 +12,9 @@ namespace Aras.Server.Core
 		/// <summary>The namespace of the i18n elements that carry a multilingual property's translations.</summary>
 		public const string I18nNamespace = "http://www.aras.com/I18N";
 
+		/// <summary>Counts two properties as one when their ids are equal.</summary>
+		public static IEqualityComparer<PropertyInfo> IdComparer { get; } = EqualityComparer<PropertyInfo>.Create((a, b) => a?.Id == b?.Id, p => p.Id?.GetHashCode() ?? 0);
+
 		/// <summary>True when the property is a column of its item type's table (neither federated nor foreign).</summary>
 		public bool CanBeSelectedFromDatabase => !IsFederated && DataType != InnovatorDataType.Federated && DataType != InnovatorDataType.Foreign;
 

@@ -22,7 +22,7 @@ namespace Aras.Server.Core
 		}
 
 		/// <summary>The answer's first Item element; a fault is thrown and an answer without an Item is refused.</summary>
-		public static XmlElement GetNotNullResponseItem(XmlDocument responseDom, Abstractions.Internal.IErrorLookup errorLookup)
+		public static XmlElement GetNotNullResponseItem(this XmlDocument responseDom, Abstractions.Internal.IErrorLookup errorLookup)
 		{
 			if (responseDom.SelectSingleNode(FaultPath) != null)
 			{
@@ -34,6 +34,9 @@ namespace Aras.Server.Core
 
 		/// <summary>The message of the answer's fault as a user reads it.</summary>
 		public static string GetHumanReadableFaultMessage(XmlDocument responseDom) => responseDom.GetFaultString();
+
+		/// <summary>The faultstring of the response's fault.</summary>
+		public static string GetFaultString(XmlDocument responseDom) => AmlXml.GetFaultString(responseDom);
 
 		/// <summary>
 		/// Makes doc an empty envelope and answers its Body element, holding an empty Result when
@@ -115,7 +118,7 @@ namespace Aras.Server.Core
 		}
 
 		/// <summary>A fault with code 0, the answer for "no items found".</summary>
-		public static bool HasZeroFault(XmlDocument responseDom)
+		public static bool HasZeroFault(this XmlDocument responseDom)
 		{
 			return responseDom?.SelectSingleNode(FaultPath + "/faultcode")?.InnerText.Trim() == "0";
 		}

@@ -22,6 +22,8 @@ namespace Aras.Server.Core
 		/// <summary>The text of the item's property element, or null when it has none.</summary>
 		public static string GetItemProperty(XmlElement item, string name) => AmlXml.GetItemProperty(item, name);
 
+		public static string GetItemProperty(XmlNode item, string name) => AmlXml.GetItemProperty(item, name);
+
 		/// <summary>Removes the item's property elements of that name.</summary>
 		public static void RemoveItemProperty(this XmlElement item, string name) => RemovePropertyFromItems([item], name);
 

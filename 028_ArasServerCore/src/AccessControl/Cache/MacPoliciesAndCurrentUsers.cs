@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Aras.Server.Core.AccessControl.Mandatory;
 
 namespace Aras.Server.Core.AccessControl.Cache
 {

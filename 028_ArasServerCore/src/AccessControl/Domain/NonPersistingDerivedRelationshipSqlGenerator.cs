@@ -7,6 +7,7 @@ using Aras.QueryBuilder.DataModel;
 using Aras.Server.Core.AccessControl.Mandatory;
 using Aras.Server.Core.Abstractions.Internal;
 using Microsoft.SqlServer.TransactSql.ScriptDom;
+using MultiPartIdentifier = Microsoft.SqlServer.TransactSql.ScriptDom.MultiPartIdentifier;
 using DerivedRelationshipSqlGenerator = Aras.Server.Core.AccessControl.DerivedRelationshipSqlGenerator;
 using QueryItem = Aras.QueryBuilder.QueryItem;
 using QueryItemProperty = Aras.QueryBuilder.QueryItemProperty;

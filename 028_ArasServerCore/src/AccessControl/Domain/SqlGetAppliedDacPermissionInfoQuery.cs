@@ -35,7 +35,7 @@ namespace Aras.Server.Core.AccessControl.Domain
 
             var commandParameters = new InnovatorDBCommandParameterCollection
             {
-                { "@destinationLifecycleStateId", InnovatorDataType.Nvarchar, context.DestinationLifecycleStateId },
+                { "@destinationLifecycleStateId", InnovatorDataType.String, context.DestinationLifecycleStateId },
                 GetIdMapTableParameter("@IdPair", context.UniDrInfos)
             };
 

@@ -36,7 +36,7 @@ WHERE DESTINATION_ID = @destinationId";
 
             var commandParameters = new InnovatorDBCommandParameterCollection
             {
-                { "@destinationId", InnovatorDataType.Nvarchar, context.DestinationId },
+                { "@destinationId", InnovatorDataType.String, context.DestinationId },
             };
 
             var set = _database.InnDatabase.ExecuteSelectCommand(GetUnidrsByDestinationIdSql, commandParameters);

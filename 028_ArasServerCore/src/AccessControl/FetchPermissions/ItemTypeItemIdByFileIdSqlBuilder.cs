@@ -24,7 +24,7 @@ namespace Aras.Server.Core.AccessControl.FetchPermissions
 			if (idList != null && idList.Count() > 0)
 			{
 				inWhereClause = IdListSqlParameter.InWhereClause;
-				parameters.Add(IdListSqlParameter.Name, InnovatorDataType.Xml, string.Join(",", idList));
+				parameters.Add(IdListSqlParameter.Name, InnovatorDataType.String, string.Join(",", idList));
 			}
 
 			var sqlPostprocessedString = $@"

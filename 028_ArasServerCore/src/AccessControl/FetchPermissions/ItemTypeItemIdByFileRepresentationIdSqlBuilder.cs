@@ -22,7 +22,7 @@ namespace Aras.Server.Core.AccessControl.FetchPermissions
 			if (idList != null && idList.Count() > 0)
 			{
 				inWhereClause = IdListSqlParameter.InWhereClause;
-				parameters.Add(IdListSqlParameter.Name, InnovatorDataType.Xml, string.Join(",", idList));
+				parameters.Add(IdListSqlParameter.Name, InnovatorDataType.String, string.Join(",", idList));
 			}
 
 			// Rows are numbered over representations before the join, so a page bounds

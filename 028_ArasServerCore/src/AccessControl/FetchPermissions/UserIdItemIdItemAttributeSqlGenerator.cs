@@ -5,6 +5,7 @@ using Aras.QueryBuilder;
 using Aras.Server.Core;
 using Aras.Server.Core.AccessControl.Mandatory;
 using Microsoft.SqlServer.TransactSql.ScriptDom;
+using MultiPartIdentifier = Microsoft.SqlServer.TransactSql.ScriptDom.MultiPartIdentifier;
 
 namespace Aras.Server.Core.AccessControl.FetchPermissions
 {

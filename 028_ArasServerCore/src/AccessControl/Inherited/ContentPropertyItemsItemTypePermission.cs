@@ -95,7 +95,7 @@ WHERE @type IN ('can_delete')";
         {
             // Returns null when there is no relationship type or it has no source id, so callers
             // have to check for null.
-            var relType = _cacheRelationshipType.TryGetRelTypeInfo(CriteriaForRelationshipType.SourceItemTypeId, itemType.Id);
+            var relType = _cacheRelationshipType.TryGetRelTypeInfo(CriteriaForRelationshipType.RelationshipId, itemType.Id);
             if (string.IsNullOrEmpty(relType?.SourceId))
             {
                 return null;

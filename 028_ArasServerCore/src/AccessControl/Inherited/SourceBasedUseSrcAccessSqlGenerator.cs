@@ -57,7 +57,7 @@ CROSS APPLY (
         {
             // Looks up by target item type name, while the content property class looks up by
             // source item type id.
-            RelationshipTypeInfo relType = _cacheRelationshipType.TryGetRelTypeInfo(CriteriaForRelationshipType.TargetItemTypeName, itemType.Name);
+            RelationshipTypeInfo relType = _cacheRelationshipType.TryGetRelTypeInfo(CriteriaForRelationshipType.Name, itemType.Name);
             if (String.IsNullOrEmpty(relType?.SourceId))
             {
                 return null;

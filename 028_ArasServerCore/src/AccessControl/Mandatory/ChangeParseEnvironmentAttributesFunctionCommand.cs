@@ -60,7 +60,7 @@ namespace Aras.Server.Core.AccessControl.Mandatory
             IEnumerable<string> selectList = attributes.Select(a => new
                 {
                     XPath = CreateSelectEnvironmentAttributeValueXPath(a),
-                    Type = a.Type == InnovatorDataType.IDT_TEXT
+                    Type = a.Type == InnovatorDataType.Text
                         ? "NVARCHAR(MAX)"
                         : _database.InnDatabase.GetSQLType(a.Type),
                     ColumnName = _database.InnDatabase.QuoteName(a.Name),
@@ -92,11 +92,11 @@ namespace Aras.Server.Core.AccessControl.Mandatory
             switch (innovatorDataType)
             {
                 // Primitive
-                case InnovatorDataType.IDT_INT: return "xs:integer?";
-                case InnovatorDataType.IDT_TEXT: return "xs:string?";
+                case InnovatorDataType.Integer: return "xs:integer?";
+                case InnovatorDataType.Text: return "xs:string?";
                 // Dates stay strings in XQuery; conversion to the SQL column type happens in
                 // value().
-                case InnovatorDataType.IDT_DATE: // We expect only 'yyyy-MM-ddTHH:mm:ss'
+                case InnovatorDataType.Date: // We expect only 'yyyy-MM-ddTHH:mm:ss'
                     return "xs:string?";
 
                 // Any other data type aborts the rebuild before SQL is sent.

@@ -32,7 +32,7 @@ namespace Aras.Server.Core.AccessControl.Mandatory
 
             GuidModule.IsIdValid(identityId, true);
 
-            IdentityInfo identity = _cacheIdentity.GetIdentityInfo(CriteriaType.ById, identityId, false);
+            IdentityInfo identity = _cacheIdentity.GetIdentityInfo(CriteriaType.Id, identityId, false);
             // An id that is not found in the cache is not rejected here; only known team or system
             // identities raise the error.
             if (identity != null && (identity.IsTeam || identity.IsSystem))

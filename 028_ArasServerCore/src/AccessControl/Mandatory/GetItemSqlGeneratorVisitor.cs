@@ -5,12 +5,12 @@ using System.Data.Common;
 using System.Globalization;
 using Aras.Server.Core;
 using Aras.Server.Core.AccessControl;
-using Aras.Server.Core.PropertyInfoConstants;
 using Aras.Server.Core.Abstractions.Internal;
 using qd = Aras.QueryBuilder;
 using qdt = Aras.QueryBuilder.DataModel;
 using Aras.Server.Core.AccessControl.Mandatory.Queries;
 using Aras.Server.Core.DBClasses;
+using Aras.IOM;
 
 namespace Aras.Server.Core.AccessControl.Mandatory
 {
@@ -22,8 +22,8 @@ namespace Aras.Server.Core.AccessControl.Mandatory
 		/// </summary>
 		private static readonly IReadOnlyCollection<InnovatorDataType> SupportedDataTypes = new List<InnovatorDataType>
 		{
-			InnovatorDataType.IDT_BOOLEAN, InnovatorDataType.IDT_DATE, InnovatorDataType.IDT_DECIMAL, InnovatorDataType.IDT_FLOAT,
-			InnovatorDataType.IDT_INT, InnovatorDataType.IDT_DATETIME, InnovatorDataType.IDT_STRING, InnovatorDataType.IDT_TEXT
+			InnovatorDataType.Boolean, InnovatorDataType.Date, InnovatorDataType.Decimal, InnovatorDataType.Float,
+			InnovatorDataType.Integer, InnovatorDataType.Date, InnovatorDataType.String, InnovatorDataType.Text
 		};
 
 		/// <summary>
@@ -376,12 +376,12 @@ namespace Aras.Server.Core.AccessControl.Mandatory
 			{
 				// Unset booleans become '0', so a LIKE pattern for '0' also matches rows where the
 				// value is NULL.
-				case InnovatorDataType.IDT_BOOLEAN:
+				case InnovatorDataType.Boolean:
 					propertyStringRepresentation = $"ISNULL({propertyIdentifier}, N'0')";
 					break;
 				// Style 126 gives ISO 8601 text, and NVARCHAR(19) keeps only yyyy-mm-ddThh:mi:ss.
 				// Fractional seconds are cut off before matching.
-				case InnovatorDataType.IDT_DATETIME:
+				case InnovatorDataType.Date:
 					propertyStringRepresentation = $"CONVERT(NVARCHAR(19), {propertyIdentifier}, 126)";
 					break;
 				default:
@@ -465,7 +465,7 @@ namespace Aras.Server.Core.AccessControl.Mandatory
 
 			if(UserQueryItemAlias.Equals(queryItem.Alias, StringComparison.Ordinal))
 			{
-				return _cacheItemType.GetItemType(CriteriaType.byid, queryItem.ItemTypeId);
+				return _cacheItemType.GetItemType(CriteriaType.Id, queryItem.ItemTypeId);
 			}
 
 			throw new InvalidOperationException($"Unknown alias: {queryItem.Alias}");
@@ -741,7 +741,7 @@ namespace Aras.Server.Core.AccessControl.Mandatory
 		/// </summary>
 		private PropertyInfoSqlQueryBuilder GetSqlQueryBuilderInstance(PropertyInfo propertyInfo)
 		{
-			if(propertyInfo.DataType == InnovatorDataType.IDT_DATETIME)
+			if(propertyInfo.DataType == InnovatorDataType.Date)
 			{
 				string corporateTimeZone = _corporateTimeZoneProvider.GetCorporateTimeZone();
 				PropertyInfoSqlQueryBuilder sqlQueryBuilder = new DatePropertyInfoSqlQueryBuilder(propertyInfo, corporateTimeZone);

@@ -19,7 +19,7 @@ namespace Aras.Server.Core.AccessControl.Mandatory
             // A missing RELATED_ID falls back to an empty string, not null, before the cache
             // lookup.
             string itemTypeId = (string)macControlledItemTypeDataSet["RELATED_ID", string.Empty];
-            return _cacheItemType.GetItemType(CriteriaType.ByItemId, itemTypeId);
+            return _cacheItemType.GetItemType(CriteriaType.Id, itemTypeId);
         }
     }
 }

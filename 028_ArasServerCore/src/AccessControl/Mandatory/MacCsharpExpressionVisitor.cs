@@ -338,6 +338,27 @@ namespace Aras.Server.Core.AccessControl.Mandatory
 			_expressions.Push(methodCallExpression);
 		}
 
+		public override void Visit(TrueExpression expression)
+		{
+			_expressions.Push(Expression.Constant(true, typeof(bool?)));
+		}
+
+		public override void Visit(FalseExpression expression)
+		{
+			_expressions.Push(Expression.Constant(false, typeof(bool?)));
+		}
+
+		/// <summary>
+		/// Exists, In, Count and variables are no MAC condition entities; the policy validator refuses them.
+		/// </summary>
+		public override void Visit(ExistsExpression expression) => throw new NotSupportedException(nameof(ExistsExpression));
+
+		public override void Visit(InExpression expression) => throw new NotSupportedException(nameof(InExpression));
+
+		public override void Visit(Count value) => throw new NotSupportedException(nameof(Count));
+
+		public override void Visit(Variable value) => throw new NotSupportedException(nameof(Variable));
+
 		public override void Visit(Constant value)
 		{
 			_expressions.Push(Expression.Constant(value.Value));

@@ -26,7 +26,7 @@ namespace Aras.Server.Core.AccessControl.Mandatory
 
 			if ("CurrentUser".Equals(queryItemAlias, StringComparison.Ordinal))
 			{
-				return _cacheItemType.GetItemType(CriteriaType.Empty, queryItemItemTypeId);
+				return _cacheItemType.GetItemType(CriteriaType.Id, queryItemItemTypeId);
 			}
 
 			throw new InvalidOperationException(FormattableString.Invariant($"Unknown alias: {queryItemAlias}"));

@@ -120,15 +120,15 @@ UNION ALL
     {
         var dbCommandParameterCollection = new InnovatorDBCommandParameterCollection
         {
-            {"@pageBeginNumber", InnovatorDataType.Int, pageBeginNumber},
-            {"@pageEndNumber", InnovatorDataType.Int, pageEndNumber},
-            {"@destinationItemTypeId", InnovatorDataType.NVarChar, itemTypeId},
+            {"@pageBeginNumber", InnovatorDataType.Integer, pageBeginNumber},
+            {"@pageEndNumber", InnovatorDataType.Integer, pageEndNumber},
+            {"@destinationItemTypeId", InnovatorDataType.String, itemTypeId},
         };
         var whereClause = string.Empty;
         if (idList != null && idList.Count() > 0)
         {
             whereClause = IdListSqlParameter.InWhereClause;
-            dbCommandParameterCollection.Add(IdListSqlParameter.Name, InnovatorDataType.NVarChar, string.Join(",", idList));
+            dbCommandParameterCollection.Add(IdListSqlParameter.Name, InnovatorDataType.String, string.Join(",", idList));
         }
 
         var query = new SqlQuery($@"{string.Format(CultureInfo.InvariantCulture, HeadRevertedSecuredFunctionPartTemplate, tableName, whereClause)}

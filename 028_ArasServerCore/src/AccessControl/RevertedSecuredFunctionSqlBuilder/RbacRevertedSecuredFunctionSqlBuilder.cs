@@ -38,7 +38,7 @@ internal class RbacRevertedSecuredFunctionSqlBuilder : BaseRevertedSecuredFuncti
             innerWhereClause = IdListSqlParameter.InWhereClause;
             // The ids are passed as one comma-joined parameter, for example "A,B,C", and the IN
             // clause reads them from it rather than having one parameter per id.
-            rbacQueryParameters.Add(IdListSqlParameter.Name, InnovatorDataType.Big, string.Join(",", idList));
+            rbacQueryParameters.Add(IdListSqlParameter.Name, InnovatorDataType.String, string.Join(",", idList));
         }
 
         // Row numbers are assigned inside the subquery after the id filter, so the BETWEEN bounds

@@ -1,6 +1,7 @@
 using Aras.Server.Core;
 using Aras.Server.Core.Abstractions.Internal;
 using Aras.Server.Core.DBClasses;
+using Aras.IOM;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -148,12 +148,12 @@ WHERE [permission_value].id_$_permission > 0";
     /// </summary>
     private ItemTypeInfo GetSourceItemType(ItemTypeInfo itemType)
     {
-        var relationshipType = _cacheRelationshipType.TryGetRelTypeInfo(CriteriaForRelationshipType.ByName, itemType.Name);
+        var relationshipType = _cacheRelationshipType.TryGetRelTypeInfo(CriteriaForRelationshipType.Name, itemType.Name);
         if (string.IsNullOrEmpty(relationshipType?.SourceId))
         {
             return null;
         }
-        return CacheItemType.TryGetItemType(CriteriaType.ById, relationshipType.SourceId);
+        return CacheItemType.TryGetItemType(CriteriaType.Id, relationshipType.SourceId);
     }
 
     private string CreateSourceBasedSecuredFunctionBody()

@@ -117,8 +117,8 @@ WHERE gdp.id_$_permission > 0";
     /// </summary>
     protected override SecuredFunction CreateSecuredFunctionWhenAllDependsOnExist()
     {
-        var relationshipType = _cacheRelationshipType.GetRelTypeInfo(CriteriaForRelationshipType.ById, ItemType.Id);
-        var sourceItemType = CacheItemType.GetItemType(CriteriaType.ById, relationshipType.SourceId);
+        var relationshipType = _cacheRelationshipType.GetRelTypeInfo(CriteriaForRelationshipType.RelationshipId, ItemType.Id);
+        var sourceItemType = CacheItemType.GetItemType(CriteriaType.Id, relationshipType.SourceId);
         var securedFunctionBody = string.Format(CultureInfo.InvariantCulture, SecuredFunctionBodyTemplate, Database.InnDatabase.GetTableName(ItemType.InstanceData), Database.InnDatabase.GetTableName(sourceItemType.InstanceData), sourceItemType.Id);
         var securedFunction = new SecuredFunction(InstanceData, securedFunctionBody);
         return securedFunction;
@@ -146,11 +146,11 @@ WHERE gdp.id_$_permission > 0";
 
     private ItemTypeInfo GetSourceItemType(ItemTypeInfo itemType)
     {
-        var relationshipType = _cacheRelationshipType.TryGetRelTypeInfo(CriteriaForRelationshipType.ByName, itemType.Name);
+        var relationshipType = _cacheRelationshipType.TryGetRelTypeInfo(CriteriaForRelationshipType.Name, itemType.Name);
         if (string.IsNullOrEmpty(relationshipType?.SourceId))
         {
             return null;
         }
-        return CacheItemType.TryGetItemType(CriteriaType.ById, relationshipType.SourceId);
+        return CacheItemType.TryGetItemType(CriteriaType.Id, relationshipType.SourceId);
     }
 }

@@ -1,4 +1,5 @@
 using Aras.Server.Core;
+using Autofac;
 using Aras.Server.Core.Application.IdentityList;
 using Aras.Server.Core.Application.IdentityList.CreateIfNotExists;
 using Aras.Server.Core.Application.IdentityList.Configuration;

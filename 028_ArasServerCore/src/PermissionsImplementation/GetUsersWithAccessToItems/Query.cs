@@ -56,7 +56,7 @@ namespace Aras.Server.Core.PermissionsImplementation.GetUsersWithAccessToItems
 
             if (!string.IsNullOrEmpty(context.ItemTypeId))
             {
-                resultItemType = _cacheItemType.GetItemType(CriteriaType.ID, context.ItemTypeId);
+                resultItemType = _cacheItemType.GetItemType(CriteriaType.Id, context.ItemTypeId);
             }
             else if (!string.IsNullOrEmpty(context.ItemTypeName))
             {

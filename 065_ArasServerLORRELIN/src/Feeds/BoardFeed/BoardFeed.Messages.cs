@@ -4,8 +4,6 @@ using System.Xml;
 using Aras.Mediator;
 using Aras.Server.Core.Abstractions.Internal;
 using Aras.Server.LORRELIN;
-using static Aras.Server.Core.Abstractions.Internal.ItemProperties;
-using static Aras.Server.LORRELIN.XmlHelper;
 
 namespace Aras.Server.Lorrelin.Feeds.BoardFeed;
 

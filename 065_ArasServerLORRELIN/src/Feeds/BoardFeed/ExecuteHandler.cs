@@ -56,7 +56,7 @@ namespace Aras.Server.Lorrelin.Feeds.BoardFeed
                 getItem.GetItem(typeNameByIdRequest, typeIdResult);
                 // A fault from the ItemType lookup is returned as is, and no reference is
                 // resolved.
-                if (HasAnyFault(typeIdResult))
+                if (Aras.Server.Core.Soap.HasAnyFault(typeIdResult))
                 {
                     // return fault
                     return typeIdResult;
@@ -96,7 +96,7 @@ namespace Aras.Server.Lorrelin.Feeds.BoardFeed
 
                 customXMLAnswer.LoadXml(feedReference);
                 applyItem.ApplyItem(customXMLAnswer, resultBoardFeedDoc);
-                if (HasAnyFault(resultBoardFeedDoc))
+                if (Aras.Server.Core.Soap.HasAnyFault(resultBoardFeedDoc))
                 {
                     return resultBoardFeedDoc;
                 }
@@ -117,7 +117,7 @@ namespace Aras.Server.Lorrelin.Feeds.BoardFeed
             {
                 // Gives the result document its envelope and Result node, which the append below
                 // looks up.
-                MakeBordersImplementation(resultBoardFeedDoc);
+                Aras.Server.Core.Soap.MakeBordersImplementation(resultBoardFeedDoc);
                 if (!string.IsNullOrEmpty(polysourceTypeId))
                 {
                     // Keeps only items whose itemtype equals the looked-up polysource type id.

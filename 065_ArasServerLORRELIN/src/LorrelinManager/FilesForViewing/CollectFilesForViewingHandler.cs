@@ -88,7 +88,7 @@ namespace Aras.Server.Lorrelin.LorrelinManager.FilesForViewing
               string itemProperty2 = XmlItem.GetItemProperty(xmlNode, "itemtype");
               // An itemtype property, when present, overrides the node's type attribute as the
               // item type name.
-              string name = string.IsNullOrEmpty(itemProperty2) ? xmlNode.Attributes["type"].Value : this._cacheItemType.GetItemType(CriteriaType.ID, itemProperty2).Name;
+              string name = string.IsNullOrEmpty(itemProperty2) ? xmlNode.Attributes["type"].Value : this._cacheItemType.GetItemType(CriteriaType.Id, itemProperty2).Name;
               string itemProperty3 = XmlItem.GetItemProperty(node, "reference");
               string filter = XmlItem.GetItemProperty(node, "filter");
               // Rebuilt and reparsed for every item node, because the reference is parsed per

@@ -1,11 +1,7 @@
 using System.Collections.Generic;
 using System.Xml;
 using Aras.Mediator;
-using Aras.Server.Lorrelin.LorrelinManager.FilesForViewing.LorrelinManagerHelper;
 using Aras.Server.LORRELIN;
-using ConversionManager.ConversionClasses;
-using Conversion.Base;
-using Housekeeping.Logging;
 
 namespace Aras.Server.Lorrelin.LorrelinManager.FilesForViewing
 {

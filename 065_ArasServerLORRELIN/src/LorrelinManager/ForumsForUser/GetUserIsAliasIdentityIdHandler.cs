@@ -29,7 +29,7 @@ namespace Aras.Server.Lorrelin.LorrelinManager.ForumsForUser
       this._applyMethod.Apply(doc1, doc2);
       // Unlike the identity lookup, a fault here is rethrown, not swallowed.
       if (Soap.HasAnyFault(doc2))
-        throw new InnovatorServerException((XmlNode) doc2);
+        throw new InnovatorServerException(doc2);
       // Throws through GetNotNullResponseItem when the response holds no item.
       return Soap.GetNotNullResponseItem(doc2, this._errorLookup).Attributes["id"].Value;
     }

@@ -121,16 +121,16 @@ internal sealed class GetItemsByReferenceHandler : IActionHandler<GetItemsByRefe
                     if (string.Compare(idProperty, "related_id", StringComparison.OrdinalIgnoreCase) == 0 && forFeedOnly)
                     {
 
-                        var performPropertyRequestAction = new PerformRelatedIdRequest(
+                        var performRelatedIdRequestAction = new PerformRelatedIdRequest(
                             serverInMessage,
                             serverOutMessage,
                                 "/*[local-name()='Envelope' and (namespace-uri()='http://schemas.xmlsoap.org/soap/envelope/' or namespace-uri()='')]/*[local-name()='Body' and (namespace-uri()='http://schemas.xmlsoap.org/soap/envelope/' or namespace-uri()='')]/Result/Item/" + idProperty + "/Item",
                             url);
-                        return _actionProcessor.Process(performPropertyRequestAction);
+                        return _actionProcessor.Process(performRelatedIdRequestAction);
                     }
                     else
                     {
-                        var performPropertyRequestAction = new PerformPropertyRequest(
+                        var innerPropertyRequestAction = new PerformPropertyRequest(
                                 serverInMessage,
                                 serverOutMessage,
                             "/*[local-name()='Envelope' and (namespace-uri()='http://schemas.xmlsoap.org/soap/envelope/' or namespace-uri()='')]/*[local-name()='Body' and (namespace-uri()='http://schemas.xmlsoap.org/soap/envelope/' or namespace-uri()='')]/Result/Item",
@@ -138,7 +138,7 @@ internal sealed class GetItemsByReferenceHandler : IActionHandler<GetItemsByRefe
                                    amlRequest,
                                    idProperty,
                                    forFeedOnly);
-                        amlRequest = _actionProcessor.Process(performPropertyRequestAction);
+                        amlRequest = _actionProcessor.Process(innerPropertyRequestAction);
                     }
                     break;
 
@@ -187,7 +187,7 @@ internal sealed class GetItemsByReferenceHandler : IActionHandler<GetItemsByRefe
                             element.SetAttribute("typeId", itemTypeId);
                             // The type attribute is overwritten with the cached item type name for
                             // that id.
-                            var itemTypeLabel = _cacheItemType.GetItemType(CriteriaType.ById, itemTypeId).Name;
+                            var itemTypeLabel = _cacheItemType.GetItemType(CriteriaType.Id, itemTypeId).Name;
                             element.SetAttribute("type", itemTypeLabel);
                         }
                     }

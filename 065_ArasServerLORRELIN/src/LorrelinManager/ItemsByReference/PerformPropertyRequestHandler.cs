@@ -47,9 +47,9 @@ namespace Aras.Server.Lorrelin.LorrelinManager.ItemsByReference
       List<string> ids = new List<string>();
       // A reply with zero faults counts as "nothing found" and skips collection; any other fault
       // is thrown.
-      if (!tempDom.HasZeroFault<XmlDocument>())
+      if (!tempDom.HasZeroFault())
       {
-        if (tempDom.HasAnyFault<XmlDocument>())
+        if (tempDom.HasAnyFault())
         {
           throw new Exception(tempDom.GetFaultString());
         }
@@ -83,10 +83,10 @@ namespace Aras.Server.Lorrelin.LorrelinManager.ItemsByReference
         {
           // For feeds, only sequence-typed properties plus fixed system ones are selected; with no
           // sequence property, select stays empty.
-          PropertiesList properties = _cacheItemType.GetItemType(CriteriaType.ByValue, propItemType).GetProperties(_cacheProperties);
+          PropertiesList properties = _cacheItemType.GetItemType(CriteriaType.Name, propItemType).GetProperties(_cacheProperties);
           for (int i = 0; i < properties.Count; i++)
           {
-            if (properties[i].DataType == PropertyDataType.Sequence)
+            if (properties[i].DataType == InnovatorDataType.Sequence)
             {
               if (string.IsNullOrEmpty(selectProperties))
               {

@@ -29,9 +29,9 @@ namespace Aras.Server.Lorrelin.LorrelinManager.ItemsByReference
       _getItem.GetItem(request, tempDom);
 
       // A zero-fault reply yields null rather than an empty list, so callers must check for null.
-      if (!tempDom.HasZeroFault<XmlDocument>())
+      if (!tempDom.HasZeroFault())
       {
-        if (tempDom.HasAnyFault<XmlDocument>())
+        if (tempDom.HasAnyFault())
         {
           // Faults are raised as a SOAP fault with code "20" and action "Action".
           throw new FaultException(new FaultReason(tempDom.GetFaultString()), new FaultCode("20"), "Action");

@@ -2,19 +2,10 @@ using System.Xml.Xsl;
 using System.Net.Mail;
 using System.Collections.Generic;
 
-using Aras.IO.Library;
 using Aras.Mediator;
 
 using Aras.Server.Core;
-using Aras.Server.Lorrelin.Context.Managers.Network;
-using Aras.Server.AccessControl.Abstractions.Lorrelin;
-using Aras.Server.Lorrelin.Context;
-using ConversionManager.WorkItems;
 
-using static Aras.Server.Lorrelin.Notifications.MailMessageBodyGenerator.Constants.Literals;
-using static Aras.Server.Lorrelin.Notifications.MailMessageBodyGenerator.Constants.Properties;
-using ConversionManager.ConversionClasses;
-using Aras.Server.Lorrelin.Context.Services.FeatureFlags;
 
 namespace Aras.Server.Lorrelin.Notifications.MailMessageBodyGenerator
 {

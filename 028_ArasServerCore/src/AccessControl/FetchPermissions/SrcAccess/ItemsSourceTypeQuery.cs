@@ -53,7 +53,7 @@ internal class ItemsSourceTypeQuery: IQuery<ItemsSourceTypeQueryContext, IReadOn
 
 		if (originIdList.Any())
 		{
-			parameters.Add(new InnovatorDBCommandParameter("@itemIds", InnovatorDataType.VarChar, string.Join(",", originIdList)));
+			parameters.Add(new InnovatorDBCommandParameter("@itemIds", InnovatorDataType.String, string.Join(",", originIdList)));
 		}
 
 		var sources = _database.InnDatabase.ExecuteSelectCommand(sql, parameters).Enumerate();

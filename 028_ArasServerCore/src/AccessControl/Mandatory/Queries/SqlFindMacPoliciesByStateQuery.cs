@@ -7,9 +7,9 @@ namespace Aras.Server.Core.AccessControl.Mandatory.Queries;
 
 internal class FindMacPoliciesByStateContext
 {
-    public short State { get; }
+    public string State { get; }
 
-    public FindMacPoliciesByStateContext(short state)
+    public FindMacPoliciesByStateContext(string state)
     {
         State = state;
     }
@@ -60,7 +60,7 @@ internal sealed class SqlFindMacPoliciesByStateQuery : IQuery<FindMacPoliciesByS
 
         var commandParameters = new InnovatorDBCommandParameterCollection();
 
-        commandParameters.Add("@state", InnovatorDataType.Short, context.State);
+        commandParameters.Add("@state", InnovatorDataType.String, context.State);
 
         // No ORDER BY here, so the order of returned policies is whatever the database yields.
         return _database.InnDatabase

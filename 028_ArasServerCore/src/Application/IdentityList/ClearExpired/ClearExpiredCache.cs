@@ -1,4 +1,4 @@
-using Aras.Server.Core.Configuration.ConfigSections;
+using Aras.Server.Core.ConfigSections;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -30,8 +30,8 @@ namespace Aras.Server.Core.Application.IdentityList.ClearExpiredRecords
             DateTime expiredTimeBound = GetExpiredTimeBound();
             var parameters = new InnovatorDBCommandParameterCollection
             {
-                { BatchSizeParameter, InnovatorDataType.dbt_int, Configuration.BatchSize },
-                { ExpiredTimeBound, InnovatorDataType.dbt_dateTime, expiredTimeBound },
+                { BatchSizeParameter, InnovatorDataType.Integer, Configuration.BatchSize },
+                { ExpiredTimeBound, InnovatorDataType.Date, expiredTimeBound },
             };
 
             Database.ExecuteSQL(DeleteExpiredIdentityListRecordsSql, parameters);
@@ -46,7 +46,7 @@ namespace Aras.Server.Core.Application.IdentityList.ClearExpiredRecords
             using (var ds = Database.ExecuteSelectCommand(_getExpiredIdentityListInfoRowsExistSql,
                 new InnovatorDBCommandParameterCollection
                 {
-                    { ExpiredTimeBound, InnovatorDataType.dbt_dateTime, GetExpiredTimeBound() }
+                    { ExpiredTimeBound, InnovatorDataType.Date, GetExpiredTimeBound() }
                 }))
             {
                 return Convert.ToBoolean(ds[ExpiredRowsExistValueString], CultureInfo.InvariantCulture);

@@ -52,7 +52,7 @@ WHERE {Constants.IdentityListIdCol} = {IdentityListId}";
         {
             return new InnovatorDBCommandParameterCollection()
             {
-                { IdentityListId, InnovatorDataType.dbt_string, request.IdentityListId }
+                { IdentityListId, InnovatorDataType.String, request.IdentityListId }
             };
         }
 

@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Collections.Generic;
 using Aras.Mediator;
 
 namespace Aras.Server.Lorrelin.Notifications.MailMessageBodyGenerator.MessageBody;

@@ -92,7 +92,7 @@ namespace Aras.Server.Core.AccessControl.FetchPermissions.Mac.ItemAttributes
             // The attribute's SQL must split this string itself. One query runs per attribute.
             var parameters = new InnovatorDBCommandParameterCollection
             {
-                { "@itemIds", InnovatorDataType.AsChar, string.Join(",", itemsId) }
+                { "@itemIds", InnovatorDataType.String, string.Join(",", itemsId) }
             };
             
             foreach (var row in _database.InnDatabase.ExecuteSelectCommand(derivedAttributeInfo.Sql, parameters).Enumerate())

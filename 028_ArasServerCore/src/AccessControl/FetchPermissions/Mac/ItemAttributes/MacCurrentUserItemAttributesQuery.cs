@@ -44,7 +44,7 @@ namespace Aras.Server.Core.AccessControl.FetchPermissions.Mac.ItemAttributes
                 return itemIdAttributes;
             }
             // Users of the "World" identity get an entry for every attribute, even if no rows were returned for them.
-            ISet<string> worldUserIdSetOfAttributes = _userIdentityCache.GetUserIdsByIdentityId(SysIdentities.World, includeSelf: false);
+            ISet<string> worldUserIdSetOfAttributes = _userIdentityCache.GetUserIdsByIdentityId(SysIdentities.World, excludeUsersUnableToLogon: false);
             foreach (KeyValuePair<string, MacDerivedAttributeInfo> attributeInfoKeyValuePair in attributesToCollect)
             {
                 IInnovatorDataSet dataSet = _database.InnDatabase.ExecuteSelectCommand(attributeInfoKeyValuePair.Value.Sql);

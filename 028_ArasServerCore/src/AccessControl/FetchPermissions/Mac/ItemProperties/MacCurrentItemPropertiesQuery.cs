@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Aras.Server.Core.AccessControl.Mandatory.Extensions;
 using Aras.Server.Core.DBClasses;
-using Aras.Server.Core.Extensions;
 
 namespace Aras.Server.Core.AccessControl.FetchPermissions.Mac.ItemProperties;
 
@@ -19,6 +18,18 @@ internal class MacCurrentItemPropertiesQuery : IQuery<MacCurrentItemPropertiesQu
     }
 
     /// <summary>
+    /// Reads the requested columns of the item type's table for the given ids.
+    /// </summary>
+    public IReadOnlyDictionary<string, IReadOnlyDictionary<string, object>> Ask(MacCurrentItemPropertiesQueryContext context)
+    {
+        var columns = context.CurrentItemProperties.Keys.Select(name => $", [{name}]");
+        var sql = $"SELECT [ID] AS [{EscapedIdAliasName}]{string.Concat(columns)} FROM {_database.InnDatabase.GetTableName(context.ItemType)} " +
+            "WHERE [ID] IN (SELECT id FROM GenerateTableOfIDs(@itemIds))";
+
+        return ExecuteQuery(sql, context.CurrentItemProperties, context.IdList);
+    }
+
+    /// <summary>
     /// The result is keyed by item id. An id that returns no row is absent from the result.
     /// </summary>
     private Dictionary<string, IReadOnlyDictionary<string, object>> ExecuteQuery(string sql, IReadOnlyDictionary<string, Type> currentItemProperties, IEnumerable<string> idList)
@@ -27,7 +38,7 @@ internal class MacCurrentItemPropertiesQuery : IQuery<MacCurrentItemPropertiesQu
         // All ids go into one string parameter joined by commas, so ids a and b become "a,b".
         var parameters = new InnovatorDBCommandParameterCollection()
             {
-                { "@itemIds", InnovatorDataType.idtString, string.Join(",", idList.ToList()) },
+                { "@itemIds", InnovatorDataType.String, string.Join(",", idList.ToList()) },
             };
 
         foreach (var ids in _database.InnDatabase.ExecuteSelectCommand(sql, parameters).Enumerate())

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Aras.Server.Core.AccessControl.FetchPermissions.Mac.XClassifications;
 using Aras.Server.Core.AccessControl.FetchPermissions.Mac.XDefined;
 using Aras.Server.Core.AccessControl.FetchPermissions.Mac.XProperty;
+using Aras.Server.Core.AccessControl.Mandatory;
 
 namespace Aras.Server.Core.AccessControl.FetchPermissions.Mac.XCurrentUser
 {
@@ -35,7 +36,7 @@ namespace Aras.Server.Core.AccessControl.FetchPermissions.Mac.XCurrentUser
         {
             // The same user id list feeds all three queries, so each result map is keyed by these
             // ids.
-            var userIdentityIds = _userIdentityCache.GetUserIdsByIdentityId(SysIdentities.World, isAlias: false);
+            var userIdentityIds = _userIdentityCache.GetUserIdsByIdentityId(SysIdentities.World, excludeUsersUnableToLogon: false);
             var userItemType = _cacheItemType.GetItemType(CriteriaType.Name, "User");
 
             // The first result seeds the map; later steps add users it did not return instead of

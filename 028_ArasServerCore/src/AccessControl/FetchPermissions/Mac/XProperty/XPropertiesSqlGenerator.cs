@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text;
-using Aras.Server.Core.AccessControl.Abstractions;
 using Aras.Server.Core.AccessControl.Mandatory;
 using Aras.Server.Core.Abstractions.Internal;
 
@@ -85,7 +84,7 @@ namespace Aras.Server.Core.AccessControl.FetchPermissions.Mac.XProperty
 
             // All ids go in one comma-joined parameter, so the SQL text stays the same whatever
             // the id count; ids "A" and "B" become "A,B".
-            dbParamCollection.Add("@itemIds", InnovatorDataType.String | InnovatorDataType.Variable, string.Join(",", args.ItemIds));
+            dbParamCollection.Add("@itemIds", InnovatorDataType.String, string.Join(",", args.ItemIds));
 
             sb.AppendWindowsLine($"WHERE {idColumn} IN (SELECT id FROM {"GenerateTableOfIDs"}({"@itemIds"}))");
 

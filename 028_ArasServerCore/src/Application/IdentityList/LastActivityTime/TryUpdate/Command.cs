@@ -32,8 +32,8 @@ namespace Aras.Server.Core.Application.IdentityList.LastActivityTime.TryUpdate
         {
             return new InnovatorDBCommandParameterCollection
             {
-                {IdentityListId, InnovatorDataType.Numeric, request.IdentityListInfo.IdentityListId},
-                {NewLastActivityTime, InnovatorDataType.DateTimeUtc, request.IdentityListInfo.LastActivityTime},
+                {IdentityListId, InnovatorDataType.String, request.IdentityListInfo.IdentityListId},
+                {NewLastActivityTime, InnovatorDataType.Date, request.IdentityListInfo.LastActivityTime},
             };
         }
 

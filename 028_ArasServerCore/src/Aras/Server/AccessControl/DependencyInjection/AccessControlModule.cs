@@ -8,6 +8,7 @@ namespace Aras.Server.AccessControl.DependencyInjection
     using Aras.Server.Core.Application.IdentityList;
     using Aras.Server.Core.DBClasses;
     using Autofac;
+    using Module = Autofac.Module;
 
     internal class AccessControlModule : Module
     {
