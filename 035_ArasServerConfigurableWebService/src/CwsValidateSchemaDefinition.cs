@@ -302,7 +302,7 @@ namespace Aras.Server.ConfigurableWebServices
 
             foreach (var type in typesIgnoreCase)
             {
-                var itemTypeInfo = _cacheItemType.GetItemType(CriteriaType.KeyedName, type.Value.ItemType);
+                var itemTypeInfo = _cacheItemType.GetItemType(CriteriaType.Name, type.Value.ItemType);
                 ValidateActions(type, itemTypeInfo.ImplementationType);
                 ValidateProperties(type, typesIgnoreCase, listsIgnoreCase.Keys, itemTypeInfo);
                 ValidateCollections(type, typesIgnoreCase, listsIgnoreCase);
@@ -361,7 +361,7 @@ namespace Aras.Server.ConfigurableWebServices
             var unknownTypes = new List<string>();
             foreach (var typeName in types)
             {
-                var itemType = _cacheItemType.TryGetItemType(CriteriaType.KeyedName, typeName);
+                var itemType = _cacheItemType.TryGetItemType(CriteriaType.Name, typeName);
                 // A lookup that succeeds still fails the check when the case differs. For example,
                 // "part" is reported as unknown when the server type is "Part".
                 if (itemType == null || !string.Equals(itemType.Name, typeName, StringComparison.Ordinal))
@@ -383,7 +383,7 @@ namespace Aras.Server.ConfigurableWebServices
             {
                 try
                 {
-                    var innovatorList = _cacheList.GetList(listName, CriteriaType.KeyedName);
+                    var innovatorList = _cacheList.GetList(listName, CriteriaType.Name);
                     // An ArgumentException from the list lookup is treated as an unknown list, so
                     // that all bad list names are reported together. A case mismatch is reported
                     // in the same way.
@@ -663,13 +663,13 @@ namespace Aras.Server.ConfigurableWebServices
             var relationshipTypes = type.Value.Relationships
                 .Select(collection => types[collection.Value.Type].ItemType).Distinct().ToList();
             var unknownItemTypes = relationshipTypes
-                .Where(name => !_cacheItemType.GetItemType(CriteriaType.KeyedName, name).IsRelationship).ToList();
+                .Where(name => !_cacheItemType.GetItemType(CriteriaType.Name, name).IsRelationship).ToList();
             if (unknownItemTypes.Any())
             {
                 throw new InvalidOperationException(_errorLookup.Lookup("cws_CollectionsTypesReferToTypesWhereItemTypesAreNotRelationshipTypes", type.Key, string.Join(", ", unknownItemTypes)));
             }
 
-            ItemTypeInfo sourceItemTypeInfo = _cacheItemType.GetItemType(CriteriaType.KeyedName, type.Value.ItemType);
+            ItemTypeInfo sourceItemTypeInfo = _cacheItemType.GetItemType(CriteriaType.Name, type.Value.ItemType);
             var allowedRelationships =
                 _cacheRelationshipType.GetRelTypesList(sourceItemTypeInfo.Id, false).Select(e => e.Name).ToArray();
 

@@ -9,7 +9,7 @@ namespace Aras.Server.ConfigurableWebServices
     /// </summary>
     internal static class ODataPathSegmentValidationHelper
     {
-        internal static bool IsCollectionElement(ODataPathSegment pathSegment)
+        internal static bool IsCollectionElement(this ODataPathSegment pathSegment)
         {
             return IsCollectionElement(pathSegment, out _);
         }

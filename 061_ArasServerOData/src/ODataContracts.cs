@@ -13,7 +13,7 @@ namespace Aras.Server.Core
 namespace Aras.Server.OData
 {
     // Contracts of the OData service, written from their callers in this part, 027 and 035.
-    public enum HttpRequestMethod { Unknown, Get, Post, Put, Patch, Delete }
+    public enum HttpRequestMethod { Unknown, Get, Post, Put, Patch, Delete, Merge }
 
     public enum SegmentType { ItemType, Property, SystemSegment, Method }
 

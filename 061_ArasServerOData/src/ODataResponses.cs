@@ -5,6 +5,12 @@ namespace Aras.Server.OData
     /// <summary>A JSON answer; its content type names the OData metadata level.</summary>
     public class JSONResponse : IODataResponse
     {
+        /// <summary>A 200 answer with the given body.</summary>
+        public JSONResponse(string responseContent)
+            : this(responseContent, 200)
+        {
+        }
+
         public JSONResponse(string responseContent, int statusCode)
         {
             ResponseContent = responseContent;
@@ -62,5 +68,16 @@ namespace Aras.Server.OData
         }
 
         public override string ContentType => "text/plain";
+    }
+
+    /// <summary>A 200 XML answer, such as the $metadata document.</summary>
+    public class XMLResponse : JSONResponse
+    {
+        public XMLResponse(string responseContent)
+            : base(responseContent, 200)
+        {
+        }
+
+        public override string ContentType => "application/xml";
     }
 }

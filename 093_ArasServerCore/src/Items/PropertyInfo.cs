@@ -49,6 +49,8 @@ namespace Aras.Server.Core
 		public InnovatorDataType DataType { get; set; }
 		/// <summary>For an item property, the id of the item type it points at.</summary>
 		public string DataSource { get; set; }
+		/// <summary>For a foreign property, the id of the property it shows on the item its source property points at.</summary>
+		public string ForeignProperty { get; set; }
 		public string Label { get; set; }
 		public int? SortOrder { get; set; }
 		/// <summary>The path of the class in the item type's class structure the property belongs to.</summary>

@@ -27,5 +27,17 @@ namespace Aras.Server.Core
 		MultiValueList,
 		GlobalVersion,
 		Id,
+		UnsignedBigInt,
+		ThisItem,
+		MultiList,
+		WebText,
+		SimpleSearch,
+		FormatString,
+		Grid,
+		FSN,
+		Vault,
+		TextFile,
+		Photo,
+		ItemIsVersionable,
 	}
 }

@@ -40,6 +40,29 @@ namespace Aras.Server.Core
 			throw new NotSupportedException("Vault server events are not brought in.");
 		}
 
+		/// <summary>
+		/// A request to the vault server's URL: a POST of contentLength bytes when httpMethod is 0, else a GET.
+		/// The vault method to run goes in the SOAPACTION header, beside the given headers.
+		/// </summary>
+		public static System.Net.HttpWebRequest CreateRequestToVaultServer(string vaultServerUrlPattern, int httpMethod, string responseMethodName,
+			IDictionary<string, string> requestHeaders, long contentLength)
+		{
+#pragma warning disable SYSLIB0014
+			var request = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(vaultServerUrlPattern);
+#pragma warning restore SYSLIB0014
+			request.Method = httpMethod == 0 ? "POST" : "GET";
+			request.Headers.Add("SOAPACTION", responseMethodName);
+			foreach (var header in requestHeaders ?? new Dictionary<string, string>())
+			{
+				request.Headers.Add(header.Key, header.Value);
+			}
+			if (httpMethod == 0)
+			{
+				request.ContentLength = contentLength;
+			}
+			return request;
+		}
+
 		public void SendRequestToVaultServer(VaultInfo vaultInfo, string requestXml, string soapAction, XmlDocument replyDom,
 			IEnumerable<KeyValuePair<string, string>> headers, string userName, bool throwOnError, int timeout)
 		{

@@ -19,6 +19,19 @@ namespace Aras.Server.Core
 			return property;
 		}
 
+		/// <summary>Sets the item's property element to hold the given Item, creating the property when it is missing.</summary>
+		public static XmlElement SetItemProperty(this XmlElement item, string name, XmlElement value)
+		{
+			var property = item.SelectSingleNode(name) as XmlElement ?? (XmlElement)item.AppendChild(item.OwnerDocument.CreateElement(name));
+			property.RemoveAll();
+			property.AppendChild(item.OwnerDocument.ImportNode(value, true));
+			return property;
+		}
+
+		/// <summary>The attribute of the item's property element; null when the item has no such property.</summary>
+		public static string GetItemPropertyAttribute(XmlElement item, string name, string attribute) =>
+			(item.SelectSingleNode(name) as XmlElement)?.GetAttribute(attribute);
+
 		/// <summary>The text of the item's property element, or null when it has none.</summary>
 		public static string GetItemProperty(XmlElement item, string name) => AmlXml.GetItemProperty(item, name);
 

@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
 
@@ -10,6 +12,9 @@ namespace Aras.IOM.ServerExtensions.Authentication
     /// </summary>
     public interface IRequestSender
     {
+        /// <summary>Sends the built request, first writing its body through the callback when one is given.</summary>
+        HttpWebResponse GetResponse(Func<HttpWebRequest> createRequest, Action<Stream> requestStreamCallback);
+
         HttpResponseMessage GetResponse(Func<HttpRequestMessage> createHttpRequestMessage, Func<HttpRequestMessage, HttpResponseMessage> sendAction);
 
         Task<HttpResponseMessage> GetResponseAsync(Func<HttpRequestMessage> createHttpRequestMessage, Func<HttpRequestMessage, Task<HttpResponseMessage>> sendAction);
