@@ -35,11 +35,20 @@ namespace Aras.IOM.OAuth
                 ["client_assertion"] = assertionProvider.CreateAssertion(),
             };
 
+            return await RequestTokenAsync(tokenEndpoint, form, _options.BackChannelClient, cancellationToken).ConfigureAwait(false);
+        }
+
+        /// <summary>
+        /// Posts the grant's form to the token endpoint (through the back channel client when one
+        /// is given) and answers the access token; a refusal throws with the endpoint's error.
+        /// </summary>
+        internal static async Task<string> RequestTokenAsync(Uri tokenEndpoint, Dictionary<string, string> form, HttpClient backChannelClient, CancellationToken cancellationToken)
+        {
             string content;
             HttpResponseMessage response;
             using (var request = new HttpRequestMessage(HttpMethod.Post, tokenEndpoint) { Content = new FormUrlEncodedContent(form) })
             {
-                if (_options.BackChannelClient == null)
+                if (backChannelClient == null)
                 {
                     using (var handler = ApplicationRequestProvider.Instance.GetWebRequestHandler(tokenEndpoint, CookieContainerProviderFactory.GetPerInstanceCookieContainerProvider()))
                     using (var client = new HttpClient(handler))
@@ -49,7 +58,7 @@ namespace Aras.IOM.OAuth
                 }
                 else
                 {
-                    response = await _options.BackChannelClient.SendAsync(request, cancellationToken).ConfigureAwait(false);
+                    response = await backChannelClient.SendAsync(request, cancellationToken).ConfigureAwait(false);
                 }
             }
             using (response)

@@ -33,27 +33,7 @@ namespace Aras.IOM.OAuth
                 ["client_id"] = _options.ClientId,
             };
 
-            using (var handler = ApplicationRequestProvider.Instance.GetWebRequestHandler(tokenEndpoint, CookieContainerProviderFactory.GetPerInstanceCookieContainerProvider()))
-            using (var client = new HttpClient(handler))
-            using (var response = await client.PostAsync(tokenEndpoint, new FormUrlEncodedContent(form), cancellationToken).ConfigureAwait(false))
-            {
-                var content = await response.Content.ReadAsStringAsync(cancellationToken).ConfigureAwait(false);
-                JObject json = null;
-                try
-                {
-                    json = JObject.Parse(content);
-                }
-                catch (Newtonsoft.Json.JsonException)
-                {
-                }
-                var accessToken = (string)json?["access_token"];
-                if (!response.IsSuccessStatusCode || string.IsNullOrEmpty(accessToken))
-                {
-                    throw new InvalidOperationException(FormattableString.Invariant(
-                        $"Cannot get access token from '{tokenEndpoint}': ({(int)response.StatusCode}) {(string)json?["error"]} {(string)json?["error_description"]}").TrimEnd());
-                }
-                return accessToken;
-            }
+            return await ImpersonateTokenProvider.RequestTokenAsync(tokenEndpoint, form, null, cancellationToken).ConfigureAwait(false);
         }
     }
 }
