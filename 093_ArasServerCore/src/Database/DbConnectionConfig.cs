@@ -9,5 +9,8 @@ namespace Aras.Server.Core.ConfigSections
 
 		/// <summary>The provider's connection string (server, database name and credentials).</summary>
 		public string ConnectionString { get; set; }
+
+		/// <summary>Which engine serves the database: empty for SQL Server (the default), "Sqlite" for the SQL Server stand-in under stubs/.</summary>
+		public string Provider { get; set; }
 	}
 }
