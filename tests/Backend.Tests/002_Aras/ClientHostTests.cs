@@ -26,7 +26,7 @@ public class ClientHostCollection : ICollectionFixture<ClientHost> { }
 
 /// <summary>
 /// The web client host as Program builds it, on a test server. It reads its config and content
-/// from the working directory, so this makes one (views, pages and esbuild linked from the part)
+/// from the working directory, so this makes one (views, pages, esbuild and dojo linked from the part)
 /// and changes into it; the token certificate is made here.
 /// </summary>
 public sealed class ClientHost : IDisposable
@@ -41,7 +41,7 @@ public sealed class ClientHost : IDisposable
         string part = AppContext.BaseDirectory;
         while (!File.Exists(Path.Combine(part, "002_Aras", "002_Aras.csproj"))) part = Path.GetDirectoryName(part.TrimEnd('/'));
         part = Path.Combine(part, "002_Aras");
-        foreach (var link in new[] { "pages", "scripts", "nodejs", "Modules/aras.innovator.core.Form", "Modules/aras.innovator.core.License" })
+        foreach (var link in new[] { "pages", "scripts", "nodejs", "javascript/dojo", "Modules/aras.innovator.core.Form", "Modules/aras.innovator.core.License" })
         {
             Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(_folder, link)));
             Directory.CreateSymbolicLink(Path.Combine(_folder, link), Path.Combine(part, link));
@@ -190,6 +190,18 @@ public class ClientHostTests(ClientHost host)
         Assert.Contains("export{", await methods.Content.ReadAsStringAsync());
         Assert.EndsWith("//# sourceMappingURL=GetMapFile?database=DB1", await methods.Content.ReadAsStringAsync());
         Assert.Equal(HttpStatusCode.Unauthorized, (await Send(HttpMethod.Get, "/typescript/Methods?database=DB1")).StatusCode);
+    }
+
+    [Fact]
+    public async Task FormatsComeFromTheLocalesDojoDataAndALocaleWithoutDataFromTheRoot()
+    {
+        const string handler = "/HttpHandlers/LocalizationDataFormatHandler.ashx?type=";
+
+        Assert.Contains("\"dateFormat-medium\":\"MMM d, y\"", await Get(handler + "Date&locale=en"));
+        Assert.Contains("\"dateFormat-medium\":\"dd.MM.y\"", await Get(handler + "Date&locale=de"));
+        Assert.Contains("\"currencyFormat\":\"#,##0.00\u00a0¤\"", await Get(handler + "Number&locale=de"));
+        Assert.Contains("\"currencyFormat\":\"¤\u00a0#,##0.00\"", await Get(handler + "Number&locale=xx-zz"));
+        Assert.Contains("\"currencyFormat\":\"¤#,##0.00;(¤#,##0.00)\"", await Get(handler + "Number&locale=!!"));
     }
 
     [Fact]
