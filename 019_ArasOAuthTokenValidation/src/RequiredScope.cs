@@ -5,6 +5,12 @@ namespace Aras.OAuth.TokenValidation
     /// </summary>
     internal class RequiredScope
     {
+        /// <summary>A scope required on one path (or, with no path, on every request), whatever its SOAP action.</summary>
+        internal RequiredScope(string name, string? path = null)
+            : this(name, path, null)
+        {
+        }
+
         internal RequiredScope(string name, string? onUrl, string? onSoapAction)
         {
             Name = name;

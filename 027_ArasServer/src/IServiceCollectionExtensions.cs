@@ -14,6 +14,7 @@ using Microsoft.Extensions.DependencyInjection;
 using SoapCore;
 using SoapCore.Extensibility;
 using AuthenticationOptions = Aras.Server.Configuration.AuthenticationOptions;
+using RequiredScope = Aras.OAuth.TokenValidation.RequiredScope;
 
 namespace Aras.Server
 {
@@ -138,7 +139,7 @@ namespace Aras.Server
             services.Configure<ActiveUsersManagementOptions>(configuration.GetSection("ActiveUsersManagement"));
         }
 
-        private static Aras.OAuth.TokenValidation.TokenValidationOptions GetTokenValidationOptions(OAuth.Configuration.TokenValidationConfiguration tokenValidationConfiguration)
+        private static Aras.OAuth.TokenValidation.TokenValidationOptions GetTokenValidationOptions(Aras.OAuth.Configuration.TokenValidationConfiguration tokenValidationConfiguration)
         {
             // The Authenticate scope is only demanded on "/Authenticate.aspx"; "Innovator" has no
             // path.

@@ -7,16 +7,11 @@ using Aras.Server.ConfigurableWebServices.Configuration;
 using Aras.Server.Core;
 using Aras.Server.Core.Abstractions.Internal;
 using Aras.Server.Core.BrokerService;
-using Aras.Server.Core.ConfigSections.IDistributedLockService;
-using Aras.Server.Core.Diagnostics;
-using Aras.Server.Core.ExternalProcessor;
 using Aras.Server.Core.RabbitMQBroker;
-using Aras.Server.Core.Sync;
 using Aras.Server.Extensions;
 using Aras.Server.Filters;
 using Aras.Server.Formatters;
 using Aras.Server.HealthCheck;
-using Aras.Server.Jobs.Client.Impl;
 using Aras.Server.Jobs.Configuration;
 using Aras.Server.Licensing;
 using Aras.Server.Middlewares;
@@ -161,13 +156,13 @@ namespace Aras.Server
             healthChecksBuilder
                 .AddCheck<DatabaseConnectivityHealthCheck>("DatabaseConnectivityHealthCheck",
                     tags: [HealthCheckConstants.SystemHealthCheckTagName])
-                .AddRabbitMQ((provider, options) =>
+                .AddRabbitMQ(provider =>
                     {
                         var connectionFactoryProvider = provider.GetRequiredService<IRabbitMQConnectionFactoryProvider>();
                         // The check takes its factory from the shared provider under the
                         // "HealthCheck" name. The cast assumes the provider returns a
                         // RabbitMQ.Client factory.
-                        options.ConnectionFactory = (RabbitMQ.Client.IConnectionFactory)connectionFactoryProvider.GetConnectionFactory("HealthCheck");
+                        return ((RabbitMQ.Client.IConnectionFactory)connectionFactoryProvider.GetConnectionFactory("HealthCheck")).CreateConnectionAsync();
                     },
                     "RabbitMQHealthCheck",
                     tags: [HealthCheckConstants.SystemHealthCheckTagName]);
@@ -258,7 +253,7 @@ namespace Aras.Server
                         if (healthCheck.Name == "RabbitMQHealthCheck")
                         {
                             var innovatorServerConfig = endpoints.ServiceProvider.GetRequiredService<IInnovatorServerConfig>();
-                            return innovatorServerConfig.GetCacheSettings().InvalidationBrokerType == Core.ConfigSections.CacheConfig.CacheInvalidationBrokerType.RabbitMq;
+                            return innovatorServerConfig.GetCacheSettings().InvalidationBrokerType == Core.ConfigSections.CacheConfig.CacheInvalidationBrokerType.MessageQueueInvalidationBroker;
                         }
 
                         return true;

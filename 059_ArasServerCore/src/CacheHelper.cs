@@ -13,5 +13,17 @@ namespace Aras.Server.Core
                 key.Add(context.GetLanguageCode());
             }
         }
+
+        /// <summary>
+        /// The metadata dates as the client's metadata cache reads them: "id|modified on" (UTC,
+        /// round-trip format) entries joined with ';'.
+        /// </summary>
+        internal static string PackItemsMetadataResponse(System.Collections.Generic.IEnumerable<MetaDataDate> dates) =>
+            dates == null ? string.Empty : string.Join(";", System.Linq.Enumerable.Select(dates, date =>
+                date.Id + "|" + date.ModifiedOn.ToUniversalTime().ToString("o", System.Globalization.CultureInfo.InvariantCulture)));
+
+        /// <summary>Item types are packed like the other metadata, ordered by id so that equal sets give equal text.</summary>
+        internal static string PackItemTypesMetadataResponse(System.Collections.Generic.IEnumerable<MetaDataDate> dates) =>
+            PackItemsMetadataResponse(dates == null ? null : System.Linq.Enumerable.OrderBy(dates, date => date.Id, System.StringComparer.Ordinal));
     }
 }

@@ -6,9 +6,31 @@ namespace Aras.Server.Licensing
 {
 	public sealed class LicenseManager : ILicenseManager
 	{
+		private const string NoLicenceService = "The licence service is not available: no feature tree or licence can be read or imported.";
+
 		public string ConsumeLicense(string featureName)
 		{
-			throw new InnovatorServerException($"The feature '{featureName}' is not licensed.");
+			throw new FeatureNotFoundException($"The feature '{featureName}' is not licensed.");
+		}
+
+		public string GetServerInfo()
+		{
+			throw new InnovatorServerException(NoLicenceService);
+		}
+
+		public string GetFeatureTree()
+		{
+			throw new InnovatorServerException(NoLicenceService);
+		}
+
+		public void UpdateFeatureTree(string encryptedFeatureTree)
+		{
+			throw new InnovatorServerException(NoLicenceService);
+		}
+
+		public void ImportFeatureLicense(string encryptedFeatureLicense)
+		{
+			throw new InnovatorServerException(NoLicenceService);
 		}
 	}
 }

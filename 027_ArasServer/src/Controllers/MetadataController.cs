@@ -93,7 +93,7 @@ namespace Aras.Server.Controllers
 
 			return new GetItemTypeMetadataResponse(container, GetODataMetadata(), new Uri(HttpContext.Request.GetEncodedUrl()))
 			{
-				RequestMethod = HttpRequestMethod.POST
+				RequestMethod = HttpRequestMethod.Post
 			};
 		}
 
@@ -108,7 +108,7 @@ namespace Aras.Server.Controllers
 
 			return new GetItemTypeMetadataResponse(responseBody, GetODataMetadata(), new Uri(HttpContext.Request.GetEncodedUrl()))
 			{
-				RequestMethod = HttpRequestMethod.GET,
+				RequestMethod = HttpRequestMethod.Get,
 				ItemTypeId = id
 			};
 		}

@@ -21,6 +21,16 @@ internal class ArasServerModule : Module
 {
     protected override void Load(ContainerBuilder builder)
     {
+        // The server's settings and host, the application state, and the licence checks over the
+        // licence service (its stand-in, under stubs/, holds no licence).
+        builder.RegisterType<Configuration.InnovatorServerConfig>().As<IInnovatorServerConfig>().SingleInstance();
+        builder.RegisterType<Configuration.ServerEnvironment>().As<Core.Abstractions.Internal.IServerEnvironment>().SingleInstance();
+        builder.RegisterType<InnovatorApplicationState>().As<IInnovatorApplicationState>().SingleInstance();
+        builder.RegisterType<Licensing.LicenseManager>().As<Licensing.ILicenseManager>().SingleInstance();
+        builder.RegisterType<Licensing.LicenseStorage>().As<Licensing.ILicenseStorage>().SingleInstance();
+        builder.RegisterType<FrameworkLicense>().As<IFrameworkLicense>().As<IFrameworkLicenseInfo>();
+        builder.RegisterType<InnovatorServicesBootstrapper>().AsSelf();
+
         builder.RegisterType<SoapActionProcessor>().As<ISoapActionProcessor>();
 
         builder.RegisterType<ConflictDetectionWebService>().As<IConflictDetectionWebService>();

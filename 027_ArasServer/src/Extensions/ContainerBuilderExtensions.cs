@@ -29,23 +29,28 @@ internal static class ContainerBuilderExtensions
         ICustomizationResolver customizationResolver)
     {
         builder.RegisterModule(new ArasServerModule());
-        builder.RegisterModule(new QueryBuilder.DependencyInjection.QueryBuilderModule());
-        builder.RegisterModule(new DerivedRelationships.DependencyInjection.DerivedRelationshipsModule());
+        // Waits for 025 (the query builder), which is not built yet:
+        // builder.RegisterModule(new QueryBuilder.DependencyInjection.QueryBuilderModule());
+        // Waits for 007 (derived relationships), which is not built yet:
+        // builder.RegisterModule(new DerivedRelationships.DependencyInjection.DerivedRelationshipsModule());
         builder.RegisterModule(new Database.DependencyInjection.DatabaseModule());
         builder.RegisterModule(new MetadataCacheModule());
         // The resolver is passed into the core and lifecycle modules as well as the customization
         // step, so all three see the same set of customizations.
-        builder.RegisterModule(new Core.DependencyInjection.ArasServerCoreModule(customizationResolver));
+        // Waits for 028 (the server core), which is not built yet:
+        // builder.RegisterModule(new Core.DependencyInjection.ArasServerCoreModule(customizationResolver));
         builder.RegisterModule(new ArasServerSsrsReportModule());
         builder.RegisterModule(new Workflow.DependencyInjection.WorkflowModule());
         builder.RegisterModule(new WhereUsed.DependencyInjection.WhereUsedModule());
         builder.RegisterModule(new Lifecycle.DependencyInjection.LifecycleModule(customizationResolver));
-        builder.RegisterModule(new Lorrelin.DependencyInjection.LorrelinModule());
+        // Waits for 065 (LORRELIN), which is not built yet:
+        // builder.RegisterModule(new Lorrelin.DependencyInjection.LorrelinModule());
         builder.RegisterModule(new ArasServerReplicationModule());
         builder.RegisterModule(new OData.DependencyInjection.ODataModule());
         builder.RegisterModule(new InBasketModule());
         builder.RegisterModule(new MethodInvocationModule());
-        builder.RegisterModule(new Mailing.DependencyInjection.MailingModule());
+        // Waits for the core's TransactionInternal (028), which 056's module registers:
+        // builder.RegisterModule(new Mailing.DependencyInjection.MailingModule());
         builder.RegisterModule(new Configurator.DependencyInjection.ConfiguratorServicesModule());
         builder.RegisterModule(new Client.ServerClientModule());
         builder.RegisterModule(new ArasJobsModule());
@@ -57,7 +62,8 @@ internal static class ContainerBuilderExtensions
         builder.RegisterModule(new ConfigurableWebServices.ArasServerConfigurableWebServicesModule());
         builder.RegisterModule(new ArasServerEnterpriseSearchModule());
         builder.RegisterModule(new Conversion.DependencyInjection.ConversionModule());
-        builder.RegisterModule(new AccessControl.DependencyInjection.AccessControlModule());
+        // Waits for 028 (the server core), which is not built yet:
+        // builder.RegisterModule(new AccessControl.DependencyInjection.AccessControlModule());
         builder.RegisterModule(new EffectiviyServicesModule());
 
         // Kept after all feature modules: Autofac lets the last registration of a service win, so

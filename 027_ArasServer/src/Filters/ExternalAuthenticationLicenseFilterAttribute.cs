@@ -14,6 +14,7 @@ using Microsoft.Extensions.Logging;
 using System;
 using System.Linq;
 using System.Security.Claims;
+using Constants = Aras.OAuth.TokenValidation.Constants;
 
 internal sealed class ExternalAuthenticationLicenseFilterAttribute : ActionFilterAttribute
 {

@@ -23,7 +23,8 @@ namespace Aras.Server.InternalMethods
         /// </summary>
         private static readonly Dictionary<string, Type> MethodMap = new Dictionary<string, Type> {
             {"Aras.Server.Core.GetAvailableStates,Aras.Server.Core", typeof(GetAvailableStates) },
-            {"Aras.Server.Core.AddHistoryNotificationTask,Aras.Server.Core", typeof(AddHistoryNotificationTask) },
+            // Waits for 065 (LORRELIN), which is not built yet:
+            // {"Aras.Server.Core.AddHistoryNotificationTask,Aras.Server.Core", typeof(AddHistoryNotificationTask) },
             {"Aras.Server.Core.CreateConversionTask,Aras.Server.Core", typeof(CreateConversionTaskMethod) },
             {"Aras.Server.Core.CreateConversionTask,Aras.Server.Conversion", typeof(CreateConversionTaskMethod) },
             {"Aras.Server.Core.FileRepresentationTypeCharacteristicOnBeforeDelete,Aras.Server.Core", typeof(FileRepresentationTypeCharacteristicOnBeforeDelete) },
@@ -45,7 +46,8 @@ namespace Aras.Server.InternalMethods
             {"Aras.Server.Core.EnterpriseSearch.EnterpriseSearchGetRootsHandler,Aras.Server.Core", typeof(EnterpriseSearchGetRootsHandler) },
             {"Aras.Server.Core.EnterpriseSearch.EnterpriseSearchSetIndexedHandler,Aras.Server.Core", typeof(EnterpriseSearchSetIndexedHandler) },
             {"Aras.Server.Core.EnterpriseSearch.EnterpriseSearchSynchronizeUserMappingHandler,Aras.Server.Core", typeof(EnterpriseSearchSynchronizeUserMappingHandler) },
-            {"Aras.Server.Core.EnterpriseSearch.EnterpriseSearchGetUserCountFromInternalCache,Aras.Server.Core", typeof(EnterpriseSearchGetUserCountFromInternalCache) },
+            // Waits for 028 (the server core), whose access-control cache this 047 method reads:
+            // {"Aras.Server.Core.EnterpriseSearch.EnterpriseSearchGetUserCountFromInternalCache,Aras.Server.Core", typeof(EnterpriseSearchGetUserCountFromInternalCache) },
             {"Aras.Server.Core.EnterpriseSearch.EnterpriseSearchGetTotalCountToIndexHandler,Aras.Server.Core", typeof(EnterpriseSearchGetTotalCountToIndexHandler) },
             {"Aras.Server.Core.EnterpriseSearch.EnterpriseSearchVersionIndexed,Aras.Server.Core", typeof(EnterpriseSearchVersionIndexed) }
         };

@@ -1,11 +1,5 @@
-using Aras.Core;
-using Aras.Core.ExtensibleFiles;
-using Aras.IO.Storage.FileNaming.Models;
-using Aras.IO.Storage.FileNaming.NamingStrategies;
-using Aras.Server.Consts;
 using Aras.Server.Core;
 using Microsoft.Extensions.Caching.Memory;
-using IOM;
 
 namespace Aras.Server.Services
 {

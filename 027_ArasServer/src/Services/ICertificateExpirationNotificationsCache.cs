@@ -1,4 +1,3 @@
-using Aras.OAuth.TokenValidation.Exceptions;
 using Microsoft.Extensions.Caching.Memory;
 using System.Security.Cryptography;
 

@@ -1,6 +1,3 @@
-using Aras.Core.Exceptions;
-using Aras.OAuth.TokenValidation.Exceptions;
-using IOM;
 using System;
 
 namespace Aras.Server.Services

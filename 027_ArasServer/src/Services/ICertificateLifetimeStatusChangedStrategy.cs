@@ -1,5 +1,3 @@
-using Aras.OAuth.Model.Consts;
-using Aras.OAuth.TokenValidation.Exceptions;
 using Aras.Server.Core;
 
 namespace Aras.Server.Services

@@ -1,7 +1,4 @@
-using Aras.Core.Exceptions;
-using Aras.Core.Requests;
 using Aras.Server.Core;
-using Aras.Server.Requests;
 using System;
 
 namespace Aras.Server.Services

@@ -1,12 +1,4 @@
-using Aras.OAuth.Model.Consts;
-using Aras.OAuth.TokenValidation.Exceptions;
-using Aras.Server.Consts;
 using Aras.Server.OData;
-using Aras.Server.OData.Model;
-using Aras.Server.OData.VerifyRequestLocation;
-using Aras.Server.Security.Core.OAuth;
-using Aras.Telemetry.Activities.Wrappers;
-using IOM;
 using System;
 using System.Collections.Specialized;
 using SystemContract = System.ServiceModel;

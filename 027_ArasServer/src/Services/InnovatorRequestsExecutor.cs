@@ -34,7 +34,7 @@ internal class InnovatorRequestsExecutor : IInnovatorRequestsExecutor
     {
         try
         {
-            if (requestHttpMethod == HttpRequestMethod.GET)
+            if (requestHttpMethod == HttpRequestMethod.Get)
             {
                 return _getItem.GetItemWithPropertyConditions(amlDocument);
             }
@@ -52,7 +52,7 @@ internal class InnovatorRequestsExecutor : IInnovatorRequestsExecutor
 
     public bool IsItemExists(string itemType, string id)
     {
-        var queryResult = _getItem.GetItemByCriteria(itemType, CriteriaType.ItemId, id, "id");
+        var queryResult = _getItem.GetItemByCriteria(itemType, CriteriaType.Id, id, "id");
         // Any fault counts as "not found", including permission or query errors.
         return !Soap.HasAnyFault(queryResult);
     }

@@ -1,6 +1,4 @@
-using Aras.IOME.NotificationManager.SOAP;
 using Aras.Net;
-using IOM;
 
 namespace Aras.Server.Services
 {

@@ -3,6 +3,7 @@ using System.Collections.Specialized;
 using Aras.Server.Core;
 using Aras.IOM;
 using Aras.Server.Core.Abstractions.Internal;
+using Aras.Server.Core.Exceptions.SnapshotExceptions;
 using Aras.Server.OData;
 using Microsoft.AspNetCore.WebUtilities;
 using Aras.Server.Utils;

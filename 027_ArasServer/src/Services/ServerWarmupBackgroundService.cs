@@ -8,7 +8,6 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
-using Aras.Server.Core.MetaDataInfo.PropertyInfo.ServiceLocator;
 using System.Globalization;
 
 namespace Aras.Server.Services;
@@ -40,8 +39,9 @@ internal class ServerWarmupBackgroundService : IHostedService
         if (isWarmupEnabled)
         {
             // This must be configured before the first warm-up uses property SQL builders.
-            PropertyInfoSqlBuilderFactoryConfigurator.Configure(
-                _serviceProvider.GetRequiredService<ISessionI18nProvider>());
+            // Waits for the core's get-item SQL builders (028), which no part holds yet:
+            // PropertyInfoSqlBuilderFactoryConfigurator.Configure(
+            //     _serviceProvider.GetRequiredService<ISessionI18nProvider>());
             WarmupDatabases(dbLockTimeout, cancellationToken);
         }
         else
@@ -56,7 +56,7 @@ internal class ServerWarmupBackgroundService : IHostedService
     {
         // The shuffle spreads start order, so several servers starting together don't all hit the
         // same database first.
-        var dbConnectionIDs = _serverConfig.GetDbConnectionConfigs().Select(dbConfig => dbConfig.Id).Shuffle().ToList();
+        var dbConnectionIDs = Extensions.CollectionExtensions.Shuffle(_serverConfig.GetDbConnectionConfigs().Select(dbConfig => dbConfig.Id)).ToList();
         foreach (var dbConnectionID in dbConnectionIDs)
         {
             // Cancellation is checked between databases only. A warm-up already running is not

@@ -1,3 +1,4 @@
+using Aras.Server.Core.BrokerService;
 using System.ServiceModel;
 
 namespace Aras.Server.WebServices

@@ -89,7 +89,7 @@ namespace Aras.Server.Core.RabbitMQBroker
                     if (_connection is null)
                     {
                         var factory = _connectionFactoryProvider.GetConnectionFactory(_connectionSuffix);
-                        _connection = factory.CreateConnection();
+                        _connection = factory.CreateConnectionAsync().GetAwaiter().GetResult();
                     }
                 }
                 finally

@@ -6,6 +6,7 @@ using System.Diagnostics;
 using System.Globalization;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using Aras.Server.Core.Configuration;
 using Aras.Veracode;
 using Microsoft.Extensions.Logging;
@@ -96,25 +97,24 @@ namespace Aras.Server.Core.RabbitMQBroker
                 // to the caller and the message may be lost.
                 InvokeRmqOperation(_rabbitMQProducerConnection, (channel) =>
                 {
-                    channel.ConfirmSelect();
                     // The exchange is declared on every send and every listen so whichever side
                     // starts first creates it; the arguments must match on both sides or the
                     // broker rejects the declaration.
-                    channel.ExchangeDeclare(_exchangeName, ExchangeType, true, true);
+                    channel.ExchangeDeclareAsync(_exchangeName, ExchangeType, true, true).GetAwaiter().GetResult();
 
                     var body = Encoding.UTF8.GetBytes(message);
-                    var props = channel.CreateBasicProperties();
-                    props.DeliveryMode = 2; // persistent messages
-                    props.Headers = new Dictionary<string, object> { { "MessageSender", MessageSender } };
+                    var props = new BasicProperties();
+                    props.DeliveryMode = DeliveryModes.Persistent; // persistent messages
+                    props.Headers = new Dictionary<string, object?> { { "MessageSender", MessageSender } };
 
                     if (activity != null)
                     {
                         RabbitMQTelemetryHelper.StoreContextToMessageProps(activity.Context, props);
                     }
 
-                    channel.BasicPublish(_exchangeName, string.Empty, props, body);
+                    channel.BasicPublishAsync(_exchangeName, string.Empty, false, props, body).AsTask().GetAwaiter().GetResult();
                     _logger.LogInformation("Test Message sent: [" + VeracodeHelper.SanitizeString(message) + "]");
-                }, _writeRetryPolicy);
+                }, _writeRetryPolicy, new CreateChannelOptions(publisherConfirmationsEnabled: true, publisherConfirmationTrackingEnabled: false));
             }
         }
 
@@ -128,7 +128,7 @@ namespace Aras.Server.Core.RabbitMQBroker
 
                 InvokeRmqOperation(_rabbitMQConsumerConnection, (channel) =>
                 {
-                    channel.ExchangeDeclare(_exchangeName, ExchangeType, true, true);
+                    channel.ExchangeDeclareAsync(_exchangeName, ExchangeType, true, true).GetAwaiter().GetResult();
 
                     var queueName = $"queue-{_exchangeName}-{QueueNameSuffix}-{Environment.MachineName}";
                     // Queue names longer than 255 characters are rejected by the broker, so the
@@ -136,17 +136,17 @@ namespace Aras.Server.Core.RabbitMQBroker
                     queueName = queueName.Substring(0, Math.Min(queueName.Length, MaxQueueLength));
                     // The broker deletes the queue once it has gone unused for 120000 ms (two
                     // minutes), so queues of dead instances do not pile up.
-                    var queueArgs = new Dictionary<string, object> { { "x-expires", 120000 }, };
-                    var queue = channel.QueueDeclare(
+                    var queueArgs = new Dictionary<string, object?> { { "x-expires", 120000 }, };
+                    var queue = channel.QueueDeclareAsync(
                         queueName,
                         durable:false,
                         exclusive:false,
                         autoDelete:false,
-                        arguments: queueArgs);
-                    channel.QueueBind(queue.QueueName, _exchangeName, string.Empty);
+                        arguments: queueArgs).GetAwaiter().GetResult();
+                    channel.QueueBindAsync(queue.QueueName, _exchangeName, string.Empty).GetAwaiter().GetResult();
 
-                    var consumer = new EventingBasicConsumer(channel);
-                    consumer.Received += (model, ea) =>
+                    var consumer = new AsyncEventingBasicConsumer(channel);
+                    consumer.ReceivedAsync += async (model, ea) =>
                     {
                         if (!IsMyOwnMessage(ea.BasicProperties))
                         {
@@ -154,17 +154,21 @@ namespace Aras.Server.Core.RabbitMQBroker
                         }
                         // Every delivery is acked, own messages included; if the callback throws,
                         // the exception escapes before this line and the message stays unacked.
-                        channel.BasicAck(ea.DeliveryTag, multiple: false);
+                        await channel.BasicAckAsync(ea.DeliveryTag, multiple: false);
                     };
 
-                    channel.BasicConsume(queue.QueueName, false, consumer);
+                    channel.BasicConsumeAsync(queue.QueueName, false, consumer).GetAwaiter().GetResult();
 
                     // store local variable to prevent spurious ObjectDisposedException
                     var closeEvent = _closeEvent;
 
                     // Cancellation by the broker releases the wait below, so the channel is
                     // disposed and the loop builds a new consumer.
-                    consumer.ConsumerCancelled += (o, args) => ProcessConsumerCancelledEvent(closeEvent);
+                    consumer.UnregisteredAsync += (o, args) =>
+                    {
+                        ProcessConsumerCancelledEvent(closeEvent);
+                        return Task.CompletedTask;
+                    };
 
                     // this possible under concurrent execution of .Listen(), StopListening() and .Send()
                     if (!_needToListen)
@@ -243,7 +247,7 @@ namespace Aras.Server.Core.RabbitMQBroker
             }
         }
 
-        private void InvokeRmqOperation(IConnection rabbitMQConnection, Action<IModel> operation, Policy policy)
+        private void InvokeRmqOperation(IConnection rabbitMQConnection, Action<IChannel> operation, Policy policy, CreateChannelOptions? channelOptions = null)
         {
             try
             {
@@ -251,7 +255,7 @@ namespace Aras.Server.Core.RabbitMQBroker
                 {
                     // A fresh channel per attempt, so a retry never reuses a channel the broker
                     // has closed after an error.
-                    using var channel = rabbitMQConnection.CreateModel();
+                    using var channel = rabbitMQConnection.CreateChannelAsync(channelOptions).GetAwaiter().GetResult();
                     operation(channel);
                 });
             }
@@ -261,7 +265,7 @@ namespace Aras.Server.Core.RabbitMQBroker
             }
         }
 
-        private static bool IsMyOwnMessage(IBasicProperties properties)
+        private static bool IsMyOwnMessage(IReadOnlyBasicProperties properties)
         {
             // The header arrives from the broker as raw bytes and is compared as a UTF-8 string.
             var headers = properties.Headers;

@@ -24,14 +24,14 @@ namespace Aras.Server.Core.RabbitMQBroker
             Propagator.Inject(new PropagationContext(context, default), props, InjectTraceContextIntoBasicProperties);
         }
 
-        public static PropagationContext LoadContextFromHeaders(IBasicProperties props) => 
+        public static PropagationContext LoadContextFromHeaders(IReadOnlyBasicProperties props) => 
             Propagator.Extract(default, props, ExtractTraceContextFromBasicProperties);
 
         private static void InjectTraceContextIntoBasicProperties(IBasicProperties props, string key, string value)
         {
             if (props.Headers == null)
             {
-                props.Headers = new Dictionary<string, object>();
+                props.Headers = new Dictionary<string, object?>();
             }
 
             // Values are stored as UTF-8 bytes, matching how the broker hands headers back on
@@ -39,7 +39,7 @@ namespace Aras.Server.Core.RabbitMQBroker
             props.Headers[key] = Encoding.UTF8.GetBytes(value);
         }
 
-        private static IEnumerable<string> ExtractTraceContextFromBasicProperties(IBasicProperties props, string key)
+        private static IEnumerable<string> ExtractTraceContextFromBasicProperties(IReadOnlyBasicProperties props, string key)
         {
             if (props.Headers != null && 
                 props.Headers.TryGetValue(key, out var value))

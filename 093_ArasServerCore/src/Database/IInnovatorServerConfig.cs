@@ -22,5 +22,8 @@ namespace Aras.Server.Core
 		CacheConfig GetCacheSettings();
 
 		ReportingServicesConfig GetReportingServicesConfig();
+
+		/// <summary>The OAuth servers the clients sign in at: name, and URL pattern (see IServerEnvironment.TransformUrl).</summary>
+		IDictionary<string, string> GetOAuthServerUrls();
 	}
 }

@@ -270,6 +270,15 @@ namespace Aras.Server.Core
 			return rs.GetValue<string>("PREFIX") + number + rs.GetValue<string>("SUFFIX");
 		}
 
+		/// <summary>
+		/// Runs the action with the rights of the database's privileged user. The configured
+		/// connection's login is that user, so the action runs on this connection as it is.
+		/// </summary>
+		public virtual void ExecuteAsPrivilegedUser(Action action) => action();
+
+		/// <summary>A named application lock held by the current transaction.</summary>
+		public virtual ILockerWithTimeout CreateDatabaseLocker() => new SQLServerDatabaseLocker(this);
+
 		#endregion
 
 		#region Schema

@@ -63,6 +63,13 @@ namespace Aras.Server.Core
 		public string SourceId { get; set; }
 		/// <summary>Hidden in relationship grids.</summary>
 		public bool IsHidden2 { get; set; }
+		public bool Readonly { get; set; }
+		public string ColumnAlignment { get; set; }
+		public int? ColumnWidth { get; set; }
+		/// <summary>The precision and scale of a decimal property.</summary>
+		public int? Prec { get; set; }
+		public int? Scale { get; set; }
+		public string PrivatePermissionBehavior { get; set; }
 	}
 
 	/// <summary>The properties of one item type.</summary>

@@ -148,7 +148,7 @@ namespace Aras.Server.Core
 
     public abstract class LogoutEventArgs { }
 
-    public abstract class OnAfterMainTransactionSuccessEventArgs { }
+    public class OnAfterMainTransactionSuccessEventArgs { }
 
     /// <summary>The id of the version an item's versioning made.</summary>
     public abstract class AfterVersionEventArgs

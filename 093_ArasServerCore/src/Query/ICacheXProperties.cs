@@ -7,5 +7,7 @@ namespace Aras.Server.Core
 	{
 		/// <summary>The definitions with these ids, by id; an unknown id has no entry.</summary>
 		IDictionary<string, PropertyInfo> GetXProperties(IEnumerable<string> ids);
+
+		ICollection<XClassificationTreeInfo> GetXClassificationTrees();
 	}
 }

@@ -11,6 +11,9 @@ namespace Aras.Server.Core.Abstractions.Internal
 		/// <summary>Writes the current user's identity ids, comma-separated, as the Result of responseDom.</summary>
 		void GetIdentityList(System.Xml.XmlDocument itemDom, System.Xml.XmlDocument responseDom);
 
+		/// <summary>Checks the signed-in user and writes the user's details (the validateuser answer) into userDom.</summary>
+		void ValidateUser(System.Xml.XmlDocument itemDom, System.Xml.XmlDocument userDom);
+
 		/// <summary>
 		/// The secured function call that reads the item type's table filtered to the rows the
 		/// current user may access; its parameters go into queryDataInfo. A null permType reads with

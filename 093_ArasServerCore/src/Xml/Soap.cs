@@ -51,6 +51,10 @@ namespace Aras.Server.Core
 		}
 
 		/// <summary>Makes responseDom an empty envelope and answers its Body's new Result element.</summary>
+		/// <summary>The envelope and body; with withResult, the Result element under the body too.</summary>
+		public static XmlElement MakeBordersImplementation(this XmlDocument responseDom, bool withResult) =>
+			withResult ? MakeBordersImplementation(responseDom) : MakeBody(responseDom, false);
+
 		public static XmlElement MakeBordersImplementation(this XmlDocument responseDom)
 		{
 			responseDom.RemoveAll();
@@ -76,6 +80,15 @@ namespace Aras.Server.Core
 		}
 
 		/// <summary>Makes responseDom a fault answer with this code and message, and the detail under detail/message.</summary>
+		/// <summary>The fault with its detail; the exception, when given, is not shown to the client.</summary>
+		public static void SetErrorMessage(XmlDocument responseDom, string faultCode, string faultString, string detail, System.Exception exception)
+		{
+			if (detail == null)
+				SetErrorMessage(responseDom, faultCode, faultString);
+			else
+				SetErrorMessage(responseDom, faultCode, faultString, detail);
+		}
+
 		public static void SetErrorMessage(XmlDocument responseDom, string faultCode, string faultString, string detail)
 		{
 			SetErrorMessage(responseDom, faultCode, faultString);

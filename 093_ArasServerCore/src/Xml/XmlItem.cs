@@ -19,6 +19,17 @@ namespace Aras.Server.Core
 			return property;
 		}
 
+		/// <summary>Sets the property to null (is_null="1", no value), or clears that mark when isNull is false.</summary>
+		public static XmlElement SetItemPropertyNull(this XmlElement item, string name, bool isNull)
+		{
+			var property = item.SetItemProperty(name, string.Empty);
+			if (isNull)
+				property.SetAttribute("is_null", "1");
+			else
+				property.RemoveAttribute("is_null");
+			return property;
+		}
+
 		/// <summary>Sets the item's property element to hold the given Item, creating the property when it is missing.</summary>
 		public static XmlElement SetItemProperty(this XmlElement item, string name, XmlElement value)
 		{

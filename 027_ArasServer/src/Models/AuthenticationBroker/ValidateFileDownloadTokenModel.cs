@@ -1,3 +1,4 @@
+using Aras.Server.Core.BrokerService;
 using Newtonsoft.Json;
 
 namespace Aras.Server.Models.AuthenticationBroker;

@@ -1,7 +1,3 @@
-using Aras.AmlCommand;
-using Aras.Core;
-using Aras.Core.Exceptions;
-using Aras.Server.Consts;
 using Aras.Server.Core;
 using System.Xml;
 

@@ -1,8 +1,5 @@
-using Aras.Core;
-using Aras.Server.Consts;
 using Aras.Server.Core;
 using System.Xml;
-using Aras.Server.Consts.Metadata;
 
 namespace Aras.Server.Services.Metadata
 {

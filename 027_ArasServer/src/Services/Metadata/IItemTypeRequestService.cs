@@ -1,11 +1,6 @@
-using Aras.Core.Logging;
-using Aras.Server.Consts;
-using Aras.Server.Consts.InnovatorDatabase;
-using Aras.Server.Consts.Metadata;
 using Aras.Server.Core;
 using Aras.Server.Models;
 using Aras.Server.OData;
-using Aras.Server.Security.Core.Config.Options;
 using System;
 using System.Xml;
 

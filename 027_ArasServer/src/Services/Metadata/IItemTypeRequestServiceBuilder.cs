@@ -1,5 +1,3 @@
-using Aras.Core.Logging;
-using Aras.Server.Repositories.Metadata;
 using System;
 using System.Xml;
 

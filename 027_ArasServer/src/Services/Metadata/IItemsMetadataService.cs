@@ -1,8 +1,3 @@
-using Aras.AmlCommand;
-using Aras.Core;
-using Aras.Server.Consts.Metadata;
-using Aras.Server.MetadataCache.Abstractions.Internal.SchemaStorage;
-using Aras.Server.Repositories.Metadata;
 using System;
 using System.Xml;
 

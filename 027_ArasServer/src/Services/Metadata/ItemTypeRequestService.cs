@@ -35,7 +35,7 @@ namespace Aras.Server.Services.Metadata
                 return response.ImportNode(item, true);
             };
             // The default builder ignores the query parameters and requests by id only.
-            _buildPostRequest = (itemId, itemTypeId) => BuildSingleItemRequestDom(CriteriaType.ID, itemTypeId);
+            _buildPostRequest = (itemId, itemTypeId) => BuildSingleItemRequestDom(CriteriaType.Id, itemTypeId);
         }
 
         public void SetSoapAction(string value)
@@ -86,12 +86,12 @@ namespace Aras.Server.Services.Metadata
 
         public XmlDocument GetItemById(string itemTypeId)
         {
-            return GetItemTypeByXmlRequest(() => BuildSingleItemRequestDom(CriteriaType.ID, itemTypeId));
+            return GetItemTypeByXmlRequest(() => BuildSingleItemRequestDom(CriteriaType.Id, itemTypeId));
         }
 
         public XmlDocument GetItemByName(string itemTypeName)
         {
-            return GetItemTypeByXmlRequest(() => BuildSingleItemRequestDom(CriteriaType.NAME, itemTypeName));
+            return GetItemTypeByXmlRequest(() => BuildSingleItemRequestDom(CriteriaType.Name, itemTypeName));
         }
         /// <summary>
         /// The supplied function must return well-formed XML; otherwise LoadXml throws before any
@@ -112,7 +112,7 @@ namespace Aras.Server.Services.Metadata
             // For example, "a&b" becomes "a&amp;b". Any criteria type other than NAME falls back
             // to an id lookup.
             string escapedValue = SecurityElement.Escape(criteriaValue);
-            if (criteriaType == CriteriaType.NAME)
+            if (criteriaType == CriteriaType.Name)
             {
                 result += $"<name>{escapedValue}</name>";
             }

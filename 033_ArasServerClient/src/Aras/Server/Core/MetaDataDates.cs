@@ -5,15 +5,6 @@ using System.Linq;
 
 namespace Aras.Server.Core
 {
-    /// <summary>The last change of one metadata item, which the client compares with its own copy.</summary>
-    [Serializable]
-    public class MetaDataDate
-    {
-        public string Id { get; set; }
-
-        public DateTime ModifiedOn { get; set; }
-    }
-
     /// <summary>The metadata kinds whose dates <c>ICacheDates.GetItemsMetadata</c> serves, by name.</summary>
     internal enum CacheDatesType
     {

@@ -1,0 +1,44 @@
+using System;
+using System.Xml;
+using Aras.Server.Core;
+
+namespace Aras.Server.Services
+{
+    /// <summary>
+    /// A server fault (InnovatorServerException) reaches the caller as it is, also when it is
+    /// wrapped (by the container or a handler); any other exception becomes a general server fault
+    /// with its message.
+    /// </summary>
+    internal class ExceptionTransformService : IExceptionTransformService
+    {
+        public XmlDocument TransformExceptionToSoapFaultResponse(Exception exception, string actionDescription = null)
+        {
+            var serverException = (InnovatorServerException)TransformToResponseExceptionForUser(exception);
+            var faultDom = BaseXml.CreateNewXMLDocument();
+            if (actionDescription == null)
+            {
+                faultDom.SetErrorMessage(serverException.FaultCode, serverException.Message);
+            }
+            else
+            {
+                // The detail names the action the fault happened in.
+                Soap.SetErrorMessage(faultDom, serverException.FaultCode, serverException.Message, actionDescription);
+            }
+
+            return faultDom;
+        }
+
+        public Exception TransformToResponseExceptionForUser(Exception exception)
+        {
+            for (var inner = exception; inner != null; inner = inner.InnerException)
+            {
+                if (inner is InnovatorServerException serverException)
+                {
+                    return serverException;
+                }
+            }
+
+            return new InnovatorServerException(exception.Message, exception);
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using Autofac;
+
+namespace Aras.Server.OData.DependencyInjection
+{
+    /// <summary>
+    /// Registers the OData request controller for the server's container. The server's OData
+    /// service builds the metadata and rules of each request itself.
+    /// </summary>
+    internal class ODataModule : Module
+    {
+        protected override void Load(ContainerBuilder builder)
+        {
+            builder.RegisterType<ODataRequestController>().As<IODataRequestController>();
+        }
+    }
+}
