@@ -2,6 +2,7 @@ using Microsoft.AspNetCore.Authentication.JwtBearer;
 using Microsoft.Extensions.Options;
 using Microsoft.IdentityModel.Tokens;
 using System;
+using System.Linq;
 
 namespace Aras.OAuth.TokenValidation
 {
@@ -46,7 +47,8 @@ namespace Aras.OAuth.TokenValidation
                 IssuerSigningKey = new X509SecurityKey(_tokenValidationOptions.SigningCertificate),
                 SaveSigninToken = false,
                 ValidateAudience = true,
-                ValidAudience = audience,
+                // The OAuth server (013) names a token's audience after the API resource of its scope.
+                ValidAudiences = (_tokenValidationOptions.RequiredScopes ?? Enumerable.Empty<RequiredScope>()).Select(scope => scope.Name).Append(audience),
                 ClockSkew = _tokenValidationOptions.ClockSkew
             };
         }
