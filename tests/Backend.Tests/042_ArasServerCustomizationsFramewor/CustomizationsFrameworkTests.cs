@@ -82,8 +82,21 @@ public class CustomizationsFrameworkTests
         // The server's layout: <base>/customizations/<plug-in>/*.dll, add-ons only under <base>/applications.
         var baseDirectory = NewBaseDirectory();
         CompileTo(Path.Combine(baseDirectory, "customizations", "Acme", "Acme.Customizations.dll"), Customization("Shout"));
-        var resolver = CustomizationResolver.Create(
-            new CustomizationsFrameworkConfig("applications", "customizations", baseDirectory, StringComparison.OrdinalIgnoreCase), Logger);
+        // The resolver is one per process and the server's host may have made it already: this test
+        // makes its own and gives the server's back afterwards.
+        var instance = typeof(CustomizationResolver).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static);
+        var serverResolver = instance.GetValue(null);
+        instance.SetValue(null, null);
+        CustomizationResolver resolver;
+        try
+        {
+            resolver = CustomizationResolver.Create(
+                new CustomizationsFrameworkConfig("applications", "customizations", baseDirectory, StringComparison.OrdinalIgnoreCase), Logger);
+        }
+        finally
+        {
+            instance.SetValue(null, serverResolver);
+        }
 
         var builder = new ContainerBuilder();
         builder.RegisterActionProcessor().WithHandlerCustomizations();
