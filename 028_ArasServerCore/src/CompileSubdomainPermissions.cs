@@ -24,6 +24,31 @@ namespace Aras.Server.Core
         }
 
         /// <summary>
+        /// Runs after domain definitions are promoted: one made Active gets its compiled permission
+        /// records rebuilt from its policies; one sent back to Preliminary loses them.
+        /// </summary>
+        public void Main(System.Xml.XmlDocument inDom, System.Xml.XmlDocument outDom, object eventData)
+        {
+            if (eventData is not OnAfterPromoteEventArgs args)
+            {
+                return;
+            }
+
+            foreach (var transition in args.ItemTransitions)
+            {
+                if (IsPromoteToActive(transition.Value))
+                {
+                    DeleteCompiledPermissionItemsForDomainDefinition(transition.Key);
+                    CompilePermissionItemsForDomainDefinition(transition.Key);
+                }
+                else if (IsPromoteToPreliminary(transition.Value))
+                {
+                    DeleteCompiledPermissionItemsForDomainDefinition(transition.Key);
+                }
+            }
+        }
+
+        /// <summary>
         /// Fetches the definition with its policies and their permissions in one request, then adds
         /// one compiled record per permission.
         /// </summary>

@@ -6,11 +6,11 @@ using Aras.Server.Core.Abstractions.Internal;
 namespace Aras.Server.Core;
 
 internal class RegenerateSecuredFunctions(
-    IPermissions permissions,
+    PermissionsInternal permissions,
     IXProperties xProperties) : IInternalMethod
 {
     private readonly IXProperties _xProperties = xProperties;
-    private readonly IPermissions _permissions = permissions;
+    private readonly PermissionsInternal _permissions = permissions;
 
     /// <summary>
     /// Main method of AML that regenerate all secured functions.

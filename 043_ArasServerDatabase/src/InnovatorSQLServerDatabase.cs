@@ -32,5 +32,15 @@ namespace Aras.Server.Database
             _logger.LogTrace("Connecting to {DataSource}", new SqlConnectionStringBuilder(_connectionString).DataSource);
             return new SqlConnection(_connectionString);
         }
+
+        /// <summary>A table-valued parameter names its user-defined table type.</summary>
+        protected override void ConfigureParameter(DbParameter dbParameter, InnovatorDBCommandParameter parameter)
+        {
+            if (parameter.DataType == InnovatorDataType.Structured && dbParameter is SqlParameter sqlParameter)
+            {
+                sqlParameter.SqlDbType = System.Data.SqlDbType.Structured;
+                sqlParameter.TypeName = parameter.TypeName;
+            }
+        }
     }
 }

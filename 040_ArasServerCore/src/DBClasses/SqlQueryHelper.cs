@@ -9,7 +9,7 @@ internal static class SqlQueryHelper
   /// back.
   /// </summary>
   [SqlQueryCleanser("Replaces \"'\" by \"''\". Does not allow injection through string literal.")]
-  internal static string EscapeString(string? strIn) => strIn?.Replace("'", "''");
+  internal static string EscapeString(this string? strIn) => strIn?.Replace("'", "''");
 
   /// <summary>
   /// Adds only the outer quotes. Quotes inside targetString are left as they are.
@@ -33,6 +33,6 @@ internal static class SqlQueryHelper
   /// <summary>
   /// The name is upper-cased before escaping, and a null name is treated as empty.
   /// </summary>
-  internal static string GetSafeDbObjectName(string name)
+  internal static string GetSafeDbObjectName(this string name)
     => EncloseInSquareBrackets((name ?? string.Empty).ToUpperInvariant());
 }

@@ -22,6 +22,9 @@ namespace Aras.Server.Core.Abstractions.Internal
 	{
 		void DeleteItem(XmlDocument inDom, XmlDocument outDom);
 
+		/// <summary>Deletes the items of the named type with those ids; a failure throws.</summary>
+		void DeleteItem(string itemTypeName, string[] idList);
+
 		/// <summary>Purges the Items in inDom (each generation alone) as the instructions direct.</summary>
 		void PurgeItem(XmlDocument inDom, XmlDocument outDom, DeleteItemInstructions instructions);
 	}

@@ -22,5 +22,8 @@ namespace Aras.Server.Core
 		CacheConfig GetCacheSettings();
 
 		ReportingServicesConfig GetReportingServicesConfig();
+
+		/// <summary>The identity list intervals, or null when none is configured.</summary>
+		IdentityListManagementConfig GetIdentityListManagementConfig();
 	}
 }

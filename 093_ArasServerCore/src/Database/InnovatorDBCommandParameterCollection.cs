@@ -14,7 +14,16 @@ namespace Aras.Server.Core
 			Value = value;
 		}
 
+		/// <summary>A table-valued parameter: value is a DataTable of the user-defined table type typeName.</summary>
+		public InnovatorDBCommandParameter(string name, InnovatorDataType dataType, string typeName, object value) : this(name, dataType, value)
+		{
+			TypeName = typeName;
+		}
+
 		public string Name { get; }
+
+		/// <summary>The user-defined table type of a Structured parameter.</summary>
+		public string TypeName { get; }
 
 		public InnovatorDataType DataType { get; }
 

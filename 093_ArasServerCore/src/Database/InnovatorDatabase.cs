@@ -151,6 +151,36 @@ namespace Aras.Server.Core
 			return true;
 		}
 
+		/// <summary>What a SELECT without a table needs after its columns: nothing in T-SQL.</summary>
+		public string sqlSelectFromNothing()
+		{
+			return string.Empty;
+		}
+
+		/// <summary>The column type values of the data type are stored in.</summary>
+		public string GetSQLType(InnovatorDataType dataType)
+		{
+			switch (dataType)
+			{
+				case InnovatorDataType.Integer: return "INT";
+				case InnovatorDataType.Float: return "FLOAT";
+				case InnovatorDataType.Decimal: return "DECIMAL(38, 18)";
+				case InnovatorDataType.Date: return "DATETIME";
+				case InnovatorDataType.Boolean: return "CHAR(1)";
+				case InnovatorDataType.Item:
+				case InnovatorDataType.Id: return "CHAR(32)";
+				case InnovatorDataType.Text:
+				case InnovatorDataType.FormattedText: return "NVARCHAR(MAX)";
+				default: return "NVARCHAR(4000)";
+			}
+		}
+
+		/// <summary>The value as a literal of the data type's column type, such as CAST(N'5' AS INT).</summary>
+		public string sqlCast(string value, InnovatorDataType dataType)
+		{
+			return "CAST(N'" + QuoteValue(value) + "' AS " + GetSQLType(dataType) + ")";
+		}
+
 		/// <summary>The name of the function that replaces NULL with a default.</summary>
 		public string sqlNull()
 		{
@@ -188,10 +218,16 @@ namespace Aras.Server.Core
 					dbParameter.ParameterName = parameter.Name;
 					dbParameter.DbType = GetDbType(parameter.DataType);
 					dbParameter.Value = parameter.Value ?? DBNull.Value;
+					ConfigureParameter(dbParameter, parameter);
 					command.Parameters.Add(dbParameter);
 				}
 			}
 			return command;
+		}
+
+		/// <summary>Sets what the provider's own parameter needs beyond name, type and value (a table type's name).</summary>
+		protected virtual void ConfigureParameter(DbParameter dbParameter, InnovatorDBCommandParameter parameter)
+		{
 		}
 
 		/// <summary>Booleans travel as the "0"/"1" text they are stored as.</summary>
@@ -199,6 +235,7 @@ namespace Aras.Server.Core
 		{
 			switch (dataType)
 			{
+				case InnovatorDataType.Structured: return DbType.Object;
 				case InnovatorDataType.Integer: return DbType.Int32;
 				case InnovatorDataType.Float: return DbType.Double;
 				case InnovatorDataType.Decimal: return DbType.Decimal;
@@ -300,9 +337,62 @@ namespace Aras.Server.Core
 			};
 		}
 
+		/// <summary>Whether the secured function (schema secured) of that name exists.</summary>
+		public bool SecuredFunctionExists(string securedFunctionName)
+		{
+			var parameters = new InnovatorDBCommandParameterCollection
+			{
+				{ "@name", InnovatorDataType.String, QuoteName("secured") + "." + QuoteName(GenerateTableName(securedFunctionName)) },
+			};
+			using InnovatorDataSet rs = ExecuteSelectCommand("SELECT 1 FROM [sys].[objects] WHERE object_id = OBJECT_ID(@name) AND type = 'IF'", parameters);
+			return !rs.Eof;
+		}
+
 		public string GetNewUConstrName()
 		{
 			return "UC_" + Guid.NewGuid().ToString("N").ToUpper(CultureInfo.InvariantCulture);
+		}
+
+		#endregion
+
+		#region Rights and locks
+
+		/// <summary>
+		/// Runs the action with the rights to change the database's schema. The server reaches each
+		/// database through the one login of its connection string, so the action runs on this
+		/// connection.
+		/// </summary>
+		public void ExecuteAsPrivilegedUser(Action action)
+		{
+			action();
+		}
+
+		/// <summary>
+		/// Runs the action on a new connection of its own, outside this connection's transaction, so
+		/// what it writes is committed whatever becomes of that transaction.
+		/// </summary>
+		public void ExecuteAsRegularInSeparateConnectionPool(Action action)
+		{
+			DbConnection connection = _connection;
+			DbTransaction transaction = _transaction;
+			_connection = CreateConnection();
+			_transaction = null;
+			try
+			{
+				action();
+			}
+			finally
+			{
+				_connection.Dispose();
+				_connection = connection;
+				_transaction = transaction;
+			}
+		}
+
+		/// <summary>A lock on a name, shared by every server on this database.</summary>
+		public DBClasses.SQLServerDatabaseLocker CreateDatabaseLocker()
+		{
+			return new DBClasses.SQLServerDatabaseLocker(this);
 		}
 
 		#endregion

@@ -7,6 +7,10 @@ namespace Aras.Server.Core
 	/// </summary>
 	public class InnovatorServerException : Exception
 	{
+		public InnovatorServerException() : this(FaultCodes.Aras_GeneralServerFault, (string)null)
+		{
+		}
+
 		public InnovatorServerException(string message) : this(FaultCodes.Aras_GeneralServerFault, message)
 		{
 		}

@@ -40,5 +40,11 @@ namespace Aras.Server.Core.Abstractions.Internal
 
 		/// <summary>The given columns of the items matching the criteria that the current user may get.</summary>
 		IInnovatorDataSet GetItemInfoFromDatabaseWithPermissionsCheck(ItemTypeInfo itemType, IEnumerable<string> properties, ItemCriteria criteria);
+
+		/// <summary>
+		/// The select the get of the Item element would run, in FromTables with its parameters, without
+		/// running it; unless ignorePermissions, it reads only the rows the current user has permissionType on.
+		/// </summary>
+		QueryDataInfo GetSelectSql(ItemTypeInfo itemType, XmlElement item, bool ignorePermissions, bool countOnly, string permissionType);
 	}
 }

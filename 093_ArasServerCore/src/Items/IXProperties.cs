@@ -18,5 +18,8 @@ namespace Aras.Server.Core
 
 		/// <summary>The AML that adds the extended properties to the item type read for the client.</summary>
 		string ExtendGetItemTypeForClientByXProperties();
+
+		/// <summary>Recreates the secured function of the values table of the extended property with that id; null recreates them all.</summary>
+		void RebuildSecuredFunction(string xPropertyDefinitionId);
 	}
 }

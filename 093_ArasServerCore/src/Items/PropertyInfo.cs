@@ -39,6 +39,8 @@ namespace Aras.Server.Core
 		public string Pattern { get; set; }
 		/// <summary>For an extended property, the table its values are stored in.</summary>
 		public string StorageTable { get; set; }
+		/// <summary>An extended property (xPropertyDefinition), whose values live in its storage table.</summary>
+		public bool IsExtended => !string.IsNullOrEmpty(StorageTable);
 		public string DefaultValue { get; set; }
 		/// <summary>A column holding one language's value of a multilingual property.</summary>
 		public bool IsTranslation { get; set; }
@@ -59,6 +61,8 @@ namespace Aras.Server.Core
 		public bool IsFederated { get; set; }
 		public bool IsRequired { get; set; }
 		public int? StoredLength { get; set; }
+		/// <summary>For a decimal property, the digits after the decimal point.</summary>
+		public int? Scale { get; set; }
 		/// <summary>The id of the item type the property belongs to.</summary>
 		public string SourceId { get; set; }
 		/// <summary>Hidden in relationship grids.</summary>

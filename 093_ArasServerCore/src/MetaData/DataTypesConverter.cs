@@ -31,10 +31,11 @@ namespace Aras.Server.Core
 			[InnovatorDataType.MultiValueList] = "mv_list",
 			[InnovatorDataType.GlobalVersion] = "global_version",
 			[InnovatorDataType.Id] = "id",
+			[InnovatorDataType.Token] = "token",
 		};
 
 		/// <summary>The AML name; an empty string for a type with none.</summary>
-		public static string InnDataTypesToString(InnovatorDataType dataType) =>
+		public static string InnDataTypesToString(this InnovatorDataType dataType) =>
 			Names.TryGetValue(dataType, out var name) ? name : string.Empty;
 
 		/// <summary>The type of an AML name, in any case; default(InnovatorDataType) for an unknown name.</summary>

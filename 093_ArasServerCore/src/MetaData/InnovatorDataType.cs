@@ -39,5 +39,9 @@ namespace Aras.Server.Core
 		TextFile,
 		Photo,
 		ItemIsVersionable,
+		/// <summary>A property that holds a function protection token.</summary>
+		Token,
+		/// <summary>A table-valued command parameter (a DataTable of a user-defined table type).</summary>
+		Structured,
 	}
 }

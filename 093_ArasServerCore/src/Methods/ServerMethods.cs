@@ -166,13 +166,27 @@ namespace Aras.Server.Core
         public abstract void BaseGetItem(System.Xml.XmlDocument outDom);
     }
 
-    public abstract class OnAfterAddEventArgs { }
+    /// <summary>The item an add inserted; an add of several items also lists their ids.</summary>
+    public abstract class OnAfterAddEventArgs
+    {
+        public abstract string Id { get; }
+
+        /// <summary>The ids of all items the add inserted; null for a single item.</summary>
+        public abstract System.Collections.Generic.IList<string> IdList { get; }
+    }
 
     public abstract class OnAfterCopyEventArgs { }
 
     public abstract class OnBeforeUpdateEventArgs { }
 
-    public abstract class OnAfterUpdateEventArgs { }
+    /// <summary>The item an update changed; an update that made new generations also lists their ids.</summary>
+    public abstract class OnAfterUpdateEventArgs
+    {
+        public abstract string Id { get; }
+
+        /// <summary>The ids of the items the update left current; null for a single item.</summary>
+        public abstract System.Collections.Generic.IList<string> NewItemsIds { get; }
+    }
 
     public abstract class OnBeforeDeleteEventArgs { }
 

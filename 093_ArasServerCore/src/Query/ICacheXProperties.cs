@@ -7,5 +7,11 @@ namespace Aras.Server.Core
 	{
 		/// <summary>The definitions with these ids, by id; an unknown id has no entry.</summary>
 		IDictionary<string, PropertyInfo> GetXProperties(IEnumerable<string> ids);
+
+		/// <summary>The xClass with that id.</summary>
+		XClassInfo GetXClassInfo(string xClassId);
+
+		/// <summary>The xClassificationTree with that id.</summary>
+		XClassificationTreeInfo GetXClassificationTreeInfo(string xClassificationTreeId);
 	}
 }

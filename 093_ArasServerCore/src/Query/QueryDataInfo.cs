@@ -1,11 +1,12 @@
 using System.Collections.Generic;
+using System.Text;
 using Aras.Server.Core.GetItem.QueryDataInfo;
 
 namespace Aras.Server.Core
 {
 	/// <summary>
-	/// The state of one SQL select over an item type: the columns it reads and the parameters its
-	/// clauses add.
+	/// The state of one SQL select over an item type: the columns it reads, the tables and joins it
+	/// reads them from and the parameters its clauses add.
 	/// </summary>
 	public class QueryDataInfo
 	{
@@ -20,5 +21,50 @@ namespace Aras.Server.Core
 		public IList<SelectedColumnInfo> SelectedColumns { get; }
 
 		public InnovatorDBCommandParameterCollection DbCommandParameters { get; } = new InnovatorDBCommandParameterCollection();
+
+		/// <summary>The FROM part of the select, and after a get is built, the select itself.</summary>
+		public StringBuilder FromTables { get; } = new StringBuilder();
+
+		/// <summary>The joins the select needs beside its own table, in the order they were added.</summary>
+		public IList<string> JoinStatements { get; } = new List<string>();
+
+		/// <summary>The tables joined for item properties, by alias.</summary>
+		public IDictionary<string, FkTableInfo> FkTables { get; } = new Dictionary<string, FkTableInfo>();
+
+		/// <summary>How many NOT conditions enclose the clauses being built; inside one, a join is made a subquery.</summary>
+		public int NotConditionsCount { get; set; }
+
+		// The names of the parameters the secured function calls of the select take.
+		public string DbParamNmCanGet => "@can_get";
+
+		public string DbParamNmCanDiscover => "@can_discover";
+
+		public string DbParamNmCurIdentityList => "@identity_list";
+
+		public string DbParamNmCurIdentityListId => "@identity_list_id";
+
+		public string DbParamNmCurUserId => "@cur_user_id";
+
+		public string DbParamNmEnvironmentAttributes => "@env_attrs";
+
+		/// <summary>Registers a table the select joins under the alias, holding items of the type.</summary>
+		public void AppendFkTable(string tableAlias, string tableName, ItemTypeInfo itemType)
+		{
+			FkTables[tableAlias] = new FkTableInfo(tableName, itemType);
+		}
+	}
+
+	/// <summary>A table a select joins: its name and the item type of its rows.</summary>
+	public class FkTableInfo
+	{
+		public FkTableInfo(string tableName, ItemTypeInfo itemType)
+		{
+			TableName = tableName;
+			ItemType = itemType;
+		}
+
+		public string TableName { get; }
+
+		public ItemTypeInfo ItemType { get; }
 	}
 }

@@ -8,6 +8,9 @@ namespace Aras.Server.Core.Abstractions.Internal
 	{
 		ISecurityPermissions CurrentSecurityPermissions { get; }
 
+		/// <summary>Writes the logged-on user's id, type, login, database, password hash algorithm and i18n context into responseDom.</summary>
+		void ValidateUser(System.Xml.XmlDocument validateDom, System.Xml.XmlDocument responseDom);
+
 		/// <summary>Writes the current user's identity ids, comma-separated, as the Result of responseDom.</summary>
 		void GetIdentityList(System.Xml.XmlDocument itemDom, System.Xml.XmlDocument responseDom);
 

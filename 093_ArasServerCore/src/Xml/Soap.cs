@@ -117,6 +117,14 @@ namespace Aras.Server.Core
 			return result;
 		}
 
+		/// <summary>Makes responseDom an answer whose Result holds &lt;id&gt;id&lt;/id&gt;, and answers that id element.</summary>
+		public static XmlElement MakeResponseId(XmlDocument responseDom, string id)
+		{
+			var idElement = (XmlElement)MakeBordersImplementation(responseDom).AppendChild(responseDom.CreateElement("id"));
+			idElement.InnerText = id;
+			return idElement;
+		}
+
 		/// <summary>A fault with code 0, the answer for "no items found".</summary>
 		public static bool HasZeroFault(this XmlDocument responseDom)
 		{

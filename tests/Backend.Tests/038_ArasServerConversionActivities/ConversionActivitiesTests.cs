@@ -97,7 +97,7 @@ namespace Backend.Tests.ConversionActivities
             }));
             builder.RegisterInstance<ISecurityPermissions>(Proxy<ISecurityPermissions>.Create((m, a) =>
             {
-                _granted.Add(((Identity)a[0]).Name);
+                _granted.Add(a[0] is Identity identity ? identity.Name : (string)a[0]);
                 return new MemoryStream();
             }));
             _container = builder.Build();
@@ -327,7 +327,7 @@ namespace Backend.Tests.ConversionActivities
 
             Assert.Equal(new[] { "F1", "F2" }, Sent("File", "get").Select(file => file.GetAttribute("id")));
             Assert.Equal(new[] { "F1", "F2" }, Sent("ConversionTask", "add").Select(task => task["file_id"].InnerText));
-            Assert.Equal(new[] { "Conversion Manager", "File Administrators" }, _granted);
+            Assert.Equal(new[] { "Conversion Manager", SysIdentities.FileAdministrators }, _granted);
         }
 
         private sealed class SqliteQuery : IActionHandler<GetConversionServerQueryAction, string>

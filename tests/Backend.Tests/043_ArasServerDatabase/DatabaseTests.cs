@@ -132,6 +132,7 @@ namespace Backend.Tests.Database
             public string GetDBListAsXml() => "<DBList />";
             public Aras.Server.Core.ConfigSections.CacheConfig GetCacheSettings() => null;
             public Aras.Server.Core.ConfigSections.ReportingServicesConfig GetReportingServicesConfig() => null;
+            public Aras.Server.Core.ConfigSections.IdentityListManagementConfig GetIdentityListManagementConfig() => null;
         }
 
         private static DBInternal Create() => new DBInternal(new ServerConfig(), new RefusingLicense(), NullLogger<DBInternal>.Instance);

@@ -177,6 +177,7 @@ namespace Backend.Tests.InBasket
             public IInnovatorDataSet GetItemInfoFromDatabaseById(ItemTypeInfo itemType, IEnumerable<string> properties, string id) => throw new NotSupportedException();
             public IInnovatorDataSet GetItemInfoFromDatabase(ItemTypeInfo itemType, IEnumerable<string> properties, ItemCriteria criteria) => throw new NotSupportedException();
             public IInnovatorDataSet GetItemInfoFromDatabaseWithPermissionsCheck(ItemTypeInfo itemType, IEnumerable<string> properties, ItemCriteria criteria) => throw new NotSupportedException();
+            public QueryDataInfo GetSelectSql(ItemTypeInfo itemType, XmlElement item, bool ignorePermissions, bool countOnly, string permissionType) => throw new NotSupportedException();
         }
 
         /// <summary>The innovator schema in an in-memory SQLite database.</summary>

@@ -61,6 +61,7 @@ namespace Backend.Tests.OData
             public IList<PropertyInfo> GetAllowedXProperties(string itemTypeId, bool includeInherited = false) => new List<PropertyInfo>();
             public PropertyInfo GetPropertyInfoForItemType(string itemTypeId, string propertyName) => null;
             public string ExtendGetItemTypeForClientByXProperties() => null;
+            public void RebuildSecuredFunction(string xPropertyDefinitionId) => throw new NotSupportedException();
         }
 
         private static IODataMetadata Metadata()

@@ -101,7 +101,7 @@ OUTER APPLY (
             // id leaves that literal empty.
             string itemTypeId = itemType.Id?.Replace("'", "''");
             return new AccessControlStatement(
-                propertiesToUse: new List<string> { "dac.id_$_permission" },
+                identifiers: new List<string> { "dac.id_$_permission" },
                 sql: string.Format(CultureInfo.InvariantCulture, DomainAccessCalculatingTemplate, itemTypeId, string.Join("\r\nUNION ALL\r\n", dacStatements)));
         }
     }

@@ -68,7 +68,7 @@ namespace Aras.Server.Core.AccessControl.Domain
             QueryItem currentQueryItem = FindChildQueryItemByRootQueryItemRecursively(queryDefinition.QueryItem);
             // The query's own selected properties are replaced. Only these six root item columns
             // are kept, so that every UNION ALL branch has the same shape.
-            queryDefinition.QueryItem.SelectProperties = new List<QueryItemProperty>
+            queryDefinition.QueryItem.SelectProperties = new HashSet<QueryItemProperty>
             {
                 new QueryItemProperty { Name = "id", QueryItem = queryDefinition.QueryItem },
                 new QueryItemProperty { Name = "created_by_id", QueryItem = queryDefinition.QueryItem },

@@ -69,7 +69,7 @@ WHERE @type IN ('can_delete')";
             ICachePermissions cachePermissions,
             IServerConnection serverConnection,
             IErrorLookup errorLookup)
-            : base(itemType, instanceData: null, dependsOn: null, database, cacheItemType, cacheProperties, xProperties, cachePermissions, serverConnection, errorLookup)
+            : base(itemType, null, null, database, cacheItemType, cacheProperties, xProperties, cachePermissions, serverConnection, errorLookup)
         {
             _cacheRelationshipType = cacheRelationshipType;
             // Deferred so that relationship and item type caches are only read on first access to

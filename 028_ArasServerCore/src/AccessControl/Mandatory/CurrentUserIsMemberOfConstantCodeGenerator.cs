@@ -30,7 +30,7 @@ namespace Aras.Server.Core.AccessControl.Mandatory
             // one constant argument.
             string identityId = ((Constant)expression.Parameters.Single()).Value;
 
-            GuidModule.IsIdValid(identityId, true);
+            GuidModuleInternal.IsIdValid(identityId, true);
 
             IdentityInfo identity = _cacheIdentity.GetIdentityInfo(CriteriaType.Id, identityId, false);
             // An id that is not found in the cache is not rejected here; only known team or system

@@ -32,7 +32,7 @@ namespace Aras.Server.Core.AccessControl.Mandatory
 			// The call must have exactly one parameter and it must be a constant; otherwise Single
 			// or the cast throws.
 			var xClassId = ((Constant)expression.Parameters.Single()).Value;
-			GuidModule.IsIdValid(xClassId, true);
+			GuidModuleInternal.IsIdValid(xClassId, true);
 
 			var classificationTableName = SqlQueryHelper.GetSafeDbObjectName("xClassifiableItem_xClass");
 			// The alias is built from the tree and class names, so the same class checked twice

@@ -1,5 +1,6 @@
 using Aras.Server.Core.AccessControl.Mandatory.Queries;
 using Aras.Server.Core.Abstractions.Internal;
+using Aras.QueryBuilder;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -432,7 +433,7 @@ namespace Aras.Server.Core.AccessControl.Mandatory
 
             private static bool IsValidItem(string value)
             {
-                return Core.GuidModule.IsIdValid(value, false);
+                return Core.GuidModuleInternal.IsIdValid(value, false);
             }
         }
     }

@@ -61,3 +61,36 @@ internal class FindMacControlledItemsByMacPolicyContext
         MacPolicyId = macPolicyId;
     }
 }
+
+/// <summary>
+/// Returns the conditions of one policy, in ascending [ID] order; a policy with none yields an
+/// empty list.
+/// </summary>
+internal sealed class SqlFindMacConditionsByMacPolicyQuery : IQuery<FindMacConditionsByMacPolicyContext, IReadOnlyCollection<MacCondition>>
+{
+    private const string FindMacConditionsQuery =
+        "SELECT [ID], [REF_ID], [NAME], [DESCRIPTION], [CONDITION_XML]\r\n" +
+        "FROM [innovator].[MP_MACCONDITION]\r\n" +
+        "WHERE [SOURCE_ID] = @macpolicyid\r\n" +
+        "ORDER BY [ID]";
+
+    private readonly IDatabase _database;
+
+    public SqlFindMacConditionsByMacPolicyQuery(IDatabase database)
+    {
+        _database = database;
+    }
+
+    public IReadOnlyCollection<MacCondition> Ask(FindMacConditionsByMacPolicyContext context)
+    {
+        var commandParameters = new InnovatorDBCommandParameterCollection();
+
+        commandParameters.Add("@macpolicyid", InnovatorDataType.String, context.MacPolicyId);
+
+        return _database.InnDatabase
+            .ExecuteSelectCommand(FindMacConditionsQuery, commandParameters)
+            .Enumerate()
+            .Select(MacConditionMapper.Map)
+            .ToList();
+    }
+}

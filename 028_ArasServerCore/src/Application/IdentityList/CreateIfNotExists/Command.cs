@@ -42,7 +42,7 @@ namespace Aras.Server.Core.Application.IdentityList.CreateIfNotExists
             return new InnovatorDBCommandParameterCollection()
             {
                 { IdentityListId, InnovatorDataType.String,request.IdentityListInfo.IdentityListId },
-                { LastActivityTime, InnovatorDataType.Integer,request.IdentityListInfo.LastActivityTime },
+                { LastActivityTime, InnovatorDataType.Date,request.IdentityListInfo.LastActivityTime },
                 { IdentityList, InnovatorDataType.Text, request.IdentityListInfo.IdentityList }
             };
         }

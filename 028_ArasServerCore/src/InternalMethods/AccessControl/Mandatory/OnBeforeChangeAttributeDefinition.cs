@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Xml;
 using Aras.IOM;
 using Aras.QueryBuilder;
 using Aras.Server.Core.Abstractions.Internal;
@@ -35,6 +36,21 @@ namespace Aras.Server.Core.InternalMethods.AccessControl.Mandatory
 		}
 
 		/// <summary>
+		/// Runs before an item attribute definition is changed or deleted, and refuses while a
+		/// condition of an Active policy refers to the item attribute the definition belongs to.
+		/// </summary>
+		public void Main(XmlDocument inDom, XmlDocument outDom, object eventData)
+		{
+			string id = Soap.GetNotNullRequestItem(inDom, _errorLookup).GetNotEmptyId(_errorLookup);
+			var parameters = new InnovatorDBCommandParameterCollection { { "@id", InnovatorDataType.Id, id } };
+			var itemAttribute = FindItemAttributeByIdQuery.Read(_database.InnDatabase, "WHERE def.[ID] = @id", parameters).SingleOrDefault();
+			if (itemAttribute != null && IsUsedInActiveMacPolicy(itemAttribute.Name))
+			{
+				throw new InnovatorServerException(_errorLookup.Lookup("ac_ForbidAttrDefinitionChange", itemAttribute.Name));
+			}
+		}
+
+		/// <summary>
 		/// Loads every policy in the "Active" state on each call, then checks whether any of them
 		/// references the named attribute.
 		/// </summary>
@@ -67,5 +83,5 @@ namespace Aras.Server.Core.InternalMethods.AccessControl.Mandatory
 
 			return anyExpressions;
 		}
-	}
+}
 }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Xml;
 using Aras.IOM;
 using Aras.QueryBuilder;
 using Aras.Server.Core.Abstractions.Internal;
@@ -35,6 +36,20 @@ namespace Aras.Server.Core.InternalMethods.AccessControl.Mandatory
 		}
 
 		/// <summary>
+		/// Runs before an item attribute is changed or deleted, and refuses while a condition of an
+		/// Active policy refers to the attribute.
+		/// </summary>
+		public void Main(XmlDocument inDom, XmlDocument outDom, object eventData)
+		{
+			string id = Soap.GetNotNullRequestItem(inDom, _errorLookup).GetNotEmptyId(_errorLookup);
+			var itemAttribute = _findItemAttributeByIdQuery.Ask(id);
+			if (itemAttribute != null && IsUsedInActiveMacPolicy(itemAttribute))
+			{
+				throw new InnovatorServerException(_errorLookup.Lookup("ac_ForbidItemAttributeChange", itemAttribute.Name));
+			}
+		}
+
+		/// <summary>
 		/// True when any "Active" policy condition refers to this attribute's name. Policies in
 		/// other states are not checked.
 		/// </summary>
@@ -67,5 +82,5 @@ namespace Aras.Server.Core.InternalMethods.AccessControl.Mandatory
 
 			return anyExpressions;
 		}
-	}
+}
 }

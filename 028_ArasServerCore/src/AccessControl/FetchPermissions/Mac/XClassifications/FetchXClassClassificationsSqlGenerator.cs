@@ -26,7 +26,7 @@ namespace Aras.Server.Core.AccessControl.FetchPermissions.Mac.XClassifications
         public SqlQuery GetSqlQuery(XClassClassificationsByItemIdQueryContext args)
         {
             // Shared across expressions so the joins generators request are gathered once.
-            var methodGeneratorContext = new MethodGeneratorContext(methodArguments: new HashSet<string>(), args.ItemType, isXRelationship: false);
+            var methodGeneratorContext = new MethodGeneratorContext(new HashSet<string>(), args.ItemType, false);
             var selectColumnList = new List<string>();
             var generatedAliasSet = new HashSet<string>();
 

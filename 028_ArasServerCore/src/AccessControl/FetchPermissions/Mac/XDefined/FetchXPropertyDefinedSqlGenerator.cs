@@ -28,7 +28,7 @@ namespace Aras.Server.Core.AccessControl.FetchPermissions.Mac.XDefined
         {
             // One shared context across all expressions, so joins requested by any generator are
             // collected once and appended after FROM.
-            var methodGeneratorContext = new MethodGeneratorContext(methodArguments: new HashSet<string>(), args.ItemType, isXRelationship: false);
+            var methodGeneratorContext = new MethodGeneratorContext(new HashSet<string>(), args.ItemType, false);
             var selectColumnList = new List<string>();
             var generatedAliasSet = new HashSet<string>();
 

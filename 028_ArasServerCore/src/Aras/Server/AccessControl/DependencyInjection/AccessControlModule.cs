@@ -53,9 +53,9 @@ namespace Aras.Server.AccessControl.DependencyInjection
             // The holder and provider are per scope; their cached container and permissions live
             // only as long as that scope.
             builder.RegisterType<Security.IdentityIdsSessionContainerHolder>().As<Security.IIdentityIdsContainerHolder>().InstancePerLifetimeScope();
-            builder.RegisterType<Security.PermissionsProvider>().As<Security.IPermissionsProvider>().InstancePerLifetimeScope();
+            builder.RegisterType<Security.PermissionsProvider>().As<Security.IPermissionsProvider>().AsSelf().InstancePerLifetimeScope();
 
-            builder.RegisterType<PermissionsInternal>().As<Core.Abstractions.Internal.IPermissions>().InstancePerLifetimeScope();
+            builder.RegisterType<PermissionsInternal>().As<Core.Abstractions.Internal.IPermissions>().AsSelf().InstancePerLifetimeScope();
 
             // Action handlers and SOAP actions are discovered by scanning this module's assembly.
             builder.RegisterSoapActions(assemblyWithActionHandlers);
