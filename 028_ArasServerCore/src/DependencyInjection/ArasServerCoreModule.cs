@@ -6,8 +6,8 @@ using Autofac;
 namespace Aras.Server.Core.DependencyInjection
 {
     /// <summary>
-    /// Registers the server core: its caches of users and access control definitions, its SQL
-    /// function helpers and its internal methods. Its access control, identity lists, SOAP actions
+    /// Registers the server core: its caches of users and access control definitions, the clock of
+    /// its identity lists, its SQL function helpers and its internal methods. Its access control, identity lists, SOAP actions
     /// and action handlers are registered by AccessControlModule.
     /// </summary>
     internal sealed class ArasServerCoreModule : Module
@@ -26,6 +26,7 @@ namespace Aras.Server.Core.DependencyInjection
             builder.RegisterType<CachePermissions>().As<ICachePermissions>().InstancePerLifetimeScope();
             builder.RegisterType<CacheInnovatorUser>().As<ICacheInnovatorUser>().InstancePerLifetimeScope();
 
+            builder.RegisterType<SystemClock>().As<ISystemClock>().SingleInstance();
             builder.RegisterType<SqlFunctionHelper>().As<ISqlFunctionHelper>();
             builder.RegisterType<TokenProtectedUnmanagedInternalSqlModule>().AsSelf();
             builder.RegisterType<TokenProtectedManagedInternalSqlModule>().AsSelf();
