@@ -12,7 +12,7 @@ namespace Aras.Server.Configuration
     /// The server's settings, from the keys of InnovatorServer.config's appSettings (and the
     /// ARAS_SERVER_ environment variables and command line over them):
     /// OperatingParameters:{name}, Databases:{id}:ConnectionString and :Provider,
-    /// OAuthServers:{name} (a URL pattern), Cache:... and ReportingServices:....
+    /// OAuthServers:{name} (a URL pattern), Cache:..., ReportingServices:... and IdentityListManagement:....
     /// </summary>
     internal class InnovatorServerConfig : IInnovatorServerConfig
     {
@@ -56,6 +56,11 @@ namespace Aras.Server.Configuration
         public ReportingServicesConfig GetReportingServicesConfig()
         {
             return _configuration.GetSection("ReportingServices").Get<ReportingServicesConfig>() ?? new ReportingServicesConfig();
+        }
+
+        public IdentityListManagementConfig GetIdentityListManagementConfig()
+        {
+            return _configuration.GetSection("IdentityListManagement").Get<IdentityListManagementConfig>();
         }
 
         public IDictionary<string, string> GetOAuthServerUrls()

@@ -37,8 +37,7 @@ internal static class ContainerBuilderExtensions
         builder.RegisterModule(new MetadataCacheModule());
         // The resolver is passed into the core and lifecycle modules as well as the customization
         // step, so all three see the same set of customizations.
-        // Waits for 028 (the server core), which is not built yet:
-        // builder.RegisterModule(new Core.DependencyInjection.ArasServerCoreModule(customizationResolver));
+        builder.RegisterModule(new Core.DependencyInjection.ArasServerCoreModule(customizationResolver));
         builder.RegisterModule(new ArasServerSsrsReportModule());
         builder.RegisterModule(new Workflow.DependencyInjection.WorkflowModule());
         builder.RegisterModule(new WhereUsed.DependencyInjection.WhereUsedModule());
@@ -62,8 +61,7 @@ internal static class ContainerBuilderExtensions
         builder.RegisterModule(new ConfigurableWebServices.ArasServerConfigurableWebServicesModule());
         builder.RegisterModule(new ArasServerEnterpriseSearchModule());
         builder.RegisterModule(new Conversion.DependencyInjection.ConversionModule());
-        // Waits for 028 (the server core), which is not built yet:
-        // builder.RegisterModule(new AccessControl.DependencyInjection.AccessControlModule());
+        builder.RegisterModule(new AccessControl.DependencyInjection.AccessControlModule());
         builder.RegisterModule(new EffectiviyServicesModule());
 
         // Kept after all feature modules: Autofac lets the last registration of a service win, so

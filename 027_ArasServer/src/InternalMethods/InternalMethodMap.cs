@@ -46,8 +46,7 @@ namespace Aras.Server.InternalMethods
             {"Aras.Server.Core.EnterpriseSearch.EnterpriseSearchGetRootsHandler,Aras.Server.Core", typeof(EnterpriseSearchGetRootsHandler) },
             {"Aras.Server.Core.EnterpriseSearch.EnterpriseSearchSetIndexedHandler,Aras.Server.Core", typeof(EnterpriseSearchSetIndexedHandler) },
             {"Aras.Server.Core.EnterpriseSearch.EnterpriseSearchSynchronizeUserMappingHandler,Aras.Server.Core", typeof(EnterpriseSearchSynchronizeUserMappingHandler) },
-            // Waits for 028 (the server core), whose access-control cache this 047 method reads:
-            // {"Aras.Server.Core.EnterpriseSearch.EnterpriseSearchGetUserCountFromInternalCache,Aras.Server.Core", typeof(EnterpriseSearchGetUserCountFromInternalCache) },
+            {"Aras.Server.Core.EnterpriseSearch.EnterpriseSearchGetUserCountFromInternalCache,Aras.Server.Core", typeof(EnterpriseSearchGetUserCountFromInternalCache) },
             {"Aras.Server.Core.EnterpriseSearch.EnterpriseSearchGetTotalCountToIndexHandler,Aras.Server.Core", typeof(EnterpriseSearchGetTotalCountToIndexHandler) },
             {"Aras.Server.Core.EnterpriseSearch.EnterpriseSearchVersionIndexed,Aras.Server.Core", typeof(EnterpriseSearchVersionIndexed) }
         };

@@ -25,5 +25,7 @@ namespace Aras.Server.Core
 
 		/// <summary>The OAuth servers the clients sign in at: name, and URL pattern (see IServerEnvironment.TransformUrl).</summary>
 		IDictionary<string, string> GetOAuthServerUrls();
+		/// <summary>The identity list intervals, or null when none is configured.</summary>
+		IdentityListManagementConfig GetIdentityListManagementConfig();
 	}
 }

@@ -39,6 +39,8 @@ namespace Aras.Server.Core
 		public string Pattern { get; set; }
 		/// <summary>For an extended property, the table its values are stored in.</summary>
 		public string StorageTable { get; set; }
+		/// <summary>An extended property (xPropertyDefinition), whose values live in its storage table.</summary>
+		public bool IsExtended => !string.IsNullOrEmpty(StorageTable);
 		public string DefaultValue { get; set; }
 		/// <summary>A column holding one language's value of a multilingual property.</summary>
 		public bool IsTranslation { get; set; }

@@ -9,5 +9,10 @@ namespace Aras.Server.Core
 		IDictionary<string, PropertyInfo> GetXProperties(IEnumerable<string> ids);
 
 		ICollection<XClassificationTreeInfo> GetXClassificationTrees();
+		/// <summary>The xClass with that id.</summary>
+		XClassInfo GetXClassInfo(string xClassId);
+
+		/// <summary>The xClassificationTree with that id.</summary>
+		XClassificationTreeInfo GetXClassificationTreeInfo(string xClassificationTreeId);
 	}
 }

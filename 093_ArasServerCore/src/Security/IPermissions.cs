@@ -8,11 +8,11 @@ namespace Aras.Server.Core.Abstractions.Internal
 	{
 		ISecurityPermissions CurrentSecurityPermissions { get; }
 
+		/// <summary>Writes the logged-on user's id, type, login, database, password hash algorithm and i18n context into responseDom.</summary>
+		void ValidateUser(System.Xml.XmlDocument validateDom, System.Xml.XmlDocument responseDom);
+
 		/// <summary>Writes the current user's identity ids, comma-separated, as the Result of responseDom.</summary>
 		void GetIdentityList(System.Xml.XmlDocument itemDom, System.Xml.XmlDocument responseDom);
-
-		/// <summary>Checks the signed-in user and writes the user's details (the validateuser answer) into userDom.</summary>
-		void ValidateUser(System.Xml.XmlDocument itemDom, System.Xml.XmlDocument userDom);
 
 		/// <summary>
 		/// The secured function call that reads the item type's table filtered to the rows the

@@ -133,6 +133,7 @@ namespace Backend.Tests.Database
             public Aras.Server.Core.ConfigSections.CacheConfig GetCacheSettings() => null;
             public Aras.Server.Core.ConfigSections.ReportingServicesConfig GetReportingServicesConfig() => null;
             public System.Collections.Generic.IDictionary<string, string> GetOAuthServerUrls() => null;
+            public Aras.Server.Core.ConfigSections.IdentityListManagementConfig GetIdentityListManagementConfig() => null;
         }
 
         private static DBInternal Create() => new DBInternal(new ServerConfig(), new RefusingLicense(), NullLogger<DBInternal>.Instance);
