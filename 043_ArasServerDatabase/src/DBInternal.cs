@@ -248,10 +248,12 @@ namespace Aras.Server.Database
 
             bool insertedToDatabasesCollection = false;
 
-            InnovatorSQLServerDatabase inndb = null;
+            InnovatorDatabase inndb = null;
             try
             {
-                inndb = new InnovatorSQLServerDatabase(databaseConfig, _applicationIntent, _logger);
+                inndb = string.Equals(databaseConfig.Provider, "Sqlite", StringComparison.OrdinalIgnoreCase)
+                    ? new SqlServerOnSqlite.SqliteInnovatorDatabase(databaseConfig.ConnectionString, _applicationIntent)
+                    : new InnovatorSQLServerDatabase(databaseConfig, _applicationIntent, _logger);
 
                 // Other levels are not applied, so the connection's own default stays in effect.
                 if (IsSupportedIsolationLevel(_isolationLevel))

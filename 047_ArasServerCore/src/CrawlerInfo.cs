@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Aras.IOME;
-using Microsoft.Data.SqlClient;
+using System.Data.Common;
 
 namespace Aras.Server.Core
 {
@@ -17,7 +17,7 @@ namespace Aras.Server.Core
         /// <summary>
         /// A NULL column becomes an empty string, so no property is ever null.
         /// </summary>
-        public CrawlerInfo(SqlDataReader rs)
+        public CrawlerInfo(DbDataReader rs)
         {
             Id = rs["ID"] is DBNull ? string.Empty : (string)rs["ID"];
             Type = rs["CRAWLER_TYPE"] is DBNull ? string.Empty : (string)rs["CRAWLER_TYPE"];
@@ -67,9 +67,11 @@ namespace Aras.Server.Core
 
             // The isolation hints come from the connection, and the query joins the caller's
             // current transaction.
-            using (SqlCommand command = new SqlCommand("SELECT [ID],[CRAWLER_AGENT],[CRAWLER_TYPE],[CRAWLER_PARAMETERS] FROM [ES_CRAWLER]" + connection.GetIsolationLevelSqlHintsForCacheQueries(true), (SqlConnection)connection.CurrentConnection, (SqlTransaction)connection.CurrentTransaction))
-            using (var reader = command.ExecuteReader())
+            using (DbCommand command = connection.CurrentConnection.CreateCommand())
             {
+                command.CommandText = "SELECT [ID],[CRAWLER_AGENT],[CRAWLER_TYPE],[CRAWLER_PARAMETERS] FROM [ES_CRAWLER]" + connection.GetIsolationLevelSqlHintsForCacheQueries(true);
+                command.Transaction = connection.CurrentTransaction;
+                using var reader = command.ExecuteReader();
                 while (reader.Read())
                 {
                     var item = new CrawlerInfo(reader);

@@ -174,6 +174,7 @@ namespace SqlServerOnSqlite
 				case SchemaObjectFunctionTableReference:
 				case GlobalFunctionTableReference:
 				case VariableTableReference:
+				case InlineDerivedTable:
 				case QuerySpecification:
 				case BinaryQueryExpression:
 				case QueryParenthesisExpression:
@@ -222,6 +223,9 @@ namespace SqlServerOnSqlite
 					return "(" + TableFunction(null, function.Name.Value, function.Parameters) + ") AS " + Quote(function.Alias?.Value ?? function.Name.Value);
 				case VariableTableReference variable:
 					return TableVariable(variable);
+				case InlineDerivedTable values:
+					return "(SELECT " + string.Join(", ", values.Columns.Select((c, i) => "column" + (i + 1) + " AS " + Quote(c.Value))) + " FROM (VALUES "
+						+ string.Join(", ", values.RowValues.Select(R)) + ")) AS " + Quote(values.Alias.Value);
 				case UnqualifiedJoin apply:
 					return Apply(apply);
 				case QuerySpecification query:
