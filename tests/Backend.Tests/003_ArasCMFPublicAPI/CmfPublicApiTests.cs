@@ -10,7 +10,6 @@ using Aras.Server.Core;
 using Aras.Server.Core.Abstractions.Internal;
 using Autofac;
 using Backend.Tests.Support;
-using Microsoft.Data.Sqlite;
 using Xunit;
 
 namespace Backend.Tests.CmfPublicApi
@@ -23,22 +22,16 @@ namespace Backend.Tests.CmfPublicApi
     public class CmfPublicApiTests : IDisposable
     {
         private const string DocumentId = "D0000000000000000000000000000001";
-        private readonly SqliteDatabase _db = new SqliteDatabase();
+        private readonly TestDatabase _db = new TestDatabase();
         private readonly SoapServer _server;
         private readonly IContainer _container;
         private Func<XmlElement, string> _answer = item => "<Result/>";
 
         public CmfPublicApiTests()
         {
-            _db.ExecuteSQL("ATTACH DATABASE ':memory:' AS innovator");
-            _db.ExecuteSQL("CREATE TABLE innovator.CMF_CONTENTTYPE (id, linked_item_type)");
-            _db.ExecuteSQL("CREATE TABLE innovator.CMF_ELEMENTTYPE (id, name, parent, source_id, sort_order)");
-            _db.ExecuteSQL("CREATE TABLE innovator.CMF_PROPERTYTYPE (id, name, source_id, sort_order)");
-            _db.ExecuteSQL("CREATE TABLE innovator.CMF_ELEMENTBINDING (id, source_id, reference_type, reference_required)");
-            _db.ExecuteSQL("CREATE TABLE innovator.CMF_PROPERTYBINDING (source_id, property, reference_type_property_id, read_only)");
-            _db.ExecuteSQL("INSERT INTO innovator.CMF_CONTENTTYPE VALUES ('CT1', 'IT_SPEC')");
-            _db.ExecuteSQL("INSERT INTO innovator.CMF_ELEMENTTYPE VALUES ('E1', 'Spec Section', NULL, 'CT1', 1), ('E2', 'Spec Para', 'E1', 'CT1', 2)");
-            _db.ExecuteSQL("INSERT INTO innovator.CMF_PROPERTYTYPE VALUES ('P1', 'Spec Title', 'E1', 1)");
+            _db.ExecuteSQL("INSERT INTO innovator.CMF_CONTENTTYPE (ID, LINKED_ITEM_TYPE) VALUES ('CT1', 'IT_SPEC')");
+            _db.ExecuteSQL("INSERT INTO innovator.CMF_ELEMENTTYPE (ID, NAME, PARENT, SOURCE_ID, SORT_ORDER) VALUES ('E1', 'Spec Section', NULL, 'CT1', 1), ('E2', 'Spec Para', 'E1', 'CT1', 2)");
+            _db.ExecuteSQL("INSERT INTO innovator.CMF_PROPERTYTYPE (ID, NAME, SOURCE_ID, SORT_ORDER) VALUES ('P1', 'Spec Title', 'E1', 1)");
 
             _server = new SoapServer((action, body) => _answer((XmlElement)body.SelectSingleNode("//*[local-name()='Item']")));
             var builder = new ContainerBuilder();
@@ -137,13 +130,6 @@ namespace Backend.Tests.CmfPublicApi
             public Func<MethodInfo, object[], object> Answer { get; set; }
 
             protected override object Invoke(MethodInfo targetMethod, object[] args) => Answer(targetMethod, args);
-        }
-
-        private sealed class SqliteDatabase : InnovatorDatabase
-        {
-            public SqliteDatabase() : base(ApplicationIntent.ReadWrite) { }
-
-            protected override DbConnection CreateConnection() => new SqliteConnection("Data Source=:memory:");
         }
     }
 }

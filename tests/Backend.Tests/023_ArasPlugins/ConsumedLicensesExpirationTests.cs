@@ -11,7 +11,7 @@ using Aras.Server.Licensing;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.TestHost;
-using Microsoft.Data.Sqlite;
+using Backend.Tests.Support;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
@@ -25,7 +25,7 @@ namespace Backend.Tests.ConsumedLicensesExpiration
         private static readonly DateTime Recent = DateTime.UtcNow.AddMinutes(-1);
         private static readonly DateTime Idle = DateTime.UtcNow.AddHours(-2);
 
-        private readonly Dictionary<string, SqliteDatabase> _databases = new Dictionary<string, SqliteDatabase>();
+        private readonly Dictionary<string, TestDatabase> _databases = new Dictionary<string, TestDatabase>();
         private readonly Storage _storage = new Storage();
         private int _passes;
 
@@ -80,8 +80,8 @@ namespace Backend.Tests.ConsumedLicensesExpiration
         [Fact]
         public void Pass_ReleasesLicencesOfSessionsIdlePastTimeoutOrInNoDatabase()
         {
-            _databases["A"] = new SqliteDatabase(true, ("S1", Recent), ("S2", Idle));
-            _databases["B"] = new SqliteDatabase(true, ("S3", Idle), ("S5", Recent));
+            _databases["A"] = Database(true, ("S1", Recent), ("S2", Idle));
+            _databases["B"] = Database(true, ("S3", Idle), ("S5", Recent));
             Consume("S1", "S2", "S3", "S4", "S5");
 
             RunFirstPass("00:30:00", "A", "B");
@@ -92,7 +92,7 @@ namespace Backend.Tests.ConsumedLicensesExpiration
         [Fact]
         public void Pass_WithoutTimeoutReleasesOnlySessionsInNoDatabase()
         {
-            _databases["A"] = new SqliteDatabase(true, ("S1", Idle));
+            _databases["A"] = Database(true, ("S1", Idle));
             Consume("S1", "S2");
 
             RunFirstPass(null, "A");
@@ -103,8 +103,8 @@ namespace Backend.Tests.ConsumedLicensesExpiration
         [Fact]
         public void Pass_SkipsDatabasesThatFailOrLackTheIdFunction()
         {
-            _databases["A"] = new SqliteDatabase(false, ("S1", Recent));
-            _databases["B"] = new SqliteDatabase(true, ("S2", Recent));
+            _databases["A"] = Database(false, ("S1", Recent));
+            _databases["B"] = Database(true, ("S2", Recent));
             Consume("S1", "S2");
 
             RunFirstPass("00:30:00", "missing", "A", "B");
@@ -122,52 +122,19 @@ namespace Backend.Tests.ConsumedLicensesExpiration
             public void ReleaseAllLicenses(string licenseHolderId) => Held.TryRemove(licenseHolderId, out _);
         }
 
-        /// <summary>
-        /// An in-memory database with the server's ACTIVEUSER table; initialized, it lists the
-        /// GenerateTableOfIDs function in sys.objects.
-        /// </summary>
-        private sealed class SqliteDatabase : InnovatorDatabase
+        /// <summary>A database with the given sessions in ACTIVEUSER; not initialized, it lacks the GenerateTableOfIDs function.</summary>
+        private static TestDatabase Database(bool initialized, params (string Session, DateTime LastActivity)[] sessions)
         {
-            public SqliteDatabase(bool initialized, params (string Session, DateTime LastActivity)[] sessions)
-                : base(ApplicationIntent.ReadWrite)
-            {
-                ((SqliteConnection)CurrentConnection).CreateFunction("OBJECT_ID", (string name) => name);
-                ExecuteSQL("ATTACH DATABASE ':memory:' AS sys");
-                ExecuteSQL("ATTACH DATABASE ':memory:' AS application");
-                ExecuteSQL("CREATE TABLE sys.objects (object_id TEXT)");
-                ExecuteSQL("CREATE TABLE application.ACTIVEUSER (ARAS_SESSION_ID TEXT, LAST_ACTIVITY_TIME TEXT)");
-                if (initialized)
-                    ExecuteSQL("INSERT INTO sys.objects VALUES ('innovator.[GenerateTableOfIDs]')");
-                foreach (var (session, lastActivity) in sessions)
-                    ExecuteSQL("INSERT INTO application.ACTIVEUSER VALUES (@id, @time)", new InnovatorDBCommandParameterCollection
-                    {
-                        { "@id", InnovatorDataType.String, session },
-                        { "@time", InnovatorDataType.Date, lastActivity },
-                    });
-            }
-
-            protected override DbConnection CreateConnection() => new TSqlConnection();
-        }
-
-        /// <summary>Runs the server's T-SQL on SQLite: the id list function becomes json_each, hints and N'' go.</summary>
-        private sealed class TSqlConnection : SqliteConnection
-        {
-            public TSqlConnection() : base("Data Source=:memory:") { }
-
-            public override SqliteCommand CreateCommand() => new TSqlCommand { Connection = this };
-        }
-
-        private sealed class TSqlCommand : SqliteCommand
-        {
-            public override string CommandText
-            {
-                get => base.CommandText;
-                set => base.CommandText = value
-                    .Replace("N'", "'")
-                    .Replace(" WITH(NOLOCK)", string.Empty)
-                    .Replace("innovator.GenerateTableOfIDs(@ids)",
-                        "(SELECT value AS ID FROM json_each('[\"' || replace(@ids, ',', '\",\"') || '\"]'))");
-            }
+            var db = new TestDatabase();
+            if (!initialized)
+                db.ExecuteSQL("DROP FUNCTION innovator.GenerateTableOfIDs");
+            foreach (var (session, lastActivity) in sessions)
+                db.ExecuteSQL("INSERT INTO application.ACTIVEUSER (ARAS_SESSION_ID, LAST_ACTIVITY_TIME) VALUES (@id, @time)", new InnovatorDBCommandParameterCollection
+                {
+                    { "@id", InnovatorDataType.String, session },
+                    { "@time", InnovatorDataType.Date, lastActivity },
+                });
+            return db;
         }
 
         private class Fake : DispatchProxy

@@ -14,7 +14,7 @@ using Aras.Server.Core.ConfigSections;
 using Aras.Server.LORRELIN;
 using Autofac;
 using Autofac.Core;
-using Microsoft.Data.Sqlite;
+using Backend.Tests.Support;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Abstractions;
 using Xunit;
@@ -38,14 +38,13 @@ namespace Backend.Tests.ServerClient
             "VARIABLE", "VALUE", "FILTER_LIST", "FILTER_VALUE",
         ];
 
-        private readonly Sqlite _db = new();
+        private readonly TestDatabase _db = new();
         private readonly IContainer _container;
         private bool _isAdmin;
 
         public ServerClientTests()
         {
-            _db.ExecuteSQL("ATTACH DATABASE ':memory:' AS innovator;" + string.Concat(Tables.Select(t =>
-                $"CREATE TABLE innovator.{t} (ID TEXT, NAME TEXT, KEYED_NAME TEXT, MODIFIED_ON TEXT, CREATED_ON TEXT, METHOD_TYPE TEXT, METHOD_CODE TEXT, SOURCE_ID TEXT, VALUE TEXT, LABEL TEXT, SORT_ORDER INTEGER, DEFAULT_VALUE TEXT, FILTER TEXT);")) + @"
+            _db.ExecuteSQL(string.Concat(Tables.Select(t => $"DELETE FROM innovator.[{t}];")) + @"
 INSERT INTO innovator.ITEMTYPE (ID, NAME, MODIFIED_ON, CREATED_ON) VALUES ('IT1', 'Part', NULL, '2024-01-02 10:00:00'), ('IT2', 'Document', '2024-03-04 05:06:07', '2024-01-01 00:00:00');
 INSERT INTO innovator.FORM (ID, NAME, KEYED_NAME, MODIFIED_ON, CREATED_ON) VALUES ('F1', 'Part Form', 'Part Form', '2024-01-31 15:45:00', '2024-01-01 00:00:00'), ('F2', 'Doc Form', 'Doc Form', '2023-05-05 00:00:00', '2023-01-01 00:00:00');
 INSERT INTO innovator.METHOD (ID, NAME, METHOD_TYPE, METHOD_CODE, MODIFIED_ON, CREATED_ON) VALUES ('M1', 'onLoad', 'JavaScript', 'return 1;', '2024-02-01 00:00:00', '2024-01-01 00:00:00'), ('M2', 'onSave', 'C#', 'return;', '2025-01-01 00:00:00', '2024-01-01 00:00:00');
@@ -241,13 +240,6 @@ INSERT INTO innovator.FILTER_VALUE (ID, SOURCE_ID, VALUE, LABEL, SORT_ORDER, FIL
             var colours = cacheList.GetList("Colours", CriteriaType.Name);
             Assert.Equal("FL1", colours.Id);
             Assert.Equal("Red", colours.ValueArr.Single().Label);
-        }
-
-        private sealed class Sqlite : InnovatorDatabase
-        {
-            public Sqlite() : base(ApplicationIntent.ReadWrite) { }
-
-            protected override System.Data.Common.DbConnection CreateConnection() => new SqliteConnection("Data Source=:memory:");
         }
 
         /// <summary>An interface whose calls go to a handler; unhandled calls return default.</summary>

@@ -28,7 +28,6 @@ using Aras.Server.Core.Abstractions.Internal;
 using Aras.Server.Security;
 using Autofac;
 using Backend.Tests.Support;
-using Microsoft.Data.Sqlite;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Abstractions;
 using Xunit;
@@ -51,6 +50,7 @@ namespace Backend.Tests.ConversionActivities
 
         private readonly SoapServer _server;
         private readonly Listener _converter;
+        private readonly TestDatabase _db = new TestDatabase();
         private readonly Listener _agent;
         private readonly IContainer _container;
         private readonly Tokens _tokens = new();
@@ -66,16 +66,24 @@ namespace Backend.Tests.ConversionActivities
             _server = new SoapServer(Loopback);
             _converter = new Listener((n, request, body) => _convert(n));
             _agent = new Listener((n, request, body) => (request.Url.AbsolutePath == "/Conversion/Start" ? 202 : 404, string.Empty, null));
+            // One conversion server for the converter type, prioritised by the vault of file F1; it
+            // impersonates its own user, read through the token-protected USER function.
+            _db.ExecuteSQL($@"INSERT INTO innovator.CONVERSIONSERVER (ID, NAME, URL, IMPERSONATION_USER_ID) VALUES ('CS1', 'Main', '{_converter.Url}', 'U-IMP'), ('CS2', 'Other', 'http://unused/', 'U-IMP');
+INSERT INTO innovator.CONVERSIONTASK (ID, RULE_ID, FILE_ID, CREATED_BY_ID) VALUES ('T1', 'R1', 'F1', 'U-CREATOR');
+INSERT INTO innovator.CONVERSIONRULE (ID, CONVERTER_TYPE) VALUES ('R1', 'CT1');
+INSERT INTO innovator.CONVERSIONSERVERCONVERTERTYPE (ID, SOURCE_ID, RELATED_ID) VALUES ('CC1', 'CS1', 'CT1'), ('CC2', 'CS2', 'CT1');
+INSERT INTO innovator.LOCATED (ID, SOURCE_ID, RELATED_ID, FILE_VERSION) VALUES ('L1', 'F1', 'V-OLD', 1), ('L2', 'F1', 'V1', 2);
+INSERT INTO innovator.CONVERSIONSERVERPRIORITY (ID, SOURCE_ID, RELATED_ID, SORT_ORDER) VALUES ('CP1', 'V1', 'CS1', 1), ('CP2', 'V-OLD', 'CS2', 0);
+INSERT INTO innovator.[USER] (ID, LOGIN_NAME) VALUES ('U-IMP', 'impersonated'), ('U-CREATOR', 'creator');");
+            _db.ExecuteSQL("CREATE FUNCTION [protected].[getProtectionToken]() RETURNS CHAR(32) AS BEGIN RETURN 'secret' END");
+            _db.ExecuteSQL("CREATE " + new TokenProtectedFunction("USER").ToSqlNotation());
             var builder = new ContainerBuilder();
             builder.RegisterActionProcessor();
             builder.RegisterModule(new ConversionModule());
-            // SQLite has no table-valued functions: the token-protected USER function becomes a table
-            // filtered by the same token; the rest of the query runs as built.
-            builder.RegisterInstance<IActionHandler<GetConversionServerQueryAction, string>>(new SqliteQuery());
             builder.RegisterGeneric(typeof(NullLogger<>)).As(typeof(ILogger<>));
             builder.RegisterInstance<IErrorLookup>(new Errors());
             builder.RegisterInstance<IServerConnection>(new HttpServerConnection(_server.Url, "db", "admin", "pw", null, null));
-            builder.RegisterInstance(Proxy<IDatabase>.Create((m, a) => m == "get_Id" ? "db" : new Sqlite(_converter.Url))).ExternallyOwned();
+            builder.RegisterInstance(Proxy<IDatabase>.Create((m, a) => m == "get_Id" ? "db" : _db.Connect())).ExternallyOwned();
             builder.RegisterInstance(Proxy<ITokenProtectedFunctionsPublicAPI>.Create((m, a) => "secret"));
             builder.RegisterInstance(Proxy<ILogonUserInfo>.Create((m, a) => m switch { "get_ArasUser" => "admin", "get_ArasUserPassword" => "pw", _ => "db" }));
             var config = Proxy<IInnovatorServerConfig>.Create((m, a) => (string)a[0] == "AgentServiceUrl" ? _agent.Url : a[1]);
@@ -108,6 +116,7 @@ namespace Backend.Tests.ConversionActivities
             _container.Dispose();
             _server.Dispose();
             _converter.Dispose();
+            _db.Dispose();
             _agent.Dispose();
         }
 
@@ -328,44 +337,6 @@ namespace Backend.Tests.ConversionActivities
             Assert.Equal(new[] { "F1", "F2" }, Sent("File", "get").Select(file => file.GetAttribute("id")));
             Assert.Equal(new[] { "F1", "F2" }, Sent("ConversionTask", "add").Select(task => task["file_id"].InnerText));
             Assert.Equal(new[] { "Conversion Manager", "File Administrators" }, _granted);
-        }
-
-        private sealed class SqliteQuery : IActionHandler<GetConversionServerQueryAction, string>
-        {
-            public string Invoke(GetConversionServerQueryAction action) =>
-                new GetConversionServerQueryHandler().Invoke(action).Replace("[tokenprotected].[USER](@secureToken)", "(SELECT * FROM USR WHERE TOKEN = @secureToken)");
-        }
-
-        /// <summary>One conversion server for the converter type, prioritised by the vault of
-        /// file F1; it impersonates its own user.</summary>
-        private sealed class Sqlite : InnovatorDatabase
-        {
-            private readonly string _url;
-
-            public Sqlite(string url) : base(ApplicationIntent.ReadWrite) => _url = url;
-
-            protected override System.Data.Common.DbConnection CreateConnection()
-            {
-                var connection = new SqliteConnection("Data Source=:memory:");
-                connection.Open();
-                using var command = connection.CreateCommand();
-                command.CommandText = $@"CREATE TABLE CONVERSIONSERVER (ID TEXT, NAME TEXT, URL TEXT, IMPERSONATION_USER_ID TEXT);
-INSERT INTO CONVERSIONSERVER VALUES ('CS1', 'Main', '{_url}', 'U-IMP'), ('CS2', 'Other', 'http://unused/', 'U-IMP');
-CREATE TABLE CONVERSIONTASK (ID TEXT, RULE_ID TEXT, FILE_ID TEXT, CREATED_BY_ID TEXT);
-INSERT INTO CONVERSIONTASK VALUES ('T1', 'R1', 'F1', 'U-CREATOR');
-CREATE TABLE CONVERSIONRULE (ID TEXT, CONVERTER_TYPE TEXT);
-INSERT INTO CONVERSIONRULE VALUES ('R1', 'CT1');
-CREATE TABLE CONVERSIONSERVERCONVERTERTYPE (SOURCE_ID TEXT, RELATED_ID TEXT);
-INSERT INTO CONVERSIONSERVERCONVERTERTYPE VALUES ('CS1', 'CT1'), ('CS2', 'CT1');
-CREATE TABLE LOCATED (SOURCE_ID TEXT, RELATED_ID TEXT, FILE_VERSION INTEGER);
-INSERT INTO LOCATED VALUES ('F1', 'V-OLD', 1), ('F1', 'V1', 2);
-CREATE TABLE CONVERSIONSERVERPRIORITY (SOURCE_ID TEXT, RELATED_ID TEXT, SORT_ORDER INTEGER);
-INSERT INTO CONVERSIONSERVERPRIORITY VALUES ('V1', 'CS1', 1), ('V-OLD', 'CS2', 0);
-CREATE TABLE USR (ID TEXT, LOGIN_NAME TEXT, TOKEN TEXT);
-INSERT INTO USR VALUES ('U-IMP', 'impersonated', 'secret'), ('U-CREATOR', 'creator', 'secret');";
-                command.ExecuteNonQuery();
-                return connection;
-            }
         }
 
         /// <summary>Impersonation tokens: T1 first, T2 once renewed, each naming its user.</summary>

@@ -124,10 +124,16 @@ namespace Backend.Tests.Database
             public void Validate() => throw new InvalidOperationException("No licence.");
         }
 
+        internal sealed class PassingLicense : IFrameworkLicense
+        {
+            public void Validate() { }
+        }
+
         internal sealed class ServerConfig : IInnovatorServerConfig
         {
+            public DbConnectionConfig Database { get; init; }
             public object GetOperatingParameter(string parameterName, object defaultValue) => defaultValue;
-            public DbConnectionConfig GetDbConnectionConfig(string databaseId) => null;
+            public DbConnectionConfig GetDbConnectionConfig(string databaseId) => Database?.Id == databaseId ? Database : null;
             public System.Collections.Generic.IEnumerable<DbConnectionConfig> GetDbConnectionConfigs() => Array.Empty<DbConnectionConfig>();
             public string GetDBListAsXml() => "<DBList />";
             public Aras.Server.Core.ConfigSections.CacheConfig GetCacheSettings() => null;
@@ -146,6 +152,26 @@ namespace Backend.Tests.Database
             // The flag overload turns every failure into null.
             Assert.Null(db.GetDatabase(3));
             Assert.Null(db.InnDatabase);
+        }
+
+        [Fact]
+        public void ASqliteEntry_OpensTheStandIn_MadeFromTheShippedSchemaWhenItsFileIsMissing()
+        {
+            string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "backend-043-" + Guid.NewGuid().ToString("N"));
+            var config = new ServerConfig { Database = new DbConnectionConfig { Id = "Backend", Provider = "sqlite", ConnectionString = "Data Source=" + System.IO.Path.Combine(folder, "Backend.db") } };
+            var db = new DBInternal(config, new PassingLicense(), NullLogger<DBInternal>.Instance);
+            try
+            {
+                db.InitGlobalDBVariables("Backend", IsolationLevel.ReadCommitted, Aras.Server.Core.ApplicationIntent.ReadWrite);
+                db.InnDatabase.BeginTransaction();
+
+                Assert.Equal("admin", db.InnDatabase.ExecuteSelectCommand("SELECT [LOGIN_NAME] FROM [innovator].[USER]").GetValue<string>("login_name"));
+            }
+            finally
+            {
+                db.Dispose();
+                System.IO.Directory.Delete(folder, true);
+            }
         }
 
         [Fact]

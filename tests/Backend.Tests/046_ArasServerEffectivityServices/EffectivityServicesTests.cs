@@ -12,7 +12,7 @@ using Aras.Server.Core;
 using Aras.Server.Core.Abstractions.Internal;
 using Aras.Server.Core.Configurator;
 using Aras.Server.EffectivityServices;
-using Microsoft.Data.Sqlite;
+using Backend.Tests.Support;
 using Xunit;
 using Enum = Aras.Server.Core.Configurator.Enum;
 
@@ -21,15 +21,13 @@ namespace Backend.Tests.EffectivityServices
     public sealed class EffectivityServicesTests : IDisposable
     {
         private const string RelType = "Part Effectivity Expression";
-        private readonly SqliteDatabase _db = new SqliteDatabase();
+        private readonly TestDatabase _db = new TestDatabase();
         private readonly Scope _scope = new Scope { Id = "S1", Name = "colors" };
         private readonly List<Item> _builtScopes = new List<Item>();
 
         public EffectivityServicesTests()
         {
-            _db.ExecuteSQL(@"ATTACH DATABASE ':memory:' AS innovator;
-CREATE TABLE innovator.EFFS_SCOPE (ID TEXT, NAME TEXT, BUILDER_METHOD TEXT);
-INSERT INTO innovator.EFFS_SCOPE VALUES ('S1', 'colors', 'M1');");
+            _db.ExecuteSQL("INSERT INTO innovator.EFFS_SCOPE (ID, NAME, BUILDER_METHOD) VALUES ('S1', 'colors', 'M1')");
             var color = new Variable("Color") { Id = "V", Enum = new Enum(DataType.String) };
             color.Enum.AddNamedConstant(new NamedConstant<string>("RED", "Red"));
             color.Enum.AddNamedConstant(new NamedConstant<string>("BLUE", "Blue"));
@@ -222,13 +220,6 @@ INSERT INTO innovator.EFFS_SCOPE VALUES ('S1', 'colors', 'M1');");
             public BaseGet(string result) => _result = result;
 
             public override void BaseGetItem(XmlDocument outDom) => outDom.LoadXml(_result);
-        }
-
-        private sealed class SqliteDatabase : InnovatorDatabase
-        {
-            public SqliteDatabase() : base(ApplicationIntent.ReadWrite) { }
-
-            protected override DbConnection CreateConnection() => new SqliteConnection("Data Source=:memory:");
         }
 
         /// <summary>An interface whose named members answer through the given functions.</summary>

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Data.Common;
 using System.Linq;
 using System.Reflection;
 using System.Xml;
@@ -12,14 +11,14 @@ using Aras.Server.Core.EnterpriseSearch;
 using Aras.Server.EnterpriseSearch.DependencyInjection;
 using Aras.Server.Security;
 using Autofac;
-using Microsoft.Data.Sqlite;
+using Backend.Tests.Support;
 using Xunit;
 
 namespace Backend.Tests.EnterpriseSearch
 {
     public sealed class EnterpriseSearchTests : IDisposable
     {
-        private readonly SqliteDatabase _db = new SqliteDatabase();
+        private readonly TestDatabase _db = new TestDatabase();
         private readonly Dictionary<string, ItemTypeInfo> _itemTypes = new Dictionary<string, ItemTypeInfo>();
         private readonly List<string> _granted = new List<string>();
         private readonly List<string> _sentAml = new List<string>();
@@ -28,22 +27,12 @@ namespace Backend.Tests.EnterpriseSearch
 
         public EnterpriseSearchTests()
         {
-            _db.ExecuteSQL("ATTACH DATABASE ':memory:' AS innovator");
             foreach (var sql in new[]
             {
-                "CREATE TABLE innovator.ES_INDEXEDCONFIGURATION (ID TEXT, ROOT_TYPE TEXT, NAME TEXT)",
-                "CREATE TABLE innovator.ES_INDEXEDCONFIGURATIONTYPE (ID TEXT, SOURCE_ID TEXT, RELATED_ID TEXT, DISCOVERY_PATH TEXT)",
-                "CREATE TABLE innovator.ES_INDEXEDTYPE (ID TEXT, INDEXED_TYPE TEXT)",
-                "CREATE TABLE innovator.ES_INDEXEDPROPERTY (ID TEXT, SOURCE_ID TEXT, PROPERTY_NAME TEXT, IS_SEARCH TEXT, IS_FACET TEXT, IS_UI TEXT)",
-                "CREATE TABLE innovator.ES_INDEXEDFILE (ID TEXT, SOURCE_ID TEXT, DISCOVERY_PATH TEXT, EXTENSIONS TEXT)",
-                "CREATE TABLE innovator.PART (ID TEXT, MODIFIED_ON TEXT, INDEXED_ON TEXT)",
-                "CREATE TABLE innovator.[USER] (ID TEXT)",
-                "CREATE TABLE innovator.ES_USERMAPPING (ID TEXT, USER_ID TEXT)",
-                "INSERT INTO innovator.ES_INDEXEDCONFIGURATION VALUES ('C1', 'T_PART', 'Parts')",
-                "INSERT INTO innovator.ES_INDEXEDCONFIGURATIONTYPE VALUES ('R1', 'C1', 'I1', '@root')",
-                "INSERT INTO innovator.ES_INDEXEDTYPE VALUES ('I1', 'T_PART')",
-                // SQLite answers dates as text, so the rows carry none.
-                "INSERT INTO innovator.PART VALUES ('P1', NULL, NULL), ('P2', NULL, NULL), ('P3', NULL, NULL)",
+                "INSERT INTO innovator.ES_INDEXEDCONFIGURATION (ID, ROOT_TYPE, NAME) VALUES ('C1', 'T_PART', 'Parts')",
+                "INSERT INTO innovator.ES_INDEXEDCONFIGURATIONTYPE (ID, SOURCE_ID, RELATED_ID, DISCOVERY_PATH) VALUES ('R1', 'C1', 'I1', '@root')",
+                "INSERT INTO innovator.ES_INDEXEDTYPE (ID, INDEXED_TYPE) VALUES ('I1', 'T_PART')",
+                "INSERT INTO innovator.PART (ID) VALUES ('P1'), ('P2'), ('P3')",
             })
             {
                 _db.ExecuteSQL(sql);
@@ -132,8 +121,8 @@ namespace Backend.Tests.EnterpriseSearch
         [Fact]
         public void SynchronizeUserMapping_AddsOnlyUnmappedUsersAsEsAdministrator()
         {
-            _db.ExecuteSQL("INSERT INTO innovator.[USER] VALUES ('U1'), ('U2'), ('U3')");
-            _db.ExecuteSQL("INSERT INTO innovator.ES_USERMAPPING VALUES ('M1', 'U2')");
+            _db.ExecuteSQL("INSERT INTO innovator.[USER] (ID) VALUES ('U1'), ('U2'), ('U3')");
+            _db.ExecuteSQL("INSERT INTO innovator.ES_USERMAPPING (ID, USER_ID) VALUES ('M1', 'U2')");
 
             Run<EnterpriseSearchSynchronizeUserMappingHandler>("<Item/>");
 
@@ -147,8 +136,8 @@ namespace Backend.Tests.EnterpriseSearch
         [Fact]
         public void SynchronizeUserMapping_SendsNothingWhenEveryUserIsMapped()
         {
-            _db.ExecuteSQL("INSERT INTO innovator.[USER] VALUES ('U1')");
-            _db.ExecuteSQL("INSERT INTO innovator.ES_USERMAPPING VALUES ('M1', 'U1')");
+            _db.ExecuteSQL("INSERT INTO innovator.[USER] (ID) VALUES ('U1')");
+            _db.ExecuteSQL("INSERT INTO innovator.ES_USERMAPPING (ID, USER_ID) SELECT 'M' + LEFT(ID, 31), ID FROM innovator.[USER]");
 
             Run<EnterpriseSearchSynchronizeUserMappingHandler>("<Item/>");
 
@@ -176,13 +165,6 @@ namespace Backend.Tests.EnterpriseSearch
         private sealed class Releaser : IDisposable
         {
             public void Dispose() { }
-        }
-
-        private sealed class SqliteDatabase : InnovatorDatabase
-        {
-            public SqliteDatabase() : base(ApplicationIntent.ReadWrite) { }
-
-            protected override DbConnection CreateConnection() => new SqliteConnection("Data Source=:memory:");
         }
 
         /// <summary>An interface whose named members answer through the given functions.</summary>

@@ -14,7 +14,6 @@ using Aras.Server.InBasket.DependencyInjection;
 using Aras.Server.InBasket.GetAssignedTasksInternal;
 using Autofac;
 using Backend.Tests.Support;
-using Microsoft.Data.Sqlite;
 using Xunit;
 
 namespace Backend.Tests.InBasket
@@ -30,14 +29,22 @@ namespace Backend.Tests.InBasket
             ["date_due_sched"] = new PropertyInfo { Name = "date_due_sched", Pattern = "long_date" },
         };
         private readonly IContainer _container;
+        private readonly TestDatabase _db = new TestDatabase();
 
         public GetAssignedTasksTests()
         {
+            _db.ExecuteSQL(@"INSERT INTO innovator.PROJECT (KEYED_NAME, ID, WBS_ID, PROJECT_NUMBER, STATE) VALUES ('Apollo', 'PRJ-1', 'WBS-1', 42, 'Active'), ('Gemini', 'PRJ-2', 'WBS-2', 77, 'Closed');
+INSERT INTO innovator.ALIAS (ID, SOURCE_ID, RELATED_ID) VALUES ('A1', 'U-ME', 'ID-ME'), ('A2', 'U-OTHER', 'ID-OTHER');
+INSERT INTO innovator.MEMBER (ID, SOURCE_ID, RELATED_ID) VALUES ('M1', 'ID-TEAM', 'ID-ME'), ('M2', 'ID-ALL', 'ID-TEAM'), ('M3', 'ID-TEAM', 'ID-ALL'), ('M4', 'ID-ELSE', 'ID-OTHER');
+INSERT INTO innovator.DFMEA (ID, KEYED_NAME, PART, PART_FAMILY) VALUES ('D1', 'Brake DFMEA', 'P1', NULL);
+INSERT INTO innovator.DFMEA_FUNCTION_CHARACTERISTIC (ID, SOURCE_ID, RELATED_ID) VALUES ('CH1', 'FN1', 'y');");
+            foreach (var (table, source, related) in new[] { ("DFMEA_DFMEA_ITEM", "D1", "I1"), ("DFMEA_ITEM_DFMEA_FUNCTION", "I1", "FN1"), ("CHAR_FMEA_FAILURE_MODE", "CH1", "FM1"), ("FMEA_FAILURE_MODE_FMEA_CAUSE", "FM1", "C1"), ("FMEA_CAUSE_FMEA_CONTROL", "C1", "CT1"), ("FMEA_CONTROL_FMEA_ACTION", "CT1", "F1") })
+                _db.ExecuteSQL($"INSERT INTO innovator.{table} (ID, SOURCE_ID, RELATED_ID) VALUES ('x', '{source}', '{related}')");
             _server = new SoapServer((action, body) => Answer(action, body));
             var builder = new ContainerBuilder();
             builder.RegisterActionProcessor();
             builder.RegisterModule(new InBasketModule());
-            builder.RegisterInstance(Proxy<IDatabase>.Create(m => m == "get_InnDatabase" ? new Sqlite() : null)).ExternallyOwned();
+            builder.RegisterInstance(Proxy<IDatabase>.Create(m => m == "get_InnDatabase" ? _db : null)).ExternallyOwned();
             builder.RegisterInstance<IGetItem>(_getItem);
             builder.RegisterInstance(Proxy<ILogonUserInfo>.Create(m => "U-ME"));
             builder.RegisterInstance(Proxy<ICacheIdentity>.Create(m => new IdentityInfo { KeyedName = "Owner Identity" }));
@@ -52,6 +59,7 @@ namespace Backend.Tests.InBasket
         {
             _container.Dispose();
             _server.Dispose();
+            _db.Dispose();
         }
 
         private static string Answer(string action, XmlDocument body)
@@ -177,33 +185,6 @@ namespace Backend.Tests.InBasket
             public IInnovatorDataSet GetItemInfoFromDatabaseById(ItemTypeInfo itemType, IEnumerable<string> properties, string id) => throw new NotSupportedException();
             public IInnovatorDataSet GetItemInfoFromDatabase(ItemTypeInfo itemType, IEnumerable<string> properties, ItemCriteria criteria) => throw new NotSupportedException();
             public IInnovatorDataSet GetItemInfoFromDatabaseWithPermissionsCheck(ItemTypeInfo itemType, IEnumerable<string> properties, ItemCriteria criteria) => throw new NotSupportedException();
-        }
-
-        /// <summary>The innovator schema in an in-memory SQLite database.</summary>
-        private sealed class Sqlite : InnovatorDatabase
-        {
-            public Sqlite() : base(ApplicationIntent.ReadWrite) { }
-
-            protected override System.Data.Common.DbConnection CreateConnection()
-            {
-                var connection = new SqliteConnection("Data Source=:memory:");
-                connection.Open();
-                using var command = connection.CreateCommand();
-                command.CommandText = @"ATTACH DATABASE ':memory:' AS innovator;
-CREATE TABLE innovator.PROJECT (keyed_name TEXT, id TEXT, wbs_id TEXT, project_number INTEGER, state TEXT);
-INSERT INTO innovator.PROJECT VALUES ('Apollo', 'PRJ-1', 'WBS-1', 42, 'Active'), ('Gemini', 'PRJ-2', 'WBS-2', 77, 'Closed');
-CREATE TABLE innovator.ALIAS (SOURCE_ID TEXT, RELATED_ID TEXT);
-INSERT INTO innovator.ALIAS VALUES ('U-ME', 'ID-ME'), ('U-OTHER', 'ID-OTHER');
-CREATE TABLE innovator.MEMBER (SOURCE_ID TEXT, RELATED_ID TEXT);
-INSERT INTO innovator.MEMBER VALUES ('ID-TEAM', 'ID-ME'), ('ID-ALL', 'ID-TEAM'), ('ID-TEAM', 'ID-ALL'), ('ID-ELSE', 'ID-OTHER');
-CREATE TABLE innovator.DFMEA (ID TEXT, KEYED_NAME TEXT, PART TEXT, PART_FAMILY TEXT);
-INSERT INTO innovator.DFMEA VALUES ('D1', 'Brake DFMEA', 'P1', NULL);";
-                foreach (var (table, source, related) in new[] { ("DFMEA_DFMEA_ITEM", "D1", "I1"), ("DFMEA_ITEM_DFMEA_FUNCTION", "I1", "FN1"), ("CHAR_FMEA_FAILURE_MODE", "CH1", "FM1"), ("FMEA_FAILURE_MODE_FMEA_CAUSE", "FM1", "C1"), ("FMEA_CAUSE_FMEA_CONTROL", "C1", "CT1"), ("FMEA_CONTROL_FMEA_ACTION", "CT1", "F1") })
-                    command.CommandText += $"CREATE TABLE innovator.{table} (ID TEXT, SOURCE_ID TEXT, RELATED_ID TEXT); INSERT INTO innovator.{table} VALUES ('x', '{source}', '{related}');";
-                command.CommandText += "CREATE TABLE innovator.DFMEA_FUNCTION_CHARACTERISTIC (ID TEXT, SOURCE_ID TEXT, RELATED_ID TEXT); INSERT INTO innovator.DFMEA_FUNCTION_CHARACTERISTIC VALUES ('CH1', 'FN1', 'y');";
-                command.ExecuteNonQuery();
-                return connection;
-            }
         }
 
         private class Proxy<T> : DispatchProxy

@@ -17,7 +17,6 @@ using Aras.Server.Jobs.ScheduledJobQueue;
 using Aras.Server.Jobs.ScheduledJobQueue.Models;
 using Autofac;
 using Backend.Tests.Support;
-using Microsoft.Data.Sqlite;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Abstractions;
 using Xunit;
@@ -26,7 +25,7 @@ namespace Backend.Tests.Jobs
 {
     public sealed class JobsTests : IDisposable
     {
-        private readonly SqliteDatabase _db = new SqliteDatabase();
+        private readonly TestDatabase _db = new TestDatabase();
         private readonly IContainer _container;
         private readonly SoapServer _server;
         private readonly HttpServerConnection _connection;
@@ -35,11 +34,6 @@ namespace Backend.Tests.Jobs
 
         public JobsTests()
         {
-            _db.ExecuteSQL(@"ATTACH DATABASE ':memory:' AS application; ATTACH DATABASE ':memory:' AS innovator;
-CREATE TABLE application.SCHEDULED_JOBS (JOB_ID TEXT, EXECUTE_ON_DAY INTEGER, EXECUTE_ON_TIME INTEGER);
-CREATE TABLE innovator.CJS_JOB (ID TEXT, USER_ID TEXT, PARAMETERS TEXT, STATUS TEXT, TEMPLATE TEXT);
-CREATE TABLE innovator.CJS_SCHEDULED_JOB (ID TEXT, METHOD TEXT);");
-
             // The server's SOAP endpoint: the scheduling methods it would run itself are run here
             // through this part's own classes; the rest is answered by the test.
             _server = new SoapServer((action, body) =>
@@ -111,7 +105,7 @@ CREATE TABLE innovator.CJS_SCHEDULED_JOB (ID TEXT, METHOD TEXT);");
         public void GetScheduledJobsToExecute_AnswersTheJobsWhoseTimeHasCome()
         {
             string today = DateTime.UtcNow.ToString("yyyyMMdd", CultureInfo.InvariantCulture);
-            _db.ExecuteSQL($"INSERT INTO application.SCHEDULED_JOBS VALUES ('PAST', 20240101, 235959), ('TODAY', {today}, 0), ('LATER', 99991231, 0)");
+            _db.ExecuteSQL($"INSERT INTO application.SCHEDULED_JOBS (JOB_ID, EXECUTE_ON_DAY, EXECUTE_ON_TIME) VALUES ('PAST', 20240101, 235959), ('TODAY', {today}, 0), ('LATER', 99991231, 0)");
 
             var outDom = Run("GetScheduledJobsToExecute", "<Item type='Method' action='cjs_GetScheduledJobsToExecute'/>");
 
@@ -122,7 +116,7 @@ CREATE TABLE innovator.CJS_SCHEDULED_JOB (ID TEXT, METHOD TEXT);");
         public void ProcessJob_CreatesTheJobAndSchedulesTheNextRunFromTheLastOne()
         {
             // Last run 09:00 UTC on 1 March 2025, that is 10:00 in Berlin; every 2 days.
-            _db.ExecuteSQL("INSERT INTO application.SCHEDULED_JOBS VALUES ('SJ1', 20250301, 90000)");
+            _db.ExecuteSQL("INSERT INTO application.SCHEDULED_JOBS (JOB_ID, EXECUTE_ON_DAY, EXECUTE_ON_TIME) VALUES ('SJ1', 20250301, 90000)");
             _items = item => item.GetAttribute("type") == "cjs_Scheduled Job"
                 ? "<Result><Item type='cjs_Scheduled Job' id='SJ1'><state>Activated</state><run_as_user>U7</run_as_user><parameters>{\"part\":\"P1\"}</parameters>" +
                   "<timezone>Europe/Berlin</timezone><classification>Daily</classification><schedule_every>2</schedule_every><start_schedule_on>01/02/2025 10:00:00</start_schedule_on></Item></Result>"
@@ -140,7 +134,7 @@ CREATE TABLE innovator.CJS_SCHEDULED_JOB (ID TEXT, METHOD TEXT);");
         [Fact]
         public void ProcessJob_ActivatesAnInactiveScheduleAndDeactivatesItWhenNoRunIsLeft()
         {
-            _db.ExecuteSQL("INSERT INTO application.SCHEDULED_JOBS VALUES ('SJ2', 20250301, 90000)");
+            _db.ExecuteSQL("INSERT INTO application.SCHEDULED_JOBS (JOB_ID, EXECUTE_ON_DAY, EXECUTE_ON_TIME) VALUES ('SJ2', 20250301, 90000)");
             _items = item => item.GetAttribute("type") == "cjs_Scheduled Job" && item.GetAttribute("action") == "get"
                 ? "<Result><Item type='cjs_Scheduled Job' id='SJ2'><state>Inactive</state><run_as_user>U7</run_as_user><parameters>{}</parameters>" +
                   "<timezone>UTC</timezone><classification>Once</classification><start_schedule_on>01/03/2025 09:00:00</start_schedule_on></Item></Result>"
@@ -196,7 +190,7 @@ CREATE TABLE innovator.CJS_SCHEDULED_JOB (ID TEXT, METHOD TEXT);");
         [InlineData("{}", "failed", "no part")]
         public void RunJob_RunsTheMethodOfTheJobsScheduleAndRecordsTheOutcome(string parameters, string status, string message)
         {
-            _db.ExecuteSQL($"INSERT INTO innovator.CJS_JOB VALUES ('J1', 'u1', '{parameters}', 'awaiting', 'SJ1'); INSERT INTO innovator.CJS_SCHEDULED_JOB VALUES ('SJ1', 'M1')");
+            _db.ExecuteSQL($"INSERT INTO innovator.CJS_JOB (ID, USER_ID, PARAMETERS, STATUS, TEMPLATE) VALUES ('J1', 'u1', '{parameters}', 'awaiting', 'SJ1'); INSERT INTO innovator.CJS_SCHEDULED_JOB (ID, METHOD) VALUES ('SJ1', 'M1')");
 
             Run("RunJob", "<Item type='Method' action='cjs_RunJob'><job_id>J1</job_id></Item>");
 
@@ -212,7 +206,7 @@ CREATE TABLE innovator.CJS_SCHEDULED_JOB (ID TEXT, METHOD TEXT);");
         [InlineData("awaiting", "U2", "UserHasNoPermissionsToRunJob U1 J1")]
         public void RunJob_RefusesAStartedJobOrAnotherUsersJob(string jobStatus, string owner, string error)
         {
-            _db.ExecuteSQL($"INSERT INTO innovator.CJS_JOB VALUES ('J1', '{owner}', '{{}}', '{jobStatus}', 'SJ1')");
+            _db.ExecuteSQL($"INSERT INTO innovator.CJS_JOB (ID, USER_ID, PARAMETERS, STATUS, TEMPLATE) VALUES ('J1', '{owner}', '{{}}', '{jobStatus}', 'SJ1')");
 
             var e = Assert.Throws<InnovatorServerException>(() => Run("RunJob", "<Item type='Method' action='cjs_RunJob'><job_id>J1</job_id></Item>"));
 
@@ -251,30 +245,6 @@ CREATE TABLE innovator.CJS_SCHEDULED_JOB (ID TEXT, METHOD TEXT);");
             public Func<string, object[], object> Answer;
 
             protected override object Invoke(MethodInfo targetMethod, object[] args) => Answer(targetMethod.Name, args);
-        }
-
-        private sealed class SqliteDatabase : InnovatorDatabase
-        {
-            public SqliteDatabase() : base(ApplicationIntent.ReadWrite) { }
-
-            protected override DbConnection CreateConnection() => new TSqlConnection();
-        }
-
-        /// <summary>SQLite with the one SQL Server table hint the job's read takes left out.</summary>
-        private sealed class TSqlConnection : SqliteConnection
-        {
-            public TSqlConnection() : base("Data Source=:memory:") { }
-
-            protected override DbCommand CreateDbCommand() => new HintlessCommand { Connection = this };
-        }
-
-        private sealed class HintlessCommand : SqliteCommand
-        {
-            public override string CommandText
-            {
-                get => base.CommandText;
-                set => base.CommandText = value?.Replace(" WITH (READCOMMITTEDLOCK)", "");
-            }
         }
 
         private sealed class Errors : IErrorLookup

@@ -15,19 +15,19 @@ using Aras.Server.Lifecycle.Abstractions.Internal;
 using Aras.Server.Lifecycle.Abstractions.Internal.Entrypoints;
 using Aras.Server.Lifecycle.DependencyInjection;
 using Autofac;
-using Microsoft.Data.Sqlite;
+using Backend.Tests.Support;
 using Xunit;
 
 namespace Backend.Tests.Lifecycle
 {
     /// <summary>
-    /// Promotion and next states through the lifecycle module's handlers, the lifecycle tables in an
-    /// in-memory SQLite database. Map: Preliminary -> In Review (role ID-ME), In Review -> Released
+    /// Promotion and next states through the lifecycle module's handlers, the lifecycle rows in a
+    /// test database. Map: Preliminary -> In Review (role ID-ME), In Review -> Released
     /// (role ID-ME, releases), In Review -> Obsolete (role ID-OTHER). The user holds ID-ME.
     /// </summary>
     public class LifecycleTests : IDisposable
     {
-        private readonly Sqlite _db = new Sqlite();
+        private readonly TestDatabase _db = new TestDatabase();
         private readonly List<string> _events = new();
         private readonly List<string> _tracked = new();
         private readonly List<string> _filledIds = new();
@@ -36,6 +36,13 @@ namespace Backend.Tests.Lifecycle
 
         public LifecycleTests()
         {
+            _db.ExecuteSQL(@"INSERT INTO innovator.PART (ID, CURRENT_STATE, STATE, IS_RELEASED, LOCKED_BY_ID, EFFECTIVE_DATE) VALUES
+  ('P1', 'S-PRE', 'Preliminary', '0', NULL, NULL), ('P2', 'S-REV', 'In Review', '0', NULL, '2000-01-01'), ('P3', 'S-PRE', 'Preliminary', '0', 'U-OTHER', NULL);
+INSERT INTO innovator.LIFE_CYCLE_STATE (ID, NAME, KEYED_NAME, STATE_PERMISSION_ID, SOURCE_ID, SET_IS_RELEASED, SET_NOT_LOCKABLE) VALUES
+  ('S-PRE', 'Preliminary', 'Preliminary', NULL, 'M1', '0', '0'), ('S-REV', 'In Review', 'In Review', NULL, 'M1', '0', '0'),
+  ('S-REL', 'Released', 'Released', NULL, 'M1', '1', '0'), ('S-OBS', 'Obsolete', 'Obsolete', NULL, 'M1', '0', '0');
+INSERT INTO innovator.LIFE_CYCLE_TRANSITION (ID, SOURCE_ID, FROM_STATE, TO_STATE, ROLE, GET_COMMENT, EXECUTE_POST_IN_TXN) VALUES
+  ('T1', 'M1', 'S-PRE', 'S-REV', 'ID-ME', '0', '0'), ('T2', 'M1', 'S-REV', 'S-REL', 'ID-ME', '0', '0'), ('T3', 'M1', 'S-REV', 'S-OBS', 'ID-OTHER', '0', '0');");
             var builder = new ContainerBuilder();
             builder.RegisterActionProcessor();
             builder.RegisterModule(new LifecycleModule(Proxy<ICustomizationResolver>.Create((m, a) => null)));
@@ -208,47 +215,6 @@ namespace Backend.Tests.Lifecycle
                 InnovatorDatabase database, InnovatorDBCommandParameterCollection parameters) => string.Empty;
 
             public override int GetNewVersionValueForNewItem(XmlElement item, IGetItem getItem) => throw new NotSupportedException();
-        }
-
-        /// <summary>The lifecycle tables in an in-memory SQLite database.</summary>
-        private sealed class Sqlite : InnovatorDatabase
-        {
-            public Sqlite() : base(ApplicationIntent.ReadWrite) { }
-
-            protected override System.Data.Common.DbConnection CreateConnection()
-            {
-                var connection = new Connection();
-                connection.Open();
-                using var command = connection.CreateCommand();
-                command.CommandText = @"ATTACH DATABASE ':memory:' AS innovator;
-CREATE TABLE innovator.PART (ID TEXT, CURRENT_STATE TEXT, STATE TEXT, IS_RELEASED TEXT, NOT_LOCKABLE TEXT, MODIFIED_BY_ID TEXT, MODIFIED_ON TEXT, LOCKED_BY_ID TEXT,
-  MANAGED_BY_ID TEXT, CREATED_BY_ID TEXT, OWNED_BY_ID TEXT, TEAM_ID TEXT, RELEASE_DATE TEXT, EFFECTIVE_DATE TEXT);
-INSERT INTO innovator.PART (ID, CURRENT_STATE, STATE, IS_RELEASED, LOCKED_BY_ID, EFFECTIVE_DATE) VALUES
-  ('P1', 'S-PRE', 'Preliminary', '0', NULL, NULL), ('P2', 'S-REV', 'In Review', '0', NULL, '2000-01-01'), ('P3', 'S-PRE', 'Preliminary', '0', 'U-OTHER', NULL);
-CREATE TABLE innovator.LIFE_CYCLE_STATE (ID TEXT, NAME TEXT, KEYED_NAME TEXT, STATE_PERMISSION_ID TEXT, SOURCE_ID TEXT, SET_IS_RELEASED TEXT,
-  SET_NOT_LOCKABLE TEXT, ITEM_BEHAVIOR TEXT, WORKFLOW TEXT, HISTORY_TEMPLATE TEXT);
-INSERT INTO innovator.LIFE_CYCLE_STATE VALUES ('S-PRE', 'Preliminary', 'Preliminary', NULL, 'M1', '0', '0', NULL, NULL, NULL),
-  ('S-REV', 'In Review', 'In Review', NULL, 'M1', '0', '0', NULL, NULL, NULL), ('S-REL', 'Released', 'Released', NULL, 'M1', '1', '0', NULL, NULL, NULL),
-  ('S-OBS', 'Obsolete', 'Obsolete', NULL, 'M1', '0', '0', NULL, NULL, NULL);
-CREATE TABLE innovator.STATE_EMAIL (ID TEXT, SOURCE_ID TEXT);
-CREATE TABLE innovator.LIFE_CYCLE_TRANSITION (ID TEXT, SOURCE_ID TEXT, FROM_STATE TEXT, TO_STATE TEXT, ROLE TEXT, GET_COMMENT TEXT,
-  PRE_METHOD TEXT, POST_METHOD TEXT, EXECUTE_POST_IN_TXN TEXT);
-INSERT INTO innovator.LIFE_CYCLE_TRANSITION VALUES ('T1', 'M1', 'S-PRE', 'S-REV', 'ID-ME', '0', NULL, NULL, '0'),
-  ('T2', 'M1', 'S-REV', 'S-REL', 'ID-ME', '0', NULL, NULL, '0'), ('T3', 'M1', 'S-REV', 'S-OBS', 'ID-OTHER', '0', NULL, NULL, '0');";
-                command.ExecuteNonQuery();
-                return connection;
-            }
-        }
-
-        /// <summary>SQLite reads ISNULL as an operator, so the server dialect's ISNULL(a, b) is sent as IFNULL(a, b).</summary>
-        private sealed class Connection() : SqliteConnection("Data Source=:memory:")
-        {
-            public override SqliteCommand CreateCommand() => new Command { Connection = this };
-
-            private sealed class Command : SqliteCommand
-            {
-                public override string CommandText { get => base.CommandText; set => base.CommandText = value.Replace("ISNULL(", "IFNULL("); }
-            }
         }
 
         private class Proxy<T> : DispatchProxy

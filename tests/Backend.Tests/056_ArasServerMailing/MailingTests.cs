@@ -17,7 +17,7 @@ using Aras.Server.Mailing.Abstractions.ApplyItem;
 using Aras.Server.Mailing.Abstractions.Internal.SendEmailIdentity;
 using Aras.Server.Mailing.Abstractions.Internal.SetupSmtpSendMail;
 using Autofac;
-using Microsoft.Data.Sqlite;
+using Backend.Tests.Support;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Abstractions;
 using Xunit;
@@ -43,13 +43,14 @@ namespace Backend.Tests.Mailing
             ["ID-ADMIN"] = ("admin", "admin@example.test", "Ad", "Min"),
         };
         private readonly string _temp = Directory.CreateTempSubdirectory("mail056").FullName;
-        private readonly Sqlite _database = new Sqlite();
+        private readonly TestDatabase _database = new TestDatabase();
         private string _debugOption = "file";
         private int _rollbacks;
         private readonly IContainer _container;
 
         public MailingTests()
         {
+            _database.ExecuteSQL("INSERT INTO innovator.[USER] (ID, LOGIN_NAME) VALUES ('U-ID-ADMIN', 'admin')");
             var builder = new ContainerBuilder();
             builder.RegisterActionProcessor();
             builder.RegisterActionHandlers(typeof(SmtpEmailSender).Assembly);
@@ -197,21 +198,6 @@ namespace Backend.Tests.Mailing
                 outDom.SetErrorMessage("0", "No items found.");
             else
                 outDom.LoadXml("<SOAP-ENV:Envelope xmlns:SOAP-ENV='http://schemas.xmlsoap.org/soap/envelope/'><SOAP-ENV:Body><Result>" + result + "</Result></SOAP-ENV:Body></SOAP-ENV:Envelope>");
-        }
-
-        private sealed class Sqlite : InnovatorDatabase
-        {
-            public Sqlite() : base(ApplicationIntent.ReadWrite) { }
-
-            protected override System.Data.Common.DbConnection CreateConnection()
-            {
-                var connection = new SqliteConnection("Data Source=:memory:");
-                connection.Open();
-                using var command = connection.CreateCommand();
-                command.CommandText = "ATTACH DATABASE ':memory:' AS innovator; CREATE TABLE innovator.[USER] (id TEXT, login_name TEXT); INSERT INTO innovator.[USER] VALUES ('U-ID-ADMIN', 'admin');";
-                command.ExecuteNonQuery();
-                return connection;
-            }
         }
 
         private sealed class Context : IInnovatorContext

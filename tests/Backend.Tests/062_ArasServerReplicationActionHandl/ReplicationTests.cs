@@ -20,7 +20,6 @@ using Autofac;
 using Autofac.Core;
 using Backend.Tests.Support;
 using Microsoft.Extensions.Logging;
-using Microsoft.Data.Sqlite;
 using Microsoft.Extensions.Logging.Abstractions;
 using Xunit;
 
@@ -30,7 +29,7 @@ namespace Backend.Tests.Replication
     {
         private readonly AmlStore _store = new();
         private readonly IContainer _container;
-        private readonly SqliteDatabase _files = new("replication" + Guid.NewGuid().ToString("N"));
+        private readonly TestDatabase _files = new();
         private readonly Dictionary<string, string> _targetVaultFiles = new();
         private readonly SoapServer _sourceVault;
         private readonly SoapServer _targetVault;
@@ -50,12 +49,11 @@ namespace Backend.Tests.Replication
                 return "<Result>Ok</Result>";
             });
 
-            _files.ExecuteSQL("CREATE TABLE innovator.FILE (ID TEXT, LOCKED_BY_ID TEXT)");
             var builder = new ContainerBuilder();
             var database = new Database { Current = _files };
             builder.RegisterInstance<IServerConnection>(_store);
             builder.RegisterInstance<IDatabase>(Fake.Of<IDatabase>(("get_InnDatabase", _ => database.Current), ("set_InnDatabase", a => database.Current = (InnovatorDatabase)a[0]),
-                ("GetDatabaseOrThrowException", _ => new SqliteDatabase(_files.Name))));
+                ("GetDatabaseOrThrowException", _ => _files.Connect())));
             builder.RegisterInstance<ITransactionManager>(new StoreTransactions(_store, database));
             builder.RegisterInstance<ILoggerFactory>(NullLoggerFactory.Instance);
             builder.RegisterInstance<ISessionI18nProvider>(Fake.Of<ISessionI18nProvider>(("GetSessionI18nContext", _ => Fake.Of<ISessionI18nContext>())));
@@ -80,7 +78,7 @@ namespace Backend.Tests.Replication
         public void Dispose()
         {
             _container.Dispose();
-            _files.CloseConnection();
+            _files.Dispose();
             _sourceVault.Dispose();
             _targetVault.Dispose();
         }
@@ -181,7 +179,7 @@ namespace Backend.Tests.Replication
         [Fact]
         public void QueuePass_LeavesAJobQueuedWhileTheSameCopyIsPending_AndCountsFilesLockedByOthers()
         {
-            _files.ExecuteSQL("INSERT INTO innovator.FILE VALUES ('F1', 'U2')");
+            _files.ExecuteSQL("INSERT INTO innovator.[FILE] (ID, LOCKED_BY_ID) VALUES ('F1', 'U2')");
             AddTxn("T0", "Pending", _targetVault.Url, $"<start_time>{DateTime.UtcNow:yyyy-MM-ddTHH:mm:ss}</start_time>");
             AddTxn("T1", "NotStarted", _targetVault.Url);
 
@@ -331,29 +329,6 @@ namespace Backend.Tests.Replication
         private sealed class Database
         {
             public InnovatorDatabase Current { get; set; }
-        }
-
-        /// <summary>The server's database, its innovator schema being a shared in-memory SQLite database.</summary>
-        private sealed class SqliteDatabase : InnovatorDatabase
-        {
-            public SqliteDatabase(string name) : base(ApplicationIntent.ReadWrite) => Name = name;
-
-            public string Name { get; }
-
-            protected override DbConnection CreateConnection()
-            {
-                var connection = new SqliteConnection("Data Source=:memory:");
-                connection.StateChange += (_, e) =>
-                {
-                    if (e.CurrentState == ConnectionState.Open)
-                    {
-                        using var attach = connection.CreateCommand();
-                        attach.CommandText = $"ATTACH DATABASE 'file:{Name}?mode=memory&cache=shared' AS innovator";
-                        attach.ExecuteNonQuery();
-                    }
-                };
-                return connection;
-            }
         }
 
         /// <summary>An interface answered by the given functions by member name, with defaults for the rest.</summary>

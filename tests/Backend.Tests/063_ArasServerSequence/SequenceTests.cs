@@ -9,21 +9,19 @@ using Aras.Server.Core.Abstractions.Internal;
 using Aras.Server.Sequence.DependencyInjection;
 using Autofac;
 using Autofac.Core;
-using Microsoft.Data.Sqlite;
+using Backend.Tests.Support;
 using Xunit;
 
 namespace Backend.Tests.Sequence
 {
     public sealed class SequenceTests : IDisposable
     {
-        private readonly SqliteDatabase _db = new SqliteDatabase();
+        private readonly TestDatabase _db = new TestDatabase();
         private readonly IContainer _container;
 
         public SequenceTests()
         {
-            _db.ExecuteSQL("ATTACH DATABASE ':memory:' AS innovator");
-            _db.ExecuteSQL("CREATE TABLE innovator.SEQUENCE (ID TEXT, NAME TEXT, PREFIX TEXT, SUFFIX TEXT, PAD_TO INTEGER, PAD_WITH TEXT, STEP INTEGER, CURRENT_VALUE INTEGER)");
-            _db.ExecuteSQL("INSERT INTO innovator.SEQUENCE VALUES ('S1', 'Part Number', 'P-', '-A', 5, '0', 2, 7)");
+            _db.ExecuteSQL("INSERT INTO innovator.SEQUENCE (ID, NAME, PREFIX, SUFFIX, PAD_TO, PAD_WITH, STEP, CURRENT_VALUE) VALUES ('S1', 'Part Number', 'P-', '-A', 5, '0', 2, 7)");
 
             var builder = new ContainerBuilder();
             builder.RegisterInstance(DatabaseProxy.Create(_db)).ExternallyOwned();
@@ -68,13 +66,6 @@ namespace Backend.Tests.Sequence
             Assert.Equal(FaultCodes.Aras_GeneralServerFault, outDom.SelectSingleNode("//faultcode").InnerText);
             Assert.Equal(faultString, outDom.SelectSingleNode("//faultstring").InnerText);
             Assert.Null(outDom.SelectSingleNode("//Result"));
-        }
-
-        private sealed class SqliteDatabase : InnovatorDatabase
-        {
-            public SqliteDatabase() : base(ApplicationIntent.ReadWrite) { }
-
-            protected override DbConnection CreateConnection() => new SqliteConnection("Data Source=:memory:");
         }
 
         private class DatabaseProxy : DispatchProxy

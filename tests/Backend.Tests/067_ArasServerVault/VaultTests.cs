@@ -20,7 +20,7 @@ using Autofac;
 using Autofac.Core;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.WebUtilities;
-using Microsoft.Data.Sqlite;
+using Backend.Tests.Support;
 using Xunit;
 
 namespace Backend.Tests.ServerVault
@@ -30,7 +30,7 @@ namespace Backend.Tests.ServerVault
         private const string FileId = "F0000000000000000000000000000001";
         private const string UserId = "U0000000000000000000000000000001";
 
-        private readonly SqliteDatabase _db = new SqliteDatabase();
+        private readonly TestDatabase _db = new TestDatabase();
         private readonly Headers _headers = new Headers();
         private readonly List<string> _amlCalls = new List<string>();
         private readonly IContainer _container;
@@ -38,12 +38,8 @@ namespace Backend.Tests.ServerVault
 
         public VaultTests()
         {
-            _db.ExecuteSQL("ATTACH DATABASE ':memory:' AS innovator");
-            _db.ExecuteSQL("CREATE TABLE innovator.[FILE] (ID TEXT, FILENAME TEXT)");
-            _db.ExecuteSQL("CREATE TABLE innovator.[USER] (ID TEXT, LOGIN_NAME TEXT)");
-            _db.ExecuteSQL("INSERT INTO innovator.[FILE] VALUES ('" + FileId + "', 'drawing.pdf')");
-            _db.ExecuteSQL("INSERT INTO innovator.[USER] VALUES ('" + UserId + "', 'jdoe')");
-            _db.ExecuteSQL(File.ReadAllText(Path.Combine(RepoRoot(), "067_ArasServerVault", "Schema", "FileDownloadToken.sql")));
+            _db.ExecuteSQL("INSERT INTO innovator.[FILE] (ID, FILENAME) VALUES ('" + FileId + "', 'drawing.pdf')");
+            _db.ExecuteSQL("INSERT INTO innovator.[USER] (ID, LOGIN_NAME) VALUES ('" + UserId + "', 'jdoe')");
 
             var builder = new ContainerBuilder();
             builder.RegisterInstance(Fake<IDatabase>.Create((m, a) => m.Name == "get_InnDatabase" ? _db : throw new NotSupportedException(m.Name))).ExternallyOwned();
@@ -84,7 +80,7 @@ namespace Backend.Tests.ServerVault
             var result = Soap.MakeBordersImplementation(outDom);
             foreach (XmlElement item in inDom.SelectNodes("//Item[@type='File']"))
             {
-                _db.ExecuteSQL("INSERT INTO innovator.[FILE] VALUES ('" + item.GetAttribute("id") + "', '" + item.SelectSingleNode("filename").InnerText + "')");
+                _db.ExecuteSQL("DELETE FROM innovator.[FILE] WHERE ID = '" + item.GetAttribute("id") + "'; INSERT INTO innovator.[FILE] (ID, FILENAME) VALUES ('" + item.GetAttribute("id") + "', '" + item.SelectSingleNode("filename").InnerText + "')");
                 result.AppendChild(outDom.ImportNode(item, true));
             }
             return null;
@@ -188,21 +184,6 @@ namespace Backend.Tests.ServerVault
 
             Assert.Equal("No permission", outDom.SelectSingleNode("//faultstring").InnerText);
             Assert.Null(outDom.SelectSingleNode("//Message"));
-        }
-
-        private static string RepoRoot()
-        {
-            var dir = new DirectoryInfo(AppContext.BaseDirectory);
-            while (!File.Exists(Path.Combine(dir.FullName, "Backend.sln")))
-                dir = dir.Parent;
-            return dir.FullName;
-        }
-
-        private sealed class SqliteDatabase : InnovatorDatabase
-        {
-            public SqliteDatabase() : base(ApplicationIntent.ReadWrite) { }
-
-            protected override DbConnection CreateConnection() => new SqliteConnection("Data Source=:memory:");
         }
 
         private sealed class Headers : Dictionary<string, string>, IInnovatorContext

@@ -12,7 +12,7 @@ using Aras.Server.WhereUsed.Abstractions.Internal.Entrypoints;
 using Aras.Server.WhereUsed.DependencyInjection;
 using Autofac;
 using Autofac.Core;
-using Microsoft.Data.Sqlite;
+using Backend.Tests.Support;
 using Xunit;
 
 namespace Backend.Tests.WhereUsed
@@ -33,30 +33,21 @@ namespace Backend.Tests.WhereUsed
         private static readonly ItemTypeInfo[] ItemTypes = [Part, Document, PartDocument, File, Containers, Unidr];
         private static readonly RelationshipTypeInfo PartDocumentRel = new() { Name = "Part Document", RelationshipId = "IT-PD", ItemTypeName = "Part Document", SourceId = "IT-PART", ParentItemTypeName = "Part", InstanceData = "PART_DOCUMENT" };
 
-        private readonly Sqlite _db = new();
+        private readonly TestDatabase _db = new();
         private readonly IContainer _container;
 
         public WhereUsedTests()
         {
-            _db.ExecuteSQL(@"ATTACH DATABASE ':memory:' AS innovator;
-CREATE TABLE innovator.ITEMTYPE (ID TEXT, NAME TEXT, INSTANCE_DATA TEXT, IMPLEMENTATION_TYPE TEXT);
-INSERT INTO innovator.ITEMTYPE VALUES ('IT-PART', 'Part', 'PART', 'table'), ('IT-PD', 'Part Document', 'PART_DOCUMENT', 'table'), ('IT-UR', 'unidr_Relationship', 'UNIDR_RELATIONSHIP', 'table');
-CREATE TABLE innovator.PROPERTY (ID TEXT, NAME TEXT, SOURCE_ID TEXT, DATA_SOURCE TEXT, DATA_TYPE TEXT);
-INSERT INTO innovator.PROPERTY VALUES ('P-DOC', 'doc', 'IT-PART', 'IT-DOC', 'item'), ('P-REL', 'related_id', 'IT-PD', 'IT-DOC', 'item'), ('P-DEP', 'departure_id', 'IT-UR', 'IT-DOC', 'item');
-CREATE TABLE innovator.PART (ID TEXT, CONFIG_ID TEXT, KEYED_NAME TEXT, MAJOR_REV TEXT, GENERATION TEXT, DOC TEXT);
-INSERT INTO innovator.PART VALUES ('P1', 'P1', 'Bolt', 'B', '3', 'D1'), ('P2', 'P2', 'Nut', 'A', '1', NULL);
-CREATE TABLE innovator.PART_DOCUMENT (ID TEXT, SOURCE_ID TEXT, RELATED_ID TEXT);
-INSERT INTO innovator.PART_DOCUMENT VALUES ('R1', 'P2', 'D1');
-CREATE TABLE innovator.UNIDR_RELATIONSHIP (ID TEXT, DEPARTURE_ID TEXT);
-INSERT INTO innovator.UNIDR_RELATIONSHIP VALUES ('U1', 'D1');
-CREATE TABLE innovator.DOCUMENT (ID TEXT, CONFIG_ID TEXT, KEYED_NAME TEXT, MAJOR_REV TEXT, GENERATION TEXT);
-INSERT INTO innovator.DOCUMENT VALUES ('D1', 'D1', 'Spec', 'C', '2');
-CREATE TABLE innovator.FILE (ID TEXT, KEYED_NAME TEXT);
-INSERT INTO innovator.FILE VALUES ('F1', 'spec.pdf'), ('F2', 'loose.txt');
-CREATE TABLE innovator.FILECONTAINERLOCATOR (FILE_ID TEXT, CONTAINER_ID TEXT);
-INSERT INTO innovator.FILECONTAINERLOCATOR VALUES ('F1', 'C1'), ('F1', 'C1');
-CREATE TABLE innovator.FILECONTAINERITEMS (ID TEXT, CONFIG_ID TEXT, KEYED_NAME TEXT, MAJOR_REV TEXT, GENERATION TEXT, ITEMTYPE TEXT);
-INSERT INTO innovator.FILECONTAINERITEMS VALUES ('C1', 'C1', 'Spec', 'C', '2', 'IT-DOC');");
+            _db.ExecuteSQL(@"INSERT INTO innovator.ITEMTYPE (ID, NAME, INSTANCE_DATA, IMPLEMENTATION_TYPE) VALUES ('IT-PART', 'Part', 'PART', 'table'), ('IT-PD', 'Part Document', 'PART_DOCUMENT', 'table'), ('IT-UR', 'unidr_Relationship', 'UNIDR_RELATIONSHIP', 'table');
+INSERT INTO innovator.PROPERTY (ID, NAME, SOURCE_ID, DATA_SOURCE, DATA_TYPE) VALUES ('P-DOC', 'doc', 'IT-PART', 'IT-DOC', 'item'), ('P-REL', 'related_id', 'IT-PD', 'IT-DOC', 'item'), ('P-DEP', 'departure_id', 'IT-UR', 'IT-DOC', 'item');
+ALTER TABLE innovator.PART ADD DOC CHAR(32);
+INSERT INTO innovator.PART (ID, CONFIG_ID, KEYED_NAME, MAJOR_REV, GENERATION, DOC) VALUES ('P1', 'P1', 'Bolt', 'B', 3, 'D1'), ('P2', 'P2', 'Nut', 'A', 1, NULL);
+INSERT INTO innovator.PART_DOCUMENT (ID, SOURCE_ID, RELATED_ID) VALUES ('R1', 'P2', 'D1');
+INSERT INTO innovator.UNIDR_RELATIONSHIP (ID, DEPARTURE_ID) VALUES ('U1', 'D1');
+INSERT INTO innovator.DOCUMENT (ID, CONFIG_ID, KEYED_NAME, MAJOR_REV, GENERATION) VALUES ('D1', 'D1', 'Spec', 'C', 2);
+INSERT INTO innovator.[FILE] (ID, KEYED_NAME) VALUES ('F1', 'spec.pdf'), ('F2', 'loose.txt');
+INSERT INTO innovator.FILECONTAINERLOCATOR (FILE_ID, CONTAINER_ID) VALUES ('F1', 'C1'), ('F1', 'C1');
+INSERT INTO innovator.FILECONTAINERITEMS (ID, CONFIG_ID, KEYED_NAME, MAJOR_REV, GENERATION, ITEMTYPE) VALUES ('C1', 'C1', 'Spec', 'C', 2, 'IT-DOC');");
 
             ItemTypeInfo Find(CriteriaType criteria, string value) =>
                 ItemTypes.FirstOrDefault(t => (criteria == CriteriaType.Id ? t.Id : t.Name) == value);
@@ -124,8 +115,6 @@ INSERT INTO innovator.FILECONTAINERITEMS VALUES ('C1', 'C1', 'Spec', 'C', '2', '
         [Fact]
         public void GetItemWhereUsed_OfARelationshipStarsTheSourceThatHoldsIt()
         {
-            _db.ExecuteSQL("ALTER TABLE innovator.PART_DOCUMENT ADD COLUMN CONFIG_ID TEXT; ALTER TABLE innovator.PART_DOCUMENT ADD COLUMN KEYED_NAME TEXT; ALTER TABLE innovator.PART_DOCUMENT ADD COLUMN MAJOR_REV TEXT; ALTER TABLE innovator.PART_DOCUMENT ADD COLUMN GENERATION TEXT");
-
             var outDom = RunItemAction("getItemWhereUsed", "<Item type='Part Document' id='R1'/>");
 
             Assert.Equal(["Part:P2:Part - * Nut - A.1"], Children(outDom, "//Result/Item/relatedItems/Item"));
@@ -157,7 +146,7 @@ INSERT INTO innovator.FILECONTAINERITEMS VALUES ('C1', 'C1', 'Spec', 'C', '2', '
         [Fact]
         public void GetAffectedItems_WritesEachReferencingItemOnceWithItsType()
         {
-            _db.ExecuteSQL("INSERT INTO innovator.PROPERTY VALUES ('P-DOC2', 'doc2', 'IT-PART', 'IT-DOC', 'item'); ALTER TABLE innovator.PART ADD COLUMN DOC2 TEXT; UPDATE innovator.PART SET DOC2 = 'D1' WHERE ID = 'P1'");
+            _db.ExecuteSQL("INSERT INTO innovator.PROPERTY (ID, NAME, SOURCE_ID, DATA_SOURCE, DATA_TYPE) VALUES ('P-DOC2', 'doc2', 'IT-PART', 'IT-DOC', 'item'); ALTER TABLE innovator.PART ADD DOC2 CHAR(32); UPDATE innovator.PART SET DOC2 = 'D1' WHERE ID = 'P1'");
 
             var outDom = RunItemAction("getAffectedItems", "<Item type='Document' id='D1'/>");
 
@@ -180,14 +169,6 @@ INSERT INTO innovator.FILECONTAINERITEMS VALUES ('C1', 'C1', 'Spec', 'C', '2', '
         public void GetRelationshipTypesWhereItemTypeUsedAsRelated_ListsEachRelationshipRow()
         {
             Assert.Equal([("Part Document", "R1")], Process(new GetRelationshipTypesWhereItemTypeUsedAsRelated(Document, "D1")).ToArray());
-        }
-
-        /// <summary>The innovator schema in an in-memory SQLite database.</summary>
-        private sealed class Sqlite : InnovatorDatabase
-        {
-            public Sqlite() : base(ApplicationIntent.ReadWrite) { }
-
-            protected override System.Data.Common.DbConnection CreateConnection() => new SqliteConnection("Data Source=:memory:");
         }
 
         /// <summary>An interface whose named members answer through the given functions; others throw.</summary>

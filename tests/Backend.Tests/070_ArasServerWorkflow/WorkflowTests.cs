@@ -15,14 +15,14 @@ using Aras.Server.Workflow.Abstractions.Internal.Activities;
 using Aras.Server.Workflow.Abstractions.Internal.Process;
 using Aras.Server.Workflow.DependencyInjection;
 using Autofac;
-using Microsoft.Data.Sqlite;
+using Backend.Tests.Support;
 using Xunit;
 using PropertyInfo = Aras.Server.Core.PropertyInfo;
 
 namespace Backend.Tests.Workflow
 {
     /// <summary>
-    /// The workflow module's handlers over the workflow tables in an in-memory SQLite database.
+    /// The workflow module's handlers over the workflow rows in a test database.
     /// Process WP1 (attached to PART1) runs active activity A1, assigned (AA1) to the user's identity
     /// ID-ME, along path Go to pending activity A2. Map WM1, the default workflow of Part, runs
     /// activity template Start (path Go) to Review, which is assigned to ID-ME. The lifecycle's
@@ -30,13 +30,29 @@ namespace Backend.Tests.Workflow
     /// </summary>
     public class WorkflowTests : IDisposable
     {
-        private readonly Sqlite _db = new Sqlite();
+        private readonly TestDatabase _db = new TestDatabase();
         private readonly List<string> _added = new();
         private readonly IContainer _container;
         private int _ids;
 
         public WorkflowTests()
         {
+            _db.ExecuteSQL(@"INSERT INTO innovator.ACTIVITY (ID, NAME, STATE, IS_START, IS_END, IS_AUTO) VALUES ('A1', 'Review', 'Active', '1', '0', '0'), ('A2', 'Approve', 'Pending', '0', '0', '0');
+INSERT INTO innovator.WORKFLOW_PROCESS_ACTIVITY (ID, SOURCE_ID, RELATED_ID) VALUES ('WPA1', 'WP1', 'A1'), ('WPA2', 'WP1', 'A2');
+INSERT INTO innovator.ACTIVITY_ASSIGNMENT (ID, SOURCE_ID, RELATED_ID, VOTING_WEIGHT, IS_REQUIRED, IS_DISABLED) VALUES ('AA1', 'A1', 'ID-ME', 100, '0', '0'), ('AA2', 'A2', 'ID-ME', 100, '0', '0');
+INSERT INTO innovator.WORKFLOW (ID, SOURCE_ID, RELATED_ID, SOURCE_TYPE, BEHAVIOR) VALUES ('W1', 'PART1', 'WP1', 'IT-Part', 'float');
+INSERT INTO innovator.[IDENTITY] (ID, NAME, KEYED_NAME, IS_ALIAS) VALUES ('ID-ME', 'Me', 'Me', '1');
+INSERT INTO innovator.WORKFLOW_PROCESS_PATH (ID, NAME, SOURCE_ID, RELATED_ID, IS_DEFAULT, IS_OVERRIDE, IS_COMPLETE, IS_DISABLED) VALUES ('WPP1', 'Go', 'A1', 'A2', '1', '0', '0', '0');
+DELETE FROM innovator.ITEMTYPE WHERE NAME = 'Part';
+INSERT INTO innovator.ITEMTYPE (ID, NAME) VALUES ('IT-Part', 'Part');
+INSERT INTO innovator.ALLOWED_WORKFLOW (ID, SOURCE_ID, RELATED_ID, IS_DEFAULT, SORT_ORDER) VALUES ('AW1', 'IT-Part', 'WM1', '1', 1);
+INSERT INTO innovator.PART (ID, KEYED_NAME, TEAM_ID, CURRENT_STATE, IS_CURRENT, CONFIG_ID) VALUES ('PART1', 'P-0001', NULL, NULL, '1', 'PART1');
+INSERT INTO innovator.WORKFLOW_MAP (ID, NAME, KEYED_NAME) VALUES ('WM1', 'Review Map', 'Review Map');
+INSERT INTO innovator.WORKFLOW_PROCESS (ID, NAME, STATE, CREATED_BY_ID) VALUES ('WP1', 'P-0001', 'Active', 'U-ME');
+INSERT INTO innovator.WORKFLOW_MAP_ACTIVITY (ID, SOURCE_ID, RELATED_ID, SORT_ORDER) VALUES ('WMA1', 'WM1', 'AT1', 1), ('WMA2', 'WM1', 'AT2', 2);
+INSERT INTO innovator.ACTIVITY_TEMPLATE (ID, NAME, IS_START, IS_END, IS_AUTO) VALUES ('AT1', 'Start', '1', '0', '1'), ('AT2', 'Review', '0', '0', '0');
+INSERT INTO innovator.WORKFLOW_MAP_PATH (ID, NAME, SOURCE_ID, RELATED_ID, IS_DEFAULT, IS_OVERRIDE, SORT_ORDER) VALUES ('WMP1', 'Go', 'AT1', 'AT2', '1', '0', 1);
+INSERT INTO innovator.ACTIVITY_TEMPLATE_ASSIGNMENT (ID, SOURCE_ID, RELATED_ID, SORT_ORDER, VOTING_WEIGHT, IS_REQUIRED, FOR_ALL_MEMBERS) VALUES ('ATA1', 'AT2', 'ID-ME', 1, 100, '1', '0');");
             var builder = new ContainerBuilder();
             builder.RegisterActionProcessor();
             builder.RegisterModule(new WorkflowModule());
@@ -131,8 +147,8 @@ namespace Backend.Tests.Workflow
         }
 
         /// <summary>The states of A1 and A2 and the path AA1 was closed along.</summary>
-        private string States() => _db.ExecuteSelectCommand("SELECT (SELECT STATE FROM innovator.ACTIVITY WHERE ID='A1') || '|' || " +
-            "(SELECT STATE FROM innovator.ACTIVITY WHERE ID='A2') || '|' || IFNULL((SELECT PATH FROM innovator.ACTIVITY_ASSIGNMENT WHERE ID='AA1'), '')").GetValue<string>(0);
+        private string States() => _db.ExecuteSelectCommand("SELECT (SELECT STATE FROM innovator.ACTIVITY WHERE ID='A1') + '|' + " +
+            "(SELECT STATE FROM innovator.ACTIVITY WHERE ID='A2') + '|' + ISNULL((SELECT PATH FROM innovator.ACTIVITY_ASSIGNMENT WHERE ID='AA1'), '')").GetValue<string>(0);
 
         /// <summary>The item reads the handlers make, from the item type's table.</summary>
         private object GetItem(string method, object[] args)
@@ -149,7 +165,7 @@ namespace Backend.Tests.Workflow
         {
             var table = ((string)args[0]).Substring(3).Replace(' ', '_');
             var properties = new List<PropertyInfo>();
-            using (var columns = _db.ExecuteSelectCommand($"SELECT name FROM pragma_table_info('{table}', 'innovator')"))
+            using (var columns = _db.ExecuteSelectCommand($"SELECT COLUMN_NAME AS name FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_SCHEMA = 'innovator' AND TABLE_NAME = '{table}'"))
                 for (; !columns.Eof; columns.MoveNext())
                     properties.Add(new PropertyInfo { Name = columns.GetValue<string>("name").ToLowerInvariant(), DataType = InnovatorDataType.String });
             return method == "GetPropertyInfo" ? properties.FirstOrDefault(p => p.Name == (string)args[1]) : new PropertiesList(properties);
@@ -197,86 +213,6 @@ namespace Backend.Tests.Workflow
         private sealed class Grant : IDisposable
         {
             public void Dispose() { }
-        }
-
-        /// <summary>The workflow tables in an in-memory SQLite database.</summary>
-        private sealed class Sqlite : InnovatorDatabase
-        {
-            public Sqlite() : base(ApplicationIntent.ReadWrite) { }
-
-            protected override System.Data.Common.DbConnection CreateConnection()
-            {
-                var connection = new Connection();
-                connection.Open();
-                using var command = connection.CreateCommand();
-                command.CommandText = @"ATTACH DATABASE ':memory:' AS innovator;
-CREATE TABLE innovator.ACTIVITY (ID TEXT, NAME TEXT, STATE TEXT, SUBFLOW TEXT, MANAGED_BY_ID TEXT, ESCALATE_TO TEXT, WAIT_FOR_ALL_VOTES TEXT,
-  WAIT_FOR_ALL_INPUTS TEXT, CAN_DELEGATE TEXT, CAN_REFUSE TEXT, IS_START TEXT, IS_END TEXT, IS_AUTO TEXT, CLONED_AS TEXT, ACTIVE_DATE TEXT, CLOSED_DATE TEXT);
-INSERT INTO innovator.ACTIVITY (ID, NAME, STATE, IS_START, IS_END, IS_AUTO) VALUES ('A1', 'Review', 'Active', '1', '0', '0'), ('A2', 'Approve', 'Pending', '0', '0', '0');
-CREATE TABLE innovator.WORKFLOW_PROCESS_ACTIVITY (ID TEXT, SOURCE_ID TEXT, RELATED_ID TEXT);
-INSERT INTO innovator.WORKFLOW_PROCESS_ACTIVITY VALUES ('WPA1', 'WP1', 'A1'), ('WPA2', 'WP1', 'A2');
-CREATE TABLE innovator.ACTIVITY_ASSIGNMENT (ID TEXT, SOURCE_ID TEXT, RELATED_ID TEXT, PATH TEXT, LOCKED_BY_ID TEXT, VOTING_WEIGHT INTEGER, CLOSED_ON TEXT, CLOSED_BY TEXT,
-  COMMENTS TEXT, IS_REQUIRED TEXT, IS_DISABLED TEXT, FOR_ALL_MEMBERS TEXT, ESCALATE_TO TEXT);
-INSERT INTO innovator.ACTIVITY_ASSIGNMENT (ID, SOURCE_ID, RELATED_ID, VOTING_WEIGHT, IS_REQUIRED, IS_DISABLED) VALUES ('AA1', 'A1', 'ID-ME', 100, '0', '0'), ('AA2', 'A2', 'ID-ME', 100, '0', '0');
-CREATE TABLE innovator.ACTIVITY_TASK (ID TEXT, SOURCE_ID TEXT, IS_REQUIRED TEXT);
-CREATE TABLE innovator.WORKFLOW (ID TEXT, SOURCE_ID TEXT, RELATED_ID TEXT, SOURCE_TYPE TEXT, BEHAVIOR TEXT);
-INSERT INTO innovator.WORKFLOW VALUES ('W1', 'PART1', 'WP1', 'IT-Part', 'float');
-CREATE TABLE innovator.LIFE_CYCLE_TRANSITION (ID TEXT, FROM_STATE TEXT, TO_STATE TEXT, ROLE TEXT);
-CREATE TABLE innovator.LIFE_CYCLE_STATE (ID TEXT, NAME TEXT);
-CREATE TABLE innovator.IDENTITY (ID TEXT, NAME TEXT, KEYED_NAME TEXT, IS_ALIAS TEXT);
-INSERT INTO innovator.IDENTITY VALUES ('ID-ME', 'Me', 'Me', '1');
-CREATE TABLE innovator.WORKFLOW_PROCESS_PATH_PRE (ID TEXT, SOURCE_ID TEXT, RELATED_ID TEXT, SEQUENCE INTEGER);
-CREATE TABLE innovator.WORKFLOW_PROCESS_PATH_POST (ID TEXT, SOURCE_ID TEXT, RELATED_ID TEXT, SEQUENCE INTEGER);
-CREATE TABLE innovator.METHOD (ID TEXT, NAME TEXT);
-CREATE TABLE innovator.ACTIVITY_METHOD (ID TEXT, SOURCE_ID TEXT, RELATED_ID TEXT, EVENT TEXT, SORT_ORDER INTEGER);
-CREATE TABLE innovator.ACTIVITY_EMAIL (ID TEXT, SOURCE_ID TEXT, RELATED_ID TEXT, EVENT TEXT, TARGET TEXT, ALTERNATE_IDENTITY TEXT);
-CREATE TABLE innovator.EMAIL_MESSAGE (ID TEXT, BODY_PLAIN TEXT, BODY_HTML TEXT, QUERY_STRING TEXT, FROM_USER TEXT, SUBJECT TEXT);
-CREATE TABLE innovator.ACTIVITY_TRANSITION (ID TEXT, SOURCE_ID TEXT, RELATED_ID TEXT, EVENT TEXT, CONTROLLED_ITEMTYPE TEXT);
-CREATE TABLE innovator.ACTIVITY_TASK_VALUE (ID TEXT, SOURCE_ID TEXT, TASK TEXT, COMPLETED_BY TEXT);
-CREATE TABLE innovator.ACTIVITY_VARIABLE (ID TEXT, SOURCE_ID TEXT, IS_REQUIRED TEXT);
-CREATE TABLE innovator.ACTIVITY_VARIABLE_VALUE (ID TEXT, SOURCE_ID TEXT, VARIABLE TEXT, VALUE TEXT);
-CREATE TABLE innovator.WORKFLOW_PROCESS_PATH (ID TEXT, NAME TEXT, SOURCE_ID TEXT, RELATED_ID TEXT, IS_DEFAULT TEXT, IS_OVERRIDE TEXT, SORT_ORDER INTEGER, IS_COMPLETE TEXT, IS_DISABLED TEXT);
-INSERT INTO innovator.WORKFLOW_PROCESS_PATH (ID, NAME, SOURCE_ID, RELATED_ID, IS_DEFAULT, IS_OVERRIDE, IS_COMPLETE, IS_DISABLED) VALUES ('WPP1', 'Go', 'A1', 'A2', '1', '0', '0', '0');
-CREATE TABLE innovator.ITEMTYPE (ID TEXT, NAME TEXT);
-INSERT INTO innovator.ITEMTYPE VALUES ('IT-Part', 'Part');
-CREATE TABLE innovator.ALLOWED_WORKFLOW (ID TEXT, SOURCE_ID TEXT, RELATED_ID TEXT, IS_DEFAULT TEXT, SORT_ORDER INTEGER);
-INSERT INTO innovator.ALLOWED_WORKFLOW VALUES ('AW1', 'IT-Part', 'WM1', '1', 1);
-CREATE TABLE innovator.PART (ID TEXT, KEYED_NAME TEXT, TEAM_ID TEXT, CURRENT_STATE TEXT, IS_CURRENT TEXT, CONFIG_ID TEXT);
-INSERT INTO innovator.PART VALUES ('PART1', 'P-0001', NULL, NULL, '1', 'PART1');
-CREATE TABLE innovator.WORKFLOW_MAP (ID TEXT, NAME TEXT, KEYED_NAME TEXT);
-INSERT INTO innovator.WORKFLOW_MAP VALUES ('WM1', 'Review Map', 'Review Map');
-CREATE TABLE innovator.WORKFLOW_PROCESS (ID TEXT, NAME TEXT, PROCESS_OWNER TEXT, STATE TEXT, SUB_OF TEXT, COPIED_FROM_STRING TEXT, CREATED_BY_ID TEXT, LOCKED_BY_ID TEXT);
-INSERT INTO innovator.WORKFLOW_PROCESS (ID, NAME, STATE, CREATED_BY_ID) VALUES ('WP1', 'P-0001', 'Active', 'U-ME');
-CREATE TABLE innovator.WORKFLOW_MAP_ACTIVITY (ID TEXT, SOURCE_ID TEXT, RELATED_ID TEXT, SORT_ORDER INTEGER);
-INSERT INTO innovator.WORKFLOW_MAP_ACTIVITY VALUES ('WMA1', 'WM1', 'AT1', 1), ('WMA2', 'WM1', 'AT2', 2);
-CREATE TABLE innovator.ACTIVITY_TEMPLATE (ID TEXT, NAME TEXT, IS_START TEXT, IS_END TEXT, IS_AUTO TEXT);
-INSERT INTO innovator.ACTIVITY_TEMPLATE VALUES ('AT1', 'Start', '1', '0', '1'), ('AT2', 'Review', '0', '0', '0');
-CREATE TABLE innovator.WORKFLOW_MAP_PATH (ID TEXT, NAME TEXT, SOURCE_ID TEXT, RELATED_ID TEXT, IS_DEFAULT TEXT, IS_OVERRIDE TEXT, SORT_ORDER INTEGER);
-INSERT INTO innovator.WORKFLOW_MAP_PATH VALUES ('WMP1', 'Go', 'AT1', 'AT2', '1', '0', 1);
-CREATE TABLE innovator.ACTIVITY_TEMPLATE_ASSIGNMENT (ID TEXT, SOURCE_ID TEXT, RELATED_ID TEXT, SORT_ORDER INTEGER, VOTING_WEIGHT INTEGER, IS_REQUIRED TEXT, FOR_ALL_MEMBERS TEXT);
-INSERT INTO innovator.ACTIVITY_TEMPLATE_ASSIGNMENT VALUES ('ATA1', 'AT2', 'ID-ME', 1, 100, '1', '0');
-CREATE TABLE innovator.ACTIVITY_TEMPLATE_EMAIL (ID TEXT, SOURCE_ID TEXT, RELATED_ID TEXT, SORT_ORDER INTEGER);
-CREATE TABLE innovator.ACTIVITY_TEMPLATE_METHOD (ID TEXT, SOURCE_ID TEXT, RELATED_ID TEXT, SORT_ORDER INTEGER);
-CREATE TABLE innovator.ACTIVITY_TEMPLATE_TASK (ID TEXT, SOURCE_ID TEXT, RELATED_ID TEXT, SORT_ORDER INTEGER);
-CREATE TABLE innovator.ACTIVITY_TEMPLATE_TRANSITION (ID TEXT, SOURCE_ID TEXT, RELATED_ID TEXT, SORT_ORDER INTEGER);
-CREATE TABLE innovator.ACTIVITY_TEMPLATE_VARIABLE (ID TEXT, SOURCE_ID TEXT, RELATED_ID TEXT, SORT_ORDER INTEGER);
-CREATE TABLE innovator.WORKFLOW_MAP_PATH_POST (ID TEXT, SOURCE_ID TEXT, RELATED_ID TEXT, SORT_ORDER INTEGER);
-CREATE TABLE innovator.WORKFLOW_MAP_PATH_PRE (ID TEXT, SOURCE_ID TEXT, RELATED_ID TEXT, SORT_ORDER INTEGER);
-CREATE TABLE innovator.WORKFLOW_MAP_VARIABLE (ID TEXT, SOURCE_ID TEXT, RELATED_ID TEXT, SORT_ORDER INTEGER);";
-                command.ExecuteNonQuery();
-                return connection;
-            }
-        }
-
-        /// <summary>SQLite reads ISNULL as an operator, so the server dialect's ISNULL(a, b) is sent as IFNULL(a, b).</summary>
-        private sealed class Connection() : SqliteConnection("Data Source=:memory:")
-        {
-            public override SqliteCommand CreateCommand() => new Command { Connection = this };
-
-            private sealed class Command : SqliteCommand
-            {
-                public override string CommandText { get => base.CommandText; set => base.CommandText = value.Replace("ISNULL(", "IFNULL("); }
-            }
         }
 
         private class Proxy<T> : DispatchProxy
