@@ -59,6 +59,8 @@ namespace SqlServerOnSqlite
 			if (value is string s)
 			{
 				s = s.Trim();
+				if (s.Length == 0)
+					return new DateTime(1900, 1, 1);
 				if (s.Length == 8 && s.All(char.IsDigit))
 					return DateTime.ParseExact(s, "yyyyMMdd", CultureInfo.InvariantCulture);
 				if (HasOffset(s))

@@ -181,6 +181,11 @@ namespace SqlServerOnSqlite
 			if (!(execute.ExecuteSpecification.ExecutableEntity is ExecutableProcedureReference reference) || reference.ProcedureReference.ProcedureReference == null)
 				throw NotSupported("EXEC of anything but a procedure");
 			SchemaObjectName name = reference.ProcedureReference.ProcedureReference.Name;
+			var result = execute.ExecuteSpecification.Variable == null ? null
+				: new SetStep { Variables = new List<string> { execute.ExecuteSpecification.Variable.Name.ToLowerInvariant() }, Query = new SqlStep("SELECT 0", Array.Empty<string>(), false), IsSet = true };
+			// One server process uses the database: an application lock is granted at once.
+			if (name.BaseIdentifier.Value.Equals("sp_getapplock", StringComparison.OrdinalIgnoreCase) || name.BaseIdentifier.Value.Equals("sp_releaseapplock", StringComparison.OrdinalIgnoreCase))
+				return result == null ? Array.Empty<Step>() : new Step[] { result };
 			Module module = _context.Catalog.Find(name.SchemaIdentifier?.Value, name.BaseIdentifier.Value);
 			if (module?.Statement is not ProcedureStatementBody procedure)
 				throw new SqliteException("Could not find stored procedure '" + name.BaseIdentifier.Value + "'.", 1);
@@ -193,8 +198,8 @@ namespace SqlServerOnSqlite
 			}
 			var arguments = Bind(module, ordered.Select(a => a ?? new DefaultLiteral()).ToList());
 			var steps = new Renderer(_context, procedure, arguments).Compile(procedure.StatementList.Statements);
-			if (execute.ExecuteSpecification.Variable != null)
-				steps.Add(new SetStep { Variables = new List<string> { execute.ExecuteSpecification.Variable.Name.ToLowerInvariant() }, Query = new SqlStep("SELECT 0", Array.Empty<string>(), false), IsSet = true });
+			if (result != null)
+				steps.Add(result);
 			return steps;
 		}
 

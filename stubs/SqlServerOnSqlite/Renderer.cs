@@ -192,7 +192,8 @@ namespace SqlServerOnSqlite
 				case UnqualifiedJoin join:
 					return join.UnqualifiedJoinType != UnqualifiedJoinType.CrossJoin;
 				case SelectScalarExpression element:
-					return element.ColumnName != null && element.ColumnName.FirstTokenIndex < element.Expression.FirstTokenIndex;
+					return element.ColumnName != null ? element.ColumnName.FirstTokenIndex < element.Expression.FirstTokenIndex
+						: element.Expression is ColumnReferenceExpression reference && ApplyColumn(reference.MultiPartIdentifier) != null;
 				case SelectSetVariable:
 					return true;
 				case ColumnReferenceExpression column:
@@ -235,7 +236,8 @@ namespace SqlServerOnSqlite
 				case QueryParenthesisExpression parenthesis:
 					return "SELECT * FROM (" + R(parenthesis.QueryExpression) + ")" + OrderAndLimit(parenthesis, null);
 				case SelectScalarExpression element:
-					return R(element.Expression) + " AS " + R(element.ColumnName);
+					return R(element.Expression) + " AS " + (element.ColumnName != null ? R(element.ColumnName)
+						: Quote(ApplyColumn(((ColumnReferenceExpression)element.Expression).MultiPartIdentifier)));
 				case SelectSetVariable variable:
 					if (variable.AssignmentKind != AssignmentKind.Equals)
 						throw NotSupported("compound assignment in SELECT");

@@ -59,6 +59,9 @@ namespace SqlServerOnSqlite
 
 		private void Prepare(string file)
 		{
+			// A double-quoted name that names no column is an error, not a string.
+			SQLitePCL.raw.sqlite3_db_config(Handle, SQLitePCL.raw.SQLITE_DBCONFIG_DQS_DML, 0, out _);
+			SQLitePCL.raw.sqlite3_db_config(Handle, SQLitePCL.raw.SQLITE_DBCONFIG_DQS_DDL, 0, out _);
 			foreach (string schema in Schemas)
 				Execute($"ATTACH DATABASE '{SchemaFile(file, schema).Replace("'", "''")}' AS \"{schema}\"");
 			Functions.Register(this);

@@ -93,17 +93,19 @@ INSERT INTO innovator.FILTER_VALUE (ID, SOURCE_ID, VALUE, LABEL, SORT_ORDER, FIL
             var criteria = query.ChildNodes.OfType<XmlElement>().Where(e => e.Name != "Relationships").ToList();
             var parameters = new InnovatorDBCommandParameterCollection();
             string where = string.Join(" AND ", criteria.Select((e, i) => { parameters.Add("@p" + i, InnovatorDataType.String, e.InnerText); return "[" + e.Name + "]=@p" + i; }));
-            string sql = "SELECT * FROM " + _db.GetTableName(query.GetAttribute("type")) + (where.Length > 0 ? " WHERE " + where : string.Empty) + " ORDER BY SORT_ORDER";
+            string sql = "SELECT * FROM " + _db.GetTableName(query.GetAttribute("type")) + (where.Length > 0 ? " WHERE " + where : string.Empty)
+                + (query.GetAttribute("type").EndsWith("Value", StringComparison.Ordinal) ? " ORDER BY SORT_ORDER" : string.Empty);
             var select = query.GetAttribute("select").Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
             var result = new XmlDocument();
             var resultNode = result.MakeBordersImplementation();
             using var rs = _db.ExecuteSelectCommand(sql, parameters);
+            var columns = Enumerable.Range(0, rs.FieldCount).Select(rs.GetName).ToHashSet(StringComparer.OrdinalIgnoreCase);
             for (; !rs.Eof; rs.MoveNext())
             {
                 var item = (XmlElement)resultNode.AppendChild(result.CreateElement("Item"));
                 item.SetAttribute("type", query.GetAttribute("type"));
                 item.SetAttribute("id", rs.GetValue<string>("id"));
-                foreach (var column in new[] { "name", "value", "default_value", "label", "sort_order", "filter" }.Where(c => select.Length == 0 || select.Contains(c)))
+                foreach (var column in new[] { "name", "value", "default_value", "label", "sort_order", "filter" }.Where(c => columns.Contains(c) && (select.Length == 0 || select.Contains(c))))
                 {
                     if (!rs.IsNull(column))
                         item.AppendChild(result.CreateElement(column)).InnerText = rs.GetValue<string>(column);
