@@ -14,7 +14,7 @@ using Aras.Server.Core.ConfigSections;
 using Aras.Server.LORRELIN;
 using Autofac;
 using Autofac.Core;
-using Microsoft.Data.Sqlite;
+using Backend.Tests.Support;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Abstractions;
 using Xunit;
@@ -38,14 +38,13 @@ namespace Backend.Tests.ServerClient
             "VARIABLE", "VALUE", "FILTER_LIST", "FILTER_VALUE",
         ];
 
-        private readonly Sqlite _db = new();
+        private readonly TestDatabase _db = new();
         private readonly IContainer _container;
         private bool _isAdmin;
 
         public ServerClientTests()
         {
-            _db.ExecuteSQL("ATTACH DATABASE ':memory:' AS innovator;" + string.Concat(Tables.Select(t =>
-                $"CREATE TABLE innovator.{t} (ID TEXT, NAME TEXT, KEYED_NAME TEXT, MODIFIED_ON TEXT, CREATED_ON TEXT, METHOD_TYPE TEXT, METHOD_CODE TEXT, SOURCE_ID TEXT, VALUE TEXT, LABEL TEXT, SORT_ORDER INTEGER, DEFAULT_VALUE TEXT, FILTER TEXT);")) + @"
+            _db.ExecuteSQL(string.Concat(Tables.Select(t => $"DELETE FROM innovator.[{t}];")) + @"
 INSERT INTO innovator.ITEMTYPE (ID, NAME, MODIFIED_ON, CREATED_ON) VALUES ('IT1', 'Part', NULL, '2024-01-02 10:00:00'), ('IT2', 'Document', '2024-03-04 05:06:07', '2024-01-01 00:00:00');
 INSERT INTO innovator.FORM (ID, NAME, KEYED_NAME, MODIFIED_ON, CREATED_ON) VALUES ('F1', 'Part Form', 'Part Form', '2024-01-31 15:45:00', '2024-01-01 00:00:00'), ('F2', 'Doc Form', 'Doc Form', '2023-05-05 00:00:00', '2023-01-01 00:00:00');
 INSERT INTO innovator.METHOD (ID, NAME, METHOD_TYPE, METHOD_CODE, MODIFIED_ON, CREATED_ON) VALUES ('M1', 'onLoad', 'JavaScript', 'return 1;', '2024-02-01 00:00:00', '2024-01-01 00:00:00'), ('M2', 'onSave', 'C#', 'return;', '2025-01-01 00:00:00', '2024-01-01 00:00:00');
@@ -94,17 +93,19 @@ INSERT INTO innovator.FILTER_VALUE (ID, SOURCE_ID, VALUE, LABEL, SORT_ORDER, FIL
             var criteria = query.ChildNodes.OfType<XmlElement>().Where(e => e.Name != "Relationships").ToList();
             var parameters = new InnovatorDBCommandParameterCollection();
             string where = string.Join(" AND ", criteria.Select((e, i) => { parameters.Add("@p" + i, InnovatorDataType.String, e.InnerText); return "[" + e.Name + "]=@p" + i; }));
-            string sql = "SELECT * FROM " + _db.GetTableName(query.GetAttribute("type")) + (where.Length > 0 ? " WHERE " + where : string.Empty) + " ORDER BY SORT_ORDER";
+            string sql = "SELECT * FROM " + _db.GetTableName(query.GetAttribute("type")) + (where.Length > 0 ? " WHERE " + where : string.Empty)
+                + (query.GetAttribute("type").EndsWith("Value", StringComparison.Ordinal) ? " ORDER BY SORT_ORDER" : string.Empty);
             var select = query.GetAttribute("select").Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
             var result = new XmlDocument();
             var resultNode = result.MakeBordersImplementation();
             using var rs = _db.ExecuteSelectCommand(sql, parameters);
+            var columns = Enumerable.Range(0, rs.FieldCount).Select(rs.GetName).ToHashSet(StringComparer.OrdinalIgnoreCase);
             for (; !rs.Eof; rs.MoveNext())
             {
                 var item = (XmlElement)resultNode.AppendChild(result.CreateElement("Item"));
                 item.SetAttribute("type", query.GetAttribute("type"));
                 item.SetAttribute("id", rs.GetValue<string>("id"));
-                foreach (var column in new[] { "name", "value", "default_value", "label", "sort_order", "filter" }.Where(c => select.Length == 0 || select.Contains(c)))
+                foreach (var column in new[] { "name", "value", "default_value", "label", "sort_order", "filter" }.Where(c => columns.Contains(c) && (select.Length == 0 || select.Contains(c))))
                 {
                     if (!rs.IsNull(column))
                         item.AppendChild(result.CreateElement(column)).InnerText = rs.GetValue<string>(column);
@@ -241,13 +242,6 @@ INSERT INTO innovator.FILTER_VALUE (ID, SOURCE_ID, VALUE, LABEL, SORT_ORDER, FIL
             var colours = cacheList.GetList("Colours", CriteriaType.Name);
             Assert.Equal("FL1", colours.Id);
             Assert.Equal("Red", colours.ValueArr.Single().Label);
-        }
-
-        private sealed class Sqlite : InnovatorDatabase
-        {
-            public Sqlite() : base(ApplicationIntent.ReadWrite) { }
-
-            protected override System.Data.Common.DbConnection CreateConnection() => new SqliteConnection("Data Source=:memory:");
         }
 
         /// <summary>An interface whose calls go to a handler; unhandled calls return default.</summary>
