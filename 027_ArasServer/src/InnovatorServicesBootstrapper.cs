@@ -1,4 +1,5 @@
 using Aras.Server.Core;
+using Aras.Server.Core.MetaDataInfo.PropertyInfo.ServiceLocator;
 
 namespace Aras.Server
 {
@@ -17,9 +18,8 @@ namespace Aras.Server
 
         public void Configure()
         {
-            // The property SQL builders take the session's i18n provider. This waits for the core's
-            // get-item SQL builders (028), which no part holds yet:
-            // PropertyInfoSqlBuilderFactoryConfigurator.Configure(_sessionI18nProvider);
+            // The property SQL builders take the session's i18n provider.
+            PropertyInfoSqlBuilderFactoryConfigurator.Configure(_sessionI18nProvider);
         }
     }
 }

@@ -8,6 +8,7 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
+using Aras.Server.Core.MetaDataInfo.PropertyInfo.ServiceLocator;
 using System.Globalization;
 
 namespace Aras.Server.Services;
@@ -39,9 +40,8 @@ internal class ServerWarmupBackgroundService : IHostedService
         if (isWarmupEnabled)
         {
             // This must be configured before the first warm-up uses property SQL builders.
-            // Waits for the core's get-item SQL builders (028), which no part holds yet:
-            // PropertyInfoSqlBuilderFactoryConfigurator.Configure(
-            //     _serviceProvider.GetRequiredService<ISessionI18nProvider>());
+            PropertyInfoSqlBuilderFactoryConfigurator.Configure(
+                _serviceProvider.GetRequiredService<ISessionI18nProvider>());
             WarmupDatabases(dbLockTimeout, cancellationToken);
         }
         else

@@ -1,3 +1,4 @@
+using Aras.Server.Core.Abstractions.Internal;
 using Aras.Server.Core.DBClasses;
 using Aras.Server.Core.DBClasses.SqlModule;
 using Aras.Server.CustomizationsFramework.Autofac;
@@ -6,8 +7,9 @@ using Autofac;
 namespace Aras.Server.Core.DependencyInjection
 {
     /// <summary>
-    /// Registers the server core: its caches of users and access control definitions, the clock of
-    /// its identity lists, its SQL function helpers and its internal methods. Its access control, identity lists, SOAP actions
+    /// Registers the server core: its caches (users, access control definitions, properties,
+    /// languages, teams, variables, extended properties), the get engine, the clock of its identity
+    /// lists, its SQL function helpers and its internal methods. Its access control, identity lists, SOAP actions
     /// and action handlers are registered by AccessControlModule.
     /// </summary>
     internal sealed class ArasServerCoreModule : Module
@@ -25,6 +27,17 @@ namespace Aras.Server.Core.DependencyInjection
             // The caches read through the server cache, which keeps the values between requests.
             builder.RegisterType<CachePermissions>().As<ICachePermissions>().InstancePerLifetimeScope();
             builder.RegisterType<CacheInnovatorUser>().As<ICacheInnovatorUser>().InstancePerLifetimeScope();
+            builder.RegisterType<CacheItemTypeProperties>().As<ICacheProperties>().InstancePerLifetimeScope();
+            builder.RegisterType<CacheI18NHelper>().As<ICacheI18NHelper>().InstancePerLifetimeScope();
+            builder.RegisterType<CacheTeam>().As<ICacheTeam>().InstancePerLifetimeScope();
+            builder.RegisterType<CacheInnovatorVariables>().As<ICacheInnovatorVariables>().As<IInnovatorVariables>().InstancePerLifetimeScope();
+            builder.RegisterType<CacheXProperties>().As<ICacheXProperties>().InstancePerLifetimeScope();
+            builder.RegisterType<XPropertiesInternal>().As<IXProperties>().InstancePerLifetimeScope();
+
+            // The get engine, its SQL checks and the ids it and the other parts make.
+            builder.RegisterType<GetItemInternal>().As<IGetItem>().InstancePerLifetimeScope();
+            builder.RegisterType<WhereClauseValidator>().As<IWhereClauseValidator>().SingleInstance();
+            builder.RegisterType<GuidModuleInternal>().As<IGuidModule>().SingleInstance();
 
             builder.RegisterType<SystemClock>().As<ISystemClock>().SingleInstance();
             builder.RegisterType<SqlFunctionHelper>().As<ISqlFunctionHelper>();

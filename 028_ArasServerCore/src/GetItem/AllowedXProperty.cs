@@ -6,5 +6,23 @@ namespace Aras.Server.Core
     /// </summary>
     public class AllowedXProperty : PropertyInfo
     {
+        public AllowedXProperty()
+        {
+        }
+
+        /// <summary>The allowed property of the definition (an xPropertyDefinition), with its settings.</summary>
+        public AllowedXProperty(PropertyInfo xPropertyDefinitionInfo)
+        {
+            XPropertyDefinitionInfo = xPropertyDefinitionInfo;
+            foreach (var property in typeof(PropertyInfo).GetProperties())
+            {
+                if (property.CanWrite)
+                {
+                    property.SetValue(this, property.GetValue(xPropertyDefinitionInfo));
+                }
+            }
+        }
+
+        public PropertyInfo XPropertyDefinitionInfo { get; }
     }
 }

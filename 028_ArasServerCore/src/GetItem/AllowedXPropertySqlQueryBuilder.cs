@@ -13,11 +13,26 @@ namespace Aras.Server.Core
             _propertyInfoSqlQueryBuilder = propertyInfoSqlQueryBuilder;
         }
 
-        protected internal override string BuildPropertyReference(IInnovatorDatabase innovatorDatabase, string tableName, string condition, string langCode,
-            QueryDataInfo queryDataInfo, bool ignorePermissions)
+        protected override string BuildPropertyReference(IInnovatorDatabase innovatorDatabase, string tableName, string condition, string langCode,
+            IQueryDataInfo queryDataInfo, bool ignorePermissions)
         {
             _propertyInfoSqlQueryBuilder.AddJoinForXPropertyValuesTable(tableName, queryDataInfo, true, innovatorDatabase);
-            return _propertyInfoSqlQueryBuilder.BuildPropertyReference(innovatorDatabase, GetForeignTableAlias(tableName), condition, langCode, queryDataInfo, ignorePermissions);
+            return _propertyInfoSqlQueryBuilder.GetPropertyReference(innovatorDatabase, tableName, condition, langCode, queryDataInfo, ignorePermissions);
+        }
+
+        protected internal override string ConvertCriteriaToSqlClause(ICacheItemType cacheItemType, ICacheProperties cacheProperties, IInnovatorDatabase innovatorDatabase,
+            IWhereClauseValidator whereClauseValidator, string tableName, PropertyCriteriaArgs propertyCriteriaArgs, IQueryDataInfo queryDataInfo,
+            string rightTableName, PropertyInfo rightPropertyInfo)
+        {
+            _propertyInfoSqlQueryBuilder.AddJoinForXPropertyValuesTable(tableName, queryDataInfo, true, innovatorDatabase);
+            return base.ConvertCriteriaToSqlClause(cacheItemType, cacheProperties, innovatorDatabase, whereClauseValidator, tableName, propertyCriteriaArgs,
+                queryDataInfo, rightTableName, rightPropertyInfo);
+        }
+
+        internal override string GetPropertyName(IInnovatorDatabase innovatorDatabase, string tableName, string condition, string languageCode,
+            InnovatorDBCommandParameterCollection dbCmdParams)
+        {
+            return _propertyInfoSqlQueryBuilder.GetPropertyName(innovatorDatabase, tableName, condition, languageCode, dbCmdParams);
         }
 
         protected internal override object ConvertValue(string value)

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Aras.Server.Core.GetItem.QueryDataInfo;
 
 namespace Aras.Server.Core
 {

@@ -20,7 +20,7 @@ namespace Aras.Server.Core
 			TypeName = typeName;
 		}
 
-		public string Name { get; }
+		public string Name { get; set; }
 
 		/// <summary>The user-defined table type of a Structured parameter.</summary>
 		public string TypeName { get; }

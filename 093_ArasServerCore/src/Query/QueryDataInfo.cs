@@ -1,14 +1,34 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
-using Aras.Server.Core.GetItem.QueryDataInfo;
 
 namespace Aras.Server.Core
 {
 	/// <summary>
+	/// What a property's SQL builder writes into while it builds a select: the parameters, the joins
+	/// and the joined tables, and the select this one is nested in.
+	/// </summary>
+	public interface IQueryDataInfo
+	{
+		ItemTypeInfo ItemType { get; }
+
+		InnovatorDBCommandParameterCollection DbCommandParameters { get; }
+
+		IList<string> JoinStatements { get; }
+
+		IDictionary<string, FkTableInfo> FkTables { get; }
+
+		/// <summary>The select this one is built inside of, whose tables its conditions may name.</summary>
+		IQueryDataInfo ParentQueryDataInfo { get; set; }
+
+		void AppendFkTable(string tableAlias, string tableName, ItemTypeInfo itemType);
+	}
+
+	/// <summary>
 	/// The state of one SQL select over an item type: the columns it reads, the tables and joins it
 	/// reads them from and the parameters its clauses add.
 	/// </summary>
-	public class QueryDataInfo
+	public class QueryDataInfo : IQueryDataInfo
 	{
 		public QueryDataInfo(ItemTypeInfo itemType, IList<SelectedColumnInfo> selectedColumns)
 		{
@@ -30,6 +50,27 @@ namespace Aras.Server.Core
 
 		/// <summary>The tables joined for item properties, by alias.</summary>
 		public IDictionary<string, FkTableInfo> FkTables { get; } = new Dictionary<string, FkTableInfo>();
+
+		/// <summary>The joined tables' item types by alias, in the order they were joined.</summary>
+		public IEnumerable<KeyValuePair<string, ItemTypeInfo>> ItemTypeByFkTableAlias =>
+			FkTables.Select(t => new KeyValuePair<string, ItemTypeInfo>(t.Key, t.Value.ItemType));
+
+		/// <summary>The columns of the select list, each as "expression AS [alias]".</summary>
+		public IList<string> SelectStatements { get; } = new List<string>();
+
+		/// <summary>The conditions of the WHERE clause, which all must hold.</summary>
+		public IList<string> WhereConditions { get; } = new List<string>();
+
+		/// <summary>The ORDER BY list, or null for none.</summary>
+		public string OrderBy { get; set; }
+
+		/// <summary>
+		/// With a fetch or offset, the column whose values each get their own rows from them (the
+		/// rows are numbered per value); empty to page the whole result.
+		/// </summary>
+		public string FetchPartitionProperty { get; set; }
+
+		public IQueryDataInfo ParentQueryDataInfo { get; set; }
 
 		/// <summary>How many NOT conditions enclose the clauses being built; inside one, a join is made a subquery.</summary>
 		public int NotConditionsCount { get; set; }

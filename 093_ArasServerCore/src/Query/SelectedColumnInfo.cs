@@ -1,4 +1,4 @@
-namespace Aras.Server.Core.GetItem.QueryDataInfo
+namespace Aras.Server.Core
 {
 	/// <summary>One property a select reads.</summary>
 	public class SelectedColumnInfo

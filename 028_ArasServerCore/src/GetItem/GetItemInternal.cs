@@ -1,0 +1,349 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Xml;
+using Aras.Server.Core.Abstractions.Internal;
+
+namespace Aras.Server.Core
+{
+	/// <summary>Where a select over an item type reads its rows from: its table, or what of it the user may see.</summary>
+	public interface ITableStatementProvider
+	{
+		/// <summary>The FROM source of the item type's rows; the parameters it needs go into queryDataInfo.</summary>
+		string GetTableStatement(ItemTypeInfo itemType, QueryDataInfo queryDataInfo);
+	}
+
+	/// <summary>A get's select is built and about to run: handlers may still add joins and conditions.</summary>
+	public class QueryBuiltEventArgs : EventArgs
+	{
+		public QueryBuiltEventArgs(ItemTypeInfo itemTypeInfo, XmlElement inDom, QueryDataInfo queryDataInfo, ITableStatementProvider tableStatementProvider, bool ignorePermissions)
+		{
+			ItemTypeInfo = itemTypeInfo;
+			InDom = inDom;
+			QueryDataInfo = queryDataInfo;
+			TableStatementProvider = tableStatementProvider;
+			IgnorePermissions = ignorePermissions;
+		}
+
+		public ItemTypeInfo ItemTypeInfo { get; }
+
+		/// <summary>The request's Item element.</summary>
+		public XmlElement InDom { get; }
+
+		public QueryDataInfo QueryDataInfo { get; }
+
+		public ITableStatementProvider TableStatementProvider { get; }
+
+		public bool IgnorePermissions { get; }
+	}
+
+	/// <summary>A get's select has run: handlers may read its rows (or stop the get by throwing).</summary>
+	public class QueryExecutedEventArgs : EventArgs
+	{
+		public QueryExecutedEventArgs(ItemTypeInfo itemType, XmlElement inDom, InnovatorDataSet resultSet)
+		{
+			ItemType = itemType;
+			InDom = inDom;
+			ResultSet = resultSet;
+		}
+
+		public ItemTypeInfo ItemType { get; }
+
+		/// <summary>The request's Item element.</summary>
+		public XmlElement InDom { get; }
+
+		public InnovatorDataSet ResultSet { get; }
+	}
+
+	/// <summary>
+	/// The server's item reads: the AML get (select, property criteria and where, id and idlist,
+	/// orderBy, paging, levels, nested relationships and item properties, keyed names, languages)
+	/// read through the secured functions of the item types unless the user is Super User.
+	/// </summary>
+	public partial class GetItemInternal : IGetItem
+	{
+		public delegate void QueryBuiltDelegate(GetItemInternal sender, QueryBuiltEventArgs args);
+
+		public delegate void QueryExecutedDelegate(GetItemInternal sender, QueryExecutedEventArgs args);
+
+		private readonly IDatabase _database;
+		private readonly ICacheItemType _cacheItemType;
+		private readonly ICacheProperties _cacheProperties;
+		private readonly ICacheRelationshipType _cacheRelationshipType;
+		private readonly Lazy<IPermissions> _permissions;
+		private readonly IXProperties _xProperties;
+		private readonly II18NHelper _i18NHelper;
+		private readonly ISessionI18nProvider _sessionI18nProvider;
+		private readonly IErrorLookup _errorLookup;
+		private readonly ILogonUserInfo _logonUserInfo;
+		private readonly IWhereClauseValidator _whereClauseValidator;
+
+		public GetItemInternal(IDatabase database, ICacheItemType cacheItemType, ICacheProperties cacheProperties, ICacheRelationshipType cacheRelationshipType,
+			Lazy<IPermissions> permissions, IXProperties xProperties, II18NHelper i18NHelper, ISessionI18nProvider sessionI18nProvider, IErrorLookup errorLookup,
+			ILogonUserInfo logonUserInfo, IWhereClauseValidator whereClauseValidator)
+		{
+			_database = database;
+			_cacheItemType = cacheItemType;
+			_cacheProperties = cacheProperties;
+			_cacheRelationshipType = cacheRelationshipType;
+			_permissions = permissions;
+			_xProperties = xProperties;
+			_i18NHelper = i18NHelper;
+			_sessionI18nProvider = sessionI18nProvider;
+			_errorLookup = errorLookup;
+			_logonUserInfo = logonUserInfo;
+			_whereClauseValidator = whereClauseValidator;
+		}
+
+		/// <summary>Raised when a get's select is built, before it runs.</summary>
+		public event QueryBuiltDelegate QueryBuilt;
+
+		/// <summary>Raised when a get's select has run, before its items are written.</summary>
+		public event QueryExecutedDelegate QueryExecuted;
+
+		/// <summary>A copy that reads property definitions from cacheProperties, with no event handlers.</summary>
+		public GetItemInternal ShallowCopy(ICacheProperties cacheProperties)
+		{
+			return new GetItemInternal(_database, _cacheItemType, cacheProperties, _cacheRelationshipType, _permissions, _xProperties, _i18NHelper,
+				_sessionI18nProvider, _errorLookup, _logonUserInfo, _whereClauseValidator);
+		}
+
+		private IPermissions Permissions => _permissions.Value;
+
+		private InnovatorDatabase Db => _database.InnDatabase;
+
+		public void GetItem(XmlDocument inDom, XmlDocument outDom)
+		{
+			try
+			{
+				XmlElement result = outDom.MakeBordersImplementation();
+				var items = inDom.DocumentElement.LocalName == "Item"
+					? new[] { inDom.DocumentElement }
+					: inDom.DocumentElement.SelectNodes("Item").Cast<XmlElement>().ToArray();
+				if (items.Length == 0)
+				{
+					throw new InnovatorServerException(_errorLookup.Lookup("Soap_RequestItemNotFound"));
+				}
+
+				foreach (XmlElement item in items)
+				{
+					Get(item, true, 0, 0, false, result);
+				}
+			}
+			catch (InnovatorServerException e)
+			{
+				e.ToSoapFault(outDom);
+			}
+		}
+
+		public XmlDocument GetItem(XmlDocument inDom)
+		{
+			var outDom = new XmlDocument();
+			GetItem(inDom, outDom);
+			return outDom;
+		}
+
+		/// <summary>The answer of the get; a fault is thrown as an exception.</summary>
+		public XmlDocument GetItemWithPropertyConditions(XmlDocument inDom)
+		{
+			var outDom = new XmlDocument();
+			Get(inDom.GetNotNullRequestItem(_errorLookup), true, 0, 0, false, outDom.MakeBordersImplementation());
+			return outDom;
+		}
+
+		public XmlDocument GetItemByCriteria(string itemTypeName, CriteriaType criteriaType, string criteria, string select)
+		{
+			XmlDocument inDom = NewRequest(itemTypeName, select);
+			if (criteriaType == CriteriaType.Id)
+			{
+				inDom.DocumentElement.SetAttribute("id", criteria);
+			}
+			else if (criteriaType == CriteriaType.Name)
+			{
+				inDom.DocumentElement.SetItemProperty("name", criteria);
+			}
+			else
+			{
+				inDom.DocumentElement.SetAttribute("where", criteria);
+			}
+
+			return GetItem(inDom);
+		}
+
+		public XmlDocument GetItem(ItemTypeInfo itemType, string[] idlist, string select, string orderBy, string levels, string language)
+		{
+			var outDom = new XmlDocument();
+			FillItem(itemType, idlist, select, orderBy, levels, language, null, outDom);
+			return outDom;
+		}
+
+		public void FillItem(ItemTypeInfo itemType, IList<string> idlist, string select, string orderBy, string levels, string language, string serverEvents, XmlDocument outDom)
+		{
+			XmlDocument inDom = NewRequest(itemType.Name, select);
+			SetIfGiven(inDom.DocumentElement, "idlist", string.Join(",", idlist));
+			SetIfGiven(inDom.DocumentElement, "orderBy", orderBy);
+			SetIfGiven(inDom.DocumentElement, "levels", levels);
+			SetIfGiven(inDom.DocumentElement, "language", language);
+			SetIfGiven(inDom.DocumentElement, "serverEvents", serverEvents);
+			GetItem(inDom, outDom);
+		}
+
+		public void GetSingleItem(string itemTypeName, string id, string select, XmlDocument outDom)
+		{
+			XmlDocument inDom = NewRequest(itemTypeName, select);
+			inDom.DocumentElement.SetAttribute("id", id);
+			GetItem(inDom, outDom);
+		}
+
+		/// <summary>
+		/// The get of the Item element into outDom, levels deep unless it names its own levels, at
+		/// most maxRecords items (none or less than 1: no limit); resultOnly leaves out the paging
+		/// message. A fault goes into outDom.
+		/// </summary>
+		public void GetItem_Implementation(XmlElement item, bool checkPermissions, int levels, int maxRecords, bool resultOnly, XmlDocument outDom)
+		{
+			try
+			{
+				Get(item, checkPermissions, levels, maxRecords, resultOnly, outDom.MakeBordersImplementation());
+			}
+			catch (InnovatorServerException e)
+			{
+				e.ToSoapFault(outDom);
+			}
+		}
+
+		public IInnovatorDataSet GetItemInfoFromDatabaseById(ItemTypeInfo itemType, IEnumerable<string> properties, string id)
+		{
+			return GetItemInfoFromDatabase(itemType, properties, new ItemCriteria(_errorLookup, "[ID]", id));
+		}
+
+		public IInnovatorDataSet GetItemInfoFromDatabase(ItemTypeInfo itemType, IEnumerable<string> properties, ItemCriteria criteria)
+		{
+			return GetItemInfo(itemType, properties, criteria, true);
+		}
+
+		public IInnovatorDataSet GetItemInfoFromDatabaseWithPermissionsCheck(ItemTypeInfo itemType, IEnumerable<string> properties, ItemCriteria criteria)
+		{
+			return GetItemInfo(itemType, properties, criteria, IgnoresPermissions(true));
+		}
+
+		public QueryDataInfo GetSelectSql(ItemTypeInfo itemType, XmlElement item, bool ignorePermissions, bool countOnly, string permissionType)
+		{
+			var request = new GetRequest(this, itemType, item, ignorePermissions || IgnoresPermissions(true), 0, 0);
+			var queryDataInfo = BuildQuery(request, permissionType, null);
+			string sql = ComposeSelect(queryDataInfo, countOnly, request);
+			queryDataInfo.FromTables.Clear().Append(sql);
+			return queryDataInfo;
+		}
+
+		/// <summary>Whether the reads go to the tables themselves: unchecked, or by a Super User.</summary>
+		private bool IgnoresPermissions(bool checkPermissions)
+		{
+			return !checkPermissions || Permissions.CurrentSecurityPermissions.UserHasRootIdentity();
+		}
+
+		private IInnovatorDataSet GetItemInfo(ItemTypeInfo itemType, IEnumerable<string> properties, ItemCriteria criteria, bool ignorePermissions)
+		{
+			var queryDataInfo = new QueryDataInfo(itemType, new List<SelectedColumnInfo>());
+			string table = new TableStatementProvider(this, ignorePermissions, "can_get").GetTableStatement(itemType, queryDataInfo);
+			queryDataInfo.DbCommandParameters.Add(criteria);
+			string columns = string.Join(",", properties.Select(Db.QuoteName));
+			return Db.ExecuteSelectCommand("SELECT " + columns + " FROM " + table + " AS " + Db.QuoteName(itemType.InstanceData)
+				+ " WHERE " + criteria.SqlClause, queryDataInfo.DbCommandParameters);
+		}
+
+		private static XmlDocument NewRequest(string itemTypeName, string select)
+		{
+			var inDom = new XmlDocument();
+			var item = (XmlElement)inDom.AppendChild(inDom.CreateElement("Item"));
+			item.SetAttribute("type", itemTypeName);
+			item.SetAttribute("action", "get");
+			SetIfGiven(item, "select", select);
+			return inDom;
+		}
+
+		private static void SetIfGiven(XmlElement item, string name, string value)
+		{
+			if (!string.IsNullOrEmpty(value))
+			{
+				item.SetAttribute(name, value);
+			}
+		}
+
+		/// <summary>
+		/// Runs the get of the request item and appends its items to result; none found is the
+		/// "no items" fault, unless only their count was asked for.
+		/// </summary>
+		private void Get(XmlElement item, bool checkPermissions, int levels, int maxRecords, bool resultOnly, XmlElement result)
+		{
+			var request = new GetRequest(this, _cacheItemType.GetItemType(item), item, IgnoresPermissions(checkPermissions), levels, maxRecords);
+			var items = Run(request, result.OwnerDocument, null, out int itemMax);
+			if (request.ReturnMode == "countOnly")
+			{
+				Soap.SetMessage(result.OwnerDocument, "itemmax", itemMax.ToString(CultureInfo.InvariantCulture));
+				return;
+			}
+
+			if (items.Count == 0)
+			{
+				throw ItemNotFoundException.Create(_errorLookup, new FailedItemDetails(request.ItemType.Name, CriteriaType.Id, item.GetAttribute("id")));
+			}
+
+			foreach (FoundItem found in items)
+			{
+				result.AppendChild(found.Element);
+			}
+
+			if (request.IsPaged && !resultOnly)
+			{
+				Soap.SetMessage(result.OwnerDocument, "pagemax", items[0].Element.GetAttribute("pagemax"));
+				Soap.SetMessage(result.OwnerDocument, "itemmax", items[0].Element.GetAttribute("itemmax"));
+			}
+		}
+
+		/// <summary>The table statements of a get: the secured function of each item type unless permissions are ignored.</summary>
+		private sealed class TableStatementProvider : ITableStatementProvider
+		{
+			private readonly GetItemInternal _owner;
+			private readonly bool _ignorePermissions;
+			private readonly string _permissionType;
+
+			public TableStatementProvider(GetItemInternal owner, bool ignorePermissions, string permissionType)
+			{
+				_owner = owner;
+				_ignorePermissions = ignorePermissions;
+				_permissionType = permissionType;
+			}
+
+			public string GetTableStatement(ItemTypeInfo itemType, QueryDataInfo queryDataInfo)
+			{
+				if (_ignorePermissions)
+				{
+					return _owner.Db.GetTableName(itemType);
+				}
+
+				_owner.AddSecuredFunctionParameters(queryDataInfo);
+				return _owner.Permissions.GetSecuredFunctionClauseForItemType(_permissionType, itemType, queryDataInfo);
+			}
+		}
+
+		/// <summary>The values the secured functions of a select take: the user, the user's identities, the access types.</summary>
+		private void AddSecuredFunctionParameters(QueryDataInfo queryDataInfo)
+		{
+			var parameters = queryDataInfo.DbCommandParameters;
+			if (parameters[queryDataInfo.DbParamNmCurUserId] != null)
+			{
+				return;
+			}
+
+			var security = Permissions.CurrentSecurityPermissions;
+			parameters.Add(queryDataInfo.DbParamNmCanGet, InnovatorDataType.String, "can_get")
+				.Add(queryDataInfo.DbParamNmCanDiscover, InnovatorDataType.String, "can_discover")
+				.Add(queryDataInfo.DbParamNmCurIdentityList, InnovatorDataType.Text, string.Join(",", security.CurrentUserIdentitiesList))
+				.Add(queryDataInfo.DbParamNmCurIdentityListId, InnovatorDataType.Id, security.IdentityListId)
+				.Add(queryDataInfo.DbParamNmCurUserId, InnovatorDataType.Id, _logonUserInfo.ArasUserId)
+				.Add(queryDataInfo.DbParamNmEnvironmentAttributes, InnovatorDataType.Text, null);
+		}
+	}
+}

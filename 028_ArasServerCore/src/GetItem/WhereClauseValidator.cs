@@ -1,0 +1,32 @@
+using System.IO;
+using System.Linq;
+using Microsoft.SqlServer.TransactSql.ScriptDom;
+
+namespace Aras.Server.Core
+{
+    /// <summary>
+    /// Lets a where clause or an "in" list through as it is when it parses as the condition of one
+    /// select (no second statement, no comment, balanced parentheses); anything else is refused.
+    /// </summary>
+    internal class WhereClauseValidator : IWhereClauseValidator
+    {
+        public string ValidateAndEscapeInCondition(string inCondition)
+        {
+            return Validate("SELECT 1 WHERE 1 IN (" + inCondition + ")", inCondition);
+        }
+
+        public string ValidateAndEscapeWhereClause(string whereClause)
+        {
+            return Validate("SELECT 1 WHERE " + whereClause, whereClause);
+        }
+
+        private static string Validate(string sql, string text)
+        {
+            var fragment = new TSql160Parser(true).Parse(new StringReader(sql), out var errors) as TSqlScript;
+            bool valid = errors.Count == 0 && fragment != null && fragment.Batches.Count == 1
+                && fragment.Batches[0].Statements.Count == 1 && fragment.Batches[0].Statements[0] is SelectStatement
+                && !fragment.ScriptTokenStream.Any(t => t.TokenType == TSqlTokenType.SingleLineComment || t.TokenType == TSqlTokenType.MultilineComment);
+            return valid ? text : throw new InnovatorServerException("The condition '" + text + "' is not allowed.");
+        }
+    }
+}

@@ -1,0 +1,6708 @@
+-- The secured function of each item type above, as the server's access control writes it: the
+-- type's rows that the user's identities may access through each item's permission (a type whose
+-- functions depend on types not shipped here gets the fallback that needs none). Gets read an item
+-- type's rows through it unless the user is Super User.
+
+CREATE FUNCTION [secured].[ITEMTYPE]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[ITEMTYPE] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[PROPERTY]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[PROPERTY] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[RELATIONSHIPTYPE]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[RELATIONSHIPTYPE] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[MORPHAE]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[MORPHAE] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[REVISION]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[REVISION] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[HISTORY_TEMPLATE]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[HISTORY_TEMPLATE] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[LIST]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[LIST] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[VALUE]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[VALUE] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[FILTER_LIST]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[FILTER_LIST] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[FILTER_VALUE]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[FILTER_VALUE] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[FORM]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[FORM] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[BODY]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[BODY] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[FIELD]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[FIELD] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[VIEW]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[VIEW] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[COMMANDBARITEM]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[COMMANDBARITEM] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[COMMANDBARSECTION]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[COMMANDBARSECTION] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[COMMANDBARSECTIONDEPENDENCY]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[COMMANDBARSECTIONDEPENDENCY] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[PRESENTATIONCOMMAND]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[PRESENTATIONCOMMAND] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[PRESENTATIONCONFIGURATION]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[PRESENTATIONCONFIGURATION] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[CUI_CONTROL]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[CUI_CONTROL] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[SEARCHMODE]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[SEARCHMODE] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[SEQUENCE]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[SEQUENCE] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[VARIABLE]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[VARIABLE] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[PREFERENCE]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[PREFERENCE] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[LOCALE]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[LOCALE] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[LANGUAGE]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[LANGUAGE] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[XPROPERTYDEFINITION]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[XPROPERTYDEFINITION] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[ITEMTYPE_XPROPERTYDEFINITION]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[ITEMTYPE_XPROPERTYDEFINITION] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[XCLASSIFICATIONTREE]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[XCLASSIFICATIONTREE] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[XCLASSIFICATIONTREE_ITEMTYPE]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[XCLASSIFICATIONTREE_ITEMTYPE] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[XCLASS]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[XCLASS] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[XCLASS_XPROPERTYDEFINITION]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[XCLASS_XPROPERTYDEFINITION] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[XCLASSIFIABLEITEM_XCLASS]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[XCLASSIFIABLEITEM_XCLASS] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[CMF_CONTENTTYPE]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[CMF_CONTENTTYPE] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[CMF_ELEMENTTYPE]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[CMF_ELEMENTTYPE] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[CMF_PROPERTYTYPE]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[CMF_PROPERTYTYPE] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[CMF_ELEMENTBINDING]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[CMF_ELEMENTBINDING] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[CMF_PROPERTYBINDING]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[CMF_PROPERTYBINDING] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[CMF_STYLE]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[CMF_STYLE] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[CMF_TABULARVIEW]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[CMF_TABULARVIEW] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[CMF_CONTENTTYPEVIEW]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[CMF_CONTENTTYPEVIEW] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[CMF_ELEMENTALLOWEDPERMISSION]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[CMF_ELEMENTALLOWEDPERMISSION] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[CMF_PROPERTYALLOWEDPERMISSION]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[CMF_PROPERTYALLOWEDPERMISSION] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[USER]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[USER] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[IDENTITY]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[IDENTITY] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[ALIAS]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[ALIAS] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[MEMBER]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[MEMBER] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[TEAM]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[TEAM] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[TEAM_IDENTITY]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[TEAM_IDENTITY] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[PERMISSION]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[PERMISSION] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[ACCESS]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[ACCESS] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[ALLOWED_PERMISSION]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[ALLOWED_PERMISSION] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[CAN_ADD]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[CAN_ADD] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[ACTIVEUSER]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[ACTIVEUSER] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[METHOD]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[METHOD] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[SERVER_EVENT]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[SERVER_EVENT] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[CLIENT_EVENT]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[CLIENT_EVENT] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[ITEMTYPE_LIFE_CYCLE]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[ITEMTYPE_LIFE_CYCLE] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[ALLOWED_WORKFLOW]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[ALLOWED_WORKFLOW] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[LIFE_CYCLE_MAP]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[LIFE_CYCLE_MAP] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[LIFE_CYCLE_STATE]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[LIFE_CYCLE_STATE] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[LIFE_CYCLE_TRANSITION]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[LIFE_CYCLE_TRANSITION] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[STATE_EMAIL]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[STATE_EMAIL] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[EMAIL_MESSAGE]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[EMAIL_MESSAGE] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[WORKFLOW_MAP]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[WORKFLOW_MAP] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[ACTIVITY_TEMPLATE]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[ACTIVITY_TEMPLATE] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[WORKFLOW_MAP_ACTIVITY]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[WORKFLOW_MAP_ACTIVITY] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[WORKFLOW_MAP_PATH]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[WORKFLOW_MAP_PATH] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[WORKFLOW_MAP_PATH_PRE]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[WORKFLOW_MAP_PATH_PRE] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[WORKFLOW_MAP_PATH_POST]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[WORKFLOW_MAP_PATH_POST] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[WORKFLOW_MAP_VARIABLE]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[WORKFLOW_MAP_VARIABLE] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[ACTIVITY_TEMPLATE_ASSIGNMENT]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[ACTIVITY_TEMPLATE_ASSIGNMENT] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[ACTIVITY_TEMPLATE_EMAIL]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[ACTIVITY_TEMPLATE_EMAIL] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[ACTIVITY_TEMPLATE_METHOD]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[ACTIVITY_TEMPLATE_METHOD] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[ACTIVITY_TEMPLATE_TASK]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[ACTIVITY_TEMPLATE_TASK] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[ACTIVITY_TEMPLATE_TRANSITION]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[ACTIVITY_TEMPLATE_TRANSITION] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[ACTIVITY_TEMPLATE_VARIABLE]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[ACTIVITY_TEMPLATE_VARIABLE] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[WORKFLOW_PROCESS]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[WORKFLOW_PROCESS] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[WORKFLOW_PROCESS_ACTIVITY]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[WORKFLOW_PROCESS_ACTIVITY] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[ACTIVITY]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[ACTIVITY] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[ACTIVITY_ASSIGNMENT]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[ACTIVITY_ASSIGNMENT] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[ACTIVITY_TASK]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[ACTIVITY_TASK] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[ACTIVITY_TASK_VALUE]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[ACTIVITY_TASK_VALUE] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[ACTIVITY_VARIABLE]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[ACTIVITY_VARIABLE] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[ACTIVITY_VARIABLE_VALUE]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[ACTIVITY_VARIABLE_VALUE] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[ACTIVITY_METHOD]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[ACTIVITY_METHOD] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[ACTIVITY_EMAIL]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[ACTIVITY_EMAIL] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[ACTIVITY_TRANSITION]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[ACTIVITY_TRANSITION] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[WORKFLOW_PROCESS_PATH]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[WORKFLOW_PROCESS_PATH] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[WORKFLOW_PROCESS_PATH_PRE]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[WORKFLOW_PROCESS_PATH_PRE] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[WORKFLOW_PROCESS_PATH_POST]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[WORKFLOW_PROCESS_PATH_POST] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[WORKFLOW]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[WORKFLOW] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[ACTIVITY2]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[ACTIVITY2] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[ACTIVITY2_ASSIGNMENT]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[ACTIVITY2_ASSIGNMENT] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[VAULT]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[VAULT] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[FILETYPE]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[FILETYPE] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[LOCATED]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[LOCATED] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[FILECONTAINERITEMS]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[FILECONTAINERITEMS] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[FR_REPRESENTATION]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[FR_REPRESENTATION] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[FR_REPRESENTATIONFILE]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[FR_REPRESENTATIONFILE] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[CJS_JOB]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[CJS_JOB] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[CJS_SCHEDULED_JOB]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[CJS_SCHEDULED_JOB] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[CONVERSIONSERVER]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[CONVERSIONSERVER] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[CONVERTERTYPE]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[CONVERTERTYPE] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[CONVERSIONSERVERCONVERTERTYPE]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[CONVERSIONSERVERCONVERTERTYPE] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[CONVERSIONSERVERPRIORITY]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[CONVERSIONSERVERPRIORITY] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[CONVERSIONRULE]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[CONVERSIONRULE] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[CONVERSIONTASK]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[CONVERSIONTASK] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[CONVERSIONTASKEVENTHANDLER]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[CONVERSIONTASKEVENTHANDLER] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[ES_CRAWLER]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[ES_CRAWLER] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[ES_INDEXEDCONFIGURATION]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[ES_INDEXEDCONFIGURATION] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[ES_INDEXEDTYPE]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[ES_INDEXEDTYPE] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[ES_INDEXEDCONFIGURATIONTYPE]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[ES_INDEXEDCONFIGURATIONTYPE] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[ES_INDEXEDPROPERTY]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[ES_INDEXEDPROPERTY] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[ES_INDEXEDFILE]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[ES_INDEXEDFILE] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[ES_USERMAPPING]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[ES_USERMAPPING] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[SAVEDSEARCH]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[SAVEDSEARCH] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[SECUREMESSAGEVISIBILITYFILTER]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[SECUREMESSAGEVISIBILITYFILTER] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[HISTORY_CONTAINER]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[HISTORY_CONTAINER] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[HISTORY]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[HISTORY] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[MESSAGE]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[MESSAGE] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[EFFS_SCOPE]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[EFFS_SCOPE] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[PART]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[PART] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[DOCUMENT]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[DOCUMENT] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[PART_BOM]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[PART_BOM] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[PART_DOCUMENT]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[PART_DOCUMENT] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[PROJECT]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[PROJECT] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[DFMEA]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[DFMEA] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[DFMEA_ITEM]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[DFMEA_ITEM] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[DFMEA_FUNCTION]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[DFMEA_FUNCTION] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[DFMEA_DFMEA_ITEM]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[DFMEA_DFMEA_ITEM] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[DFMEA_ITEM_DFMEA_FUNCTION]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[DFMEA_ITEM_DFMEA_FUNCTION] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[DFMEA_FUNCTION_CHARACTERISTIC]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[DFMEA_FUNCTION_CHARACTERISTIC] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[PROCESS_PLANNER]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[PROCESS_PLANNER] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[PROCESS_PLANNER_MPP]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[PROCESS_PLANNER_MPP] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[MPROCESS_PLANNER]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[MPROCESS_PLANNER] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[MPROCESS_PLANNER_OPERATION]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[MPROCESS_PLANNER_OPERATION] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[OPERATION]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[OPERATION] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[OPERATION_CHARACTERISTIC]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[OPERATION_CHARACTERISTIC] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[OPERATION_CHAR_FAILURE_MODE]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[OPERATION_CHAR_FAILURE_MODE] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[FMEA_FAILURE_MODE]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[FMEA_FAILURE_MODE] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[FMEA_CAUSE]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[FMEA_CAUSE] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[FMEA_CONTROL]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[FMEA_CONTROL] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[FMEA_ACTION]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[FMEA_ACTION] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[CHAR_FMEA_FAILURE_MODE]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[CHAR_FMEA_FAILURE_MODE] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[FMEA_FAILURE_MODE_FMEA_CAUSE]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[FMEA_FAILURE_MODE_FMEA_CAUSE] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[FMEA_CAUSE_FMEA_CONTROL]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[FMEA_CAUSE_FMEA_CONTROL] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[FMEA_CONTROL_FMEA_ACTION]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[FMEA_CONTROL_FMEA_ACTION] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[DR_RELATIONSHIPFAMILY]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[DR_RELATIONSHIPFAMILY] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[DR_RELATIONSHIP]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[DR_RELATIONSHIP] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[DR_FAMILYELEMENT]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[DR_FAMILYELEMENT] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[UNIDR_DEPARTURE]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[UNIDR_DEPARTURE] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[UNIDR_RELATIONSHIP]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[UNIDR_RELATIONSHIP] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[DAC_DOMAINDEFINITION]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[DAC_DOMAINDEFINITION] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[DAC_SUBDOMAINPOLICY]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[DAC_SUBDOMAINPOLICY] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[DAC_SUBDOMAINPERMCOMPILED]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[DAC_SUBDOMAINPERMCOMPILED] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[MP_MACPOLICY]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[MP_MACPOLICY] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[MP_MACPOLICYCONTROLLEDTYPE]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[MP_MACPOLICYCONTROLLEDTYPE] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[MP_MACPOLICYEXEMPTIDENTITY]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[MP_MACPOLICYEXEMPTIDENTITY] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[UVP_USERVISIBILITYRULE]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[UVP_USERVISIBILITYRULE] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[FILE]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	
+SELECT item.*, gdp.id_$_permission
+FROM [innovator].[FILE] item
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(@type, item.PERMISSION_ID, item.created_by_id, item.managed_by_id, item.owned_by_id, item.team_id, @identity_list, @identity_list_id, @cur_user_id, /*Creator*/ '8FE5430B42014D94AE83246F299D9CC4', /*Manager*/ '9200A800443E4A5AAA80D0BCE5760307', /*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) gdp
+WHERE gdp.id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[SECUREMESSAGE]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	
+SELECT item.*, gdp.id_$_permission
+FROM [innovator].[SECUREMESSAGE] item
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(@type, item.PERMISSION_ID, item.created_by_id, item.managed_by_id, item.owned_by_id, item.team_id, @identity_list, @identity_list_id, @cur_user_id, /*Creator*/ '8FE5430B42014D94AE83246F299D9CC4', /*Manager*/ '9200A800443E4A5AAA80D0BCE5760307', /*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) gdp
+WHERE gdp.id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[SECUREMESSAGEFLAGGEDBY]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	
+SELECT 
+	item.*, 
+	9 as id_$_permission 
+FROM innovator.[SECUREMESSAGEFLAGGEDBY] item
+WHERE EXISTS(SELECT id FROM secured.[SECUREMESSAGE](@type, @identity_list, @identity_list_id, @cur_user_id, @perms_having_can_get, @env_attrs) WHERE id = item.source_id)
+)
+GO
+
+CREATE FUNCTION [secured].[SECUREMESSAGEAUDIO]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	
+SELECT 
+	item.*, 
+	9 as id_$_permission 
+FROM innovator.[SECUREMESSAGEAUDIO] item
+WHERE EXISTS(SELECT id FROM secured.[SECUREMESSAGE](@type, @identity_list, @identity_list_id, @cur_user_id, @perms_having_can_get, @env_attrs) WHERE id = item.source_id)
+)
+GO
+
+CREATE FUNCTION [secured].[SECUREMESSAGEVIDEO]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	
+SELECT 
+	item.*, 
+	9 as id_$_permission 
+FROM innovator.[SECUREMESSAGEVIDEO] item
+WHERE EXISTS(SELECT id FROM secured.[SECUREMESSAGE](@type, @identity_list, @identity_list_id, @cur_user_id, @perms_having_can_get, @env_attrs) WHERE id = item.source_id)
+)
+GO
+
+CREATE FUNCTION [secured].[SECUREMESSAGEMARKUP]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	
+SELECT item.*, gdp.id_$_permission
+FROM [innovator].[SECUREMESSAGEMARKUP] item
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(@type, item.PERMISSION_ID, item.created_by_id, item.managed_by_id, item.owned_by_id, item.team_id, @identity_list, @identity_list_id, @cur_user_id, /*Creator*/ '8FE5430B42014D94AE83246F299D9CC4', /*Manager*/ '9200A800443E4A5AAA80D0BCE5760307', /*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) gdp
+WHERE gdp.id_$_permission > 0
+)
+GO
