@@ -39,6 +39,13 @@ namespace Aras.Server.Core.DependencyInjection
             builder.RegisterType<WhereClauseValidator>().As<IWhereClauseValidator>().SingleInstance();
             builder.RegisterType<GuidModuleInternal>().As<IGuidModule>().SingleInstance();
 
+            // The services the parts read beside the engine.
+            builder.RegisterType<VersioningDisciplineFactory>().As<IVersioningDisciplineFactory>().SingleInstance();
+            builder.RegisterType<Transformation>().As<ITransformation>().SingleInstance();
+            builder.RegisterType<InnovatorClientUriProvider>().As<IInnovatorClientUriProvider>().SingleInstance();
+            builder.RegisterType<SymmetricAlgorithms>().As<Aras.Common.Cryptography.ISymmetricAlgorithms>().SingleInstance();
+            builder.RegisterType<FileExchangeUtils>().As<IFileExchangeUtils>().InstancePerLifetimeScope();
+
             builder.RegisterType<SystemClock>().As<ISystemClock>().SingleInstance();
             builder.RegisterType<SqlFunctionHelper>().As<ISqlFunctionHelper>();
             builder.RegisterType<TokenProtectedUnmanagedInternalSqlModule>().AsSelf();

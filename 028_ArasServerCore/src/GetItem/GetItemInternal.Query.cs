@@ -207,7 +207,7 @@ namespace Aras.Server.Core
 
 			foreach (PropertyInfo translation in request.Translations)
 			{
-				translation.GetSqlQueryBuilderInstance().PopulateQueryDataInfo(alias, translation.Name, queryDataInfo, request.IgnorePermissions,
+				translation.GetSqlQueryBuilderInstance().PopulateQueryDataInfo(alias, ColumnAlias(translation), queryDataInfo, request.IgnorePermissions,
 					new SelectedColumnInfo(translation), _cacheItemType, _cacheProperties, _database, translation.LangCode, null);
 			}
 
@@ -245,6 +245,12 @@ namespace Aras.Server.Core
 			QueryBuilt?.Invoke(this, new QueryBuiltEventArgs(itemType, request.Item, queryDataInfo, tableStatementProvider, request.IgnorePermissions));
 			AppendJoins(queryDataInfo);
 			return queryDataInfo;
+		}
+
+		/// <summary>The name a column is read under: a language's column of a multilingual property as "name$de".</summary>
+		private static string ColumnAlias(PropertyInfo property)
+		{
+			return property.IsTranslation ? property.MlPropName + "$" + property.LangCode : property.Name;
 		}
 
 		/// <summary>Puts the joins the builders added into the FROM part, each once.</summary>

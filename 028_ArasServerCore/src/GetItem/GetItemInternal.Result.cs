@@ -46,9 +46,7 @@ namespace Aras.Server.Core
 				}
 
 				var languages = item.GetAttribute("language").Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
-				var allLanguages = owner._sessionI18nProvider.GetSessionI18nContext() == null ? Array.Empty<string>()
-					: languages.Contains("*") ? owner._cacheProperties.GetPropertiesList(itemType.Id).Where(p => p.IsTranslation).Select(p => p.LangCode).Distinct().ToArray()
-					: languages;
+				var allLanguages = languages.Contains("*") ? owner._cacheI18NHelper.GetLanguagesList().Select(l => l.Code).ToArray() : languages;
 				Translations = Columns.Where(p => p.DataType == InnovatorDataType.MultilingualString)
 					.SelectMany(p => allLanguages.Select(code => owner._cacheProperties.GetPropertyInfo(itemType.Id, p.Name, code)))
 					.Where(t => t != null).ToList();
@@ -328,7 +326,7 @@ namespace Aras.Server.Core
 			var i18nContext = _sessionI18nProvider.GetSessionI18nContext();
 			foreach (PropertyInfo property in output.Concat(request.Translations))
 			{
-				object value = row[property.Name, null];
+				object value = row[ColumnAlias(property), null];
 				if (value == null)
 				{
 					continue;

@@ -74,13 +74,14 @@ namespace Aras.Server.Core
 		private readonly Lazy<IPermissions> _permissions;
 		private readonly IXProperties _xProperties;
 		private readonly II18NHelper _i18NHelper;
+		private readonly ICacheI18NHelper _cacheI18NHelper;
 		private readonly ISessionI18nProvider _sessionI18nProvider;
 		private readonly IErrorLookup _errorLookup;
 		private readonly ILogonUserInfo _logonUserInfo;
 		private readonly IWhereClauseValidator _whereClauseValidator;
 
 		public GetItemInternal(IDatabase database, ICacheItemType cacheItemType, ICacheProperties cacheProperties, ICacheRelationshipType cacheRelationshipType,
-			Lazy<IPermissions> permissions, IXProperties xProperties, II18NHelper i18NHelper, ISessionI18nProvider sessionI18nProvider, IErrorLookup errorLookup,
+			Lazy<IPermissions> permissions, IXProperties xProperties, II18NHelper i18NHelper, ICacheI18NHelper cacheI18NHelper, ISessionI18nProvider sessionI18nProvider, IErrorLookup errorLookup,
 			ILogonUserInfo logonUserInfo, IWhereClauseValidator whereClauseValidator)
 		{
 			_database = database;
@@ -90,6 +91,7 @@ namespace Aras.Server.Core
 			_permissions = permissions;
 			_xProperties = xProperties;
 			_i18NHelper = i18NHelper;
+			_cacheI18NHelper = cacheI18NHelper;
 			_sessionI18nProvider = sessionI18nProvider;
 			_errorLookup = errorLookup;
 			_logonUserInfo = logonUserInfo;
@@ -106,7 +108,7 @@ namespace Aras.Server.Core
 		public GetItemInternal ShallowCopy(ICacheProperties cacheProperties)
 		{
 			return new GetItemInternal(_database, _cacheItemType, cacheProperties, _cacheRelationshipType, _permissions, _xProperties, _i18NHelper,
-				_sessionI18nProvider, _errorLookup, _logonUserInfo, _whereClauseValidator);
+				_cacheI18NHelper, _sessionI18nProvider, _errorLookup, _logonUserInfo, _whereClauseValidator);
 		}
 
 		private IPermissions Permissions => _permissions.Value;

@@ -29,7 +29,7 @@ namespace Aras.Server.Core
 			if (useLangNodes || string.IsNullOrEmpty(LangCode) || string.IsNullOrEmpty(MlPropName))
 				return item.SelectSingleNode(Name) as System.Xml.XmlElement ?? (fillDocFromPropertyInfo ? item.AppendNewNode(Name) : null);
 			var element = item.OwnerDocument.CreateElement("i18n", MlPropName, I18nNamespace);
-			element.SetAttribute("lang", "http://www.w3.org/XML/1998/namespace", LangCode);
+			element.SetAttribute("xml:lang", LangCode);
 			return (System.Xml.XmlElement)item.AppendChild(element);
 		}
 

@@ -22,13 +22,13 @@ namespace Aras.Server.Core
 			return document;
 		}
 
-		/// <summary>The text of the item's child element of that name, or null when it has none.</summary>
+		/// <summary>The text of the item's child element of that name (the id of the item it holds), or null when it has none.</summary>
 		public static string GetNodeElement(this XmlNode item, string name)
 		{
 			foreach (XmlNode child in item.ChildNodes)
 			{
 				if (child.NodeType == XmlNodeType.Element && child.LocalName == name)
-					return child.InnerText;
+					return child.SelectSingleNode("Item") is XmlElement nested ? nested.GetAttribute("id") : child.InnerText;
 			}
 			return null;
 		}
