@@ -26,10 +26,10 @@ internal sealed class CreateTaskHandler(IServerConnection iomConnection, ISecuri
         var taskId = convMgr.CreateConversionTask(conversionRule, task =>
         {
             task.UserData = userData;
-            // Single throws unless the rule yields exactly one pre-event handler.
-            var preEvent = task.ConversionTaskEventHandlers.Single(handler => handler.EventType == ConversionTaskEventType.PreEvent);
-            // Points that pre-event handler at the method that processes the notifications for
-            // this task.
+            // Single throws unless the rule yields exactly one OnConvert handler, the one whose user
+            // data names the method that the conversion runs.
+            var preEvent = task.ConversionTaskEventHandlers.Single(handler => handler.EventType == ConversionTaskEventType.OnConvert);
+            // Points that handler at the method that processes the notifications for this task.
             preEvent.UserData = "VCN_ProcessLORRELINNotifications";
         });
 

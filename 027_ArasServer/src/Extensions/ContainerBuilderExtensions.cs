@@ -42,8 +42,7 @@ internal static class ContainerBuilderExtensions
         builder.RegisterModule(new Workflow.DependencyInjection.WorkflowModule());
         builder.RegisterModule(new WhereUsed.DependencyInjection.WhereUsedModule());
         builder.RegisterModule(new Lifecycle.DependencyInjection.LifecycleModule(customizationResolver));
-        // Waits for 065 (LORRELIN), which is not built yet:
-        // builder.RegisterModule(new Lorrelin.DependencyInjection.LorrelinModule());
+        builder.RegisterModule(new Lorrelin.DependencyInjection.LorrelinModule());
         builder.RegisterModule(new ArasServerReplicationModule());
         builder.RegisterModule(new OData.DependencyInjection.ODataModule());
         builder.RegisterModule(new InBasketModule());

@@ -23,8 +23,7 @@ namespace Aras.Server.InternalMethods
         /// </summary>
         private static readonly Dictionary<string, Type> MethodMap = new Dictionary<string, Type> {
             {"Aras.Server.Core.GetAvailableStates,Aras.Server.Core", typeof(GetAvailableStates) },
-            // Waits for 065 (LORRELIN), which is not built yet:
-            // {"Aras.Server.Core.AddHistoryNotificationTask,Aras.Server.Core", typeof(AddHistoryNotificationTask) },
+            {"Aras.Server.Core.AddHistoryNotificationTask,Aras.Server.Core", typeof(AddHistoryNotificationTask) },
             {"Aras.Server.Core.CreateConversionTask,Aras.Server.Core", typeof(CreateConversionTaskMethod) },
             {"Aras.Server.Core.CreateConversionTask,Aras.Server.Conversion", typeof(CreateConversionTaskMethod) },
             {"Aras.Server.Core.FileRepresentationTypeCharacteristicOnBeforeDelete,Aras.Server.Core", typeof(FileRepresentationTypeCharacteristicOnBeforeDelete) },

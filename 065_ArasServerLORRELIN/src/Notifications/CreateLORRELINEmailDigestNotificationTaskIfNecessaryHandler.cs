@@ -70,10 +70,10 @@ namespace Aras.Server.Lorrelin.Notifications
 
             _ = conversionManager.CreateConversionTask(rule, task =>
             {
-                // Single throws unless the rule defines exactly one Completed event handler.
-                var handler = task.ConversionTaskEventHandlers.Single(eventHandler => eventHandler.EventType == ConversionFramework.Models.ConversionTaskEventType.Completed);
-                // Marks the completion handler so it runs VCN_CreateSendEmailDigest when the task
-                // finishes.
+                // Single throws unless the task has exactly one OnConvert event handler, the one whose
+                // user data names the method that the conversion runs.
+                var handler = task.ConversionTaskEventHandlers.Single(eventHandler => eventHandler.EventType == ConversionFramework.Models.ConversionTaskEventType.OnConvert);
+                // Marks that handler so the conversion runs VCN_CreateSendEmailDigest.
                 handler.UserData = "VCN_CreateSendEmailDigest";
             });
         }

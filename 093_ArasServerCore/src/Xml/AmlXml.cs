@@ -24,6 +24,10 @@ namespace Aras.Server.Core
 			relationships.AppendChild(relationship);
 		}
 
+		/// <summary>Takes the relationship item out of the source item's Relationships element.</summary>
+		public static void RemoveRelationship(this XmlNode relationship, XmlNode sourceItem) =>
+			sourceItem.SelectSingleNode("Relationships").RemoveChild(relationship);
+
 		/// <summary>The answer envelope whose Result holds this AML.</summary>
 		public static string WrapInEnvelope(this string resultAml) =>
 			"<SOAP-ENV:Envelope xmlns:SOAP-ENV=\"" + Soap.EnvelopeNamespace + "\"><SOAP-ENV:Body><Result>" + resultAml +
