@@ -16,7 +16,7 @@ namespace Aras.Server.Lorrelin.LorrelinManager.ItemsForAggregation;
 /// <summary>
 /// Runs the feeds of the items' discussions, then those of the items they deliver, level by level
 /// down to the item selection depth, and returns every delivered item once in a SOAP envelope with
-/// its aggregation data. A fault of a feed is returned as it is.
+/// its aggregation data. A feed's fault other than "no items found" is returned as it is.
 /// </summary>
 internal sealed class CollectItemsForAggregationHandler : IActionHandler<CollectItemsForAggregation, XmlDocument>
 {
@@ -89,7 +89,8 @@ internal sealed class CollectItemsForAggregationHandler : IActionHandler<Collect
             {
                 var isDiscussionFeed = string.Equals(XmlItem.GetItemProperty(feed, "feed_type"), FeedType.Discussion, StringComparison.OrdinalIgnoreCase);
                 var feedResult = _actionProcessor.Process(new Execute(_getItem, _applyItem, feed, group.itemsList, isDiscussionFeed, feedTemplateCache));
-                if (Soap.HasAnyFault(feedResult))
+                // "No items found" only means that the feed delivers nothing.
+                if (Soap.HasNonZeroFault(feedResult))
                 {
                     return feedResult;
                 }
