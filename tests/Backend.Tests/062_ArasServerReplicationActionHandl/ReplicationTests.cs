@@ -207,6 +207,24 @@ namespace Backend.Tests.Replication
             Assert.Equal("Pending", _store.Get("T2").getProperty("replication_status"));
         }
 
+        [Fact]
+        public void NotBeforeTime_IsNowForAnImmediateRule_AndTheNextReplicationTimeOfDayForAScheduledOne()
+        {
+            var processor = _container.Resolve<IActionProcessor>();
+            string NotBefore(string mode, string time)
+            {
+                var rule = new Innovator(_store).newItem("ReplicationRule");
+                rule.setProperty("replication_mode", mode);
+                rule.setProperty("replication_time", time);
+                return processor.Process(new CalcNotBeforeTime(rule));
+            }
+            DateTime now = DateTime.UtcNow, later = now.AddHours(1), earlier = now.AddHours(-1);
+
+            Assert.InRange(DateTime.Parse(NotBefore("Immediate", "")), now.AddSeconds(-1), DateTime.UtcNow);
+            Assert.Equal($"{later:yyyy-MM-ddTHH:mm}:00", NotBefore("Scheduled", $"{later:HHmm}"));
+            Assert.Equal($"{earlier.AddDays(1):yyyy-MM-ddTHH:mm}:00", NotBefore("Scheduled", $"{earlier:HHmm}"));
+        }
+
         /// <summary>Plays the server's AML for the item types replication reads and writes, held as XML.</summary>
         private sealed class AmlStore : IServerConnection
         {
