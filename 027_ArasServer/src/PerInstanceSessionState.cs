@@ -28,5 +28,20 @@ namespace Aras.Server
         }
 
         public string ArasSessionId { get; set; }
+
+        public System.Threading.Tasks.Task Abandon(System.Action callback)
+        {
+            try
+            {
+                callback();
+            }
+            finally
+            {
+                _values.Clear();
+                ArasSessionId = null;
+            }
+
+            return System.Threading.Tasks.Task.CompletedTask;
+        }
     }
 }

@@ -19,7 +19,7 @@ namespace Aras.Server.Core
 
     public ISecurityPermissions CurrentSecurityPermissions { get; }
 
-    public PermissionsInternal(ICache cache, ICacheItemType cacheItemType, ICachePermissions cachePermissions, ICacheRelationshipType cacheRelationshipType, ICacheIdentity cacheIdentity, ICacheLifecycle cacheLifecycle, IErrorLookup errorLookup, IInnovatorContext context, Microsoft.Extensions.Logging.ILogger<PermissionsInternal> logger, ILogonUserInfo logonUserInfo, IGetItem getItem, IPasswordHashAlgorithmProvider passwordHashAlgorithmProvider, IDelete deleteItem, DBClasses.Interfaces.ITransactionManager transactionManager, ISessionI18nProvider sessionI18NProvider, ISecurityPermissions securityPermissions, AccessControl.IItemTypePermissionFactory itemTypePermissionFactory, AccessControl.IItemTypePermissionController itemTypePermissionController, PermissionsImplementation.GetUsersWithAccessToItems.Query getUsersWithAccessToItemsQueryAccessor, Aras.Server.Core.SoapActions.ISoapActionNameTransformer soapActionNameTransformer)
+    public PermissionsInternal(ICache cache, ICacheItemType cacheItemType, ICachePermissions cachePermissions, ICacheRelationshipType cacheRelationshipType, ICacheIdentity cacheIdentity, ICacheLifecycle cacheLifecycle, IErrorLookup errorLookup, IInnovatorContext context, Microsoft.Extensions.Logging.ILogger<PermissionsInternal> logger, ILogonUserInfo logonUserInfo, Lazy<IGetItem> getItem, IPasswordHashAlgorithmProvider passwordHashAlgorithmProvider, Lazy<IDelete> deleteItem, DBClasses.Interfaces.ITransactionManager transactionManager, ISessionI18nProvider sessionI18NProvider, ISecurityPermissions securityPermissions, AccessControl.IItemTypePermissionFactory itemTypePermissionFactory, AccessControl.IItemTypePermissionController itemTypePermissionController, PermissionsImplementation.GetUsersWithAccessToItems.Query getUsersWithAccessToItemsQueryAccessor, Aras.Server.Core.SoapActions.ISoapActionNameTransformer soapActionNameTransformer)
     {
       _cache = cache;
       _cacheItemType = cacheItemType;
@@ -27,11 +27,11 @@ namespace Aras.Server.Core
       _cacheRelationshipType = cacheRelationshipType;
       _cacheLifecycle = cacheLifecycle;
       _errorLookup = errorLookup;
-      _deleteItem = deleteItem;
+      _lazyDeleteItem = deleteItem;
       _context = context;
       _logger = logger;
       _logonUserInfo = logonUserInfo;
-      _getItem = getItem;
+      _lazyGetItem = getItem;
       _passwordHashAlgorithmProvider = passwordHashAlgorithmProvider;
       _transactionManager = transactionManager;
       _sessionI18NProvider = sessionI18NProvider;
@@ -59,11 +59,17 @@ namespace Aras.Server.Core
 
     private readonly ILogonUserInfo _logonUserInfo;
 
-    private readonly IGetItem _getItem;
+    // The AML engine's get and delete are resolved when first used: the logon (ValidateUser,
+    // GetIdentityList) uses neither.
+    private readonly Lazy<IGetItem> _lazyGetItem;
+
+    private IGetItem _getItem => _lazyGetItem.Value;
 
     private readonly IPasswordHashAlgorithmProvider _passwordHashAlgorithmProvider;
 
-    private readonly IDelete _deleteItem;
+    private readonly Lazy<IDelete> _lazyDeleteItem;
+
+    private IDelete _deleteItem => _lazyDeleteItem.Value;
 
     private readonly ICacheLifecycle _cacheLifecycle;
 

@@ -88,10 +88,13 @@ namespace SqlServerOnSqlite
 			const string length = "CASE WHEN instr(c.type, '(') > 0 AND lower(c.type) LIKE '%char%' THEN CAST(substr(c.type, instr(c.type, '(') + 1) AS INTEGER) END";
 			return $@"
 CREATE TEMP VIEW ""sys.objects"" AS
-SELECT lower(schema_name || '.' || name) AS object_id, name COLLATE NOCASE AS name, schema_name COLLATE NOCASE AS schema_name, CASE type WHEN 'view' THEN 'V' ELSE 'U' END AS type, NULL AS create_date, NULL AS modify_date
+SELECT lower(schema_name || '.' || name) AS object_id, name COLLATE NOCASE AS name, schema_name COLLATE NOCASE AS schema_name, CASE type WHEN 'view' THEN 'V' ELSE 'U' END AS type, NULL AS create_date, NULL AS modify_date, schema_name COLLATE NOCASE AS schema_id
 FROM ({tables}) WHERE type IN ('table', 'view')
-UNION ALL SELECT lower('temp.' || name), name, 'temp', 'U', NULL, NULL FROM temp.sqlite_master WHERE type = 'table'
-UNION ALL SELECT lower(schema_name || '.' || name), name, schema_name, type, create_date, modify_date FROM main.sys_modules;
+UNION ALL SELECT lower('temp.' || name), name, 'temp', 'U', NULL, NULL, 'temp' FROM temp.sqlite_master WHERE type = 'table'
+UNION ALL SELECT lower(schema_name || '.' || name), name, schema_name, type, create_date, modify_date, schema_name FROM main.sys_modules;
+CREATE TEMP VIEW ""sys.sql_expression_dependencies"" AS
+SELECT lower(m.schema_name || '.' || m.name) AS referencing_id, r.schema_name COLLATE NOCASE AS referenced_schema_name, r.name COLLATE NOCASE AS referenced_entity_name
+FROM main.sys_modules m JOIN main.sys_modules r ON NOT (m.schema_name = r.schema_name AND m.name = r.name) AND instr(lower(m.definition), lower(r.name)) > 0;
 CREATE TEMP VIEW ""sys.columns"" AS
 SELECT lower(c.schema_name || '.' || c.table_name) AS object_id, c.name COLLATE NOCASE AS name, c.cid + 1 AS column_id, 1 - c.""notnull"" AS is_nullable FROM ({columns}) c;
 CREATE TEMP VIEW ""INFORMATION_SCHEMA.TABLES"" AS

@@ -254,6 +254,9 @@ namespace SqlServerOnSqlite
 					return "last_insert_rowid()";
 				case "DB_NAME":
 					return "'innovator'";
+				// A schema's id is its name here (sys.objects.schema_id).
+				case "SCHEMA_NAME":
+					return R(args[0]);
 				default:
 					if (_context.Catalog.Find(null, name) is { Type: "FN" })
 						return ScalarFunction(null, call);

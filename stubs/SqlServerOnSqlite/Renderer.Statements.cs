@@ -183,8 +183,10 @@ namespace SqlServerOnSqlite
 			SchemaObjectName name = reference.ProcedureReference.ProcedureReference.Name;
 			var result = execute.ExecuteSpecification.Variable == null ? null
 				: new SetStep { Variables = new List<string> { execute.ExecuteSpecification.Variable.Name.ToLowerInvariant() }, Query = new SqlStep("SELECT 0", Array.Empty<string>(), false), IsSet = true };
-			// One server process uses the database: an application lock is granted at once.
-			if (name.BaseIdentifier.Value.Equals("sp_getapplock", StringComparison.OrdinalIgnoreCase) || name.BaseIdentifier.Value.Equals("sp_releaseapplock", StringComparison.OrdinalIgnoreCase))
+			// One server process uses the database: an application lock is granted at once. A module
+			// is expanded from its definition at each call, so refreshing one has nothing to do.
+			if (name.BaseIdentifier.Value.Equals("sp_getapplock", StringComparison.OrdinalIgnoreCase) || name.BaseIdentifier.Value.Equals("sp_releaseapplock", StringComparison.OrdinalIgnoreCase)
+				|| name.BaseIdentifier.Value.Equals("sp_refreshsqlmodule", StringComparison.OrdinalIgnoreCase))
 				return result == null ? Array.Empty<Step>() : new Step[] { result };
 			Module module = _context.Catalog.Find(name.SchemaIdentifier?.Value, name.BaseIdentifier.Value);
 			if (module?.Statement is not ProcedureStatementBody procedure)

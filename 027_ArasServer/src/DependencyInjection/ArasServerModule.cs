@@ -38,6 +38,12 @@ internal class ArasServerModule : Module
         builder.RegisterType<LicensingWebService>().As<ILicensingWebService>();
 
         builder.RegisterType<AuthenticationBrokerWebService>().As<IAuthenticationBrokerWebService>();
+        // The download token broker promotes a token to an access token of its user at the OAuth
+        // server this server names (OAuthServerDiscovery.aspx at its loopback URL), impersonating
+        // the user as the server's own OAuth client.
+        builder.RegisterType<IOM.ServerExtensions.TokenProviderFactory>().As<IOM.ServerExtensions.ITokenProviderFactory>();
+        builder.Register<IOM.OAuth.IDiscoveryDocumentProvider>(context =>
+            new IOM.ServerExtensions.Authentication.CacheableDiscoveryDocumentProvider(context.Resolve<Core.Abstractions.Internal.IServerEnvironment>().LoopbackUrl.ToString()));
 
         builder.RegisterType<ExceptionTransformService>().As<IExceptionTransformService>();
 

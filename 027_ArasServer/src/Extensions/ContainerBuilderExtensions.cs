@@ -48,8 +48,7 @@ internal static class ContainerBuilderExtensions
         builder.RegisterModule(new OData.DependencyInjection.ODataModule());
         builder.RegisterModule(new InBasketModule());
         builder.RegisterModule(new MethodInvocationModule());
-        // Waits for the core's TransactionInternal (028), which 056's module registers:
-        // builder.RegisterModule(new Mailing.DependencyInjection.MailingModule());
+        builder.RegisterModule(new Mailing.DependencyInjection.MailingModule());
         builder.RegisterModule(new Configurator.DependencyInjection.ConfiguratorServicesModule());
         builder.RegisterModule(new Client.ServerClientModule());
         builder.RegisterModule(new ArasJobsModule());

@@ -1,14 +1,21 @@
+using Aras.Server.Core.Abstractions.Internal;
+using Aras.Server.Core.Authentication;
 using Aras.Server.Core.DBClasses;
 using Aras.Server.Core.DBClasses.SqlModule;
+using Aras.Server.Core.SoapActions;
+using Aras.Server.ItemAnalysis.Suppressions.Core;
 using Aras.Server.CustomizationsFramework.Autofac;
 using Autofac;
 
 namespace Aras.Server.Core.DependencyInjection
 {
     /// <summary>
-    /// Registers the server core: its caches of users and access control definitions, the clock of
-    /// its identity lists, its SQL function helpers and its internal methods. Its access control, identity lists, SOAP actions
-    /// and action handlers are registered by AccessControlModule.
+    /// Registers the server core: its caches of users, identities, languages, variables and access control definitions,
+    /// the clock of its identity lists, its SQL function helpers and its internal methods; the login
+    /// (logged-on user, identities, logoff, password hash algorithm), the SOAP action dispatcher with
+    /// the request validator, the request's system events, vault and derived relationship work, and
+    /// the object model's in-process connection. Its access control, identity lists, SOAP actions and
+    /// action handlers (the login steps among them) are registered by AccessControlModule.
     /// </summary>
     internal sealed class ArasServerCoreModule : Module
     {
@@ -25,6 +32,35 @@ namespace Aras.Server.Core.DependencyInjection
             // The caches read through the server cache, which keeps the values between requests.
             builder.RegisterType<CachePermissions>().As<ICachePermissions>().InstancePerLifetimeScope();
             builder.RegisterType<CacheInnovatorUser>().As<ICacheInnovatorUser>().InstancePerLifetimeScope();
+            builder.RegisterType<CacheIdentity>().As<ICacheIdentity>().InstancePerLifetimeScope();
+            builder.RegisterType<CacheI18NHelper>().As<ICacheI18NHelper>().As<ICacheInnovatorVariables>().InstancePerLifetimeScope();
+            builder.RegisterType<InnovatorVariables>().As<IInnovatorVariables>();
+
+            builder.RegisterType<GuidModuleInternal>().As<IGuidModule>().SingleInstance();
+            builder.RegisterType<LogonUserInfo>().As<ILogonUserInfo>().InstancePerLifetimeScope();
+            builder.RegisterType<AuthenticateInternal>().As<IAuthenticateInternal>();
+            builder.RegisterType<DatabaseInitializer>().As<IDatabaseInitializer>();
+            builder.RegisterType<IdentityModule>().As<IIdentityModule>();
+            builder.RegisterType<LogoffModule>().As<ILogoffModule>();
+            builder.RegisterType<PasswordHashAlgorithmProvider>().As<IPasswordHashAlgorithmProvider>().SingleInstance();
+
+            // The registered SOAP and item actions are read once, from the whole container.
+            builder.RegisterType<RegisteredActions>().AsSelf().SingleInstance();
+            builder.RegisterType<ApplySoapAction>().As<IApplySoapAction>();
+            builder.RegisterType<ApplyAmlInternal>().As<IApplyAml>().As<IApplyItem>();
+            builder.RegisterType<SoapActionNameTransformer>().As<ISoapActionNameTransformer>().SingleInstance();
+            builder.RegisterType<XmlValidatorFactory>().As<IXmlValidatorFactory>();
+            builder.Register(context => context.Resolve<IXmlValidatorFactory>().CreateRequestXmlValidator()).As<IRequestXmlValidator>();
+            builder.RegisterType<SystemEventProvider>().As<ISystemEventProvider>();
+            builder.RegisterType<VaultTransaction>().As<IVaultTransaction>().InstancePerLifetimeScope();
+            // The derived relationships part (007), once in the server, brings its own tracker.
+            builder.RegisterType<DerivedRelationshipsChangeTracker>().As<IDerivedRelationshipsChangeTracker>().PreserveExistingDefaults();
+            // The permissions take the AML engine's get and delete when first used (the logon uses
+            // neither); resolved from the request's scope then, so they need not be in the server before.
+            builder.Register(context => Deferred<IGetItem>(context));
+            builder.Register(context => Deferred<IDelete>(context));
+            builder.RegisterType<SymmetricAlgorithms>().As<Aras.Common.Cryptography.ISymmetricAlgorithms>().SingleInstance();
+            builder.RegisterType<InProcessServerConnection>().As<Aras.IOM.IServerConnection>().InstancePerLifetimeScope();
 
             builder.RegisterType<SystemClock>().As<ISystemClock>().SingleInstance();
             builder.RegisterType<SqlFunctionHelper>().As<ISqlFunctionHelper>();
@@ -37,6 +73,12 @@ namespace Aras.Server.Core.DependencyInjection
                 .AssignableTo<IInternalMethod>()
                 .AsSelf()
                 .PreserveExistingDefaults();
+        }
+
+        private static Lazy<T> Deferred<T>(IComponentContext context)
+        {
+            var scope = context.Resolve<ILifetimeScope>();
+            return new Lazy<T>(() => scope.Resolve<T>());
         }
     }
 }

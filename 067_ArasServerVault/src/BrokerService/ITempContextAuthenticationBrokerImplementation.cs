@@ -15,7 +15,11 @@ namespace Aras.Server.Core.BrokerService {
         string ValidateFileDownloadTokenAndPromoteAccessToken( string token, FileDownloadParameters param );
     }
 
-    /// <summary>The file, and the database it is in, that a download token is asked for.</summary>
+    /// <summary>
+    /// The file, and the database it is in, that a download token is asked for. On the SOAP route
+    /// its members are in the namespace of the data contract the object model's broker client sends.
+    /// </summary>
+    [System.Xml.Serialization.XmlType( Namespace = "http://schemas.datacontract.org/2004/07/Aras.AuthenticationBroker" )]
     public class FileDownloadParameters {
         public string fileId { get; set; }
 

@@ -8,5 +8,8 @@ namespace Aras.Server.Core
         object this[string key] { get; set; }
 
         string ArasSessionId { get; set; }
+
+        /// <summary>Runs the callback, then clears the session, even when the callback throws.</summary>
+        System.Threading.Tasks.Task Abandon(System.Action callback);
     }
 }

@@ -17,14 +17,15 @@ namespace Aras.Server.Core
 		public static Identity EsAdministrator => Identity.GetByName("ES Administrator");
 
 		// The ids of the system identities that the access control names in its SQL and checks in
-		// identity lists. Super User's is the id the analyzer (001) knows it by; the others are
-		// chosen here, and the shipped identities carry them.
+		// identity lists. Super User's is the id the analyzer (001) knows it by, Team's and File
+		// Administrators' the ids the access control's SQL names; the others are chosen here, and the
+		// shipped identities carry them.
 
 		/// <summary>The id of the Super User identity.</summary>
 		public const string SuperUser = "6B14D33C4A7D41C188CCF2BC15BD01A3";
 
 		/// <summary>The id of the File Administrators identity.</summary>
-		public const string FileAdministrators = "6AD88293082749A4B06F0295F8C76EB0";
+		public const string FileAdministrators = "4ACA79F318F7448A955AE595511AC789";
 
 		/// <summary>The id of the identity that administers file representations.</summary>
 		public const string FileRepresentationAdmin = "27D4052C789843B697F458192098691F";
@@ -33,7 +34,7 @@ namespace Aras.Server.Core
 		public const string FileRepresentationManager = "C331D6F77A6749AFA9FFFA9D72AEB454";
 
 		/// <summary>The id of the Team identity, which stands for the members of an item's team.</summary>
-		public const string Team = "D1FB9601428740E49CC2CBC19FB82BA8";
+		public const string Team = "275764859FDE49AF817571E8BFD8CBB5";
 
 		// The ids of the identities that stand for an item's creator, manager and owner, as the
 		// permission SQL of the access control names them.

@@ -9,6 +9,7 @@ using Xunit;
 
 namespace Backend.Tests.ArasServer;
 
+[Collection(nameof(InnovatorServerHost))]
 public class ServerStartTests
 {
     private static HttpRequestMessage SoapRequest(string token)

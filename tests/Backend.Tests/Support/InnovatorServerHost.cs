@@ -1,9 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
 using System.Net.Http;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Xml;
 using Autofac;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.TestHost;
@@ -14,11 +19,19 @@ using Microsoft.IdentityModel.Tokens;
 
 namespace Backend.Tests.Support;
 
+/// <summary>Server tests run one after another: the server's customizations resolver is one per process.</summary>
+[Xunit.CollectionDefinition(nameof(InnovatorServerHost), DisableParallelization = true)]
+public sealed class InnovatorServerCollection
+{
+}
+
 /// <summary>
 /// The server (027) as its own Program and Startup compose it, hosted in process on ASP.NET
-/// Core's test server, with the shipped InnovatorServer.config as its settings. The access tokens
-/// are checked against a signing certificate made for the host; a test's settings go over the
-/// shipped ones, and its Autofac registrations come after the server's (so they win).
+/// Core's test server, with the shipped InnovatorServer.config as its settings and its database
+/// Backend on a stand-in database of its own made from the shipped schema. The access tokens are
+/// checked against a signing certificate made for the host; a test's settings go over the shipped
+/// ones, and its Autofac registrations come after the server's (so they win). The client keeps the
+/// session cookie the server sets.
 /// </summary>
 public sealed class InnovatorServerHost : IDisposable
 {
@@ -34,7 +47,11 @@ public sealed class InnovatorServerHost : IDisposable
         }
         File.WriteAllBytes(_certificatePath, SigningCertificate.Export(X509ContentType.Cert));
 
-        var hostSettings = new Dictionary<string, string> { ["TokenValidation:Certificate:FilePath"] = _certificatePath };
+        var hostSettings = new Dictionary<string, string>
+        {
+            ["TokenValidation:Certificate:FilePath"] = _certificatePath,
+            ["Databases:Backend:ConnectionString"] = Database.ConnectionString,
+        };
         foreach (var setting in settings ?? new Dictionary<string, string>())
         {
             hostSettings[setting.Key] = setting.Value;
@@ -54,8 +71,12 @@ public sealed class InnovatorServerHost : IDisposable
             .ConfigureContainer<ContainerBuilder>(builder => registrations?.Invoke(builder))
             .Build();
         _host.Start();
-        Client = _host.GetTestClient();
+        var server = _host.GetTestServer();
+        Client = new HttpClient(new SessionCookies(server.CreateHandler())) { BaseAddress = server.BaseAddress };
     }
+
+    /// <summary>Passes the framework licence, as a test's own registration: tests begin behind it.</summary>
+    public static void PassFrameworkLicence(ContainerBuilder builder) => builder.RegisterInstance<Aras.Server.Core.IFrameworkLicense>(new PassingFrameworkLicence());
 
     /// <summary>The server's project folder, its content root.</summary>
     public static string ServerFolder { get; } = FindServerFolder();
@@ -66,21 +87,44 @@ public sealed class InnovatorServerHost : IDisposable
 
     public IServiceProvider Services => _host.Services;
 
-    /// <summary>An access token as the OAuth server (013) issues it: issuer OAuthServer, audience and scope Innovator.</summary>
-    public string CreateToken(string database, string userName = "admin") => new JsonWebTokenHandler().CreateToken(new SecurityTokenDescriptor
+    /// <summary>The server's database Backend.</summary>
+    public TestDatabase Database { get; } = new TestDatabase();
+
+    /// <summary>An access token as the OAuth server (013) issues it: issuer OAuthServer, audience Innovator, scope Innovator unless another is given, a local login.</summary>
+    public string CreateToken(string database, string userName = "admin", string scope = "Innovator") => new JsonWebTokenHandler().CreateToken(new SecurityTokenDescriptor
     {
         Issuer = "OAuthServer",
         Audience = "Innovator",
-        Claims = new Dictionary<string, object> { ["scope"] = "Innovator", ["database"] = database, ["username"] = userName, ["sub"] = userName },
+        Claims = new Dictionary<string, object> { ["scope"] = scope, ["database"] = database, ["username"] = userName, ["sub"] = userName, ["idp"] = "local" },
         Expires = DateTime.UtcNow.AddHours(1),
         SigningCredentials = new SigningCredentials(new X509SecurityKey(SigningCertificate), SecurityAlgorithms.RsaSha256),
     });
+
+    /// <summary>
+    /// Sends the body (AML, or any SOAP body) as that SOAP action to /InnovatorServer.aspx as the
+    /// user, in the client's session, on the database Backend; answers the reply. The host's token
+    /// goes as the user token (AUTHUSERTOKEN) a client of the download token broker sends: a bearer
+    /// token also passes the certificate expiration filter, whose notices need the AML engine's add
+    /// and delete.
+    /// </summary>
+    public async Task<XmlDocument> SendSoapAsync(string soapAction, string body, string userName = "admin")
+    {
+        using var request = new HttpRequestMessage(HttpMethod.Post, "/InnovatorServer.aspx") { Content = new StringContent(body, Encoding.UTF8, "text/xml") };
+        request.Headers.Add("SOAPACTION", soapAction);
+        request.Headers.Add("AUTHUSERTOKEN", CreateToken("Backend", userName));
+        request.Headers.Add("DATABASE", "Backend");
+        using var response = await Client.SendAsync(request);
+        var reply = new XmlDocument();
+        reply.LoadXml(await response.Content.ReadAsStringAsync());
+        return reply;
+    }
 
     public void Dispose()
     {
         Client.Dispose();
         _host.StopAsync().GetAwaiter().GetResult();
         _host.Dispose();
+        Database.Dispose();
         File.Delete(_certificatePath);
     }
 
@@ -93,5 +137,42 @@ public sealed class InnovatorServerHost : IDisposable
         }
 
         return Path.Combine(folder.FullName, "027_ArasServer");
+    }
+
+    private sealed class PassingFrameworkLicence : Aras.Server.Core.IFrameworkLicense
+    {
+        public void Validate()
+        {
+        }
+    }
+
+    /// <summary>Sends the cookies the server set, as a browser does.</summary>
+    private sealed class SessionCookies : DelegatingHandler
+    {
+        private readonly CookieContainer _cookies = new CookieContainer();
+
+        public SessionCookies(HttpMessageHandler inner) : base(inner)
+        {
+        }
+
+        protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+        {
+            var cookies = _cookies.GetCookieHeader(request.RequestUri);
+            if (cookies.Length > 0)
+            {
+                request.Headers.Add("Cookie", cookies);
+            }
+
+            var response = await base.SendAsync(request, cancellationToken);
+            if (response.Headers.TryGetValues("Set-Cookie", out var setCookies))
+            {
+                foreach (var setCookie in setCookies)
+                {
+                    _cookies.SetCookies(request.RequestUri, setCookie);
+                }
+            }
+
+            return response;
+        }
     }
 }
