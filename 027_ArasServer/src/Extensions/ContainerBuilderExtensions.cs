@@ -42,14 +42,12 @@ internal static class ContainerBuilderExtensions
         builder.RegisterModule(new Workflow.DependencyInjection.WorkflowModule());
         builder.RegisterModule(new WhereUsed.DependencyInjection.WhereUsedModule());
         builder.RegisterModule(new Lifecycle.DependencyInjection.LifecycleModule(customizationResolver));
-        // Waits for 065 (LORRELIN), which is not built yet:
-        // builder.RegisterModule(new Lorrelin.DependencyInjection.LorrelinModule());
+        builder.RegisterModule(new Lorrelin.DependencyInjection.LorrelinModule());
         builder.RegisterModule(new ArasServerReplicationModule());
         builder.RegisterModule(new OData.DependencyInjection.ODataModule());
         builder.RegisterModule(new InBasketModule());
         builder.RegisterModule(new MethodInvocationModule());
-        // Waits for the core's TransactionInternal (028), which 056's module registers:
-        // builder.RegisterModule(new Mailing.DependencyInjection.MailingModule());
+        builder.RegisterModule(new Mailing.DependencyInjection.MailingModule());
         builder.RegisterModule(new Configurator.DependencyInjection.ConfiguratorServicesModule());
         builder.RegisterModule(new Client.ServerClientModule());
         builder.RegisterModule(new ArasJobsModule());

@@ -68,9 +68,4 @@ namespace Aras.Server.Core
             return user.isError() ? user : user.getPropertyItem("default_vault");
         }
     }
-
-    /// <summary>The server's symmetric ciphers; its callers take it in and call none of its members.</summary>
-    internal class SymmetricAlgorithms : Aras.Common.Cryptography.ISymmetricAlgorithms
-    {
-    }
 }

@@ -17,8 +17,8 @@ namespace Aras.Server.Core
 		public static Identity EsAdministrator => Identity.GetByName("ES Administrator");
 
 		// The ids of the system identities that the access control names in its SQL and checks in
-		// identity lists. Super User's is the id the analyzer (001) knows it by, File Administrators'
-		// and Team's those the access control's own SQL names; the others are chosen here. The
+		// identity lists. Super User's is the id the analyzer (001) knows it by, Team's and File
+		// Administrators' the ids the access control's SQL names; the others are chosen here, and the
 		// shipped identities carry them.
 
 		/// <summary>The id of the Super User identity.</summary>
