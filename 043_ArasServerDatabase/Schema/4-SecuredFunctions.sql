@@ -3980,6 +3980,252 @@ WHERE [permission_value].id_$_permission > 0
 )
 GO
 
+CREATE FUNCTION [secured].[REPLICATIONRULE]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[REPLICATIONRULE] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[REPLICATIONRULEFILETYPE]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[REPLICATIONRULEFILETYPE] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[REPLICATIONRULETARGETVAULT]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[REPLICATIONRULETARGETVAULT] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[REPLICATIONTXN]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[REPLICATIONTXN] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[REPLICATIONTXNLOG]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[REPLICATIONTXNLOG] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[READPRIORITY]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[READPRIORITY] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
 CREATE FUNCTION [secured].[FILECONTAINERITEMS]
 (
 	@type VARCHAR(32),
@@ -4815,6 +5061,662 @@ RETURN
 (
 	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
 FROM [innovator].[SECUREMESSAGEVISIBILITYFILTER] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[DISCUSSIONDEFINITION]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[DISCUSSIONDEFINITION] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[DISCUSSIONTEMPLATE]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[DISCUSSIONTEMPLATE] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[FEED]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[FEED] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[FEEDTEMPLATE]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[FEEDTEMPLATE] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[FILESELECTOR]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[FILESELECTOR] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[FILESELECTORTEMPLATE]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[FILESELECTORTEMPLATE] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[FORUM]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[FORUM] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[FORUMSHAREDWITH]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[FORUMSHAREDWITH] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[FORUMMUSTVIEWBY]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[FORUMMUSTVIEWBY] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[FORUMWANTVIEWBY]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[FORUMWANTVIEWBY] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[FORUMITEM]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[FORUMITEM] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[FORUMSEARCH]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[FORUMSEARCH] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[FORUMMESSAGEGROUP]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[FORUMMESSAGEGROUP] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[LORRELIN_PREFERENCES]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[LORRELIN_PREFERENCES] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[SSVCEMAILDIGESTENTRY]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[SSVCEMAILDIGESTENTRY] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[LORRELIN_NOTIFICATION_MESSAGE]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[LORRELIN_NOTIFICATION_MESSAGE] AS item
 /* Role-based access control */
 CROSS APPLY (
 	SELECT id_$_permission = CASE
@@ -6537,6 +7439,88 @@ RETURN
 (
 	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
 FROM [innovator].[UVP_USERVISIBILITYRULE] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[SYSTEMEVENT]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[SYSTEMEVENT] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[SYSTEMEVENTHANDLER]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[SYSTEMEVENTHANDLER] AS item
 /* Role-based access control */
 CROSS APPLY (
 	SELECT id_$_permission = CASE

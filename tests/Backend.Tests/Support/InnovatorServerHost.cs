@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Security.Cryptography;
@@ -40,6 +41,13 @@ public sealed class InnovatorServerHost : IDisposable
 
     public InnovatorServerHost(Action<ContainerBuilder> registrations = null, IDictionary<string, string> settings = null)
     {
+        // The server keeps its cache in the process's MemoryCache.Default, which the hosts of a test
+        // run share: each host starts, as a server process does, with none.
+        foreach (var entry in System.Runtime.Caching.MemoryCache.Default.ToList())
+        {
+            System.Runtime.Caching.MemoryCache.Default.Remove(entry.Key);
+        }
+
         using (var rsa = RSA.Create(2048))
         {
             var request = new CertificateRequest("CN=OAuthServer", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);

@@ -1,6 +1,3 @@
-// Waits for the get engine's caches (ICacheProperties, ICacheXProperties, IXProperties), which the
-// server's permissions and the database's initialization take: moved into
-// tests/Backend.Tests/027_ArasServer when they are in the server.
 using System.Net.Http;
 using System.Threading.Tasks;
 using System.Xml;
