@@ -38,6 +38,7 @@ namespace Aras.Server.Core.DependencyInjection
             builder.RegisterType<InnovatorVariables>().As<IInnovatorVariables>();
             builder.RegisterType<CacheItemTypeProperties>().As<ICacheProperties>().InstancePerLifetimeScope();
             builder.RegisterType<CacheTeam>().As<ICacheTeam>().InstancePerLifetimeScope();
+            builder.RegisterType<CachePreference>().As<ICachePreference>().InstancePerLifetimeScope();
             builder.RegisterType<CacheXProperties>().As<ICacheXProperties>().InstancePerLifetimeScope();
             builder.RegisterType<XPropertiesInternal>().As<IXProperties>().InstancePerLifetimeScope();
 
