@@ -14,7 +14,7 @@ class QueryBuilderExecuteMethod : ItemMethod
     private readonly IMethodEvaluator _methodEvaluator;
     private readonly ISecurityPermissions _secPermissons;
 
-    public QueryBuilderExecuteMethod(IErrorLookup errorLookup, IServerConnection serverConnection, IGuidModule guidModule, IGetItem getItem,
+    public QueryBuilderExecuteMethod(IErrorLookup errorLookup, IServerConnection serverConnection, IGuidModule guidModule, Aras.Server.Core.Abstractions.Internal.IGetItem getItem,
         IDatabase dbInnDatabase, ICacheItemType cacheItemType, ICacheProperties cacheProperties, II18NHelper i18NHelper,
         IPermissions permissions, IXProperties xProperties, IMethodEvaluator methodEvaluator, IInnovatorVariables variables, ILoggerFactory loggerFactory)
     : base(errorLookup, getItem, new ServerCoreObjects(dbInnDatabase, cacheItemType, cacheProperties, i18NHelper, permissions, xProperties), serverConnection, variables, loggerFactory)

@@ -297,7 +297,7 @@ namespace Aras.QueryBuilder
                         currentQueryItem,
                         queryItemPropertyCollection,
                         isRootItem,
-                        parentKeysToCurrentKeysMap?.Keys ?? Array.Empty<string>());
+                        (IEnumerable<string>)parentKeysToCurrentKeysMap?.Keys ?? Array.Empty<string>());
                 }
 
                 if (items != null && items.Count > 0)
@@ -329,7 +329,7 @@ namespace Aras.QueryBuilder
                                     var loopKind = _resultFormatter.GetLoopKind(parent, child);
                                     // Loop indexes are only recorded on the entry that flushes.
                                     // Only that entry removes children from the list it passes on.
-                                    if (loopKind != LoopKind.NONE && currArgs.FlashToResultFormatter)
+                                    if (loopKind != LoopKind.NoLoop && currArgs.FlashToResultFormatter)
                                     {
                                         loopItemsContainer.AppendIndex(i, loopKind);
                                     }

@@ -110,7 +110,7 @@ namespace Aras.TreeGridView
 
             var flatXml = CreateQueryDefinitionFormatter(variables, getItemQueryBuilder, args);
             // Execute fills flatXml while it runs; the tree rows are read from it only afterwards.
-            _executeMethod.Execute(qboItem, outItem: null, flatXml, variables, formFactory: null,
+            _executeMethod.Execute(qboItem, resultElement: null, flatXml, variables, eventData: null,
                 _innovatorVariables);
 
             var treeRows = flatXml.RootTreeRow.ChildRows;
@@ -154,7 +154,7 @@ namespace Aras.TreeGridView
             getItemQueryBuilder ??= _executeMethod.CreateGetItem(variables, out _);
 
             TgvFlatXmlHelper formatterHelper = new TgvFlatXmlHelper(_viewDefinition, args.CurrentFetch, args.LevelsToExpand, PathManager, args.ShowMoreOffsetInfo, args.RowContextData, _loggerFactory);
-            var tgvFlatXml = new TgvFlatXml(new Graph<int, FlatXmlItem, FlatXmlEdge>(), new FlatXmlIdCreator(FlatXmlKeyProperties.ItemID), getItemQueryBuilder, formatterHelper);
+            var tgvFlatXml = new TgvFlatXml(new Graph<int, FlatXmlItem, FlatXmlEdge>(), new FlatXmlIdCreator(FlatXmlKeyProperties.Id), getItemQueryBuilder, formatterHelper);
 
             QueryDefinition queryDefinition = _executeMethod.ParseQueryDefinitionItem(_viewDefinition.QueryDefinition.ItemModified, tgvFlatXml);
             // Must be set after parsing, because the helper needs the parsed definition that the

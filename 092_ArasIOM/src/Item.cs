@@ -333,6 +333,17 @@ namespace Aras.IOM
             return getAttribute("isNew") == "1";
         }
 
+        /// <summary>Makes the item the collection of these Items (of another document, as an answer's).</summary>
+        public XmlNodeList nodeList
+        {
+            set
+            {
+                _collection = value?.OfType<XmlElement>().ToList() ?? new List<XmlElement>();
+                dom = _collection.FirstOrDefault()?.OwnerDocument ?? dom;
+                node = null;
+            }
+        }
+
         public bool isCollection()
         {
             return node == null && !isError();

@@ -26,5 +26,26 @@ namespace Aras.QueryBuilder.GetItemProxy
         internal readonly Innovator Innovator;
         internal readonly ILoggerFactory LoggerFactory;
         internal readonly string TargetPropertyName;
+
+        /// <summary>
+        /// A property of the query item's type named after its kind and the unique suffix, which
+        /// the query's condition compares as any other property.
+        /// </summary>
+        internal AggregateProperty(IList<string> targetQueryItemRefIdPath, string targetPropertyName, QueryItem queryItem, string uniqueSuffix,
+            ServerCoreObjects serverCoreObjects, Innovator innovator, VariableStorage variableStorage, GetItemInternal getItemInternal,
+            IInnovatorVariables variables, ILoggerFactory loggerFactory)
+        {
+            TargetQueryItemRefIdPath = targetQueryItemRefIdPath;
+            TargetPropertyName = targetPropertyName;
+            ServerCoreObjects = serverCoreObjects;
+            Innovator = innovator;
+            VariableStorage = variableStorage;
+            GetItemInternal = getItemInternal;
+            Variables = variables;
+            LoggerFactory = loggerFactory;
+            Id = Name = GetType().Name + uniqueSuffix;
+            SourceId = queryItem.ItemTypeId;
+            Property = new Property(new QueryItemProperty { Name = Name, QueryItem = queryItem });
+        }
     }
 }

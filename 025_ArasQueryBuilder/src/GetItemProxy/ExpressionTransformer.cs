@@ -1,4 +1,3 @@
-using Aras.Server.Core.Properties;
 using System;
 using System.Globalization;
 

@@ -175,7 +175,7 @@ namespace Aras.QueryBuilder.GetItemProxy
             AddAmlCondition(queryItem, query, new QueryItemProperty {Name = "id", QueryItem = queryItem}, "is not null");
 
             var queryCondition = query;
-            ItemType type = _serverCoreObjects.CacheItemType.GetItemType(CriteriaType.ItemTypeId, queryItem.ItemTypeId);
+            ItemTypeInfo type = _serverCoreObjects.CacheItemType.GetItemType(CriteriaType.Id, queryItem.ItemTypeId);
             // For polymorphic types the condition is wrapped in an AND node rather than placed on
             // the root item.
             if (type.ImplementationType == ImplementationType.Polymorphic)
@@ -204,7 +204,7 @@ namespace Aras.QueryBuilder.GetItemProxy
                 case nameof(AndExpression):
                 {
                     var andQuery = query.newAND();
-                    foreach (var expr in (AndExpression) condition)
+                    foreach (Expression expr in (AndExpression) condition)
                     {
                         SetCondition(andQuery, expr, queryItem);
                     }
@@ -213,7 +213,7 @@ namespace Aras.QueryBuilder.GetItemProxy
                 case nameof(OrExpression):
                 {
                     var orQuery = query.newOR();
-                    foreach (var expr in (OrExpression) condition)
+                    foreach (Expression expr in (OrExpression) condition)
                     {
                         SetCondition(orQuery, expr, queryItem);
                     }

@@ -41,7 +41,7 @@ namespace Aras.QueryBuilder.GetItemProxy
             this.queryItem = queryItem;
             Result = new JoinInfo();
             this.externalItemFilter = externalItemFilter;
-            this.externalItemType = externalItemFilter is null ? null : serverCoreObjects.CacheItemType.GetItemType(CriteriaType.ItemTypeId, externalItemFilter.getAttribute("typeId"));
+            this.externalItemType = externalItemFilter is null ? null : serverCoreObjects.CacheItemType.GetItemType(CriteriaType.Id, externalItemFilter.getAttribute("typeId"));
             this.externalQueryDataInfo = externalQueryDataInfo;
             // A fresh GUID marks this query so events raised by other or nested gets on the same
             // proxy are ignored.
@@ -116,7 +116,7 @@ namespace Aras.QueryBuilder.GetItemProxy
             }
             
             var itemType =
-                serverCoreObjects.CacheItemType.GetItemType(CriteriaType.ItemTypeId, queryItem.ItemTypeId);
+                serverCoreObjects.CacheItemType.GetItemType(CriteriaType.Id, queryItem.ItemTypeId);
 
             var queryDataInfo = args.QueryDataInfo;
             queryDataInfo.ParentQueryDataInfo = externalQueryDataInfo;

@@ -29,8 +29,7 @@ internal static class ContainerBuilderExtensions
         ICustomizationResolver customizationResolver)
     {
         builder.RegisterModule(new ArasServerModule());
-        // Waits for 025 (the query builder), which is not built yet:
-        // builder.RegisterModule(new QueryBuilder.DependencyInjection.QueryBuilderModule());
+        builder.RegisterModule(new QueryBuilder.DependencyInjection.QueryBuilderModule());
         // Waits for 007 (derived relationships), which is not built yet:
         // builder.RegisterModule(new DerivedRelationships.DependencyInjection.DerivedRelationshipsModule());
         builder.RegisterModule(new Database.DependencyInjection.DatabaseModule());

@@ -116,6 +116,12 @@ namespace Aras.Server.Core
 			return responseDom?.SelectSingleNode(FaultPath) != null;
 		}
 
+		/// <summary>Any fault, or with ignoreNoItemsFound a fault other than "no items found".</summary>
+		public static bool HasFault(XmlDocument responseDom, bool ignoreNoItemsFound)
+		{
+			return ignoreNoItemsFound ? HasNonZeroFault(responseDom) : HasAnyFault(responseDom);
+		}
+
 		/// <summary>A fault with a code other than 0, that is a real error rather than "no items found".</summary>
 		public static bool HasNonZeroFault(XmlDocument responseDom)
 		{
