@@ -7690,3 +7690,577 @@ CROSS APPLY (
 WHERE gdp.id_$_permission > 0
 )
 GO
+
+CREATE FUNCTION [secured].[QRY_QUERYDEFINITION]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[QRY_QUERYDEFINITION] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[QRY_QUERYITEM]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[QRY_QUERYITEM] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[QRY_QUERYITEMSELECTPROPERTY]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[QRY_QUERYITEMSELECTPROPERTY] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[QRY_QUERYITEMSORTPROPERTY]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[QRY_QUERYITEMSORTPROPERTY] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[QRY_QUERYREFERENCE]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[QRY_QUERYREFERENCE] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[QRY_QUERYPARAMETER]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[QRY_QUERYPARAMETER] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[QRY_QUERYDEFINITIONEVENT]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[QRY_QUERYDEFINITIONEVENT] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[RB_TREEGRIDVIEW]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[RB_TREEGRIDVIEW] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[RB_COLUMNDEFINITION]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[RB_COLUMNDEFINITION] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[RB_COLUMNMAPPING]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[RB_COLUMNMAPPING] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[RB_TREEROWDEFINITION]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[RB_TREEROWDEFINITION] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[RB_TREEROWREFERENCE]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[RB_TREEROWREFERENCE] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[RB_LOCALSTYLE]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[RB_LOCALSTYLE] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
+CREATE FUNCTION [secured].[RB_LOCALSTYLEDEFINITION]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[RB_LOCALSTYLEDEFINITION] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO

@@ -33,9 +33,12 @@ namespace Aras.IOM
             dom.LoadXml("<AML/>");
         }
 
-        internal Item(IServerConnection connection, string itemTypeName, string action) : this(connection)
+        /// <summary>A new item: its Item is the document's element, as a request's single Item is.</summary>
+        internal Item(IServerConnection connection, string itemTypeName, string action)
         {
-            node = (XmlElement)dom.DocumentElement.AppendChild(dom.CreateElement("Item"));
+            _connection = connection;
+            dom = new XmlDocument();
+            node = (XmlElement)dom.AppendChild(dom.CreateElement("Item"));
             node.SetAttribute("isNew", "1");
             node.SetAttribute("isTemp", "1");
             if (itemTypeName != null)
@@ -378,6 +381,12 @@ namespace Aras.IOM
         {
             var items = Items();
             var parent = items.Count > 0 ? items[items.Count - 1].ParentNode : (dom.SelectSingleNode(XPathResult) ?? dom.DocumentElement);
+            if (parent == dom)
+            {
+                // A single new item becomes a collection in an AML element.
+                var aml = dom.CreateElement("AML");
+                parent = aml.AppendChild(dom.ReplaceChild(aml, dom.DocumentElement)).ParentNode;
+            }
             foreach (var other in item.Items())
             {
                 items.Add((XmlElement)parent.AppendChild(dom.ImportNode(other, true)));

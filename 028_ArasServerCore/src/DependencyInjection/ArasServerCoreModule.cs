@@ -43,7 +43,7 @@ namespace Aras.Server.Core.DependencyInjection
             builder.RegisterType<XPropertiesInternal>().As<IXProperties>().InstancePerLifetimeScope();
 
             // The get engine, its SQL checks, and the services the parts read beside it.
-            builder.RegisterType<GetItemInternal>().As<IGetItem>().InstancePerLifetimeScope();
+            builder.RegisterType<GetItemInternal>().As<IGetItem>().AsSelf().InstancePerLifetimeScope();
             builder.RegisterType<WhereClauseValidator>().As<IWhereClauseValidator>().SingleInstance();
             builder.RegisterType<VersioningDisciplineFactory>().As<IVersioningDisciplineFactory>().SingleInstance();
             builder.RegisterType<Transformation>().As<ITransformation>().SingleInstance();

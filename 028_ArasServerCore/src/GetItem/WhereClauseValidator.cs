@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Microsoft.SqlServer.TransactSql.ScriptDom;
 
 namespace Aras.Server.Core
@@ -7,12 +8,16 @@ namespace Aras.Server.Core
     /// <summary>
     /// Lets a where clause or an "in" list through as it is when it parses as the condition of one
     /// select (no second statement, no comment, balanced parentheses); anything else is refused.
+    /// The values of an "in" list that are neither quoted nor numbers (ids as the query builder
+    /// sends them) are quoted first.
     /// </summary>
     internal class WhereClauseValidator : IWhereClauseValidator
     {
         public string ValidateAndEscapeInCondition(string inCondition)
         {
-            return Validate("SELECT 1 WHERE 1 IN (" + inCondition + ")", inCondition);
+            string escaped = string.Join(",", Regex.Matches(inCondition ?? string.Empty, @"N?'(?:[^']|'')*'|[^,]+").Select(value => value.Value.Trim())
+                .Select(value => Regex.IsMatch(value, @"^(N?'.*'|-?\d+(\.\d+)?)$") ? value : "'" + value.Replace("'", "''") + "'"));
+            return Validate("SELECT 1 WHERE 1 IN (" + escaped + ")", escaped);
         }
 
         public string ValidateAndEscapeWhereClause(string whereClause)
