@@ -77,7 +77,8 @@ namespace SqlServerOnSqlite
 			return new Runner(connection, (SqliteTransaction)Transaction ?? connection.ActiveTransaction, CommandTimeout, values);
 		}
 
-		/// <summary>Values as SQLite stores them: dates as text, a table as a JSON array of its rows.</summary>
+		/// <summary>Values as SQLite stores them: dates as text, a table as a JSON array of its rows; the text of
+		/// a date or whole number parameter as SQL Server converts it.</summary>
 		private static object Value(SqliteParameter parameter, string name, Dictionary<string, string[]> tableParameters)
 		{
 			object value = parameter.Value ?? DBNull.Value;
@@ -89,6 +90,8 @@ namespace SqlServerOnSqlite
 						.ToDictionary(c => c.ColumnName, c => r.IsNull(c) ? null : r[c] is DateTime d ? Functions.Text(d) : r[c])));
 				case string s when parameter.DbType == DbType.DateTime || parameter.DbType == DbType.DateTime2 || parameter.DbType == DbType.Date:
 					return DateTime.TryParse(s, CultureInfo.InvariantCulture, DateTimeStyles.None, out var date) ? Functions.Text(date) : s;
+				case string s when parameter.DbType == DbType.Int16 || parameter.DbType == DbType.Int32 || parameter.DbType == DbType.Int64:
+					return long.TryParse(s, NumberStyles.Integer, CultureInfo.InvariantCulture, out var number) ? number : s;
 				case DateTime d:
 					return Functions.Text(d);
 				case DateTimeOffset o:

@@ -164,8 +164,9 @@ namespace Aras.Server.Core
                         new InnovatorLikePatternToSqlExpression(propertyCriteriaArgs.Value ?? string.Empty).ToSqlPattern());
                     return FormSqlClause(innovatorDatabase, tableName, condition, langCode, queryDataInfo.DbCommandParameters, ComparisonTemplate + " ESCAPE '\\'", pattern);
                 default:
-                    GetSignByCondition(condition);
-                    string value = queryDataInfo.DbCommandParameters.AddUnique(ParameterBaseName, GetParameterDataType(), ConvertValue(propertyCriteriaArgs.Value));
+                    // "exists" (the query builder's exists property) takes no value.
+                    string value = condition == "exists" ? string.Empty
+                        : queryDataInfo.DbCommandParameters.AddUnique(ParameterBaseName, GetParameterDataType(), ConvertValue(propertyCriteriaArgs.Value));
                     return FormSqlClause(innovatorDatabase, tableName, condition, langCode, queryDataInfo.DbCommandParameters, ComparisonTemplate, value);
             }
         }
@@ -264,16 +265,14 @@ namespace Aras.Server.Core
         }
     }
 
-    /// <summary>An integer property: its condition values are whole numbers.</summary>
+    /// <summary>
+    /// An integer property: its condition values stay the text of the request in an integer
+    /// parameter (the query builder's count reads a "0" there).
+    /// </summary>
     internal class IntegerPropertyInfoSqlQueryBuilder : PropertyInfoSqlQueryBuilder
     {
         public IntegerPropertyInfoSqlQueryBuilder(PropertyInfo propertyInfo) : base(propertyInfo)
         {
-        }
-
-        protected internal override object ConvertValue(string value)
-        {
-            return value == null ? null : int.Parse(value, NumberStyles.Integer, CultureInfo.InvariantCulture);
         }
     }
 
