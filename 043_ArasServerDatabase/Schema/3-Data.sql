@@ -1010,6 +1010,12 @@ FROM (VALUES
 	(N'Message', N'show_in_between', N'boolean', NULL, 1, 4),
 	(N'Message', N'expiration_date', N'date', NULL, NULL, 5),
 	(N'Message', N'target', N'item', N'Identity', 32, 6),
+	(N'Message', N'text', N'text', NULL, NULL, 7),
+	(N'Message', N'type', N'string', NULL, 32, 8),
+	(N'Message', N'acknowledge', N'string', NULL, 32, 9),
+	(N'Message', N'show_ok_button', N'boolean', NULL, 1, 10),
+	(N'Message', N'ok_button_label', N'string', NULL, 64, 11),
+	(N'Message', N'is_standard_template', N'boolean', NULL, 1, 12),
 	(N'effs_Scope', N'name', N'string', NULL, 64, 1),
 	(N'effs_Scope', N'builder_method', N'item', N'Method', 32, 2),
 	(N'effs_Scope', N'description', N'string', NULL, 512, 3),
@@ -1075,6 +1081,18 @@ FROM (VALUES
 ) AS p([ITEMTYPE], [NAME], [DATA_TYPE], [DATA_SOURCE], [STORED_LENGTH], [SORT_ORDER])
 JOIN [innovator].[ITEMTYPE] it ON it.[NAME] = p.[ITEMTYPE]
 LEFT JOIN [innovator].[ITEMTYPE] ds ON ds.[NAME] = p.[DATA_SOURCE];
+GO
+
+-- An item's keyed name is its item number, else its name.
+UPDATE [innovator].[PROPERTY] SET [KEYED_NAME_ORDER] = 1
+WHERE [NAME] = 'item_number' OR ([IS_KEYED] = '1' AND [SOURCE_ID] NOT IN (SELECT [SOURCE_ID] FROM [innovator].[PROPERTY] WHERE [NAME] = 'item_number'));
+GO
+
+-- Parts and documents are versioned, their revisions following the Default sequence A to Z.
+INSERT INTO [innovator].[REVISION] ([ID], [KEYED_NAME], [NAME], [REVISION], [CONFIG_ID], [CREATED_ON], [CREATED_BY_ID], [PERMISSION_ID], [IS_CURRENT], [GENERATION], [MAJOR_REV], [IS_RELEASED], [NOT_LOCKABLE], [NEW_VERSION], [ITEMTYPE]) VALUES
+	('7FE395DD8B9F4E1090756C34C7A5F2B1', N'Default', N'Default', N'A B C D E F G H I J K L M N O P Q R S T U V W X Y Z', '7FE395DD8B9F4E1090756C34C7A5F2B1', GETDATE(), 'D68C7DF86C60B72BC4B739644881A3B6', '5DCBFD23621BF68173B5FCFD4D04727C', '1', 1, 'A', '0', '0', '0', '345174A1F64BF0D5A02C98F21528E276');
+GO
+UPDATE [innovator].[ITEMTYPE] SET [IS_VERSIONABLE] = '1', [REVISIONS] = '7FE395DD8B9F4E1090756C34C7A5F2B1' WHERE [NAME] IN (N'Part', N'Document');
 GO
 
 -- Every item type allows the system permission, and the administrators may add its items.

@@ -55,6 +55,9 @@ namespace Aras.Server.Core
                 }
             }
 
+            // The item type's default permission: the one of its Allowed Permissions marked default.
+            info.DefaultPermissionId = ReadIds(database, "related_id", database.GetTableName("Allowed Permission"), "source_id", idParameter, " AND [is_default]='1'").FirstOrDefault();
+
             if (info.IsRelationship)
             {
                 info.SourceIdIfRelationship = cacheRelationshipType.TryGetRelTypeInfo(CriteriaForRelationshipType.RelationshipId, info.Id)?.SourceId;
@@ -67,10 +70,10 @@ namespace Aras.Server.Core
         internal static bool IsSet(object value) => value != null && Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture) == "1";
 
         private static string[] ReadIds(IInnovatorDatabase database, string column, string table, string byColumn,
-            InnovatorDBCommandParameterCollection parameters)
+            InnovatorDBCommandParameterCollection parameters, string condition = "")
         {
             var ids = new List<string>();
-            using var rs = database.ExecuteSelectCommand($"SELECT [{column}] FROM {table} WHERE [{byColumn}]=@id", parameters);
+            using var rs = database.ExecuteSelectCommand($"SELECT [{column}] FROM {table} WHERE [{byColumn}]=@id{condition}", parameters);
             for (; !rs.Eof; rs.MoveNext())
             {
                 ids.Add(rs.GetValue<string>(column));

@@ -89,7 +89,7 @@ namespace Aras.Server.Core
             var info = new ItemTypePropertiesInfo { _itemTypeId = itemTypeId };
             using var rows = database.ExecuteSelectCommand(
                 "SELECT [ID],[NAME],[LABEL],[DATA_TYPE],[DATA_SOURCE],[FOREIGN_PROPERTY],[PATTERN],[DEFAULT_VALUE],[STORED_LENGTH],[PREC],[SCALE]," +
-                "[IS_REQUIRED],[READONLY],[IS_HIDDEN2],[IS_FEDERATED],[COLUMN_ALIGNMENT],[COLUMN_WIDTH],[SORT_ORDER],[CLASS_PATH] FROM " +
+                "[IS_REQUIRED],[READONLY],[IS_HIDDEN2],[IS_FEDERATED],[COLUMN_ALIGNMENT],[COLUMN_WIDTH],[SORT_ORDER],[CLASS_PATH],[KEYED_NAME_ORDER] FROM " +
                 database.GetTableName("Property") + database.GetIsolationLevelSqlHintsForCacheQueries(true) + " WHERE [SOURCE_ID]=@id ORDER BY [SORT_ORDER],[NAME]",
                 new InnovatorDBCommandParameterCollection { { "@id", InnovatorDataType.Id, itemTypeId } });
             for (; !rows.Eof; rows.MoveNext())
@@ -116,6 +116,7 @@ namespace Aras.Server.Core
                     ColumnWidth = Number(rows["COLUMN_WIDTH", null]),
                     SortOrder = Number(rows["SORT_ORDER", null]),
                     ClassPath = rows.GetValue<string>("CLASS_PATH"),
+                    KeyedNameOrder = Number(rows["KEYED_NAME_ORDER", null]),
                 };
                 info.Properties.Add(property);
                 if (property.DataType == InnovatorDataType.MultilingualString)

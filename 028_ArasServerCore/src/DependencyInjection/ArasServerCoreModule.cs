@@ -12,7 +12,7 @@ namespace Aras.Server.Core.DependencyInjection
     /// <summary>
     /// Registers the server core: its caches of users, identities, languages, variables, access control
     /// definitions, properties, teams and extended properties, the get engine and the services beside
-    /// it, the clock of its identity lists, its SQL function helpers and its internal methods; the login
+    /// it, the AML engine's writes, the clock of its identity lists, its SQL function helpers and its internal methods; the login
     /// (logged-on user, identities, logoff, password hash algorithm), the SOAP action dispatcher with
     /// the request validator, the request's system events, vault and derived relationship work, and
     /// the object model's in-process connection. Its access control, identity lists, SOAP actions and
@@ -49,6 +49,13 @@ namespace Aras.Server.Core.DependencyInjection
             builder.RegisterType<Transformation>().As<ITransformation>().SingleInstance();
             builder.RegisterType<InnovatorClientUriProvider>().As<IInnovatorClientUriProvider>().SingleInstance();
             builder.RegisterType<FileExchangeUtils>().As<IFileExchangeUtils>().InstancePerLifetimeScope();
+
+            // The AML engine's writes (add, create, edit, update, merge, delete, purge, skip, lock,
+            // unlock, version), the revision sequences and keyed names they keep.
+            builder.RegisterType<ItemActionsInternal>().AsSelf().As<IAddItem>().As<ICreateItemModule>().As<IEditItemModule>().As<IUpdateItem>()
+                .As<IDelete>().As<ISkipItemModule>().As<IVersionItem>().InstancePerLifetimeScope();
+            builder.RegisterType<RevisionsInternal>().AsSelf().As<IRevisions>().InstancePerLifetimeScope();
+            builder.RegisterType<KeyedNameInternal>().AsSelf().As<IKeyedName>().InstancePerLifetimeScope();
 
             builder.RegisterType<GuidModuleInternal>().As<IGuidModule>().SingleInstance();
             builder.RegisterType<LogonUserInfo>().As<ILogonUserInfo>().InstancePerLifetimeScope();

@@ -94,7 +94,8 @@ namespace Aras.Server.Core.SoapActions
 
     /// <summary>
     /// Applies AML: each top-level Item by its action. The actions of the engine go to its
-    /// contracts (get, add, create, edit and update, delete, purge, skip), a registered item action
+    /// contracts (get, add, create, edit, update and merge, delete, purge, skip) and to its lock,
+    /// unlock and version, a registered item action
     /// (promoteItem, getItemWhereUsed, ...) to its record, and any other to the server Method of
     /// that name. Several Items answer their results in one Result; the first fault ends the request.
     /// </summary>
@@ -156,6 +157,7 @@ namespace Aras.Server.Core.SoapActions
                     break;
                 case "edit":
                 case "update":
+                case "merge":
                     _scope.Resolve<IEditItemModule>().EditItem(inDom, new EditItemInstructions(new UpdateItemInstructions()), outDom);
                     break;
                 case "delete":
@@ -166,6 +168,13 @@ namespace Aras.Server.Core.SoapActions
                     break;
                 case "skip":
                     _scope.Resolve<ISkipItemModule>().SkipItem(inDom, outDom);
+                    break;
+                case "lock":
+                case "unlock":
+                    _scope.Resolve<ItemActionsInternal>().LockItem(inDom, outDom, action.Equals("lock", StringComparison.OrdinalIgnoreCase));
+                    break;
+                case "version":
+                    _scope.Resolve<ItemActionsInternal>().VersionItem(inDom, outDom);
                     break;
                 default:
                     var itemAction = _actions.FindItemAction(action);

@@ -72,6 +72,8 @@ namespace Aras.Server.Core
 		public int? Prec { get; set; }
 		public int? Scale { get; set; }
 		public string PrivatePermissionBehavior { get; set; }
+		/// <summary>The place of the property's value in the item's keyed name; null when it has none.</summary>
+		public int? KeyedNameOrder { get; set; }
 	}
 
 	/// <summary>The properties of one item type.</summary>

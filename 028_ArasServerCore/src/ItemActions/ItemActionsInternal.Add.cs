@@ -1,0 +1,220 @@
+using System.Globalization;
+using System.Xml;
+using Aras.Server.Core.Abstractions.Internal;
+using Aras.Server.Lifecycle.Abstractions.Internal.Common;
+using Aras.Server.Lifecycle.Abstractions.Internal.ItemStateSetting;
+using Aras.Server.Workflow.Abstractions.Internal.Process;
+
+namespace Aras.Server.Core
+{
+	internal sealed partial class ItemActionsInternal
+	{
+		public void AddItem(XmlDocument inDom, XmlDocument outDom)
+		{
+			AddItem(inDom, new AddItemInternal.AddItemImplementationAdditionalInfo(), outDom);
+		}
+
+		public void AddItem(XmlDocument inDom, AddItemInternal.AddItemImplementationAdditionalInfo instructions, XmlDocument outDom)
+		{
+			Answer(outDom, () =>
+			{
+				XmlElement request = inDom.GetNotNullRequestItem(_errorLookup);
+				string id = Add(request, instructions ?? new AddItemInternal.AddItemImplementationAdditionalInfo());
+				WriteAnswer(_cacheItemType.GetItemType(request), request, new[] { id }, outDom);
+			});
+		}
+
+		/// <summary>The create action: the item when one with its id exists, else the item added.</summary>
+		public void CreateItem(XmlDocument inDom, XmlDocument outDom)
+		{
+			Answer(outDom, () =>
+			{
+				XmlElement request = inDom.GetNotNullRequestItem(_errorLookup);
+				ItemTypeInfo itemType = _cacheItemType.GetItemType(request);
+				string id = request.HasAttribute("id") && FindRows(itemType, request).Count > 0
+					? request.GetAttribute("id")
+					: Add(request, new AddItemInternal.AddItemImplementationAdditionalInfo());
+				WriteAnswer(itemType, request, new[] { id }, outDom);
+			});
+		}
+
+		/// <summary>
+		/// Adds the item (given an id when it has none) once the user may add it: onBeforeAdd, the
+		/// row and its relationships (or the onAdd method in their place), onAfterAdd. Answers its id.
+		/// </summary>
+		private string Add(XmlElement request, AddItemInternal.AddItemImplementationAdditionalInfo instructions)
+		{
+			XmlDocument itemDom = ItemDom(request);
+			XmlElement item = itemDom.DocumentElement;
+			ItemTypeInfo itemType = _cacheItemType.GetItemType(item);
+			string id = item.GetAttribute("id");
+			if (id.Length == 0)
+			{
+				id = instructions.GenerateMissingId ? _guid.NewId() : item.GetNotEmptyId(_errorLookup);
+				item.SetAttribute("id", id);
+			}
+
+			_permissions.CheckPermissions(itemType, null, PermissionType.Add, itemType.IsRelationshipAndUseSrcAccess
+				? new PermissionsInfo2AddRelationship { SourceId = item.GetItemProperty("source_id"), SourceTypeId = itemType.SourceIdIfRelationship }
+				: null);
+
+			bool events = instructions.RunNonRequiredServerEvents;
+			if (instructions.RunCustomOnBeforeAddEventHandler != null)
+			{
+				instructions.RunCustomOnBeforeAddEventHandler(itemType, itemDom);
+			}
+			else if (events)
+			{
+				RaiseEvent(itemType, itemDom, "onBeforeAdd", EventSpecificData.None, null);
+			}
+
+			var onAdd = new AddEventArgs(outDom =>
+			{
+				Insert(itemType, item, id, instructions);
+				WriteAnswer(itemType, item, new[] { id }, outDom);
+			});
+			if (!(events && RaiseEvent(itemType, itemDom, "onAdd", EventSpecificData.OnAdd, onAdd)))
+			{
+				Insert(itemType, item, id, instructions);
+			}
+
+			if (instructions.RunCustomOnAfterAddEventHandler != null)
+			{
+				instructions.RunCustomOnAfterAddEventHandler(itemType, id);
+			}
+			else if (events)
+			{
+				RaiseEvent(itemType, itemDom, "onAfterAdd", EventSpecificData.OnAfterAdd, new AfterAddEventArgs(id));
+			}
+
+			return id;
+		}
+
+		/// <summary>
+		/// Inserts the item's row: the values it sends, the system properties the server keeps, its
+		/// permission (the item type's default, else its start state's), the next values of its
+		/// sequences and the defaults of the properties it leaves out; then its keyed name, the start
+		/// state of its lifecycle, its relationships and its item type's default workflow.
+		/// </summary>
+		private void Insert(ItemTypeInfo itemType, XmlElement item, string id, AddItemInternal.AddItemImplementationAdditionalInfo instructions)
+		{
+			LifeCycleMapInfo lcMap = _actionProcessor.Process(new GetDefaultLcMap(itemType, item.GetItemProperty("classification")));
+			var values = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+			DateTime now = DateTime.UtcNow;
+			string user = _logonUserInfo.ArasUserId;
+			foreach (PropertyInfo property in StoredProperties(itemType))
+			{
+				XmlElement element = PropertyElement(item, property.Name);
+				object value = element == null ? null : ReadValue(property, element);
+				switch (property.Name.ToLowerInvariant())
+				{
+					case "id": value = id; break;
+					case "config_id": value ??= id; break;
+					case "keyed_name": value ??= id; break;
+					case "created_on": case "modified_on": value = now; break;
+					case "created_by_id": case "modified_by_id": value = user; break;
+					case "locked_by_id": value = value == null ? null : user; break;
+					case "is_current": value = "1"; break;
+					case "generation": value = 1; break;
+					case "is_released": value = "0"; break;
+					case "itemtype": value = itemType.Id; break;
+					case "new_version":
+						value = _versioningDisciplineFactory.Create(itemType.IsVersionable, itemType.VersioningDisciplineType)
+							.GetNewVersionValueForNewItem(item, _getItem).ToString(CultureInfo.InvariantCulture);
+						break;
+					case "major_rev": value ??= string.IsNullOrEmpty(itemType.Revisions) ? null : _revisions.GetFirstRevision(itemType); break;
+					case "permission_id": value ??= _permissions.CalculatePermissionIdForAddItem(itemType, lcMap); break;
+					default:
+						if (element == null)
+						{
+							value = property.DataType == InnovatorDataType.Sequence ? NextSequenceValue(property.DataSource) : ToDbValue(property, property.DefaultValue);
+						}
+
+						break;
+				}
+
+				if (instructions.OverrideValueForSpecialProperties != null)
+				{
+					var given = instructions.OverrideValueForSpecialProperties(element?.GetAttribute("is_null") == "1" ? null : element?.InnerText,
+						new AddGetDbCommandParameterArgs { PropDescr = property, ItemType = itemType, ItemId = id, DefaultLcMap = lcMap, Item = item });
+					if (given != null && !given.HasValue)
+					{
+						continue;
+					}
+
+					value = given == null ? value : ToDbValue(property, given.Value);
+				}
+
+				if (value == null && property.IsRequired)
+				{
+					throw new InnovatorServerException(_errorLookup.Lookup("RequiredPropertyMissing", property.Name, itemType.Name));
+				}
+
+				values[property.Name] = value;
+			}
+
+			ReadTranslations(itemType, item, values);
+			InsertRow(itemType, values, parameters => instructions.OnBeforeInsertHandler?.Invoke(parameters, itemType, id));
+			if (itemType.IsVersionable)
+			{
+				instructions.HandleVersionableItemAfterDbInsert?.Invoke(itemType, item);
+			}
+
+			if (instructions.IsRebuildKeyedNameRequired?.Invoke(itemType, item) ?? _keyedName.IsRebuildKeyedNameRequired(itemType))
+			{
+				_keyedName.UpdateKeyedNames(itemType, new[] { id });
+			}
+
+			if (!instructions.IgnoreSetStartLcState && lcMap != null)
+			{
+				_actionProcessor.Process(new SetLifeCycleMapStartState(itemType, id, null, false, null, lcMap));
+			}
+
+			ApplyRelationships(item, id, instructions);
+			_actionProcessor.Process(new InstantiateWorkflowIfRequired(itemType, id));
+			_cache.ClearCachedItem(itemType.Name, new[] { id });
+		}
+
+		/// <summary>The next value of the Sequence item with that id.</summary>
+		private string NextSequenceValue(string sequenceId)
+		{
+			var outDom = BaseXml.CreateNewXMLDocument();
+			var request = BaseXml.CreateNewXMLDocument("<Item type='Sequence'/>");
+			request.DocumentElement.SetAttribute("id", sequenceId);
+			_sequence.GetNextSequence(request, outDom);
+			if (Soap.HasAnyFault(outDom))
+			{
+				throw new InnovatorServerException(outDom);
+			}
+
+			return Soap.GetResultNodeFromResponse(outDom).InnerText;
+		}
+
+		/// <summary>The onAdd event's data: the add the method replaces, and that add's answer.</summary>
+		private sealed class AddEventArgs : OnAddEventArgs
+		{
+			private readonly Action<XmlDocument> _add;
+
+			public AddEventArgs(Action<XmlDocument> add)
+			{
+				_add = add;
+			}
+
+			public override XmlDocument OutDom { get; } = BaseXml.CreateNewXMLDocument();
+
+			public override void BaseAddItem(bool addMode) => _add(OutDom);
+		}
+
+		private sealed class AfterAddEventArgs : OnAfterAddEventArgs
+		{
+			public AfterAddEventArgs(string id)
+			{
+				Id = id;
+			}
+
+			public override string Id { get; }
+
+			public override IList<string> IdList => null;
+		}
+	}
+}
