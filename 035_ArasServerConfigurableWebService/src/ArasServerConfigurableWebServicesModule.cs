@@ -77,6 +77,8 @@ internal class ArasServerConfigurableWebServicesModule : Module
         builder.RegisterType<ApiKeyUserAmlCreator>().As<IApiKeyUserAmlCreator>();
         builder.RegisterType<UserPasswordGenerator>().As<IUserPasswordGenerator>();
         builder.RegisterType<ApikeySessionStorage>().As<IApikeySessionStorage>();
+        builder.RegisterType<Aras.ConfigurableWebServices.Authentication.ApiKeySourceHeadersScanner>()
+            .As<Aras.ConfigurableWebServices.Authentication.IApiKeySourceHeadersScanner>().SingleInstance();
         // Single metric container so all requests record into the same instruments.
         builder.RegisterType<Diagnostics.MetricContainer>().SingleInstance();
 

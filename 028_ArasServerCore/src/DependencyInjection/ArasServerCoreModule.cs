@@ -30,6 +30,7 @@ namespace Aras.Server.Core.DependencyInjection
             builder.RegisterType<SqlFunctionHelper>().As<ISqlFunctionHelper>();
             builder.RegisterType<TokenProtectedUnmanagedInternalSqlModule>().AsSelf();
             builder.RegisterType<TokenProtectedManagedInternalSqlModule>().AsSelf();
+            builder.RegisterType<GuidModuleInternal>().As<Abstractions.Internal.IGuidModule>();
 
             // Internal methods are resolved by their type, which the method item's code names; one
             // registered with its own parameters (AttributeDefinitionValidation) keeps that registration.
