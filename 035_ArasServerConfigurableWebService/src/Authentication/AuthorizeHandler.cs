@@ -18,12 +18,14 @@ internal sealed class AuthorizeHandler : IActionHandler<Authorize, bool>
     private readonly IActionProcessor _actionProcessor;
     private readonly IDatabase _database;
     private readonly IInnovatorContext _innovatorContext;
+    private readonly IDatabaseInitializer _databaseInitializer;
 
-    public AuthorizeHandler(IActionProcessor actionProcessor, IDatabase database, IInnovatorContext innovatorContext)
+    public AuthorizeHandler(IActionProcessor actionProcessor, IDatabase database, IInnovatorContext innovatorContext, IDatabaseInitializer databaseInitializer)
     {
         _actionProcessor = actionProcessor;
         _database = database;
         _innovatorContext = innovatorContext;
+        _databaseInitializer = databaseInitializer;
     }
 
     public bool Invoke(Authorize action)
@@ -48,6 +50,8 @@ internal sealed class AuthorizeHandler : IActionHandler<Authorize, bool>
         }
 
         _database.InitDataBase(_innovatorContext, apiKey.Database);
+        // The keys are read through their token protected function, which the initialisation makes.
+        _databaseInitializer.Initialize(_database.Id);
         var authenticateInfo = new ApiKeyAuthenticateInfo(
             _actionProcessor,
             new GetUsernameByApiKey(apiKeySource, _actionProcessor.Process(new GetWebServiceName(httpContext))),

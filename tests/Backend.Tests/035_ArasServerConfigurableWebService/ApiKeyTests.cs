@@ -1,11 +1,9 @@
-using System.Collections.Generic;
 using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Aras.Mediator;
 using Aras.Server.ConfigurableWebServices.Authentication;
 using Aras.Server.Core;
-using Autofac;
 using Backend.Tests.Support;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
@@ -19,20 +17,18 @@ namespace Backend.Tests.ConfigurableWebServices
     /// Program composes it, on a database made from the shipped schema: the web services parts and
     /// orders, and one key of parts whose user is parts_client.
     /// </summary>
+    [Collection(nameof(InnovatorServerHost))]
     public class ApiKeyTests
     {
         private const string PartsKeySecret = "0123456789abcdefghijABCDEFGHIJkl";
 
         private static string Key(string secret) => "APIKEY_" + Base64UrlEncoder.Encode("Backend." + secret);
 
-        private static TestDatabase WebServicesWithAKey()
+        /// <summary>The server, on a database with the web services parts and orders and a key of parts.</summary>
+        private static InnovatorServerHost WebServicesWithAKey()
         {
-            var database = new TestDatabase();
-            // What the server's database initialisation makes: the protection token and the token
-            // protected function of cws_ApiKey, whose apikey is a token.
-            database.ExecuteSQL("CREATE FUNCTION [protected].[getProtectionToken]() RETURNS CHAR(32) AS BEGIN RETURN 'C7E1B1A0F2D34C0B9E8A6D5F4B3A2910' END");
-            database.ExecuteSQL("CREATE " + new TokenProtectedFunction("CWS_APIKEY").ToSqlNotation());
-            database.ExecuteSQL(
+            var server = new InnovatorServerHost(InnovatorServerHost.PassFrameworkLicence);
+            server.Database.ExecuteSQL(
                 @"INSERT INTO [innovator].[CWS_WEBSERVICE] ([ID], [ENDPOINT_NAME]) VALUES ('B1C2D3E4F5A6B7C8D9E0F1A2B3C4D5E6', @parts), ('C1C2D3E4F5A6B7C8D9E0F1A2B3C4D5E6', @orders);
 INSERT INTO [innovator].[USER] ([ID], [LOGIN_NAME], [PASSWORD], [LOGON_ENABLED]) VALUES ('D1C2D3E4F5A6B7C8D9E0F1A2B3C4D5E6', @user, @password, '1');
 INSERT INTO [innovator].[CWS_APIKEY] ([ID], [SOURCE_ID], [NAME], [APIKEY], [KEY_USER], [SCOPE]) VALUES ('E1C2D3E4F5A6B7C8D9E0F1A2B3C4D5E6', 'B1C2D3E4F5A6B7C8D9E0F1A2B3C4D5E6', @name, @apiKey, 'D1C2D3E4F5A6B7C8D9E0F1A2B3C4D5E6', @scope);",
@@ -46,12 +42,8 @@ INSERT INTO [innovator].[CWS_APIKEY] ([ID], [SOURCE_ID], [NAME], [APIKEY], [KEY_
                     { "@apiKey", InnovatorDataType.String, Key(PartsKeySecret) },
                     { "@scope", InnovatorDataType.String, "sysOverrides" },
                 });
-            return database;
+            return server;
         }
-
-        private static InnovatorServerHost Server(TestDatabase database) => new InnovatorServerHost(
-            builder => builder.RegisterInstance<IFrameworkLicense>(new Database.DBInternalTests.PassingLicense()),
-            new Dictionary<string, string> { ["Databases:Backend:ConnectionString"] = database.ConnectionString });
 
         private static HttpRequestMessage ServiceRequest(string webService, string authorization)
         {
@@ -65,27 +57,25 @@ INSERT INTO [innovator].[CWS_APIKEY] ([ID], [SOURCE_ID], [NAME], [APIKEY], [KEY_
         }
 
         [Fact]
-        public async Task AKeyThatIsNotOneOfTheWebServicesKeys_IsRefused()
+        public async Task ARequestWithoutAKey_OrWithAMalformedOne_IsRefused()
         {
-            using var database = WebServicesWithAKey();
-            using var server = Server(database);
+            using var server = WebServicesWithAKey();
 
             Assert.Equal(HttpStatusCode.Unauthorized, (await server.Client.SendAsync(ServiceRequest("parts", null))).StatusCode);
             Assert.Equal(HttpStatusCode.Unauthorized, (await server.Client.SendAsync(ServiceRequest("parts", "apikey not-a-key"))).StatusCode);
-            Assert.Equal(HttpStatusCode.Unauthorized, (await server.Client.SendAsync(ServiceRequest("parts", "apikey " + Key("ZZZZZZZZZZZZZZZZZZZZZZZZZZZZZZZZ")))).StatusCode);
-            // The key of parts opens parts only.
-            Assert.Equal(HttpStatusCode.Unauthorized, (await server.Client.SendAsync(ServiceRequest("orders", "apikey " + Key(PartsKeySecret)))).StatusCode);
         }
 
         /// <summary>
-        /// What the key's request is signed in with (the sign-in itself is the server core's), asked
-        /// of the server's own handlers in a request's scope.
+        /// What a key's request is signed in with, asked of the server's own handlers in a request's
+        /// scope; the test makes what the database initialisation makes for them (which needs the
+        /// get engine's caches): the protection token and the token protected function of cws_ApiKey.
         /// </summary>
         [Fact]
-        public void AKeyOfTheWebService_GivesItsUser_TheUsersPassword_AndTheKeysScope()
+        public void AKeyOfTheWebService_GivesItsUser_TheUsersPassword_AndTheKeysScope_AndNoUserElsewhere()
         {
-            using var database = WebServicesWithAKey();
-            using var server = Server(database);
+            using var server = WebServicesWithAKey();
+            server.Database.ExecuteSQL("CREATE FUNCTION [protected].[getProtectionToken]() RETURNS CHAR(32) AS BEGIN RETURN 'C7E1B1A0F2D34C0B9E8A6D5F4B3A2910' END");
+            server.Database.ExecuteSQL("CREATE " + new TokenProtectedFunction("CWS_APIKEY").ToSqlNotation());
             using var scope = server.Services.GetRequiredService<IServiceScopeFactory>().CreateScope();
             scope.ServiceProvider.GetRequiredService<IHttpContextAccessor>().HttpContext = new DefaultHttpContext { RequestServices = scope.ServiceProvider };
             scope.ServiceProvider.GetRequiredService<IDatabase>().InitDataBase(scope.ServiceProvider.GetRequiredService<IInnovatorContext>(), "Backend");
@@ -94,6 +84,8 @@ INSERT INTO [innovator].[CWS_APIKEY] ([ID], [SOURCE_ID], [NAME], [APIKEY], [KEY_
             Assert.Equal("parts_client", actionProcessor.Process(new GetUsernameByApiKey(Key(PartsKeySecret), "parts")));
             Assert.Equal("0f1e2d3c4b5a69788796a5b4c3d2e1f0", actionProcessor.Process(new GetUserPassword("parts_client")));
             Assert.Equal("sysOverrides", actionProcessor.Process(new GetScopeByApiKey(Key(PartsKeySecret))));
+            Assert.Null(actionProcessor.Process(new GetUsernameByApiKey(Key(PartsKeySecret), "orders")));
+            Assert.Null(actionProcessor.Process(new GetUsernameByApiKey(Key("ZZZZZZZZZZZZZZZZZZZZZZZZZZZZZZZZ"), "parts")));
         }
     }
 }
