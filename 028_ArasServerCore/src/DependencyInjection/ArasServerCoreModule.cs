@@ -10,8 +10,9 @@ using Autofac;
 namespace Aras.Server.Core.DependencyInjection
 {
     /// <summary>
-    /// Registers the server core: its caches of users, identities, languages, variables and access control definitions,
-    /// the clock of its identity lists, its SQL function helpers and its internal methods; the login
+    /// Registers the server core: its caches of users, identities, languages, variables, access control
+    /// definitions, properties, teams and extended properties, the get engine and the services beside
+    /// it, the clock of its identity lists, its SQL function helpers and its internal methods; the login
     /// (logged-on user, identities, logoff, password hash algorithm), the SOAP action dispatcher with
     /// the request validator, the request's system events, vault and derived relationship work, and
     /// the object model's in-process connection. Its access control, identity lists, SOAP actions and
@@ -35,6 +36,19 @@ namespace Aras.Server.Core.DependencyInjection
             builder.RegisterType<CacheIdentity>().As<ICacheIdentity>().InstancePerLifetimeScope();
             builder.RegisterType<CacheI18NHelper>().As<ICacheI18NHelper>().As<ICacheInnovatorVariables>().InstancePerLifetimeScope();
             builder.RegisterType<InnovatorVariables>().As<IInnovatorVariables>();
+            builder.RegisterType<CacheItemTypeProperties>().As<ICacheProperties>().InstancePerLifetimeScope();
+            builder.RegisterType<CacheTeam>().As<ICacheTeam>().InstancePerLifetimeScope();
+            builder.RegisterType<CachePreference>().As<ICachePreference>().InstancePerLifetimeScope();
+            builder.RegisterType<CacheXProperties>().As<ICacheXProperties>().InstancePerLifetimeScope();
+            builder.RegisterType<XPropertiesInternal>().As<IXProperties>().InstancePerLifetimeScope();
+
+            // The get engine, its SQL checks, and the services the parts read beside it.
+            builder.RegisterType<GetItemInternal>().As<IGetItem>().InstancePerLifetimeScope();
+            builder.RegisterType<WhereClauseValidator>().As<IWhereClauseValidator>().SingleInstance();
+            builder.RegisterType<VersioningDisciplineFactory>().As<IVersioningDisciplineFactory>().SingleInstance();
+            builder.RegisterType<Transformation>().As<ITransformation>().SingleInstance();
+            builder.RegisterType<InnovatorClientUriProvider>().As<IInnovatorClientUriProvider>().SingleInstance();
+            builder.RegisterType<FileExchangeUtils>().As<IFileExchangeUtils>().InstancePerLifetimeScope();
 
             builder.RegisterType<GuidModuleInternal>().As<IGuidModule>().SingleInstance();
             builder.RegisterType<LogonUserInfo>().As<ILogonUserInfo>().InstancePerLifetimeScope();
