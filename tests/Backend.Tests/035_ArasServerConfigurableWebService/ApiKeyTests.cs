@@ -4,88 +4,98 @@ using System.Threading.Tasks;
 using Aras.Mediator;
 using Aras.Server.ConfigurableWebServices.Authentication;
 using Aras.Server.Core;
+using Aras.Server.Core.Abstractions.Internal;
 using Backend.Tests.Support;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.IdentityModel.Tokens;
 using Xunit;
+using static Backend.Tests.ArasServerCore.GetItemTests;
 
 namespace Backend.Tests.ConfigurableWebServices
 {
     /// <summary>
     /// Configurable web service requests that carry an API key, sent to the server as its own
-    /// Program composes it, on a database made from the shipped schema: the web services parts and
-    /// orders, and one key of parts whose user is parts_client.
+    /// Program composes it, on the shipped database with the web services parts (version 1 serves
+    /// the parts as Parts) and orders, one key of parts whose user is parts_client (one of the
+    /// Administrators, who need no concurrent user licence, which the licence stand-in refuses), and
+    /// two parts: P-1, which only parts_client may read, and P-2, which only the user admin may.
     /// </summary>
     [Collection(nameof(InnovatorServerHost))]
-    public class ApiKeyTests
+    public partial class ApiKeyTests
     {
+        private const string SystemPermission = "5DCBFD23621BF68173B5FCFD4D04727C";
+        private const string ClientOnly = "C0000000000000000000000000000001";
+        private const string AdminOnly = "C0000000000000000000000000000002";
+        private const string Parts = "B0000000000000000000000000000001";
         private const string PartsKeySecret = "0123456789abcdefghijABCDEFGHIJkl";
 
         private static string Key(string secret) => "APIKEY_" + Base64UrlEncoder.Encode("Backend." + secret);
 
-        /// <summary>The server, on a database with the web services parts and orders and a key of parts.</summary>
         private static InnovatorServerHost WebServicesWithAKey()
         {
             var server = new InnovatorServerHost(InnovatorServerHost.PassFrameworkLicence);
-            server.Database.ExecuteSQL(
-                @"INSERT INTO [innovator].[CWS_WEBSERVICE] ([ID], [ENDPOINT_NAME]) VALUES ('B1C2D3E4F5A6B7C8D9E0F1A2B3C4D5E6', @parts), ('C1C2D3E4F5A6B7C8D9E0F1A2B3C4D5E6', @orders);
-INSERT INTO [innovator].[USER] ([ID], [LOGIN_NAME], [PASSWORD], [LOGON_ENABLED]) VALUES ('D1C2D3E4F5A6B7C8D9E0F1A2B3C4D5E6', @user, @password, '1');
-INSERT INTO [innovator].[CWS_APIKEY] ([ID], [SOURCE_ID], [NAME], [APIKEY], [KEY_USER], [SCOPE]) VALUES ('E1C2D3E4F5A6B7C8D9E0F1A2B3C4D5E6', 'B1C2D3E4F5A6B7C8D9E0F1A2B3C4D5E6', @name, @apiKey, 'D1C2D3E4F5A6B7C8D9E0F1A2B3C4D5E6', @scope);",
-                new InnovatorDBCommandParameterCollection
-                {
-                    { "@parts", InnovatorDataType.String, "parts" },
-                    { "@orders", InnovatorDataType.String, "orders" },
-                    { "@user", InnovatorDataType.String, "parts_client" },
-                    { "@password", InnovatorDataType.String, "0f1e2d3c4b5a69788796a5b4c3d2e1f0" },
-                    { "@name", InnovatorDataType.String, "client" },
-                    { "@apiKey", InnovatorDataType.String, Key(PartsKeySecret) },
-                    { "@scope", InnovatorDataType.String, "sysOverrides" },
-                });
+            Insert(server, "CWS_WEBSERVICE", ("ID", Parts), ("CONFIG_ID", Parts), ("ENDPOINT_NAME", "parts"), ("PERMISSION_ID", SystemPermission));
+            Insert(server, "CWS_WEBSERVICE", ("ID", "B0000000000000000000000000000002"), ("ENDPOINT_NAME", "orders"), ("PERMISSION_ID", SystemPermission));
+            Insert(server, "CWS_ENDPOINTCONFIGURATION", ("ID", "B0000000000000000000000000000003"), ("SOURCE_ID", Parts), ("VERSION", "1"), ("IS_ACTIVE", "1"), ("PERMISSION_ID", SystemPermission),
+                ("SCHEMA_DEFINITION", "{\"Types\":{\"Parts\":{\"ItemType\":\"Part\",\"Actions\":[\"get\",\"getlist\"],\"Properties\":{\"item_number\":{\"Type\":\"String\"}}}}}"));
+            // The key's user with the password it was made with, and its alias identity.
+            Insert(server, "USER", ("ID", "D0000000000000000000000000000001"), ("LOGIN_NAME", "parts_client"), ("PASSWORD", "0f1e2d3c4b5a69788796a5b4c3d2e1f0"), ("LOGON_ENABLED", "1"), ("PERMISSION_ID", SystemPermission));
+            Insert(server, "IDENTITY", ("ID", "D0000000000000000000000000000002"), ("NAME", "parts_client"), ("IS_ALIAS", "1"), ("PERMISSION_ID", SystemPermission));
+            Insert(server, "ALIAS", ("ID", "D0000000000000000000000000000003"), ("SOURCE_ID", "D0000000000000000000000000000001"), ("RELATED_ID", "D0000000000000000000000000000002"));
+            Insert(server, "MEMBER", ("ID", "D0000000000000000000000000000004"), ("SOURCE_ID", "735ABAD9FCA8F0EACF031C4FA2B3E9C5"), ("RELATED_ID", "D0000000000000000000000000000002"));
+            Insert(server, "CWS_APIKEY", ("ID", "E0000000000000000000000000000001"), ("SOURCE_ID", Parts), ("NAME", "client"), ("APIKEY", Key(PartsKeySecret)),
+                ("KEY_USER", "D0000000000000000000000000000001"), ("SCOPE", "sysOverrides"), ("PERMISSION_ID", SystemPermission));
+            foreach (var (permission, identity) in new[] { (ClientOnly, "D0000000000000000000000000000002"), (AdminOnly, "DEF00162B4EE45A3121CC1711EC3C692") })
+            {
+                Insert(server, "PERMISSION", ("ID", permission), ("NAME", permission), ("KEYED_NAME", permission));
+                Insert(server, "ACCESS", ("ID", "F" + permission.Substring(1)), ("SOURCE_ID", permission), ("RELATED_ID", identity), ("CAN_GET", "1"));
+            }
+
+            Insert(server, "PART", ("ID", "A0000000000000000000000000000001"), ("CONFIG_ID", "A0000000000000000000000000000001"), ("ITEM_NUMBER", "P-1"), ("PERMISSION_ID", ClientOnly));
+            Insert(server, "PART", ("ID", "A0000000000000000000000000000002"), ("CONFIG_ID", "A0000000000000000000000000000002"), ("ITEM_NUMBER", "P-2"), ("PERMISSION_ID", AdminOnly));
             return server;
         }
 
-        private static HttpRequestMessage ServiceRequest(string webService, string authorization)
+        private static Task<HttpResponseMessage> Send(InnovatorServerHost server, string path, string authorization)
         {
-            var request = new HttpRequestMessage(HttpMethod.Get, $"/ws/{webService}/v1/");
+            var request = new HttpRequestMessage(HttpMethod.Get, path);
             if (authorization != null)
             {
                 request.Headers.TryAddWithoutValidation("Authorization", authorization);
             }
 
-            return request;
-        }
-
-        [Fact]
-        public async Task ARequestWithoutAKey_OrWithAMalformedOne_IsRefused()
-        {
-            using var server = WebServicesWithAKey();
-
-            Assert.Equal(HttpStatusCode.Unauthorized, (await server.Client.SendAsync(ServiceRequest("parts", null))).StatusCode);
-            Assert.Equal(HttpStatusCode.Unauthorized, (await server.Client.SendAsync(ServiceRequest("parts", "apikey not-a-key"))).StatusCode);
+            return server.Client.SendAsync(request);
         }
 
         /// <summary>
-        /// What a key's request is signed in with, asked of the server's own handlers in a request's
-        /// scope; the test makes what the database initialisation makes for them (which needs the
-        /// get engine's caches): the protection token and the token protected function of cws_ApiKey.
+        /// A request of parts with its key, as the server's own handlers authorize it in a request's
+        /// scope (the web services controller waits for the core's internal methods factory).
         /// </summary>
         [Fact]
-        public void AKeyOfTheWebService_GivesItsUser_TheUsersPassword_AndTheKeysScope_AndNoUserElsewhere()
+        public void AKeyOfTheWebService_SignsTheRequestIn_AsTheKeysUser_WithTheKeysScope()
         {
             using var server = WebServicesWithAKey();
-            server.Database.ExecuteSQL("CREATE FUNCTION [protected].[getProtectionToken]() RETURNS CHAR(32) AS BEGIN RETURN 'C7E1B1A0F2D34C0B9E8A6D5F4B3A2910' END");
-            server.Database.ExecuteSQL("CREATE " + new TokenProtectedFunction("CWS_APIKEY").ToSqlNotation());
             using var scope = server.Services.GetRequiredService<IServiceScopeFactory>().CreateScope();
-            scope.ServiceProvider.GetRequiredService<IHttpContextAccessor>().HttpContext = new DefaultHttpContext { RequestServices = scope.ServiceProvider };
-            scope.ServiceProvider.GetRequiredService<IDatabase>().InitDataBase(scope.ServiceProvider.GetRequiredService<IInnovatorContext>(), "Backend");
-            var actionProcessor = scope.ServiceProvider.GetRequiredService<IActionProcessor>();
+            var request = new DefaultHttpContext { RequestServices = scope.ServiceProvider };
+            request.Request.Headers["Authorization"] = "apikey " + Key(PartsKeySecret);
+            request.Request.RouteValues["wsName"] = "parts";
+            scope.ServiceProvider.GetRequiredService<IHttpContextAccessor>().HttpContext = request;
 
-            Assert.Equal("parts_client", actionProcessor.Process(new GetUsernameByApiKey(Key(PartsKeySecret), "parts")));
-            Assert.Equal("0f1e2d3c4b5a69788796a5b4c3d2e1f0", actionProcessor.Process(new GetUserPassword("parts_client")));
-            Assert.Equal("sysOverrides", actionProcessor.Process(new GetScopeByApiKey(Key(PartsKeySecret))));
-            Assert.Null(actionProcessor.Process(new GetUsernameByApiKey(Key(PartsKeySecret), "orders")));
-            Assert.Null(actionProcessor.Process(new GetUsernameByApiKey(Key("ZZZZZZZZZZZZZZZZZZZZZZZZZZZZZZZZ"), "parts")));
+            Assert.True(scope.ServiceProvider.GetRequiredService<IActionProcessor>().Process(new Authorize(request)));
+            var user = scope.ServiceProvider.GetRequiredService<ILogonUserInfo>();
+            Assert.Equal(("parts_client", "sysOverrides"), (user.ArasUser, user.ArasApiKeyScope));
+        }
+
+        [Fact]
+        public async Task NoKey_AMalformedKey_AnUnknownKey_OrAKeyOfAnotherWebService_IsRefused()
+        {
+            using var server = WebServicesWithAKey();
+
+            Assert.Equal(HttpStatusCode.Unauthorized, (await Send(server, "/ws/parts/v1/Parts", null)).StatusCode);
+            Assert.Equal(HttpStatusCode.Unauthorized, (await Send(server, "/ws/parts/v1/Parts", "apikey not-a-key")).StatusCode);
+            Assert.Equal(HttpStatusCode.Unauthorized, (await Send(server, "/ws/parts/v1/Parts", "apikey " + Key("ZZZZZZZZZZZZZZZZZZZZZZZZZZZZZZZZ"))).StatusCode);
+            Assert.Equal(HttpStatusCode.Unauthorized, (await Send(server, "/ws/orders/v1/Parts", "apikey " + Key(PartsKeySecret))).StatusCode);
         }
     }
 }
