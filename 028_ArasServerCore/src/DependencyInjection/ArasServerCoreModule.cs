@@ -66,6 +66,8 @@ namespace Aras.Server.Core.DependencyInjection
             builder.RegisterType<XmlValidatorFactory>().As<IXmlValidatorFactory>();
             builder.Register(context => context.Resolve<IXmlValidatorFactory>().CreateRequestXmlValidator()).As<IRequestXmlValidator>();
             builder.RegisterType<SystemEventProvider>().As<ISystemEventProvider>();
+            // The item types' server events, for IServerEvents and the ExecuteOnXxxServerEvent handler.
+            builder.RegisterType<ServerEventsInternal>().As<IServerEvents>().AsSelf();
             builder.RegisterType<VaultTransaction>().As<IVaultTransaction>().InstancePerLifetimeScope();
             // The derived relationships part (007), once in the server, brings its own tracker.
             builder.RegisterType<DerivedRelationshipsChangeTracker>().As<IDerivedRelationshipsChangeTracker>().PreserveExistingDefaults();

@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Xml;
+using Aras.Mediator;
 using Aras.Server.Core.Abstractions.Internal;
+using Aras.Server.Core.MetaData.ItemType.Events.Default;
 
 namespace Aras.Server.Core
 {
@@ -79,10 +81,11 @@ namespace Aras.Server.Core
 		private readonly IErrorLookup _errorLookup;
 		private readonly ILogonUserInfo _logonUserInfo;
 		private readonly IWhereClauseValidator _whereClauseValidator;
+		private readonly IActionProcessor _actionProcessor;
 
 		public GetItemInternal(IDatabase database, ICacheItemType cacheItemType, ICacheProperties cacheProperties, ICacheRelationshipType cacheRelationshipType,
 			Lazy<IPermissions> permissions, IXProperties xProperties, II18NHelper i18NHelper, ICacheI18NHelper cacheI18NHelper, ISessionI18nProvider sessionI18nProvider, IErrorLookup errorLookup,
-			ILogonUserInfo logonUserInfo, IWhereClauseValidator whereClauseValidator)
+			ILogonUserInfo logonUserInfo, IWhereClauseValidator whereClauseValidator, IActionProcessor actionProcessor)
 		{
 			_database = database;
 			_cacheItemType = cacheItemType;
@@ -96,6 +99,7 @@ namespace Aras.Server.Core
 			_errorLookup = errorLookup;
 			_logonUserInfo = logonUserInfo;
 			_whereClauseValidator = whereClauseValidator;
+			_actionProcessor = actionProcessor;
 		}
 
 		/// <summary>Raised when a get's select is built, before it runs.</summary>
@@ -108,7 +112,7 @@ namespace Aras.Server.Core
 		public GetItemInternal ShallowCopy(ICacheProperties cacheProperties)
 		{
 			return new GetItemInternal(_database, _cacheItemType, cacheProperties, _cacheRelationshipType, _permissions, _xProperties, _i18NHelper,
-				_cacheI18NHelper, _sessionI18nProvider, _errorLookup, _logonUserInfo, _whereClauseValidator);
+				_cacheI18NHelper, _sessionI18nProvider, _errorLookup, _logonUserInfo, _whereClauseValidator, _actionProcessor);
 		}
 
 		private IPermissions Permissions => _permissions.Value;
@@ -130,7 +134,29 @@ namespace Aras.Server.Core
 
 				foreach (XmlElement item in items)
 				{
-					Get(item, true, 0, 0, false, result);
+					if (item.GetAttribute("serverEvents") == "0")
+					{
+						Get(item, true, 0, 0, false, result);
+						continue;
+					}
+
+					// The item type's onBeforeGet methods may change the request, its onAfterGet
+					// methods the items found (in the answer of this item's get).
+					var itemType = _cacheItemType.GetItemType(item);
+					var requestDom = BaseXml.CreateNewXMLDocument(item.OuterXml);
+					_actionProcessor.Process(new ExecuteOnXxxServerEvent(itemType, requestDom, BaseXml.CreateNewXMLDocument(), "onBeforeGet", EventSpecificData.None, null));
+					var itemOutDom = BaseXml.CreateNewXMLDocument();
+					Get(requestDom.DocumentElement, true, 0, 0, false, itemOutDom.MakeBordersImplementation());
+					_actionProcessor.Process(new ExecuteOnXxxServerEvent(itemType, itemOutDom, BaseXml.CreateNewXMLDocument(), "onAfterGet", EventSpecificData.None, null));
+					foreach (XmlNode found in itemOutDom.GetResultNodeFromResponse().ChildNodes.Cast<XmlNode>().ToList())
+					{
+						result.AppendChild(outDom.ImportNode(found, true));
+					}
+
+					foreach (XmlElement message in itemOutDom.SelectNodes("/*/*/Message/event"))
+					{
+						Soap.SetMessage(outDom, message.GetAttribute("name"), message.GetAttribute("value"));
+					}
 				}
 			}
 			catch (InnovatorServerException e)
