@@ -56,6 +56,7 @@ namespace Aras.Server.Core.DependencyInjection
                 .As<IDelete>().As<ISkipItemModule>().As<IVersionItem>().InstancePerLifetimeScope();
             builder.RegisterType<RevisionsInternal>().AsSelf().As<IRevisions>().InstancePerLifetimeScope();
             builder.RegisterType<KeyedNameInternal>().AsSelf().As<IKeyedName>().InstancePerLifetimeScope();
+            builder.RegisterType<ExportImportInternal>().As<IExportImport>();
 
             builder.RegisterType<GuidModuleInternal>().As<IGuidModule>().SingleInstance();
             builder.RegisterType<LogonUserInfo>().As<ILogonUserInfo>().InstancePerLifetimeScope();
