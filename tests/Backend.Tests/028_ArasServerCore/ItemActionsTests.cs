@@ -140,6 +140,26 @@ namespace Backend.Tests.ArasServerCore
         }
 
         [Fact]
+        public async Task Skip_AppliesOnlyTheRelationships_AndMerge_AddsTheItemItDoesNotFind_ThenEditsIt()
+        {
+            using var server = Server();
+            var wheel = await AddWheel(server);
+            string axle = Property(await Item(server, "<Item type='Part BOM' action='get' select='related_id'/>"), "related_id/Item/@id");
+
+            await Item(server, "<Item type='Part' action='skip' id='" + wheel.GetAttribute("id") + "'><name>Skipped</name><Relationships>"
+                + "<Item type='Part BOM' action='add'><quantity>1</quantity><related_id>" + axle + "</related_id></Item></Relationships></Item>");
+            var read = await Item(server, "<Item type='Part' action='get' id='" + wheel.GetAttribute("id") + "' select='name'><Relationships><Item type='Part BOM' action='get' select='quantity,related_id' related_expand='0'/></Relationships></Item>");
+            const string Hub = "A0000000000000000000000000000003";
+            var added = await Item(server, "<Item type='Part' action='merge' id='" + Hub + "'><item_number>P-300</item_number><name>Hub</name></Item>");
+            var merged = await Item(server, "<Item type='Part' action='merge' id='" + Hub + "'><name>Small hub</name></Item>");
+
+            Assert.Equal("Wheel", Property(read, "name"));
+            Assert.Equal(new[] { "1 " + axle, "4 " + axle }, read.SelectNodes("Relationships/Item").Cast<XmlElement>()
+                .Select(bom => Property(bom, "quantity") + " " + Property(bom, "related_id")).OrderBy(q => q));
+            Assert.Equal(("Hub", "Small hub", "P-300"), (Property(added, "name"), Property(merged, "name"), Property(merged, "item_number")));
+        }
+
+        [Fact]
         public async Task CloneForm_CopiesTheFormWithItsBodiesAndFieldsAsNew_UnderTheNewName()
         {
             using var server = Server();
