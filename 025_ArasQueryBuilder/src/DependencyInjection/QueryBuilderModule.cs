@@ -36,6 +36,12 @@ namespace Aras.QueryBuilder.DependencyInjection
 			builder.RegisterType<QueryDefinitionParser>()
 				.As<IQueryDefinitionParser>()
 				.InstancePerLifetimeScope();
+
+			// The query builder's server methods (qry_ExecuteQueryDefinition), which the internal
+			// methods factory makes by their type.
+			builder.RegisterAssemblyTypes(GetType().Assembly)
+				.AssignableTo<IInternalMethod>()
+				.AsSelf();
 		}
 	}
 }

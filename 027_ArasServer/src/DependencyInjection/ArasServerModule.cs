@@ -109,6 +109,8 @@ internal class ArasServerModule : Module
         builder.RegisterType<CertificateExpired>().As<ICertificateLifetimeStatusChangedStrategy>().AsSelf();
 
         builder.RegisterType<InternalMethodMap>().As<IInternalMethodMap>().SingleInstance();
+        // The tree grid views' server method (rb_GetTreeGridData, 076), which has no module of its own.
+        builder.RegisterAssemblyTypes(typeof(TreeGridView.Utilities).Assembly).AssignableTo<IInternalMethod>().AsSelf();
 
         builder.RegisterType<Awaiter>().As<IAwaiter>();
 
