@@ -212,7 +212,7 @@ namespace Aras.Plugins.ConsumedLicensesExpirationService
             using var result = db.ExecuteSelectCommand(
                 "SELECT t.ID as LICENSE_HOLDER_ID, a.LAST_ACTIVITY_TIME " +
                 "FROM innovator.GenerateTableOfIDs(@ids) t " +
-                "LEFT JOIN application.ACTIVEUSER a WITH(NOLOCK) ON t.ID = a.ARAS_SESSION_ID " +
+                "LEFT JOIN innovator.ACTIVEUSER a WITH(NOLOCK) ON t.ID = a.ARAS_SESSION_ID " +
                 "WHERE LAST_ACTIVITY_TIME IS NULL " + (useExpirationThreshold ? "OR LAST_ACTIVITY_TIME < @expiration_threshold" : string.Empty),
                 parameters);
 

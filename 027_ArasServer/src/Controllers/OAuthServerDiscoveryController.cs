@@ -24,11 +24,12 @@ namespace Aras.Server.Controllers
     public JsonResult GetOAuthServers()
     {
       // Each configured sign-in server URL pattern is passed through the server environment
-      // transform before it is returned; the output has the form { Servers: [ { Url } ] }.
+      // transform before it is returned; the output has the form { locations: [ { uri } ] }, as the
+      // clients' OAuth server URLs provider reads it.
       var idpServers = _innovatorServerConfig
         .GetOAuthServerUrls()
         .Select(pattern => _serverEnvironment.TransformUrl(pattern.Value));
-      return new JsonResult(new { Servers = idpServers.Select(u => new { Url = u }) });
+      return new JsonResult(new { locations = idpServers.Select(u => new { uri = u }) });
     }
   }
 }

@@ -17,7 +17,7 @@ namespace Aras.Server.Services
             var faultDom = BaseXml.CreateNewXMLDocument();
             if (actionDescription == null)
             {
-                faultDom.SetErrorMessage(serverException.FaultCode, serverException.Message);
+                serverException.ToSoapFault(faultDom);
             }
             else
             {

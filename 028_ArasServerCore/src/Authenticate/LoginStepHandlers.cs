@@ -12,7 +12,7 @@ namespace Aras.Server.Core.Authenticate
     /// unless an access token vouches for the user, its password hash is the one stored (checked by
     /// the stored procedure of the password check for the user just logged on, which the database's
     /// initialization makes ready). A refusal logs the session off again and tells neither which part
-    /// failed.
+    /// failed; a password hashed with another algorithm than the server's is refused first, naming it.
     /// </summary>
     internal sealed class ValidateUserCredentialsHandler : IActionHandler<ValidateUserCredentials>
     {
@@ -20,10 +20,12 @@ namespace Aras.Server.Core.Authenticate
         private readonly IInnovatorContext _context;
         private readonly IActionProcessor _actionProcessor;
         private readonly IDatabaseInitializer _databaseInitializer;
+        private readonly IPasswordHashAlgorithmProvider _passwordHashAlgorithmProvider;
 
-        public ValidateUserCredentialsHandler(IDatabase database, IInnovatorContext context, IActionProcessor actionProcessor, IDatabaseInitializer databaseInitializer)
+        public ValidateUserCredentialsHandler(IDatabase database, IInnovatorContext context, IActionProcessor actionProcessor, IDatabaseInitializer databaseInitializer, IPasswordHashAlgorithmProvider passwordHashAlgorithmProvider)
         {
             _database = database;
+            _passwordHashAlgorithmProvider = passwordHashAlgorithmProvider;
             _databaseInitializer = databaseInitializer;
             _context = context;
             _actionProcessor = actionProcessor;
@@ -32,6 +34,15 @@ namespace Aras.Server.Core.Authenticate
         public void Invoke(ValidateUserCredentials action)
         {
             var info = action.AuthenticateInfo;
+            var token = info as TokenAuthenticateInfo;
+            // A password hashed as the other algorithm's hashes are cannot match the stored hash.
+            string algorithm = _passwordHashAlgorithmProvider.GetPasswordHashAlgorithm().HashAlgorithmName;
+            if (token == null && info.UserPassword != null
+                && (algorithm == "MD5" ? Aras.Cryptography.Hashes.Sha256.IsHash(info.UserPassword) : Aras.Cryptography.Hashes.Md5.IsHash(info.UserPassword)))
+            {
+                throw new IncompatiblePasswordHashAlgorithmException(algorithm);
+            }
+
             var db = _database.InnDatabase;
             var parameters = new InnovatorDBCommandParameterCollection { { "@login_name", InnovatorDataType.String, info.UserName ?? string.Empty } };
             string userId = null;
@@ -45,7 +56,6 @@ namespace Aras.Server.Core.Authenticate
                 }
             }
 
-            var token = info as TokenAuthenticateInfo;
             if (userId != null && token == null)
             {
                 _databaseInitializer.Initialize(_database.Id);

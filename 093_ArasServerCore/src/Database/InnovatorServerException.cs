@@ -35,7 +35,7 @@ namespace Aras.Server.Core
 		public string FaultCode { get; }
 
 		/// <summary>Writes the fault that tells of this exception into the given document.</summary>
-		public void ToSoapFault(System.Xml.XmlDocument faultDom)
+		public virtual void ToSoapFault(System.Xml.XmlDocument faultDom)
 		{
 			faultDom.SetErrorMessage(FaultCode, Message);
 		}

@@ -14,7 +14,7 @@ using System.Text;
 using System.Text.Json;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
-using Aras.OAuth.Server;
+using Backend.Tests.Support;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.Hosting;
@@ -24,25 +24,23 @@ using Xunit;
 namespace Backend.Tests.OAuthServer;
 
 /// <summary>
-/// Runs the OAuth server as Program builds it, on a test server, with a config and certificate
-/// made here and a listener on 127.0.0.1 that answers for the server's DBList.aspx and
+/// Runs the OAuth server as Program builds it, on a test server, with a certificate made here
+/// and a listener on 127.0.0.1 that answers for the server's DBList.aspx and
 /// Authenticate.aspx (user "admin", password "secret").
 /// </summary>
 public sealed class OAuthServerTests : IDisposable
 {
-    private readonly string _folder = Directory.CreateTempSubdirectory("oauth-server").FullName;
     private readonly X509Certificate2 _certificate;
     private readonly HttpListener _listener = new();
     private readonly string _serverUrl;
     private readonly ConcurrentQueue<NameValueHeaders> _authenticateRequests = new();
-    private IHost _host;
+    private OAuthServerHost _host;
 
     public OAuthServerTests()
     {
         using var rsa = RSA.Create(2048);
         var request = new CertificateRequest("CN=OAuthServer", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
         _certificate = request.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(1));
-        File.WriteAllBytes(Path.Combine(_folder, "signing.pfx"), _certificate.Export(X509ContentType.Pfx));
 
         using (var probe = new TcpListener(IPAddress.Loopback, 0))
         {
@@ -58,7 +56,6 @@ public sealed class OAuthServerTests : IDisposable
     {
         _host?.Dispose();
         _listener.Close();
-        Directory.Delete(_folder, true);
     }
 
     private sealed class NameValueHeaders : Dictionary<string, string>
@@ -99,49 +96,8 @@ public sealed class OAuthServerTests : IDisposable
 
     private TestServer Start(string plugins = null)
     {
-        string configPath = Path.Combine(_folder, "OAuthServer.config");
-        File.WriteAllText(configPath, $@"<configuration>
-  <configSections><section name=""oauth"" type=""Aras.OAuth.Configuration.OAuthSection, Aras.OAuth.Configuration"" /></configSections>
-  <appSettings>
-    <add key=""InnovatorServerUrl"" value=""{_serverUrl}InnovatorServer.aspx"" />
-    <add key=""LocalAuthenticationDisplayName"" value=""Password"" />
-  </appSettings>
-  <oauth serverId=""OAuthServer""><server>
-    <clientRegistries>
-      <clientRegistry id=""OAuthServer""><secrets><secret type=""JwtBearerAssertionServerSecret""><certificate filePath=""signing.pfx"" /></secret></secrets></clientRegistry>
-      <clientRegistry id=""InnovatorServer"">
-        <secrets><secret type=""JwtBearerAssertionServerSecret""><certificate filePath=""signing.pfx"" /></secret></secrets>
-        <allowedScopes><scope name=""Innovator"" /></allowedScopes>
-        <allowedGrantTypes><grantType name=""impersonate"" /></allowedGrantTypes>
-      </clientRegistry>
-      <clientRegistry id=""IOMApp"">
-        <allowedScopes><scope name=""Innovator"" /></allowedScopes>
-        <allowedGrantTypes><grantType name=""password"" /></allowedGrantTypes>
-      </clientRegistry>
-      <clientRegistry id=""InnovatorClient"">
-        <allowedScopes><scope name=""openid"" /><scope name=""Innovator"" /></allowedScopes>
-        <allowedGrantTypes><grantType name=""authorization_code"" /></allowedGrantTypes>
-        <redirectUris><redirectUri value=""http://127.0.0.1/client/"" /></redirectUris>
-      </clientRegistry>
-    </clientRegistries>
-    <scopes><scope name=""Innovator"" /></scopes>
-    <tokenSigning><certificate filePath=""signing.pfx"" /></tokenSigning>
-  </server></oauth>
-</configuration>");
-        string pluginsPath = Path.Combine(_folder, "OAuthServer.Plugins.json");
-        File.WriteAllText(pluginsPath, plugins ?? "{}");
-
-        _host = Program.CreateHostBuilder(
-                new Aras.OAuth.Server.HostBuilderContext
-                {
-                    Args = new[] { "--Test:OAuthServerConfigPath=" + configPath },
-                    PluginsConfigPath = pluginsPath,
-                    LocalizationDirectory = Path.Combine(AppContext.BaseDirectory, "i18n"),
-                },
-                reloadOnChange: false)
-            .ConfigureWebHost(webHost => webHost.UseTestServer())
-            .Start();
-        return _host.GetTestServer();
+        _host = new OAuthServerHost(_serverUrl + "InnovatorServer.aspx", _certificate, plugins);
+        return _host.TestServer;
     }
 
     private static async Task<JsonElement> Json(HttpResponseMessage response) =>

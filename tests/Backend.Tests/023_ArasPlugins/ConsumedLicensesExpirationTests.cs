@@ -129,7 +129,7 @@ namespace Backend.Tests.ConsumedLicensesExpiration
             if (!initialized)
                 db.ExecuteSQL("DROP FUNCTION innovator.GenerateTableOfIDs");
             foreach (var (session, lastActivity) in sessions)
-                db.ExecuteSQL("INSERT INTO application.ACTIVEUSER (ARAS_SESSION_ID, LAST_ACTIVITY_TIME) VALUES (@id, @time)", new InnovatorDBCommandParameterCollection
+                db.ExecuteSQL("INSERT INTO innovator.ACTIVEUSER (ID, ARAS_SESSION_ID, LAST_ACTIVITY_TIME) VALUES (@id, @id, @time)", new InnovatorDBCommandParameterCollection
                 {
                     { "@id", InnovatorDataType.String, session },
                     { "@time", InnovatorDataType.Date, lastActivity },

@@ -58,22 +58,13 @@ public sealed class VaultServerTests : IDisposable
         File.WriteAllText("vault.config", "<configuration><configSections><section name='mimeTypeModule' type='Aras.Vault.Core.MimeTypeModuleConfigurationSection, Aras.Vault.Server'/></configSections><mimeTypeModule><mimeTypes/></mimeTypeModule></configuration>");
 
         _host = new HostBuilder()
-            .ConfigureAppConfiguration(c => c.AddInMemoryCollection(new Dictionary<string, string>
-            {
-                ["InnovatorServerUrl"] = _url + "Server/InnovatorServer.aspx",
-                ["LocalPath"] = _root,
-                ["VaultLoginName"] = "vadmin",
-                ["VaultServerName"] = "Default",
-                ["TokenValidation:IssuerUri"] = "OAuthServer",
-                ["TokenValidation:Cache:Enabled"] = "false",
-                ["TokenValidation:Certificate:SourceType"] = "File",
-                ["TokenValidation:Certificate:FilePath"] = Path.Combine(_root, "oauth.cer"),
-                ["OAuthClient:ClientId"] = "VaultServer",
-                ["OAuthClient:Secret:Certificate:SourceType"] = "File",
-                ["OAuthClient:Secret:Certificate:FilePath"] = Path.Combine(_root, "client.pfx"),
-                ["VaultServerPlugins:0:Name"] = "Aras.Vault.Server.Plugins.SimpleFileUpload",
-                ["VaultServerPlugins:0:Enabled"] = "true",
-            }))
+            .ConfigureAppConfiguration(c => c.AddInMemoryCollection(Backend.Tests.Support.VaultServerSettings.Create(
+                    _url + "Server/InnovatorServer.aspx", _root, Path.Combine(_root, "oauth.cer"), Path.Combine(_root, "client.pfx")))
+                .AddInMemoryCollection(new Dictionary<string, string>
+                {
+                    ["VaultServerPlugins:0:Name"] = "Aras.Vault.Server.Plugins.SimpleFileUpload",
+                    ["VaultServerPlugins:0:Enabled"] = "true",
+                }))
             .UseSerilog()
             .ConfigureWebHostDefaults(w => w.UseTestServer(o => o.AllowSynchronousIO = true)
                 .UseSetting(WebHostDefaults.HostingStartupAssembliesKey, "Aras.Vault.Server.Plugins.SimpleFileUpload")

@@ -30,16 +30,18 @@ public sealed class InnovatorServerCollection
 /// The server (027) as its own Program and Startup compose it, hosted in process on ASP.NET
 /// Core's test server, with the shipped InnovatorServer.config as its settings and its database
 /// Backend on a stand-in database of its own made from the shipped schema. The access tokens are
-/// checked against a signing certificate made for the host; a test's settings go over the shipped
+/// checked against a signing certificate made for the host (the server's own OAuth client signs
+/// with it, as the shipped settings have it sign with 013's); a test's settings go over the shipped
 /// ones, and its Autofac registrations come after the server's (so they win). The client keeps the
-/// session cookie the server sets.
+/// session cookie the server sets. Given a URL, it listens there (Kestrel), where the other
+/// programs reach it with their own HTTP clients.
 /// </summary>
 public sealed class InnovatorServerHost : IDisposable
 {
     private readonly IHost _host;
     private readonly string _certificatePath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".crt");
 
-    public InnovatorServerHost(Action<ContainerBuilder> registrations = null, IDictionary<string, string> settings = null)
+    public InnovatorServerHost(Action<ContainerBuilder> registrations = null, IDictionary<string, string> settings = null, string url = null)
     {
         // The server keeps its cache in the process's MemoryCache.Default, which the hosts of a test
         // run share: each host starts, as a server process does, with none.
@@ -51,13 +53,15 @@ public sealed class InnovatorServerHost : IDisposable
         using (var rsa = RSA.Create(2048))
         {
             var request = new CertificateRequest("CN=OAuthServer", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
-            SigningCertificate = request.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(1));
+            SigningCertificate = request.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(365));
         }
         File.WriteAllBytes(_certificatePath, SigningCertificate.Export(X509ContentType.Cert));
+        File.WriteAllBytes(_certificatePath + ".pfx", SigningCertificate.Export(X509ContentType.Pfx));
 
         var hostSettings = new Dictionary<string, string>
         {
             ["TokenValidation:Certificate:FilePath"] = _certificatePath,
+            ["OAuthClient:Secret:Certificate:FilePath"] = _certificatePath + ".pfx",
             ["Databases:Backend:ConnectionString"] = Database.ConnectionString,
         };
         foreach (var setting in settings ?? new Dictionary<string, string>())
@@ -75,16 +79,24 @@ public sealed class InnovatorServerHost : IDisposable
         _host = Aras.Server.Program.CreateHostBuilder(context)
             .UseContentRoot(ServerFolder)
             .ConfigureAppConfiguration(config => config.AddInMemoryCollection(hostSettings))
-            .ConfigureWebHost(web => web.UseContentRoot(ServerFolder).UseTestServer())
+            .ConfigureWebHost(web => (url == null ? web.UseTestServer() : web.UseUrls(url)).UseContentRoot(ServerFolder))
             .ConfigureContainer<ContainerBuilder>(builder => registrations?.Invoke(builder))
             .Build();
         _host.Start();
-        var server = _host.GetTestServer();
-        Client = new HttpClient(new SessionCookies(server.CreateHandler())) { BaseAddress = server.BaseAddress };
+        var server = url == null ? _host.GetTestServer() : null;
+        Client = new HttpClient(new SessionCookies(server?.CreateHandler() ?? new SocketsHttpHandler { UseCookies = false })) { BaseAddress = server?.BaseAddress ?? new Uri(url) };
     }
 
     /// <summary>Passes the framework licence, as a test's own registration: tests begin behind it.</summary>
     public static void PassFrameworkLicence(ContainerBuilder builder) => builder.RegisterInstance<Aras.Server.Core.IFrameworkLicense>(new PassingFrameworkLicence());
+
+    /// <summary>A URL on 127.0.0.1 at a port that is free now.</summary>
+    public static string FreeLoopbackUrl()
+    {
+        using var probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        return $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/";
+    }
 
     /// <summary>The server's project folder, its content root.</summary>
     public static string ServerFolder { get; } = FindServerFolder();
@@ -113,13 +125,20 @@ public sealed class InnovatorServerHost : IDisposable
     /// user, in the client's session, on the database Backend; answers the reply. The host's token
     /// goes as the user token (AUTHUSERTOKEN) a client of the download token broker sends: a bearer
     /// token also passes the certificate expiration filter, whose notices need the AML engine's add
-    /// and delete.
+    /// and delete. A bearer token given goes as a client of the OAuth server sends it instead.
     /// </summary>
-    public async Task<XmlDocument> SendSoapAsync(string soapAction, string body, string userName = "admin")
+    public async Task<XmlDocument> SendSoapAsync(string soapAction, string body, string userName = "admin", string bearerToken = null)
     {
         using var request = new HttpRequestMessage(HttpMethod.Post, "/InnovatorServer.aspx") { Content = new StringContent(body, Encoding.UTF8, "text/xml") };
         request.Headers.Add("SOAPACTION", soapAction);
-        request.Headers.Add("AUTHUSERTOKEN", CreateToken("Backend", userName));
+        if (bearerToken == null)
+        {
+            request.Headers.Add("AUTHUSERTOKEN", CreateToken("Backend", userName));
+        }
+        else
+        {
+            request.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", bearerToken);
+        }
         request.Headers.Add("DATABASE", "Backend");
         using var response = await Client.SendAsync(request);
         var reply = new XmlDocument();
@@ -134,6 +153,7 @@ public sealed class InnovatorServerHost : IDisposable
         _host.Dispose();
         Database.Dispose();
         File.Delete(_certificatePath);
+        File.Delete(_certificatePath + ".pfx");
     }
 
     private static string FindServerFolder()
