@@ -140,17 +140,25 @@ public sealed class ProgramsLoginTests : IDisposable
     }
 
     [Fact(Skip = "A bearer token passes the certificate expiration filter, whose notices wait for the write engine (ICreateItemModule, IDelete).")]
-    public async Task TheObjectModel_LogsTheShippedAdministratorIn_AndIsRefusedWithTheServersFaults()
+    public async Task TheObjectModel_LogsTheShippedAdministratorIn_UntilLogout()
     {
         var connection = Connection("admin", "admin");
         var login = await Task.Run(connection.Login);
         var innovator = new Innovator(connection);
+        var userId = innovator.getUserID();
         await Task.Run(connection.Logout);
+
+        Assert.False(login.isError(), login.isError() ? login.getErrorString() : null);
+        Assert.Equal(AdminId, userId);
+        Assert.Null(innovator.getUserID());
+    }
+
+    [Fact]
+    public async Task TheObjectModel_IsRefusedWithTheServersFaults()
+    {
         var wrongPassword = await Assert.ThrowsAsync<InvalidOperationException>(() => Task.Run(Connection("admin", "wrong").Login));
         var unknownUser = await Assert.ThrowsAsync<InvalidOperationException>(() => Task.Run(Connection("nobody", "admin").Login));
 
-        Assert.False(login.isError(), login.isError() ? login.getErrorString() : null);
-        Assert.Equal(AdminId, innovator.getUserID());
         Assert.EndsWith("(400) invalid_grant Authentication failed for admin.", wrongPassword.Message);
         Assert.EndsWith("(400) invalid_grant Authentication failed for nobody.", unknownUser.Message);
     }
