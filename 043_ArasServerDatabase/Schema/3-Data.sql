@@ -818,6 +818,9 @@ FROM (VALUES
 	(N'FileType', N'extension', N'string', NULL, 32, 2),
 	(N'FileType', N'mimetype', N'string', NULL, 128, 3),
 	(N'FileType', N'description', N'string', NULL, 512, 4),
+	(N'FileType', N'use_regular_expression', N'boolean', NULL, 1, 5),
+	(N'FileType', N'regular_expression', N'string', NULL, 512, 6),
+	(N'FileType', N'priority', N'integer', NULL, NULL, 7),
 	(N'File', N'filename', N'string', NULL, 256, 1),
 	(N'File', N'file_type', N'item', N'FileType', 32, 2),
 	(N'File', N'file_size', N'integer', NULL, NULL, 3),
@@ -1133,6 +1136,12 @@ INSERT INTO [innovator].[CONVERSIONRULE] ([ID], [KEYED_NAME], [NAME], [ENABLED],
 	('4667C6F17B5BA0C009FC9A82D6F142E2', N'LORRELIN.Notification.Rule', N'LORRELIN.Notification.Rule', '1', 5, 60, 24, '4667C6F17B5BA0C009FC9A82D6F142E2', GETDATE(), 'D68C7DF86C60B72BC4B739644881A3B6', '5DCBFD23621BF68173B5FCFD4D04727C', '1', 1, 'A', '0', '0', '0', 'FAC57F8BE006CE5D1C22479AE82F2ADA'),
 	('21A9190D7ADB7912AF7D0F065CB42F37', N'LORRELIN.UpdateNotification.Rule', N'LORRELIN.UpdateNotification.Rule', '1', 5, 60, 24, '21A9190D7ADB7912AF7D0F065CB42F37', GETDATE(), 'D68C7DF86C60B72BC4B739644881A3B6', '5DCBFD23621BF68173B5FCFD4D04727C', '1', 1, 'A', '0', '0', '0', 'FAC57F8BE006CE5D1C22479AE82F2ADA'),
 	('43C6AC18D7D048728AA73EC68FC086E4', N'LORRELIN.EmailDigestNotification.Rule', N'LORRELIN.EmailDigestNotification.Rule', '1', 5, 60, 24, '43C6AC18D7D048728AA73EC68FC086E4', GETDATE(), 'D68C7DF86C60B72BC4B739644881A3B6', '5DCBFD23621BF68173B5FCFD4D04727C', '1', 1, 'A', '0', '0', '0', 'FAC57F8BE006CE5D1C22479AE82F2ADA');
+GO
+
+-- The file type of text files: the vault finds a file's type by the regular expressions of the file
+-- types (on the file's extension), and reads the newest modified_on of them.
+INSERT INTO [innovator].[FILETYPE] ([ID], [KEYED_NAME], [NAME], [EXTENSION], [MIMETYPE], [USE_REGULAR_EXPRESSION], [REGULAR_EXPRESSION], [PRIORITY], [CONFIG_ID], [CREATED_ON], [MODIFIED_ON], [CREATED_BY_ID], [PERMISSION_ID], [IS_CURRENT], [GENERATION], [MAJOR_REV], [IS_RELEASED], [NOT_LOCKABLE], [NEW_VERSION], [ITEMTYPE]) VALUES
+	('BDBC883FEF574214AE7B93A6C366A2F3', N'Text', N'Text', N'txt', N'text/plain', '1', N'\.txt$', 1, 'BDBC883FEF574214AE7B93A6C366A2F3', GETDATE(), GETDATE(), 'D68C7DF86C60B72BC4B739644881A3B6', '5DCBFD23621BF68173B5FCFD4D04727C', '1', 1, 'A', '0', '0', '0', 'AB4B391EFADD98FA79026BAE75F63B6F');
 GO
 
 -- Time zones by their Windows names, with their standard offsets from UTC in seconds.

@@ -54,8 +54,9 @@ namespace Aras.Server.Core.SoapActions
     }
 
     /// <summary>
-    /// Runs a client request's SOAP action: ApplyAML and ApplyItem go to the AML engine, any other
-    /// name to the SOAP action registered under it.
+    /// Runs a client request's SOAP action: ApplyAML and ApplyItem (and GetItem, which the vault
+    /// sends with its get of the file types) go to the AML engine, any other name to the SOAP
+    /// action registered under it.
     /// </summary>
     internal sealed class ApplySoapAction : IApplySoapAction
     {
@@ -80,7 +81,8 @@ namespace Aras.Server.Core.SoapActions
             {
                 _applyAml.Value.Apply(requestDom, responseDom);
             }
-            else if (string.Equals(soapAction, "ApplyItem", StringComparison.OrdinalIgnoreCase))
+            else if (string.Equals(soapAction, "ApplyItem", StringComparison.OrdinalIgnoreCase)
+                || string.Equals(soapAction, "GetItem", StringComparison.OrdinalIgnoreCase))
             {
                 _applyItem.Value.ApplyItem(requestDom, responseDom);
             }

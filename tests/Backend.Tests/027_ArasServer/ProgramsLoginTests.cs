@@ -72,7 +72,7 @@ public sealed class ProgramsLoginTests : IDisposable
 
     private static string Result(System.Xml.XmlDocument reply, string path) => reply.SelectSingleNode("//Result/" + path)?.InnerText;
 
-    [Fact(Skip = "A bearer token passes the certificate expiration filter, whose notices wait for the write engine (ICreateItemModule, IDelete).")]
+    [Fact]
     public async Task PasswordGrant_GivesATokenOfTheShippedAdministrator_WhichOpensASessionAtTheServer_UntilLogoff()
     {
         var grant = await PasswordGrant("admin", AdminMd5);
@@ -139,7 +139,7 @@ public sealed class ProgramsLoginTests : IDisposable
         return new HttpServerConnection(_serverUrl + "InnovatorServer.aspx", "Backend", new BearerTokenAuthenticator(tokens, document.ProtocolType), null, null);
     }
 
-    [Fact(Skip = "A bearer token passes the certificate expiration filter, whose notices wait for the write engine (ICreateItemModule, IDelete).")]
+    [Fact]
     public async Task TheObjectModel_LogsTheShippedAdministratorIn_UntilLogout()
     {
         var connection = Connection("admin", "admin");
@@ -163,7 +163,7 @@ public sealed class ProgramsLoginTests : IDisposable
         Assert.EndsWith("(400) invalid_grant Authentication failed for nobody.", unknownUser.Message);
     }
 
-    [Fact(Skip = "A bearer token passes the certificate expiration filter, whose notices wait for the write engine (ICreateItemModule, IDelete).")]
+    [Fact]
     public async Task TheVault_GetsTheAdministratorsFileThroughADownloadToken_WhichItRedeemsOnce()
     {
         const string FileId = "A1B2C3D4E5F60718293A4B5C6D7E8F90";

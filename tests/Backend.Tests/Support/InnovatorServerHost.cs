@@ -53,7 +53,7 @@ public sealed class InnovatorServerHost : IDisposable
         using (var rsa = RSA.Create(2048))
         {
             var request = new CertificateRequest("CN=OAuthServer", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
-            SigningCertificate = request.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(365));
+            SigningCertificate = request.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(1));
         }
         File.WriteAllBytes(_certificatePath, SigningCertificate.Export(X509ContentType.Cert));
         File.WriteAllBytes(_certificatePath + ".pfx", SigningCertificate.Export(X509ContentType.Pfx));
