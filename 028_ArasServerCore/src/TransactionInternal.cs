@@ -8,7 +8,8 @@ namespace Aras.Server.Core
 {
     /// <summary>
     /// The work a request queues for after its main transaction: the post methods of promotions run
-    /// as the server methods they name, on their items; the e-mails of a promotion are the State
+    /// as the server methods they name, on their items (as the server's own steps, whoever may run
+    /// the method); the e-mails of a promotion are the State
     /// EMail rows of the new state, each EMail Message sent to its target identity for every
     /// promoted item; the workflow e-mails go to their identities. Each run throws the first fault.
     /// No part queues changed items or merge locks in a transaction, so the relationship check and
@@ -16,19 +17,19 @@ namespace Aras.Server.Core
     /// </summary>
     internal sealed class TransactionInternal : ITransaction
     {
-        private readonly List<(XmlElement Item, string MethodName)> _postMethods = new();
+        private readonly List<XmlElement> _postMethods = new();
         private readonly List<(string StateId, string ItemXml)> _promoteEmails = new();
         private readonly List<WorkflowEmail> _workflowEmails = new();
         private readonly IActionProcessor _actionProcessor;
-        private readonly Lazy<IMethodEvaluator> _methodEvaluator;
+        private readonly Lazy<IApplyMethod> _applyMethod;
         private readonly IErrorLookup _errorLookup;
         private readonly IDatabase _database;
         private readonly ICacheIdentity _cacheIdentity;
 
-        public TransactionInternal(IActionProcessor actionProcessor, Lazy<IMethodEvaluator> methodEvaluator, IErrorLookup errorLookup, IDatabase database, ICacheIdentity cacheIdentity)
+        public TransactionInternal(IActionProcessor actionProcessor, Lazy<IApplyMethod> applyMethod, IErrorLookup errorLookup, IDatabase database, ICacheIdentity cacheIdentity)
         {
             _actionProcessor = actionProcessor;
-            _methodEvaluator = methodEvaluator;
+            _applyMethod = applyMethod;
             _errorLookup = errorLookup;
             _database = database;
             _cacheIdentity = cacheIdentity;
@@ -36,7 +37,9 @@ namespace Aras.Server.Core
 
         public void TransactionAddPostMethod(XmlElement item, string methodName, string toStateId, string transitionId)
         {
-            _postMethods.Add(((XmlElement)item.CloneNode(true), methodName));
+            var methodItem = BaseXml.CreateNewXMLDocument(item.OuterXml).DocumentElement;
+            methodItem.SetAttribute("action", methodName);
+            _postMethods.Add(methodItem);
         }
 
         public bool TransactionAddPromoteEmail(string stateId, string transitionId, string itemXml)
@@ -58,10 +61,11 @@ namespace Aras.Server.Core
 
         public void TransactionExecutePostMethods()
         {
-            foreach (var (item, methodName) in Dequeue(_postMethods))
+            foreach (var item in Dequeue(_postMethods))
             {
                 var outDom = BaseXml.CreateNewXMLDocument();
-                if (!_methodEvaluator.Value.ExecuteMethodByName(_errorLookup, BaseXml.CreateNewXMLDocument(item.OuterXml), outDom, methodName))
+                _applyMethod.Value.ApplyMethodInternal(item.OwnerDocument, outDom);
+                if (Soap.HasAnyFault(outDom))
                 {
                     throw new InnovatorServerException(outDom);
                 }

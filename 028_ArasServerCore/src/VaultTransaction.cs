@@ -45,6 +45,14 @@ namespace Aras.Server.Core
     /// </summary>
     internal sealed class DerivedRelationshipsChangeTracker : IDerivedRelationshipsChangeTracker
     {
+        public void BeforeAction(string actionName, ChangeType changeType, ItemTypeInfo itemType, string[] idlist)
+        {
+        }
+
+        public void AfterAction(ChangeType changeType, ItemTypeInfo itemType, string[] idlist)
+        {
+        }
+
         public void FlushTracks()
         {
         }

@@ -1,8 +1,10 @@
 using System;
 using System.Collections;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using Aras.Server.Core;
+using Aras.Server.MethodEvaluation.MethodTemplates;
 
 namespace Aras.Server.MethodEvaluation
 {
@@ -15,11 +17,15 @@ namespace Aras.Server.MethodEvaluation
     {
         private readonly IBaseCache _baseCache;
         private readonly IDatabase _database;
+        private readonly IMethodTemplateProvider _methodTemplateProvider;
+        private readonly IInternalMethodMap _internalMethodMap;
 
-        public CacheMethod(IBaseCache baseCache, IDatabase database)
+        public CacheMethod(IBaseCache baseCache, IDatabase database, IMethodTemplateProvider methodTemplateProvider, IInternalMethodMap internalMethodMap)
         {
             _baseCache = baseCache;
             _database = database;
+            _methodTemplateProvider = methodTemplateProvider;
+            _internalMethodMap = internalMethodMap;
         }
 
         public string GetMethodIdByName(string method_name) => Get("name", method_name)?.Info.Id;
@@ -50,12 +56,17 @@ namespace Aras.Server.MethodEvaluation
             }
 
             var code = rs.GetValue("method_code", string.Empty);
+            var methodType = rs.GetValue<string>("method_type");
             return new CachedMethod(new CacheMethodInfo
             {
                 Id = rs.GetValue<string>("id"),
                 Name = rs.GetValue<string>("name"),
-                MethodType = rs.GetValue<string>("method_type"),
+                MethodType = methodType,
                 MethodCode = code,
+                // A method of a type the method config does not compile whose code is one name
+                // ("Namespace.Class,Assembly") of a method class of the server.
+                IsInternalMethod = !_methodTemplateProvider.MethodTypeSupported(methodType) && code.Length > 0 && !code.Any(char.IsWhiteSpace)
+                    && _internalMethodMap.GetMethodType(code) != null,
                 ExecutionAllowedTo = rs.GetValue<string>("execution_allowed_to"),
                 Version = Convert.ToString(rs["generation", string.Empty], System.Globalization.CultureInfo.InvariantCulture),
                 CheckSum = Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(code))),

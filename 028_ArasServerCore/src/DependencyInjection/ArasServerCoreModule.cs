@@ -6,6 +6,7 @@ using Aras.Server.Core.SoapActions;
 using Aras.Server.ItemAnalysis.Suppressions.Core;
 using Aras.Server.CustomizationsFramework.Autofac;
 using Autofac;
+using Autofac.Features.ResolveAnything;
 
 namespace Aras.Server.Core.DependencyInjection
 {
@@ -89,6 +90,12 @@ namespace Aras.Server.Core.DependencyInjection
                 .AssignableTo<IInternalMethod>()
                 .AsSelf()
                 .PreserveExistingDefaults();
+            // Those of the other parts are made when first asked for.
+            builder.RegisterSource(new AnyConcreteTypeNotAlreadyRegisteredSource(type => typeof(IInternalMethod).IsAssignableFrom(type)));
+            builder.RegisterType<InternalMethodsFactory>().As<IInternalMethodsFactory>();
+            builder.RegisterType<ApplyMethodImplementation>().As<IApplyMethod>();
+            builder.RegisterType<ChangeTrackerInternal>().As<IChangeTracker>().InstancePerLifetimeScope();
+            builder.RegisterType<ContextState>().As<IContextState>().InstancePerLifetimeScope();
         }
 
         private static Lazy<T> Deferred<T>(IComponentContext context)

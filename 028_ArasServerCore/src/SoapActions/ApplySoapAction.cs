@@ -175,7 +175,7 @@ namespace Aras.Server.Core.SoapActions
                     }
                     else
                     {
-                        _scope.Resolve<IMethodEvaluator>().ExecuteMethodByName(_errorLookup, inDom, outDom, action);
+                        _scope.Resolve<IApplyMethod>().Apply(inDom, outDom);
                     }
 
                     break;

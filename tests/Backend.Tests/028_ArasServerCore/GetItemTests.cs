@@ -17,7 +17,7 @@ namespace Backend.Tests.ArasServerCore
         private const string Axle = "A0000000000000000000000000000002";
         private const string Hub = "A0000000000000000000000000000003";
 
-        private static void Insert(InnovatorServerHost server, string table, params (string Column, string Value)[] values)
+        internal static void Insert(InnovatorServerHost server, string table, params (string Column, string Value)[] values)
         {
             var parameters = new InnovatorDBCommandParameterCollection();
             foreach (var (column, value) in values)
