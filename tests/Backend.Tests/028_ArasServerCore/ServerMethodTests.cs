@@ -61,6 +61,20 @@ namespace Backend.Tests.ArasServerCore
         }
 
         [Fact]
+        public async Task TheItemTypesOnBeforeAddMethod_ChangesTheItemAdded()
+        {
+            using var server = new InnovatorServerHost(InnovatorServerHost.PassFrameworkLicence);
+            AddMethod(server, "F0000000000000000000000000000005", "PartNamed", "item.setProperty(\"name\", \"Named \" + item.getProperty(\"item_number\")); return null;");
+            GetItemTests.Insert(server, "SERVER_EVENT", ("ID", "F1000000000000000000000000000005"), ("SOURCE_ID", PartType), ("RELATED_ID", "F0000000000000000000000000000005"), ("SERVER_EVENT", "onBeforeAdd"), ("SORT_ORDER", "1"));
+
+            var added = await Apply(server, "<Item type='Part' action='add' id='A0000000000000000000000000000005'><item_number>P-500</item_number></Item>");
+            var part = await Apply(server, "<Item type='Part' action='get' id='A0000000000000000000000000000005' select='name'/>");
+
+            Assert.Null(added.SelectSingleNode("//faultstring"));
+            Assert.Equal("Named P-500", part.SelectSingleNode("//Result/Item/name")?.InnerText);
+        }
+
+        [Fact]
         public async Task TheItemTypesOnBeforeGetAndOnAfterGetMethods_ChangeWhatAGetAnswers_UnlessServerEventsAreOff()
         {
             using var server = new InnovatorServerHost(InnovatorServerHost.PassFrameworkLicence);

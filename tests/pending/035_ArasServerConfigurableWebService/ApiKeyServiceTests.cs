@@ -7,8 +7,8 @@ using Xunit;
 namespace Backend.Tests.ConfigurableWebServices
 {
     /// <summary>
-    /// Waits for the core's internal methods factory and revisions (IInternalMethodsFactory,
-    /// IRevisions), without which the web services controller is not made; then it joins ApiKeyTests.
+    /// Waits for an implementation of 035's IRequestSenderFactory, without which the web services
+    /// controller is not made (its vault operations take it); then it joins ApiKeyTests.
     /// </summary>
     public partial class ApiKeyTests
     {
