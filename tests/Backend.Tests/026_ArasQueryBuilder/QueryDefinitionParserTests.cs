@@ -1,172 +1,102 @@
-using System;
-using System.Collections.Generic;
 using System.Linq;
+using System.Security;
+using System.Threading.Tasks;
 using System.Xml;
-using Aras.IOM;
-using Aras.QueryBuilder;
-using Aras.QueryBuilder.DataModel;
+using Backend.Tests.Support;
 using Xunit;
+using static Backend.Tests.QueryBuilder.QueryBuilderTests;
 
 namespace Backend.Tests.QueryBuilder
 {
+    /// <summary>
+    /// Query definitions as the server reads them (qry_ExecuteQueryDefinition): their conditions,
+    /// select and sort properties, start filter, parameters and aggregates, on the parts P-100 Wheel,
+    /// P-200 Axle and P-300 Hub, the wheel's BOM holding 4 axles and 2 hubs.
+    /// </summary>
+    [Collection(nameof(InnovatorServerHost))]
     public class QueryDefinitionParserTests
     {
-        private sealed class NoServer : IServerConnection
+        private static string Escape(string xml) => SecurityElement.Escape(xml);
+
+        private static Task<XmlDocument> Run(InnovatorServerHost server, string relationships) =>
+            server.SendSoapAsync("ApplyAML", "<AML><Item type='qry_QueryDefinition' action='qry_ExecuteQueryDefinition'><Relationships>" + relationships + "</Relationships></Item></AML>");
+
+        /// <summary>The names of the parts whose filter is given, with the BOM reference R1 under them.</summary>
+        private static async Task<string[]> Names(InnovatorServerHost server, string partFilter, string more = "")
         {
-            public void CallAction(string actionName, XmlDocument inDom, XmlDocument outDom) => throw new NotSupportedException();
-            public string getUserID() => "U1";
-            public string GetDatabaseName() => "Main";
-            public string getFileUrl(string fileId, UrlType type, VaultUrlType vaultUrlType) => throw new NotSupportedException();
+            var reply = await Run(server, BomDefinition(partFilter) + more);
+            Assert.Null(reply.SelectSingleNode("//faultstring")?.InnerText);
+            return reply.SelectNodes("//Result/Item/name").Cast<XmlElement>().Select(n => n.InnerText).ToArray();
         }
 
-        private sealed class Properties : IPropertiesProvider
-        {
-            public IReadOnlyCollection<QueryItemPropertyModel> GetAvailableProperties(QueryItemModel queryItemModel) =>
-                new[] { "id", "name", "source_id", "related_id", "state" }
-                    .Select(n => new QueryItemPropertyModel(n, n, n, "string", false, n, queryItemModel.RefId)).ToList();
-        }
-
-        internal static readonly Innovator Inn = new Innovator(new NoServer());
-
-        private static string Esc(string xml) => System.Security.SecurityElement.Escape(xml);
-
-        private const string BomJoin = "<condition><eq><property name='id' query_items_xpath=\"../Item[ref_id='P']\"/><property name='source_id'/></eq></condition>";
-
-        /// <summary>A part (P) with its BOM relationships (B) under it.</summary>
-        internal static Item Definition(string partFilter = null, string rootFilter = null, string parameters = "", string bomFilter = null)
-        {
-            var item = Inn.newItem();
-            item.loadAML($@"<Item type=""qry_QueryDefinition""><Relationships>
-<Item type=""qry_QueryItem""><alias>Part</alias><item_type>T1</item_type><ref_id>P</ref_id>
-  <filter_xml>{Esc(partFilter ?? "")}</filter_xml>
-  <Relationships>
-    <Item type=""qry_QueryItemSelectProperty""><property_name>name</property_name></Item>
-    <Item type=""qry_QueryItemSortProperty""><property_name>state</property_name><sort_order>2</sort_order></Item>
-    <Item type=""qry_QueryItemSortProperty""><property_name>name</property_name><sort_order>1</sort_order><sort_order_direction>descending</sort_order_direction></Item>
-  </Relationships></Item>
-<Item type=""qry_QueryItem""><alias>Bom</alias><item_type>T2</item_type><ref_id>B</ref_id></Item>
-<Item type=""qry_QueryReference""><child_ref_id>P</child_ref_id><filter_xml>{Esc(rootFilter ?? "")}</filter_xml></Item>
-<Item type=""qry_QueryReference""><ref_id>R</ref_id><parent_ref_id>P</parent_ref_id><child_ref_id>B</child_ref_id>
-  <filter_xml>{Esc(bomFilter ?? BomJoin)}</filter_xml></Item>
-{parameters}
-</Relationships></Item>");
-            return item;
-        }
-
-        internal static QueryDefinition Parse(Item definition, bool xpath = false) =>
-            new QueryDefinitionParser(new Properties()) { EnableQueryItemsXPathOnQueryItemProcessing = xpath }.Parse(definition);
+        private static string Parameter(string name, string value) => $"<Item type='qry_QueryParameter'><name>{name}</name><value>{value}</value></Item>";
 
         [Fact]
-        public void Parse_BuildsTheQueryTreeFromTheDefinitionItem()
+        public async Task Definition_ReadsConditionsAndTheSelectAndSortProperties()
         {
-            var definition = Parse(Definition("<condition><and><eq><property name='state'/><constant>Released</constant></eq><null><property name='name'/></null></and></condition>"));
+            using var server = ServerWithParts();
+            const string filter = "<condition><and><like><property name='item_number'/><constant>P-%</constant></like>"
+                + "<not><eq><property name='name'/><constant>Axle</constant></eq></not><null><property name='description'/></null></and></condition>";
+            var part = QueryItem("P", "Part", Part, filter, "name").Replace("</Relationships>",
+                "<Item type='qry_QueryItemSortProperty'><property_name>item_number</property_name><sort_order>2</sort_order></Item>"
+                + "<Item type='qry_QueryItemSortProperty'><property_name>name</property_name><sort_order>1</sort_order><sort_order_direction>descending</sort_order_direction></Item></Relationships>");
 
-            var part = definition.QueryItem;
-            Assert.Equal(("Part", "T1", "P"), (part.Alias, part.ItemTypeId, part.RefId));
-            Assert.Empty(part.IncomingReferences);
-            Assert.Equal(new[] { "name" }, part.SelectPropertyNames);
-            Assert.Equal(new[] { ("name", true), ("state", false) }, part.SortOrder.Select(s => (s.Property.Name, s.Desc)));
+            var reply = await Run(server, part + QueryReference("S", "", "P", ""));
 
-            var and = Assert.IsType<AndExpression>(part.Condition);
-            var eq = Assert.IsType<EqualExpression>(and.Expressions[0]);
-            Assert.Same(part.AvailableProperties["state"], ((Property)eq.FirstOperand).QueryItemProperty);
-            Assert.Equal("Released", ((Constant)eq.SecondOperand).Value);
-            Assert.IsType<NullExpression>(and.Expressions[1]);
-
-            var reference = Assert.Single(part.OutgoingReferences);
-            Assert.Equal("R", reference.RefId);
-            Assert.Same(part, reference.ParentQueryItem);
-            Assert.Same(reference, Assert.Single(reference.ChildQueryItem.IncomingReferences));
-            Assert.Equal("Bom", reference.ChildQueryItem.Alias);
-
-            // The join condition names the parent's id through query_items_xpath and the child's
-            // source_id by default.
-            var join = Assert.IsType<EqualExpression>(reference.Condition);
-            Assert.Same(part, ((Property)join.FirstOperand).QueryItemProperty.QueryItem);
-            Assert.Same(reference.ChildQueryItem, ((Property)join.SecondOperand).QueryItemProperty.QueryItem);
+            var items = reply.SelectNodes("//Result/Item").Cast<XmlElement>().ToArray();
+            Assert.Equal(new[] { "Wheel", "Hub" }, items.Select(i => i.SelectSingleNode("name").InnerText));
+            Assert.Null(items[0].SelectSingleNode("item_number"));
         }
 
         [Fact]
-        public void Parse_StartReferenceWithFilterBecomesTheRootsIncomingReference()
+        public async Task Definition_StartFilterAndParameters_RestrictTheRoot()
         {
-            var definition = Parse(Definition(rootFilter: "<condition><in><property name='id'/><constant>1</constant><constant>2</constant></in></condition>"));
+            using var server = ServerWithParts();
+            var start = "<condition><in><property name='id'/><constant>" + Wheel + "</constant><constant>" + Hub + "</constant></in></condition>";
+            var byParameter = "<condition><like><property name='name'/><constant>$Name</constant></like></condition>";
 
-            var start = Assert.Single(definition.QueryItem.IncomingReferences);
-            Assert.Null(start.ParentQueryItem);
-            Assert.Equal(new[] { "1", "2" }, Assert.IsType<InExpression>(start.Condition).InCollection);
+            var started = await Run(server, BomDefinition("").Replace("<ref_id>S</ref_id><parent_ref_id></parent_ref_id><child_ref_id>P</child_ref_id><filter_xml></filter_xml>",
+                "<ref_id>S</ref_id><parent_ref_id></parent_ref_id><child_ref_id>P</child_ref_id><filter_xml>" + Escape(start) + "</filter_xml>"));
+            var named = await Names(server, byParameter, Parameter("name", "H%"));
+            var literal = await Names(server, "<condition><ne><property name='name'/><constant>$UserCountry</constant></ne></condition>");
+            var unknown = await Run(server, BomDefinition(byParameter) + Parameter("other", "H%"));
+
+            Assert.Equal(new[] { "Wheel", "Hub" }, started.SelectNodes("//Result/Item/name").Cast<XmlElement>().Select(n => n.InnerText).OrderByDescending(n => n));
+            Assert.Equal(new[] { "Hub" }, named);
+            Assert.Equal(3, literal.Length);
+            Assert.NotNull(unknown.SelectSingleNode("//faultstring"));
         }
 
         [Fact]
-        public void Parse_PutsParametersIntoConstantsAndKeepsTheRawText()
+        public async Task Definition_ComparesAggregatesOfAReference()
         {
-            var parameters = @"<Item type=""qry_QueryParameter""><name>State</name><value>Released</value></Item>";
-            var definition = Parse(Definition("<condition><like><property name='name'/><constant>$$x $state</constant></like></condition>", parameters: parameters));
+            using var server = ServerWithParts();
+            static string Compare(string op, string aggregate, string value) =>
+                $"<condition><{op}>{aggregate}<constant>{value}</constant></{op}></condition>";
+            const string path = "<query_reference_path>R1</query_reference_path>";
 
-            var constant = (Constant)((LikeExpression)definition.QueryItem.Condition).SecondOperand;
-            Assert.Equal("$x Released", constant.Value);
-            Assert.Equal("$$x $state", constant.RawValue);
-        }
-
-        [Fact]
-        public void Parse_UnknownParameterFails()
-        {
-            var parameters = @"<Item type=""qry_QueryParameter""><name>Other</name><value>1</value></Item>";
-            Assert.Throws<ArgumentException>(() => Parse(Definition("<condition><eq><property name='name'/><constant>$state</constant></eq></condition>", parameters: parameters)));
-        }
-
-        [Fact]
-        public void Parse_WithoutParametersLeavesEnvironmentAttributesAsWritten()
-        {
-            var definition = Parse(Definition("<condition><ne><property name='name'/><constant>$UserCountry</constant></ne></condition>"));
-
-            Assert.Equal("$UserCountry", ((Constant)((NotEqualExpression)definition.QueryItem.Condition).SecondOperand).RawValue);
-        }
-
-        [Fact]
-        public void Parse_QueryItemsXPathOnItemConditionsNeedsTheSwitch()
-        {
-            var filter = "<condition><eq><property name='id'/><property name='source_id' query_items_xpath=\"../Item[ref_id='B']\"/></eq></condition>";
-
-            var plain = (EqualExpression)Parse(Definition(filter)).QueryItem.Condition;
-            Assert.Equal("P", ((Property)plain.SecondOperand).QueryItemProperty.QueryItem.RefId);
-
-            var switched = (EqualExpression)Parse(Definition(filter), xpath: true).QueryItem.Condition;
-            Assert.Equal("B", ((Property)switched.SecondOperand).QueryItemProperty.QueryItem.RefId);
+            Assert.Equal(new[] { "Wheel" }, await Names(server, Compare("gt", "<count>" + path + "</count>", "0")));
+            Assert.Equal(new[] { "Axle", "Hub" }, (await Names(server, Compare("eq", "<count>" + path + "</count>", "0"))).OrderBy(n => n));
+            Assert.Equal(new[] { "Wheel" }, await Names(server, Compare("ge", "<count>" + path + "</count>", "2")));
+            Assert.Equal(new[] { "Wheel" }, await Names(server, Compare("gt", "<max name='quantity'>" + path + "</max>", "3")));
+            Assert.Empty(await Names(server, Compare("gt", "<min name='quantity'>" + path + "</min>", "3")));
+            Assert.Equal(new[] { "Wheel" }, await Names(server, "<condition><exists>" + path + "</exists></condition>"));
         }
 
         [Theory]
-        [InlineData("<condition><eq><property name='weight'/><constant>1</constant></eq></condition>", typeof(KeyNotFoundException))]
-        [InlineData("<condition><between><property name='id'/></between></condition>", typeof(NotSupportedException))]
-        [InlineData("<condition><eq><property name='id'/></eq></condition>", typeof(ArgumentException))]
-        public void Parse_RejectsConditionsItCannotRead(string filter, Type exception)
+        [InlineData("<condition><eq><property name='weight'/><constant>1</constant></eq></condition>")]
+        [InlineData("<condition><between><property name='id'/></between></condition>")]
+        [InlineData("<condition><eq><property name='id'/></eq></condition>")]
+        [InlineData("<condition><eq><property name='id'/><property name='source_id' query_items_xpath=\"../Item[ref_id='B']\"/></eq></condition>")]
+        public async Task Definition_WithAConditionItCannotRead_IsRefused(string filter)
         {
-            Assert.Throws(exception, () => Parse(Definition(filter)));
-        }
+            using var server = ServerWithParts();
 
-        [Fact]
-        public void Parse_ReferenceToUnknownQueryItemFails()
-        {
-            var definition = Definition(bomFilter: "");
-            definition.getRelationships("qry_QueryReference").getItemByIndex(1).setProperty("child_ref_id", "X");
+            var refused = await Run(server, BomDefinition(filter));
+            var unknownQueryItem = await Run(server, BomDefinition("").Replace("<child_ref_id>C</child_ref_id>", "<child_ref_id>X</child_ref_id>"));
 
-            Assert.Throws<ArgumentException>(() => Parse(definition));
-        }
-
-        [Fact]
-        public void Parse_ReadsAggregatesAndMethodCalls()
-        {
-            var definition = Parse(Definition(
-                "<condition><or><gt><count><query_reference_path>R</query_reference_path></count><constant>0</constant></gt>" +
-                "<exists><query_reference_path>R</query_reference_path></exists>" +
-                "<method name='MacPolicy.String.Contains'><property name='name'/><variable name='v'/></method><not><true/></not></or></condition>"));
-
-            var or = (OrExpression)definition.QueryItem.Condition;
-            Assert.Equal(new[] { "R" }, ((Count)((GreaterExpression)or.Expressions[0]).FirstOperand).RefIdPath);
-            Assert.Equal(new[] { "R" }, ((Exists)((ExistsExpression)or.Expressions[1]).Value).RefIdPath);
-            var method = (MethodCallExpression)or.Expressions[2];
-            Assert.Equal("MacPolicy.String.Contains", (string)method.MethodName);
-            Assert.Equal("v", ((Variable)method.Parameters[1]).Name);
-            Assert.IsType<TrueExpression>(((NotExpression)or.Expressions[3]).Expression);
+            Assert.NotNull(refused.SelectSingleNode("//faultstring"));
+            Assert.NotNull(unknownQueryItem.SelectSingleNode("//faultstring"));
         }
     }
 }

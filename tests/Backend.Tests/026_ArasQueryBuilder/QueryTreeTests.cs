@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Aras.IOM;
 using Aras.QueryBuilder;
 using Aras.QueryBuilder.DataModel;
 using Xunit;
@@ -27,16 +28,34 @@ namespace Backend.Tests.QueryBuilder
             public override void Visit(QueryDefinition queryDefinition) => Visits.Add("definition");
         }
 
-        private static QueryDefinition Parsed(string filter) =>
-            QueryDefinitionParserTests.Parse(QueryDefinitionParserTests.Definition(filter));
+        /// <summary>A part (P) with its BOM relationships (B) under it, through the reference R.</summary>
+        private static QueryDefinition Tree()
+        {
+            var part = new QueryItem { Alias = "Part", RefId = "P" };
+            foreach (var name in new[] { "id", "state" })
+            {
+                part.AvailableProperties[name] = new QueryItemProperty { Name = name, QueryItem = part };
+            }
+
+            var bom = new QueryItem { Alias = "Bom", RefId = "B" };
+            var reference = new QueryReference { RefId = "R", ParentQueryItem = part, ChildQueryItem = bom };
+            part.OutgoingReferences.Add(reference);
+            bom.IncomingReferences.Add(reference);
+            return new QueryDefinition { QueryItem = part, ExecutionPath = new List<string>() };
+        }
 
         [Fact]
         public void ConditionWalk_VisitsOperandsBeforeTheirExpression()
         {
-            var definition = Parsed("<condition><and><eq><property name='state'/><constant>Released</constant></eq><in><property name='id'/><constant>1</constant></in></and></condition>");
+            var part = Tree().QueryItem;
+            var condition = new AndExpression
+            {
+                new EqualExpression(new Property(part.AvailableProperties["state"]), new Constant("Released")),
+                new InExpression(new Property(part.AvailableProperties["id"]), new List<string> { "1" }),
+            };
             var recorder = new Recorder();
 
-            definition.QueryItem.Condition.Accept(recorder);
+            condition.Accept(recorder);
 
             Assert.Equal(new[] { "state", "Released", "eq", "id", "in", "and" }, recorder.Visits);
         }
@@ -54,7 +73,7 @@ namespace Backend.Tests.QueryBuilder
         {
             var recorder = new TreeRecorder();
 
-            Parsed(null).Accept(recorder);
+            Tree().Accept(recorder);
 
             Assert.Equal(new[] { "Bom", "R", "Part", "definition" }, recorder.Visits);
         }
@@ -62,7 +81,7 @@ namespace Backend.Tests.QueryBuilder
         [Fact]
         public void Clone_TrimsWithoutTouchingTheOriginal()
         {
-            var definition = Parsed(null);
+            var definition = Tree();
             var clone = definition.Clone();
 
             clone.QueryItem.OutgoingReferences.Clear();
@@ -98,7 +117,8 @@ namespace Backend.Tests.QueryBuilder
         [Fact]
         public void AppendParameters_UpdatesExistingAndAddsMissing()
         {
-            var definition = QueryDefinitionParserTests.Definition(parameters: @"<Item type=""qry_QueryParameter""><name>a</name><value>1</value></Item><Item type=""qry_QueryParameter""><name>b</name><value>2</value></Item>");
+            var definition = new Innovator(new HttpServerConnection("http://localhost:5000", "Backend", "admin", "admin", null, null)).newItem();
+            definition.loadAML(@"<Item type=""qry_QueryDefinition""><Relationships><Item type=""qry_QueryParameter""><name>a</name><value>1</value></Item><Item type=""qry_QueryParameter""><name>b</name><value>2</value></Item></Relationships></Item>");
 
             ParametersHelper.AppendParameters(new Dictionary<string, string> { ["a"] = "10", ["c"] = "30" }, definition);
 

@@ -1,16 +1,16 @@
-using System;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Xml;
 using Aras.IOM;
-using Aras.QueryBuilder;
-using Aras.Server.Core.Abstractions.Internal;
 using Aras.TreeGridView;
-using Aras.TreeGridView.GetTreeGridData;
 using Aras.TreeGridView.Model;
-using Microsoft.Extensions.Logging.Abstractions;
+using Backend.Tests.ArasServerCore;
+using Backend.Tests.QueryBuilder;
+using Backend.Tests.Support;
+using Newtonsoft.Json.Linq;
 using Xunit;
+using static Backend.Tests.QueryBuilder.QueryBuilderTests;
 
 namespace Backend.Tests.TreeGridView
 {
@@ -27,252 +27,172 @@ namespace Backend.Tests.TreeGridView
         }
     }
 
+    /// <summary>
+    /// Tree grid views read by the server (rb_GetTreeGridData): the parts P-100 Wheel, P-200 Axle and
+    /// P-300 Hub, in the order of their numbers (P), the lines of their BOM (B, in no row) and the
+    /// parts these point at (C).
+    /// </summary>
+    [Collection(nameof(InnovatorServerHost))]
     public class TreeGridViewTests
     {
-        private sealed class NoServer : IServerConnection
+        private const string View = "F0000000000000000000000000000001";
+        private const string SystemPermission = "5DCBFD23621BF68173B5FCFD4D04727C";
+        private static int _rows;
+
+        private static void Add(InnovatorServerHost server, string table, params (string Column, string Value)[] values) =>
+            GetItemTests.Insert(server, table, new[] { ("ID", (++_rows).ToString("X32")), ("PERMISSION_ID", SystemPermission) }.Concat(values).ToArray());
+
+        /// <summary>The view's rows: P at the top, the references given between P and C; its one column, the name.</summary>
+        private static InnovatorServerHost ServerWithView(string builderMethod = nameof(TgvNameCell), params (string Parent, string Child, string Type)[] references)
         {
-            public void CallAction(string actionName, XmlDocument inDom, XmlDocument outDom) => throw new NotSupportedException();
-            public string getUserID() => "U1";
-            public string GetDatabaseName() => "Main";
-            public string getFileUrl(string fileId, UrlType type, VaultUrlType vaultUrlType) => throw new NotSupportedException();
-        }
-
-        private sealed class Errors : IErrorLookup
-        {
-            public string Lookup(string name) => name;
-            public string Lookup(string name, string par1) => name;
-            public string Lookup(string name, string par1, string par2) => name;
-            public string Lookup(string name, object par1, string par2, string par3) => name;
-            public string Lookup(string name, params object[] parameters) => name;
-        }
-
-        private static readonly Innovator Inn = new Innovator(new NoServer());
-
-        // Query definition: part (qP) -rD-> document (qD) -rE-> file (qE); part -rO-> owner (qO).
-        private readonly QueryItem _qP = new() { RefId = "qP", Alias = "part" };
-        private readonly QueryItem _qD = new() { RefId = "qD", Alias = "doc" };
-        private readonly QueryItem _qO = new() { RefId = "qO", Alias = "owner" };
-        private readonly QueryItem _qE = new() { RefId = "qE", Alias = "file" };
-
-        public TreeGridViewTests()
-        {
-            Link("rD", _qP, _qD);
-            Link("rO", _qP, _qO);
-            Link("rE", _qD, _qE);
-        }
-
-        private static void Link(string refId, QueryItem parent, QueryItem child)
-        {
-            var reference = new QueryReference { RefId = refId, ParentQueryItem = parent, ChildQueryItem = child };
-            parent.OutgoingReferences.Add(reference);
-            child.IncomingReferences.Add(reference);
-        }
-
-        private static Item Props(string type, params string[] nameValues)
-        {
-            Item item = Inn.newItem(type);
-            for (int i = 0; i < nameValues.Length; i += 2)
+            var server = ServerWithParts();
+            const string definition = "F0000000000000000000000000000002";
+            GetItemTests.Insert(server, "QRY_QUERYDEFINITION", ("ID", definition), ("PERMISSION_ID", SystemPermission), ("NAME", "Parts"));
+            foreach (var (refId, type, select) in new[] { ("qP", Part, "name"), ("qB", PartBom, null), ("qC", Part, "name") })
             {
-                item.setProperty(nameValues[i], nameValues[i + 1]);
+                string queryItem = (++_rows).ToString("X32");
+                GetItemTests.Insert(server, "QRY_QUERYITEM", ("ID", queryItem), ("PERMISSION_ID", SystemPermission), ("SOURCE_ID", definition), ("ALIAS", refId), ("ITEM_TYPE", type), ("REF_ID", refId));
+                if (select != null)
+                {
+                    Add(server, "QRY_QUERYITEMSELECTPROPERTY", ("SOURCE_ID", queryItem), ("PROPERTY_NAME", select));
+                    Add(server, "QRY_QUERYITEMSORTPROPERTY", ("SOURCE_ID", queryItem), ("PROPERTY_NAME", "item_number"), ("SORT_ORDER", "1"));
+                }
             }
-            return item;
-        }
 
-        private static TreeRowReference Reference(string parent, string child, string type, string order = "0") =>
-            new(Props("rb_TreeRowReference", "parent_ref_id", parent, "child_ref_id", child, "reference_type", type, "view_order", order));
+            Add(server, "QRY_QUERYREFERENCE", ("SOURCE_ID", definition), ("REF_ID", "S"), ("CHILD_REF_ID", "qP"));
+            Add(server, "QRY_QUERYREFERENCE", ("SOURCE_ID", definition), ("REF_ID", "R1"), ("PARENT_REF_ID", "qP"), ("CHILD_REF_ID", "qB"),
+                ("FILTER_XML", "<condition><eq><property name='id' query_items_xpath=\"../Item[ref_id='qP']\"/><property name='source_id'/></eq></condition>"));
+            Add(server, "QRY_QUERYREFERENCE", ("SOURCE_ID", definition), ("REF_ID", "R2"), ("PARENT_REF_ID", "qB"), ("CHILD_REF_ID", "qC"),
+                ("FILTER_XML", "<condition><eq><property name='related_id' query_items_xpath=\"../Item[ref_id='qB']\"/><property name='id'/></eq></condition>"));
 
-        // Rows: parts at the top, documents as their children, owners joined into the part's row.
-        private static TreeGridViewDefinition View(params TreeRowReference[] references) => new(
-            "Parts",
-            new List<ColumnDefinition> { new(Props("rb_ColumnDefinition", "name", "name", "builder_method", nameof(TgvNameCell))) },
-            new List<TreeRowDefinition>
+            GetItemTests.Insert(server, "RB_TREEGRIDVIEW", ("ID", View), ("PERMISSION_ID", SystemPermission), ("NAME", "Parts"), ("QUERY_DEFINITION", definition));
+            Add(server, "RB_COLUMNDEFINITION", ("SOURCE_ID", View), ("NAME", "name"), ("BUILDER_METHOD", builderMethod));
+            Add(server, "RB_TREEROWDEFINITION", ("SOURCE_ID", View), ("REF_ID", "P"), ("QUERY_ITEM_REF_ID", "qP"));
+            Add(server, "RB_TREEROWDEFINITION", ("SOURCE_ID", View), ("REF_ID", "C"), ("QUERY_ITEM_REF_ID", "qC"));
+            foreach (var (parent, child, type) in new[] { ((string)null, "P", "Child") }.Concat(references))
             {
-                new(Props("rb_TreeRowDefinition", "ref_id", "P", "query_item_ref_id", "qP")),
-                new(Props("rb_TreeRowDefinition", "ref_id", "D", "query_item_ref_id", "qD")),
-                new(Props("rb_TreeRowDefinition", "ref_id", "O", "query_item_ref_id", "qO")),
-                new(Props("rb_TreeRowDefinition", "ref_id", "E", "query_item_ref_id", "qE")),
-            },
-            references.Length > 0 ? references : new List<TreeRowReference>
+                Add(server, "RB_TREEROWREFERENCE", ("SOURCE_ID", View), ("PARENT_REF_ID", parent), ("CHILD_REF_ID", child), ("REFERENCE_TYPE", type));
+            }
+
+            return server;
+        }
+
+        private static async Task<XmlDocument> GetTreeGridData(InnovatorServerHost server, string arguments) =>
+            await server.SendSoapAsync("ApplyAML", "<AML><Item type='rb_TreeGridView' id='" + View + "' action='rb_GetTreeGridData'>" + arguments + "</Item></AML>");
+
+        private static async Task<JObject> Grid(InnovatorServerHost server, string arguments) =>
+            JObject.Parse((await GetTreeGridData(server, arguments)).SelectSingleNode("//Result").InnerText);
+
+        private static string[] Names(JToken rows) => rows.Select(row => (string)row["cells"][0]["value"]).ToArray();
+
+        private static string Ids(JToken row) => string.Join(",", ((JObject)row["rowContextData"]["Entries"]).Properties().Select(entry => entry.Name + "=" + entry.Value["Id"]));
+
+        [Fact]
+        public async Task View_AnswersTheRowsOfItsQueryDefinition_WithTheirChildRows_AndRowsOfTheSameItemsShareTheirCells()
+        {
+            using var server = ServerWithView(references: ("P", "C", "Child"));
+            GetItemTests.Insert(server, "PART_BOM", ("ID", "B0000000000000000000000000000003"), ("SOURCE_ID", Hub), ("RELATED_ID", Axle), ("QUANTITY", "1"), ("PERMISSION_ID", SystemPermission));
+            int calls = TgvNameCell.Calls;
+
+            var grid = await Grid(server, "<levels>2</levels>");
+
+            var rows = grid["rows"];
+            Assert.Equal(new[] { "Wheel", "Axle", "Hub" }, Names(rows));
+            Assert.Equal(new[] { "Axle", "Hub" }, Names(rows[0]["childRows"]));
+            Assert.Equal(new[] { "Axle" }, Names(rows[2]["childRows"]));
+            Assert.Equal("qC=" + Axle, Ids(rows[2]["childRows"][0]));
+            Assert.True((bool)rows[0]["hasChildren"]);
+            Assert.Equal("part.svg", (string)grid["iconPathByKey"][(string)rows[0]["iconPath"]]);
+            // Three parts at the top and two below them: the axle's cells below the wheel and the hub are one.
+            Assert.Equal(5, TgvNameCell.Calls - calls);
+        }
+
+        [Fact]
+        public async Task View_JoinsItemsIntoTheirMastersRow_EachJoinedItemInARowOfItsOwn()
+        {
+            using var server = ServerWithView(references: ("P", "C", "Join"));
+
+            var grid = await Grid(server, "");
+
+            var rows = grid["rows"];
+            Assert.Equal(new[] { "qP=" + Wheel + ",qC=" + Axle, "qP=" + Wheel + ",qC=" + Hub, "qP=" + Axle, "qP=" + Hub }, rows.Select(Ids));
+            Assert.Equal("/R1/R2", (string)grid["qbPathByKey"][(string)rows[0]["rowContextData"]["Entries"]["qC"]["QbPathKey"]]);
+        }
+
+        [Fact]
+        public async Task View_BelowTheLevelsExpanded_TellsOnlyWhetherARowHasChildren()
+        {
+            using var server = ServerWithView(references: ("P", "C", "Child"));
+
+            var rows = (await Grid(server, "<levels>1</levels>"))["rows"];
+
+            Assert.True((bool)rows[0]["hasChildren"]);
+            Assert.Equal(JTokenType.Null, rows[0]["childRows"].Type);
+            Assert.False((bool)rows[1]["hasChildren"]);
+        }
+
+        [Fact]
+        public async Task View_ReadByTheFetchCount_EndsWithAShowMoreRow_WhoseOffsetTheNextPageSkips()
+        {
+            using var server = ServerWithView();
+
+            var first = (await Grid(server, "<fetch>1</fetch>"))["rows"];
+            var second = await Grid(server, "<fetch>1</fetch><offset_info>{\"CurrentOffsetByQbPath\":{\"SkipRowsCount\":1}}</offset_info>");
+
+            Assert.Equal(new[] { "Wheel", "Show more..." }, Names(first));
+            Assert.Equal(("show_more", 1), ((string)first[1]["cells"][0]["link"], (int)first[1]["offsetInfo"]["CurrentOffsetByQbPath"]["SkipRowsCount"]));
+            Assert.Equal(new[] { "Axle", "Show more..." }, Names(second["rows"]));
+            Assert.Equal(2, (int)second["rows"][1]["offsetInfo"]["CurrentOffsetByQbPath"]["SkipRowsCount"]);
+            Assert.Equal("1", (string)second["rows"][0]["iconPath"]);
+        }
+
+        [Fact]
+        public async Task View_ThatCannotBeBuilt_IsRefused()
+        {
+            using var server = ServerWithView("", ("P", "C", "Child"), ("P", "C", "Join"));
+
+            var childAndJoin = await GetTreeGridData(server, "<levels>2</levels>");
+            server.Database.ExecuteSQL("DELETE FROM [innovator].[RB_TREEROWREFERENCE] WHERE [REFERENCE_TYPE] = 'Join'");
+            var noBuilderMethod = await GetTreeGridData(server, "");
+
+            Assert.NotNull(childAndJoin.SelectSingleNode("//faultstring"));
+            Assert.Contains("rb_MissingBuilderMethod", noBuilderMethod.SelectSingleNode("//faultstring")?.InnerText);
+        }
+
+        [Fact]
+        public async Task View_OfMoreItemsThanTgvMaxFetchItemsCount_IsRefused()
+        {
+            using var server = ServerWithView();
+            Add(server, "VARIABLE", ("NAME", "tgv_MaxFetchItemsCount"), ("VALUE", "2"));
+
+            var tooMany = await GetTreeGridData(server, "");
+
+            Assert.NotNull(tooMany.SelectSingleNode("//faultstring"));
+        }
+
+        [Fact]
+        public void RowDefinitions_AChildReferenceWinsOverAJoin_AndAnUnmappedQueryItemMapsToNone()
+        {
+            var inn = new Innovator(new HttpServerConnection("http://localhost:5000", "Backend", "admin", "admin", null, null));
+            Item Props(string type, params string[] nameValues)
             {
-                Reference(null, "P", "Child"), Reference("P", "D", "Child"), Reference("P", "O", "Join"), Reference("D", "E", "Child"),
-            },
-            new List<LocalStyle>());
+                Item item = inn.newItem(type);
+                for (int i = 0; i < nameValues.Length; i += 2)
+                {
+                    item.setProperty(nameValues[i], nameValues[i + 1]);
+                }
 
-        private static QueryResultItem Result(QueryItem queryItem, string path, string id)
-        {
-            var doc = new XmlDocument();
-            doc.LoadXml($"<Item alias=\"{queryItem.Alias}\"><name>{id.ToUpperInvariant()}</name></Item>");
-            var executionPath = new ExecutionPathVariable(path.Split('/', StringSplitOptions.RemoveEmptyEntries));
-            return new QueryResultItem(doc.DocumentElement, queryItem, executionPath, new ReadOnlyDictionary<string, string>(new Dictionary<string, string> { ["id"] = id }));
-        }
+                return item;
+            }
 
-        private static TgvFlatXmlHelper Helper(TreeGridViewDefinition view, int? fetch = null, int levels = 0, int maxFetch = 1000) =>
-            new(view, fetch, levels, new PathManager(new Errors(), maxFetch), null, null, NullLoggerFactory.Instance);
+            var rows = new[] { "P", "D", "O" }.Select(r => new TreeRowDefinition(Props("rb_TreeRowDefinition", "ref_id", r, "query_item_ref_id", "q" + r))).ToList();
+            var references = new[] { (null, "P", "Child"), ("P", "O", "Join"), ("D", "O", "Child"), ("P", "D", "Join") }
+                .Select(r => new TreeRowReference(Props("rb_TreeRowReference", "parent_ref_id", r.Item1, "child_ref_id", r.Item2, "reference_type", r.Item3))).ToList();
+            var cache = new TgvFlatXmlCache(new TreeGridViewDefinition("Parts", new List<ColumnDefinition>(), rows, references, new List<LocalStyle>()));
 
-        private static string Ids(TreeRow row) => string.Join(",", row.ContextItems.Select(i => i.QueryItemResult.ItemId));
-
-        [Fact]
-        public void Query_results_become_rows_with_joined_items_and_child_rows()
-        {
-            var helper = Helper(View());
-            QueryResultItem p1 = Result(_qP, "/", "p1"), p2 = Result(_qP, "/", "p2");
-            helper.FlushRoot(p1);
-            helper.FlushRoot(p2);
-            p1.ChildItems.Add(Result(_qD, "/rD", "d1"));
-            p1.ChildItems.Add(Result(_qO, "/rO", "o1"));
-            p2.ChildItems.Add(Result(_qD, "/rD", "d2"));
-            helper.FlushChildsOf(new[] { p1, p2 });
-            helper.CompleteFlush();
-
-            List<TreeRow> rows = helper.RootTreeRow.ChildRows;
-            Assert.Equal(new[] { "p1,o1", "p2" }, rows.Select(Ids));
-            Assert.Equal("P", rows[0].RowDefinition.RefId);
-            Assert.Equal("d1", Ids(rows[0].ChildRows.Single()));
-            Assert.Equal("D", rows[0].ChildRows[0].RowDefinition.RefId);
-            Assert.Equal("/rO", rows[0].ContextData.Entries["qO"].QbPath);
-        }
-
-        [Fact]
-        public void Each_join_alternative_gives_its_own_row()
-        {
-            var helper = Helper(View());
-            QueryResultItem p1 = Result(_qP, "/", "p1");
-            helper.FlushRoot(p1);
-            p1.ChildItems.Add(Result(_qO, "/rO", "o1"));
-            p1.ChildItems.Add(Result(_qO, "/rO", "o2"));
-            helper.FlushChildsOf(new[] { p1 });
-            helper.CompleteFlush();
-
-            Assert.Equal(new[] { "p1,o1", "p1,o2" }, helper.RootTreeRow.ChildRows.Select(Ids));
-        }
-
-        [Fact]
-        public void Child_reference_wins_over_join_and_unmapped_query_items_map_to_none()
-        {
-            var cache = new TgvFlatXmlCache(View(Reference(null, "P", "Child"), Reference("P", "O", "Join"), Reference("D", "O", "Child"), Reference("P", "D", "Join")));
             Assert.Equal(TgvFlatXmlMapOption.TopOrChild, cache.GetMapOption("qO"));
             Assert.Equal(TgvFlatXmlMapOption.Join, cache.GetMapOption("qD"));
             Assert.Equal(TgvFlatXmlMapOption.None, cache.GetMapOption("qX"));
-        }
-
-        [Fact]
-        public void Row_definition_that_is_both_child_and_join_of_one_master_is_refused()
-        {
-            var helper = Helper(View(Reference(null, "P", "Child"), Reference("P", "O", "Join"), Reference("P", "O", "Child")));
-            QueryResultItem p1 = Result(_qP, "/", "p1");
-            helper.FlushRoot(p1);
-            p1.ChildItems.Add(Result(_qO, "/rO", "o1"));
-            Assert.Throws<InvalidOperationException>(() => helper.FlushChildsOf(new[] { p1 }));
-        }
-
-        [Fact]
-        public void Queries_below_the_expanded_levels_fetch_one_master_row_and_skip_joins()
-        {
-            var helper = Helper(View(), levels: 1);
-            QueryResultItem p1 = Result(_qP, "/", "p1");
-            helper.FlushRoot(p1);
-            var fetch = new GetItemFetchConfiguration();
-            Assert.True(helper.NeedExecuteJoinQuery(Variables("rD"), _qD, fetch, null, out _));
-            Assert.Null(fetch.Fetch);
-
-            p1.ChildItems.Add(Result(_qD, "/rD", "d1"));
-            helper.FlushChildsOf(new[] { p1 });
-            Assert.True(helper.NeedExecuteJoinQuery(Variables("rD", "rE"), _qE, fetch, null, out _));
-            Assert.Equal(1, fetch.Fetch);
-            Assert.False(helper.NeedExecuteJoinQuery(Variables("rD", "rO"), _qO, new GetItemFetchConfiguration(), null, out _));
-            Assert.False(helper.NeedExecuteJoinQuery(Variables("rX", "rE"), _qE, new GetItemFetchConfiguration(), null, out _));
-        }
-
-        private static VariableStorage Variables(params string[] path)
-        {
-            var variables = new VariableStorage();
-            variables.SetVariable("ExecutionPath", new ExecutionPathVariable(path));
-            return variables;
-        }
-
-        [Fact]
-        public void Fetch_limit_keeps_one_extra_row_which_the_grid_shows_as_show_more()
-        {
-            TreeGridViewDefinition view = View();
-            var helper = Helper(view, fetch: 1);
-            foreach (string id in new[] { "p1", "p2", "p3" })
-            {
-                helper.FlushRoot(Result(_qP, "/", id));
-            }
-            helper.CompleteFlush();
-            var formatter = new QueryDefinitionResultFormatter(view, Inn, new Errors(), null);
-            List<TreeRow> rows = helper.RootTreeRow.ChildRows;
-            rows.ForEach(formatter.ProcessTreeRow);
-
-            List<GridRowJson> grid = new TreeGridRowsTransformer(null).GetRows(rows, helper.RootTreeRow, 1, "Show more", 1);
-
-            Assert.Equal(new[] { "p1", "p2" }, rows.Select(Ids));
-            Assert.Equal("P1", grid[0].cells[0].value);
-            Assert.Equal("show_more", grid[1].cells[0].link);
-            Assert.Equal(1, grid[1].offsetInfo.SkipRowsCount);
-        }
-
-        [Fact]
-        public void Show_more_page_skips_the_rows_already_shown()
-        {
-            TreeGridViewDefinition view = View();
-            var formatter = new QueryDefinitionResultFormatter(view, Inn, new Errors(), null);
-            var helper = Helper(view);
-            foreach (string id in new[] { "a", "b", "c" })
-            {
-                helper.FlushRoot(Result(_qP, "/", id));
-            }
-            helper.CompleteFlush();
-            List<TreeRow> rows = helper.RootTreeRow.ChildRows;
-            rows.ForEach(formatter.ProcessTreeRow);
-
-            var transformer = new TreeGridRowsTransformer(1);
-            List<GridRowJson> grid = transformer.GetRows(rows, helper.RootTreeRow, 1, "more", 1);
-
-            Assert.Equal("B", grid[0].cells[0].value);
-            Assert.Equal("1", grid[0].iconPath);
-            Assert.Equal("part.svg", transformer.IconPathByKey[1]);
-            Assert.Equal("1", grid[0].rowContextData.Entries["qP"].QbPathKey);
-            Assert.Equal(2, grid[1].offsetInfo.SkipRowsCount);
-        }
-
-        [Fact]
-        public void Rows_with_the_same_items_share_their_cells()
-        {
-            TreeGridViewDefinition view = View();
-            var helper = Helper(view);
-            QueryResultItem p1 = Result(_qP, "/", "p1");
-            helper.FlushRoot(p1);
-            helper.CompleteFlush();
-            var copy = new TreeRow(view.TreeRowDefinitions.First(), helper.RootTreeRow.ChildRows[0].ContextItems);
-            var formatter = new QueryDefinitionResultFormatter(view, Inn, new Errors(), null);
-            int before = TgvNameCell.Calls;
-
-            formatter.ProcessTreeRow(helper.RootTreeRow.ChildRows[0]);
-            formatter.ProcessTreeRow(copy);
-
-            Assert.Equal(1, TgvNameCell.Calls - before);
-            Assert.Same(helper.RootTreeRow.ChildRows[0].Cells, copy.Cells);
-        }
-
-        [Fact]
-        public void Column_without_builder_method_fails_the_row()
-        {
-            TreeGridViewDefinition view = View();
-            view.ColumnDefinitions.Clear();
-            view.ColumnDefinitions.Add(new ColumnDefinition(Props("rb_ColumnDefinition", "name", "empty")));
-            var row = new TreeRow(view.TreeRowDefinitions.First(), Array.Empty<TreeRowItem>());
-
-            var error = Assert.Throws<ArgumentException>(() => new QueryDefinitionResultFormatter(view, Inn, new Errors(), null).ProcessTreeRow(row));
-            Assert.Equal("rb_TGVError rb_MissingBuilderMethod", error.Message);
-        }
-
-        [Fact]
-        public void More_items_than_tgv_MaxFetchItemsCount_are_refused()
-        {
-            var helper = Helper(View(), maxFetch: 1);
-            helper.FlushRoot(Result(_qP, "/", "p1"));
-            Assert.Throws<InvalidOperationException>(() => helper.FlushRoot(Result(_qP, "/", "p2")));
         }
     }
 }
