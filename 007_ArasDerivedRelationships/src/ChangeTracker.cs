@@ -152,7 +152,7 @@ internal class ChangeTracker : IDerivedRelationshipsChangeTracker
             return;
         }
 
-        this.ThrowExceptionIfTryToChangeInEventHandlers(_cacheItemType.GetItemType(CriteriaType.ById, itemTypeId).Name);
+        this.ThrowExceptionIfTryToChangeInEventHandlers(_cacheItemType.GetItemType(CriteriaType.Id, itemTypeId).Name);
         var relationshipIdsToDelete = new List<ItemInfo>();
         // Before the change, everything except Add is queued; after it, everything except Delete.
         // An update is thus queued twice, once with each flag.

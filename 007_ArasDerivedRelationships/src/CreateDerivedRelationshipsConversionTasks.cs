@@ -3,13 +3,11 @@ using Aras.DerivedRelationships.Api;
 using Aras.DerivedRelationships.BusinessLogic;
 using Aras.DerivedRelationships.Cache;
 using Aras.DerivedRelationships.DataModel;
-using Aras.DerivedRelationships.Extensions;
 using Aras.DerivedRelationships.Helpers;
 using Aras.DerivedRelationships.Persistence;
 using Aras.IOM;
 using Aras.QueryBuilder;
 using Aras.QueryBuilder.Cache.QueryDefinition;
-using Aras.QueryBuilder.Extensions;
 using Aras.Server.Core;
 using Aras.Server.Core.Abstractions.Internal;
 using Microsoft.Extensions.Logging;
@@ -18,6 +16,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Xml;
+using IGetItem = Aras.Server.Core.Abstractions.Internal.IGetItem;
 
 namespace Aras.DerivedRelationships
 {

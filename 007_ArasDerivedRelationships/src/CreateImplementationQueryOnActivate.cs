@@ -1,13 +1,11 @@
 using Aras.DerivedRelationships.BusinessLogic;
 using Aras.DerivedRelationships.Cache;
 using Aras.DerivedRelationships.DataModel;
-using Aras.DerivedRelationships.Extensions;
 using Aras.DerivedRelationships.Helpers;
 using Aras.IOM;
 using Aras.QueryBuilder;
 using QueryItem = Aras.QueryBuilder.QueryItem;
 using Aras.QueryBuilder.Cache.QueryDefinition;
-using Aras.QueryBuilder.Extensions;
 using Aras.Server.Core;
 using Aras.Server.Core.AccessControl.Domain;
 using Aras.Server.Core.Abstractions.Internal;
@@ -16,6 +14,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Xml;
+using IGetItem = Aras.Server.Core.Abstractions.Internal.IGetItem;
 
 namespace Aras.DerivedRelationships
 {

@@ -19,6 +19,7 @@ using System.Linq;
 using System.Xml;
 using Aras.DerivedRelationships.BusinessLogic;
 using Aras.Mediator;
+using IGetItem = Aras.Server.Core.Abstractions.Internal.IGetItem;
 
 namespace Aras.DerivedRelationships
 {
@@ -313,8 +314,8 @@ WHERE DR_RELATIONSHIP_ID IN (SELECT dr_relationship_id FROM innovator.dr_FamilyE
       var parameters = new InnovatorDBCommandParameterCollection();
       // Ids are passed as one comma-joined string and split on the SQL side by GenerateTableOfIDs.
       // An empty list passes an empty string.
-      parameters.Add("@departureIds", InnovatorDataType.dtNVarChar, string.Join(",", departureIds));
-      parameters.Add("@relationshipFamilyId", InnovatorDataType.dtNChar, derivedRelationshipFamilyId);
+      parameters.Add("@departureIds", InnovatorDataType.String, string.Join(",", departureIds));
+      parameters.Add("@relationshipFamilyId", InnovatorDataType.Id, derivedRelationshipFamilyId);
 
       IInnovatorDataSet rs = _database.InnDatabase.ExecuteSelectCommand(selectQuery, parameters);
       return rs.Enumerate().Select(s => rs.GetValue<string>("DEPARTURE_ID")).ToList();

@@ -7,6 +7,7 @@ using Aras.QueryBuilder;
 using Aras.QueryBuilder.Formatters;
 using Aras.Server.Core;
 using Aras.Server.Core.Abstractions.Internal;
+using QueryItem = Aras.QueryBuilder.QueryItem;
 
 namespace Aras.DerivedRelationships;
 

@@ -34,7 +34,7 @@ internal class FindItemAttributeByDerivedRelationshipIdQuery : IQuery<string, It
 		}
 
 		var parameters = new InnovatorDBCommandParameterCollection();
-		parameters.Add(new InnovatorDBCommandParameter("@ID", InnovatorDataType.STRING, derivedRelationshipId));
+		parameters.Add(new InnovatorDBCommandParameter("@ID", InnovatorDataType.String, derivedRelationshipId));
 
 		Server.Core.Abstractions.Internal.IInnovatorDataSet articleDataSet = _database.InnDatabase.ExecuteSelectCommand(Query, parameters);
 		// No matching definition row means the relationship has no attribute, returned as null.

@@ -94,7 +94,7 @@ internal class GenerateDerivedRelationships : IInternalMethod
 		IQrgSynchronizer qrgSynchronizer = qrgSynchronizerContainer.QrgSynchronizer;
 		IQrgDataSaver qrgDataSaver = qrgSynchronizerContainer.QrgDataSaver;
 
-		ItemTypeInfo itemTypeInfo = _cacheItemType.GetItemType(CriteriaType.ById, itemTypeId);
+		ItemTypeInfo itemTypeInfo = _cacheItemType.GetItemType(CriteriaType.Id, itemTypeId);
 
 		var itemsInfo = new List<ItemInfo>();
 		// Every departure id is assumed to be of the family's root item type; no per-item type

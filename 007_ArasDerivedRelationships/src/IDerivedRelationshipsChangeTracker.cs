@@ -7,7 +7,7 @@ namespace Aras.DerivedRelationships;
 /// <summary>
 /// Tracks item changes around actions and brings the derived relationships up to date on flush.
 /// </summary>
-internal interface IDerivedRelationshipsChangeTracker
+internal interface IDerivedRelationshipsChangeTracker : Aras.Server.Core.Abstractions.Internal.IDerivedRelationshipsChangeTracker
 {
     void BeforeAction(string actionName, ChangeType changeType, ItemTypeInfo itemType, string[] idlist);
 

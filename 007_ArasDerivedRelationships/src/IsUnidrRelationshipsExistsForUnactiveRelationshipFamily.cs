@@ -3,7 +3,6 @@ using Aras.IOM;
 using Aras.QueryBuilder;
 using Aras.Server.Core;
 using Aras.Server.Core.AccessControl;
-using Aras.Server.Core.AccessControl.Mandatory;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;

@@ -7,8 +7,9 @@ using Aras.Server.Core.Abstractions.Internal;
 namespace Aras.DerivedRelationships
 {
 	/// <summary>
-	/// Only the constructor is present. It builds the lookup query and a validator that share the
-	/// injected caches and database.
+	/// Runs after a derived relationship is added or updated: the change is refused while an
+	/// active access policy uses its item attribute. The constructor builds the lookup query and a
+	/// validator that share the injected caches and database.
 	/// </summary>
 	internal class OnAfterChangeDerivedRelationshipValidation : IInternalMethod
 	{
@@ -41,6 +42,31 @@ namespace Aras.DerivedRelationships
 					new Innovator(serverConnection),
 					database,
 					errorLookup);
+		}
+
+		/// <summary>
+		/// Without the access policies' attribute definitions in the database no policy can use the
+		/// relationship, so nothing is checked.
+		/// </summary>
+		public void Main(System.Xml.XmlDocument inDom, System.Xml.XmlDocument outDom, object eventData)
+		{
+			if (_cacheItemType.TryGetItemType(CriteriaType.Name, AttributeDefinitionItemType) == null)
+			{
+				return;
+			}
+
+			var id = (eventData as OnAfterAddEventArgs)?.Id ?? (eventData as OnAfterUpdateEventArgs)?.Id;
+			var derivedRelationship = _findDerivedRelationshipQuery.Ask(new DerivedRelationshipContext(id));
+			if (derivedRelationship == null)
+			{
+				return;
+			}
+
+			var errors = _derivedRelationshipValidator.Validate(derivedRelationship);
+			if (errors.Count > 0)
+			{
+				throw new InnovatorServerException(string.Join("\r\n", errors));
+			}
 		}
 	}
 }

@@ -64,7 +64,7 @@ namespace Aras.DerivedRelationships
 			{
 				// Rethrows as a server error with a localized message naming the permission type
 				// and keeps the original as the inner exception.
-				throw new InnovatorServerException(_errLookup.Lookup("dr_InsufficientPermissionsException", PermissionsImplementation.PermissionTypeConvert.ToString(permissionType)), e);
+				throw new InnovatorServerException(_errLookup.Lookup("dr_InsufficientPermissionsException", Server.Core.PermissionsImplementation.PermissionTypeConvert.ToString(permissionType)), e);
 			}
 		}
 

@@ -10,6 +10,7 @@ using Aras.DerivedRelationships.Api;
 using Aras.DerivedRelationships.BusinessLogic;
 using Aras.IOM;
 using Microsoft.Extensions.Logging;
+using IGetItem = Aras.Server.Core.Abstractions.Internal.IGetItem;
 
 namespace Aras.DerivedRelationships
 {

@@ -40,25 +40,6 @@ namespace Aras.Server.Core
     }
 
     /// <summary>
-    /// The derived relationships tracker while the derived relationships part (007) is not in the
-    /// server: no family of derived relationships is defined, so a request tracks nothing to flush.
-    /// </summary>
-    internal sealed class DerivedRelationshipsChangeTracker : IDerivedRelationshipsChangeTracker
-    {
-        public void BeforeAction(string actionName, ChangeType changeType, ItemTypeInfo itemType, string[] idlist)
-        {
-        }
-
-        public void AfterAction(ChangeType changeType, ItemTypeInfo itemType, string[] idlist)
-        {
-        }
-
-        public void FlushTracks()
-        {
-        }
-    }
-
-    /// <summary>
     /// The server's symmetric ciphers as the download token broker takes them in; the broker calls
     /// none of them, so there is none to give.
     /// </summary>

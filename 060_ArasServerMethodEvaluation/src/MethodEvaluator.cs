@@ -35,6 +35,8 @@ namespace Aras.Server.MethodEvaluation
             _serverConnection = serverConnection;
         }
 
+        public ICacheMethod CacheMethod => _cacheMethod;
+
         public bool ExecuteMethod(CacheMethodInfo method, XmlDocument inDom, XmlDocument outDom, EventSpecificData eventSpecificData, object eventData, CheckPermissionsMode permissionsMode = default)
         {
             _methodEvaluatorImpl.ExecuteMethodImplementation(method, inDom, outDom, eventData, permissionsMode, () =>

@@ -216,7 +216,7 @@ namespace Aras.DerivedRelationships.Persistence
                     {
                         // Built again for each handler and looked up in the item-type cache each
                         // time.
-                        var relationshipItemType = _cacheItemType.GetItemType(CriteriaType.ItemTypeId, fe.Relationship.DestinationItemTypeId);
+                        var relationshipItemType = _cacheItemType.GetItemType(CriteriaType.Id, fe.Relationship.DestinationItemTypeId);
                         return new DerivedRelationshipInfo(fe.Relationship.Id, relationshipItemType.Name, relationshipItemType.EnforceDiscovery);
                     })
                     .ToArray();
@@ -236,19 +236,19 @@ namespace Aras.DerivedRelationships.Persistence
                 var method = _methodEvaluator.CacheMethod.GetMethodInfo(methodId);
                 // Handlers run as the system user, so the current user's permissions are not
                 // checked.
-                _methodEvaluator.Invoke(method, this, eventArgs, Aras.IOME.CheckPermissionsMode.SystemUser);
+                _methodEvaluator.ExecuteMethod(method, new System.Xml.XmlDocument(), new System.Xml.XmlDocument(), Aras.Server.Core.Abstractions.Internal.EventSpecificData.None, eventArgs, Aras.IOME.CheckPermissionsMode.None);
             }
         }
 
         /// <summary>
         /// Matching ignores case. Any text that is not an enum name, null included, becomes
-        /// Unknown.
+        /// None.
         /// </summary>
         internal static Action CastAction(string coreAction)
         {
             if (!Enum.TryParse(coreAction, true, out Action drfAction))
             {
-                return Action.Unknown;
+                return Action.None;
             }
 
             return drfAction;
@@ -273,16 +273,16 @@ namespace Aras.DerivedRelationships.Persistence
         {
             var action = CastAction(ic.Action);
 
-            // Anything other than Granted becomes Denied.
+            // Anything other than Granted becomes Revoked.
             var identityIds = new Dictionary<string, IdentityGrant>(ic.UserIdentityGrantedIds.Count);
             foreach (var pair in ic.UserIdentityGrantedIds)
             {
                 identityIds.Add(
                     pair.Key,
-                    pair.Value == Server.Security.IdentityGrant.Granted ? IdentityGrant.Granted : IdentityGrant.Denied);
+                    pair.Value == Server.Security.IdentityGrant.Granted ? IdentityGrant.Granted : IdentityGrant.Revoked);
             }
 
-            var itemType = _cacheItemType.GetItemType(CriteriaType.ItemTypeId, ic.ItemTypeId);
+            var itemType = _cacheItemType.GetItemType(CriteriaType.Id, ic.ItemTypeId);
 
             return new Api.ItemChange(
                 ic.ItemId,

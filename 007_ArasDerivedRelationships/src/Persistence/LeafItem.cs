@@ -12,7 +12,7 @@ namespace Aras.DerivedRelationships.Persistence
         internal readonly string QueryItemId;
         internal readonly QualifiedItem StartQualifiedItem;
 
-        internal LeafItem(string id, string queryItemId, QualifiedItem startQualifiedItem)
+        internal LeafItem(string id, string queryItemId, QualifiedItem startQualifiedItem = null)
         {
             Id = id;
             QueryItemId = queryItemId;

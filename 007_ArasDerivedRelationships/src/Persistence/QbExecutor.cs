@@ -5,6 +5,7 @@ using Aras.QueryBuilder.Formatters;
 using Aras.Server.Core;
 using Aras.Server.Core.Abstractions.Internal;
 using Aras.Server.DirectedGraph;
+using IGetItem = Aras.QueryBuilder.IGetItem;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -42,7 +43,7 @@ namespace Aras.DerivedRelationships.Persistence
             // whatever the caller's access.
             IGetItem getItem = _queryBuilderExecuteMethod.CreateGetItem(variableStorage, out var _, true);
             var graph = new Graph<int, FlatXmlItem, FlatXmlEdge>();
-            var idCreator = new FlatXmlIdCreator(FlatXmlKeyProperties.IdAndItemNumber);
+            var idCreator = new FlatXmlIdCreator(FlatXmlKeyProperties.Id);
             var queryFormatter = new QbExecutorResultFormatter(
                 _queryBuilderQualifier,
                 graph,

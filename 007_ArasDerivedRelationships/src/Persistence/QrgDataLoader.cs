@@ -1,7 +1,6 @@
 using Aras.DerivedRelationships.Synchronization;
 using Aras.DerivedRelationships.Synchronization.Entities;
 using Aras.QueryBuilder;
-using IOM;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -5,7 +5,6 @@ using Aras.DerivedRelationships.Synchronization.Entities;
 using Aras.Server.Core;
 using Aras.Server.Core.Abstractions.Internal;
 using Aras.QueryBuilder;
-using Conversion.Base;
 
 namespace Aras.DerivedRelationships.Persistence
 {

@@ -9,7 +9,6 @@ using Aras.DerivedRelationships.DataModel;
 using Aras.DerivedRelationships.Synchronization.Entities;
 using Aras.Server.Core;
 using Aras.Server.Core.Abstractions.Internal;
-using Conversion.Base;
 
 namespace Aras.DerivedRelationships.Persistence
 {

@@ -30,8 +30,7 @@ internal static class ContainerBuilderExtensions
     {
         builder.RegisterModule(new ArasServerModule());
         builder.RegisterModule(new QueryBuilder.DependencyInjection.QueryBuilderModule());
-        // Waits for 007 (derived relationships), which is not built yet:
-        // builder.RegisterModule(new DerivedRelationships.DependencyInjection.DerivedRelationshipsModule());
+        builder.RegisterModule(new DerivedRelationships.DependencyInjection.DerivedRelationshipsModule());
         builder.RegisterModule(new Database.DependencyInjection.DatabaseModule());
         builder.RegisterModule(new MetadataCacheModule());
         // The resolver is passed into the core and lifecycle modules as well as the customization

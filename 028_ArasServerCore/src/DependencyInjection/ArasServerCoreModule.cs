@@ -78,8 +78,6 @@ namespace Aras.Server.Core.DependencyInjection
             // The item types' server events, for IServerEvents and the ExecuteOnXxxServerEvent handler.
             builder.RegisterType<ServerEventsInternal>().As<IServerEvents>().AsSelf();
             builder.RegisterType<VaultTransaction>().As<IVaultTransaction>().InstancePerLifetimeScope();
-            // The derived relationships part (007), once in the server, brings its own tracker.
-            builder.RegisterType<DerivedRelationshipsChangeTracker>().As<IDerivedRelationshipsChangeTracker>().PreserveExistingDefaults();
             // The permissions take the AML engine's get and delete when first used (the logon uses
             // neither); resolved from the request's scope then, so they need not be in the server before.
             builder.Register(context => Deferred<IGetItem>(context));

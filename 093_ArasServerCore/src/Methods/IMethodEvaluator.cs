@@ -9,6 +9,8 @@ namespace Aras.Server.Core.Abstractions.Internal
 	/// </summary>
 	public interface IMethodEvaluator
 	{
+		ICacheMethod CacheMethod { get; }
+
 		/// <summary>False when outDom holds a fault afterwards.</summary>
 		bool ExecuteMethod(CacheMethodInfo method, XmlDocument inDom, XmlDocument outDom, EventSpecificData eventSpecificData, object eventData, CheckPermissionsMode permissionsMode = default);
 

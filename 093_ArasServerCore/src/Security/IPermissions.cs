@@ -29,5 +29,8 @@ namespace Aras.Server.Core.Abstractions.Internal
 
 		/// <summary>The permission a new item of the type gets when the request names none.</summary>
 		string CalculatePermissionIdForAddItem(ItemTypeInfo itemType, LifeCycleMapInfo defaultLcMap);
+
+		/// <summary>Throws InsufficientPermissionsException unless the user has the permission on every item of the list.</summary>
+		void CheckPermissions(ItemTypeInfo itemType, string[] idList, PermissionType permissionType);
 	}
 }

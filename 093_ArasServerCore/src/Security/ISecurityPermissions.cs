@@ -40,5 +40,8 @@ namespace Aras.Server.Core.Abstractions.Internal
 		bool UserHasAdminIdentity();
 
 		bool UserHasRootOrAdminIdentity();
+
+		/// <summary>The user's initial identity ids and the identities granted or revoked since.</summary>
+		(IReadOnlyCollection<string> idsInitial, IReadOnlyDictionary<string, IdentityGrant> identityGrantById) GetState();
 	}
 }

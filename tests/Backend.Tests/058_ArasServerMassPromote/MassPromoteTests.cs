@@ -290,6 +290,7 @@ namespace Backend.Tests.MassPromote
             public bool UserHasRootIdentity() => false;
             public bool UserHasAdminIdentity() => false;
             public bool UserHasRootOrAdminIdentity() => false;
+            public (IReadOnlyCollection<string> idsInitial, IReadOnlyDictionary<string, Aras.Server.Security.IdentityGrant> identityGrantById) GetState() => throw new NotSupportedException();
         }
 
         private sealed class Revoke(Action revoke) : IDisposable

@@ -30,5 +30,8 @@ namespace Aras.Server.Security
         public void SetIdentitiesList(string[] identityIds) => _container.SetIdentitiesList(identityIds);
 
         public bool IdentityListHasId(params string[] ids) => _container.IdentityListHasId(ids);
+
+        public void GetState(out IReadOnlyCollection<string> idsInitial, out IReadOnlyDictionary<string, IdentityGrant> identityGrantById) =>
+            _container.GetState(out idsInitial, out identityGrantById);
     }
 }

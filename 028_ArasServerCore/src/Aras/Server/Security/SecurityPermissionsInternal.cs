@@ -81,6 +81,18 @@ namespace Aras.Server.Security
             return UserHasRootIdentity() || UserHasAdminIdentity();
         }
 
+        /// <summary>Before logon there are no identities and no grants.</summary>
+        public (IReadOnlyCollection<string> idsInitial, IReadOnlyDictionary<string, IdentityGrant> identityGrantById) GetState()
+        {
+            if (Permissions == null)
+            {
+                return (Array.Empty<string>(), new Dictionary<string, IdentityGrant>());
+            }
+
+            Permissions.GetState(out var idsInitial, out var identityGrantById);
+            return (idsInitial, identityGrantById);
+        }
+
         /// <summary>Revokes the granted identity when disposed, once.</summary>
         private sealed class IdentityGrantScope : IDisposable
         {

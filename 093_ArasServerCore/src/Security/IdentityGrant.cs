@@ -3,7 +3,7 @@ namespace Aras.Server.Security
     /// <summary>
     /// Byte backed; Granted is zero, so a default value means granted.
     /// </summary>
-    internal enum IdentityGrant : byte
+    public enum IdentityGrant : byte
     {
         Granted, 
         Revoked
