@@ -154,7 +154,9 @@ namespace Aras.Server.Core
 			}
 
 			ReadTranslations(itemType, item, values);
+			IActionState changeState = _changeTracker.Value.BeforeAction("add", ChangeType.Add, itemType, new[] { id });
 			InsertRow(itemType, values, parameters => instructions.OnBeforeInsertHandler?.Invoke(parameters, itemType, id));
+			_changeTracker.Value.AfterAction("add", ChangeType.Add, itemType, new[] { id }, null, changeState);
 			if (itemType.IsVersionable)
 			{
 				instructions.HandleVersionableItemAfterDbInsert?.Invoke(itemType, item);

@@ -123,7 +123,9 @@ namespace Aras.Server.Core
 			}
 
 			var criteria = new ItemCriteria(_errorLookup, "[ID]", ids);
+			IActionState changeState = _changeTracker.Value.BeforeAction("delete", ChangeType.Delete, itemType, ids);
 			Db.ExecuteSQL("DELETE FROM " + Db.GetTableName(itemType) + " WHERE " + criteria.SqlClause, new InnovatorDBCommandParameterCollection(criteria));
+			_changeTracker.Value.AfterAction("delete", ChangeType.Delete, itemType, ids, null, changeState);
 			_cache.ClearCachedItem(itemType.Name, ids);
 		}
 

@@ -146,7 +146,9 @@ namespace Aras.Server.Core
 				values["locked_by_id"] = null;
 			}
 
+			IActionState changeState = _changeTracker.Value.BeforeAction("update", ChangeType.Update, itemType, new[] { id });
 			UpdateRows(itemType, new[] { id }, values);
+			_changeTracker.Value.AfterAction("update", ChangeType.Update, itemType, new[] { id }, null, changeState);
 			if (_keyedName.IsRebuildKeyedNameRequired(itemType))
 			{
 				_keyedName.UpdateKeyedNames(itemType, new[] { id });

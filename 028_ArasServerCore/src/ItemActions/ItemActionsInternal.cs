@@ -44,11 +44,12 @@ namespace Aras.Server.Core
 		private readonly KeyedNameInternal _keyedName;
 		private readonly IVersioningDisciplineFactory _versioningDisciplineFactory;
 		private readonly IWhereClauseValidator _whereClauseValidator;
+		private readonly Lazy<IChangeTracker> _changeTracker;
 
 		public ItemActionsInternal(IDatabase database, ICache cache, ICacheItemType cacheItemType, ICacheProperties cacheProperties, ICacheRelationshipType cacheRelationshipType,
 			PermissionsInternal permissions, IGetItem getItem, IErrorLookup errorLookup, ILogonUserInfo logonUserInfo, IGuidModule guid, ISessionI18nProvider sessionI18nProvider,
 			IActionProcessor actionProcessor, Lazy<IApplyItem> applyItem, ISequence sequence, RevisionsInternal revisions, KeyedNameInternal keyedName,
-			IVersioningDisciplineFactory versioningDisciplineFactory, IWhereClauseValidator whereClauseValidator)
+			IVersioningDisciplineFactory versioningDisciplineFactory, IWhereClauseValidator whereClauseValidator, Lazy<IChangeTracker> changeTracker)
 		{
 			_database = database;
 			_cache = cache;
@@ -68,6 +69,7 @@ namespace Aras.Server.Core
 			_keyedName = keyedName;
 			_versioningDisciplineFactory = versioningDisciplineFactory;
 			_whereClauseValidator = whereClauseValidator;
+			_changeTracker = changeTracker;
 		}
 
 		private InnovatorDatabase Db => _database.InnDatabase;
