@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Backend.Tests.DerivedRelationships
 {
-    /// <summary>A persistent family of derived relationships, active, kept by the server as the items it is derived from change.</summary>
+    /// <summary>A persistent family of derived relationships, kept by the server as the items it is derived from change.</summary>
     [Collection(nameof(InnovatorServerHost))]
     public class DerivedRelationshipsTests
     {
@@ -19,8 +19,8 @@ namespace Backend.Tests.DerivedRelationships
         private const string Bolt = "A0000000000000000000000000000004";
         private const string SystemPermission = "5DCBFD23621BF68173B5FCFD4D04727C";
 
-        /// <summary>"Part uses Part": from a part (P) through its BOM lines (B) to the parts they point at (C); the wheel uses the axle and the hub.</summary>
-        private static InnovatorServerHost ServerWithActiveFamily()
+        /// <summary>The persistent family "Part uses Part" in the given state: from a part (P) through its BOM lines (B) to the parts they point at (C); the wheel uses the axle and the hub.</summary>
+        private static InnovatorServerHost ServerWithFamily(string state = "Active")
         {
             var server = QueryBuilderTests.ServerWithParts();
             GetItemTests.Insert(server, "PART", ("ID", Bolt), ("CONFIG_ID", Bolt), ("ITEM_NUMBER", "P-400"), ("NAME", "Bolt"), ("KEYED_NAME", "P-400"), ("PERMISSION_ID", SystemPermission), ("IS_CURRENT", "1"));
@@ -40,9 +40,9 @@ namespace Backend.Tests.DerivedRelationships
                 GetItemTests.Insert(server, "QRY_QUERYREFERENCE", ("ID", "C000000000000000000000000000000" + id), ("SOURCE_ID", Definition), ("REF_ID", refId), ("PARENT_REF_ID", parent), ("CHILD_REF_ID", child), ("FILTER_XML", filter), ("PERMISSION_ID", SystemPermission));
             }
 
-            GetItemTests.Insert(server, "LIFE_CYCLE_STATE", ("ID", "C0000000000000000000000000000006"), ("NAME", "Active"), ("KEYED_NAME", "Active"));
+            GetItemTests.Insert(server, "LIFE_CYCLE_STATE", ("ID", "C0000000000000000000000000000006"), ("NAME", state), ("KEYED_NAME", state));
             GetItemTests.Insert(server, "DR_RELATIONSHIP", ("ID", Relationship), ("NAME", "Part uses Part"), ("DEPARTURE_ITEMTYPE_ID", QueryBuilderTests.Part), ("DESTINATION_ITEMTYPE_ID", QueryBuilderTests.Part));
-            GetItemTests.Insert(server, "DR_RELATIONSHIPFAMILY", ("ID", Family), ("NAME", "Part uses Part"), ("QUERY_DEFINITION_ID", Definition), ("DRS_PERSISTENT_TYPE", "Persistent"), ("CURRENT_STATE", "C0000000000000000000000000000006"), ("STATE", "Active"), ("MODIFIED_ON", "2026-01-01 00:00:00"));
+            GetItemTests.Insert(server, "DR_RELATIONSHIPFAMILY", ("ID", Family), ("NAME", "Part uses Part"), ("QUERY_DEFINITION_ID", Definition), ("DRS_PERSISTENT_TYPE", "Persistent"), ("CURRENT_STATE", "C0000000000000000000000000000006"), ("STATE", state), ("MODIFIED_ON", "2026-01-01 00:00:00"));
             GetItemTests.Insert(server, "DR_FAMILYELEMENT", ("ID", "C0000000000000000000000000000007"), ("SOURCE_ID", Family), ("DR_RELATIONSHIP_ID", Relationship));
             GetItemTests.Insert(server, "DR_FAMILYELEMENT_QRY_QUERYITEM", ("ID", "C0000000000000000000000000000008"), ("SOURCE_ID", "C0000000000000000000000000000007"), ("RELATED_ID", "C0000000000000000000000000000003"), ("PARENT_QUERY_REFERENCE_REF_ID", "R2"));
 
@@ -72,7 +72,7 @@ namespace Backend.Tests.DerivedRelationships
         [Fact]
         public async Task AnActiveFamily_KeepsItsDerivedRelationships_AsTheItemsTheyAreDerivedFromChange()
         {
-            using var server = ServerWithActiveFamily();
+            using var server = ServerWithFamily();
 
             var added = await server.SendSoapAsync("ApplyAML", $"<AML><Item type='Part BOM' action='add' id='B0000000000000000000000000000003'><source_id>{QueryBuilderTests.Wheel}</source_id><related_id>{Bolt}</related_id><quantity>8</quantity></Item></AML>");
             Assert.Null(added.SelectSingleNode("//faultstring")?.InnerText);
@@ -81,6 +81,17 @@ namespace Backend.Tests.DerivedRelationships
             var deleted = await server.SendSoapAsync("ApplyAML", "<AML><Item type='Part BOM' action='delete' id='B0000000000000000000000000000001'/></AML>");
             Assert.Null(deleted.SelectSingleNode("//faultstring")?.InnerText);
             Assert.Equal(new[] { QueryBuilderTests.Hub, Bolt }.OrderBy(id => id), Destinations(server, QueryBuilderTests.Wheel));
+        }
+
+        [Fact]
+        public async Task APersistingFamily_RefusesChangesToTheItemsItIsDerivedFrom()
+        {
+            using var server = ServerWithFamily("Persisting");
+
+            var reply = await server.SendSoapAsync("ApplyAML", $"<AML><Item type='Part BOM' action='add'><source_id>{QueryBuilderTests.Wheel}</source_id><related_id>{Bolt}</related_id></Item></AML>");
+
+            Assert.Contains("Persisting state", reply.SelectSingleNode("//faultstring")?.InnerText);
+            Assert.Equal(new[] { QueryBuilderTests.Axle, QueryBuilderTests.Hub }, Destinations(server, QueryBuilderTests.Wheel));
         }
     }
 }
