@@ -39,7 +39,7 @@ namespace Aras.Server.Core.EnterpriseSearch
             Item item = _innovator.newItem();
             item.node = itemNd;
 
-            ItemTypeInfo currentItemType = _cacheItemType.GetItemType(CriteriaType.Id, item.getType());
+            ItemTypeInfo currentItemType = _cacheItemType.GetItemType(CriteriaType.Name, item.getType());
             // This builds the same table-qualified ID criteria as the before-delete handler, so
             // both produce the same SqlClause key.
             ItemCriteria itemCriteria = new ItemCriteria(

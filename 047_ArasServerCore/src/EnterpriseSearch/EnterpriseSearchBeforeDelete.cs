@@ -260,7 +260,7 @@ namespace Aras.Server.Core.EnterpriseSearch
             _itemNd = Soap.GetNotNullRequestItem(inDom, _errorLookup);
             Item item = _innovator.newItem();
             item.node = _itemNd;
-            var currentItemType = _cacheItemType.GetItemType(CriteriaType.Id, item.getType());
+            var currentItemType = _cacheItemType.GetItemType(CriteriaType.Name, item.getType());
             _currentItemTypeInfo = currentItemType;
 
             ItemCriteria itemCriteria = GetItemCriteria(

@@ -14,7 +14,7 @@ namespace Backend.Tests.ArasServerCore
         private const string World = "A73B655731924CD0B027E4F4D5FCC0A9";
         private const string PartType = "0F6DEEDFCD199E4935060C92FE7AE12C";
 
-        private static void AddMethod(InnovatorServerHost server, string id, string name, string code, string type = "C#", string allowedTo = World)
+        internal static void AddMethod(InnovatorServerHost server, string id, string name, string code, string type = "C#", string allowedTo = World)
         {
             GetItemTests.Insert(server, "METHOD", ("ID", id), ("CONFIG_ID", id), ("NAME", name), ("KEYED_NAME", name), ("METHOD_TYPE", type), ("METHOD_CODE", code),
                 ("EXECUTION_ALLOWED_TO", allowedTo), ("IS_CURRENT", "1"), ("GENERATION", "1"));

@@ -1,0 +1,88 @@
+using System.Linq;
+using System.Threading.Tasks;
+using System.Xml;
+using Backend.Tests.ArasServerCore;
+using Backend.Tests.Support;
+using Xunit;
+
+namespace Backend.Tests.EnterpriseSearch
+{
+    /// <summary>
+    /// Enterprise search's server methods as its crawler reaches them: Methods of the administrator's
+    /// naming whose code is the internal method's name in 027's map, sent as the item's action; its
+    /// delete and version handlers as the item types' server events.
+    /// </summary>
+    [Collection(nameof(InnovatorServerHost))]
+    public class EnterpriseSearchServerTests
+    {
+        private const string PartType = "0F6DEEDFCD199E4935060C92FE7AE12C";
+        private const string SystemPermission = "5DCBFD23621BF68173B5FCFD4D04727C";
+        private const string P1 = "A0000000000000000000000000000001";
+        private const string P2 = "A0000000000000000000000000000002";
+
+        /// <summary>The server with the parts P1 and P2 and one configuration indexing parts at their root.</summary>
+        private static InnovatorServerHost Server()
+        {
+            var server = new InnovatorServerHost(InnovatorServerHost.PassFrameworkLicence);
+            foreach (var id in new[] { P1, P2 })
+            {
+                GetItemTests.Insert(server, "PART", ("ID", id), ("CONFIG_ID", id), ("ITEM_NUMBER", id), ("KEYED_NAME", id), ("PERMISSION_ID", SystemPermission), ("IS_CURRENT", "1"), ("GENERATION", "1"));
+            }
+
+            GetItemTests.Insert(server, "ES_INDEXEDCONFIGURATION", ("ID", "C0000000000000000000000000000001"), ("ROOT_TYPE", PartType), ("NAME", "Parts"));
+            GetItemTests.Insert(server, "ES_INDEXEDTYPE", ("ID", "C0000000000000000000000000000002"), ("INDEXED_TYPE", PartType));
+            GetItemTests.Insert(server, "ES_INDEXEDCONFIGURATIONTYPE", ("ID", "C0000000000000000000000000000003"), ("SOURCE_ID", "C0000000000000000000000000000001"),
+                ("RELATED_ID", "C0000000000000000000000000000002"), ("DISCOVERY_PATH", "@root"));
+            return server;
+        }
+
+        /// <summary>A Method named name that runs the enterprise search class handler; answers its id.</summary>
+        private static string Method(InnovatorServerHost server, string name, string handler)
+        {
+            string id = "E" + string.Concat(name.Select(c => ((int)c).ToString("X2"))).PadRight(31, '0')[..31];
+            ServerMethodTests.AddMethod(server, id, name, "Aras.Server.Core.EnterpriseSearch." + handler + ",Aras.Server.Core", "Internal");
+            return id;
+        }
+
+        private static Task<XmlDocument> Apply(InnovatorServerHost server, string aml) => server.SendSoapAsync("ApplyAML", "<AML>" + aml + "</AML>");
+
+        private static string Fault(XmlDocument answer) => answer.SelectSingleNode("//faultstring")?.InnerText;
+
+        [Fact]
+        public async Task SetIndexed_MarksTheItemsIndexed_AndGetIndexedsAnswersEachRootWithItsIndexedItem()
+        {
+            using var server = Server();
+            Method(server, "es_SetIndexed", "EnterpriseSearchSetIndexedHandler");
+            Method(server, "es_GetIndexeds", "EnterpriseSearchGetIndexedsHandler");
+
+            var set = await Apply(server, $"<Item type='Part' action='es_SetIndexed' idlist='{P1}'><is_indexed>1</is_indexed></Item>");
+            var indexeds = await Apply(server, $"<Item type='Method' action='es_GetIndexeds'><rootType>Part</rootType><indexedType>Part</indexedType><idlist>{P2},{P1}</idlist></Item>");
+
+            Assert.Null(Fault(set));
+            var items = indexeds.SelectNodes("//Result/Item").Cast<XmlElement>().ToList();
+            Assert.Equal(new[] { P1, P2 }, items.Select(i => i.GetAttribute("id")));
+            Assert.Equal(new[] { P1, P2 }, items.Select(i => i.SelectSingleNode("indexed").InnerText));
+            Assert.Equal(new[] { true, false }, items.Select(i => ((XmlElement)i.SelectSingleNode("indexed")).HasAttribute("indexed_on")));
+        }
+
+        [Fact]
+        public async Task SetIndexed_RefusesIncompleteRequests_AndGetRootsAnIndexedTypeNoConfigurationJoins()
+        {
+            using var server = Server();
+            Method(server, "es_SetIndexed", "EnterpriseSearchSetIndexedHandler");
+            Method(server, "es_GetRoots", "EnterpriseSearchGetRootsHandler");
+
+            foreach (var (item, message) in new[]
+            {
+                ("<Item type='Part' action='es_SetIndexed'><is_indexed>1</is_indexed></Item>", "Attribute 'idlist' is not set!"),
+                ($"<Item type='Part' action='es_SetIndexed' idlist='{P1}'/>", "Property 'is_indexed' is not set!"),
+                ($"<Item type='Part' action='es_SetIndexed' idlist='{P1}'><is_indexed>true</is_indexed></Item>", "Property 'is_indexed' has invalid value!"),
+            })
+            {
+                Assert.Equal(message, Fault(await Apply(server, item)));
+            }
+
+            Assert.Contains("\"File\" indexed type", Fault(await Apply(server, $"<Item type='Method' action='es_GetRoots'><rootType>Part</rootType><indexedType>File</indexedType><idlist>{P1}</idlist></Item>")));
+        }
+    }
+}
