@@ -66,6 +66,49 @@ namespace Backend.Tests.EnterpriseSearch
         }
 
         [Fact]
+        public async Task DeletingAnIndexedRoot_QueuesItsDeletionForTheCrawler()
+        {
+            using var server = Server();
+            foreach (var (handler, serverEvent, order) in new[] { ("EnterpriseSearchBeforeDelete", "onBeforeDelete", "1"), ("EnterpriseSearchAfterDelete", "onAfterDelete", "2") })
+            {
+                GetItemTests.Insert(server, "SERVER_EVENT", ("ID", "F200000000000000000000000000000" + order), ("SOURCE_ID", PartType),
+                    ("RELATED_ID", Method(server, "es_" + serverEvent, handler)), ("SERVER_EVENT", serverEvent), ("SORT_ORDER", order));
+            }
+
+            Assert.Null(Fault(await Apply(server, $"<Item type='Part' action='delete' id='{P1}'/>")));
+
+            using var queue = server.Database.ExecuteSelectCommand("SELECT [INDEXED_ID], [ROOT_ID], [ROOT_TYPE], [INDEXED_TYPE], [OPERATION_TYPE], [STATUS] FROM [innovator].[ES_INDEXQUEUE]");
+            Assert.False(queue.Eof);
+            Assert.Equal(new[] { P1, P1, "Part", "Part", "Delete", "Not Started" },
+                new[] { "indexed_id", "root_id", "root_type", "indexed_type", "operation_type", "status" }.Select(c => queue.GetValue<string>(c)));
+            queue.MoveNext();
+            Assert.True(queue.Eof);
+        }
+
+        [Fact]
+        public async Task SynchronizeUserMapping_MapsEveryUserOnce()
+        {
+            using var server = Server();
+            Method(server, "es_SynchronizeUserMapping", "EnterpriseSearchSynchronizeUserMappingHandler");
+            int Count(string sql)
+            {
+                using var rows = server.Database.ExecuteSelectCommand("SELECT COUNT(*) AS c FROM " + sql);
+                return System.Convert.ToInt32(rows["c"], System.Globalization.CultureInfo.InvariantCulture);
+            }
+
+            int Unmapped() => Count("[innovator].[USER] u WHERE NOT EXISTS (SELECT 1 FROM [innovator].[ES_USERMAPPING] m WHERE m.[USER_ID] = u.[ID])");
+            int Mappings() => Count("[innovator].[ES_USERMAPPING]");
+            Assert.True(Unmapped() > 0);
+
+            Assert.Null(Fault(await Apply(server, "<Item type='Method' action='es_SynchronizeUserMapping'/>")));
+            var mapped = Mappings();
+            Assert.Null(Fault(await Apply(server, "<Item type='Method' action='es_SynchronizeUserMapping'/>")));
+
+            Assert.Equal(0, Unmapped());
+            Assert.Equal(mapped, Mappings());
+        }
+
+        [Fact]
         public async Task SetIndexed_RefusesIncompleteRequests_AndGetRootsAnIndexedTypeNoConfigurationJoins()
         {
             using var server = Server();
