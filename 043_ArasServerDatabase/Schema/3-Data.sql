@@ -915,9 +915,9 @@ FROM (VALUES
 	(N'cjs_Scheduled Job', N'monthly_on_day_number', N'integer', NULL, NULL, 9),
 	(N'cjs_Scheduled Job', N'monthly_relative_day_of_month', N'string', NULL, 32, 10),
 	(N'cjs_Scheduled Job', N'monthly_relative_day_of_week', N'string', NULL, 32, 11),
-	(N'cjs_Scheduled Job', N'start_schedule_on', N'date', NULL, NULL, 12),
-	(N'cjs_Scheduled Job', N'end_schedule_on', N'date', NULL, NULL, 13),
-	(N'cjs_Scheduled Job', N'last_executed_on', N'date', NULL, NULL, 14),
+	(N'cjs_Scheduled Job', N'start_schedule_on', N'string', NULL, 32, 12),
+	(N'cjs_Scheduled Job', N'end_schedule_on', N'string', NULL, 32, 13),
+	(N'cjs_Scheduled Job', N'last_executed_on', N'string', NULL, 32, 14),
 	(N'ConversionServer', N'name', N'string', NULL, 64, 1),
 	(N'ConversionServer', N'url', N'string', NULL, 512, 2),
 	(N'ConversionServer', N'impersonation_user_id', N'item', N'User', 32, 3),
@@ -1208,6 +1208,17 @@ GO
 INSERT INTO [innovator].[METHOD] ([ID], [KEYED_NAME], [NAME], [METHOD_TYPE], [METHOD_CODE], [EXECUTION_ALLOWED_TO], [CONFIG_ID], [CREATED_ON], [CREATED_BY_ID], [PERMISSION_ID], [IS_CURRENT], [GENERATION], [MAJOR_REV], [IS_RELEASED], [NOT_LOCKABLE], [NEW_VERSION], [ITEMTYPE]) VALUES
 	('6E1B3A0C2D7F4E9AB5C8D1F0A3E6B924', N'qry_ExecuteQueryDefinition', N'qry_ExecuteQueryDefinition', N'Internal', N'Aras.QueryBuilder.QueryBuilderExecuteMethod,Aras.QueryBuilder', 'A73B655731924CD0B027E4F4D5FCC0A9', '6E1B3A0C2D7F4E9AB5C8D1F0A3E6B924', GETDATE(), 'D68C7DF86C60B72BC4B739644881A3B6', '5DCBFD23621BF68173B5FCFD4D04727C', '1', 1, 'A', '0', '0', '0', '87879A09B8044DE380D59DF22DE1867F'),
 	('A4C7E2F95B1D4083967E3B2C5D8F1A06', N'rb_GetTreeGridData', N'rb_GetTreeGridData', N'Internal', N'Aras.TreeGridView.GetTreeGridData.GetTreeGridData,Aras.TreeGridView', 'A73B655731924CD0B027E4F4D5FCC0A9', 'A4C7E2F95B1D4083967E3B2C5D8F1A06', GETDATE(), 'D68C7DF86C60B72BC4B739644881A3B6', '5DCBFD23621BF68173B5FCFD4D04727C', '1', 1, 'A', '0', '0', '0', '87879A09B8044DE380D59DF22DE1867F');
+GO
+
+-- The methods of the scheduled jobs (052) that the agent service (031) and 052's own classes call by
+-- name: the agent's two are for the administrators, the schedule's calculation and a job's run for
+-- everyone.
+INSERT INTO [innovator].[METHOD] ([ID], [KEYED_NAME], [NAME], [METHOD_TYPE], [METHOD_CODE], [EXECUTION_ALLOWED_TO], [CONFIG_ID], [CREATED_ON], [CREATED_BY_ID], [PERMISSION_ID], [IS_CURRENT], [GENERATION], [MAJOR_REV], [IS_RELEASED], [NOT_LOCKABLE], [NEW_VERSION], [ITEMTYPE]) VALUES
+	('C1A5E0B2D4F64E8A9B3C7D1E5F2A4B01', N'cjs_GetScheduledJobsToExecute', N'cjs_GetScheduledJobsToExecute', N'Internal', N'Aras.Server.Jobs.InternalMethods.GetScheduledJobsToExecute,Aras.Server.Jobs', '735ABAD9FCA8F0EACF031C4FA2B3E9C5', 'C1A5E0B2D4F64E8A9B3C7D1E5F2A4B01', GETDATE(), 'D68C7DF86C60B72BC4B739644881A3B6', '5DCBFD23621BF68173B5FCFD4D04727C', '1', 1, 'A', '0', '0', '0', '87879A09B8044DE380D59DF22DE1867F'),
+	('C1A5E0B2D4F64E8A9B3C7D1E5F2A4B02', N'ProcessJob', N'ProcessJob', N'Internal', N'Aras.Server.Jobs.InternalMethods.ProcessJob,Aras.Server.Jobs', '735ABAD9FCA8F0EACF031C4FA2B3E9C5', 'C1A5E0B2D4F64E8A9B3C7D1E5F2A4B02', GETDATE(), 'D68C7DF86C60B72BC4B739644881A3B6', '5DCBFD23621BF68173B5FCFD4D04727C', '1', 1, 'A', '0', '0', '0', '87879A09B8044DE380D59DF22DE1867F'),
+	('C1A5E0B2D4F64E8A9B3C7D1E5F2A4B03', N'cjs_CreateJob', N'cjs_CreateJob', N'Internal', N'Aras.Server.Jobs.InternalMethods.CreateJob,Aras.Server.Jobs', '735ABAD9FCA8F0EACF031C4FA2B3E9C5', 'C1A5E0B2D4F64E8A9B3C7D1E5F2A4B03', GETDATE(), 'D68C7DF86C60B72BC4B739644881A3B6', '5DCBFD23621BF68173B5FCFD4D04727C', '1', 1, 'A', '0', '0', '0', '87879A09B8044DE380D59DF22DE1867F'),
+	('C1A5E0B2D4F64E8A9B3C7D1E5F2A4B04', N'cjs_CalculateNextExecutionTime', N'cjs_CalculateNextExecutionTime', N'Internal', N'Aras.Server.Jobs.InternalMethods.CalculateNextExecutionTime,Aras.Server.Jobs', 'A73B655731924CD0B027E4F4D5FCC0A9', 'C1A5E0B2D4F64E8A9B3C7D1E5F2A4B04', GETDATE(), 'D68C7DF86C60B72BC4B739644881A3B6', '5DCBFD23621BF68173B5FCFD4D04727C', '1', 1, 'A', '0', '0', '0', '87879A09B8044DE380D59DF22DE1867F'),
+	('C1A5E0B2D4F64E8A9B3C7D1E5F2A4B05', N'cjs_RunJob', N'cjs_RunJob', N'Internal', N'Aras.Server.Jobs.InternalMethods.RunJob,Aras.Server.Jobs', 'A73B655731924CD0B027E4F4D5FCC0A9', 'C1A5E0B2D4F64E8A9B3C7D1E5F2A4B05', GETDATE(), 'D68C7DF86C60B72BC4B739644881A3B6', '5DCBFD23621BF68173B5FCFD4D04727C', '1', 1, 'A', '0', '0', '0', '87879A09B8044DE380D59DF22DE1867F');
 GO
 
 -- Every item type allows the system permission, and the administrators may add its items.

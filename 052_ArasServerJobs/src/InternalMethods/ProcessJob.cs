@@ -136,7 +136,7 @@ namespace Aras.Server.Jobs.InternalMethods
         {
             Item scheduledJob = _innovator.newItem("cjs_Scheduled Job", "get");
             scheduledJob.setID(id);
-            scheduledJob.setProperty("select", "parameters, run_as_user, start_schedule_on, end_schedule_on, timezone, state, classification,schedule_every,weekly_days_of_week,monthly_on_day_number,monthly_relative_day_of_month, monthly_relative_day_of_week");
+            scheduledJob.setAttribute("select", "parameters, run_as_user, start_schedule_on, end_schedule_on, timezone, state, classification,schedule_every,weekly_days_of_week,monthly_on_day_number,monthly_relative_day_of_month, monthly_relative_day_of_week");
             return ApplyItem(scheduledJob);
         }
 

@@ -102,36 +102,6 @@ namespace Backend.Tests.Jobs
             .Where(i => i.GetAttribute("action") == action);
 
         [Fact]
-        public void GetScheduledJobsToExecute_AnswersTheJobsWhoseTimeHasCome()
-        {
-            string today = DateTime.UtcNow.ToString("yyyyMMdd", CultureInfo.InvariantCulture);
-            _db.ExecuteSQL($"INSERT INTO application.SCHEDULED_JOBS (JOB_ID, EXECUTE_ON_DAY, EXECUTE_ON_TIME) VALUES ('PAST', 20240101, 235959), ('TODAY', {today}, 0), ('LATER', 99991231, 0)");
-
-            var outDom = Run("GetScheduledJobsToExecute", "<Item type='Method' action='cjs_GetScheduledJobsToExecute'/>");
-
-            Assert.Equal("PAST,TODAY", outDom.GetResultNodeFromResponse().InnerText);
-        }
-
-        [Fact]
-        public void ProcessJob_CreatesTheJobAndSchedulesTheNextRunFromTheLastOne()
-        {
-            // Last run 09:00 UTC on 1 March 2025, that is 10:00 in Berlin; every 2 days.
-            _db.ExecuteSQL("INSERT INTO application.SCHEDULED_JOBS (JOB_ID, EXECUTE_ON_DAY, EXECUTE_ON_TIME) VALUES ('SJ1', 20250301, 90000)");
-            _items = item => item.GetAttribute("type") == "cjs_Scheduled Job"
-                ? "<Result><Item type='cjs_Scheduled Job' id='SJ1'><state>Activated</state><run_as_user>U7</run_as_user><parameters>{\"part\":\"P1\"}</parameters>" +
-                  "<timezone>Europe/Berlin</timezone><classification>Daily</classification><schedule_every>2</schedule_every><start_schedule_on>01/02/2025 10:00:00</start_schedule_on></Item></Result>"
-                : "<Result/>";
-
-            Run("ProcessJob", "<Item type='Method' action='ProcessJob'><scheduled_job_id>SJ1</scheduled_job_id></Item>");
-
-            var created = Assert.Single(Sent("cjs_CreateJob"));
-            Assert.Equal(new[] { "U7", "SJ1", "{\"part\":\"P1\"}" }, new[] { "user_id", "template", "parameters" }.Select(p => created.GetItemProperty(p)));
-            Assert.Equal("Administrators", Assert.IsType<Aras.Server.Security.Identity>(Assert.Single(_granted)).Name);
-            Assert.Equal(new[] { "SJ1 20250303 90000" }, ScheduleRows());
-            Assert.Empty(Sent("PromoteItem"));
-        }
-
-        [Fact]
         public void ProcessJob_ActivatesAnInactiveScheduleAndDeactivatesItWhenNoRunIsLeft()
         {
             _db.ExecuteSQL("INSERT INTO application.SCHEDULED_JOBS (JOB_ID, EXECUTE_ON_DAY, EXECUTE_ON_TIME) VALUES ('SJ2', 20250301, 90000)");

@@ -1,0 +1,65 @@
+using System;
+using System.Globalization;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Xml;
+using Backend.Tests.ArasServerCore;
+using Backend.Tests.Support;
+using Xunit;
+
+namespace Backend.Tests.Jobs
+{
+    /// <summary>
+    /// The scheduled jobs as the agent service (031) reaches them: the shipped Methods
+    /// cjs_GetScheduledJobsToExecute and ProcessJob, which runs cjs_CreateJob and
+    /// cjs_CalculateNextExecutionTime by name.
+    /// </summary>
+    [Collection(nameof(InnovatorServerHost))]
+    public class JobsServerTests
+    {
+        private const string Admin = "D68C7DF86C60B72BC4B739644881A3B6";
+        private const string SystemPermission = "5DCBFD23621BF68173B5FCFD4D04727C";
+        private const string Schedule = "D0000000000000000000000000000001";
+
+        private static string[] Rows(InnovatorServerHost server, string sql, params string[] columns)
+        {
+            using var rows = server.Database.ExecuteSelectCommand(sql);
+            var result = new System.Collections.Generic.List<string>();
+            for (; !rows.Eof; rows.MoveNext())
+            {
+                result.Add(string.Join(" ", columns.Select(c => Convert.ToString(rows[c], CultureInfo.InvariantCulture))));
+            }
+
+            return result.ToArray();
+        }
+
+        [Fact]
+        public async Task GetScheduledJobsToExecute_AnswersTheJobsWhoseTimeHasCome()
+        {
+            using var server = new InnovatorServerHost(InnovatorServerHost.PassFrameworkLicence);
+            string today = DateTime.UtcNow.ToString("yyyyMMdd", CultureInfo.InvariantCulture);
+            server.Database.ExecuteSQL($"INSERT INTO application.SCHEDULED_JOBS (JOB_ID, EXECUTE_ON_DAY, EXECUTE_ON_TIME) VALUES ('PAST', 20240101, 235959), ('TODAY', {today}, 0), ('LATER', 99991231, 0)");
+
+            var answer = await server.SendSoapAsync("ApplyMethod", "<Item type='Method' action='cjs_GetScheduledJobsToExecute'/>");
+
+            Assert.Equal("PAST,TODAY", answer.SelectSingleNode("//Result")?.InnerText);
+        }
+
+        [Fact]
+        public async Task ProcessJob_CreatesTheJobAndSchedulesTheNextRunFromTheLastOne()
+        {
+            using var server = new InnovatorServerHost(InnovatorServerHost.PassFrameworkLicence);
+            // Last run 09:00 UTC on 1 March 2025, that is 10:00 in Berlin; every 2 days.
+            GetItemTests.Insert(server, "CJS_SCHEDULED_JOB", ("ID", Schedule), ("CONFIG_ID", Schedule), ("STATE", "Activated"), ("RUN_AS_USER", Admin), ("PARAMETERS", "{\"part\":\"P1\"}"),
+                ("TIMEZONE", "Europe/Berlin"), ("CLASSIFICATION", "Daily"), ("SCHEDULE_EVERY", "2"), ("START_SCHEDULE_ON", "01/02/2025 10:00:00"),
+                ("PERMISSION_ID", SystemPermission), ("IS_CURRENT", "1"), ("GENERATION", "1"));
+            server.Database.ExecuteSQL($"INSERT INTO application.SCHEDULED_JOBS (JOB_ID, EXECUTE_ON_DAY, EXECUTE_ON_TIME) VALUES ('{Schedule}', 20250301, 90000)");
+
+            var answer = await server.SendSoapAsync("ApplyMethod", $"<Item type='Method' action='ProcessJob'><scheduled_job_id>{Schedule}</scheduled_job_id></Item>");
+
+            Assert.Null(answer.SelectSingleNode("//faultstring")?.InnerText);
+            Assert.Equal(new[] { $"{Admin} {{\"part\":\"P1\"}}" }, Rows(server, $"SELECT USER_ID, PARAMETERS FROM innovator.CJS_JOB WHERE TEMPLATE = '{Schedule}'", "USER_ID", "PARAMETERS"));
+            Assert.Equal(new[] { $"{Schedule} 20250303 90000" }, Rows(server, "SELECT JOB_ID, EXECUTE_ON_DAY, EXECUTE_ON_TIME FROM application.SCHEDULED_JOBS", "JOB_ID", "EXECUTE_ON_DAY", "EXECUTE_ON_TIME"));
+        }
+    }
+}
