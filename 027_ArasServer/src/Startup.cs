@@ -121,6 +121,8 @@ namespace Aras.Server
             // The policy name must match the one passed to UseCors in Configure.
             services.AddCors(options => options.AddInnovatorServerCorsOptions("InnovatorServer", _configuration));
             services.AddHttpContextAccessor();
+            // How the mailing (056) hands on its mail: the section SmtpServer of the server's settings.
+            services.AddSingleton(_configuration.GetSection("SmtpServer").Get<Core.ConfigSections.SmtpServerConfig>() ?? new Core.ConfigSections.SmtpServerConfig());
 
             // Добавляем обязательные компоненты для работы Web-сервисов
             services.AddMemoryCache();

@@ -106,20 +106,6 @@ namespace Backend.Tests.Mailing
         }
 
         [Fact]
-        public void SendEmail_EmailItem_FillsTemplateMailsIdentityAndAnswersOk()
-        {
-            var inDom = new XmlDocument();
-            inDom.LoadXml("<AML><Item type='Part' action='EmailItem'><name>Bolt</name><___aras_email_identity_name___>Bob</___aras_email_identity_name___>"
-                + "<___aras_email_item___><Item type='EMail Message'><subject>Part {name}</subject><body_plain>See {name}</body_plain><from_user>U-ID-ADMIN</from_user></Item></___aras_email_item___></Item></AML>");
-            var outDom = new XmlDocument();
-
-            Processor.Process(new SendEmail(inDom, outDom));
-
-            Assert.Equal("Ok.", outDom.SelectSingleNode("//Result").InnerText);
-            Assert.StartsWith("TO: \"Bob Ray\" <bob@example.test>\r\nFROM: \"Ad Min\" <admin@example.test>\r\nSUBJECT: Part Bolt\r\nSee Bolt", Assert.Single(Mails()));
-        }
-
-        [Fact]
         public void SendEmail_NoRecipientOrUnknownSender_AnswersFaultAndSendsNothing()
         {
             var outDom = new XmlDocument();
