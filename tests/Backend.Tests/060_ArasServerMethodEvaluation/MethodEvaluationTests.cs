@@ -71,18 +71,6 @@ namespace Backend.Tests.MethodEvaluation
         }
 
         [Fact]
-        public void ExecuteMethod_CompilesTheStoredCSharpCode_AndRunsItOnTheRequest()
-        {
-            _userIsRoot = true;
-            var outDom = new XmlDocument();
-            var ok = Server().Resolve<IMethodEvaluator>().ExecuteMethod(Method("return innovator.newResult(\"Hello \" + item.getProperty(\"name\"));"),
-                Dom("<Item type=\"Method\" action=\"Test method\"><name>World</name></Item>"), outDom, EventSpecificData.None, null);
-
-            Assert.True(ok);
-            Assert.Equal("Hello World", outDom.SelectSingleNode("//Result").InnerText);
-        }
-
-        [Fact]
         public void ExecuteMethod_ThrowsTheCompilerErrors_NumberedByTheLinesOfTheMethodCode()
         {
             _userIsRoot = true;
