@@ -38,9 +38,7 @@ internal class I18NHelper : II18NHelper
     public string GetMlPropNm4SqlQuery(string propNm, ISessionI18nContext sessionI18NContext)
     {
         var realName = I18NHelperStatic.GetRealColumnNm(propNm, sessionI18NContext);
-        // If the default language code is not in the list this argument is empty and the SQL text
-        // is malformed.
-        var defLangPropName = GetRealColumnNmByLangCode(propNm, sessionI18NContext.GetDefaultLanguageCode());
+        var defLangPropName = I18NHelperStatic.GetDefaultColumnNm(propNm, sessionI18NContext);
         return $"{_database.InnDatabase.sqlNull()}({realName}, {defLangPropName})";
     }
 

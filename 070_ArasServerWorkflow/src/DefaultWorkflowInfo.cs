@@ -7,16 +7,19 @@ namespace Aras.Server.Workflow
 {
 	/// <summary>
 	/// The workflow map an item type instantiates for a new item: its allowed workflow marked
-	/// default, else the first by sort order. Value is null when it allows none.
+	/// default, else the first by sort order. Value is null when it allows none. A change of any
+	/// item type's allowed workflows drops every entry (the region id).
 	/// </summary>
 	[Serializable]
 	internal class DefaultWorkflowInfo : ICacheable
 	{
+		private const string RegionId = "DefaultWorkflowInfo";
+
 		public string Value { get; set; }
 
 		public static ArrayList GetKey(string itemTypeId) => new ArrayList(2) { "GetDefaultWorkflow", itemTypeId };
 
-		public static CacheItemTypeRegion GetItemTypeDependencies() => new CacheItemTypeRegion(["ItemType", "Allowed Workflow"]);
+		public static CacheItemTypeRegion GetItemTypeDependencies() => new CacheItemTypeRegion(["ItemType", "Allowed Workflow"], RegionId);
 
 		public static DefaultWorkflowInfo GetInstance(string itemTypeId, IInnovatorDatabase database)
 		{
@@ -26,6 +29,6 @@ namespace Aras.Server.Workflow
 			return new DefaultWorkflowInfo { Value = rs.Eof ? null : rs.GetValue<string>("related_id") };
 		}
 
-		public string[] GetGuidsItemDependsOn() => Value == null ? [] : [Value];
+		public string[] GetGuidsItemDependsOn() => Value == null ? [RegionId] : [RegionId, Value];
 	}
 }

@@ -36,7 +36,7 @@ namespace Aras.Server.Workflow.Process
             {
                 return null;
             }
-            ItemTypeInfo processType = _cacheItemType.GetItemType(CriteriaType.Id, "Workflow Process");
+            ItemTypeInfo processType = _cacheItemType.GetItemType(CriteriaType.Name, "Workflow Process");
             // Only these columns are read, so other process properties are not populated by this
             // lookup.
             return WorkflowProcessHelper.ParseProcessFromDataSet(

@@ -1,232 +1,227 @@
-using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
+using System.Threading.Tasks;
 using System.Xml;
-using Aras.Mediator;
-using Aras.Mediator.Autofac;
-using Aras.Server.Core;
-using Aras.Server.Core.Abstractions.Internal;
-using Aras.Server.Core.DBClasses.Interfaces;
-using Aras.Server.Core.SoapActions;
-using Aras.Server.Lifecycle.Abstractions.Internal.ItemPromotion;
-using Aras.Server.Workflow.Abstractions.Internal.Activities;
-using Aras.Server.Workflow.Abstractions.Internal.Process;
-using Aras.Server.Workflow.DependencyInjection;
-using Autofac;
+using Backend.Tests.ArasServer;
+using Backend.Tests.ArasServerCore;
 using Backend.Tests.Support;
 using Xunit;
-using PropertyInfo = Aras.Server.Core.PropertyInfo;
 
 namespace Backend.Tests.Workflow
 {
     /// <summary>
-    /// The workflow module's handlers over the workflow rows in a test database.
-    /// Process WP1 (attached to PART1) runs active activity A1, assigned (AA1) to the user's identity
-    /// ID-ME, along path Go to pending activity A2. Map WM1, the default workflow of Part, runs
-    /// activity template Start (path Go) to Review, which is assigned to ID-ME. The lifecycle's
-    /// promotion is reduced to setting the item's state.
+    /// The workflow jobs as a user reaches them, on the shipped database: the map Review (Start, an
+    /// automatic activity, goes along Go to Review, assigned to the administrators, which goes along
+    /// Done to End), added through the AML engine, is Part's default workflow.
     /// </summary>
-    public class WorkflowTests : IDisposable
+    [Collection(nameof(InnovatorServerHost))]
+    public class WorkflowTests
     {
-        private readonly TestDatabase _db = new TestDatabase();
-        private readonly List<string> _added = new();
-        private readonly IContainer _container;
-        private int _ids;
+        private const string Map = "A0000000000000000000000000000001";
+        private const string Start = "A0000000000000000000000000000002";
+        private const string Review = "A0000000000000000000000000000003";
+        private const string End = "A0000000000000000000000000000004";
+        private const string PartType = "0F6DEEDFCD199E4935060C92FE7AE12C";
+        private const string Administrators = "735ABAD9FCA8F0EACF031C4FA2B3E9C5";
+        private const string World = "A73B655731924CD0B027E4F4D5FCC0A9";
+        private const string Ana = "D0000000000000000000000000000002";
+        private const string Admin = "D68C7DF86C60B72BC4B739644881A3B6";
+        private const string AdminPassword = "21232f297a57a5a743894a0e4a801fc3";
+        private const string SystemPermission = "5DCBFD23621BF68173B5FCFD4D04727C";
 
-        public WorkflowTests()
+        private static Task<XmlDocument> Apply(InnovatorServerHost server, string aml, string user = "admin") => server.SendSoapAsync("ApplyAML", "<AML>" + aml + "</AML>", user);
+
+        private static async Task<XmlElement> Item(InnovatorServerHost server, string aml, string user = "admin")
         {
-            _db.ExecuteSQL(@"INSERT INTO innovator.ACTIVITY (ID, NAME, STATE, IS_START, IS_END, IS_AUTO) VALUES ('A1', 'Review', 'Active', '1', '0', '0'), ('A2', 'Approve', 'Pending', '0', '0', '0');
-INSERT INTO innovator.WORKFLOW_PROCESS_ACTIVITY (ID, SOURCE_ID, RELATED_ID) VALUES ('WPA1', 'WP1', 'A1'), ('WPA2', 'WP1', 'A2');
-INSERT INTO innovator.ACTIVITY_ASSIGNMENT (ID, SOURCE_ID, RELATED_ID, VOTING_WEIGHT, IS_REQUIRED, IS_DISABLED) VALUES ('AA1', 'A1', 'ID-ME', 100, '0', '0'), ('AA2', 'A2', 'ID-ME', 100, '0', '0');
-INSERT INTO innovator.WORKFLOW (ID, SOURCE_ID, RELATED_ID, SOURCE_TYPE, BEHAVIOR) VALUES ('W1', 'PART1', 'WP1', 'IT-Part', 'float');
-INSERT INTO innovator.[IDENTITY] (ID, NAME, KEYED_NAME, IS_ALIAS) VALUES ('ID-ME', 'Me', 'Me', '1');
-INSERT INTO innovator.WORKFLOW_PROCESS_PATH (ID, NAME, SOURCE_ID, RELATED_ID, IS_DEFAULT, IS_OVERRIDE, IS_COMPLETE, IS_DISABLED) VALUES ('WPP1', 'Go', 'A1', 'A2', '1', '0', '0', '0');
-DELETE FROM innovator.ITEMTYPE WHERE NAME = 'Part';
-INSERT INTO innovator.ITEMTYPE (ID, NAME) VALUES ('IT-Part', 'Part');
-INSERT INTO innovator.ALLOWED_WORKFLOW (ID, SOURCE_ID, RELATED_ID, IS_DEFAULT, SORT_ORDER) VALUES ('AW1', 'IT-Part', 'WM1', '1', 1);
-INSERT INTO innovator.PART (ID, KEYED_NAME, TEAM_ID, CURRENT_STATE, IS_CURRENT, CONFIG_ID) VALUES ('PART1', 'P-0001', NULL, NULL, '1', 'PART1');
-INSERT INTO innovator.WORKFLOW_MAP (ID, NAME, KEYED_NAME) VALUES ('WM1', 'Review Map', 'Review Map');
-INSERT INTO innovator.WORKFLOW_PROCESS (ID, NAME, STATE, CREATED_BY_ID) VALUES ('WP1', 'P-0001', 'Active', 'U-ME');
-INSERT INTO innovator.WORKFLOW_MAP_ACTIVITY (ID, SOURCE_ID, RELATED_ID, SORT_ORDER) VALUES ('WMA1', 'WM1', 'AT1', 1), ('WMA2', 'WM1', 'AT2', 2);
-INSERT INTO innovator.ACTIVITY_TEMPLATE (ID, NAME, IS_START, IS_END, IS_AUTO) VALUES ('AT1', 'Start', '1', '0', '1'), ('AT2', 'Review', '0', '0', '0');
-INSERT INTO innovator.WORKFLOW_MAP_PATH (ID, NAME, SOURCE_ID, RELATED_ID, IS_DEFAULT, IS_OVERRIDE, SORT_ORDER) VALUES ('WMP1', 'Go', 'AT1', 'AT2', '1', '0', 1);
-INSERT INTO innovator.ACTIVITY_TEMPLATE_ASSIGNMENT (ID, SOURCE_ID, RELATED_ID, SORT_ORDER, VOTING_WEIGHT, IS_REQUIRED, FOR_ALL_MEMBERS) VALUES ('ATA1', 'AT2', 'ID-ME', 1, 100, '1', '0');");
-            var builder = new ContainerBuilder();
-            builder.RegisterActionProcessor();
-            builder.RegisterModule(new WorkflowModule());
-            builder.RegisterInstance(Proxy<IDatabase>.Create((m, a) => _db));
-            builder.RegisterInstance(Proxy<ICache>.Create(Cache()));
-            builder.RegisterInstance(Proxy<IErrorLookup>.Create((m, a) => a[0]));
-            builder.RegisterInstance(Proxy<ICacheItemType>.Create((m, a) => ItemType(a.Length > 1 ? ((string)a[1]).Replace("IT-", "") : ((XmlElement)a[0]).GetAttribute("type"))));
-            builder.RegisterInstance(Proxy<ICacheRelationshipType>.Create((m, a) => new RelationshipTypeInfo { Name = (string)a[1], RelatedItemTypeName = (string)a[1] == "Workflow Process Activity" ? "Activity" : null }));
-            builder.RegisterInstance(Proxy<IGetItem>.Create(GetItem));
-            builder.RegisterInstance<IInnovatorContext>(new Context());
-            builder.RegisterInstance(new Promotions(_db)).As<IActionHandler<PromoteItemByIdList>>();
-            builder.RegisterInstance(Proxy<IMethodEvaluator>.Create((m, a) => throw new NotSupportedException(m)));
-            builder.RegisterInstance(Proxy<ITransformation>.Create((m, a) => throw new NotSupportedException(m)));
-            builder.RegisterInstance(Proxy<IIdentityModule>.Create((m, a) => throw new NotSupportedException(m)));
-            builder.RegisterInstance(Proxy<ITransaction>.Create((m, a) => throw new NotSupportedException(m)));
-            builder.RegisterInstance(Proxy<ITransactionManager>.Create((m, a) => throw new NotSupportedException(m)));
-            builder.RegisterInstance(Proxy<ILogonUserInfo>.Create((m, a) => "U-ME"));
-            builder.RegisterInstance(Proxy<ISoapActionNameTransformer>.Create((m, a) => a[0]));
-            builder.RegisterInstance(Proxy<ISecurityPermissions>.Create((m, a) => m == "get_CurrentUserIdentitiesList" ? new[] { "ID-ME" } : new Grant()));
-            builder.RegisterInstance(Proxy<ICacheIdentity>.Create((m, a) => new IdentityInfo { Id = (string)a[1], Name = (string)a[1] }));
-            builder.RegisterInstance(Proxy<ICacheTeam>.Create((m, a) => null));
-            builder.RegisterInstance(Proxy<IGuidModule>.Create((m, a) => "N" + ++_ids));
-            builder.RegisterInstance(Proxy<IAddItem>.Create((m, a) => { _added.Add(((XmlDocument)a[0]).OuterXml); ((XmlDocument)a[1]).LoadXml("<Item type='Workflow Process' id='NEWWP' />".WrapInEnvelope()); return null; }));
-            builder.RegisterInstance(Proxy<ICacheProperties>.Create(Properties));
-            builder.RegisterInstance(Proxy<ISessionI18nProvider>.Create((m, a) => Proxy<ISessionI18nContext>.Create((n, b) => "en")));
-            _container = builder.Build();
+            var answer = await Apply(server, aml, user);
+            if (answer.SelectSingleNode("//faultstring") != null) Assert.Fail(answer.OuterXml);
+            return (XmlElement)answer.SelectSingleNode("//Result/Item");
         }
 
-        public void Dispose()
+        private static string Template(string id, string name, string properties, string relationships = "") =>
+            "<Item type='Workflow Map Activity' action='add'><related_id><Item type='Activity Template' action='add' id='" + id + "'><name>" + name + "</name>"
+            + properties + "<Relationships>" + relationships + "</Relationships></Item></related_id></Item>";
+
+        private static string Path(string from, string to, string name) =>
+            "<Item type='Workflow Map Path' action='add'><source_id>" + from + "</source_id><related_id>" + to + "</related_id><name>" + name + "</name><is_default>1</is_default></Item>";
+
+        /// <summary>
+        /// The server with the map Review, Part's default workflow unless told otherwise, and ana, a
+        /// second user who is one of the Administrators.
+        /// </summary>
+        private static async Task<InnovatorServerHost> Server(bool defaultWorkflow = true)
         {
-            _container.Dispose();
-            _db.Dispose();
-        }
-
-        [Fact]
-        public void VoteAlongPathClosesActivityAndActivatesNext()
-        {
-            var outDom = Vote("AA1");
-
-            Assert.False(Soap.HasAnyFault(outDom), outDom.OuterXml);
-            Assert.Equal("Closed|Active|Go", States());
-        }
-
-        [Fact]
-        public void VoteLeavingRequiredAssignmentOpenKeepsActivityActive()
-        {
-            _db.ExecuteSQL("INSERT INTO innovator.ACTIVITY_ASSIGNMENT (ID, SOURCE_ID, RELATED_ID, VOTING_WEIGHT, IS_REQUIRED, IS_DISABLED) VALUES ('AA3', 'A1', 'ID-OTHER', 100, '1', '0')");
-
-            Vote("AA1");
-
-            Assert.Equal("Active|Pending|Go", States());
-        }
-
-        [Fact]
-        public void VoteOnAssignmentOfAnotherIdentityIsRefused()
-        {
-            _db.ExecuteSQL("UPDATE innovator.ACTIVITY_ASSIGNMENT SET RELATED_ID = 'ID-OTHER' WHERE ID = 'AA1'");
-
-            var error = Assert.Throws<InnovatorServerException>(() => Vote("AA1"));
-            Assert.Equal("EvaluateActivity_UserNotInAllowedIdentities", error.Message);
-            Assert.Equal("Active|Pending|", States());
-        }
-
-        [Fact]
-        public void InstantiatingFromMapAddsProcessWithMapActivitiesAndPaths()
-        {
-            var outDom = new XmlDocument();
-
-            _container.Resolve<IActionProcessor>().Process(new InstantiateWorkflow("WM1", "Part", "PART1", outDom));
-
-            Assert.False(Soap.HasAnyFault(outDom), outDom.OuterXml);
-            Assert.Equal("1", Soap.GetNotNullResponseItem(outDom, null).GetAttribute("wf_is_default"));
-            var process = new XmlDocument();
-            process.LoadXml(Assert.Single(_added));
-            Assert.Equal("Workflow Process", process.DocumentElement.GetAttribute("type"));
-            var activities = process.SelectNodes("//Item[@type='Activity']").Cast<XmlElement>().ToList();
-            Assert.Equal(new[] { "Start", "Review" }, activities.Select(a => a.SelectSingleNode("name").InnerText));
-            var path = (XmlElement)activities[0].SelectSingleNode("Relationships/Item[@type='Workflow Process Path']");
-            Assert.Equal("Go|1|" + activities[1].GetAttribute("id"), path.SelectSingleNode("name").InnerText + "|" + path.SelectSingleNode("is_default").InnerText + "|" + path.SelectSingleNode("related_id").InnerText);
-            Assert.Equal("ID-ME", activities[1].SelectSingleNode("Relationships/Item[@type='Activity Assignment']/related_id").InnerText);
-        }
-
-        private XmlDocument Vote(string assignmentId)
-        {
-            var inDom = new XmlDocument();
-            inDom.LoadXml($"<Item type='Activity' action='EvaluateActivity'><Activity>A1</Activity><ActivityAssignment>{assignmentId}</ActivityAssignment>" +
-                "<Paths><Path id='WPP1'>Go</Path></Paths><DelegateTo>0</DelegateTo><Tasks /><Variables /><Authentication mode='' />" +
-                "<Comments>ok</Comments><Complete>1</Complete></Item>");
-            var outDom = new XmlDocument();
-            _container.Resolve<IActionProcessor>().Process(new EvaluateActivity(inDom, outDom));
-            return outDom;
-        }
-
-        /// <summary>The states of A1 and A2 and the path AA1 was closed along.</summary>
-        private string States() => _db.ExecuteSelectCommand("SELECT (SELECT STATE FROM innovator.ACTIVITY WHERE ID='A1') + '|' + " +
-            "(SELECT STATE FROM innovator.ACTIVITY WHERE ID='A2') + '|' + ISNULL((SELECT PATH FROM innovator.ACTIVITY_ASSIGNMENT WHERE ID='AA1'), '')").GetValue<string>(0);
-
-        /// <summary>The item reads the handlers make, from the item type's table.</summary>
-        private object GetItem(string method, object[] args)
-        {
-            if (method != "GetItemInfoFromDatabase")
-                throw new NotSupportedException(method);
-            var criteria = (ItemCriteria)args[2];
-            return _db.ExecuteSelectCommand(
-                $"SELECT {string.Join(",", (IEnumerable<string>)args[1])} FROM innovator.{((ItemTypeInfo)args[0]).InstanceData} WHERE {criteria.SqlClause}", criteria.Parameters);
-        }
-
-        /// <summary>An item type's properties are its table's columns.</summary>
-        private object Properties(string method, object[] args)
-        {
-            var table = ((string)args[0]).Substring(3).Replace(' ', '_');
-            var properties = new List<PropertyInfo>();
-            using (var columns = _db.ExecuteSelectCommand($"SELECT COLUMN_NAME AS name FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_SCHEMA = 'innovator' AND TABLE_NAME = '{table}'"))
-                for (; !columns.Eof; columns.MoveNext())
-                    properties.Add(new PropertyInfo { Name = columns.GetValue<string>("name").ToLowerInvariant(), DataType = InnovatorDataType.String });
-            return method == "GetPropertyInfo" ? properties.FirstOrDefault(p => p.Name == (string)args[1]) : new PropertiesList(properties);
-        }
-
-        private static ItemTypeInfo ItemType(string name) => new ItemTypeInfo { Id = "IT-" + name, Name = name, InstanceData = name.Replace(' ', '_') };
-
-        /// <summary>A cache: each key's value is built once and then reused.</summary>
-        private static Func<string, object[], object> Cache()
-        {
-            var entries = new Dictionary<string, object>();
-            return (method, args) =>
+            var server = new InnovatorServerHost(InnovatorServerHost.PassFrameworkLicence);
+            GetItemTests.Insert(server, "USER", ("ID", "D0000000000000000000000000000001"), ("LOGIN_NAME", "ana"), ("KEYED_NAME", "Ana"), ("LOGON_ENABLED", "1"), ("PERMISSION_ID", SystemPermission));
+            GetItemTests.Insert(server, "IDENTITY", ("ID", Ana), ("NAME", "Ana"), ("KEYED_NAME", "Ana"), ("IS_ALIAS", "1"), ("PERMISSION_ID", SystemPermission));
+            GetItemTests.Insert(server, "ALIAS", ("ID", "D0000000000000000000000000000003"), ("SOURCE_ID", "D0000000000000000000000000000001"), ("RELATED_ID", Ana));
+            GetItemTests.Insert(server, "MEMBER", ("ID", "D0000000000000000000000000000004"), ("SOURCE_ID", Administrators), ("RELATED_ID", Ana));
+            GetItemTests.Insert(server, "MEMBER", ("ID", "D0000000000000000000000000000005"), ("SOURCE_ID", World), ("RELATED_ID", Ana));
+            await Item(server, "<Item type='Workflow Map' action='add' id='" + Map + "'><name>Review</name><Relationships>"
+                + Template(Start, "Start", "<is_start>1</is_start><is_auto>1</is_auto>")
+                + Template(Review, "Review", "", "<Item type='Activity Template Assignment' action='add'><related_id>" + Administrators + "</related_id><voting_weight>100</voting_weight><is_required>1</is_required></Item>")
+                + Template(End, "End", "<is_end>1</is_end>")
+                + "</Relationships></Item>");
+            await Item(server, Path(Start, Review, "Go") + Path(Review, End, "Done"));
+            if (defaultWorkflow)
             {
-                if (method != "CacheDriver")
-                    return null;
-                var key = string.Join("|", ((ArrayList)args[0]).Cast<object>());
-                if (!entries.TryGetValue(key, out var value))
-                    entries[key] = value = ((Delegate)args[1]).DynamicInvoke(new ArrayList());
-                return value;
-            };
-        }
-
-        private sealed class Context : IInnovatorContext
-        {
-            public Microsoft.AspNetCore.Http.HttpRequest Request => null;
-            public IInnovatorSession Session => null;
-            public IInnovatorApplicationState Application => null;
-            public string PhysicalApplicationPath => null;
-            public string ClientIPAddress => null;
-            Aras.OAuth.Model.TokenValidationInfo IInnovatorContext.TokenValidationInfo => null;
-            public string GetDecodedHeader(string name) => "EvaluateActivity";
-        }
-
-        /// <summary>The lifecycle's promotion, reduced to setting the state of the items.</summary>
-        private sealed class Promotions(InnovatorDatabase db) : IActionHandler<PromoteItemByIdList>
-        {
-            public void Invoke(PromoteItemByIdList action)
-            {
-                foreach (var id in action.Idlist)
-                    db.ExecuteSQL($"UPDATE innovator.{action.Type.Replace(' ', '_')} SET STATE = @state WHERE ID = @id",
-                        new InnovatorDBCommandParameterCollection { { "@state", InnovatorDataType.String, action.ToState }, { "@id", InnovatorDataType.Id, id } });
-            }
-        }
-
-        private sealed class Grant : IDisposable
-        {
-            public void Dispose() { }
-        }
-
-        private class Proxy<T> : DispatchProxy
-        {
-            private Func<string, object[], object> _answer;
-
-            public static T Create(Func<string, object[], object> answer)
-            {
-                var proxy = DispatchProxy.Create<T, Proxy<T>>();
-                ((Proxy<T>)(object)proxy)._answer = answer;
-                return proxy;
+                await AllowMap(server);
             }
 
-            protected override object Invoke(System.Reflection.MethodInfo targetMethod, object[] args) => _answer(targetMethod.Name, args);
+            return server;
+        }
+
+        private static Task<XmlElement> AllowMap(InnovatorServerHost server) => Item(server, "<Item type='ItemType' action='skip' id='" + PartType + "'><Relationships>"
+            + "<Item type='Allowed Workflow' action='add'><related_id>" + Map + "</related_id><is_default>1</is_default></Item></Relationships></Item>");
+
+        private static Task<XmlElement> AddPart(InnovatorServerHost server) => Item(server, "<Item type='Part' action='add'><item_number>P-1</item_number></Item>");
+
+        /// <summary>The activity of that name (one process runs) with its state and its assignments.</summary>
+        private static Task<XmlElement> Activity(InnovatorServerHost server, string name) =>
+            Item(server, "<Item type='Activity' action='get' select='name,state'><name>" + name + "</name><Relationships><Item type='Activity Assignment' action='get' select='related_id,path,closed_by'/></Relationships></Item>");
+
+        /// <summary>The process of the part, with its state.</summary>
+        private static async Task<XmlElement> Process(InnovatorServerHost server, XmlElement part) =>
+            (XmlElement)(await Item(server, "<Item type='Workflow' action='get' select='related_id(state)'><source_id>" + part.GetAttribute("id") + "</source_id></Item>")).SelectSingleNode("related_id/Item");
+
+        /// <summary>A vote on the Review's assignment along Done, as the user sends it, with the user's password when given.</summary>
+        private static async Task<XmlDocument> Vote(InnovatorServerHost server, string soapAction, string user = "admin", string password = null)
+        {
+            var review = await Activity(server, "Review");
+            string assignment = ((XmlElement)review.SelectSingleNode("Relationships/Item")).GetAttribute("id");
+            var done = await Item(server, "<Item type='Workflow Process Path' action='get' select='name'><source_id>" + review.GetAttribute("id") + "</source_id></Item>");
+            return await server.SendSoapAsync(soapAction, "<Item type='Activity' action='" + soapAction + "'><Activity>" + review.GetAttribute("id") + "</Activity>"
+                + "<ActivityAssignment>" + assignment + "</ActivityAssignment><Paths><Path id='" + done.GetAttribute("id") + "'>Done</Path></Paths>"
+                + "<DelegateTo>0</DelegateTo><Tasks/><Variables/><Authentication mode='" + (password == null ? "" : "password") + "'>" + password + "</Authentication>"
+                + "<Comments>ok</Comments><Complete>1</Complete></Item>", user);
+        }
+
+        private static string Text(XmlNode node, string path) => node.SelectSingleNode(path)?.InnerText;
+
+        [Fact]
+        public async Task NewWorkflowMap_AddsAStartAndAnEnd_AndValidateWorkflowMap_RefusesTheMapUntilANamedPathJoinsThem()
+        {
+            using var server = await Server();
+
+            var map = await Item(server, "<Item type='Workflow Map' action='New Workflow Map'><name>Empty</name></Item>");
+            var activities = await Item(server, "<Item type='Workflow Map' action='get' id='" + map.GetAttribute("id") + "' select='name'><Relationships>"
+                + "<Item type='Workflow Map Activity' action='get' select='related_id(name,is_start,is_end)'/></Relationships></Item>");
+            string start = ((XmlElement)activities.SelectSingleNode("Relationships/Item/related_id/Item[name='Start']")).GetAttribute("id");
+            string end = ((XmlElement)activities.SelectSingleNode("Relationships/Item/related_id/Item[name='End']")).GetAttribute("id");
+            var unjoined = await server.SendSoapAsync("ValidateWorkflowMap", "<Item type='Workflow Map' id='" + map.GetAttribute("id") + "'/>");
+            await Item(server, "<Item type='Workflow Map Path' action='add'><source_id>" + start + "</source_id><related_id>" + end + "</related_id></Item>");
+            var unnamed = await server.SendSoapAsync("ValidateWorkflowMap", "<Item type='Workflow Map' id='" + map.GetAttribute("id") + "'/>");
+            var review = await Apply(server, "<Item type='Workflow Map' action='ValidateWorkflowMap' id='" + Map + "'/>");
+
+            Assert.Equal(("Empty", "1", "1"), (Text(map, "name"), Text(activities, "Relationships/Item/related_id/Item[name='Start']/is_start"), Text(activities, "Relationships/Item/related_id/Item[name='End']/is_end")));
+            Assert.Equal("The workflow map has no start activity with a path out of it.", Text(unjoined, "//faultstring"));
+            Assert.Equal("A path of the workflow map has no name.", Text(unnamed, "//faultstring"));
+            Assert.Equal("Ok", Text(review, "//Result"));
+        }
+
+        [Fact]
+        public async Task AnAddedPart_StartsItsDefaultWorkflow_WhoseAutomaticStartGoesOnToTheReviewOfTheAdministrators()
+        {
+            using var server = await Server();
+
+            var part = await AddPart(server);
+            var process = await Process(server, part);
+            var start = await Activity(server, "Start");
+            var review = await Activity(server, "Review");
+
+            Assert.Equal(("Active", "Closed", "Active"), (Text(process, "state"), Text(start, "state"), Text(review, "state")));
+            Assert.Equal("Administrators", Text(review, "Relationships/Item/related_id/@keyed_name"));
+        }
+
+        [Fact]
+        public async Task LoadProcessInstance_AnswersTheActivitiesAsNodesAndThePathsAsTransitions()
+        {
+            using var server = await Server();
+            var process = await Process(server, await AddPart(server));
+
+            var answer = await server.SendSoapAsync("LoadProcessInstance", "<Item type='Workflow Process' id='" + process.GetAttribute("id") + "'/>");
+
+            var nodes = answer.SelectNodes("//Result/Process/Node").Cast<XmlElement>().ToDictionary(n => n.GetAttribute("name"), n => n.SelectSingleNode("userdata[@key='state']/@value").Value);
+            Assert.Equal(new Dictionary<string, string> { ["Start"] = "Closed", ["Review"] = "Active", ["End"] = "Pending" }, nodes);
+            Assert.Equal(new[] { "Done", "Go" }, answer.SelectNodes("//Result/Process/Transition/@name").Cast<XmlNode>().Select(n => n.Value).OrderBy(n => n));
+        }
+
+        [Fact]
+        public async Task StartDefaultWorkflow_StartsAProcessForAnItemAddedBeforeItsTypeHadADefaultWorkflow()
+        {
+            using var server = await Server(defaultWorkflow: false);
+            var part = await AddPart(server);
+            var before = await Apply(server, "<Item type='Workflow' action='get'><source_id>" + part.GetAttribute("id") + "</source_id></Item>");
+            await AllowMap(server);
+
+            var answer = await server.SendSoapAsync("StartDefaultWorkflow", "<Item type='Part' id='" + part.GetAttribute("id") + "'/>");
+
+            Assert.Equal("No items of type Workflow found.", Text(before, "//faultstring"));
+            Assert.Equal("Ok", Text(answer, "//Result"));
+            Assert.Equal("Active", Text(await Process(server, part), "state"));
+        }
+
+        [Fact]
+        public async Task ValidateVote_ChecksTheUsersPassword_AndTheVoteAlongDone_ClosesTheReview_AndTheEndClosesTheProcess()
+        {
+            using var server = await Server();
+            var part = await AddPart(server);
+            await LoginTests.Authenticate(server, "admin", AdminPassword);
+
+            var wrongPassword = await Vote(server, "ValidateVote", password: "00000000000000000000000000000000");
+            var valid = await Vote(server, "ValidateVote", password: AdminPassword);
+            var vote = await Vote(server, "EvaluateActivity");
+
+            Assert.Equal("The vote's authentication failed.", Text(wrongPassword, "//faultstring"));
+            Assert.Equal("Ok", Text(valid, "//Result"));
+            Assert.Null(Text(vote, "//faultstring"));
+            var review = await Activity(server, "Review");
+            Assert.Equal(("Closed", "Done", Admin), (Text(review, "state"), Text(review, "Relationships/Item/path"), Text(review, "Relationships/Item/closed_by")));
+            Assert.Equal("Closed", Text(await Process(server, part), "state"));
+        }
+
+        [Fact]
+        public async Task AVoteLeavingARequiredAssignmentOpen_KeepsTheReviewActive()
+        {
+            using var server = await Server();
+            await AddPart(server);
+            var review = await Activity(server, "Review");
+            await Item(server, "<Item type='Activity Assignment' action='add'><source_id>" + review.GetAttribute("id") + "</source_id><related_id>" + Ana
+                + "</related_id><voting_weight>100</voting_weight><is_required>1</is_required><is_disabled>0</is_disabled></Item>");
+
+            await Vote(server, "EvaluateActivity");
+
+            Assert.Equal("Active", Text(await Activity(server, "Review"), "state"));
+        }
+
+        [Fact]
+        public async Task ReassignActivity_HandsTheReviewToAna_WhoseVoteCounts_WhileTheAdministratorsIsRefused()
+        {
+            using var server = await Server();
+            await AddPart(server);
+            var review = await Activity(server, "Review");
+
+            var answer = await server.SendSoapAsync("ReassignActivity", "<Item type='Activity' id='" + review.GetAttribute("id") + "'><identity_id>" + Ana + "</identity_id></Item>");
+            var byAdmin = await Vote(server, "EvaluateActivity");
+            var byAna = await Vote(server, "EvaluateActivity", "ana");
+
+            Assert.Equal("Ok", Text(answer, "//Result"));
+            Assert.Equal("The user is not one of the identities that may vote on the activity.", Text(byAdmin, "//faultstring"));
+            Assert.Null(Text(byAna, "//faultstring"));
+            Assert.Equal("Closed", Text(await Activity(server, "Review"), "state"));
+        }
+
+        [Fact]
+        public async Task ActivateActivity_ActivatesTheEnd_WhichClosesTheProcess()
+        {
+            using var server = await Server();
+            var part = await AddPart(server);
+            var end = await Activity(server, "End");
+
+            var answer = await server.SendSoapAsync("ActivateActivity", "<Item type='Activity' id='" + end.GetAttribute("id") + "'/>");
+
+            Assert.Equal("Ok", Text(answer, "//Result"));
+            Assert.Equal("Closed", Text(await Process(server, part), "state"));
         }
     }
 }

@@ -8,13 +8,16 @@ using Aras.Workflow;
 
 namespace Aras.Server.Workflow.Activities.Evaluation
 {
-  /// <summary>Only a member of the assignee identity, or of the activity's manager, may vote.</summary>
+  /// <summary>
+  /// Only a member of the assignee identity, or of the activity's manager, may vote; an automatic
+  /// activity, which the workflow completes itself without an assignment, passes.
+  /// </summary>
   internal sealed class CheckThatUserInAllowedIdentitiesHandler(ISecurityPermissions securityPermissions, IErrorLookup errorLookup) : IActionHandler<CheckThatUserInAllowedIdentities>
   {
     public void Invoke(CheckThatUserInAllowedIdentities action)
     {
       var identities = securityPermissions.CurrentUserIdentitiesList;
-      if (identities.Contains(action.AssigneeId) || identities.Contains(action.Activity.ManagedById))
+      if (action.Activity.IsAuto || identities.Contains(action.AssigneeId) || identities.Contains(action.Activity.ManagedById))
       {
         return;
       }

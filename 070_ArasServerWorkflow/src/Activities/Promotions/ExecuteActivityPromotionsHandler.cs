@@ -75,7 +75,7 @@ namespace Aras.Server.Workflow.Activities.Promotions
 				return;
 			}
 
-			var itemType = _cacheItemType.GetItemType(CriteriaType.Name, promotionSourceType);
+			var itemType = _cacheItemType.GetItemType(CriteriaType.Id, promotionSourceType);
 
 			// Each process version contributes its source id, so several versions of one item can
 			// all become promotion candidates.
