@@ -84,15 +84,18 @@ namespace Backend.Tests.Workflow
         private static async Task<XmlElement> Process(InnovatorServerHost server, XmlElement part) =>
             (XmlElement)(await Item(server, "<Item type='Workflow' action='get' select='related_id(state)'><source_id>" + part.GetAttribute("id") + "</source_id></Item>")).SelectSingleNode("related_id/Item");
 
-        /// <summary>A vote on the Review's assignment along Done, as the user sends it, with the user's password when given.</summary>
-        private static async Task<XmlDocument> Vote(InnovatorServerHost server, string soapAction, string user = "admin", string password = null)
+        /// <summary>
+        /// A vote on the Review's assignment (of the assignee when given) along Done, or along Delegate
+        /// to the identity delegateTo, as the user sends it, with the user's password when given.
+        /// </summary>
+        private static async Task<XmlDocument> Vote(InnovatorServerHost server, string soapAction, string user = "admin", string password = null, string assignee = null, string delegateTo = null)
         {
             var review = await Activity(server, "Review");
-            string assignment = ((XmlElement)review.SelectSingleNode("Relationships/Item")).GetAttribute("id");
+            string assignment = ((XmlElement)review.SelectSingleNode("Relationships/Item" + (assignee == null ? "" : "[related_id/Item/@id='" + assignee + "']"))).GetAttribute("id");
             var done = await Item(server, "<Item type='Workflow Process Path' action='get' select='name'><source_id>" + review.GetAttribute("id") + "</source_id></Item>");
             return await server.SendSoapAsync(soapAction, "<Item type='Activity' action='" + soapAction + "'><Activity>" + review.GetAttribute("id") + "</Activity>"
-                + "<ActivityAssignment>" + assignment + "</ActivityAssignment><Paths><Path id='" + done.GetAttribute("id") + "'>Done</Path></Paths>"
-                + "<DelegateTo>0</DelegateTo><Tasks/><Variables/><Authentication mode='" + (password == null ? "" : "password") + "'>" + password + "</Authentication>"
+                + "<ActivityAssignment>" + assignment + "</ActivityAssignment><Paths>" + (delegateTo == null ? "<Path id='" + done.GetAttribute("id") + "'>Done</Path>" : "<Path>Delegate</Path>") + "</Paths>"
+                + "<DelegateTo>" + (delegateTo ?? "0") + "</DelegateTo><Tasks/><Variables/><Authentication mode='" + (password == null ? "" : "password") + "'>" + password + "</Authentication>"
                 + "<Comments>ok</Comments><Complete>1</Complete></Item>", user);
         }
 
@@ -192,6 +195,28 @@ namespace Backend.Tests.Workflow
             await Vote(server, "EvaluateActivity");
 
             Assert.Equal("Active", Text(await Activity(server, "Review"), "state"));
+        }
+
+        [Fact]
+        public async Task ADelegationToAnAssigneeWhoVotedDone_CompletesDoneForTheDelegatedAssignment()
+        {
+            using var server = await Server();
+            var part = await AddPart(server);
+            var review = await Activity(server, "Review");
+            await Item(server, "<Item type='Activity' action='edit' id='" + review.GetAttribute("id") + "'><can_delegate>1</can_delegate><consolidate_ondelegate>1</consolidate_ondelegate></Item>");
+            await Item(server, "<Item type='Activity Assignment' action='add'><source_id>" + review.GetAttribute("id") + "</source_id><related_id>" + Ana
+                + "</related_id><voting_weight>50</voting_weight><is_required>0</is_required><is_disabled>0</is_disabled></Item>");
+            var byAna = await Vote(server, "EvaluateActivity", "ana", assignee: Ana);
+            var afterAna = await Activity(server, "Review");
+
+            var delegation = await Vote(server, "EvaluateActivity", assignee: Administrators, delegateTo: Ana);
+
+            Assert.Null(Text(byAna, "//faultstring"));
+            Assert.Equal("Active", Text(afterAna, "state"));
+            Assert.Null(Text(delegation, "//faultstring"));
+            review = await Activity(server, "Review");
+            Assert.Equal(("Closed", "Done"), (Text(review, "state"), Text(review, "Relationships/Item[related_id/Item/@id='" + Administrators + "']/path")));
+            Assert.Equal("Closed", Text(await Process(server, part), "state"));
         }
 
         [Fact]
