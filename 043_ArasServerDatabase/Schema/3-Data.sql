@@ -1261,6 +1261,9 @@ GO
 -- An item's workflow process goes with the item's new versions: the relationship Workflow floats.
 UPDATE [innovator].[PROPERTY] SET [DEFAULT_VALUE] = N'float' WHERE [NAME] = N'behavior' AND [SOURCE_ID] = '556CD31DDE281C4DBB2A8B610869B5D9';
 GO
+-- The flags of activity templates and activities are off unless set (the in basket asks is_auto = 0).
+UPDATE [innovator].[PROPERTY] SET [DEFAULT_VALUE] = N'0' WHERE [DATA_TYPE] = N'boolean' AND [SOURCE_ID] IN ('DF2AA499AF59AA594164994EA67636C1', '3218D4D1FCA17CEEBC22F8867FB1A62C');
+GO
 
 -- The messages' general notification settings, on World's preference: e-mail digests every 24
 -- hours, and the subjects and descriptions of the e-mails. The conversion rules whose tasks send

@@ -248,5 +248,51 @@ namespace Backend.Tests.Workflow
             Assert.Equal("Ok", Text(answer, "//Result"));
             Assert.Equal("Closed", Text(await Process(server, part), "state"));
         }
+
+        [Fact]
+        public async Task GetAssignedActivities_ListsTheReviewInTheAdministratorsInBasket_AndBuildProcessReport_ReportsItsState()
+        {
+            using var server = await Server();
+            var process = await Process(server, await AddPart(server));
+
+            var inBasket = await server.SendSoapAsync("GetAssignedActivities", "<params><inBasketViewMode>Active</inBasketViewMode></params>");
+            var report = await server.SendSoapAsync("BuildProcessReport", "<Item type='Workflow Process' id='" + process.GetAttribute("id") + "'/>");
+
+            var review = (XmlElement)inBasket.SelectSingleNode("//Result/Item[@type='Activity']");
+            Assert.Equal(("Review", "Administrators", "Done", "Part"), (Text(review, "name"), Text(review, "assignee"), Text(review, "Relationships/Item[@type='Workflow Process Path']/name"), Text(review, "WorkflowProcess/Item/attached_type_name")));
+            Assert.Contains("<td align=\"left\">Review</td><td align=\"center\">Active</td><td align=\"left\">Administrators</td>", report.OuterXml);
+        }
+
+        [Fact]
+        public async Task StartNamedWorkflow_RelatesAPendingProcessOfTheMap_WhichStartWorkflowStarts_AndCloseWorkflowCloses()
+        {
+            using var server = await Server(defaultWorkflow: false);
+            var part = await AddPart(server);
+            await AllowMap(server);
+
+            var instantiated = await server.SendSoapAsync("InstantiateWorkflow", "<Item type='Part' id='" + part.GetAttribute("id") + "'><WorkflowMap>" + Map + "</WorkflowMap></Item>");
+            var named = await server.SendSoapAsync("StartNamedWorkflow", "<Item type='Part' id='" + part.GetAttribute("id") + "' WorkflowMapId='" + Map + "'/>");
+            var pending = await Process(server, part);
+            var started = await server.SendSoapAsync("StartWorkflow", "<Item type='Workflow Process' id='" + pending.GetAttribute("id") + "'/>");
+            var active = await Process(server, part);
+            var closed = await server.SendSoapAsync("CloseWorkflow", "<Item type='Workflow Process' id='" + pending.GetAttribute("id") + "'/>");
+
+            Assert.Equal(("Pending", "1"), (Text(instantiated, "//Result/Item[@type='Workflow Process']/state"), ((XmlElement)instantiated.SelectSingleNode("//Result/Item")).GetAttribute("wf_is_default")));
+            Assert.Null(Text(named, "//faultstring"));
+            Assert.Equal(("Pending", "Ok", "Active", "Ok"), (Text(pending, "state"), Text(started, "//Result"), Text(active, "state"), Text(closed, "//Result")));
+            Assert.Equal("Closed", Text(await Process(server, part), "state"));
+        }
+
+        [Fact]
+        public async Task CancelWorkflow_CancelsTheProcessOfThePart()
+        {
+            using var server = await Server();
+            var part = await AddPart(server);
+
+            var answer = await server.SendSoapAsync("CancelWorkflow", "<Item type='Workflow Process' id='" + (await Process(server, part)).GetAttribute("id") + "'/>");
+
+            Assert.Equal("Ok", Text(answer, "//Result"));
+            Assert.Equal("Cancelled", Text(await Process(server, part), "state"));
+        }
     }
 }
