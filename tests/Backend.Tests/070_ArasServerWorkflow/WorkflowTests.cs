@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Net.Http;
+using System.Text;
 using System.Threading.Tasks;
 using System.Xml;
 using Backend.Tests.ArasServer;
@@ -78,7 +80,7 @@ namespace Backend.Tests.Workflow
 
         /// <summary>The activity of that name (one process runs) with its state and its assignments.</summary>
         private static Task<XmlElement> Activity(InnovatorServerHost server, string name) =>
-            Item(server, "<Item type='Activity' action='get' select='name,state'><name>" + name + "</name><Relationships><Item type='Activity Assignment' action='get' select='related_id,path,closed_by'/></Relationships></Item>");
+            Item(server, "<Item type='Activity' action='get' select='name,state'><name>" + name + "</name><Relationships><Item type='Activity Assignment' action='get' select='related_id,path,closed_by,is_disabled'/></Relationships></Item>");
 
         /// <summary>The process of the part, with its state.</summary>
         private static async Task<XmlElement> Process(InnovatorServerHost server, XmlElement part) =>
@@ -293,6 +295,28 @@ namespace Backend.Tests.Workflow
 
             Assert.Equal("Ok", Text(answer, "//Result"));
             Assert.Equal("Cancelled", Text(await Process(server, part), "state"));
+        }
+
+        [Fact]
+        public async Task ExecuteEscalations_HandsTheOverdueReviewToItsEscalationIdentity()
+        {
+            using var server = await Server();
+            await AddPart(server);
+            var review = await Activity(server, "Review");
+            await Item(server, "<Item type='Activity' action='edit' id='" + review.GetAttribute("id") + "'><escalate_to>" + Ana + "</escalate_to></Item>");
+
+            // The escalations are due by the days in the time zone the client sends, as a client sends it.
+            using var request = new HttpRequestMessage(HttpMethod.Post, "/InnovatorServer.aspx") { Content = new StringContent("<Item/>", Encoding.UTF8, "text/xml") };
+            request.Headers.Add("SOAPACTION", "ExecuteEscalations");
+            request.Headers.Add("AUTHUSERTOKEN", server.CreateToken("Backend"));
+            request.Headers.Add("DATABASE", "Backend");
+            request.Headers.Add("TIMEZONE_NAME", "UTC");
+            using var response = await server.Client.SendAsync(request);
+
+            Assert.Contains("<Result>Ok</Result>", await response.Content.ReadAsStringAsync());
+            review = await Activity(server, "Review");
+            Assert.Equal("1", Text(await Item(server, "<Item type='Activity' action='get' select='is_escalated' id='" + review.GetAttribute("id") + "'/>"), "is_escalated"));
+            Assert.Equal(("1", "0"), (Text(review, "Relationships/Item[related_id/Item/@id='" + Administrators + "']/is_disabled"), Text(review, "Relationships/Item[related_id/Item/@id='" + Ana + "']/is_disabled")));
         }
     }
 }
