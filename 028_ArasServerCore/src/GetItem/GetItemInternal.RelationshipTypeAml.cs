@@ -7,7 +7,7 @@ namespace Aras.Server.Core
 	{
 		/// <summary>
 		/// A get of RelationshipType items with what the client shows of them: the related item
-		/// type's name, label and icon, and the grid. With an attribute name (id or name) the get is
+		/// type's name, label and icon. With an attribute name (id or name) the get is
 		/// for the one type whose attribute is value; with none it gets every type, as a
 		/// relationship nested in another get.
 		/// </summary>
@@ -21,7 +21,6 @@ namespace Aras.Server.Core
 			};
 			return open
 				+ "<related_id><Item type='ItemType' action='get' select='name,label,open_icon,is_dependent'/></related_id>"
-				+ "<grid_id><Item type='Grid' action='get'/></grid_id>"
 				+ "</Item>";
 		}
 	}
