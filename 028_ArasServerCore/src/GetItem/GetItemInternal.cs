@@ -148,7 +148,10 @@ namespace Aras.Server.Core
 					var itemOutDom = BaseXml.CreateNewXMLDocument();
 					Get(requestDom.DocumentElement, true, 0, 0, false, itemOutDom.MakeBordersImplementation());
 					_actionProcessor.Process(new ExecuteOnXxxServerEvent(itemType, itemOutDom, BaseXml.CreateNewXMLDocument(), "onAfterGet", EventSpecificData.None, null));
-					foreach (XmlNode found in itemOutDom.GetResultNodeFromResponse().ChildNodes.Cast<XmlNode>().ToList())
+					// relas_only='1' answers the relationships of the items found in their place.
+					foreach (XmlNode found in item.GetAttribute("relas_only") == "1"
+						? itemOutDom.GetResultNodeFromResponse().SelectNodes("Item/Relationships/Item").Cast<XmlNode>().ToList()
+						: itemOutDom.GetResultNodeFromResponse().ChildNodes.Cast<XmlNode>().ToList())
 					{
 						result.AppendChild(outDom.ImportNode(found, true));
 					}

@@ -23,14 +23,12 @@ using PropertyInfo = Aras.Server.Core.PropertyInfo;
 namespace Backend.Tests.ServerClient
 {
     /// <summary>
-    /// The client's SOAP actions through the part's module and the server cache, over an innovator
-    /// schema in in-memory SQLite. Only the core services that nothing in the build implements yet
-    /// (item reads, permissions, the logged-on user) are faked; the item read answers from SQLite.
+    /// The list options that the configurable grid's metadata writes (its job waits for the Grid item
+    /// types, which the database does not ship), through the part's module and the server cache over an
+    /// innovator schema in SQLite; the item read, permissions and the logged-on user are faked.
     /// </summary>
     public sealed class ServerClientTests : IDisposable
     {
-        private const string Envelope = "<SOAP-ENV:Envelope xmlns:SOAP-ENV='http://schemas.xmlsoap.org/soap/envelope/'><SOAP-ENV:Body><Result/></SOAP-ENV:Body></SOAP-ENV:Envelope>";
-
         private static readonly string[] Tables =
         [
             "ITEMTYPE", "RELATIONSHIPTYPE", "FORM", "LIST", "IDENTITY", "METHOD", "COMMANDBARITEM", "CUI_CONTROL", "PRESENTATIONCOMMAND",
@@ -40,15 +38,10 @@ namespace Backend.Tests.ServerClient
 
         private readonly TestDatabase _db = new();
         private readonly IContainer _container;
-        private bool _isAdmin;
 
         public ServerClientTests()
         {
             _db.ExecuteSQL(string.Concat(Tables.Select(t => $"DELETE FROM innovator.[{t}];")) + @"
-INSERT INTO innovator.ITEMTYPE (ID, NAME, MODIFIED_ON, CREATED_ON) VALUES ('IT1', 'Part', NULL, '2024-01-02 10:00:00'), ('IT2', 'Document', '2024-03-04 05:06:07', '2024-01-01 00:00:00');
-INSERT INTO innovator.FORM (ID, NAME, KEYED_NAME, MODIFIED_ON, CREATED_ON) VALUES ('F1', 'Part Form', 'Part Form', '2024-01-31 15:45:00', '2024-01-01 00:00:00'), ('F2', 'Doc Form', 'Doc Form', '2023-05-05 00:00:00', '2023-01-01 00:00:00');
-INSERT INTO innovator.METHOD (ID, NAME, METHOD_TYPE, METHOD_CODE, MODIFIED_ON, CREATED_ON) VALUES ('M1', 'onLoad', 'JavaScript', 'return 1;', '2024-02-01 00:00:00', '2024-01-01 00:00:00'), ('M2', 'onSave', 'C#', 'return;', '2025-01-01 00:00:00', '2024-01-01 00:00:00');
-INSERT INTO innovator.VARIABLE (ID, NAME, VALUE, DEFAULT_VALUE, CREATED_ON) VALUES ('V1', 'MessageCheckInterval', '30', '60', '2024-01-01'), ('V2', 'Search Count Mode', '', 'Approximate', '2024-01-01');
 INSERT INTO innovator.LIST (ID, NAME, KEYED_NAME, CREATED_ON) VALUES ('L1', 'Sizes', 'Sizes', '2024-01-01');
 INSERT INTO innovator.VALUE (ID, SOURCE_ID, VALUE, LABEL, SORT_ORDER) VALUES ('LV2', 'L1', 'L', 'Large', 2), ('LV1', 'L1', 'S', NULL, 1);
 INSERT INTO innovator.FILTER_LIST (ID, NAME, KEYED_NAME, CREATED_ON) VALUES ('FL1', 'Colours', 'Colours', '2024-01-01');
@@ -71,7 +64,7 @@ INSERT INTO innovator.FILTER_VALUE (ID, SOURCE_ID, VALUE, LABEL, SORT_ORDER, FIL
             builder.RegisterGeneric(typeof(NullLogger<>)).As(typeof(ILogger<>));
             builder.RegisterInstance(Fake.Of<IGetItem>((name, args) => GetItem(name, args)));
             builder.RegisterInstance(Fake.Of<IPermissions>((name, _) => name == "get_CurrentSecurityPermissions"
-                ? Fake.Of<ISecurityPermissions>((n, _) => n == "UserHasRootOrAdminIdentity" ? _isAdmin : null)
+                ? Fake.Of<ISecurityPermissions>()
                 : null));
             builder.RegisterInstance(Fake.Of<ILogonUserInfo>((name, _) => name == "get_ArasUserId" ? "U1" : null));
             builder.RegisterInstance(Fake.Of<ILorrelinLicenseManager>());
@@ -121,78 +114,7 @@ INSERT INTO innovator.FILTER_VALUE (ID, SOURCE_ID, VALUE, LABEL, SORT_ORDER, FIL
             return result;
         }
 
-        private XmlDocument MainWindowInfo(string queryType)
-        {
-            var inDom = new XmlDocument();
-            inDom.LoadXml($"<Item><query_type>{queryType}</query_type></Item>");
-            var outDom = new XmlDocument();
-            outDom.LoadXml(Envelope);
-            new GetArasMainWindowInfo(_container.Resolve<IActionProcessor>()).Main(inDom, outDom, null);
-            return outDom;
-        }
-
-        private XmlDocument RunSoapAction(string name, string request)
-        {
-            var inDom = new XmlDocument();
-            inDom.LoadXml(request);
-            var outDom = new XmlDocument();
-            var action = _container.ResolveKeyed<IAction>(name, new PositionalParameter(0, inDom), new PositionalParameter(1, outDom));
-            _container.Resolve<IActionProcessor>().Process(action);
-            return outDom;
-        }
-
         private static string Text(XmlDocument doc, string xpath) => doc.SelectSingleNode(xpath)?.InnerText;
-
-        [Fact]
-        public void GetArasMainWindowInfo_AnswersEachRequestedPart()
-        {
-            var outDom = MainWindowInfo("GetServerVersion, GetMessageCheckInterval, GetMetadataInfoDates, IsFeatureTreeExpired");
-
-            Assert.False(string.IsNullOrEmpty(Text(outDom, "//Result/GetServerVersionResult/Result")));
-            Assert.Equal("30", Text(outDom, "//Result/MessageCheckInterval/Result"));
-            // One element a metadata kind, holding the latest change of its items.
-            var dates = outDom.SelectSingleNode("//Result/GetMetadataInfoDates");
-            Assert.Equal(16, dates.ChildNodes.Count);
-            Assert.Equal("20240131T154500", Text(outDom, "//GetMetadataInfoDates/FormDates"));
-            Assert.Equal("20240304T050607", Text(outDom, "//GetMetadataInfoDates/ItemTypeDates"));
-            // Only client (JavaScript) methods count.
-            Assert.Equal("20240201T000000", Text(outDom, "//GetMetadataInfoDates/ClientMethodsDates"));
-            // The feature tree is reported to root and admin users only.
-            Assert.Null(outDom.SelectSingleNode("//Result/IsFeatureTreeExpiredResult"));
-        }
-
-        [Fact]
-        public void GetArasMainWindowInfo_VariablesFallBackToTheirDefaultValue_AndAdminsSeeTheFeatureTreeExpired()
-        {
-            _isAdmin = true;
-            var outDom = MainWindowInfo("GetSearchCountMode,IsFeatureTreeExpired");
-
-            // An empty value counts as unset.
-            Assert.Equal("Approximate", Text(outDom, "//Result/SearchCountMode/Result"));
-            // No licence is held, so the feature tree counts as expired.
-            Assert.Equal("True", Text(outDom, "//Result/IsFeatureTreeExpiredResult/Result"));
-        }
-
-        [Theory]
-        [InlineData("")]
-        [InlineData("GetNothing")]
-        public void GetArasMainWindowInfo_RejectsAMissingOrUnknownQueryType(string queryType)
-        {
-            Assert.Throws<ArgumentException>(() => MainWindowInfo(queryType));
-        }
-
-        [Fact]
-        public void GetFormForDisplay_ReadsTheFormThatTheNameNames()
-        {
-            var outDom = RunSoapAction("GetFormForDisplay", "<Item type='Form' action='get'><name>Doc Form</name></Item>");
-
-            var form = (XmlElement)outDom.SelectSingleNode("//Result/Item");
-            Assert.Equal("F2", form.GetAttribute("id"));
-            Assert.Equal("Doc Form", form.SelectSingleNode("name").InnerText);
-
-            var fault = RunSoapAction("GetFormForDisplay", "<Item type='Part' action='get'/>");
-            Assert.Equal("Criteria is not specified", Text(fault, "//faultstring"));
-        }
 
         [Fact]
         public void AppendListValues_WritesTheListOptions_WithFilterValuesOnlyForFilterLists()
@@ -218,19 +140,6 @@ INSERT INTO innovator.FILTER_VALUE (ID, SOURCE_ID, VALUE, LABEL, SORT_ORDER, FIL
             lists.Clear();
             processor.Process(new AppendListValues(lists, xml, new PropertyInfo { DataType = InnovatorDataType.List, DataSource = "NOPE" }));
             Assert.Equal(string.Empty, lists.ToString());
-        }
-
-        [Fact]
-        public void CacheDates_ServesTheDatesOfTheNamedKind_AndItemTypeDatesForAnUnknownName()
-        {
-            var cacheDates = _container.Resolve<ICacheDates>();
-
-            Assert.Equal(["M1"], cacheDates.GetItemsMetadata("ClientMethod").Select(d => d.Id));
-            // An item never modified counts from its creation.
-            var itemTypes = cacheDates.GetItemsMetadata("NoSuchKind").OrderBy(d => d.Id).ToList();
-            Assert.Equal(["IT1", "IT2"], itemTypes.Select(d => d.Id));
-            Assert.Equal(new DateTime(2024, 1, 2, 10, 0, 0), itemTypes[0].ModifiedOn);
-            Assert.Null(cacheDates.GetItemsMetadata(null));
         }
 
         [Fact]

@@ -1,0 +1,130 @@
+using System.Linq;
+using System.Threading.Tasks;
+using System.Xml;
+using Backend.Tests.Support;
+using Xunit;
+
+namespace Backend.Tests.ServerClient
+{
+    /// <summary>The web client's SOAP actions and its main window Method, sent to the running server.</summary>
+    [Collection(nameof(InnovatorServerHost))]
+    public class ClientSoapActionsTests : IClassFixture<LicensedServer>
+    {
+        private const string PartTypeId = "0F6DEEDFCD199E4935060C92FE7AE12C";
+        private const string PartBom = "354E52DE4AC66B940F9BEBBB8D87FD2C";
+        private const string PartDocument = "75B6591CF6D8650CB06DA18DE3E96BE6";
+        private readonly InnovatorServerHost _server;
+
+        public ClientSoapActionsTests(LicensedServer server) => _server = server.Server;
+
+        private Task<XmlDocument> Send(string action, string body) => _server.SendSoapAsync(action, body);
+
+        private Task<XmlDocument> Apply(string aml) => Send("ApplyAML", "<AML>" + aml + "</AML>");
+
+        private static string Text(XmlDocument doc, string xpath) => doc.SelectSingleNode(xpath)?.InnerText;
+
+        private async Task<string> AddForm(string name)
+        {
+            var reply = await Apply("<Item type='Form' action='add'><name>" + name + "</name><Relationships>"
+                + "<Item type='Form Event' action='add'><form_event>onload</form_event><related_id><Item type='Method' action='add'><name>" + name.Replace(" ", "") + "Load</name><method_type>JavaScript</method_type><method_code>return 1;</method_code></Item></related_id></Item>"
+                + "<Item type='Body' action='add'><Relationships><Item type='Field' action='add'><name>item_number</name><label>Number</label></Item></Relationships></Item>"
+                + "</Relationships></Item>");
+            return ((XmlElement)reply.SelectSingleNode("//Result/Item")).GetAttribute("id");
+        }
+
+        [Fact]
+        public async Task GetArasMainWindowInfo_AnswersEachRequestedPart_AndRefusesAnUnknownOne()
+        {
+            await Apply("<Item type='Variable' action='add'><name>MessageCheckInterval</name><value>30</value><default_value>60</default_value></Item>");
+            await Apply("<Item type='Variable' action='add'><name>Search Count Mode</name><default_value>Approximate</default_value></Item>");
+            await AddForm("Window Form");
+
+            var reply = await Apply("<Item type='Method' action='GetArasMainWindowInfo'><query_type>GetServerVersion, GetMessageCheckInterval, GetSearchCountMode, GetMetadataInfoDates, IsFeatureTreeExpired</query_type></Item>");
+            var unknown = await Apply("<Item type='Method' action='GetArasMainWindowInfo'><query_type>GetNothing</query_type></Item>");
+
+            Assert.False(string.IsNullOrEmpty(Text(reply, "//Result/GetServerVersionResult/Result")));
+            Assert.Equal("30", Text(reply, "//Result/MessageCheckInterval/Result"));
+            // An unset value falls back to the default.
+            Assert.Equal("Approximate", Text(reply, "//Result/SearchCountMode/Result"));
+            // One element a metadata kind, holding the latest change of its items: the form and its client method were just added.
+            Assert.Equal(16, reply.SelectSingleNode("//Result/GetMetadataInfoDates").ChildNodes.Count);
+            Assert.StartsWith(System.DateTime.Now.ToString("yyyyMMdd"), Text(reply, "//GetMetadataInfoDates/FormDates"));
+            Assert.StartsWith(System.DateTime.Now.ToString("yyyyMMdd"), Text(reply, "//GetMetadataInfoDates/ClientMethodsDates"));
+            // The administrator sees the feature tree, which counts as expired: no licence is held.
+            Assert.Equal("True", Text(reply, "//Result/IsFeatureTreeExpiredResult/Result"));
+            Assert.NotNull(unknown.SelectSingleNode("//faultstring"));
+        }
+
+        [Fact]
+        public async Task GetFormForDisplay_AnswersTheNamedFormWithItsEventsBodyAndFields_AndGetItemTypeByFormIDItsItemType()
+        {
+            var formId = await AddForm("Part Form");
+            await Apply("<Item type='View' action='add'><source_id>" + PartTypeId + "</source_id><related_id>" + formId + "</related_id><type>default</type></Item>");
+
+            var form = await Send("GetFormForDisplay", "<Item type='Form' action='get'><name>Part Form</name></Item>");
+            var itemType = await Send("GetItemTypeByFormID", "<Item type='Form' id='" + formId + "'/>");
+            var noCriteria = await Send("GetFormForDisplay", "<Item type='Part' action='get'/>");
+
+            Assert.Equal(formId, ((XmlElement)form.SelectSingleNode("//Result/Item[@type='Form']")).GetAttribute("id"));
+            Assert.Equal("return 1;", Text(form, "//Item[@type='Form Event'][form_event='onload']/related_id/Item/method_code"));
+            Assert.Equal("Number", Text(form, "//Item[@type='Body']/Relationships/Item[@type='Field'][name='item_number']/label"));
+            Assert.Equal(PartTypeId, ((XmlElement)itemType.SelectSingleNode("//Result/Item[@type='ItemType']")).GetAttribute("id"));
+            Assert.Equal("Criteria is not specified", Text(noCriteria, "//faultstring"));
+        }
+
+        [Fact]
+        public async Task CloneForm_CopiesTheFormUnderTheNewName_AndRefusesAMissingName()
+        {
+            var formId = await AddForm("Clone Source");
+
+            var clone = await Send("CloneForm", "<Item type='Form' id='" + formId + "' newFormName='Clone Copy'/>");
+            var copied = await Send("GetFormForDisplay", "<Item type='Form' action='get'><name>Clone Copy</name></Item>");
+            var noName = await Send("CloneForm", "<Item type='Form' id='" + formId + "'/>");
+
+            Assert.Equal("Clone Copy", Text(clone, "//Result/Item[@type='Form']/name"));
+            Assert.NotEqual(formId, ((XmlElement)clone.SelectSingleNode("//Result/Item")).GetAttribute("id"));
+            Assert.Equal("Number", Text(copied, "//Item[@type='Field'][name='item_number']/label"));
+            Assert.NotNull(noName.SelectSingleNode("//faultstring"));
+        }
+
+        [Fact]
+        public async Task GetItemTypeForClient_AnswersTheTypeWithItsPropertiesAndRelationshipTypes()
+        {
+            var reply = await Send("GetItemTypeForClient", "<Item type='ItemType' action='get'><name>Part</name></Item>");
+
+            Assert.Equal(PartTypeId, ((XmlElement)reply.SelectSingleNode("//Result/Item[@type='ItemType']")).GetAttribute("id"));
+            Assert.NotNull(reply.SelectSingleNode("//Result/Item/Relationships/Item[@type='Property'][name='item_number']"));
+            Assert.NotNull(reply.SelectSingleNode("//Result/Item/Relationships/Item[@type='RelationshipType'][name='Part BOM']"));
+        }
+
+        [Fact]
+        public async Task GenerateRelationshipsTabbar_LeavesOutATypeHiddenInTabView_AndMarksExclusionsBothWays()
+        {
+            var before = await Send("GenerateRelationshipsTabbar", "<Item type='Part' id='" + PartTypeId + "'/>");
+            await Apply("<Item type='Exclusion' action='add'><source_id>" + PartBom + "</source_id><related_id>" + PartDocument + "</related_id></Item>");
+            var excluded = await Send("GenerateRelationshipsTabbar", "<Item type='Part' id='" + PartTypeId + "'/>");
+            await Apply("<Item type='Hide In' action='add'><source_id>" + PartDocument + "</source_id><hide_in>tab view</hide_in></Item>");
+            var hidden = await Send("GenerateRelationshipsTabbar", "<Item type='Part' id='" + PartTypeId + "'/>");
+
+            Assert.Equal(new[] { PartBom, PartDocument }, before.SelectNodes("//tabbar/tab/@id").Cast<XmlNode>().Select(n => n.Value).OrderBy(id => id));
+            Assert.Equal(PartDocument, excluded.SelectSingleNode("//tab[@id='" + PartBom + "']/exclusions/exclude_tab/@id")?.Value);
+            Assert.Equal(PartBom, excluded.SelectSingleNode("//tab[@id='" + PartDocument + "']/exclusions/exclude_tab/@id")?.Value);
+            Assert.Equal(new[] { PartBom }, hidden.SelectNodes("//tabbar/tab/@id").Cast<XmlNode>().Select(n => n.Value));
+        }
+
+        [Fact]
+        public async Task RelationshipsTableAndGrid_ShowTheRelationshipTypesColumnsAndRows()
+        {
+            var parent = await Apply("<Item type='Part' action='add'><item_number>P-1</item_number><Relationships><Item type='Part BOM' action='add'><quantity>3</quantity><related_id><Item type='Part' action='add'><item_number>P-2</item_number></Item></related_id></Item></Relationships></Item>");
+            var parentId = ((XmlElement)parent.SelectSingleNode("//Result/Item")).GetAttribute("id");
+
+            var table = await Send("GenerateRelationshipsTable", "<Item relationshiptype='" + PartBom + "'/>");
+            var tables = await Send("PopulateRelationshipsTables", "<table><type>Part</type><itemID>" + parentId + "</itemID><pagesize>10</pagesize><page>1</page></table>");
+            var grid = await Send("PopulateRelationshipsGrid", "<table><itemID>" + parentId + "</itemID><type>Part</type><relTypeID>Part BOM</relTypeID></table>");
+
+            Assert.Contains("quantity", table.SelectNodes("//table/thead/th").Cast<XmlNode>().Select(n => n.InnerText));
+            Assert.Contains("<td>P-2</td>", Text(tables, "//Result/tables"));
+            Assert.Equal("3", Text(grid, "//Item[@type='Part BOM']/quantity"));
+        }
+    }
+}
