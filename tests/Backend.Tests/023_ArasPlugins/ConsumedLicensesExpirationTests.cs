@@ -19,6 +19,7 @@ using Xunit;
 
 namespace Backend.Tests.ConsumedLicensesExpiration
 {
+    [Collection(nameof(InnovatorServerHost))]
     public sealed class ConsumedLicensesExpirationTests : IDisposable
     {
         private const string Plugin = "Aras.Plugins.ConsumedLicensesExpirationService";
@@ -78,15 +79,28 @@ namespace Backend.Tests.ConsumedLicensesExpiration
         }
 
         [Fact]
-        public void Pass_ReleasesLicencesOfSessionsIdlePastTimeoutOrInNoDatabase()
+        public void TheServersPass_ReleasesLicencesOfSessionsIdlePastTimeoutOrInNoDatabase()
         {
-            _databases["A"] = Database(true, ("S1", Recent), ("S2", Idle));
-            _databases["B"] = Database(true, ("S3", Idle), ("S5", Recent));
-            Consume("S1", "S2", "S3", "S4", "S5");
+            // The server as it starts with its shipped plug-in list, on its own database, checking often.
+            using var server = new InnovatorServerHost(builder =>
+            {
+                InnovatorServerHost.PassFrameworkLicence(builder);
+                Autofac.RegistrationExtensions.RegisterInstance<ILicenseStorage>(builder, _storage);
+            }, new Dictionary<string, string>
+            {
+                ["Plugins:0:Options:CheckInterval"] = "00:00:00.05",
+                ["Plugins:0:Options:ExpirationTimeout"] = "00:30:00",
+            });
+            foreach (var (session, lastActivity) in new[] { ("S1", Recent), ("S2", Idle) })
+                server.Database.ExecuteSQL("INSERT INTO innovator.ACTIVEUSER (ID, ARAS_SESSION_ID, LAST_ACTIVITY_TIME) VALUES (@id, @id, @time)", new InnovatorDBCommandParameterCollection
+                {
+                    { "@id", InnovatorDataType.String, session },
+                    { "@time", InnovatorDataType.Date, lastActivity },
+                });
+            Consume("S1", "S2", "S4");
 
-            RunFirstPass("00:30:00", "A", "B");
-
-            Assert.Equal(new[] { "S1", "S5" }, _storage.Held.Keys.OrderBy(k => k));
+            Assert.True(SpinWait.SpinUntil(() => _storage.Held.Count == 1, TimeSpan.FromSeconds(10)));
+            Assert.Equal(new[] { "S1" }, _storage.Held.Keys);
         }
 
         [Fact]

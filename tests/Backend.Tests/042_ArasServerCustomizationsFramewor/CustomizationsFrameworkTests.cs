@@ -24,11 +24,6 @@ namespace Backend.Tests.CustomizationsFramework;
 
 public sealed record Greet(string Name) : IAction<string>;
 
-public sealed class GreetHandler : IActionHandler<Greet, string>
-{
-    public string Invoke(Greet action) => "Hello " + action.Name;
-}
-
 public interface ISingletonAddOn;
 public interface IScopedAddOn;
 public interface ITransientAddOn;
@@ -42,6 +37,7 @@ public sealed class ScopedAddOn : IScopedAddOn;
 [AddOn(typeof(ITransientAddOn), AddOnLifeTime.Transient)]
 public sealed class TransientAddOn : ITransientAddOn;
 
+[Xunit.Collection(nameof(Backend.Tests.Support.InnovatorServerHost))]
 public class CustomizationsFrameworkTests
 {
     private static readonly ILogger Logger = new LoggerConfiguration().CreateLogger();
@@ -77,36 +73,47 @@ public class CustomizationsFrameworkTests
         Path.Combine(Path.GetTempPath(), "customizations-" + Guid.NewGuid().ToString("N"), "bin");
 
     [Fact]
-    public void CustomizationInPluginFolderWrapsTheDefaultHandler()
+    public async System.Threading.Tasks.Task TheServerRunsACustomizationThatItsCustomizationsFolderHolds()
     {
-        // The server's layout: <base>/customizations/<plug-in>/*.dll, add-ons only under <base>/applications.
+        // A plug-in that wraps the server's own handler of a login step, as the server loads it from
+        // bin/customizations when the process makes its resolver.
         var baseDirectory = NewBaseDirectory();
-        CompileTo(Path.Combine(baseDirectory, "customizations", "Acme", "Acme.Customizations.dll"), Customization("Shout"));
-        // The resolver is one per process and the server's host may have made it already: this test
-        // makes its own and gives the server's back afterwards.
+        var dll = Path.Combine(baseDirectory, "customizations", "Audit", "Audit.Customizations.dll");
+        var references = ((string)AppContext.GetData("TRUSTED_PLATFORM_ASSEMBLIES")).Split(Path.PathSeparator)
+            .Concat(new[] { typeof(IAction).Assembly.Location, typeof(Aras.Server.Core.Authenticate.UpdateUserLastLoginDate).Assembly.Location })
+            .Distinct().Select(path => MetadataReference.CreateFromFile(path));
+        Directory.CreateDirectory(Path.GetDirectoryName(dll));
+        Assert.True(CSharpCompilation.Create("Audit.Customizations", [CSharpSyntaxTree.ParseText("""
+            using Aras.Mediator;
+            using Aras.Mediator.Customization;
+            using Aras.Server.Core.Authenticate;
+            public sealed class Audit : IActionHandlerCustomization<UpdateUserLastLoginDate>
+            {
+                public void Invoke(UpdateUserLastLoginDate action, IActionHandler<UpdateUserLastLoginDate> defaultHandler)
+                {
+                    defaultHandler.Invoke(action);
+                    System.AppContext.SetData("Audit.LastLogin", action.Options.IsValidateUserAction ? "validated" : "other");
+                }
+            }
+            """)], references, new CSharpCompilationOptions(OutputKind.DynamicallyLinkedLibrary)).Emit(dll).Success);
         var instance = typeof(CustomizationResolver).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static);
         var serverResolver = instance.GetValue(null);
-        instance.SetValue(null, null);
-        CustomizationResolver resolver;
+        instance.SetValue(null, CustomizationResolver.Create(
+            new CustomizationsFrameworkConfig("applications", "customizations", baseDirectory, StringComparison.OrdinalIgnoreCase), Logger));
         try
         {
-            resolver = CustomizationResolver.Create(
-                new CustomizationsFrameworkConfig("applications", "customizations", baseDirectory, StringComparison.OrdinalIgnoreCase), Logger);
+            using var server = new Backend.Tests.Support.InnovatorServerHost(Backend.Tests.Support.InnovatorServerHost.PassFrameworkLicence);
+            AppContext.SetData("Audit.LastLogin", null);
+
+            var reply = await server.SendSoapAsync("ValidateUser", "<Item/>");
+
+            Assert.Equal("admin", reply.SelectSingleNode("//Result/login_name")?.InnerText);
+            Assert.Equal("validated", AppContext.GetData("Audit.LastLogin"));
         }
         finally
         {
             instance.SetValue(null, serverResolver);
         }
-
-        var builder = new ContainerBuilder();
-        builder.RegisterActionProcessor().WithHandlerCustomizations();
-        builder.RegisterType<GreetHandler>().As<IActionHandler<Greet, string>>();
-        // The steps of the server's RegisterCustomizations.
-        builder.RegisterAddOns(resolver);
-        builder.RegisterCustomActionHandlersIfNotRegistered(resolver);
-        builder.RegisterActionHandlersCustomizations(resolver);
-
-        Assert.Equal("HELLO ANN!", builder.Build().Resolve<IActionProcessor>().Process(new Greet("Ann")));
     }
 
     [Fact]
