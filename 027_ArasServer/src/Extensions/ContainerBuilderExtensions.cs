@@ -29,10 +29,8 @@ internal static class ContainerBuilderExtensions
         ICustomizationResolver customizationResolver)
     {
         builder.RegisterModule(new ArasServerModule());
-        // Waits for 025 (the query builder), which is not built yet:
-        // builder.RegisterModule(new QueryBuilder.DependencyInjection.QueryBuilderModule());
-        // Waits for 007 (derived relationships), which is not built yet:
-        // builder.RegisterModule(new DerivedRelationships.DependencyInjection.DerivedRelationshipsModule());
+        builder.RegisterModule(new QueryBuilder.DependencyInjection.QueryBuilderModule());
+        builder.RegisterModule(new DerivedRelationships.DependencyInjection.DerivedRelationshipsModule());
         builder.RegisterModule(new Database.DependencyInjection.DatabaseModule());
         builder.RegisterModule(new MetadataCacheModule());
         // The resolver is passed into the core and lifecycle modules as well as the customization
