@@ -98,10 +98,11 @@ public class CustomizationsFrameworkTests
             """)], references, new CSharpCompilationOptions(OutputKind.DynamicallyLinkedLibrary)).Emit(dll).Success);
         var instance = typeof(CustomizationResolver).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static);
         var serverResolver = instance.GetValue(null);
-        instance.SetValue(null, CustomizationResolver.Create(
-            new CustomizationsFrameworkConfig("applications", "customizations", baseDirectory, StringComparison.OrdinalIgnoreCase), Logger));
+        instance.SetValue(null, null);
         try
         {
+            // The server's start takes the process's resolver made here.
+            CustomizationResolver.Create(new CustomizationsFrameworkConfig("applications", "customizations", baseDirectory, StringComparison.OrdinalIgnoreCase), Logger);
             using var server = new Backend.Tests.Support.InnovatorServerHost(Backend.Tests.Support.InnovatorServerHost.PassFrameworkLicence);
             AppContext.SetData("Audit.LastLogin", null);
 
