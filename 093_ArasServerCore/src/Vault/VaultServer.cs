@@ -17,13 +17,15 @@ namespace Aras.Server.Core
 		private readonly IServerEnvironment _serverEnvironment;
 		private readonly IErrorLookup _errorLookup;
 		private readonly ILogonUserInfo _logonUserInfo;
+		private readonly Lazy<IApplyItem> _applyItem;
 
-		public VaultServer(IDatabase database, IServerEnvironment serverEnvironment, IErrorLookup errorLookup, ILogonUserInfo logonUserInfo)
+		public VaultServer(IDatabase database, IServerEnvironment serverEnvironment, IErrorLookup errorLookup, ILogonUserInfo logonUserInfo, Lazy<IApplyItem> applyItem)
 		{
 			_database = database;
 			_serverEnvironment = serverEnvironment;
 			_errorLookup = errorLookup;
 			_logonUserInfo = logonUserInfo;
+			_applyItem = applyItem;
 		}
 
 		public void TransformVaultServerUrl(XmlDocument inDom, XmlDocument outDom)
@@ -34,10 +36,15 @@ namespace Aras.Server.Core
 			Soap.SetResult(outDom, _serverEnvironment.TransformUrl(vault.VaultUrlPattern));
 		}
 
-		/// <summary>Not brought in: running File server events needs the server's event pipeline.</summary>
+		/// <summary>
+		/// The File event item a vault server reports (idlist, event, its vault in a Located
+		/// relationship) is the item that the item action replicate takes: the reported files are
+		/// queued for replication by the rules of that vault.
+		/// </summary>
 		public void ApplyVaultServerEvents(XmlDocument inDom, XmlDocument outDom)
 		{
-			throw new NotSupportedException("Vault server events are not brought in.");
+			inDom.GetNotNullRequestItem(_errorLookup).SetAttribute("action", "replicate");
+			_applyItem.Value.ApplyItem(inDom, outDom);
 		}
 
 		/// <summary>

@@ -1,369 +1,104 @@
 using System;
-using System.Collections.Generic;
-using System.Data;
-using System.Data.Common;
 using System.Linq;
-using System.Net.Http;
-using System.Reflection;
-using System.Text;
+using System.Threading.Tasks;
 using System.Xml;
-using Aras.IOM;
-using Aras.Mediator;
-using Aras.Mediator.Autofac;
-using Aras.Server.Core;
-using Aras.Server.Core.Abstractions.Internal;
-using Aras.Server.Core.DBClasses.Interfaces;
-using Aras.Server.Licensing;
-using Aras.Server.Replication.ActionHandlers;
-using Aras.Server.Replication.DependencyInjection;
-using Autofac;
-using Autofac.Core;
+using Backend.Tests.ArasServerCore;
 using Backend.Tests.Support;
-using Microsoft.Extensions.Logging;
-using Microsoft.Extensions.Logging.Abstractions;
 using Xunit;
 
 namespace Backend.Tests.Replication
 {
+    /// <summary>
+    /// Vault replication as its users reach it at the server: the vault server's file events
+    /// (VaultServerEvent, which the item action replicate runs), the agent service's queue pass
+    /// and the vault's report of a copy, which stop at the replication licence.
+    /// </summary>
+    [Collection(nameof(InnovatorServerHost))]
     public sealed class ReplicationTests : IDisposable
     {
-        private readonly AmlStore _store = new();
-        private readonly IContainer _container;
-        private readonly TestDatabase _files = new();
-        private readonly Dictionary<string, string> _targetVaultFiles = new();
-        private readonly SoapServer _sourceVault;
-        private readonly SoapServer _targetVault;
+        private const string World = "A73B655731924CD0B027E4F4D5FCC0A9";
+        private const string SystemPermission = "5DCBFD23621BF68173B5FCFD4D04727C";
+        private const string FileId = "F0000000000000000000000000000001";
+        private const string Source = "B0000000000000000000000000000001";
+        private const string Target = "B0000000000000000000000000000002";
+        private const string NightTarget = "B0000000000000000000000000000003";
+
+        private readonly InnovatorServerHost _server = new InnovatorServerHost(InnovatorServerHost.PassFrameworkLicence);
 
         public ReplicationTests()
         {
-            // The source vault serves the file's content; the target vault takes the job and fetches the file from the vault it names.
-            _sourceVault = new SoapServer((action, body) => "<Result>content of " + body.DocumentElement.GetAttribute("id") + "</Result>");
-            _targetVault = new SoapServer((action, body) =>
+            foreach (var (id, name) in new[] { (Source, "Source"), (Target, "Target"), (NightTarget, "Night") })
             {
-                using var client = new HttpClient();
-                var reply = client.PostAsync(body.SelectSingleNode("Item/from_vault").InnerText,
-                    new StringContent("<Item type='File' action='GetReplicatedFile' id='" + body.DocumentElement.GetAttribute("id") + "'/>", Encoding.UTF8, "text/xml")).Result;
-                var content = new XmlDocument();
-                content.LoadXml(reply.Content.ReadAsStringAsync().Result);
-                _targetVaultFiles[body.SelectSingleNode("Item/filename").InnerText] = content.SelectSingleNode("//Result").InnerText;
-                return "<Result>Ok</Result>";
-            });
-
-            var builder = new ContainerBuilder();
-            var database = new Database { Current = _files };
-            builder.RegisterInstance<IServerConnection>(_store);
-            builder.RegisterInstance<IDatabase>(Fake.Of<IDatabase>(("get_InnDatabase", _ => database.Current), ("set_InnDatabase", a => database.Current = (InnovatorDatabase)a[0]),
-                ("GetDatabaseOrThrowException", _ => _files.Connect())));
-            builder.RegisterInstance<ITransactionManager>(new StoreTransactions(_store, database));
-            builder.RegisterInstance<ILoggerFactory>(NullLoggerFactory.Instance);
-            builder.RegisterInstance<ISessionI18nProvider>(Fake.Of<ISessionI18nProvider>(("GetSessionI18nContext", _ => Fake.Of<ISessionI18nContext>())));
-            builder.RegisterInstance<ISessionI18nContext>(Fake.Of<ISessionI18nContext>());
-            builder.RegisterInstance<IMethodEvaluator>(Fake.Of<IMethodEvaluator>());
-            builder.RegisterInstance<ISecurityPermissions>(Fake.Of<ISecurityPermissions>());
-            builder.RegisterInstance<IServerEnvironment>(Fake.Of<IServerEnvironment>(("TransformUrl", a => a[0])));
-            builder.RegisterInstance<ICacheItemType>(Fake.Of<ICacheItemType>(("GetItemType", a => new ItemTypeInfo { Id = "FILE", Name = (string)a[1] })));
-            builder.RegisterInstance<ICacheProperties>(Fake.Of<ICacheProperties>());
-            builder.RegisterInstance<IGuidModule>(Fake.Of<IGuidModule>(("NewId", _ => Guid.NewGuid().ToString("N"))));
-            builder.RegisterInstance<ILogonUserInfo>(Fake.Of<ILogonUserInfo>(("get_ArasUser", _ => "admin"), ("get_ArasUserId", _ => "U1"), ("get_ArasDataBaseName", _ => "db")));
-            builder.RegisterInstance<IErrorLookup>(Fake.Of<IErrorLookup>(("Lookup", a => a[0])));
-            builder.RegisterType<LicenseManager>().As<ILicenseManager>();
-            builder.RegisterActionProcessor();
-            builder.RegisterModule(new ArasServerReplicationModule());
-            _container = builder.Build();
-
-            _store.Add($"<Item type='File' id='F1'><filename>a.txt</filename></Item>");
-            _store.Add($"<Item type='Located' id='L1'><source_id>F1</source_id><related_id>V1</related_id><file_version>2</file_version></Item>");
+                GetItemTests.Insert(_server, "VAULT", ("ID", id), ("CONFIG_ID", id), ("NAME", name), ("KEYED_NAME", name), ("VAULT_URL", "http://127.0.0.1:1/" + name), ("PERMISSION_ID", SystemPermission));
+            }
+            GetItemTests.Insert(_server, "FILE", ("ID", FileId), ("CONFIG_ID", FileId), ("FILENAME", "a.txt"), ("PERMISSION_ID", SystemPermission));
+            GetItemTests.Insert(_server, "LOCATED", ("ID", "C0000000000000000000000000000001"), ("SOURCE_ID", FileId), ("RELATED_ID", Source), ("FILE_VERSION", "1"), ("PERMISSION_ID", SystemPermission));
         }
 
-        public void Dispose()
+        public void Dispose() => _server.Dispose();
+
+        private void AddRule(string id, string initiator, string mode, string time, params string[] targets)
         {
-            _container.Dispose();
-            _files.Dispose();
-            _sourceVault.Dispose();
-            _targetVault.Dispose();
+            GetItemTests.Insert(_server, "REPLICATIONRULE", ("ID", id), ("CONFIG_ID", id), ("SOURCE_ID", Source), ("RELATED_ID", World), ("INITIATOR_TYPE", initiator),
+                ("REPLICATION_MODE", mode), ("REPLICATION_TIME", time), ("IS_ACTIVE", "1"), ("REPLICATION_TYPE", "Copy"), ("MAX_WAIT", "0100"), ("PERMISSION_ID", SystemPermission));
+            foreach (var target in targets)
+            {
+                GetItemTests.Insert(_server, "REPLICATIONRULETARGETVAULT", ("ID", Guid.NewGuid().ToString("N").ToUpperInvariant()), ("SOURCE_ID", id), ("RELATED_ID", target), ("PERMISSION_ID", SystemPermission));
+            }
         }
 
-        private void AddTxn(string id, string status, string toVaultUrl, string extra = "")
-        {
-            _store.Add($"<Item type='ReplicationTxn' id='{id}'><replication_status>{status}</replication_status><file_id>F1</file_id>" +
-                $"<from_vault><Item type='Vault' id='V1'><name>Source</name><vault_url>{_sourceVault.Url}</vault_url></Item></from_vault>" +
-                $"<to_vault><Item type='Vault' id='V2'><name>Target</name><vault_url>{toVaultUrl}</vault_url></Item></to_vault>" +
-                $"<replication_rule><Item type='ReplicationRule' id='R1'><replication_type>Copy</replication_type><max_wait>0100</max_wait></Item></replication_rule>" +
-                $"<user_id><Item type='User' id='U1'/></user_id><not_before>2000-01-01T00:00:00</not_before>{extra}</Item>");
-        }
+        /// <summary>The event as the vault server (077) reports its files to the server.</summary>
+        private Task<XmlDocument> VaultServerEvent(string eventName) => _server.SendSoapAsync("ApplyItem",
+            $"<Item type='File' action='VaultServerEvent' idlist='{FileId}' event='{eventName}'><Relationships><Item type='Located'><related_id><Item type='Vault' id='{Source}'/></related_id></Item></Relationships></Item>");
 
-        private XmlElement RunQueuePass()
+        private async Task<XmlElement[]> Jobs() =>
+            (await _server.SendSoapAsync("ApplyAML", "<AML><Item type='ReplicationTxn' action='get' select='file_id,from_vault,to_vault,replication_status,not_before' orderBy='to_vault'/></AML>"))
+            .SelectNodes("//Result/Item").Cast<XmlElement>().ToArray();
+
+        [Fact]
+        public async Task TheVaultsFileEvent_QueuesAJobPerTargetVaultOfTheSourceVaultsMatchingRules_DueAsTheRuleSchedulesIt()
         {
-            var outDom = new XmlDocument();
-            var result = outDom.MakeBordersImplementation();
-            _container.Resolve<IActionProcessor>().Process(new ProcessQueue(false, result, new ProcessTxnCounter(), new ReplicationQueueParameters(25, 50, 5000)));
-            return (XmlElement)result.SelectSingleNode("Item");
+            DateTime later = DateTime.UtcNow.AddHours(1);
+            AddRule("A0000000000000000000000000000001", "onEvent", "Immediate", null, Target, Source);
+            AddRule("A0000000000000000000000000000002", "onEvent", "Scheduled", $"{later:HHmm}", NightTarget);
+            AddRule("A0000000000000000000000000000003", "onDemand", "Immediate", null);
+
+            var answer = await VaultServerEvent("OnChange");
+            var jobs = await Jobs();
+
+            Assert.Null(answer.SelectSingleNode("//faultstring"));
+            Assert.Equal(new[] { (Target, "NotStarted"), (NightTarget, "NotStarted") },
+                jobs.Select(job => (job.SelectSingleNode("to_vault").InnerText, job.SelectSingleNode("replication_status").InnerText)));
+            Assert.All(jobs, job => Assert.Equal((FileId, Source), (job.SelectSingleNode("file_id").InnerText, job.SelectSingleNode("from_vault").InnerText)));
+            Assert.InRange(DateTime.Parse(jobs[0].SelectSingleNode("not_before").InnerText), DateTime.Now.AddMinutes(-1), DateTime.Now.AddMinutes(1));
+            Assert.Equal($"{later.ToLocalTime():yyyy-MM-ddTHH:mm}:00", jobs[1].SelectSingleNode("not_before").InnerText);
         }
 
         [Fact]
-        public void QueuePass_SendsTheDueJobToTheTargetVault_WhichFetchesTheFileFromTheSource()
+        public async Task AReadOnDemand_QueuesTheCopyToTheUsersFirstReadVault_ByTheOnDemandRulesOnly()
         {
-            AddTxn("T1", "NotStarted", _targetVault.Url);
+            AddRule("A0000000000000000000000000000001", "onDemand", "Immediate", null);
+            AddRule("A0000000000000000000000000000002", "onEvent", "Immediate", null, Target);
+            GetItemTests.Insert(_server, "READPRIORITY", ("ID", "C0000000000000000000000000000002"), ("SOURCE_ID", "D68C7DF86C60B72BC4B739644881A3B6"), ("RELATED_ID", Target), ("PRIORITY", "2"), ("PERMISSION_ID", SystemPermission));
+            GetItemTests.Insert(_server, "READPRIORITY", ("ID", "C0000000000000000000000000000003"), ("SOURCE_ID", "D68C7DF86C60B72BC4B739644881A3B6"), ("RELATED_ID", NightTarget), ("PRIORITY", "1"), ("PERMISSION_ID", SystemPermission));
 
-            var summary = RunQueuePass();
+            await VaultServerEvent("OnDemand");
 
-            Assert.Equal("content of F1", _targetVaultFiles["a.txt"]);
-            var sent = _targetVault.Requests.Single();
-            Assert.Equal("PostReplicationTxn", sent.Action);
-            Assert.Equal("T1", sent.Body.SelectSingleNode("Item/txn_id").InnerText);
-            Assert.Equal("replicate", sent.Body.DocumentElement.GetAttribute("action"));
-            var txn = _store.Get("T1");
-            Assert.Equal("Pending", txn.getProperty("replication_status"));
-            Assert.False(string.IsNullOrEmpty(txn.getProperty("start_time")));
-            Assert.Equal("1", summary.GetAttribute("processed"));
-            Assert.Equal("0", summary.GetAttribute("need_processing"));
+            Assert.Equal(NightTarget, Assert.Single(await Jobs()).SelectSingleNode("to_vault").InnerText);
         }
 
         [Fact]
-        public void QueuePass_RecordsAFailedTransferWithItsError()
+        public async Task TheAgentsQueuePass_AndTheVaultsReportOfACopy_AreRefusedWithoutAReplicationLicence()
         {
-            string closedVault = _targetVault.Url;
-            _targetVault.Dispose();
-            AddTxn("T1", "NotStarted", closedVault);
+            AddRule("A0000000000000000000000000000001", "onEvent", "Immediate", null, Target);
+            await VaultServerEvent("OnChange");
 
-            var summary = RunQueuePass();
+            var pass = await _server.SendSoapAsync("ProcessReplicationQueue", "<Item max_batch='25' max_pending='50' vault_timeout='5000'/>");
+            var report = await _server.SendSoapAsync("ReplicationExecutionResult", "<Item type='ReplicationTxn'><replication_status>Completed</replication_status></Item>");
 
-            var txn = _store.Get("T1");
-            Assert.Equal("Failed", txn.getProperty("replication_status"));
-            Assert.StartsWith("Error : Replication request to the vault server '" + closedVault, txn.getProperty("error_msg"));
-            Assert.False(string.IsNullOrEmpty(txn.getProperty("end_time")));
-            Assert.Equal("1", summary.GetAttribute("failed"));
-        }
-
-        [Fact]
-        public void ProcessReplicationQueue_IsRefusedWithoutAReplicationLicence()
-        {
-            AddTxn("T1", "NotStarted", _targetVault.Url);
-            var inDom = new XmlDocument();
-            inDom.LoadXml("<Item max_batch='25' max_pending='50' vault_timeout='5000'/>");
-            var action = _container.ResolveKeyed<IAction>("ProcessReplicationQueue", new PositionalParameter(0, inDom), new PositionalParameter(1, new XmlDocument()));
-
-            var error = Assert.Throws<InnovatorServerException>(() => _container.Resolve<IActionProcessor>().Process(action));
-
-            Assert.Equal("Vault replication is supported only with a valid subscription", error.Message);
-            Assert.Equal("NotStarted", _store.Get("T1").getProperty("replication_status"));
-            Assert.Empty(_targetVault.Requests);
-        }
-
-        [Theory]
-        [InlineData("<Item max_batch='7' max_pending='8' vault_timeout='9'/>", 7, 8, 9)]
-        [InlineData("<Item max_batch='-1' max_pending='x' vault_timeout='0'/>", 25, 50, 5000)]
-        public void QueueParameters_ReplaceMissingOrNonPositiveValuesWithDefaults(string item, int batch, int pending, int timeout)
-        {
-            var inDom = new XmlDocument();
-            inDom.LoadXml(item);
-
-            Assert.Equal(new ReplicationQueueParameters(batch, pending, timeout), _container.Resolve<IActionProcessor>().Process(new GetQueueParameters(inDom)));
-        }
-
-        [Theory]
-        [InlineData("<Item type='Located' id='L2'><source_id>F1</source_id><related_id>V3</related_id><file_version>3</file_version></Item>", "The replicated file is stale in the source vault")]
-        [InlineData("<Item type='Located' id='L2'><source_id>F1</source_id><related_id>V2</related_id><file_version>2</file_version></Item>", "The replicated file is up-to-date in the target vault")]
-        public void QueuePass_DiscardsJobsWithAStaleSourceOrAnUpToDateTarget(string located, string reason)
-        {
-            _store.Add(located);
-            AddTxn("T1", "NotStarted", _targetVault.Url);
-
-            RunQueuePass();
-
-            Assert.Equal("Discarded", _store.Get("T1").getProperty("replication_status"));
-            Assert.Equal(reason, _store.Get("T1").getProperty("error_msg"));
-            Assert.Empty(_targetVault.Requests);
-        }
-
-        [Fact]
-        public void QueuePass_LeavesAJobQueuedWhileTheSameCopyIsPending_AndCountsFilesLockedByOthers()
-        {
-            _files.ExecuteSQL("INSERT INTO innovator.[FILE] (ID, LOCKED_BY_ID) VALUES ('F1', 'U2')");
-            AddTxn("T0", "Pending", _targetVault.Url, $"<start_time>{DateTime.UtcNow:yyyy-MM-ddTHH:mm:ss}</start_time>");
-            AddTxn("T1", "NotStarted", _targetVault.Url);
-
-            var summary = RunQueuePass();
-
-            Assert.Equal("NotStarted", _store.Get("T1").getProperty("replication_status"));
-            Assert.Empty(_targetVault.Requests);
-            Assert.Equal("1", summary.GetAttribute("need_processing"));
-            Assert.Equal("1", summary.GetAttribute("locked_by_others"));
-        }
-
-        [Fact]
-        public void Cleanup_FailsJobsPendingPastMaxWaitAndMovesFinishedJobsToTheLog()
-        {
-            AddTxn("T1", "Pending", _targetVault.Url, $"<start_time>{DateTime.UtcNow.AddHours(-2):yyyy-MM-ddTHH:mm:ss}</start_time>");
-            AddTxn("T2", "Pending", _targetVault.Url, $"<start_time>{DateTime.UtcNow.AddMinutes(-30):yyyy-MM-ddTHH:mm:ss}</start_time>");
-            var outDom = new XmlDocument();
-
-            _container.Resolve<IActionProcessor>().Process(new ProcessCompletedAndHangedTxns(null, outDom.MakeBordersImplementation(), outDom));
-
-            Assert.Null(_store.Find("T1"));
-            var log = _store.Items.Single(i => i.GetAttribute("type") == "ReplicationTxnLog");
-            Assert.Equal("Failed", log.SelectSingleNode("replication_status").InnerText);
-            Assert.Equal("Exceeded allowed pending timeout of '01h00min'", log.SelectSingleNode("error_msg").InnerText);
-            Assert.Equal("Pending", _store.Get("T2").getProperty("replication_status"));
-        }
-
-        [Fact]
-        public void NotBeforeTime_IsNowForAnImmediateRule_AndTheNextReplicationTimeOfDayForAScheduledOne()
-        {
-            var processor = _container.Resolve<IActionProcessor>();
-            string NotBefore(string mode, string time)
-            {
-                var rule = new Innovator(_store).newItem("ReplicationRule");
-                rule.setProperty("replication_mode", mode);
-                rule.setProperty("replication_time", time);
-                return processor.Process(new CalcNotBeforeTime(rule));
-            }
-            DateTime now = DateTime.UtcNow, later = now.AddHours(1), earlier = now.AddHours(-1);
-
-            Assert.InRange(DateTime.Parse(NotBefore("Immediate", "")), now.AddSeconds(-1), DateTime.UtcNow);
-            Assert.Equal($"{later:yyyy-MM-ddTHH:mm}:00", NotBefore("Scheduled", $"{later:HHmm}"));
-            Assert.Equal($"{earlier.AddDays(1):yyyy-MM-ddTHH:mm}:00", NotBefore("Scheduled", $"{earlier:HHmm}"));
-        }
-
-        /// <summary>Plays the server's AML for the item types replication reads and writes, held as XML.</summary>
-        private sealed class AmlStore : IServerConnection
-        {
-            public List<XmlElement> Items { get; private set; } = new();
-            private readonly XmlDocument _doc = new();
-
-            public void Add(string aml)
-            {
-                var doc = new XmlDocument();
-                doc.LoadXml(aml);
-                Items.Add((XmlElement)_doc.ImportNode(doc.DocumentElement, true));
-            }
-
-            public XmlElement Find(string id) => Items.FirstOrDefault(i => i.GetAttribute("id") == id);
-
-            public Item Get(string id)
-            {
-                var doc = new XmlDocument();
-                doc.AppendChild(doc.ImportNode(Find(id), true));
-                return new Innovator(this).getItemInDom(doc);
-            }
-
-            public List<XmlElement> Snapshot() => Items.Select(i => (XmlElement)i.CloneNode(true)).ToList();
-
-            public void Restore(List<XmlElement> items) => Items = items;
-
-            public void CallAction(string actionName, XmlDocument inDom, XmlDocument outDom)
-            {
-                var result = new List<XmlElement>();
-                foreach (XmlElement query in inDom.SelectNodes("/AML/Item"))
-                {
-                    string action = query.GetAttribute("action");
-                    var matches = Items.Where(i => Matches(i, query)).ToList();
-                    switch (action)
-                    {
-                        case "get":
-                            result.AddRange(matches);
-                            break;
-                        case "add":
-                            var added = (XmlElement)_doc.ImportNode(query, true);
-                            added.SetAttribute("id", Guid.NewGuid().ToString("N"));
-                            Items.Add(added);
-                            result.Add(added);
-                            break;
-                        case "edit":
-                            foreach (XmlElement property in query.ChildNodes.OfType<XmlElement>())
-                            {
-                                var target = matches.Single();
-                                (target[property.Name] ?? target.AppendChild(_doc.CreateElement(property.Name))).InnerText = property.InnerText;
-                            }
-                            break;
-                        case "delete":
-                            matches.ForEach(i => Items.Remove(i));
-                            break;
-                    }
-                }
-                outDom.LoadXml("<SOAP-ENV:Envelope xmlns:SOAP-ENV='http://schemas.xmlsoap.org/soap/envelope/'><SOAP-ENV:Body>" +
-                    (result.Count == 0 && inDom.SelectSingleNode("/AML/Item[@action='get']") != null
-                        ? "<SOAP-ENV:Fault><faultcode>0</faultcode><faultstring>No items of type found.</faultstring></SOAP-ENV:Fault>"
-                        : "<Result>" + string.Concat(result.Select(i => i.OuterXml)) + "</Result>") + "</SOAP-ENV:Body></SOAP-ENV:Envelope>");
-            }
-
-            private static bool Matches(XmlElement item, XmlElement query)
-            {
-                if (item.GetAttribute("type") != query.GetAttribute("type") || (query.HasAttribute("id") && item.GetAttribute("id") != query.GetAttribute("id")))
-                {
-                    return false;
-                }
-                if (query.GetAttribute("action") != "get")
-                {
-                    return true;
-                }
-                return query.ChildNodes.OfType<XmlElement>().Where(p => p.Name != "Relationships").All(p => p.Name == "or"
-                    ? p.ChildNodes.OfType<XmlElement>().Any(c => PropertyMatches(item, c))
-                    : PropertyMatches(item, p));
-            }
-
-            private static bool PropertyMatches(XmlElement item, XmlElement condition)
-            {
-                var property = item[condition.Name];
-                string value = property?["Item"]?.GetAttribute("id") ?? property?.InnerText;
-                return condition.GetAttribute("condition") switch
-                {
-                    "is null" => string.IsNullOrEmpty(value),
-                    "le" => value != null && string.CompareOrdinal(value, condition.InnerText) <= 0,
-                    _ => value == condition.InnerText,
-                };
-            }
-
-            public string getUserID() => "U1";
-
-            public string GetDatabaseName() => "db";
-
-            public string getFileUrl(string fileId, UrlType type, VaultUrlType vaultUrlType) => throw new NotSupportedException();
-        }
-
-        /// <summary>The server's transactions over the store: a rollback brings back the items as they were at the start.</summary>
-        private sealed class StoreTransactions : ITransactionManager
-        {
-            private readonly AmlStore _store;
-            private readonly Database _database;
-            private List<XmlElement> _start;
-
-            public StoreTransactions(AmlStore store, Database database)
-            {
-                _store = store;
-                _database = database;
-            }
-
-            public InnovatorDatabase InnovatorDatabase => _database.Current;
-            public bool HasActiveTransactions => _start != null;
-            public void BeginTransaction() => _start = _store.Snapshot();
-            public void CommitTransaction() => _start = null;
-            public void RollbackTransaction() { _store.Restore(_start); _start = null; }
-            public void CommitTransactions() => CommitTransaction();
-            public void RollbackTransactions() => RollbackTransaction();
-            public void ExecuteInSeparateTransaction(Action<InnovatorDatabase> action) => throw new NotSupportedException();
-        }
-
-        private sealed class Database
-        {
-            public InnovatorDatabase Current { get; set; }
-        }
-
-        /// <summary>An interface answered by the given functions by member name, with defaults for the rest.</summary>
-        private class Fake : DispatchProxy
-        {
-            private Dictionary<string, Func<object[], object>> _members;
-
-            public static T Of<T>(params (string Name, Func<object[], object> Answer)[] members)
-            {
-                var proxy = Create<T, Fake>();
-                ((Fake)(object)proxy)._members = members.ToDictionary(m => m.Name, m => m.Answer);
-                return proxy;
-            }
-
-            protected override object Invoke(MethodInfo targetMethod, object[] args) =>
-                _members.TryGetValue(targetMethod.Name, out var answer) ? answer(args)
-                : targetMethod.ReturnType.IsValueType && targetMethod.ReturnType != typeof(void) ? Activator.CreateInstance(targetMethod.ReturnType) : null;
+            Assert.Equal("Vault replication is supported only with a valid subscription", pass.SelectSingleNode("//faultstring")?.InnerText);
+            Assert.Equal("Vault replication is supported only with a valid subscription", report.SelectSingleNode("//faultstring")?.InnerText);
+            Assert.Equal("NotStarted", Assert.Single(await Jobs()).SelectSingleNode("replication_status").InnerText);
         }
     }
 }

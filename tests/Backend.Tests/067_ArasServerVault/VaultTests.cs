@@ -1,143 +1,32 @@
 using System;
-using System.Collections.Generic;
-using System.Data.Common;
-using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Threading;
+using System.Net.Http;
+using System.Text;
 using System.Threading.Tasks;
 using System.Xml;
-using Aras.IOM.OAuth;
-using Aras.IOM.ServerExtensions;
-using Aras.Mediator;
-using Aras.Mediator.Autofac;
-using Aras.OAuth.Model;
-using Aras.Server.Core;
-using Aras.Server.Core.Abstractions.Internal;
-using Aras.Server.Core.BrokerService;
-using Aras.Server.Vault.DependencyInjection;
-using Autofac;
-using Autofac.Core;
-using Microsoft.AspNetCore.Http;
-using Microsoft.AspNetCore.WebUtilities;
+using Backend.Tests.ArasServerCore;
 using Backend.Tests.Support;
+using Microsoft.AspNetCore.WebUtilities;
 using Xunit;
 
 namespace Backend.Tests.ServerVault
 {
+    /// <summary>The server's vault jobs as the vault server and its clients send them to the server.</summary>
+    [Collection(nameof(InnovatorServerHost))]
     public sealed class VaultTests : IDisposable
     {
+        private const string SystemPermission = "5DCBFD23621BF68173B5FCFD4D04727C";
         private const string FileId = "F0000000000000000000000000000001";
-        private const string UserId = "U0000000000000000000000000000001";
+        private const string NewFileId = "F0000000000000000000000000000003";
 
-        private readonly TestDatabase _db = new TestDatabase();
-        private readonly Headers _headers = new Headers();
-        private readonly List<string> _amlCalls = new List<string>();
-        private readonly IContainer _container;
-        private string _applyFault;
+        private readonly InnovatorServerHost _server = new InnovatorServerHost(InnovatorServerHost.PassFrameworkLicence);
 
         public VaultTests()
         {
-            _db.ExecuteSQL("INSERT INTO innovator.[FILE] (ID, FILENAME) VALUES ('" + FileId + "', 'drawing.pdf')");
-            _db.ExecuteSQL("INSERT INTO innovator.[USER] (ID, LOGIN_NAME) VALUES ('" + UserId + "', 'jdoe')");
-
-            var builder = new ContainerBuilder();
-            builder.RegisterInstance(Fake<IDatabase>.Create((m, a) => m.Name == "get_InnDatabase" ? _db : throw new NotSupportedException(m.Name))).ExternallyOwned();
-            builder.RegisterInstance<IErrorLookup>(new Errors());
-            builder.RegisterInstance<IInnovatorContext>(_headers);
-            builder.RegisterInstance(Fake<ILogonUserInfo>.Create((m, a) => m.Name == "get_ArasUserId" ? UserId : throw new NotSupportedException(m.Name)));
-            builder.RegisterInstance(Fake<IDiscoveryDocumentProvider>.Create((m, a) =>
-                Task.FromResult(new DiscoveryDocument("{\"token_endpoint\":\"http://127.0.0.1/oauth/connect/token\"}"))));
-            builder.RegisterInstance(Fake<ITokenProviderFactory>.Create((m, a) =>
-                Fake<ITokenProvider>.Create((_, _) => Task.FromResult("access:" + a[1] + "@" + a[2]))));
-            builder.RegisterInstance(Fake<IApplyAml>.Create((m, a) => Apply("Apply", (XmlDocument)a[0], (XmlDocument)a[1])));
-            builder.RegisterInstance(Fake<IApplyItem>.Create((m, a) => Apply("ApplyItem", (XmlDocument)a[0], (XmlDocument)a[1])));
-            foreach (var unused in new[] { typeof(IInnovatorServerConfig), typeof(Aras.Common.Cryptography.ISymmetricAlgorithms), typeof(ICacheIdentity),
-                         typeof(Aras.Server.Security.IPermissionsProvider), typeof(ICacheItemType), typeof(IPermissions) })
-            {
-                builder.RegisterInstance(Fake.Unused(unused)).As(unused);
-            }
-            builder.RegisterActionProcessor();
-            builder.RegisterModule(new VaultModule());
-            _container = builder.Build();
+            GetItemTests.Insert(_server, "FILE", ("ID", FileId), ("CONFIG_ID", FileId), ("FILENAME", "drawing.pdf"), ("PERMISSION_ID", SystemPermission));
         }
 
-        public void Dispose()
-        {
-            _container.Dispose();
-            _db.Dispose();
-        }
-
-        /// <summary>The AML engine: adds the File items of the request and answers them, or answers the set fault.</summary>
-        private object Apply(string call, XmlDocument inDom, XmlDocument outDom)
-        {
-            _amlCalls.Add(call);
-            if (_applyFault != null)
-            {
-                Soap.SetErrorMessage(outDom, FaultCodes.Aras_GeneralServerFault, _applyFault);
-                return null;
-            }
-            var result = Soap.MakeBordersImplementation(outDom);
-            foreach (XmlElement item in inDom.SelectNodes("//Item[@type='File']"))
-            {
-                _db.ExecuteSQL("DELETE FROM innovator.[FILE] WHERE ID = '" + item.GetAttribute("id") + "'; INSERT INTO innovator.[FILE] (ID, FILENAME) VALUES ('" + item.GetAttribute("id") + "', '" + item.SelectSingleNode("filename").InnerText + "')");
-                result.AppendChild(outDom.ImportNode(item, true));
-            }
-            return null;
-        }
-
-        private ITempContextAuthenticationBrokerImplementation Broker => _container.Resolve<ITempContextAuthenticationBrokerImplementation>();
-
-        private static FileDownloadParameters Params(string fileId = FileId) => new FileDownloadParameters { fileId = fileId, dbName = "InnovatorSolutions" };
-
-        [Fact]
-        public void DownloadToken_IssuedForFile_ValidatesAndPromotesOnceToTheUsersAccessToken()
-        {
-            string token = Broker.GetFileDownloadToken(Params());
-
-            Broker.ValidateFileDownloadToken(token, Params());
-            Broker.ValidateFileDownloadToken(token, Params());
-            Assert.Equal("access:jdoe@InnovatorSolutions", Broker.ValidateFileDownloadTokenAndPromoteAccessToken(token, Params()));
-            // Promoting uses the token up.
-            Assert.Throws<AuthenticationBrokerValidationException>(() => Broker.ValidateFileDownloadTokenAndPromote(token, Params()));
-        }
-
-        [Theory]
-        [InlineData("forged")]
-        [InlineData("other file")]
-        [InlineData("expired")]
-        public void DownloadToken_ForgedForAnotherFileOrExpired_IsRefused(string kind)
-        {
-            string token = Broker.GetFileDownloadToken(Params());
-            var parameters = Params();
-            if (kind == "forged")
-                token = "0123456789ABCDEF0123456789ABCDEF";
-            else if (kind == "other file")
-                parameters = Params("F0000000000000000000000000000002");
-            else
-                _db.ExecuteSQL("UPDATE innovator.FILE_DOWNLOAD_TOKEN SET EXPIRES_ON = @past",
-                    new InnovatorDBCommandParameterCollection { { "@past", InnovatorDataType.Date, DateTime.UtcNow.AddSeconds(-1) } });
-
-            Assert.Throws<AuthenticationBrokerValidationException>(() => Broker.ValidateFileDownloadToken(token, parameters));
-            Assert.Throws<AuthenticationBrokerValidationException>(() => Broker.ValidateFileDownloadTokenAndPromoteAccessToken(token, parameters));
-        }
-
-        [Fact]
-        public void DownloadToken_ForUnknownFile_IsNotIssued()
-        {
-            Assert.Throws<AuthenticationBrokerValidationException>(() => Broker.GetFileDownloadToken(Params("F0000000000000000000000000000009")));
-            Assert.Throws<AuthenticationBrokerValidationException>(() => Broker.GetFileDownloadToken(Params(null)));
-        }
-
-        private XmlDocument VaultApply(string action, string aml)
-        {
-            var inDom = new XmlDocument();
-            inDom.LoadXml(aml);
-            var outDom = new XmlDocument();
-            var soapAction = _container.ResolveKeyed<IAction>(action, new PositionalParameter(0, inDom), new PositionalParameter(1, outDom));
-            _container.Resolve<IActionProcessor>().Process(soapAction);
-            return outDom;
-        }
+        public void Dispose() => _server.Dispose();
 
         /// <summary>A VAULTTOKEN as a vault server makes it: XOR(guid, time), guid, time, in base64url.</summary>
         private static string VaultToken(bool forged = false)
@@ -148,87 +37,122 @@ namespace Backend.Tests.ServerVault
             return WebEncoders.Base64UrlEncode(seed.Concat(guid).Concat(time).ToArray());
         }
 
+        /// <summary>The vault server's request after it stored files: the user's token, and its own VAULTTOKEN when given.</summary>
+        private async Task<XmlDocument> VaultApply(string action, string aml, string vaultToken)
+        {
+            using var request = new HttpRequestMessage(HttpMethod.Post, "/InnovatorServer.aspx") { Content = new StringContent(aml, Encoding.UTF8, "text/xml") };
+            request.Headers.Add("SOAPACTION", action);
+            request.Headers.Add("AUTHUSERTOKEN", _server.CreateToken("Backend"));
+            request.Headers.Add("DATABASE", "Backend");
+            if (vaultToken != null)
+            {
+                request.Headers.Add("VAULTTOKEN", vaultToken);
+            }
+            using var response = await _server.Client.SendAsync(request);
+            var reply = new XmlDocument();
+            reply.LoadXml(await response.Content.ReadAsStringAsync());
+            return reply;
+        }
+
+        private async Task<string> FileName(string id) =>
+            (await _server.SendSoapAsync("ApplyAML", $"<AML><Item type='File' action='get' id='{id}' select='filename'/></AML>")).SelectSingleNode("//Result/Item/filename")?.InnerText;
+
         [Theory]
-        [InlineData("VaultApplyAml", "Apply")]
-        [InlineData("VaultApplyItem", "ApplyItem")]
-        public void VaultApply_AppliesTheAmlAndAnswersTheAddedFilesWithTheirNames(string action, string engineCall)
+        [InlineData("VaultApplyAml", "<AML>{0}</AML>")]
+        [InlineData("VaultApplyItem", "{0}")]
+        public async Task VaultApply_AppliesTheFilesAndAnswersTheAddedOnesWithTheirNames(string action, string wrapper)
         {
-            _headers["VAULTTOKEN"] = VaultToken();
+            string items = $"<Item type='File' action='add' id='{NewFileId}'><filename>new.txt</filename></Item>";
+            if (action == "VaultApplyAml")
+            {
+                items += $"<Item type='File' action='edit' id='{FileId}'><filename>renamed.pdf</filename></Item>";
+            }
 
-            var outDom = VaultApply(action, "<AML><Item type='File' action='add' id='F0000000000000000000000000000003'><filename>new.txt</filename></Item>"
-                                            + "<Item type='File' action='update' id='" + FileId + "'><filename>drawing.pdf</filename></Item></AML>");
+            var answer = await VaultApply(action, string.Format(wrapper, items), VaultToken());
 
-            Assert.Equal(new[] { engineCall }, _amlCalls);
-            var files = outDom.SelectNodes("//Message/Item[@type='File']").Cast<XmlElement>().ToList();
-            Assert.Equal("F0000000000000000000000000000003", Assert.Single(files).GetAttribute("id"));
-            Assert.Equal("new.txt", files[0].SelectSingleNode("filename").InnerText);
+            var files = answer.SelectNodes("//Message/Item[@type='File']").Cast<XmlElement>().ToList();
+            Assert.Equal((NewFileId, "new.txt"), (Assert.Single(files).GetAttribute("id"), files[0].SelectSingleNode("filename")?.InnerText));
+            Assert.Equal("new.txt", await FileName(NewFileId));
+            Assert.Equal(action == "VaultApplyAml" ? "renamed.pdf" : "drawing.pdf", await FileName(FileId));
         }
 
         [Fact]
-        public void VaultApply_WithForgedOrMissingVaultToken_IsRefusedBeforeApplying()
+        public async Task VaultApply_WithAForgedOrMissingVaultToken_IsRefusedBeforeApplying_AndAFaultOfTheApplyIsAnsweredAlone()
         {
-            _headers["VAULTTOKEN"] = VaultToken(forged: true);
-            Assert.Throws<InnovatorServerException>(() => VaultApply("VaultApplyAml", "<Item type='File' action='add' id='F3'><filename>a</filename></Item>"));
-            _headers.Remove("VAULTTOKEN");
-            Assert.Throws<InnovatorServerException>(() => VaultApply("VaultApplyAml", "<Item type='File' action='add' id='F3'><filename>a</filename></Item>"));
-            Assert.Empty(_amlCalls);
+            string add = $"<AML><Item type='File' action='add' id='{NewFileId}'><filename>new.txt</filename></Item></AML>";
+
+            var forged = await VaultApply("VaultApplyAml", add, VaultToken(forged: true));
+            var missing = await VaultApply("VaultApplyAml", add, null);
+            var fault = await VaultApply("VaultApplyAml", "<AML><Item type='File' action='edit' id='F0000000000000000000000000000009'><filename>a</filename></Item></AML>", VaultToken());
+
+            Assert.Equal("The vault token is not valid.", forged.SelectSingleNode("//faultstring")?.InnerText);
+            Assert.Equal("The vault token is not valid.", missing.SelectSingleNode("//faultstring")?.InnerText);
+            Assert.Null(await FileName(NewFileId));
+            Assert.Equal("No items of type File found.", fault.SelectSingleNode("//faultstring")?.InnerText);
+            Assert.Null(fault.SelectSingleNode("//Message"));
         }
 
         [Fact]
-        public void VaultApply_WhenTheApplyFaults_AnswersTheFaultAlone()
+        public async Task TransformVaultServerURL_AnswersTheVaultsUrlPatternForThisServer()
         {
-            _headers["VAULTTOKEN"] = VaultToken();
-            _applyFault = "No permission";
+            GetItemTests.Insert(_server, "VAULT", ("ID", "B0000000000000000000000000000001"), ("NAME", "Default"), ("VAULT_URL_PATTERN", "$[HTTP_PREFIX_SERVER]$[HTTP_HOST_SERVER]$[HTTP_PORT_SERVER]/vault/VaultServer.aspx"), ("PERMISSION_ID", SystemPermission));
 
-            var outDom = VaultApply("VaultApplyAml", "<Item type='File' action='add' id='F3'><filename>a</filename></Item>");
+            var answer = await _server.SendSoapAsync("TransformVaultServerURL", "<Item type='Vault' id='B0000000000000000000000000000001'/>");
 
-            Assert.Equal("No permission", outDom.SelectSingleNode("//faultstring").InnerText);
-            Assert.Null(outDom.SelectSingleNode("//Message"));
+            Assert.Equal("http://localhost/vault/VaultServer.aspx", answer.SelectSingleNode("//Result")?.InnerText);
         }
 
-        private sealed class Headers : Dictionary<string, string>, IInnovatorContext
+        /// <summary>The vault's broker client (SOAP 1.1 with the object model's data contract).</summary>
+        private async Task<string> Broker(string operation, string token, string fileId = FileId)
         {
-            public HttpRequest Request => null;
-            public IInnovatorSession Session => null;
-            public IInnovatorApplicationState Application => null;
-            public string PhysicalApplicationPath => null;
-            public string ClientIPAddress => null;
-            TokenValidationInfo IInnovatorContext.TokenValidationInfo => null;
-            public string GetDecodedHeader(string name) => TryGetValue(name, out var value) ? value : null;
+            var envelope = "<s:Envelope xmlns:s=\"http://schemas.xmlsoap.org/soap/envelope/\"><s:Body><" + operation + " xmlns=\"http://tempuri.org/\"><token>" + token
+                + "</token><param xmlns:a=\"http://schemas.datacontract.org/2004/07/Aras.AuthenticationBroker\"><a:fileId>" + fileId + "</a:fileId><a:dbName>Backend</a:dbName></param></"
+                + operation + "></s:Body></s:Envelope>";
+            using var request = new HttpRequestMessage(HttpMethod.Post, "/AuthenticationBroker.asmx") { Content = new StringContent(envelope, Encoding.UTF8, "text/xml") };
+            request.Headers.Add("SOAPAction", "\"http://tempuri.org/" + operation + "\"");
+            using var response = await _server.Client.SendAsync(request);
+            return await response.Content.ReadAsStringAsync();
         }
 
-        private sealed class Errors : IErrorLookup
+        private async Task<(int Status, string Token)> IssueToken(string fileId)
         {
-            public string Lookup(string name) => name;
-            public string Lookup(string name, string par1) => name + " " + par1;
-            public string Lookup(string name, string par1, string par2) => throw new NotSupportedException();
-            public string Lookup(string name, object par1, string par2, string par3) => throw new NotSupportedException();
-            public string Lookup(string name, params object[] parameters) => throw new NotSupportedException();
+            using var issued = await _server.Client.PostAsync("/AuthenticationBroker.asmx/GetFileDownloadToken",
+                new StringContent("{\"param\":{\"fileId\":\"" + fileId + "\",\"dbName\":\"Backend\"}}", Encoding.UTF8, "application/json"));
+            return ((int)issued.StatusCode, await issued.Content.ReadAsStringAsync());
         }
 
-        private class Fake : DispatchProxy
+        [Theory]
+        [InlineData("forged")]
+        [InlineData("other file")]
+        [InlineData("expired")]
+        public async Task ADownloadToken_ForgedForAnotherFileOrExpired_IsRefused(string kind)
         {
-            internal Func<MethodInfo, object[], object> Handler;
-
-            protected override object Invoke(MethodInfo targetMethod, object[] args) => Handler(targetMethod, args);
-
-            /// <summary>A dependency that these jobs take in but never call.</summary>
-            public static object Unused(Type type)
+            await _server.SendSoapAsync("ValidateUser", "<Item/>");
+            string token = Newtonsoft.Json.Linq.JObject.Parse((await IssueToken(FileId)).Token)["d"].ToString();
+            string fileId = kind == "other file" ? "F0000000000000000000000000000002" : FileId;
+            if (kind == "forged")
             {
-                var proxy = (Fake)typeof(DispatchProxy).GetMethod(nameof(DispatchProxy.Create), 2, Type.EmptyTypes).MakeGenericMethod(type, typeof(Fake)).Invoke(null, null);
-                proxy.Handler = (m, a) => throw new NotSupportedException(m.Name);
-                return proxy;
+                token = "0123456789ABCDEF0123456789ABCDEF";
             }
+            else if (kind == "expired")
+            {
+                _server.Database.ExecuteSQL("UPDATE innovator.FILE_DOWNLOAD_TOKEN SET EXPIRES_ON = @past",
+                    new Aras.Server.Core.InnovatorDBCommandParameterCollection { { "@past", Aras.Server.Core.InnovatorDataType.Date, DateTime.UtcNow.AddSeconds(-1) } });
+            }
+
+            Assert.Contains("The download token is not valid for this file.", await Broker("ValidateFileDownloadToken", token, fileId));
+            Assert.Contains("The download token is not valid for this file.", await Broker("ValidateFileDownloadTokenAndPromoteAccessToken", token, fileId));
         }
 
-        private static class Fake<T>
+        [Fact]
+        public async Task ADownloadToken_IsNotIssuedForAnUnknownFile()
         {
-            public static T Create(Func<MethodInfo, object[], object> handler)
-            {
-                var proxy = DispatchProxy.Create<T, Fake>();
-                ((Fake)(object)proxy).Handler = handler;
-                return proxy;
-            }
+            await _server.SendSoapAsync("ValidateUser", "<Item/>");
+
+            var (status, body) = await IssueToken("F0000000000000000000000000000009");
+
+            Assert.NotEqual(200, status);
+            Assert.DoesNotContain("\"d\"", body);
         }
     }
 }
