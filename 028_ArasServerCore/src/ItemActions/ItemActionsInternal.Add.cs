@@ -135,7 +135,7 @@ namespace Aras.Server.Core
 
 				if (instructions.OverrideValueForSpecialProperties != null)
 				{
-					var given = instructions.OverrideValueForSpecialProperties(element?.GetAttribute("is_null") == "1" ? null : element?.InnerText,
+					var given = instructions.OverrideValueForSpecialProperties(element?.GetAttribute("is_null") == "1" ? null : element?.SelectSingleNode("Item") != null ? value as string : element?.InnerText,
 						new AddGetDbCommandParameterArgs { PropDescr = property, ItemType = itemType, ItemId = id, DefaultLcMap = lcMap, Item = item });
 					if (given != null && !given.HasValue)
 					{

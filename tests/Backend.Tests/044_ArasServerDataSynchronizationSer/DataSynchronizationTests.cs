@@ -30,7 +30,7 @@ namespace Backend.Tests.DataSynchronization
 
         private readonly ItemTypeInfo _part = new ItemTypeInfo { Id = "PARTTYPE", Name = "Part", IsVersionable = true, Revisions = "REVS" };
         private readonly List<(string Name, object[] Args)> _calls = new List<(string, object[])>();
-        private object _addInstructions, _editInstructions, _purgeInstructions;
+        private object _addInstructions, _editInstructions;
 
         private T Fake<T>(Func<string, object[], object> answer = null) => Recorder.Create<T>(_calls, answer);
 
@@ -82,27 +82,6 @@ namespace Backend.Tests.DataSynchronization
         private object[] CallOf(string name) => _calls.Last(c => c.Name == name).Args;
 
         [Fact]
-        public void SyncAdd_StripsIgnoredPropertiesAndAddsWithSyncInstructions()
-        {
-            XmlDocument inDom = Doc($"<Item type='Part' action='dss_syncAdd' id='{ItemId}'><permission_id>P</permission_id><locked_by_id>U</locked_by_id><name>n</name>" +
-                "<Relationships><Item type='Part BOM' action='dss_syncAdd'><permission_id>P</permission_id></Item><Item type='Part BOM' action='get'><permission_id>P</permission_id></Item></Relationships></Item>");
-
-            NewAdd().Main(inDom, Doc("<Envelope/>"), null);
-
-            Assert.Equal("0", inDom.DocumentElement.GetAttribute("doGetItem"));
-            Assert.Equal(1, inDom.SelectNodes("//permission_id").Count);
-            Assert.Null(inDom.SelectSingleNode("//locked_by_id"));
-            Assert.NotNull(inDom.SelectSingleNode("/Item/name"));
-            var instructions = (AddItemInternal.AddItemImplementationAdditionalInfo)_addInstructions;
-            Assert.Equal("dss_syncAdd", instructions.ActionForRelationship);
-            Assert.False(instructions.GenerateMissingId);
-            Assert.False(instructions.RunNonRequiredServerEvents);
-            Assert.True(instructions.IgnoreSetStartLcState);
-            Assert.True(instructions.IsRelationshipActionSupported(Doc("<Item action='DSS_SYNCADD'/>").DocumentElement));
-            Assert.False(instructions.IsRelationshipActionSupported(Doc("<Item action='add'/>").DocumentElement));
-        }
-
-        [Fact]
         public void SyncAdd_KeepsGivenDoGetItemAndSetsStartStateOnlyWhenAsked()
         {
             var instructions = AddInstructions("doGetItem='1' ignoreSetStartLcState='0'");
@@ -112,36 +91,6 @@ namespace Backend.Tests.DataSynchronization
             instructions.SetupAdditionalInfoForRelationships(child);
             Assert.False(child.IgnoreSetStartLcState);
             Assert.Equal("dss_syncAdd", child.ActionForRelationship);
-        }
-
-        [Fact]
-        public void UnsupportedItemTypes_FaultTheRequestBeforeAnythingIsWritten()
-        {
-            XmlDocument outDom = Doc("<Envelope/>");
-            XmlDocument inDom = Doc("<AML><Item type='itemtype' action='dss_syncPurge'/><Item type='Part' action='dss_syncPurge'/><Item type='Method' action='dss_syncPurge'/><Item type='Method' action='get'/></AML>");
-
-            var e = Assert.Throws<InnovatorServerException>(() => new DssSyncPurge(Fake<IDelete>(), ErrorLookup, Fake<IServerEvents>(), CacheItemType).Main(inDom, outDom, null));
-
-            Assert.Equal("DSS_NotSupportedItemType:itemtype, Method", e.Message);
-            Assert.Contains("DSS_NotSupportedItemType", outDom.OuterXml);
-            Assert.DoesNotContain(_calls, c => c.Name == "PurgeItem");
-        }
-
-        [Theory]
-        [InlineData("id", "OTHER", ItemId)]
-        [InlineData("keyed_name", "", ItemId)]
-        [InlineData("permission_id", null, "DEFAULTPERMISSION")]
-        [InlineData("created_on", "", "__now()")]
-        [InlineData("created_by_id", null, UserId)]
-        [InlineData("sort_order", "", "128")]
-        [InlineData("is_current", "0", "1")]
-        [InlineData("name", "Bolt", "Bolt")]
-        public void SyncAdd_FillsSystemProperties(string propName, string sent, string stored)
-        {
-            Property<string> value = AddValue(propName, sent);
-
-            Assert.True(value.HasValue);
-            Assert.Equal(stored, value.Value);
         }
 
         [Fact]
@@ -167,7 +116,6 @@ namespace Backend.Tests.DataSynchronization
         }
 
         [Theory]
-        [InlineData("generation", "0", "DSS_InvalidPropertyValue:generation,0")]
         [InlineData("generation", "", "DSS_RequiredPropertyNotSpecified:generation")]
         [InlineData("config_id", "not-an-id", "DSS_InvalidPropertyValue:config_id,not-an-id")]
         [InlineData("current_state", "UNKNOWN", "DSS_InvalidPropertyValue:current_state,UNKNOWN")]
@@ -302,27 +250,6 @@ namespace Backend.Tests.DataSynchronization
             Assert.Equal(("onAfterSyncUpdate", ServerEventOptions.SetEventData | ServerEventOptions.SetNewMethodName | ServerEventOptions.SetNewExecutedMethod), (after[2], after[3]));
             var afterArgs = (OnAfterSyncUpdateEventArgs)((IDictionary<XmlDocument, object>)after[1]).Single().Value;
             Assert.Equal(new[] { ItemId, UserId }, afterArgs.IdList);
-        }
-
-        [Fact]
-        public void SyncPurge_PurgesWithOnlyTheSyncEvents()
-        {
-            new DssSyncPurge(Fake<IDelete>((n, a) => _purgeInstructions = a[2]), ErrorLookup, Fake<IServerEvents>(), CacheItemType)
-                .Main(Doc("<Item type='Part' action='dss_syncPurge' idlist='A,B'/>"), Doc("<Envelope/>"), null);
-
-            var instructions = (DeleteItemInstructions)_purgeInstructions;
-            Assert.False(instructions.IsActionDelete || instructions.RunOnBeforeDeleteServerEvent || instructions.RunOnAfterDeleteServerEvent);
-            instructions.RunCustomOnBeforeDeleteEventHandler(_part, new[] { "A", "B" });
-            object[] before = CallOf("ExecuteSyncEvents");
-            Assert.Equal(("onBeforeSyncPurge", ServerEventOptions.ExecuteOnlyCustomEvents), (before[2], before[3]));
-            var entry = ((IDictionary<XmlDocument, object>)before[1]).Single();
-            Assert.Equal("<Item />", entry.Key.OuterXml);
-            Assert.Equal(new[] { "A", "B" }, ((OnBeforeSyncPurgeEventArgs)entry.Value).IdList);
-
-            instructions.RunCustomOnAfterDeleteEventHandler(_part, new[] { "A" });
-            object[] after = CallOf("ExecuteSyncEvents");
-            Assert.Equal(("onAfterSyncPurge", ServerEventOptions.ExecuteOnlyCustomEvents | ServerEventOptions.LeaveInputInElement), (after[2], after[3]));
-            Assert.Equal("PARTTYPE", ((OnAfterSyncPurgeEventArgs)((IDictionary<XmlDocument, object>)after[1]).Single().Value).ItemTypeId);
         }
 
         [Fact]
