@@ -2,7 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using System.Reflection;
+using System.Linq;
+using System.Text;
 using System.Threading.Tasks;
+using Backend.Tests.ArasServerCore;
+using Backend.Tests.Support;
 using Aras.Server.Core;
 using Aras.Server.Core.Abstractions.Internal;
 using Aras.Server.Core.ConfigSections;
@@ -33,26 +37,29 @@ namespace Backend.Tests.SsrsReport
         }
     }
 
-    public class SsrsReportProxyTests
+    /// <summary>
+    /// Reports as a client asks for them: GET /RSGateway.aspx on the server, in the session of a
+    /// signed-in user. The report server is played by the test's client of its execution service,
+    /// handed in through the factory the server makes its clients with.
+    /// </summary>
+    [Collection(nameof(InnovatorServerHost))]
+    public sealed class SsrsReportTests : IDisposable
     {
         private readonly List<string> _log = new();
-        private string _folderVariable = "Innovator Reports";
-        private string _reportServer = "http://127.0.0.1/ReportServer";
+        private InnovatorServerHost _server;
 
-        private ISsrsReportProxy Resolve()
+        public void Dispose() => _server?.Dispose();
+
+        private void Start(bool reportServer)
         {
-            var builder = new ContainerBuilder();
-            builder.RegisterModule(new ArasServerSsrsReportModule());
-            builder.RegisterInstance(Fake<IDatabase>.Create(new() { ["Id"] = _ => "DB1" }));
-            builder.RegisterInstance(Fake<IInnovatorVariables>.Create(new()
+            var settings = new Dictionary<string, string>();
+            if (reportServer)
             {
-                ["GetVariableValue"] = a => { _log.Add("variable " + a[0]); a[3] = true; return _folderVariable; },
-            }));
-            builder.RegisterInstance(Fake<IInnovatorServerConfig>.Create(new()
-            {
-                ["GetReportingServicesConfig"] = _ => new ReportingServicesConfig { ReportServer = _reportServer, User = "u", Password = "p", Domain = "d" },
-            }));
-            builder.RegisterInstance(Fake<IErrorLookup>.Create(new() { ["Lookup"] = a => "text of " + a[0] }));
+                settings["ReportingServices:ReportServer"] = "http://127.0.0.1:1/ReportServer";
+                settings["ReportingServices:User"] = "u";
+                settings["ReportingServices:Password"] = "p";
+                settings["ReportingServices:Domain"] = "d";
+            }
             var service = Fake<ReportExecutionServiceSoap>.Create(new()
             {
                 ["LoadReportAsync"] = a =>
@@ -63,7 +70,7 @@ namespace Backend.Tests.SsrsReport
                 ["SetExecutionParametersAsync"] = a =>
                 {
                     var r = (SetExecutionParametersRequest)a[0];
-                    _log.Add($"parameters {r.ExecutionHeader.ExecutionID} {r.ParameterLanguage} {r.Parameters[0].Name}={r.Parameters[0].Value}");
+                    _log.Add($"parameters {r.ExecutionHeader.ExecutionID} {r.ParameterLanguage} " + string.Join(",", r.Parameters.Select(p => p.Name + "=" + p.Value)));
                     return Task.FromResult(new SetExecutionParametersResponse());
                 },
                 ["RenderAsync"] = a =>
@@ -73,7 +80,7 @@ namespace Backend.Tests.SsrsReport
                     return Task.FromResult(new RenderResponse { Result = new byte[] { 1, 2 }, MimeType = "application/pdf" });
                 },
             });
-            builder.RegisterInstance(Fake<IReportExecutionServiceSoapFactory>.Create(new()
+            var factory = Fake<IReportExecutionServiceSoapFactory>.Create(new()
             {
                 ["CreateReportExecutionServiceSoap"] = a =>
                 {
@@ -81,28 +88,36 @@ namespace Backend.Tests.SsrsReport
                     _log.Add($"client {a[0]} {c.Domain}\\{c.UserName}:{c.Password}");
                     return service;
                 },
-            }));
-            return builder.Build().Resolve<ISsrsReportProxy>();
+            });
+            _server = new InnovatorServerHost(builder =>
+            {
+                InnovatorServerHost.PassFrameworkLicence(builder);
+                builder.RegisterInstance(factory);
+            }, settings);
         }
 
-        private static ReportRenderRequest Sales()
+        private async Task<(string Type, byte[] Body)> Get(string query)
         {
-            var request = new ReportRenderRequest { Report = "Sales", Format = "PDF" };
-            request.ParametersList.Add(new ParameterValue { Name = "Region", Value = "West" });
-            return request;
+            using var response = await _server.Client.GetAsync("/RSGateway.aspx?" + query);
+            return (response.Content.Headers.ContentType?.MediaType, await response.Content.ReadAsByteArrayAsync());
         }
+
+        private Task SignIn() => _server.SendSoapAsync("ApplyAML", "<AML><Item type='User' action='get' select='login_name'/></AML>");
 
         [Fact]
-        public async Task Render_LoadsTheReportFromTheConfiguredFolder_SetsParameters_AndRenders()
+        public async Task AReport_IsRenderedFromTheConfiguredFolder_WithTheNamedParameters_OnlyInASession()
         {
-            var response = await Resolve().RenderAsync(Sales());
+            Start(reportServer: true);
 
-            Assert.Equal(new byte[] { 1, 2 }, response.Result);
-            Assert.Equal("application/pdf", response.MimeType);
+            var outside = await Get("irs:Report=Sales");
+            await SignIn();
+            var report = await Get("irs:Report=Sales&np:Region=West&np:Empty=");
+
+            Assert.Contains("Invalid Session parameter. Access Denied!", Encoding.UTF8.GetString(outside.Body));
+            Assert.Equal(("application/pdf", "1,2"), (report.Type, string.Join(",", report.Body)));
             Assert.Equal(new[]
             {
-                "client http://127.0.0.1/ReportServer/ReportExecution2005.asmx d\\u:p",
-                "variable Report Server Folder",
+                "client http://127.0.0.1:1/ReportServer/ReportExecution2005.asmx d\\u:p",
                 "load /Innovator Reports/Sales",
                 "parameters e1 en-us Region=West",
                 "render e1 PDF <DeviceInfo><Parameters>True</Parameters><Area>Report</Area><Toolbar>True</Toolbar><Zoom>True</Zoom></DeviceInfo>",
@@ -110,20 +125,22 @@ namespace Backend.Tests.SsrsReport
         }
 
         [Fact]
-        public async Task Render_BlankFolderVariable_FallsBackToTheDatabaseId()
+        public async Task ABlankFolderVariable_FallsBackToTheDatabase_AndWithoutAReportServerTheUserIsTold()
         {
-            _folderVariable = "  ";
-            await Resolve().RenderAsync(Sales());
-            Assert.Contains("load /DB1/Sales", _log);
-        }
+            Start(reportServer: true);
+            GetItemTests.Insert(_server, "VARIABLE", ("ID", "E0000000000000000000000000000064"), ("NAME", "Report Server Folder"), ("VALUE", " "), ("PERMISSION_ID", "5DCBFD23621BF68173B5FCFD4D04727C"));
+            await SignIn();
+            await Get("irs:Report=Sales&rs:Format=MHTML");
+            Dispose();
+            Start(reportServer: false);
+            await SignIn();
 
-        [Fact]
-        public async Task Render_WithoutReportServerSetting_FailsBeforeAnyClientIsMade()
-        {
-            _reportServer = "";
-            var ex = await Assert.ThrowsAsync<InnovatorServerException>(() => Resolve().RenderAsync(Sales()));
-            Assert.Equal("text of ReportingServicesSettingsNotSpecifiedInInnovatorConfig", ex.Message);
-            Assert.Empty(_log);
+            var refused = await Get("irs:Report=Sales");
+
+            Assert.Contains("load /Backend/Sales", _log);
+            Assert.Contains("render e1 MHTML", _log.Last());
+            Assert.Contains("The report server is not set in the server's settings (ReportingServices).", Encoding.UTF8.GetString(refused.Body));
+            Assert.Single(_log, entry => entry.StartsWith("client", StringComparison.Ordinal));
         }
 
         [Fact]
