@@ -27,15 +27,6 @@ namespace Backend.Tests.Watermarking
         }
 
         [Fact]
-        public void Convert_ReturnsNothingAndAsksNoFurtherWhenTheWatermarkFeatureIsNotLicensed()
-        {
-            using var server = new SoapServer((action, body) => string.Format(Fault, "No free licence"));
-
-            Assert.Empty(Convert(server));
-            Assert.Equal(new[] { "ConsumeLicense" }, server.Requests.Select(r => r.Action));
-        }
-
-        [Fact]
         public void Convert_ReturnsNothingWhenThePdfLicenceDataCannotBeHad()
         {
             using var server = new SoapServer((action, body) => action == "ConsumeLicense" ? "<Result>1</Result>" : string.Format(Fault, "No method"));

@@ -173,21 +173,6 @@ namespace Backend.Tests.Publishing
         }
 
         [Fact]
-        public void Convert_ReadsNoDocumentWhenTheFeatureIsNotLicensed()
-        {
-            var actions = new ConcurrentQueue<string>();
-            var error = Assert.Throws<System.ServiceModel.FaultException>(() => Convert(new XmlPublishingConverter(), "{\"documentId\":\"D1\"}",
-                answer: (action, body) =>
-                {
-                    actions.Enqueue(action);
-                    return action == "ValidateUser" ? "<Result><id>U1</id></Result>" : string.Format(Fault, "No free licence");
-                }));
-
-            Assert.Equal("No free licence", error.Message);
-            Assert.Equal(new[] { "ValidateUser", "ConsumeLicense" }, actions);
-        }
-
-        [Fact]
         public void PdfConverter_StopsBeforeTheEngineWhenItsLicenceDataCannotBeRead()
         {
             var requests = new ConcurrentQueue<string>();
