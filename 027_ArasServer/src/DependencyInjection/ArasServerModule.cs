@@ -42,6 +42,7 @@ internal class ArasServerModule : Module
         // server this server names (OAuthServerDiscovery.aspx at its loopback URL), impersonating
         // the user as the server's own OAuth client.
         builder.RegisterType<IOM.ServerExtensions.TokenProviderFactory>().As<IOM.ServerExtensions.ITokenProviderFactory>();
+        builder.RegisterType<IOM.ServerExtensions.AuthenticatorFactory>().As<IOM.ServerExtensions.IAuthenticatorFactory>();
         builder.Register<IOM.OAuth.IDiscoveryDocumentProvider>(context =>
             new IOM.ServerExtensions.Authentication.CacheableDiscoveryDocumentProvider(context.Resolve<Core.Abstractions.Internal.IServerEnvironment>().LoopbackUrl.ToString()));
 

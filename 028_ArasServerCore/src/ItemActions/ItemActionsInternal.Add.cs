@@ -39,7 +39,7 @@ namespace Aras.Server.Core
 		}
 
 		/// <summary>
-		/// Adds the item (given an id when it has none) once the user may add it: onBeforeAdd, the
+		/// Adds the item (given an id when it has none, which its events read as its id property) once the user may add it: onBeforeAdd, the
 		/// row and its relationships (or the onAdd method in their place), onAfterAdd. Answers its id.
 		/// </summary>
 		private string Add(XmlElement request, AddItemInternal.AddItemImplementationAdditionalInfo instructions)
@@ -53,6 +53,8 @@ namespace Aras.Server.Core
 				id = instructions.GenerateMissingId ? _guid.NewId() : item.GetNotEmptyId(_errorLookup);
 				item.SetAttribute("id", id);
 			}
+
+			item.SetItemProperty("id", id);
 
 			_permissions.CheckPermissions(itemType, null, PermissionType.Add, itemType.IsRelationshipAndUseSrcAccess
 				? new PermissionsInfo2AddRelationship { SourceId = item.GetItemProperty("source_id"), SourceTypeId = itemType.SourceIdIfRelationship }

@@ -20,19 +20,21 @@ namespace Backend.Tests.Watermarking
     {
         private readonly string _serverUrl = InnovatorServerHost.FreeLoopbackUrl();
         private readonly string _oauthUrl = InnovatorServerHost.FreeLoopbackUrl();
-        private readonly InnovatorServerHost _server;
         private readonly OAuthServerHost _oauth;
 
-        public ConverterServer()
+        public ConverterServer(IDictionary<string, string> settings = null)
         {
-            _server = new InnovatorServerHost(InnovatorServerHost.PassFrameworkLicence, new Dictionary<string, string>
+            var hostSettings = new Dictionary<string, string>(settings ?? new Dictionary<string, string>())
             {
                 ["OAuthServers:OAuthServer"] = _oauthUrl,
                 ["OAuthClient:ServerLocation:Url"] = _oauthUrl,
                 ["OperatingParameters:innovator_server_loopback_url"] = _serverUrl + "InnovatorServer.aspx",
-            }, _serverUrl);
-            _oauth = new OAuthServerHost(_serverUrl + "InnovatorServer.aspx", _server.SigningCertificate, url: _oauthUrl);
+            };
+            Server = new InnovatorServerHost(InnovatorServerHost.PassFrameworkLicence, hostSettings, _serverUrl);
+            _oauth = new OAuthServerHost(_serverUrl + "InnovatorServer.aspx", Server.SigningCertificate, url: _oauthUrl);
         }
+
+        public InnovatorServerHost Server { get; }
 
         public HttpServerConnection Connect()
         {
@@ -56,7 +58,7 @@ namespace Backend.Tests.Watermarking
         public void Dispose()
         {
             _oauth.Dispose();
-            _server.Dispose();
+            Server.Dispose();
         }
     }
 

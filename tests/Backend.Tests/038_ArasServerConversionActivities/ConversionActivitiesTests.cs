@@ -275,17 +275,6 @@ INSERT INTO innovator.[USER] (ID, LOGIN_NAME) VALUES ('U-IMP', 'impersonated'), 
         }
 
         [Fact]
-        public void SendOnCreateTaskNotification_AsksTheAgentToConvertTheTaskOfItsRule()
-        {
-            Run<SendOnCreateTaskNotificationMethod>(Dom(TaskAml()));
-
-            var (path, headers, body) = Assert.Single(_agent.Requests);
-            Assert.Equal("/Conversion/Start", path);
-            Assert.Equal("taskId=T1&ruleName=Pdf", body);
-            Assert.Equal("Bearer T1 admin", headers["Authorization"]);
-        }
-
-        [Fact]
         public void SendOnCreateTaskNotification_AnUnreachableAgentDoesNotFailTheTask()
         {
             _agent.Dispose();
@@ -391,7 +380,7 @@ INSERT INTO innovator.[USER] (ID, LOGIN_NAME) VALUES ('U-IMP', 'impersonated'), 
 
         /// <summary>A listener on 127.0.0.1 answering the n-th request (from 1) with a status, an XML
         /// body and a WWW-Authenticate header when one is given.</summary>
-        private sealed class Listener : IDisposable
+        internal sealed class Listener : IDisposable
         {
             private readonly HttpListener _listener = new();
             private readonly Func<int, HttpListenerRequest, string, (int Status, string Body, string Authenticate)> _answer;
