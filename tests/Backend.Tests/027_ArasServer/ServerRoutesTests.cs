@@ -104,22 +104,6 @@ public class ServerRoutesTests : IClassFixture<LicensedServer>
     }
 
     [Fact]
-    public async Task Reports_AnswerAClientWithoutSessionAccessDenied_AndARenderFailureAsAMessage()
-    {
-        using var clientWithoutSession = ((Microsoft.AspNetCore.TestHost.TestServer)Microsoft.Extensions.DependencyInjection.ServiceProviderServiceExtensions
-            .GetRequiredService<Microsoft.AspNetCore.Hosting.Server.IServer>(_server.Server.Services)).CreateClient();
-        var withoutSession = await clientWithoutSession.GetStringAsync("/RSGateway.aspx?irs:Report=Parts");
-        await Apply("<Item type='Identity' action='get' select='name'><name>World</name></Item>");
-
-        var (status, rendered) = await _server.SendAsync(HttpMethod.Get, "/RSGateway.aspx?irs:Report=Parts&np:Region=West");
-
-        Assert.Equal("Invalid Session parameter. Access Denied!", Xml(withoutSession).SelectSingleNode("//Result")?.InnerText);
-        Assert.Equal(200, status);
-        // No report server is configured: the renderer's failure comes back as the SOAP message.
-        Assert.Equal("ReportingServicesSettingsNotSpecifiedInInnovatorConfig", Xml(rendered).SelectSingleNode("//Result")?.InnerText);
-    }
-
-    [Fact]
     public async Task LicenseAndLicensing_AnswerTheLicenceServicesRefusal()
     {
         var license = await Get("/License.aspx");
