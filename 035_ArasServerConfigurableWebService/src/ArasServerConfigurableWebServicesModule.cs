@@ -74,6 +74,9 @@ internal class ArasServerConfigurableWebServicesModule : Module
         builder.RegisterType<JsonRequestPreprocessor>().As<IJsonRequestPreprocessor>();
         builder.RegisterType<CwsVaultOperations>().As<ICwsVaultOperations>();
         builder.RegisterType<VaultUtils>().As<IVaultUtils>();
+        // The vault operations reach the vault as the request's user (IOM.ServerExtensions' impersonation).
+        builder.RegisterType<Aras.Server.OAuth.RequestSenderFactory>().As<Aras.Server.OAuth.IRequestSenderFactory>();
+        builder.RegisterType<Aras.IOM.ServerExtensions.AuthenticatorFactory>().As<Aras.IOM.ServerExtensions.IAuthenticatorFactory>();
         builder.RegisterType<ApiKeyUserAmlCreator>().As<IApiKeyUserAmlCreator>();
         builder.RegisterType<UserPasswordGenerator>().As<IUserPasswordGenerator>();
         builder.RegisterType<ApikeySessionStorage>().As<IApikeySessionStorage>();

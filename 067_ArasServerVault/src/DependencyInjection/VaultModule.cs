@@ -25,6 +25,7 @@ namespace Aras.Server.Vault.DependencyInjection
             builder.RegisterType<VaultActionProcessor>().As<IVaultActionProcessor>();
             builder.RegisterType<VaultFileManager>().As<IVaultFileManager>();
             builder.RegisterType<CacheVaultServer>().As<ICacheVaultServer>();
+            builder.RegisterType<VaultServerUrlProvider>().As<IVaultServerUrlProvider>();
             // One per request, so the vault token it keeps stays with that request.
             builder.RegisterType<VaultServerHelper>().As<IVaultServerHelper>().InstancePerLifetimeScope();
             builder.RegisterType<TempContextAuthenticationBrokerImplementation>().As<ITempContextAuthenticationBrokerImplementation>();

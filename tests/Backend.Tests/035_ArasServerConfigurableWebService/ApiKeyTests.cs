@@ -1,5 +1,7 @@
+using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Text.Json;
 using System.Threading.Tasks;
 using Aras.Mediator;
 using Aras.Server.ConfigurableWebServices.Authentication;
@@ -22,7 +24,7 @@ namespace Backend.Tests.ConfigurableWebServices
     /// two parts: P-1, which only parts_client may read, and P-2, which only the user admin may.
     /// </summary>
     [Collection(nameof(InnovatorServerHost))]
-    public partial class ApiKeyTests
+    public class ApiKeyTests
     {
         private const string SystemPermission = "5DCBFD23621BF68173B5FCFD4D04727C";
         private const string ClientOnly = "C0000000000000000000000000000001";
@@ -70,7 +72,7 @@ namespace Backend.Tests.ConfigurableWebServices
 
         /// <summary>
         /// A request of parts with its key, as the server's own handlers authorize it in a request's
-        /// scope (the web services controller waits for the core's internal methods factory).
+        /// scope.
         /// </summary>
         [Fact]
         public void AKeyOfTheWebService_SignsTheRequestIn_AsTheKeysUser_WithTheKeysScope()
@@ -85,6 +87,32 @@ namespace Backend.Tests.ConfigurableWebServices
             Assert.True(scope.ServiceProvider.GetRequiredService<IActionProcessor>().Process(new Authorize(request)));
             var user = scope.ServiceProvider.GetRequiredService<ILogonUserInfo>();
             Assert.Equal(("parts_client", "sysOverrides"), (user.ArasUser, user.ArasApiKeyScope));
+        }
+
+        [Fact]
+        public async Task AKeyOfTheWebService_ReachesIt_AsTheKeysUser()
+        {
+            using var server = WebServicesWithAKey();
+
+            var response = await Send(server, "/ws/parts/v1/Parts", "apikey " + Key(PartsKeySecret));
+
+            var body = await response.Content.ReadAsStringAsync();
+            Assert.True(response.StatusCode == HttpStatusCode.OK, body);
+            var parts = JsonDocument.Parse(body).RootElement.GetProperty("value").EnumerateArray().Select(p => p.GetProperty("item_number").GetString());
+            Assert.Equal(new[] { "P-1" }, parts);
+        }
+
+        [Fact]
+        public async Task TheWebServicesMetadata_DescribesTheTypesOfItsSchemaDefinition()
+        {
+            using var server = WebServicesWithAKey();
+
+            var response = await Send(server, "/ws/parts/v1/$metadata", "apikey " + Key(PartsKeySecret));
+
+            var body = await response.Content.ReadAsStringAsync();
+            Assert.True(response.StatusCode == HttpStatusCode.OK, body);
+            Assert.Contains("<EntityType Name=\"Parts\">", body);
+            Assert.Contains("<Property Name=\"item_number\" Type=\"Edm.String\" />", body);
         }
 
         [Fact]
