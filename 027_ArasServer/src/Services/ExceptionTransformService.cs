@@ -6,14 +6,15 @@ namespace Aras.Server.Services
 {
     /// <summary>
     /// A server fault (InnovatorServerException) reaches the caller as it is, also when it is
-    /// wrapped (by the container or a handler); any other exception becomes a general server fault
-    /// with its message.
+    /// wrapped (by the container or a handler); any other exception reaches it as it is (the OData
+    /// service answers its kinds with their own statuses), and in a SOAP fault document as a
+    /// general server fault with its message.
     /// </summary>
     internal class ExceptionTransformService : IExceptionTransformService
     {
         public XmlDocument TransformExceptionToSoapFaultResponse(Exception exception, string actionDescription = null)
         {
-            var serverException = (InnovatorServerException)TransformToResponseExceptionForUser(exception);
+            var serverException = TransformToResponseExceptionForUser(exception) as InnovatorServerException ?? new InnovatorServerException(exception.Message, exception);
             var faultDom = BaseXml.CreateNewXMLDocument();
             if (actionDescription == null)
             {
@@ -38,7 +39,7 @@ namespace Aras.Server.Services
                 }
             }
 
-            return new InnovatorServerException(exception.Message, exception);
+            return exception;
         }
     }
 }

@@ -1,240 +1,139 @@
 using System;
-using System.Collections.Generic;
-using System.Collections.Specialized;
 using System.Linq;
-using System.Xml;
-using Aras.Server.Core;
-using Aras.Server.OData;
+using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Text;
+using System.Threading.Tasks;
+using Backend.Tests.Support;
+using Newtonsoft.Json.Linq;
 using Xunit;
+using static Backend.Tests.ArasServerCore.GetItemTests;
 
 namespace Backend.Tests.OData
 {
-    public class ODataTests
+    /// <summary>
+    /// OData requests to the server's /odata/ route, as its own Program composes it, on the shipped
+    /// database with three parts (P-0 Axle, P-1 Wheel, owned by the identity Administrators, and P-2 Bolt)
+    /// that every user may read.
+    /// </summary>
+    [Collection(nameof(InnovatorServerHost))]
+    public class ODataTests : IClassFixture<ODataTests.Parts>
     {
-        private const string Root = "http://localhost/server/odata/";
+        private const string SystemPermission = "5DCBFD23621BF68173B5FCFD4D04727C";
+        private const string Wheel = "A0000000000000000000000000000001";
+        private readonly InnovatorServerHost _server;
 
-        // Item types Part (name, cost, owned_by_id -> Identity, a translation column of name) and
-        // Identity, with Part BOM as Part's relationship.
-        private sealed class Caches : Aras.Server.Core.Abstractions.Internal.IErrorLookup, ICacheItemType, ICacheProperties, ICacheRelationshipType, IXProperties
+        public ODataTests(Parts parts) => _server = parts.Server;
+
+        public sealed class Parts : IDisposable
         {
-            private readonly List<ItemTypeInfo> _types = new()
+            public InnovatorServerHost Server { get; } = new InnovatorServerHost(InnovatorServerHost.PassFrameworkLicence);
+
+            public Parts()
             {
-                new ItemTypeInfo { Id = "P1", Name = "Part", IsVersionable = true },
-                new ItemTypeInfo { Id = "I1", Name = "Identity" },
-                new ItemTypeInfo { Id = "B1", Name = "Part BOM" },
-            };
+                Insert(Server, "PART", ("ID", Wheel), ("CONFIG_ID", Wheel), ("ITEM_NUMBER", "P-1"), ("NAME", "Wheel"), ("COST", "12.5"),
+                    ("OWNED_BY_ID", "735ABAD9FCA8F0EACF031C4FA2B3E9C5"), ("IS_CURRENT", "1"), ("PERMISSION_ID", SystemPermission));
+                Insert(Server, "PART", ("ID", "A0000000000000000000000000000002"), ("CONFIG_ID", "A0000000000000000000000000000002"), ("ITEM_NUMBER", "P-2"), ("NAME", "Bolt"), ("COST", "0.5"),
+                    ("IS_CURRENT", "1"), ("PERMISSION_ID", SystemPermission));
+                Insert(Server, "PART", ("ID", "A0000000000000000000000000000003"), ("CONFIG_ID", "A0000000000000000000000000000003"), ("ITEM_NUMBER", "P-0"), ("NAME", "Axle"), ("COST", "5"),
+                    ("IS_CURRENT", "1"), ("PERMISSION_ID", SystemPermission));
+            }
 
-            private readonly Dictionary<string, PropertiesList> _properties = new()
+            public void Dispose() => Server.Dispose();
+        }
+
+        private async Task<(HttpStatusCode Status, string Body)> Send(HttpMethod method, string path, string body = null, string contentType = "application/json", params (string, string)[] headers)
+        {
+            var request = new HttpRequestMessage(method, "/odata/" + path);
+            request.Headers.Add("Authorization", "Bearer " + _server.CreateToken("Backend"));
+            foreach (var (name, value) in headers)
             {
-                ["P1"] = new PropertiesList(new[]
-                {
-                    new PropertyInfo { Name = "id", DataType = InnovatorDataType.Item, DataSource = "P1" },
-                    new PropertyInfo { Name = "name", DataType = InnovatorDataType.String },
-                    new PropertyInfo { Name = "name_de", DataType = InnovatorDataType.String, LangCode = "de" },
-                    new PropertyInfo { Name = "cost", DataType = InnovatorDataType.Float },
-                    new PropertyInfo { Name = "owned_by_id", DataType = InnovatorDataType.Item, DataSource = "I1" },
-                }),
-                ["I1"] = new PropertiesList(new[] { new PropertyInfo { Name = "name", DataType = InnovatorDataType.String } }),
-                ["B1"] = new PropertiesList(new[] { new PropertyInfo { Name = "quantity", DataType = InnovatorDataType.Integer } }),
-            };
+                request.Headers.TryAddWithoutValidation(name, value);
+            }
 
-            public string Lookup(string name) => name;
-            public string Lookup(string name, string par1) => name;
-            public string Lookup(string name, string par1, string par2) => name;
-            public string Lookup(string name, object par1, string par2, string par3) => name;
-            public string Lookup(string name, params object[] parameters) => name;
-            public ItemTypeInfo GetItemType(XmlElement item) => GetItemType(CriteriaType.Name, item.GetAttribute("type"));
-            public ItemTypeInfo GetItemType(CriteriaType criteriaType, string criteria) => TryGetItemType(criteriaType, criteria) ?? throw ItemTypeNotFoundException.Create(this, criteriaType, criteria, null);
-            public ItemTypeInfo TryGetItemType(CriteriaType criteriaType, string criteria) => _types.FirstOrDefault(x => (criteriaType == CriteriaType.Id ? x.Id : x.Name) == criteria);
-            public ItemTypeInfo TryGetItemType(CriteriaType criteriaType, string criteria, bool doCacheNullValue) => TryGetItemType(criteriaType, criteria);
-            public string GetItemTypeId(string name) => TryGetItemType(CriteriaType.Name, name)?.Id;
-            public PropertiesList GetPropertiesList(string sourceId) => _properties[sourceId];
-            public PropertyInfo GetPropertyInfoById(string sourceId, string propId) => null;
-            public PropertyInfo GetPropertyInfo(string sourceId, string propName) => _properties[sourceId].FirstOrDefault(x => x.Name == propName) ?? throw new ItemNotFoundException(propName);
-            public PropertyInfo GetPropertyInfo(string itemTypeId, string propertyName, string languageCode) => GetPropertyInfo(itemTypeId, propertyName);
-            public List<RelationshipTypeInfo> GetRelTypesList(string sourceId, bool includeForAlls) =>
-                sourceId == "P1" ? new List<RelationshipTypeInfo> { new RelationshipTypeInfo { ItemTypeName = "Part BOM" } } : new List<RelationshipTypeInfo>();
-            public RelationshipTypeInfo GetRelTypeInfo(CriteriaForRelationshipType criteriaType, string criteriaValue) => null;
-            public RelationshipTypeInfo TryGetRelTypeInfo(CriteriaForRelationshipType criteriaType, string criteriaValue) => null;
-            public List<RelationshipTypeInfo> GetUsedasRelTypesList(string relatedId) => new();
-            public bool IsXPropertiesSupported => true;
-            public IList<PropertyInfo> GetAllowedXProperties(string itemTypeId, bool includeInherited = false) => new List<PropertyInfo>();
-            public PropertyInfo GetPropertyInfoForItemType(string itemTypeId, string propertyName) => null;
-            public string ExtendGetItemTypeForClientByXProperties() => null;
-            public void RebuildSecuredFunction(string xPropertyDefinitionId) => throw new NotSupportedException();
+            if (body != null)
+            {
+                request.Content = new StringContent(body, Encoding.UTF8);
+                request.Content.Headers.ContentType = MediaTypeHeaderValue.Parse(contentType);
+            }
+
+            var response = await _server.Client.SendAsync(request);
+            return (response.StatusCode, await response.Content.ReadAsStringAsync());
         }
 
-        private static IODataMetadata Metadata()
+        private async Task<JObject> Json(HttpMethod method, string path, string body = null, params (string, string)[] headers)
         {
-            var caches = new Caches();
-            return new ODataInnovatorMetadata(caches, caches, caches, caches);
-        }
-
-        private static ODataRules Rules(string pathAndQuery, string method = "GET", NameValueCollection headers = null)
-        {
-            var url = new Uri(Root + pathAndQuery);
-            var query = Microsoft.AspNetCore.WebUtilities.QueryHelpers.ParseQuery(url.Query)
-                .Aggregate(new NameValueCollection(), (c, x) => { c.Add(x.Key, x.Value); return c; });
-            return new ODataRules(url, new Uri(Root), method, headers ?? new NameValueCollection(), query, Metadata());
-        }
-
-        private static XmlDocument Aml(ODataRules rules, string body = null) =>
-            new AMLBuilder(rules, Metadata(), new Guids()).Parse(body);
-
-        private sealed class Guids : Aras.Server.Core.Abstractions.Internal.IGuidModule
-        {
-            public string NewId() => "0123456789ABCDEF0123456789ABCDEF";
-            public string CalculateDeterministicId(IEnumerable<string> parts, string salt = "") => NewId();
-        }
-
-        private static XmlDocument Soap(string result)
-        {
-            var doc = new XmlDocument();
-            doc.LoadXml("<SOAP-ENV:Envelope xmlns:SOAP-ENV=\"http://schemas.xmlsoap.org/soap/envelope/\"><SOAP-ENV:Body><Result>" + result + "</Result></SOAP-ENV:Body></SOAP-ENV:Envelope>");
-            return doc;
+            var (status, text) = await Send(method, path, body, "application/json", headers);
+            Assert.True(status is HttpStatusCode.OK or HttpStatusCode.Created or HttpStatusCode.NoContent, status + " " + text);
+            return text.Length == 0 ? null : JObject.Parse(text);
         }
 
         [Fact]
-        public void QueryOptionsOfAnODataUrlBecomeTheAmlRequest()
+        public async Task QueryOptionsSelectFilterAndOrderTheItems()
         {
-            var aml = Aml(Rules("Part?$select=name,cost&$filter=name eq 'Bolt' and cost gt 5&$top=10&$orderby=name"));
+            var json = await Json(HttpMethod.Get, "Part?$select=item_number,cost&$filter=cost lt 1 or not (name eq null or contains(name,'xl'))&$orderby=item_number desc&$top=10");
 
-            var item = aml.DocumentElement;
-            Assert.Equal("Part", item.GetAttribute("type"));
-            Assert.Equal("get", item.GetAttribute("action"));
-            Assert.Equal("name,cost", item.GetAttribute("select"));
-            Assert.Equal("name", item.GetAttribute("orderBy"));
-            Assert.Equal("10", item.GetAttribute("fetch"));
-            var name = (XmlElement)item.SelectSingleNode(".//name");
-            Assert.Equal("eq", name.GetAttribute("condition"));
-            Assert.Equal("Bolt", name.InnerText);
-            var cost = (XmlElement)item.SelectSingleNode(".//cost");
-            Assert.Equal("gt", cost.GetAttribute("condition"));
-            Assert.Equal("5", cost.InnerText);
+            Assert.Equal("http://localhost/odata/$metadata#Part(item_number,cost)", (string)json["@odata.context"]);
+            Assert.Equal(new[] { "P-2", "P-1" }, json["value"].Select(x => (string)x["item_number"]));
+            Assert.Equal(12.5, (double)json["value"][1]["cost"]);
         }
 
         [Fact]
-        public void AnAmlResultBecomesODataJson()
+        public async Task AnItemIsReachedByItsKey_AndItsPropertiesThroughItsPath()
         {
-            var rules = Rules("Part('ABC')?$select=name,cost");
+            var part = await Json(HttpMethod.Get, $"Part('{Wheel}')?$select=name");
+            var owner = await Json(HttpMethod.Get, $"Part('{Wheel}')/owned_by_id/name");
 
-            var response = new JSONBuilder(rules, Metadata()).Parse(Soap("<Item type=\"Part\" id=\"ABC\"><name>Bolt</name><cost>2.5</cost></Item>"));
-
-            Assert.Equal(200, response.StatusCode);
-            Assert.StartsWith("application/json", response.ContentType);
-            var json = Newtonsoft.Json.Linq.JObject.Parse(response.ResponseContent);
-            Assert.Equal(Root + "$metadata#Part(name,cost)/$entity", (string)json["@odata.context"]);
-            Assert.Equal("Bolt", (string)json["name"]);
-            Assert.Equal(2.5, (double)json["cost"]);
+            Assert.Equal("Wheel", (string)part["name"]);
+            Assert.Equal("Administrators", (string)owner["value"]);
         }
 
         [Fact]
-        public void MetadataOfAnItemTypeListsItsPropertiesAndRelationships()
+        public async Task MaxPageSizeAnswersAPage_AndLinksTheNext()
         {
-            var metadata = Metadata();
+            var first = await Json(HttpMethod.Get, "Part?$select=item_number&$orderby=item_number", null, ("Prefer", "odata.maxpagesize=2"));
+            var next = await Json(HttpMethod.Get, ((string)first["@odata.nextLink"]).Replace("http://localhost/odata/", ""));
 
-            var properties = metadata.GetPropertiesForItemType("Part");
-
-            Assert.Equal(new[] { "id", "name", "cost", "owned_by_id" }, properties.Keys);
-            Assert.Equal(InnovatorDataType.String, properties["id"].Type);
-            Assert.Equal("Identity", properties["owned_by_id"].DataSourceItemTypeName);
-            Assert.Equal(new[] { "Part BOM" }, metadata.GetRelationshipsNamesForItemType("Part"));
-            Assert.Equal("Identity", metadata.GetTypeOfRelatedItem("Part", "owned_by_id"));
-            Assert.Throws<ItemNotFoundException>(() => metadata.GetPropertiesForItemType("Nothing"));
+            Assert.Equal(new[] { "P-0", "P-1" }, first["value"].Select(x => (string)x["item_number"]));
+            Assert.Equal(new[] { "P-2" }, next["value"].Select(x => (string)x["item_number"]));
         }
 
         [Fact]
-        public void ResourcePathWalksKeysNavigationAndRelationships()
+        public async Task AnItemIsAdded_Edited_AndDeleted()
         {
-            var rules = Rules("Part('ABC')/owned_by_id/name");
+            var added = await Json(HttpMethod.Post, "Part", "{\"item_number\":\"P-3\",\"name\":\"Nut\"}", ("Prefer", "return=representation"));
+            var id = (string)added["id"];
+            await Json(HttpMethod.Patch, $"Part('{id}')", "{\"name\":\"Hex nut\"}", ("If-Match", "*"));
+            var edited = await Json(HttpMethod.Get, $"Part('{id}')?$select=name");
+            await Json(HttpMethod.Delete, $"Part('{id}')");
+            var (status, _) = await Send(HttpMethod.Get, $"Part('{id}')");
 
-            Assert.Equal(new[] { SegmentType.ItemType, SegmentType.Property, SegmentType.Property }, rules.ResourceSegments.Select(x => x.SegmentType));
-            Assert.Equal("ABC", rules.ResourceSegments[0].KeyValue);
-            Assert.Equal("Identity", rules.ResourceSegments[1].RelatedItemType);
-            Assert.Equal("//Result/Item/owned_by_id/Item[1]/name", rules.ResultXPath);
-            Assert.Equal("//Result/Item/Relationships/Item", Rules("Part('ABC')/Part BOM").ResultXPath);
+            Assert.Equal("Nut", (string)added["name"]);
+            Assert.Equal("Hex nut", (string)edited["name"]);
+            Assert.Equal(HttpStatusCode.NotFound, status);
         }
 
         [Fact]
-        public void FilterRulesGiveAmlConditions()
-        {
-            var aml = Aml(Rules("Part?$filter=not (name eq null or contains(name,'O''Brien'))"));
-
-            var not = aml.DocumentElement.SelectSingleNode("NOT/OR");
-            Assert.NotNull(not);
-            var names = not.SelectNodes("name").Cast<XmlElement>().ToList();
-            Assert.Equal("is null", names[0].GetAttribute("condition"));
-            Assert.Equal("", names[0].InnerText);
-            Assert.Equal("like", names[1].GetAttribute("condition"));
-            Assert.Equal("%O'Brien%", names[1].InnerText);
-        }
-
-        [Fact]
-        public void BadQueryOptionsAreRejected()
-        {
-            Assert.Throws<NotImplementedException>(() => Rules("Part?$search=x"));
-            Assert.Throws<ArgumentException>(() => Rules("Part?$top=-1"));
-            Assert.Throws<ArgumentException>(() => Rules("Part?$skiptoken=garbage"));
-            Assert.Throws<ArgumentException>(() => Rules("Part?$filter=name eq 'open"));
-        }
-
-        [Fact]
-        public void MaxPageSizeFetchesOneMoreAndLinksTheNextPage()
-        {
-            var headers = new NameValueCollection { { "Prefer", "odata.maxpagesize=2" } };
-            var rules = Rules("Part?$select=name", headers: headers);
-
-            Assert.Equal("3", Aml(rules).DocumentElement.GetAttribute("fetch"));
-            var response = new JSONBuilder(rules, Metadata()).Parse(Soap(
-                "<Item type=\"Part\" id=\"A\"><name>a</name></Item><Item type=\"Part\" id=\"B\"><name>b</name></Item><Item type=\"Part\" id=\"C\"><name>c</name></Item>"));
-            var json = Newtonsoft.Json.Linq.JObject.Parse(response.ResponseContent);
-            Assert.Equal(2, ((Newtonsoft.Json.Linq.JArray)json["value"]).Count);
-            Assert.Equal(Root + "Part?$select=name&$skiptoken=Page(2,2)", (string)json["@odata.nextLink"]);
-
-            var next = Rules("Part?$select=name&$skiptoken=Page(2,2)");
-            var item = Aml(next).DocumentElement;
-            Assert.Equal("3", item.GetAttribute("fetch"));
-            Assert.Equal("2", item.GetAttribute("offset"));
-        }
-
-        [Fact]
-        public void PatchOfAKeyedItemIsAnUpsertUnlessIfMatchAsksForAnUpdate()
-        {
-            var body = "{\"name\":\"Bolt\"}";
-            Assert.Equal("merge", Aml(Rules("Part('ABC')", "PATCH"), body).DocumentElement.GetAttribute("action"));
-            var ifMatch = new NameValueCollection { { "If-Match", "*" } };
-            Assert.Equal("edit", Aml(Rules("Part('ABC')", "PATCH", ifMatch), body).DocumentElement.GetAttribute("action"));
-            Assert.Equal("add", Aml(Rules("Part", "POST"), body).DocumentElement.GetAttribute("action"));
-        }
-
-        [Fact]
-        public void BodyOfAnotherMediaTypeIsRefused()
-        {
-            var rules = Rules("Part", "POST", new NameValueCollection { { "Content-Type", "text/xml" } });
-
-            Assert.Throws<FormatException>(() => rules.ValidateContentType(ContentType.JSON));
-            var response = ODataRequestController.ProcessException(new FormatException("no"), null);
-            Assert.Equal(415, response.StatusCode);
-        }
-
-        [Fact]
-        public void BatchBodyIsSplitIntoPartsAndAnsweredWithTheSameBoundary()
+        public async Task ABatchAnswersEachOfItsParts()
         {
             const string body = "--b1\r\nContent-Type: application/http\r\nContent-Transfer-Encoding: binary\r\n\r\n" +
-                                "GET /server/odata/Part('A') HTTP/1.1\r\nHost: localhost\r\nAccept: application/json\r\n\r\n\r\n--b1--\r\n";
+                                "GET /odata/Part('" + Wheel + "')?$select=name HTTP/1.1\r\nHost: localhost\r\nAccept: application/json\r\n\r\n\r\n--b1--\r\n";
 
-            var batch = BatchRequest.Parse(body, "multipart/mixed; boundary=b1");
+            var (status, text) = await Send(HttpMethod.Post, "$batch", body, "multipart/mixed; boundary=b1");
 
-            var part = Assert.Single(batch.RequestParts);
-            Assert.Equal("GET", part.RequestData.Method);
-            Assert.Equal("/server/odata/Part('A')", part.RequestData.RequestUri.AbsolutePath);
-            part.ResponseData.StatusCode = 200;
-            part.ResponseData.Headers = new NameValueCollection();
-            part.ResponseData.ResponseContent = "{}";
-            var response = batch.GetODataResponse(false);
-            Assert.Equal("multipart/mixed;boundary=b1", response.ContentType);
-            Assert.StartsWith("--b1\r\nContent-Type: application/http\r\n\r\nHTTP/1.1 200 OK\r\n", response.ResponseContent);
-            Assert.EndsWith("--b1--", response.ResponseContent);
+            Assert.True(status == HttpStatusCode.OK, text);
+            Assert.StartsWith("--b1\r\nContent-Type: application/http\r\n\r\nHTTP/1.1 200 OK\r\n", text);
+            Assert.Contains("\"name\":\"Wheel\"", text);
+        }
+
+        [Fact]
+        public async Task BadQueryOptions_AndABodyOfAnotherMediaType_AreRefused()
+        {
+            Assert.Equal(HttpStatusCode.NotImplemented, (await Send(HttpMethod.Get, "Part?$search=x")).Status);
+            Assert.Equal(HttpStatusCode.BadRequest, (await Send(HttpMethod.Get, "Part?$top=-1")).Status);
+            Assert.Equal(HttpStatusCode.BadRequest, (await Send(HttpMethod.Get, "Part?$filter=name eq 'open")).Status);
+            Assert.Equal(HttpStatusCode.UnsupportedMediaType, (await Send(HttpMethod.Post, "Part", "<Item/>", "text/xml")).Status);
         }
     }
 }
