@@ -17,6 +17,8 @@ namespace Aras.Server.Configurator.DependencyInjection
 
             builder.RegisterType<ConfiguratorServicesInternal>()
                 .As<IConfiguratorServices>().InstancePerLifetimeScope();
+            // The configurator's server methods (cfg_...), which the shipped Methods name.
+            builder.RegisterAssemblyTypes(GetType().Assembly).AssignableTo<IInternalMethod>().AsSelf();
         }
     }
 }

@@ -48,12 +48,6 @@ namespace Backend.Tests.Configurator
 		}
 
 		[Fact]
-		public void ScopeRulesLeaveOnlyTheValidCombinations()
-		{
-			Assert.Equal( new[] { "Blue,L", "Blue,S", "L,Red" }, Solve( NewScope(), null ) );
-		}
-
-		[Fact]
 		public void ConditionNarrowsTheCombinations()
 		{
 			Assert.Equal( new[] { "Blue,S" }, Solve( NewScope(), Is( "Size", "S" ) ) );

@@ -52,12 +52,15 @@ namespace Aras.Server.Core.Configurator
 
 		public static ExpressionConverter Instance { get; } = new ExpressionConverter();
 
-		/// <summary>Accepts the "expression" element or the expression node itself.</summary>
+		/// <summary>
+		/// Accepts the "expression" element or the expression node itself; no node is no expression
+		/// (a method's missing condition).
+		/// </summary>
 		public ExpressionBase FromXml( XmlNode node )
 		{
 			if( node == null )
 			{
-				throw new ArgumentNullException( nameof( node ) );
+				return null;
 			}
 
 			if( string.Equals( node.Name, ConfiguratorSchema.Node.Expression, StringComparison.OrdinalIgnoreCase ) )
