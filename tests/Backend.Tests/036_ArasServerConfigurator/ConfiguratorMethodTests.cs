@@ -8,9 +8,10 @@ using static Backend.Tests.ArasServerCore.GetItemTests;
 namespace Backend.Tests.Configurator
 {
     /// <summary>
-    /// The configurator's server methods, run by ApplyMethod on the server as its own Program composes
-    /// it, on a scope that a stored scope builder (a C# Method in the template that 036 names) builds:
-    /// Color is Red or Blue, Size is S or L, and Red needs L.
+    /// The configurator's server methods (Methods of type Internal naming their classes), run by
+    /// ApplyMethod on the server as its own Program composes it, on a scope that a stored scope
+    /// builder (a C# Method in the template that 036 names) builds: Color is Red or Blue, Size is S
+    /// or L, and Red needs L.
     /// </summary>
     [Collection(nameof(InnovatorServerHost))]
     public class ConfiguratorMethodTests
@@ -37,12 +38,16 @@ public override Scope BuildScope()
     return scope;
 }";
 
+        private static void AddMethod(InnovatorServerHost server, string id, string name, string type, string code) =>
+            Insert(server, "METHOD", ("ID", id), ("CONFIG_ID", id), ("NAME", name), ("KEYED_NAME", name), ("METHOD_TYPE", type), ("METHOD_CODE", code),
+                ("EXECUTION_ALLOWED_TO", "A73B655731924CD0B027E4F4D5FCC0A9"), ("IS_CURRENT", "1"), ("GENERATION", "1"));
+
         [Fact]
         public async Task GetValidCombinations_AnswersTheCombinationsTheScopesRulesAllow()
         {
             using var server = new InnovatorServerHost(InnovatorServerHost.PassFrameworkLicence);
-            Insert(server, "METHOD", ("ID", "F0000000000000000000000000000001"), ("CONFIG_ID", "F0000000000000000000000000000001"), ("NAME", "CarScope"), ("KEYED_NAME", "CarScope"),
-                ("METHOD_TYPE", "C#"), ("METHOD_CODE", CarScopeBuilder), ("EXECUTION_ALLOWED_TO", "A73B655731924CD0B027E4F4D5FCC0A9"), ("IS_CURRENT", "1"), ("GENERATION", "1"));
+            AddMethod(server, "F0000000000000000000000000000001", "CarScope", "C#", CarScopeBuilder);
+            AddMethod(server, "F0000000000000000000000000000002", "cfg_GetValidCombinations", "Internal", "Aras.Server.Configurator.CfgGetValidCombinations,Aras.Server.Configurator");
 
             var reply = await server.SendSoapAsync("ApplyMethod",
                 "<Item type='Method' action='cfg_GetValidCombinations' responseFormat='XML'><targetScope><Item type='Part' id='S1' action='CarScope'/></targetScope></Item>");
