@@ -100,7 +100,7 @@ namespace Backend.Tests.OData
         }
 
         [Fact]
-        public async Task AnItemIsAdded_Edited_AndDeleted()
+        public async Task AnItemIsAdded_Edited_AndDeleted_AndAPatchOfANewKeyAddsIt()
         {
             var added = await Json(HttpMethod.Post, "Part", "{\"item_number\":\"P-3\",\"name\":\"Nut\"}", ("Prefer", "return=representation"));
             var id = (string)added["id"];
@@ -108,7 +108,11 @@ namespace Backend.Tests.OData
             var edited = await Json(HttpMethod.Get, $"Part('{id}')?$select=name");
             await Json(HttpMethod.Delete, $"Part('{id}')");
             var (status, _) = await Send(HttpMethod.Get, $"Part('{id}')");
+            await Json(HttpMethod.Patch, "Part('A0000000000000000000000000000009')", "{\"item_number\":\"P-9\"}");
+            var upserted = await Json(HttpMethod.Get, "Part('A0000000000000000000000000000009')?$select=item_number");
+            await Json(HttpMethod.Delete, "Part('A0000000000000000000000000000009')");
 
+            Assert.Equal("P-9", (string)upserted["item_number"]);
             Assert.Equal("Nut", (string)added["name"]);
             Assert.Equal("Hex nut", (string)edited["name"]);
             Assert.Equal(HttpStatusCode.NotFound, status);
