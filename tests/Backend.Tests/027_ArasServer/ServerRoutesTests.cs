@@ -74,6 +74,32 @@ public class ServerRoutesTests : IClassFixture<LicensedServer>
     }
 
     [Fact]
+    public async Task Metadata_PresentationConfigurationAndCuiCommands_AnswerTheConfigurationsSectionsAndTheirCommands()
+    {
+        const string command = "<Item type='PresentationCommand' action='add'><location><Item type='Location' action='add'><name>{0}</name></Item></location>{2}"
+            + "<related_id><Item type='CuiCommand' action='add'><name>{1}</name></Item></related_id></Item>";
+        var global = await Apply("<Item type='PresentationConfiguration' action='add'><name>Global</name><Relationships>" + string.Format(command, "MainMenu", "cmd.global", "")
+            + "<Item type='PresentationCommandBarSection' action='add'><related_id><Item type='CommandBarSection' action='add'><name>my.section</name></Item></related_id></Item></Relationships></Item>");
+        var globalId = ((XmlElement)global.SelectSingleNode("//Result/Item")).GetAttribute("id");
+        await Apply("<Item type='GlobalPresentationConfig' action='add'><client>js</client><presentation_id>" + globalId + "</presentation_id></Item>");
+        await Apply("<Item type='ITPresentationConfiguration' action='add'><source_id>" + PartTypeId + "</source_id><client>js</client><related_id><Item type='PresentationConfiguration' action='add'><name>Part</name><Relationships>"
+            + string.Format(command, "ItemView", "cmd.part", "<command_alias><Item type='CommandAlias' action='add'><name>cmd.alias</name></Item></command_alias>") + "</Relationships></Item></related_id></Item>");
+
+        var configuration = await Get("/Metadata.asmx/GetPresentationConfiguration?id=" + globalId);
+        var (status, commands) = await _server.SendAsync(HttpMethod.Get, "/Metadata.asmx/GetCuiCommands");
+
+        Assert.Equal("my.section", configuration.SelectSingleNode("//Result/Item[@type='PresentationConfiguration']/Relationships/Item[@type='PresentationCommandBarSection']/related_id/@keyed_name")?.Value);
+        Assert.Equal(200, status);
+        var answered = Xml(commands);
+        // Each command once, with its location and alias; a type's command also names its item type.
+        Assert.Equal("MainMenu", answered.SelectSingleNode("//Result/Item[@type='CuiCommand'][name='cmd.global']/location")?.InnerText);
+        Assert.Null(answered.SelectSingleNode("//Result/Item[name='cmd.global']/itemtype"));
+        Assert.Equal("cmd.alias", answered.SelectSingleNode("//Result/Item[name='cmd.part']/command_alias")?.InnerText);
+        Assert.Equal("Part", answered.SelectSingleNode("//Result/Item[name='cmd.part']/itemtype")?.InnerText);
+        Assert.Equal(2, answered.SelectNodes("//Result/Item").Count);
+    }
+
+    [Fact]
     public async Task Metadata_ClientMethods_AnswerTheJavaScriptMethodsWithTheirCode()
     {
         await Apply("<Item type='Method' action='add' id='C0000000000000000000000000000001'><name>my_ClientMethod</name><method_type>JavaScript</method_type><method_code>return 1;</method_code></Item>");

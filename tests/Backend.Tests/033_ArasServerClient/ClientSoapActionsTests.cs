@@ -126,5 +126,43 @@ namespace Backend.Tests.ServerClient
             Assert.Contains("<td>P-2</td>", Text(tables, "//Result/tables"));
             Assert.Equal("3", Text(grid, "//Item[@type='Part BOM']/quantity"));
         }
+
+        [Fact]
+        public async Task GetConfigurableGridMetadata_DescribesTheGridsColumnsFromTheirProperties_AndRefusesAGridWithoutQueryOrMethod()
+        {
+            // A filter list property of another type, whose value has no label.
+            var shades = await Apply("<Item type='Filter List' action='add'><name>Shades</name><Relationships><Item type='Filter Value' action='add'><value>R</value><filter>warm</filter><sort_order>1</sort_order></Item></Relationships></Item>");
+            await Apply("<Item type='Property' action='add'><source_id>BE03E55C2B844093A6A78B6BE1E482CF</source_id><name>shade</name><data_type>filter list</data_type><data_source>" + ((XmlElement)shades.SelectSingleNode("//Result/Item")).GetAttribute("id") + "</data_source></Item>");
+            var grid = await Apply("<Item type='Grid' action='add'><name>BOM Grid</name><query>&lt;Item type='Part BOM' action='get'/&gt;</query><Relationships>"
+                + "<Item type='Grid Column' action='add'><sort_order>1</sort_order><label>Behavior</label><xpath>Item[@type='Part BOM']</xpath><property>behavior</property><datatype>default</datatype><starts_nested_row>1</starts_nested_row><width>80</width>"
+                + "<Relationships><Item type='Column Event' action='add'><grid_event>onchangecell</grid_event><related_id><Item type='Method' action='add'><name>GridCellChange</name><method_type>JavaScript</method_type><method_code>return 2;</method_code></Item></related_id></Item></Relationships></Item>"
+                + "<Item type='Grid Column' action='add'><sort_order>2</sort_order><label>Quantity</label><xpath>.</xpath><property>quantity</property><datatype>default</datatype><visible>0</visible><width>50</width></Item>"
+                + "<Item type='Grid Column' action='add'><sort_order>3</sort_order><label>Unknown</label><xpath>.</xpath><property>nothing</property><datatype>default</datatype><width>50</width></Item>"
+                + "<Item type='Grid Column' action='add'><sort_order>4</sort_order><label>Shade</label><xpath>Item[@type='Location']</xpath><property>shade</property><datatype>default</datatype><width>50</width></Item>"
+                + "<Item type='Configurable Grid Event' action='add'><grid_event>oninsertrow</grid_event><related_id><Item type='Method' action='add'><name>GridInsertRow</name><method_type>JavaScript</method_type><method_code>return 3;</method_code></Item></related_id></Item>"
+                + "</Relationships></Item>");
+            var empty = await Apply("<Item type='Grid' action='add'><name>Empty Grid</name></Item>");
+
+            var reply = await Send("GetConfigurableGridMetadata", "<Item type='Grid' id='" + ((XmlElement)grid.SelectSingleNode("//Result/Item")).GetAttribute("id") + "'/>");
+            var refused = await Send("GetConfigurableGridMetadata", "<Item type='Grid' id='" + ((XmlElement)empty.SelectSingleNode("//Result/Item")).GetAttribute("id") + "'/>");
+            var noCriteria = await Send("GetConfigurableGridMetadata", "<Item type='Form'/>");
+
+            Assert.Equal("return 2;", Text(reply, "//Result/grid/Item/Relationships/Item[@type='Grid Column'][property='behavior']//Item[@type='Column Event']/related_id/Item/method_code"));
+            Assert.Equal("return 3;", Text(reply, "//Result/grid/Item/Relationships/Item[@type='Configurable Grid Event']/related_id/Item/method_code"));
+            var columns = reply.SelectNodes("//Result/xslt//table/columns/column").Cast<XmlElement>().ToList();
+            // The list column offers its list's values in their order after a blank option; the raw list goes with the lists.
+            Assert.Equal("COMBO:0", columns[0].GetAttribute("edit"));
+            Assert.Equal(new[] { "", "float", "fixed", "hard_float", "hard_fixed" }, reply.SelectNodes("//Result/xslt//table/list[@id='0']/listitem/@value").Cast<XmlNode>().Select(n => n.Value));
+            Assert.Equal(4, reply.SelectNodes("//Result/lists/Item[@type='List']/Relationships/Item[@type='Value']").Count);
+            // A float column sorts by number; a hidden column keeps its place with no width; a property the type lacks is not editable.
+            Assert.Equal(("FIELD", "NUMERIC", "0"), (columns[1].GetAttribute("edit"), columns[1].GetAttribute("sort"), columns[1].GetAttribute("width")));
+            Assert.Equal("NOEDIT", columns[2].GetAttribute("edit"));
+            // A filter list's options carry their filters; a value without a label shows its value.
+            Assert.Equal("<listitem value=\"\" label=\"\" /><listitem value=\"R\" label=\"R\" />", reply.SelectSingleNode("//Result/xslt//table/list[@id='3']").InnerXml);
+            Assert.Equal("warm", Text(reply, "//Result/lists/Item[@type='List']/Relationships/Item[value='R']/filter"));
+            Assert.Equal("float", ((XmlElement)reply.SelectSingleNode("//Result/columns/column[@name='quantity']")).GetAttribute("data_type"));
+            Assert.Equal("Neither query nor method is specified for the Grid", Text(refused, "//faultstring"));
+            Assert.Equal("Criteria is not specified", Text(noCriteria, "//faultstring"));
+        }
     }
 }
