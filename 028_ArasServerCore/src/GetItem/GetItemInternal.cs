@@ -351,27 +351,9 @@ namespace Aras.Server.Core
 					return _owner.Db.GetTableName(itemType);
 				}
 
-				_owner.AddSecuredFunctionParameters(queryDataInfo);
+				queryDataInfo.AddSecuredFunctionParameters(_owner.Permissions.CurrentSecurityPermissions, _owner._logonUserInfo.ArasUserId);
 				return _owner.Permissions.GetSecuredFunctionClauseForItemType(_permissionType, itemType, queryDataInfo);
 			}
-		}
-
-		/// <summary>The values the secured functions of a select take: the user, the user's identities, the access types.</summary>
-		private void AddSecuredFunctionParameters(QueryDataInfo queryDataInfo)
-		{
-			var parameters = queryDataInfo.DbCommandParameters;
-			if (parameters[queryDataInfo.DbParamNmCurUserId] != null)
-			{
-				return;
-			}
-
-			var security = Permissions.CurrentSecurityPermissions;
-			parameters.Add(queryDataInfo.DbParamNmCanGet, InnovatorDataType.String, "can_get")
-				.Add(queryDataInfo.DbParamNmCanDiscover, InnovatorDataType.String, "can_discover")
-				.Add(queryDataInfo.DbParamNmCurIdentityList, InnovatorDataType.Text, string.Join(",", security.CurrentUserIdentitiesList))
-				.Add(queryDataInfo.DbParamNmCurIdentityListId, InnovatorDataType.Id, security.IdentityListId)
-				.Add(queryDataInfo.DbParamNmCurUserId, InnovatorDataType.Id, _logonUserInfo.ArasUserId)
-				.Add(queryDataInfo.DbParamNmEnvironmentAttributes, InnovatorDataType.Text, null);
 		}
 	}
 }

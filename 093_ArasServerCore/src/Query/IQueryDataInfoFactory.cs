@@ -8,12 +8,14 @@ namespace Aras.Server.Core.GetItem.QueryDataInfo
 		Core.QueryDataInfo Create(ItemTypeInfo itemType, IList<SelectedColumnInfo> selectedColumns);
 	}
 
-	/// <summary>Each select starts with no parameters.</summary>
-	public class QueryDataInfoFactory : IQueryDataInfoFactory
+	/// <summary>Each select starts with the values its secured function calls take, for the current user.</summary>
+	public class QueryDataInfoFactory(Abstractions.Internal.IPermissions permissions, Abstractions.Internal.ILogonUserInfo logonUserInfo) : IQueryDataInfoFactory
 	{
 		public Core.QueryDataInfo Create(ItemTypeInfo itemType, IList<SelectedColumnInfo> selectedColumns)
 		{
-			return new Core.QueryDataInfo(itemType, selectedColumns);
+			var queryDataInfo = new Core.QueryDataInfo(itemType, selectedColumns);
+			queryDataInfo.AddSecuredFunctionParameters(permissions.CurrentSecurityPermissions, logonUserInfo.ArasUserId);
+			return queryDataInfo;
 		}
 	}
 }

@@ -88,6 +88,22 @@ namespace Aras.Server.Core
 
 		public string DbParamNmEnvironmentAttributes => "@env_attrs";
 
+		/// <summary>The values the secured functions of a select take: the user, the user's identities, the access types; added once.</summary>
+		public void AddSecuredFunctionParameters(Abstractions.Internal.ISecurityPermissions security, string userId)
+		{
+			if (DbCommandParameters[DbParamNmCurUserId] != null)
+			{
+				return;
+			}
+
+			DbCommandParameters.Add(DbParamNmCanGet, InnovatorDataType.String, "can_get")
+				.Add(DbParamNmCanDiscover, InnovatorDataType.String, "can_discover")
+				.Add(DbParamNmCurIdentityList, InnovatorDataType.Text, string.Join(",", security.CurrentUserIdentitiesList))
+				.Add(DbParamNmCurIdentityListId, InnovatorDataType.Id, security.IdentityListId)
+				.Add(DbParamNmCurUserId, InnovatorDataType.Id, userId)
+				.Add(DbParamNmEnvironmentAttributes, InnovatorDataType.Text, null);
+		}
+
 		/// <summary>Registers a table the select joins under the alias, holding items of the type.</summary>
 		public void AppendFkTable(string tableAlias, string tableName, ItemTypeInfo itemType)
 		{

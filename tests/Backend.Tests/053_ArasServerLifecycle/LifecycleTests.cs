@@ -1,234 +1,128 @@
 using System;
-using System.Collections;
-using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using System.Xml;
-using Aras.Mediator;
-using Aras.Mediator.Autofac;
-using Aras.Server.Core;
-using Aras.Server.Core.Abstractions.Internal;
-using Aras.Server.Core.MetaData.ItemType.Events.Default;
-using Aras.Server.Core.SoapActions;
-using Aras.Server.CustomizationsFramework.Autofac;
-using Aras.Server.Lifecycle.Abstractions.Internal;
-using Aras.Server.Lifecycle.Abstractions.Internal.Entrypoints;
-using Aras.Server.Lifecycle.DependencyInjection;
-using Autofac;
+using Backend.Tests.ArasServerCore;
 using Backend.Tests.Support;
 using Xunit;
 
 namespace Backend.Tests.Lifecycle
 {
     /// <summary>
-    /// Promotion and next states through the lifecycle module's handlers, the lifecycle rows in a
-    /// test database. Map: Preliminary -> In Review (role ID-ME), In Review -> Released
-    /// (role ID-ME, releases), In Review -> Obsolete (role ID-OTHER). The user holds ID-ME.
+    /// The server with the life cycle map of Part, added as a user adds it: Preliminary -> In Review
+    /// (World), In Review -> Released (World, releases), In Review -> Obsolete (Workflow Manager, which
+    /// the administrator is not); and ana, a second member of the Administrators.
     /// </summary>
-    public class LifecycleTests : IDisposable
+    public sealed class LifecycleServer : IDisposable
     {
-        private readonly TestDatabase _db = new TestDatabase();
-        private readonly List<string> _events = new();
-        private readonly List<string> _tracked = new();
-        private readonly List<string> _filledIds = new();
-        private readonly IContainer _container;
-        private static readonly ItemTypeInfo Part = new ItemTypeInfo { Id = "IT-PART", Name = "Part", InstanceData = "Part", IsVersionable = true };
+        private const string World = "A73B655731924CD0B027E4F4D5FCC0A9";
+        private const string WorkflowManager = "E86278F9F9F84C09C9CEEDA6D619F86F";
+        private const string SystemPermission = "5DCBFD23621BF68173B5FCFD4D04727C";
 
-        public LifecycleTests()
+        public LifecycleServer()
         {
-            _db.ExecuteSQL(@"INSERT INTO innovator.PART (ID, CURRENT_STATE, STATE, IS_RELEASED, LOCKED_BY_ID, EFFECTIVE_DATE) VALUES
-  ('P1', 'S-PRE', 'Preliminary', '0', NULL, NULL), ('P2', 'S-REV', 'In Review', '0', NULL, '2000-01-01'), ('P3', 'S-PRE', 'Preliminary', '0', 'U-OTHER', NULL);
-INSERT INTO innovator.LIFE_CYCLE_STATE (ID, NAME, KEYED_NAME, STATE_PERMISSION_ID, SOURCE_ID, SET_IS_RELEASED, SET_NOT_LOCKABLE) VALUES
-  ('S-PRE', 'Preliminary', 'Preliminary', NULL, 'M1', '0', '0'), ('S-REV', 'In Review', 'In Review', NULL, 'M1', '0', '0'),
-  ('S-REL', 'Released', 'Released', NULL, 'M1', '1', '0'), ('S-OBS', 'Obsolete', 'Obsolete', NULL, 'M1', '0', '0');
-INSERT INTO innovator.LIFE_CYCLE_TRANSITION (ID, SOURCE_ID, FROM_STATE, TO_STATE, ROLE, GET_COMMENT, EXECUTE_POST_IN_TXN) VALUES
-  ('T1', 'M1', 'S-PRE', 'S-REV', 'ID-ME', '0', '0'), ('T2', 'M1', 'S-REV', 'S-REL', 'ID-ME', '0', '0'), ('T3', 'M1', 'S-REV', 'S-OBS', 'ID-OTHER', '0', '0');");
-            var builder = new ContainerBuilder();
-            builder.RegisterActionProcessor();
-            builder.RegisterModule(new LifecycleModule(Proxy<ICustomizationResolver>.Create((m, a) => null)));
-            builder.RegisterInstance(new ServerEvents(_events)).As<IActionHandler<ExecuteOnXxxServerEvent, bool>>();
-            builder.RegisterInstance(Proxy<IDatabase>.Create((m, a) => _db));
-            builder.RegisterInstance(Proxy<ICache>.Create(Cache()));
-            builder.RegisterInstance(Proxy<IGetItem>.Create(GetItem));
-            builder.RegisterInstance(Proxy<IErrorLookup>.Create((m, a) => a[0]));
-            builder.RegisterInstance(Proxy<ICacheItemType>.Create((m, a) => Part));
-            builder.RegisterInstance(Proxy<ICacheIdentity>.Create((m, a) => new IdentityInfo { Id = (string)a[1], KeyedName = (string)a[1] }));
-            builder.RegisterInstance(Proxy<ICacheMethod>.Create((m, a) => null));
-            builder.RegisterInstance(Proxy<ICacheTeam>.Create((m, a) => null));
-            builder.RegisterInstance(Proxy<ILogonUserInfo>.Create((m, a) => "U-ME"));
-            builder.RegisterInstance(Proxy<IPermissions>.Create((m, a) => Proxy<ISecurityPermissions>.Create((n, b) => ((IEnumerable<string>)b[0]).Contains("ID-ME"))));
-            builder.RegisterInstance(Proxy<IChangeTracker>.Create((m, a) => { _tracked.Add(m + ":" + a[0]); return null; }));
-            builder.RegisterInstance(Proxy<ITransaction>.Create((m, a) => true));
-            builder.RegisterInstance(Proxy<IApplyMethod>.Create((m, a) => throw new NotSupportedException(m)));
-            builder.RegisterInstance<IInnovatorContext>(new Context());
-            builder.RegisterInstance(Proxy<ISoapActionNameTransformer>.Create((m, a) => null));
-            builder.RegisterInstance(Proxy<ISessionI18nProvider>.Create((m, a) => Proxy<ISessionI18nContext>.Create((n, b) => "en-US")));
-            builder.RegisterInstance(Proxy<IVersioningDisciplineFactory>.Create((m, a) => new NoVersioning()));
-            _container = builder.Build();
+            Server = new InnovatorServerHost(InnovatorServerHost.PassFrameworkLicence);
+            GetItemTests.Insert(Server, "USER", ("ID", "D0000000000000000000000000000001"), ("LOGIN_NAME", "ana"), ("KEYED_NAME", "Ana"), ("LOGON_ENABLED", "1"), ("PERMISSION_ID", SystemPermission));
+            GetItemTests.Insert(Server, "IDENTITY", ("ID", "D0000000000000000000000000000002"), ("NAME", "Ana"), ("KEYED_NAME", "Ana"), ("IS_ALIAS", "1"), ("PERMISSION_ID", SystemPermission));
+            GetItemTests.Insert(Server, "ALIAS", ("ID", "D0000000000000000000000000000003"), ("SOURCE_ID", "D0000000000000000000000000000001"), ("RELATED_ID", "D0000000000000000000000000000002"));
+            GetItemTests.Insert(Server, "MEMBER", ("ID", "D0000000000000000000000000000004"), ("SOURCE_ID", "735ABAD9FCA8F0EACF031C4FA2B3E9C5"), ("RELATED_ID", "D0000000000000000000000000000002"));
+            string map = "B0000000000000000000000000000001", preliminary = "B0000000000000000000000000000002", review = "B0000000000000000000000000000003";
+            string released = "B0000000000000000000000000000004", obsolete = "B0000000000000000000000000000005";
+            Apply("<Item type='Life Cycle Map' action='add' id='" + map + "'><name>Parts</name><Relationships>"
+                + "<Item type='Life Cycle State' action='add' id='" + preliminary + "'><name>Preliminary</name></Item>"
+                + "<Item type='Life Cycle State' action='add' id='" + review + "'><name>In Review</name></Item>"
+                + "<Item type='Life Cycle State' action='add' id='" + released + "'><name>Released</name><set_is_released>1</set_is_released></Item>"
+                + "<Item type='Life Cycle State' action='add' id='" + obsolete + "'><name>Obsolete</name></Item>"
+                + Transition(preliminary, review, World) + Transition(review, released, World) + Transition(review, obsolete, WorkflowManager)
+                + "</Relationships></Item>");
+            Apply("<Item type='Life Cycle Map' action='edit' id='" + map + "'><start_state>" + preliminary + "</start_state></Item>");
+            Apply("<Item type='ItemType Life Cycle' action='add'><source_id>0F6DEEDFCD199E4935060C92FE7AE12C</source_id><related_id>" + map + "</related_id></Item>");
         }
 
-        public void Dispose()
+        public InnovatorServerHost Server { get; }
+
+        private static string Transition(string from, string to, string role) =>
+            "<Item type='Life Cycle Transition' action='add'><from_state>" + from + "</from_state><to_state>" + to + "</to_state><role>" + role + "</role></Item>";
+
+        /// <summary>Sends the AML as the user; answers the reply.</summary>
+        public XmlDocument Apply(string aml, string user = "admin") => Server.SendSoapAsync("ApplyAML", "<AML>" + aml + "</AML>", user).GetAwaiter().GetResult();
+
+        public void Dispose() => Server.Dispose();
+    }
+
+    /// <summary>A part's life cycle as a user moves it: promoteItem and getItemNextStates as item actions to the server.</summary>
+    [Collection(nameof(InnovatorServerHost))]
+    public class LifecycleTests(LifecycleServer server) : IClassFixture<LifecycleServer>
+    {
+        /// <summary>Adds a part, which starts in Preliminary; answers its id.</summary>
+        private string AddPart(string number, string effectiveDate = null) =>
+            ((XmlElement)server.Apply("<Item type='Part' action='add'><item_number>" + number + "</item_number>"
+                + (effectiveDate == null ? "" : "<effective_date>" + effectiveDate + "</effective_date>") + "</Item>").SelectSingleNode("//Result/Item")).GetAttribute("id");
+
+        private XmlDocument Promote(string id, string state, string user = "admin") =>
+            server.Apply("<Item type='Part' action='promoteItem' id='" + id + "'><state>" + state + "</state></Item>", user);
+
+        private string State(string id)
         {
-            _container.Dispose();
-            _db.Dispose();
+            var part = server.Apply("<Item type='Part' action='get' id='" + id + "' select='state,current_state,is_released'/>");
+            return string.Join("|", part.SelectSingleNode("//state").InnerText, part.SelectSingleNode("//current_state/@keyed_name").Value, part.SelectSingleNode("//is_released").InnerText);
+        }
+
+        private static string Fault(XmlDocument answer) => answer.SelectSingleNode("//faultstring")?.InnerText;
+
+        [Fact]
+        public void Promote_MovesThePartAlongItsTransitions_AndTheReleasingStateReleasesIt()
+        {
+            string id = AddPart("LC-1", "2999-01-01T00:00:00");
+
+            var toReview = Promote(id, "In Review");
+            string inReview = State(id);
+            Promote(id, "Released");
+
+            Assert.Equal("Ok.", toReview.SelectSingleNode("//Result").InnerText);
+            Assert.Equal("In Review|In Review|0", inReview);
+            Assert.Equal("Released|Released|1", State(id));
         }
 
         [Fact]
-        public void PromoteMovesItemAlongAllowedTransitionAndSetsItsState()
+        public void Promote_ToAStateWithoutTransitionFromTheCurrentOne_OrWithoutState_IsRefused()
         {
-            var outDom = Promote("P1", "In Review");
+            string id = AddPart("LC-2");
 
-            Assert.Equal("Ok.", outDom.SelectSingleNode("//Result").InnerText);
-            Assert.Equal("S-REV|In Review|0", Row("P1"));
-            Assert.Equal(new[] { "onPromote", "onBeforePromote", "onAfterPromote" }, _events);
-            Assert.Equal(new[] { "BeforeAction:Promote", "AfterAction:Promote" }, _tracked);
+            Assert.NotNull(Fault(Promote(id, "Released")));
+            Assert.NotNull(Fault(Promote(id, "")));
+            Assert.Equal("Preliminary|Preliminary|0", State(id));
         }
 
         [Fact]
-        public void PromoteToStateWithoutTransitionFromCurrentStateIsRefused()
+        public void Promote_OfAPartLockedByAnother_IsRefused()
         {
-            var error = Assert.Throws<InnovatorServerException>(() => Promote("P1", "Released"));
+            string id = AddPart("LC-3");
+            server.Apply("<Item type='Part' action='lock' id='" + id + "'/>", "ana");
 
-            Assert.Equal("PromoteItem_InternalErrorTransitionNotFound", error.Message);
-            Assert.Equal("S-PRE|Preliminary|0", Row("P1"));
-            Assert.Empty(_tracked);
+            Assert.NotNull(Fault(Promote(id, "In Review")));
+            Assert.Equal("Preliminary|Preliminary|0", State(id));
         }
 
         [Fact]
-        public void NextStatesListOnlyTransitionsFromCurrentStateTheUserHolds()
+        public void Promote_ToAReleasingState_RefusesAnEffectiveDateBeforeToday()
         {
-            var inDom = new XmlDocument();
-            inDom.LoadXml("<Item type='Part' id='P2' action='getItemNextStates' />");
-            var outDom = new XmlDocument();
+            string id = AddPart("LC-4", "2000-01-01T00:00:00");
+            Promote(id, "In Review");
 
-            _container.Resolve<IActionProcessor>().Process(new GetItemNextStates(inDom, outDom));
-
-            Assert.Equal(new[] { "T2" }, _filledIds);
+            Assert.NotNull(Fault(Promote(id, "Released")));
+            Assert.Equal("In Review|In Review|0", State(id));
         }
 
         [Fact]
-        public void LockedItemIsNotPromoted()
+        public void NextStates_ListOnlyTheTransitionsFromTheCurrentStateWhoseRoleTheUserHolds()
         {
-            Assert.Throws<ItemIsLockedException>(() => Promote("P3", "In Review"));
-            Assert.Equal("S-PRE|Preliminary|0", Row("P3"));
-        }
+            string id = AddPart("LC-5");
+            Promote(id, "In Review");
 
-        [Fact]
-        public void ReleasingStateRefusesEffectiveDateBeforeToday()
-        {
-            var error = Assert.Throws<InvalidEffectiveDateValueException>(() => Promote("P2", "Released"));
+            var next = server.Apply("<Item type='Part' action='getItemNextStates' id='" + id + "'/>");
 
-            Assert.Equal(InvalidEffectiveDateValueException.FailureReason.ShouldBeGreaterOrEqualsCurrent, error.Reason);
-            Assert.Equal("S-REV|In Review|0", Row("P2"));
-        }
-
-        [Fact]
-        public void ReleasingStateSetsReleasedFlagWhenEffectiveDateIsValid()
-        {
-            _db.ExecuteSQL("UPDATE innovator.PART SET EFFECTIVE_DATE = '2999-01-01' WHERE ID = 'P2'");
-
-            Promote("P2", "Released");
-
-            Assert.Equal("S-REL|Released|1", Row("P2"));
-        }
-
-        [Fact]
-        public void RequestWithoutTargetStateAnswersFault()
-        {
-            var outDom = Promote("P1", "");
-
-            Assert.True(Soap.HasAnyFault(outDom));
-            Assert.Equal("S-PRE|Preliminary|0", Row("P1"));
-        }
-
-        private XmlDocument Promote(string id, string state)
-        {
-            var inDom = new XmlDocument();
-            inDom.LoadXml($"<Item type='Part' id='{id}' action='promoteItem'><state>{state}</state></Item>");
-            var outDom = new XmlDocument();
-            _container.Resolve<IActionProcessor>().Process(new PromoteItem(inDom, outDom));
-            return outDom;
-        }
-
-        private string Row(string id)
-        {
-            var row = _db.ExecuteSelectCommand($"SELECT CURRENT_STATE, STATE, IS_RELEASED FROM innovator.PART WHERE ID = '{id}'");
-            return string.Join("|", row.Fields.Cast<object>());
-        }
-
-        /// <summary>The item reads the handlers make: columns from the item table, transitions into the answer.</summary>
-        private object GetItem(string method, object[] args)
-        {
-            switch (method)
-            {
-                case "GetItemInfoFromDatabase":
-                    var criteria = (ItemCriteria)args[2];
-                    return _db.ExecuteSelectCommand(
-                        $"SELECT {string.Join(",", (IEnumerable<string>)args[1])} FROM innovator.PART WHERE {criteria.SqlClause}",
-                        criteria.Parameters);
-                case "FillItem":
-                    _filledIds.AddRange((IList<string>)args[1]);
-                    return null;
-                default:
-                    throw new NotSupportedException(method);
-            }
-        }
-
-        /// <summary>A cache: each key's value is built once and then reused.</summary>
-        private static Func<string, object[], object> Cache()
-        {
-            var entries = new Dictionary<string, object>();
-            return (method, args) =>
-            {
-                if (method != "CacheDriver")
-                    return null;
-                var key = string.Join("|", ((ArrayList)args[0]).Cast<object>());
-                if (!entries.TryGetValue(key, out var value))
-                    entries[key] = value = ((Delegate)args[1]).DynamicInvoke(new ArrayList());
-                return value;
-            };
-        }
-
-        private sealed class ServerEvents(List<string> events) : IActionHandler<ExecuteOnXxxServerEvent, bool>
-        {
-            public bool Invoke(ExecuteOnXxxServerEvent action)
-            {
-                events.Add(action.EventName);
-                return false;
-            }
-        }
-
-        private sealed class Context : IInnovatorContext
-        {
-            public Microsoft.AspNetCore.Http.HttpRequest Request => null;
-            public IInnovatorSession Session => null;
-            public IInnovatorApplicationState Application => null;
-            public string PhysicalApplicationPath => null;
-            public string ClientIPAddress => null;
-            Aras.OAuth.Model.TokenValidationInfo IInnovatorContext.TokenValidationInfo => null;
-            public string GetDecodedHeader(string name) => "PromoteItem";
-        }
-
-        private sealed class NoVersioning : VersioningDiscipline
-        {
-            public override string GetSqlToSetVersionPropertiesOnPromote(LifeCycleStateInfo newLifeCycleState, SetItemStateInstructions instructions,
-                InnovatorDatabase database, InnovatorDBCommandParameterCollection parameters) => string.Empty;
-
-            public override int GetNewVersionValueForNewItem(XmlElement item, IGetItem getItem) => throw new NotSupportedException();
-        }
-
-        private class Proxy<T> : DispatchProxy
-        {
-            private Func<string, object[], object> _answer;
-
-            public static T Create(Func<string, object[], object> answer)
-            {
-                var proxy = DispatchProxy.Create<T, Proxy<T>>();
-                ((Proxy<T>)(object)proxy)._answer = answer;
-                return proxy;
-            }
-
-            protected override object Invoke(MethodInfo targetMethod, object[] args) => _answer(targetMethod.Name, args);
+            var states = next.SelectNodes("//Result/Item[@type='Life Cycle Transition']/to_state/Item/name");
+            Assert.Equal("Released", Assert.Single(states.Cast<XmlNode>()).InnerText);
         }
     }
 }

@@ -18,7 +18,8 @@ using Xunit;
 namespace Backend.Tests.WhereUsed
 {
     /// <summary>
-    /// Where-used over an innovator schema in in-memory SQLite: Part P1 points at Document D1 through
+    /// The where-used entrypoints other parts call by record (no part of the build sends them yet, so
+    /// no user reaches them through the server), over an innovator schema in in-memory SQLite: Part P1 points at Document D1 through
     /// its doc property, Part P2 holds D1 through a Part Document relationship, File F1 sits in
     /// container C1.
     /// </summary>
@@ -84,74 +85,7 @@ INSERT INTO innovator.FILECONTAINERITEMS (ID, CONFIG_ID, KEYED_NAME, MAJOR_REV, 
             _db.Dispose();
         }
 
-        private XmlDocument RunItemAction(string name, string item)
-        {
-            var inDom = new XmlDocument();
-            inDom.LoadXml(item);
-            var outDom = new XmlDocument();
-            outDom.LoadXml("<SOAP-ENV:Envelope xmlns:SOAP-ENV='http://schemas.xmlsoap.org/soap/envelope/'><SOAP-ENV:Body/></SOAP-ENV:Envelope>");
-            var action = _container.ResolveKeyed<IAction>(name, new PositionalParameter(0, inDom), new PositionalParameter(1, outDom));
-            _container.Resolve<IActionProcessor>().Process(action);
-            return outDom;
-        }
-
         private T Process<T>(IAction<T> action) => _container.Resolve<IActionProcessor>().Process(action);
-
-        private static string[] Children(XmlDocument outDom, string path) =>
-            outDom.SelectNodes(path).Cast<XmlElement>().Select(e => e.GetAttribute("type") + ":" + e.GetAttribute("id") + ":" + e.GetAttribute("keyed_name")).ToArray();
-
-        [Fact]
-        public void GetItemWhereUsed_WritesTheItemWithEveryItemThatReferencesIt()
-        {
-            var outDom = RunItemAction("getItemWhereUsed", "<Item type='Document' id='D1'/>");
-
-            var root = (XmlElement)outDom.SelectSingleNode("//Result/Item");
-            Assert.Equal("Document:D1:Document - Spec - C.2", root.GetAttribute("type") + ":" + root.GetAttribute("id") + ":" + root.GetAttribute("keyed_name"));
-            Assert.Equal("1", root.GetAttribute("loaded"));
-            // P1 through its doc property, P2 through the Part Document relationship; U1's type is hidden in where-used.
-            Assert.Equal(["Part:P1:Part - Bolt - B.3", "Part:P2:Part - Nut - A.1"], Children(outDom, "//Result/Item/relatedItems/Item"));
-        }
-
-        [Fact]
-        public void GetItemWhereUsed_OfARelationshipStarsTheSourceThatHoldsIt()
-        {
-            var outDom = RunItemAction("getItemWhereUsed", "<Item type='Part Document' id='R1'/>");
-
-            Assert.Equal(["Part:P2:Part - * Nut - A.1"], Children(outDom, "//Result/Item/relatedItems/Item"));
-        }
-
-        [Fact]
-        public void GetItemWhereUsed_OfAFileListsItsContainersOnce()
-        {
-            var outDom = RunItemAction("getItemWhereUsed", "<Item type='File' id='F1'/>");
-
-            Assert.Equal(["File:F1:File - spec.pdf - A.1"], Children(outDom, "//Result/Item"));
-            Assert.Equal(["Document:C1:Document - Spec - C.2"], Children(outDom, "//Result/Item/relatedItems/Item"));
-        }
-
-        [Fact]
-        public void GetItemWhereUsed_OfAFileNoContainerHoldsIsNotFound()
-        {
-            var error = Assert.Throws<ItemNotFoundException>(() => RunItemAction("getItemWhereUsed", "<Item type='File' id='F2'/>"));
-            Assert.Equal("0", error.FaultCode);
-        }
-
-        [Fact]
-        public void GetItemWhereUsed_RefusesAnItemWithoutId()
-        {
-            var error = Assert.Throws<InnovatorServerException>(() => RunItemAction("getItemWhereUsed", "<Item type='Document'/>"));
-            Assert.Equal("XmlItem_IdIsEmpty", error.Message);
-        }
-
-        [Fact]
-        public void GetAffectedItems_WritesEachReferencingItemOnceWithItsType()
-        {
-            _db.ExecuteSQL("INSERT INTO innovator.PROPERTY (ID, NAME, SOURCE_ID, DATA_SOURCE, DATA_TYPE) VALUES ('P-DOC2', 'doc2', 'IT-PART', 'IT-DOC', 'item'); ALTER TABLE innovator.PART ADD DOC2 CHAR(32); UPDATE innovator.PART SET DOC2 = 'D1' WHERE ID = 'P1'");
-
-            var outDom = RunItemAction("getAffectedItems", "<Item type='Document' id='D1'/>");
-
-            Assert.Equal(["Part Document:R1:", "Part:P1:", "unidr_Relationship:U1:"], Children(outDom, "//Result/Item").OrderBy(x => x, StringComparer.Ordinal));
-        }
 
         [Fact]
         public void GetFirstItemUsage_NamesTheFirstReferencingItemAndProperty()
