@@ -114,6 +114,22 @@ namespace Backend.Tests.Lifecycle
         }
 
         [Fact]
+        public void ResetLifecycle_AndSetDefaultLifecycle_PutThePartInTheStartStateOfItsMap()
+        {
+            string promoted = AddPart("LC-6");
+            Promote(promoted, "In Review");
+            const string stateless = "B0000000000000000000000000000009";
+            GetItemTests.Insert(server.Server, "PART", ("ID", stateless), ("CONFIG_ID", stateless), ("ITEM_NUMBER", "LC-7"), ("KEYED_NAME", "LC-7"),
+                ("PERMISSION_ID", "5DCBFD23621BF68173B5FCFD4D04727C"), ("IS_CURRENT", "1"), ("GENERATION", "1"));
+
+            server.Apply("<Item type='Part' action='resetLifecycle' id='" + promoted + "'/>");
+            server.Apply("<Item type='Part' action='setDefaultLifecycle' id='" + stateless + "'/>");
+
+            Assert.Equal("Preliminary|Preliminary|0", State(promoted));
+            Assert.Equal("Preliminary|Preliminary|0", State(stateless));
+        }
+
+        [Fact]
         public void NextStates_ListOnlyTheTransitionsFromTheCurrentStateWhoseRoleTheUserHolds()
         {
             string id = AddPart("LC-5");
