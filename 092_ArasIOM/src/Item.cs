@@ -553,8 +553,9 @@ namespace Aras.IOM
 
         private Item SendLockAction(string action)
         {
+            // A lock or unlock answers the whole item (callers read its properties), the lock status only its holder.
             var inDom = new XmlDocument();
-            inDom.LoadXml("<Item select=\"locked_by_id\"/>");
+            inDom.LoadXml(action == "get" ? "<Item select=\"locked_by_id\"/>" : "<Item/>");
             inDom.DocumentElement.SetAttribute("type", getType());
             inDom.DocumentElement.SetAttribute("id", getID());
             inDom.DocumentElement.SetAttribute("action", action);

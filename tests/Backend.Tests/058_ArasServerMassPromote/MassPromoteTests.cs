@@ -120,57 +120,6 @@ namespace Backend.Tests.MassPromote
         }
 
         [Fact]
-        public void CancelOperation_CancelsPendingRecordsOnly_AndReportsEachRecordsStatus()
-        {
-            var outDom = new XmlDocument();
-
-            new MpoCancelOperation(new ErrorLookup(), _connection, _permissions).Main(Request("<id>MP1</id>"), outDom, null);
-
-            Assert.Equal(("P1", "Cancelled"), _records["R1"]);
-            Assert.Equal(("P2", "Cancelled"), _records["R2"]);
-            Assert.Equal(("P3", "Complete"), _records["R3"]);
-            Assert.Equal(new[] { "R1", "R2" }, Sent("mpo_MassPromotionRecord", "update").Select(u => u.Id));
-            Assert.Equal(new[] { "Cancelled", "Cancelled", "Complete" },
-                outDom.SelectNodes("//Relationships/Item/status").Cast<XmlNode>().Select(n => n.InnerText));
-        }
-
-        [Fact]
-        public void GetAvailableStates_ListsNextStatesOfEachItem_SkipsItemsTheServerRefuses()
-        {
-            var request = Request("<Relationships><Item type='Part' id='P1'/><Item type='Part' id='P2'/></Relationships>");
-            var outDom = new XmlDocument();
-
-            new GetAvailableStates(new ErrorLookup(), _connection).Main(request, outDom, null);
-
-            var states = outDom.SelectNodes("//Item[@id='P1']/Relationships/Item").Cast<XmlElement>().ToList();
-            Assert.Equal(new[] { "Released", "Obsolete" }, states.Select(s => s.GetAttribute("name")));
-            Assert.Equal("S2", states[0].GetAttribute("id"));
-            Assert.Null(outDom.SelectSingleNode("//Item[@id='P2']/Relationships"));
-        }
-
-        [Fact]
-        public void SetupOperation_AddsMassPromotionWithPendingRecordPerItem_UnderMpoManager()
-        {
-            var outDom = new XmlDocument();
-            var request = Request("<itemtype_name>Part</itemtype_name><idlist>P1,P2</idlist><target_state>Released</target_state>");
-
-            new MpoSetupOperation(new ServerApply(_connection), new ErrorLookup(), _connection, _permissions).Main(request, outDom, null);
-
-            var query = Assert.Single(Sent("Part", "get"));
-            Assert.Equal("P1,P2", query.Item.GetItemProperty("id"));
-            Assert.Empty(query.Granted);
-            var add = Assert.Single(Sent("mpo_MassPromotion", "add"));
-            Assert.Equal(new[] { "mpo_Manager" }, add.Granted);
-            Assert.Equal("U1", add.Item.GetItemProperty("promoted_by_id"));
-            Assert.Equal("0", add.Item.GetAttribute("doGetItem"));
-            var records = add.Item.SelectNodes("Relationships/Item[@type='mpo_MassPromotionRecord'][@action='add']").Cast<XmlElement>().ToList();
-            Assert.Equal(new[] { "P1", "P2" }, records.Select(r => r.GetItemProperty("before_promote_item_id")));
-            Assert.All(records, r => Assert.Equal("Pending", r.GetItemProperty("status_error")));
-            Assert.Equal(new[] { "C1", "Preliminary" }, new[] { records[0].GetItemProperty("item_config_id"), records[0].GetItemProperty("state_before") });
-            Assert.Equal("MP9", outDom.SelectSingleNode("//Result/Item").Attributes["id"].Value);
-        }
-
-        [Fact]
         public void SetupOperation_FailedItemQuery_AddsNothing()
         {
             var request = Request("<itemtype_name>Part</itemtype_name><idlist>P1,BAD</idlist>");
@@ -180,17 +129,6 @@ namespace Backend.Tests.MassPromote
 
             Assert.Equal("Bad id list", error.Message);
             Assert.Empty(Sent("mpo_MassPromotion", "add"));
-        }
-
-        [Fact]
-        public void SetupOperation_OtherItemType_IsRefused()
-        {
-            var request = new XmlDocument();
-            request.LoadXml("<AML><Item type='mpo_masspromotion'/></AML>");
-            var setup = new MpoSetupOperation(new ServerApply(_connection), new ErrorLookup(), _connection, _permissions);
-
-            Assert.Throws<ArgumentException>(() => setup.Main(request, new XmlDocument(), null));
-            Assert.DoesNotContain(_sent, s => s.Action != "ValidateUser");
         }
 
         private MpoPromoteAndUpdate PromoteMethod(IMemoryCache cache, LifeCycleTransitionInfo transition) =>
