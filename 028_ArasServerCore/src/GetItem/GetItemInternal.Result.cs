@@ -146,6 +146,7 @@ namespace Aras.Server.Core
 			var output = request.Columns.ToList();
 			var expansions = GetExpansions(request);
 			AddColumn(request, "id");
+			AddColumn(request, "keyed_name");
 			if (sourceIds != null)
 			{
 				AddColumn(request, "source_id");
@@ -342,6 +343,15 @@ namespace Aras.Server.Core
 						element.SetAttribute("keyed_name", keyedName);
 					}
 				}
+			}
+
+			// Every item's id carries the item's type and keyed name, as the answer's readers take them.
+			var id = item["id"] ?? (XmlElement)item.PrependChild(doc.CreateElement("id"));
+			id.InnerText = row.GetValue<string>("id");
+			id.SetAttribute("type", itemType.Name);
+			if (row["keyed_name", null] is string idKeyedName)
+			{
+				id.SetAttribute("keyed_name", idKeyedName);
 			}
 
 			return item;

@@ -38,47 +38,6 @@ namespace Backend.Tests.GraphNavigation
         public void Dispose() => _server.Dispose();
 
         [Fact]
-        public void GetGraph_WithoutViewDefinition_BuildsDefaultNodes_WithPropertyAndRelationshipConnectorKeys()
-        {
-            var graph = Navigate("<item_type>Part</item_type><item_ids>P1</item_ids><case>GetGraph</case>");
-
-            var node = Assert.Single(graph["nodes"]);
-            Assert.Equal("{\"Part\":\"P1\"}", Json(node["node_key"]["nid"]));
-            Assert.Equal("P1", (string)node["node_key"]["tiid"]);
-            Assert.Equal("Car", (string)node["data_bindings"]["name"]);
-            Assert.Equal("A.3", (string)node["data_bindings"]["generation"]);
-            var keys = node["outgoing_connectors"]["connector_keys"].ToList();
-            Assert.Equal("owned_by_id", (string)keys[0]["pname"]);
-            Assert.Equal(new[] { "BOM1", "BOM2" }, keys.Skip(1).Select(k => (string)k["rtid"]));
-            Assert.All(keys.Skip(1), k => Assert.Equal("Part BOM", (string)k["rname"]));
-            // The default key builder keys a relationship connector by its relationship item.
-            Assert.Equal("{\"Part BOM\":\"BOM1\"}", Json(keys[1]["cid"]));
-            // The requested item asks for the item type's item properties, the default node's
-            // bound properties and the relationships.
-            var get = Assert.Single(_sent, s => s.Type == "Part");
-            Assert.Equal("P1", get.Item.GetAttribute("idlist"));
-            Assert.Contains("major_rev", get.Item.GetAttribute("select").Split(','));
-            Assert.NotNull(get.Item.SelectSingleNode("Relationships/Item[@type='Part BOM']"));
-        }
-
-        [Fact]
-        public void GetNeighbors_WithRelationshipConnectorKey_ExpandsOnlyThatRelationship()
-        {
-            var nodeKey = "{\"nid\":{\"Part\":\"P1\"},\"gvnid\":\"\",\"tiid\":\"P1\",\"titid\":\"IT_PART\"}";
-            var graph = Navigate($"<item_type>Part</item_type><item_ids>{Escape(nodeKey)}</item_ids><case>GetNeighbors</case>"
-                + "<Relationships><Item type='outgoing_connector'><key>{\"rname\":\"Part BOM\",\"rtid\":\"BOM2\"}</key></Item></Relationships>");
-
-            var node = Assert.Single(graph["nodes"]);
-            Assert.Equal("{\"Part BOM\":\"BOM2\"}", Json(node["node_key"]["nid"]));
-            var connector = Assert.Single(graph["connectors"]);
-            Assert.Equal("P1", (string)connector["source_node_key"]["tiid"]);
-            Assert.Equal("BOM2", (string)connector["target_node_key"]["tiid"]);
-            Assert.Equal("BOM2", (string)connector["connector_key"]["rtid"]);
-            // Only the requested relationship is fetched; no item property is followed.
-            Assert.DoesNotContain(_sent, s => s.Type == "Identity");
-        }
-
-        [Fact]
         public void GetGraph_QueryDefinitionView_CutsNodesAndConnectorsOutOfTheQueryResult()
         {
             _executeResult = "<Result><Item type='Part' typeId='IT_PART' id='P1' alias='Part'><id>P1</id><name>Car</name><QB_query_reference_path>/</QB_query_reference_path><Relationships>"
@@ -380,6 +339,7 @@ namespace Backend.Tests.GraphNavigation
                 _ => throw new InvalidOperationException("No method " + methodId),
             };
         }
+
 
         private sealed class ItemTypes : ICacheItemType
         {

@@ -30,7 +30,7 @@ namespace Backend.Tests.MethodEvaluation
             var root = Path.Combine(Path.GetTempPath(), "methods060_" + Guid.NewGuid().ToString("N"));
             var refs = Directory.CreateDirectory(Path.Combine(root, "bin", "refs")).FullName;
             File.Copy(Path.Combine(AppContext.BaseDirectory, "method-config.xml"), Path.Combine(root, "method-config.xml"));
-            foreach (var dll in new[] { "IOM.dll", "Aras.Server.Core.Types.dll" })
+            foreach (var dll in new[] { "IOM.dll", "Aras.Server.Core.Types.dll", "Aras.Server.GraphNavigation.dll" })
                 File.Copy(Path.Combine(AppContext.BaseDirectory, dll), Path.Combine(root, "bin", dll));
             var runtime = Path.GetDirectoryName(typeof(object).Assembly.Location);
             foreach (var dll in new[] { "System.Private.CoreLib.dll", "System.Runtime.dll", "System.Xml.ReaderWriter.dll", "System.Private.Xml.dll", "netstandard.dll" })
