@@ -1,6 +1,5 @@
-using System.Linq;
 using System.Threading.Tasks;
-using System.Xml;
+using Aras.Server.Core;
 using Backend.Tests.Support;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -14,16 +13,19 @@ namespace Backend.Tests.GraphNavigation
     [Collection(nameof(InnovatorServerHost))]
     public class GraphNavigationServerTests : IClassFixture<LicensedServer>
     {
+        private const string MethodId = "F4800000000000000000000000000001";
         private readonly InnovatorServerHost _server;
 
         public GraphNavigationServerTests(LicensedServer server)
         {
             _server = server.Server;
             // A Method of the administrator's naming that runs the server's graph navigation class.
-            using var method = _server.Database.ExecuteSelectCommand("SELECT [ID] FROM [innovator].[METHOD] WHERE [ID] = 'F4800000000000000000000000000001'");
+            var parameters = new InnovatorDBCommandParameterCollection();
+            parameters.Add("@id", InnovatorDataType.String, MethodId);
+            using var method = _server.Database.ExecuteSelectCommand("SELECT [ID] FROM [innovator].[METHOD] WHERE [ID] = @id", parameters);
             if (method.Eof)
             {
-                ArasServerCore.ServerMethodTests.AddMethod(_server, "F4800000000000000000000000000001", "GraphNavigation",
+                ArasServerCore.ServerMethodTests.AddMethod(_server, MethodId, "GraphNavigation",
                     "Aras.Server.GraphNavigation.GnGraphNavigation,Aras.Server.GraphNavigation", "Internal");
             }
         }
