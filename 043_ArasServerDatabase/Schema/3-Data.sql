@@ -974,11 +974,18 @@ FROM (VALUES
 	(N'ConversionTask', N'file_id', N'item', N'File', 32, 2),
 	(N'ConversionTask', N'status', N'string', NULL, 32, 3),
 	(N'ConversionTask', N'user_data', N'text', NULL, NULL, 4),
+	(N'ConversionTask', N'file_type', N'string', NULL, 64, 5),
+	(N'ConversionTask', N'started_on', N'date', NULL, NULL, 6),
+	(N'ConversionTask', N'finished_on', N'date', NULL, NULL, 7),
+	(N'ConversionTask', N'error', N'text', NULL, NULL, 8),
 	(N'ConversionTaskEventHandler', N'event_type', N'string', NULL, 32, 1),
 	(N'ConversionTaskEventHandler', N'status', N'string', NULL, 32, 2),
 	(N'ConversionTaskEventHandler', N'started_on', N'date', NULL, NULL, 3),
 	(N'ConversionTaskEventHandler', N'finished_on', N'date', NULL, NULL, 4),
 	(N'ConversionTaskEventHandler', N'error_message', N'text', NULL, NULL, 5),
+	(N'ConversionTaskEventHandler', N'user_data', N'text', NULL, NULL, 6),
+	(N'ConversionTaskEventHandler', N'execution_attempt', N'integer', NULL, NULL, 7),
+	(N'ConversionTaskEventHandler', N'lock_dependencies', N'boolean', NULL, 1, 8),
 	(N'ES_Crawler', N'name', N'string', NULL, 64, 1),
 	(N'ES_Crawler', N'crawler_agent', N'string', NULL, 64, 2),
 	(N'ES_Crawler', N'crawler_type', N'string', NULL, 64, 3),
@@ -1267,6 +1274,14 @@ INSERT INTO [innovator].[METHOD] ([ID], [KEYED_NAME], [NAME], [METHOD_TYPE], [ME
 	('C1A5E0B2D4F64E8A9B3C7D1E5F2A4B05', N'cjs_RunJob', N'cjs_RunJob', N'Internal', N'Aras.Server.Jobs.InternalMethods.RunJob,Aras.Server.Jobs', 'A73B655731924CD0B027E4F4D5FCC0A9', 'C1A5E0B2D4F64E8A9B3C7D1E5F2A4B05', GETDATE(), 'D68C7DF86C60B72BC4B739644881A3B6', '5DCBFD23621BF68173B5FCFD4D04727C', '1', 1, 'A', '0', '0', '0', '87879A09B8044DE380D59DF22DE1867F');
 GO
 
+-- The methods of the messages' notifications (065) that its classes call by name: a message's
+-- notification task, the task's notifications and the e-mail digest, for everyone.
+INSERT INTO [innovator].[METHOD] ([ID], [KEYED_NAME], [NAME], [METHOD_TYPE], [METHOD_CODE], [EXECUTION_ALLOWED_TO], [CONFIG_ID], [CREATED_ON], [CREATED_BY_ID], [PERMISSION_ID], [IS_CURRENT], [GENERATION], [MAJOR_REV], [IS_RELEASED], [NOT_LOCKABLE], [NEW_VERSION], [ITEMTYPE]) VALUES
+	('E5D1C0A2B3F44E6A8C9D0E1F2A3B4C01', N'VCN_CreateLORRELINNotificationTask', N'VCN_CreateLORRELINNotificationTask', N'Internal', N'Aras.Server.LORRELIN.CreateLORRELINNotificationTask,Aras.Server.Lorrelin', 'A73B655731924CD0B027E4F4D5FCC0A9', 'E5D1C0A2B3F44E6A8C9D0E1F2A3B4C01', GETDATE(), 'D68C7DF86C60B72BC4B739644881A3B6', '5DCBFD23621BF68173B5FCFD4D04727C', '1', 1, 'A', '0', '0', '0', '87879A09B8044DE380D59DF22DE1867F'),
+	('E5D1C0A2B3F44E6A8C9D0E1F2A3B4C02', N'VCN_ProcessLORRELINNotifications', N'VCN_ProcessLORRELINNotifications', N'Internal', N'Aras.Server.LORRELIN.ProcessLORRELINNotifications,Aras.Server.Lorrelin', 'A73B655731924CD0B027E4F4D5FCC0A9', 'E5D1C0A2B3F44E6A8C9D0E1F2A3B4C02', GETDATE(), 'D68C7DF86C60B72BC4B739644881A3B6', '5DCBFD23621BF68173B5FCFD4D04727C', '1', 1, 'A', '0', '0', '0', '87879A09B8044DE380D59DF22DE1867F'),
+	('E5D1C0A2B3F44E6A8C9D0E1F2A3B4C03', N'VCN_CreateSendEmailDigest', N'VCN_CreateSendEmailDigest', N'Internal', N'Aras.Server.LORRELIN.CreateSendEmailDigest,Aras.Server.Lorrelin', 'A73B655731924CD0B027E4F4D5FCC0A9', 'E5D1C0A2B3F44E6A8C9D0E1F2A3B4C03', GETDATE(), 'D68C7DF86C60B72BC4B739644881A3B6', '5DCBFD23621BF68173B5FCFD4D04727C', '1', 1, 'A', '0', '0', '0', '87879A09B8044DE380D59DF22DE1867F');
+GO
+
 -- Every item type allows the system permission, and the administrators may add its items.
 INSERT INTO [innovator].[ALLOWED_PERMISSION] ([ID], [SOURCE_ID], [RELATED_ID], [IS_DEFAULT], [SORT_ORDER], [CONFIG_ID], [CREATED_ON], [CREATED_BY_ID], [PERMISSION_ID], [IS_CURRENT], [GENERATION], [MAJOR_REV], [IS_RELEASED], [NOT_LOCKABLE], [NEW_VERSION], [ITEMTYPE])
 SELECT REPLACE(CONVERT(CHAR(36), NEWID()), '-', ''), it.[ID], '5DCBFD23621BF68173B5FCFD4D04727C', '1', 1, REPLACE(CONVERT(CHAR(36), NEWID()), '-', ''), GETDATE(), 'D68C7DF86C60B72BC4B739644881A3B6', '5DCBFD23621BF68173B5FCFD4D04727C', '1', 1, 'A', '0', '0', '0', 'AF64235D8573F8C13300825B6D8BBD94'
@@ -1347,6 +1362,12 @@ INSERT INTO [innovator].[CONVERSIONRULE] ([ID], [KEYED_NAME], [NAME], [ENABLED],
 	('4667C6F17B5BA0C009FC9A82D6F142E2', N'LORRELIN.Notification.Rule', N'LORRELIN.Notification.Rule', '1', 5, 60, 24, '4667C6F17B5BA0C009FC9A82D6F142E2', GETDATE(), 'D68C7DF86C60B72BC4B739644881A3B6', '5DCBFD23621BF68173B5FCFD4D04727C', '1', 1, 'A', '0', '0', '0', 'FAC57F8BE006CE5D1C22479AE82F2ADA'),
 	('21A9190D7ADB7912AF7D0F065CB42F37', N'LORRELIN.UpdateNotification.Rule', N'LORRELIN.UpdateNotification.Rule', '1', 5, 60, 24, '21A9190D7ADB7912AF7D0F065CB42F37', GETDATE(), 'D68C7DF86C60B72BC4B739644881A3B6', '5DCBFD23621BF68173B5FCFD4D04727C', '1', 1, 'A', '0', '0', '0', 'FAC57F8BE006CE5D1C22479AE82F2ADA'),
 	('43C6AC18D7D048728AA73EC68FC086E4', N'LORRELIN.EmailDigestNotification.Rule', N'LORRELIN.EmailDigestNotification.Rule', '1', 5, 60, 24, '43C6AC18D7D048728AA73EC68FC086E4', GETDATE(), 'D68C7DF86C60B72BC4B739644881A3B6', '5DCBFD23621BF68173B5FCFD4D04727C', '1', 1, 'A', '0', '0', '0', 'FAC57F8BE006CE5D1C22479AE82F2ADA');
+GO
+
+-- The conversion tasks' default OnConvert handler (the method id 083 names): 038's class that runs
+-- the method the handler's user data names on the task.
+INSERT INTO [innovator].[METHOD] ([ID], [KEYED_NAME], [NAME], [METHOD_TYPE], [METHOD_CODE], [EXECUTION_ALLOWED_TO], [CONFIG_ID], [CREATED_ON], [CREATED_BY_ID], [PERMISSION_ID], [IS_CURRENT], [GENERATION], [MAJOR_REV], [IS_RELEASED], [NOT_LOCKABLE], [NEW_VERSION], [ITEMTYPE]) VALUES
+	('9F6ABD00E4AC4A62A0ACE212EC152B68', N'InvokeMethodOnConvert', N'InvokeMethodOnConvert', N'Internal', N'Aras.Server.Conversion.Activities.InvokeMethodOnConvertMethod,Aras.Server.Conversion.Activities', 'A73B655731924CD0B027E4F4D5FCC0A9', '9F6ABD00E4AC4A62A0ACE212EC152B68', GETDATE(), 'D68C7DF86C60B72BC4B739644881A3B6', '5DCBFD23621BF68173B5FCFD4D04727C', '1', 1, 'A', '0', '0', '0', '87879A09B8044DE380D59DF22DE1867F');
 GO
 
 -- The file type of text files: the vault finds a file's type by the regular expressions of the file

@@ -286,10 +286,12 @@ namespace Aras.IOM
 
         #region Relationships
 
+        /// <summary>The item joins this item's relationships: what is set on it after is sent with this item.</summary>
         public Item addRelationship(Item item)
         {
             var relationships = Node()["Relationships"] ?? (XmlElement)node.AppendChild(dom.CreateElement("Relationships"));
             var imported = (XmlElement)relationships.AppendChild(dom.ImportNode(item.Node(), true));
+            (item.dom, item.node) = (dom, imported);
             return new Item(_connection, dom, imported);
         }
 

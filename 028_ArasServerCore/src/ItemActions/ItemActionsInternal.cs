@@ -273,7 +273,8 @@ namespace Aras.Server.Core
 
 		/// <summary>
 		/// Applies a nested Item (of a property or a relationship) as the request's items are applied,
-		/// a get when it has no action; answers the id of its first answered item. A fault stops the action.
+		/// a get when it has no action (by its id alone when it has one, as an item a get answered);
+		/// answers the id of its first answered item. A fault stops the action.
 		/// </summary>
 		private string ApplyNested(XmlElement nested)
 		{
@@ -282,6 +283,11 @@ namespace Aras.Server.Core
 			if (!item.HasAttribute("action"))
 			{
 				item.SetAttribute("action", "get");
+				if (item.HasAttribute("id"))
+				{
+					item.IsEmpty = true;
+					item.SetAttribute("select", "id");
+				}
 			}
 			else if (!item.HasAttribute("doGetItem") && !string.Equals(item.GetAttribute("action"), "get", StringComparison.OrdinalIgnoreCase))
 			{

@@ -21,7 +21,7 @@ namespace Backend.Tests.Jobs
         private const string SystemPermission = "5DCBFD23621BF68173B5FCFD4D04727C";
         private const string Schedule = "D0000000000000000000000000000001";
 
-        private static string[] Rows(InnovatorServerHost server, string sql, params string[] columns)
+        internal static string[] Rows(InnovatorServerHost server, string sql, params string[] columns)
         {
             using var rows = server.Database.ExecuteSelectCommand(sql);
             var result = new System.Collections.Generic.List<string>();
