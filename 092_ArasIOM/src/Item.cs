@@ -230,6 +230,8 @@ namespace Aras.IOM
             var property = Property(propertyName, null) ?? AddProperty(propertyName, null);
             property.IsEmpty = true;
             var imported = (XmlElement)property.AppendChild(dom.ImportNode(item.Node(), true));
+            // The item given is now the one in this item: what its callers add to it later joins this request.
+            (item.dom, item.node) = (dom, imported);
             return new Item(_connection, dom, imported);
         }
 
@@ -290,6 +292,7 @@ namespace Aras.IOM
         {
             var relationships = Node()["Relationships"] ?? (XmlElement)node.AppendChild(dom.CreateElement("Relationships"));
             var imported = (XmlElement)relationships.AppendChild(dom.ImportNode(item.Node(), true));
+            (item.dom, item.node) = (dom, imported);
             return new Item(_connection, dom, imported);
         }
 

@@ -342,6 +342,12 @@ namespace Aras.Server.Core
 					{
 						element.SetAttribute("keyed_name", keyedName);
 					}
+
+					// An item type's reference also carries its name, as 003's element event reads it.
+					if (target.Name == "ItemType" && _cacheItemType.TryGetItemType(CriteriaType.Id, element.InnerText) is ItemTypeInfo referenced)
+					{
+						element.SetAttribute("name", referenced.Name);
+					}
 				}
 			}
 
