@@ -146,7 +146,11 @@ namespace Aras.Server.Core
 					var requestDom = BaseXml.CreateNewXMLDocument(item.OuterXml);
 					_actionProcessor.Process(new ExecuteOnXxxServerEvent(itemType, requestDom, BaseXml.CreateNewXMLDocument(), "onBeforeGet", EventSpecificData.None, null));
 					var itemOutDom = BaseXml.CreateNewXMLDocument();
-					Get(requestDom.DocumentElement, true, 0, 0, false, itemOutDom.MakeBordersImplementation());
+					// The item type's onGet methods replace the get, running it through the event's BaseGetItem.
+					if (!_actionProcessor.Process(new ExecuteOnXxxServerEvent(itemType, requestDom, itemOutDom, "onGet", EventSpecificData.OnGet, new GetEventArgs(this, requestDom.DocumentElement))))
+					{
+						Get(requestDom.DocumentElement, true, 0, 0, false, itemOutDom.MakeBordersImplementation());
+					}
 					_actionProcessor.Process(new ExecuteOnXxxServerEvent(itemType, itemOutDom, BaseXml.CreateNewXMLDocument(), "onAfterGet", EventSpecificData.None, null));
 					// relas_only='1' answers the relationships of the items found in their place.
 					foreach (XmlNode found in item.GetAttribute("relas_only") == "1"
@@ -165,6 +169,31 @@ namespace Aras.Server.Core
 			catch (InnovatorServerException e)
 			{
 				e.ToSoapFault(outDom);
+			}
+		}
+
+		/// <summary>The onGet event's data: the get of the (possibly adjusted) request the method replaces.</summary>
+		private sealed class GetEventArgs : OnGetEventArgs
+		{
+			private readonly GetItemInternal _getItem;
+			private readonly XmlElement _request;
+
+			public GetEventArgs(GetItemInternal getItem, XmlElement request)
+			{
+				_getItem = getItem;
+				_request = request;
+			}
+
+			public override void BaseGetItem(XmlDocument outDom)
+			{
+				try
+				{
+					_getItem.Get(_request, true, 0, 0, false, outDom.MakeBordersImplementation());
+				}
+				catch (InnovatorServerException e) when (TemporaryFlagForIR058161PreventsExceptionThrownFromGetItem)
+				{
+					e.ToSoapFault(outDom);
+				}
 			}
 		}
 

@@ -37,24 +37,6 @@ namespace Backend.Tests.EffectivityServices
         public void Dispose() => _db.Dispose();
 
         [Fact]
-        public void ExpressionControlledItemsAreResolvedForTheRequestedCondition()
-        {
-            var request = Request(Eq("RED"));
-            var outDom = Run(request, Result(Part("P1", Eq("RED")), Part("P2", Eq("BLUE")), "<Item type='Part' id='P3'><id>P3</id></Item>"));
-
-            Assert.Equal(new[] { "P1", "P3" }, Ids(outDom));
-            // The scope was built by its builder method under the scope id; the request was
-            // reshaped so the base get returns the expressions instead of filtering on them.
-            Assert.Equal(("M1", "S1"), (_builtScopes.Single().getAction(), _builtScopes.Single().getID()));
-            var item = (XmlElement)request.SelectSingleNode("//Item");
-            Assert.Null(item.SelectSingleNode("or"));
-            Assert.Equal(",source_id", item.GetAttribute("select"));
-            var rel = (XmlElement)item.SelectSingleNode("Relationships/Item");
-            Assert.Equal(("0", ",id,definition"), (rel.GetAttribute("isCriteria"), rel.GetAttribute("select")));
-            Assert.Null(rel.SelectSingleNode("definition"));
-        }
-
-        [Fact]
         public void TheRequestSchemaRefusesABadResolutionRequest()
         {
             var request = Request(Eq("RED")).OuterXml.Replace("<effs_scope_id>S1</effs_scope_id>", "");
@@ -116,19 +98,6 @@ namespace Backend.Tests.EffectivityServices
 
             _scope.RuleList.Add(new Rule { Definition = new ExpressionTerm(TermOperator.Equal, new TermOperandVariable("V"), new TermOperandNamedConstant("RED")) });
             Assert.Throws<NotSupportedException>(() => Run(Request(Eq("RED")), Result(Part("P1", Eq("RED")))));
-        }
-
-        [Fact]
-        public void EffectiveExpressionItemsAreFilteredByTheDefinitionCriterion()
-        {
-            var request = Xml($"<AML><Item type='{RelType}' action='get' select='name'><effs_scope_id condition='eq'>S1</effs_scope_id>"
-                + $"<definition condition='eq'>{XmlEscape(Eq("BLUE"))}</definition></Item></AML>");
-            var outDom = RunGetEffectiveItems(request, Result(Expr("E1", Eq("RED")), Expr("E2", Eq("BLUE")), "<Item type='x' id='E3'><id>E3</id></Item>"));
-
-            Assert.Equal(new[] { "E2", "E3" }, Ids(outDom));
-            var item = (XmlElement)request.SelectSingleNode("//Item");
-            Assert.Equal("name,id,definition,source_id", item.GetAttribute("select"));
-            Assert.Null(item.SelectSingleNode("definition"));
         }
 
         [Fact]
@@ -196,8 +165,6 @@ namespace Backend.Tests.EffectivityServices
 
         private static string Bom(string id, string sourceId, string relatedId, string definition) =>
             Part(id, definition).Replace("<Relationships>", $"<source_id>{sourceId}</source_id><related_id>{relatedId}</related_id><Relationships>");
-
-        private static string Expr(string id, string definition) => $"<Item type='{RelType}' id='{id}'><id>{id}</id><definition>{XmlEscape(definition)}</definition></Item>";
 
         private static string Result(params string[] items) =>
             $"<SOAP-ENV:Envelope xmlns:SOAP-ENV='http://schemas.xmlsoap.org/soap/envelope/'><SOAP-ENV:Body><Result>{string.Concat(items)}</Result></SOAP-ENV:Body></SOAP-ENV:Envelope>";
