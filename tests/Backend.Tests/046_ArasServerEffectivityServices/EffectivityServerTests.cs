@@ -72,6 +72,10 @@ public override Scope BuildScope()
             Assert.Null(reply.SelectSingleNode("//faultstring")?.InnerText);
         }
 
+        private Task<XmlDocument> GetEffective(string numbers, string expression) => _server.SendSoapAsync("ApplyAML",
+            $"<AML><Item type='Document' action='get' select='item_number' where=\"[DOCUMENT].[ITEM_NUMBER] LIKE '{numbers}'\">"
+            + $"<or effsEnableResolutionTemporaryFlag='1'><Relationships><Item type='Document Effectivity Expression' action='get'>{expression}</Item></Relationships></or></Item></AML>");
+
         [Fact]
         public async Task GetDocuments_WithTheResolutionFlag_AnswersTheDocumentsEffectiveForTheCondition()
         {
@@ -79,9 +83,7 @@ public override Scope BuildScope()
             await AddDocument("EFF-BLUE", "Blue");
             await AddDocument("EFF-ANY", null);
 
-            var reply = await _server.SendSoapAsync("ApplyAML", "<AML><Item type='Document' action='get' select='item_number' where=\"[DOCUMENT].[ITEM_NUMBER] LIKE 'EFF-%'\">"
-                + "<or effsEnableResolutionTemporaryFlag='1'><Relationships><Item type='Document Effectivity Expression' action='get'>"
-                + $"<effs_scope_id>{Scope}</effs_scope_id><definition>{Is("Red")}</definition></Item></Relationships></or></Item></AML>");
+            var reply = await GetEffective("EFF-%", $"<effs_scope_id>{Scope}</effs_scope_id><definition>{Is("Red")}</definition>");
 
             Assert.Null(reply.SelectSingleNode("//faultstring")?.InnerText);
             var documents = reply.SelectNodes("//Result/Item/item_number").Cast<XmlElement>().Select(number => number.InnerText);
@@ -100,6 +102,18 @@ public override Scope BuildScope()
             Assert.Null(reply.SelectSingleNode("//faultstring")?.InnerText);
             var documents = reply.SelectNodes("//Result/Item/source_id/@keyed_name").Cast<XmlAttribute>().Select(document => document.Value);
             Assert.Equal(new[] { "EXP-BLUE" }, documents.Where(number => number.StartsWith("EXP-")));
+        }
+
+        [Fact]
+        public async Task GetDocuments_RefuseAnotherConditionThanEquality_AndAnswerNoItemsWhenNoneHolds()
+        {
+            await AddDocument("NONE-BLUE", "Blue");
+
+            var greater = await GetEffective("NONE-%", $"<effs_scope_id>{Scope}</effs_scope_id><definition>{Is("Red").Replace("EQ", "GE")}</definition>");
+            var none = await GetEffective("NONE-%", $"<effs_scope_id>{Scope}</effs_scope_id><definition>{Is("Red")}</definition>");
+
+            Assert.Contains("GreaterOrEqual term operator isn't supported", greater.SelectSingleNode("//faultstring")?.InnerText);
+            Assert.Contains("No items of type 'Document' found", none.SelectSingleNode("//faultstring")?.InnerText);
         }
     }
 }

@@ -58,15 +58,6 @@ namespace Backend.Tests.EffectivityServices
         }
 
         [Fact]
-        public void WhenNoItemResolvesTheAnswerIsTheNoItemsFault()
-        {
-            var outDom = Run(Request(Eq("RED")), Result(Part("P2", Eq("BLUE"))));
-
-            Assert.Equal(FaultCodes.GetItem_NoItemsFound, outDom.SelectSingleNode("//faultcode").InnerText);
-            Assert.Contains("No items of type 'Part' found", outDom.SelectSingleNode("//faultstring").InnerText);
-        }
-
-        [Fact]
         public void ChildrenOfAnUnresolvedParentAreDroppedWithIt()
         {
             var request = Request(Eq("RED"));
@@ -91,11 +82,8 @@ namespace Backend.Tests.EffectivityServices
         }
 
         [Fact]
-        public void OnlyEqualityIsAcceptedInTheRequestedConditionAndScopesWithRulesAreRefused()
+        public void ScopesWithRulesAreRefused()
         {
-            var ge = "<expression><GE><variable id='V'/><named-constant id='RED'/></GE></expression>";
-            Assert.Throws<NotSupportedException>(() => Run(Request(ge), Result(Part("P1", Eq("RED")))));
-
             _scope.RuleList.Add(new Rule { Definition = new ExpressionTerm(TermOperator.Equal, new TermOperandVariable("V"), new TermOperandNamedConstant("RED")) });
             Assert.Throws<NotSupportedException>(() => Run(Request(Eq("RED")), Result(Part("P1", Eq("RED")))));
         }
