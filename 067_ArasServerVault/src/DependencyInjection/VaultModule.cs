@@ -29,6 +29,11 @@ namespace Aras.Server.Vault.DependencyInjection
             // One per request, so the vault token it keeps stays with that request.
             builder.RegisterType<VaultServerHelper>().As<IVaultServerHelper>().InstancePerLifetimeScope();
             builder.RegisterType<TempContextAuthenticationBrokerImplementation>().As<ITempContextAuthenticationBrokerImplementation>();
+            // The file representations that the representations' events and 065's file selectors use.
+            builder.RegisterType<FileRepresentations.FileRepresentation>().As<FileRepresentations.IFileRepresentation>();
+            builder.RegisterType<FileRepresentations.CacheFileRepresentations>().As<FileRepresentations.ICacheFileRepresentations>();
+            builder.RegisterType<FileRepresentations.FileRepresentationXProperties>().As<FileRepresentations.IFileRepresentationXProperties>();
+            builder.RegisterType<FileRepresentations.FileRepresentationPermissions>().As<FileRepresentations.IFileRepresentationPermissions>();
         }
     }
 }
