@@ -371,7 +371,7 @@ namespace Aras.Server.Core
 		/// Runs the action on a new connection of its own, outside this connection's transaction, so
 		/// what it writes is committed whatever becomes of that transaction.
 		/// </summary>
-		public void ExecuteAsRegularInSeparateConnectionPool(Action action)
+		public virtual void ExecuteAsRegularInSeparateConnectionPool(Action action)
 		{
 			DbConnection connection = _connection;
 			DbTransaction transaction = _transaction;

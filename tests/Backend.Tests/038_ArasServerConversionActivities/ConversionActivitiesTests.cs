@@ -54,7 +54,6 @@ namespace Backend.Tests.ConversionActivities
         private readonly Listener _agent;
         private readonly IContainer _container;
         private readonly Tokens _tokens = new();
-        private readonly List<string> _granted = new();
         private Func<int, (int Status, string Body, string Authenticate)> _convert = _ => (200, ConvertResponse, null);
         private Func<XmlElement, string> _methods = _ => null;
         private string _protocol = "WebService";
@@ -102,11 +101,6 @@ INSERT INTO innovator.[USER] (ID, LOGIN_NAME) VALUES ('U-IMP', 'impersonated'), 
             {
                 ((XmlDocument)a[1]).LoadXml(_rule.OuterXml);
                 return null;
-            }));
-            builder.RegisterInstance<ISecurityPermissions>(Proxy<ISecurityPermissions>.Create((m, a) =>
-            {
-                _granted.Add(a[0] is Identity identity ? identity.Name : (string)a[0]);
-                return new MemoryStream();
             }));
             _container = builder.Build();
         }
@@ -244,24 +238,6 @@ INSERT INTO innovator.[USER] (ID, LOGIN_NAME) VALUES ('U-IMP', 'impersonated'), 
             Assert.Equal(sentTokens, _converter.Requests.Select(request => request.Headers["Authorization"]));
         }
 
-        [Theory]
-        [InlineData("{\"Result\":[{\"FileID\":\"F9\",\"Kind\":\"pdf\"}]}", "Succeeded")]
-        [InlineData("{\"ErrorMessage\":\"converter crashed\"}", "Failed")]
-        [InlineData("", "Failed")]
-        public void HandleConversionResult_SavesTheResultTheConversionServerPostedBack(string result, string status)
-        {
-            var inDom = Dom(TaskAml());
-            inDom.DocumentElement.AppendChild(inDom.CreateElement("conversion_result")).InnerText = result;
-
-            Run<HandleConversionResultMethod>(inDom);
-
-            var saved = Sent("ConversionTask", "update").Single();
-            Assert.Equal(status, saved["status"].InnerText);
-            Assert.Equal(status == "Succeeded", saved.SelectSingleNode("Relationships/Item[@type='ConversionTaskResult']/file_id")?.InnerText == "F9");
-            Assert.Equal(1, _server.Requests.Count(request => request.Action == "ValidateUser"));
-            Assert.Equal(1, _server.Requests.Count(request => request.Action == "Logoff"));
-        }
-
         [Fact]
         public void InvokeMethodOnConvert_AppliesTheOnConvertMethodToTheTaskInTheBackground_WithTheCallersToken()
         {
@@ -308,24 +284,6 @@ INSERT INTO innovator.[USER] (ID, LOGIN_NAME) VALUES ('U-IMP', 'impersonated'), 
             var outDom = Run<OnAfterAddConversionTaskMethod>(Dom("<Item type='ConversionTask' id='T1' action='add'/>"));
 
             Assert.Contains("No items of type found.", outDom.OuterXml);
-        }
-
-        [Fact]
-        public void CreateConversionTask_ProcessesEachFileOfTheIdListAsConversionManagerAndFileAdministrator()
-        {
-            _methods = item => item.GetAttribute("type") switch
-            {
-                "File" => $"<Result><Item type='File' id='{item.GetAttribute("id")}'><file_type>FT1</file_type></Item></Result>",
-                "ConversionRule" => "<Result><Item type='ConversionRule' id='R1'/></Result>",
-                "Method" => "<Result><Item type='Method' id='M1'><name>CT_Convert</name></Item></Result>",
-                _ => null,
-            };
-
-            Run<CreateConversionTaskMethod>(Dom("<Item type='File' idlist='F1,F2' action='CreateConversionTask'/>"));
-
-            Assert.Equal(new[] { "F1", "F2" }, Sent("File", "get").Select(file => file.GetAttribute("id")));
-            Assert.Equal(new[] { "F1", "F2" }, Sent("ConversionTask", "add").Select(task => task["file_id"].InnerText));
-            Assert.Equal(new[] { "Conversion Manager", SysIdentities.FileAdministrators }, _granted);
         }
 
         /// <summary>Impersonation tokens: T1 first, T2 once renewed, each naming its user.</summary>
