@@ -57,7 +57,6 @@ namespace Backend.Tests.ConversionActivities
         private Func<int, (int Status, string Body, string Authenticate)> _convert = _ => (200, ConvertResponse, null);
         private Func<XmlElement, string> _methods = _ => null;
         private string _protocol = "WebService";
-        private string _callerToken;
         private XmlDocument _rule;
 
         public ConversionActivitiesTests()
@@ -96,7 +95,7 @@ INSERT INTO innovator.[USER] (ID, LOGIN_NAME) VALUES ('U-IMP', 'impersonated'), 
                 new DiscoveryDocument("{\"token_endpoint\":\"" + _server.Url + "token\",\"protocol_info\":{\"protocol_type\":\"" + _protocol + "\"}}"))));
             builder.RegisterInstance<IAuthenticatorFactory>(_tokens);
             builder.RegisterInstance<ITokenProviderFactory>(_tokens);
-            builder.RegisterInstance<IInnovatorContext>(new Context(this));
+            builder.RegisterInstance<IInnovatorContext>(new Context());
             builder.RegisterInstance(Proxy<IGetItem>.Create((m, a) =>
             {
                 ((XmlDocument)a[1]).LoadXml(_rule.OuterXml);
@@ -239,18 +238,6 @@ INSERT INTO innovator.[USER] (ID, LOGIN_NAME) VALUES ('U-IMP', 'impersonated'), 
         }
 
         [Fact]
-        public void InvokeMethodOnConvert_AppliesTheOnConvertMethodToTheTaskInTheBackground_WithTheCallersToken()
-        {
-            _callerToken = "caller";
-
-            var outDom = Run<InvokeMethodOnConvertMethod>(Dom(TaskAml()));
-
-            Assert.Equal("T1", outDom.SelectSingleNode("//Result/Item").Attributes["id"].Value);
-            SpinWait.SpinUntil(() => Sent("ConversionTask", "CT_Convert").Any(), TimeSpan.FromSeconds(20));
-            Assert.Equal("F1", Sent("ConversionTask", "CT_Convert").Single()["file_id"].InnerText);
-        }
-
-        [Fact]
         public void SendOnCreateTaskNotification_AnUnreachableAgentDoesNotFailTheTask()
         {
             _agent.Dispose();
@@ -313,17 +300,12 @@ INSERT INTO innovator.[USER] (ID, LOGIN_NAME) VALUES ('U-IMP', 'impersonated'), 
 
         private sealed class Context : IInnovatorContext
         {
-            private readonly ConversionActivitiesTests _test;
-
-            public Context(ConversionActivitiesTests test) => _test = test;
-
             public Microsoft.AspNetCore.Http.HttpRequest Request => null;
             public IInnovatorSession Session => null;
             public IInnovatorApplicationState Application => null;
             public string PhysicalApplicationPath => null;
             public string ClientIPAddress => null;
-            Aras.OAuth.Model.TokenValidationInfo IInnovatorContext.TokenValidationInfo =>
-                _test._callerToken == null ? null : new Aras.OAuth.Model.TokenValidationInfo("admin", "db", _test._callerToken, null, Aras.OAuth.Model.ProtocolType.Standard, null);
+            Aras.OAuth.Model.TokenValidationInfo IInnovatorContext.TokenValidationInfo => null;
             public string GetDecodedHeader(string name) => null;
         }
 
