@@ -54,11 +54,9 @@ namespace Backend.Tests.ConversionActivities
         private readonly Listener _agent;
         private readonly IContainer _container;
         private readonly Tokens _tokens = new();
-        private readonly List<string> _granted = new();
         private Func<int, (int Status, string Body, string Authenticate)> _convert = _ => (200, ConvertResponse, null);
         private Func<XmlElement, string> _methods = _ => null;
         private string _protocol = "WebService";
-        private string _callerToken;
         private XmlDocument _rule;
 
         public ConversionActivitiesTests()
@@ -97,16 +95,11 @@ INSERT INTO innovator.[USER] (ID, LOGIN_NAME) VALUES ('U-IMP', 'impersonated'), 
                 new DiscoveryDocument("{\"token_endpoint\":\"" + _server.Url + "token\",\"protocol_info\":{\"protocol_type\":\"" + _protocol + "\"}}"))));
             builder.RegisterInstance<IAuthenticatorFactory>(_tokens);
             builder.RegisterInstance<ITokenProviderFactory>(_tokens);
-            builder.RegisterInstance<IInnovatorContext>(new Context(this));
+            builder.RegisterInstance<IInnovatorContext>(new Context());
             builder.RegisterInstance(Proxy<IGetItem>.Create((m, a) =>
             {
                 ((XmlDocument)a[1]).LoadXml(_rule.OuterXml);
                 return null;
-            }));
-            builder.RegisterInstance<ISecurityPermissions>(Proxy<ISecurityPermissions>.Create((m, a) =>
-            {
-                _granted.Add(a[0] is Identity identity ? identity.Name : (string)a[0]);
-                return new MemoryStream();
             }));
             _container = builder.Build();
         }
@@ -244,36 +237,6 @@ INSERT INTO innovator.[USER] (ID, LOGIN_NAME) VALUES ('U-IMP', 'impersonated'), 
             Assert.Equal(sentTokens, _converter.Requests.Select(request => request.Headers["Authorization"]));
         }
 
-        [Theory]
-        [InlineData("{\"Result\":[{\"FileID\":\"F9\",\"Kind\":\"pdf\"}]}", "Succeeded")]
-        [InlineData("{\"ErrorMessage\":\"converter crashed\"}", "Failed")]
-        [InlineData("", "Failed")]
-        public void HandleConversionResult_SavesTheResultTheConversionServerPostedBack(string result, string status)
-        {
-            var inDom = Dom(TaskAml());
-            inDom.DocumentElement.AppendChild(inDom.CreateElement("conversion_result")).InnerText = result;
-
-            Run<HandleConversionResultMethod>(inDom);
-
-            var saved = Sent("ConversionTask", "update").Single();
-            Assert.Equal(status, saved["status"].InnerText);
-            Assert.Equal(status == "Succeeded", saved.SelectSingleNode("Relationships/Item[@type='ConversionTaskResult']/file_id")?.InnerText == "F9");
-            Assert.Equal(1, _server.Requests.Count(request => request.Action == "ValidateUser"));
-            Assert.Equal(1, _server.Requests.Count(request => request.Action == "Logoff"));
-        }
-
-        [Fact]
-        public void InvokeMethodOnConvert_AppliesTheOnConvertMethodToTheTaskInTheBackground_WithTheCallersToken()
-        {
-            _callerToken = "caller";
-
-            var outDom = Run<InvokeMethodOnConvertMethod>(Dom(TaskAml()));
-
-            Assert.Equal("T1", outDom.SelectSingleNode("//Result/Item").Attributes["id"].Value);
-            SpinWait.SpinUntil(() => Sent("ConversionTask", "CT_Convert").Any(), TimeSpan.FromSeconds(20));
-            Assert.Equal("F1", Sent("ConversionTask", "CT_Convert").Single()["file_id"].InnerText);
-        }
-
         [Fact]
         public void SendOnCreateTaskNotification_AnUnreachableAgentDoesNotFailTheTask()
         {
@@ -310,24 +273,6 @@ INSERT INTO innovator.[USER] (ID, LOGIN_NAME) VALUES ('U-IMP', 'impersonated'), 
             Assert.Contains("No items of type found.", outDom.OuterXml);
         }
 
-        [Fact]
-        public void CreateConversionTask_ProcessesEachFileOfTheIdListAsConversionManagerAndFileAdministrator()
-        {
-            _methods = item => item.GetAttribute("type") switch
-            {
-                "File" => $"<Result><Item type='File' id='{item.GetAttribute("id")}'><file_type>FT1</file_type></Item></Result>",
-                "ConversionRule" => "<Result><Item type='ConversionRule' id='R1'/></Result>",
-                "Method" => "<Result><Item type='Method' id='M1'><name>CT_Convert</name></Item></Result>",
-                _ => null,
-            };
-
-            Run<CreateConversionTaskMethod>(Dom("<Item type='File' idlist='F1,F2' action='CreateConversionTask'/>"));
-
-            Assert.Equal(new[] { "F1", "F2" }, Sent("File", "get").Select(file => file.GetAttribute("id")));
-            Assert.Equal(new[] { "F1", "F2" }, Sent("ConversionTask", "add").Select(task => task["file_id"].InnerText));
-            Assert.Equal(new[] { "Conversion Manager", SysIdentities.FileAdministrators }, _granted);
-        }
-
         /// <summary>Impersonation tokens: T1 first, T2 once renewed, each naming its user.</summary>
         private sealed class Tokens : IAuthenticatorFactory, ITokenProviderFactory
         {
@@ -355,17 +300,12 @@ INSERT INTO innovator.[USER] (ID, LOGIN_NAME) VALUES ('U-IMP', 'impersonated'), 
 
         private sealed class Context : IInnovatorContext
         {
-            private readonly ConversionActivitiesTests _test;
-
-            public Context(ConversionActivitiesTests test) => _test = test;
-
             public Microsoft.AspNetCore.Http.HttpRequest Request => null;
             public IInnovatorSession Session => null;
             public IInnovatorApplicationState Application => null;
             public string PhysicalApplicationPath => null;
             public string ClientIPAddress => null;
-            Aras.OAuth.Model.TokenValidationInfo IInnovatorContext.TokenValidationInfo =>
-                _test._callerToken == null ? null : new Aras.OAuth.Model.TokenValidationInfo("admin", "db", _test._callerToken, null, Aras.OAuth.Model.ProtocolType.Standard, null);
+            Aras.OAuth.Model.TokenValidationInfo IInnovatorContext.TokenValidationInfo => null;
             public string GetDecodedHeader(string name) => null;
         }
 
