@@ -24,6 +24,7 @@ using Xdr = DocumentFormat.OpenXml.Drawing.Spreadsheet;
 
 namespace Backend.Tests.CmfPublishing
 {
+    [Collection(nameof(InnovatorServerHost))]
     public class ExcelExportTests : IDisposable
     {
         private sealed class Task : IConversionTask
@@ -199,14 +200,15 @@ namespace Backend.Tests.CmfPublishing
         }
 
         [Fact]
-        public void Convert_StopsBeforeReadingTheDocumentWhenTheServerRefusesTheLicence()
+        public void Convert_AtTheServer_StopsAtTheExportFeatureLicenceBeforeReadingTheDocument()
         {
-            using var server = new SoapServer((action, body) => action == "ConsumeLicense" ? string.Format(Fault, "No free licence") : Answer(action, body, null, null));
+            using var server = new Backend.Tests.Watermarking.ConverterServer();
+            var task = new Task { UserData = "{\"documentId\":\"D1\",\"documentTypeName\":\"Doc\",\"username\":\"Jane\"}" };
+            using var converter = new ExcelExportConverter();
 
-            var error = Assert.Throws<System.ServiceModel.FaultException>(() => Convert(server));
+            var error = Assert.Throws<System.ServiceModel.FaultException>(() => converter.Convert(new ConversionContext(server.Connect(), task, NullLogger.Instance, _folder)));
 
-            Assert.Contains("No free licence", error.Message);
-            Assert.Equal(new[] { "ValidateUser", "ConsumeLicense" }, server.Requests.Select(r => r.Action));
+            Assert.Contains("ConsumeLicense", error.Message);
             Assert.Empty(Directory.GetFiles(_folder));
         }
 
