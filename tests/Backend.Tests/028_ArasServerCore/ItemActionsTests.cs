@@ -198,7 +198,7 @@ namespace Backend.Tests.ArasServerCore
 
             Assert.False(added.isError(), added.isError() ? added.getErrorString() : null);
             Assert.Equal(("P-500", Admin), (added.getProperty("keyed_name"), locked.getProperty("locked_by_id")));
-            Assert.Equal("SigningCertificatePreExpiredTitle", notices.GetValue<string>("TITLE"));
+            Assert.Equal("The signing certificate expires soon.", notices.GetValue<string>("TITLE"));
         }
 
         private sealed class Token(string token) : ITokenProvider

@@ -12,7 +12,7 @@ namespace Backend.Tests.Sequence
         private static Task<XmlDocument> GetNextSequence(InnovatorServerHost server, string item) => server.SendSoapAsync("GetNextSequence", item);
 
         [Fact]
-        public async Task GetNextSequence_StepsTheValueAndWritesItPaddedBetweenPrefixAndSuffix_AndWritesAFaultWhenTheSequenceCannotBeHad()
+        public async Task GetNextSequence_StepsTheValueAndWritesItPaddedBetweenPrefixAndSuffix_AndWritesAFaultSentenceWhenTheSequenceCannotBeHad()
         {
             using var server = new InnovatorServerHost(InnovatorServerHost.PassFrameworkLicence);
             await server.SendSoapAsync("ApplyAML", "<AML><Item type='Sequence' action='add' id='F0000000000000000000000000000001'><name>Part Number</name>"
@@ -23,10 +23,11 @@ namespace Backend.Tests.Sequence
 
             Assert.Equal("P-00009-A", byName.SelectSingleNode("//Result").InnerText);
             Assert.Equal("P-00011-A", byId.SelectSingleNode("//Result").InnerText);
-            foreach (var item in new[] { "<Item><name>Document</name></Item>", "<Item id='F0000000000000000000000000000009'/>", "<Item/>" })
+            foreach (var (item, message) in new[] { ("<Item><name>Document</name></Item>", "The sequence Document is not found."),
+                ("<Item id='F0000000000000000000000000000009'/>", "The sequence is corrupted."), ("<Item/>", "The sequence's name or id is not given.") })
             {
                 var fault = await GetNextSequence(server, item);
-                Assert.NotNull(fault.SelectSingleNode("//faultstring"));
+                Assert.Equal(message, fault.SelectSingleNode("//faultstring")?.InnerText);
                 Assert.Null(fault.SelectSingleNode("//Result"));
             }
         }

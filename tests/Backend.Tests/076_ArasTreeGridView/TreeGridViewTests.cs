@@ -156,7 +156,7 @@ namespace Backend.Tests.TreeGridView
             var noBuilderMethod = await GetTreeGridData(server, "");
 
             Assert.NotNull(childAndJoin.SelectSingleNode("//faultstring"));
-            Assert.Contains("rb_MissingBuilderMethod", noBuilderMethod.SelectSingleNode("//faultstring")?.InnerText);
+            Assert.Contains("A column's builder method is not given.", noBuilderMethod.SelectSingleNode("//faultstring")?.InnerText);
         }
 
         [Fact]
