@@ -1,0 +1,112 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using System.Text;
+using System.Text.Json;
+using System.Threading.Tasks;
+using Backend.Tests.Support;
+using Microsoft.AspNetCore.TestHost;
+using Microsoft.Extensions.Hosting;
+using Xunit;
+
+namespace Backend.Tests.VaultServer;
+
+/// <summary>
+/// The vault server (077) as its Program builds it, with its shipped plug-ins (the simple upload), working
+/// for the server (027) and the OAuth server (013), each as its own Program composes it and listening on
+/// 127.0.0.1, on the shipped database: its files go to the shipped vault Default, and the simple upload
+/// asks the server's ws/$token as the shipped vault administrator vadmin.
+/// </summary>
+[Collection(nameof(InnovatorServerHost))]
+public sealed class VaultProgramsTests : IDisposable
+{
+    private readonly string _serverUrl = InnovatorServerHost.FreeLoopbackUrl();
+    private readonly string _oauthUrl = InnovatorServerHost.FreeLoopbackUrl();
+    private readonly string _root = Directory.CreateTempSubdirectory("vault").FullName;
+    private readonly InnovatorServerHost _server;
+    private readonly OAuthServerHost _oauth;
+    private readonly IHost _vault;
+    private readonly HttpClient _vaultClient;
+
+    public VaultProgramsTests()
+    {
+        _server = new InnovatorServerHost(InnovatorServerHost.PassFrameworkLicence, new Dictionary<string, string>
+        {
+            ["OAuthServers:OAuthServer"] = _oauthUrl,
+            ["OAuthClient:ServerLocation:Url"] = _oauthUrl,
+            ["OperatingParameters:innovator_server_loopback_url"] = _serverUrl + "InnovatorServer.aspx",
+        }, _serverUrl);
+        using var rsa = RSA.Create(2048);
+        var vaultCertificate = new CertificateRequest("CN=VaultServer", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
+            .CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(365));
+        _oauth = new OAuthServerHost(_serverUrl + "InnovatorServer.aspx", _server.SigningCertificate, url: _oauthUrl, vaultCertificate: vaultCertificate);
+        File.WriteAllBytes(Path.Combine(_root, "oauth.crt"), _server.SigningCertificate.Export(X509ContentType.Cert));
+        File.WriteAllBytes(Path.Combine(_root, "vault.pfx"), vaultCertificate.Export(X509ContentType.Pfx));
+        File.WriteAllText("vault.config", "<configuration><configSections><section name='mimeTypeModule' type='Aras.Vault.Core.MimeTypeModuleConfigurationSection, Aras.Vault.Server'/></configSections><mimeTypeModule><mimeTypes/></mimeTypeModule></configuration>");
+        var settings = VaultServerSettings.Create(_serverUrl + "InnovatorServer.aspx", _root, Path.Combine(_root, "oauth.crt"), Path.Combine(_root, "vault.pfx"));
+        _vault = Aras.Vault.Server.Program.CreateHostBuilder(settings.Select(setting => "--" + setting.Key + "=" + setting.Value).ToArray())
+            .ConfigureWebHost(w => w.UseTestServer(o => o.AllowSynchronousIO = true))
+            .Start();
+        _vaultClient = _vault.GetTestClient();
+    }
+
+    public void Dispose()
+    {
+        _vault.Dispose();
+        _oauth.Dispose();
+        _server.Dispose();
+        Directory.Delete(_root, true);
+    }
+
+    private static string FileId(int n) => "B" + n.ToString("X31");
+
+    private HttpRequestMessage AsAdmin(HttpRequestMessage request)
+    {
+        request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", _server.CreateToken("Backend"));
+        return request;
+    }
+
+    [Fact]
+    public async Task TwoFilesUploadedThroughTheVault_AreLocatedInTheVaultDefault_AndDownloadedAgainWithTheBrokersTokens()
+    {
+        var form = new MultipartFormDataContent { { new StringContent($"<AML><Item type='File' action='add' id='{FileId(1)}'><filename>a.txt</filename></Item>"
+            + $"<Item type='File' action='add' id='{FileId(2)}'><filename>b.txt</filename></Item></AML>"), "XMLdata" } };
+        form.Add(new StringContent("first file"), FileId(1), "a.txt");
+        form.Add(new StringContent("second file"), FileId(2), "b.txt");
+        var upload = AsAdmin(new HttpRequestMessage(HttpMethod.Post, "/VaultServer.aspx") { Content = form });
+        upload.Headers.Add("SOAPAction", "ApplyAML");
+
+        var uploaded = await _vaultClient.SendAsync(upload);
+
+        Assert.Equal(HttpStatusCode.OK, uploaded.StatusCode);
+        var located = await _server.SendSoapAsync("ApplyAML", $"<AML><Item type='File' action='get' id='{FileId(2)}' select='filename'>"
+            + "<Relationships><Item type='Located' action='get' select='related_id(name)'/></Relationships></Item></AML>");
+        Assert.Equal("Default", located.SelectSingleNode("//Item[@type='Located']/related_id/Item/name")?.InnerText);
+        var downloaded = new List<string>();
+        foreach (var id in new[] { FileId(1), FileId(2) })
+        {
+            using var issued = await _server.Client.PostAsync("/AuthenticationBroker.asmx/GetFileDownloadToken",
+                new StringContent("{\"param\":{\"fileId\":\"" + id + "\",\"dbName\":\"Backend\"}}", Encoding.UTF8, "application/json"));
+            var token = JsonDocument.Parse(await issued.Content.ReadAsStringAsync()).RootElement.GetProperty("d").GetString();
+            downloaded.Add(await _vaultClient.GetStringAsync($"/VaultServer.aspx?fileId={id}&fileName=f.txt&dbName=Backend&token={token}"));
+        }
+        Assert.Equal(new[] { "first file", "second file" }, downloaded);
+    }
+
+    [Fact]
+    public async Task SimpleUpload_AsksTheServerForTheUsersVaultToken_AsTheShippedVaultAdministrator_AndStoresTheFile()
+    {
+        var response = await _vaultClient.SendAsync(AsAdmin(new HttpRequestMessage(HttpMethod.Post, $"/File?file_name=c.txt&file_id={FileId(3)}") { Content = new StringContent("simple upload") }));
+
+        Assert.Equal($"{{\"file_id\":\"{FileId(3)}\",\"error_string\":null}}", await response.Content.ReadAsStringAsync());
+        Assert.Equal("simple upload", File.ReadAllText(Directory.GetFiles(Path.Combine(_root, "Backend"), "c.txt", SearchOption.AllDirectories).Single()));
+        var file = await _server.SendSoapAsync("ApplyAML", $"<AML><Item type='File' action='get' id='{FileId(3)}' select='filename,created_by_id'/></AML>");
+        Assert.Equal(("c.txt", "D68C7DF86C60B72BC4B739644881A3B6"), (file.SelectSingleNode("//Result/Item/filename")?.InnerText, file.SelectSingleNode("//Result/Item/created_by_id")?.InnerText));
+    }
+}
