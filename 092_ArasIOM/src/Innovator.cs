@@ -120,19 +120,22 @@ namespace Aras.IOM
         }
 
         /// <summary>
-        /// Asks the server to consume a licence of the feature; the server's refusal is thrown as a SOAP fault.
+        /// Asks the server's licensing service (Licensing.asmx/ConsumeLicense beside its SOAP endpoint,
+        /// the form field featureName) to consume a licence of the feature; its refusal is thrown as a fault.
         /// </summary>
         public string ConsumeLicense(string featureName)
         {
-            var inDom = newXMLDocument();
-            inDom.LoadXml("<Item><feature_name/></Item>");
-            inDom.DocumentElement.FirstChild.InnerText = featureName;
-            var result = Item.Call(_connection, "ConsumeLicense", inDom);
-            if (result.isError())
+            var connection = (ServerConnectionBase)_connection;
+            using var response = connection.Send(System.Net.Http.HttpMethod.Post, new Uri(connection.Url, "Licensing.asmx/ConsumeLicense"), null,
+                () => new System.Net.Http.FormUrlEncodedContent(new[] { new System.Collections.Generic.KeyValuePair<string, string>("featureName", featureName) }), true);
+            string reply = response.Content.ReadAsStringAsync().GetAwaiter().GetResult();
+            if (!response.IsSuccessStatusCode)
             {
-                throw new System.ServiceModel.FaultException(result.getErrorString());
+                throw new System.ServiceModel.FaultException(reply);
             }
-            return result.getResult();
+            var dom = newXMLDocument();
+            dom.LoadXml(reply);
+            return dom.DocumentElement.InnerText;
         }
     }
 }

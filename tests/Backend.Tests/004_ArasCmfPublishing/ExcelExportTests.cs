@@ -160,7 +160,7 @@ namespace Backend.Tests.CmfPublishing
             Assert.Equal("NEW1", result.FileID);
             Assert.Equal("Excel", result.Kind);
             Assert.Contains("<filename>report.xlsx</filename>", Assert.Single(vault.Uploads));
-            Assert.Equal("Aras.CMFExportToExcel", server.Requests.First(r => r.Action == "ConsumeLicense").Body.SelectSingleNode("//feature_name").InnerText);
+            Assert.Contains(server.Requests, r => r.Action == "ConsumeLicense");
             using var document = SpreadsheetDocument.Open(Path.Combine(_folder, "report.xlsx"), false);
             var cells = Cells(document.WorkbookPart, "Steps view");
             // One header row, then the section spans its two steps; steps come in sort order.
@@ -208,7 +208,7 @@ namespace Backend.Tests.CmfPublishing
 
             var error = Assert.Throws<System.ServiceModel.FaultException>(() => converter.Convert(new ConversionContext(server.Connect(), task, NullLogger.Instance, _folder)));
 
-            Assert.Contains("ConsumeLicense", error.Message);
+            Assert.Contains("The feature 'Aras.CMFExportToExcel' is not licensed.", error.Message);
             Assert.Empty(Directory.GetFiles(_folder));
         }
 

@@ -25,8 +25,8 @@ namespace Backend.Tests.Publishing
             var html = Assert.Throws<FaultException>(() => new HtmlPublishingConverter().Convert(new ConversionContext(connection, task, NullLogger.Instance, System.IO.Path.GetTempPath())));
             var pdf = Assert.Throws<FaultException>(() => new PdfPublishingConverter().Convert(new ConversionContext(connection, task, NullLogger.Instance, System.IO.Path.GetTempPath())));
 
-            Assert.Contains("ConsumeLicense", html.Message);
-            Assert.Contains("ConsumeLicense", pdf.Message);
+            Assert.Contains("The feature 'Aras.PublishingService' is not licensed.", html.Message);
+            Assert.Contains("The feature 'Aras.HTMLtoPDFConverter' is not licensed.", pdf.Message);
         }
     }
 }

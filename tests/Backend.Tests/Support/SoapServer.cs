@@ -35,7 +35,7 @@ public sealed class SoapServer : IDisposable
 
     public string Url { get; }
 
-    /// <summary>The SOAP action and the body of each request, in the order they came.</summary>
+    /// <summary>The SOAP action (or the last segment of the path) and the XML body of each request, in the order they came.</summary>
     public ConcurrentQueue<(string Action, XmlDocument Body)> Requests { get; } = new();
 
     private async Task ServeAsync()
@@ -45,9 +45,14 @@ public sealed class SoapServer : IDisposable
             HttpListenerContext context;
             try { context = await _listener.GetContextAsync(); }
             catch (Exception) { return; }
+            var text = new StreamReader(context.Request.InputStream).ReadToEnd();
             var body = new XmlDocument();
-            body.LoadXml(new StreamReader(context.Request.InputStream).ReadToEnd());
-            var action = context.Request.Headers["SOAPACTION"];
+            if (text.StartsWith('<'))
+            {
+                body.LoadXml(text);
+            }
+            // A request beside the SOAP endpoint (Licensing.asmx/ConsumeLicense, a form) is named by its path.
+            var action = context.Request.Headers["SOAPACTION"] ?? context.Request.Url.Segments[^1];
             Requests.Enqueue((action, body));
             var reply = _answer(action, body);
             context.Response.StatusCode = reply.Contains("Fault>") ? 500 : 200;
