@@ -1480,6 +1480,34 @@ INSERT INTO [innovator].[METHOD] ([ID], [KEYED_NAME], [NAME], [METHOD_TYPE], [ME
 	('E5D1C0A2B3F44E6A8C9D0E1F2A3B4C03', N'VCN_CreateSendEmailDigest', N'VCN_CreateSendEmailDigest', N'Internal', N'Aras.Server.LORRELIN.CreateSendEmailDigest,Aras.Server.Lorrelin', 'A73B655731924CD0B027E4F4D5FCC0A9', 'E5D1C0A2B3F44E6A8C9D0E1F2A3B4C03', GETDATE(), 'D68C7DF86C60B72BC4B739644881A3B6', '5DCBFD23621BF68173B5FCFD4D04727C', '1', 1, 'A', '0', '0', '0', '87879A09B8044DE380D59DF22DE1867F');
 GO
 
+-- The methods that the messages' discussions and forums (065) call by name: the items' aggregation
+-- and a discussion's default visibility identity (its classes), and a user's alias identity and
+-- all the identities the user's alias is a member of, directly or through others, joined by |.
+INSERT INTO [innovator].[METHOD] ([ID], [KEYED_NAME], [NAME], [METHOD_TYPE], [METHOD_CODE], [EXECUTION_ALLOWED_TO], [CONFIG_ID], [CREATED_ON], [CREATED_BY_ID], [PERMISSION_ID], [IS_CURRENT], [GENERATION], [MAJOR_REV], [IS_RELEASED], [NOT_LOCKABLE], [NEW_VERSION], [ITEMTYPE]) VALUES
+	('E5D1C0A2B3F44E6A8C9D0E1F2A3B4C04', N'VC_GetItemsForAggregation', N'VC_GetItemsForAggregation', N'Internal', N'Aras.Server.LORRELIN.GetItemsForAggregation,Aras.Server.Lorrelin', 'A73B655731924CD0B027E4F4D5FCC0A9', 'E5D1C0A2B3F44E6A8C9D0E1F2A3B4C04', GETDATE(), 'D68C7DF86C60B72BC4B739644881A3B6', '5DCBFD23621BF68173B5FCFD4D04727C', '1', 1, 'A', '0', '0', '0', '87879A09B8044DE380D59DF22DE1867F'),
+	('E5D1C0A2B3F44E6A8C9D0E1F2A3B4C05', N'VCMV_GetDefaultMVIdentity', N'VCMV_GetDefaultMVIdentity', N'Internal', N'Aras.Server.LORRELIN.GetDefaultVisibilityIdentity,Aras.Server.Lorrelin', 'A73B655731924CD0B027E4F4D5FCC0A9', 'E5D1C0A2B3F44E6A8C9D0E1F2A3B4C05', GETDATE(), 'D68C7DF86C60B72BC4B739644881A3B6', '5DCBFD23621BF68173B5FCFD4D04727C', '1', 1, 'A', '0', '0', '0', '87879A09B8044DE380D59DF22DE1867F'),
+	('E5D1C0A2B3F44E6A8C9D0E1F2A3B4C06', N'VC_GetUserIsAliasIdentity', N'VC_GetUserIsAliasIdentity', N'C#', N'Item alias = innovator.newItem("Alias", "get");
+alias.setAttribute("select", "related_id");
+alias.setProperty("source_id", item.getID());
+alias = alias.apply();
+return alias.isError() ? alias : innovator.getItemById("Identity", alias.getProperty("related_id"));', 'A73B655731924CD0B027E4F4D5FCC0A9', 'E5D1C0A2B3F44E6A8C9D0E1F2A3B4C06', GETDATE(), 'D68C7DF86C60B72BC4B739644881A3B6', '5DCBFD23621BF68173B5FCFD4D04727C', '1', 1, 'A', '0', '0', '0', '87879A09B8044DE380D59DF22DE1867F'),
+	('E5D1C0A2B3F44E6A8C9D0E1F2A3B4C07', N'VC_GetAllUserIdentities', N'VC_GetAllUserIdentities', N'C#', N'Item alias = innovator.newItem("Alias", "get");
+alias.setAttribute("select", "related_id");
+alias.setProperty("source_id", item.getID());
+alias = alias.apply();
+var ids = new System.Collections.Generic.List<string>();
+for (int i = 0; i < alias.getItemCount(); i++) ids.Add(alias.getItemByIndex(i).getProperty("related_id"));
+for (int n = 0; n < ids.Count; n++)
+{
+	Item member = innovator.newItem("Member", "get");
+	member.setAttribute("select", "source_id");
+	member.setProperty("related_id", ids[n]);
+	member = member.apply();
+	for (int i = 0; i < member.getItemCount(); i++) if (!ids.Contains(member.getItemByIndex(i).getProperty("source_id"))) ids.Add(member.getItemByIndex(i).getProperty("source_id"));
+}
+return innovator.newResult(string.Join("|", ids));', 'A73B655731924CD0B027E4F4D5FCC0A9', 'E5D1C0A2B3F44E6A8C9D0E1F2A3B4C07', GETDATE(), 'D68C7DF86C60B72BC4B739644881A3B6', '5DCBFD23621BF68173B5FCFD4D04727C', '1', 1, 'A', '0', '0', '0', '87879A09B8044DE380D59DF22DE1867F');
+GO
+
 -- Every item type allows the system permission, and the administrators may add its items.
 INSERT INTO [innovator].[ALLOWED_PERMISSION] ([ID], [SOURCE_ID], [RELATED_ID], [IS_DEFAULT], [SORT_ORDER], [CONFIG_ID], [CREATED_ON], [CREATED_BY_ID], [PERMISSION_ID], [IS_CURRENT], [GENERATION], [MAJOR_REV], [IS_RELEASED], [NOT_LOCKABLE], [NEW_VERSION], [ITEMTYPE])
 SELECT REPLACE(CONVERT(CHAR(36), NEWID()), '-', ''), it.[ID], '5DCBFD23621BF68173B5FCFD4D04727C', '1', 1, REPLACE(CONVERT(CHAR(36), NEWID()), '-', ''), GETDATE(), 'D68C7DF86C60B72BC4B739644881A3B6', '5DCBFD23621BF68173B5FCFD4D04727C', '1', 1, 'A', '0', '0', '0', 'AF64235D8573F8C13300825B6D8BBD94'
