@@ -219,7 +219,8 @@ namespace Aras.Server.Core
 		/// <summary>
 		/// The item properties whose items the answer holds, each with the request item for them: one
 		/// given in the request's property element, one of the select's "property(...)", the related
-		/// item of a relationship (unless related_expand is 0), or any item property while levels remain.
+		/// item of a relationship (unless related_expand is 0), or any item property while levels remain or
+		/// the request has expand="1".
 		/// </summary>
 		private Dictionary<PropertyInfo, XmlElement> GetExpansions(GetRequest request)
 		{
@@ -229,7 +230,8 @@ namespace Aras.Server.Core
 				XmlElement nested = request.Item.SelectSingleNode(property.Name + "/Item") as XmlElement;
 				string select = null;
 				if (nested == null && !(request.Select != null && request.Select.TryGetValue(property.Name, out select) && select != null)
-					&& !(property.Name == "related_id" && request.ItemType.IsRelationship && request.RelatedExpand) && request.Levels <= 0)
+					&& !(property.Name == "related_id" && request.ItemType.IsRelationship && request.RelatedExpand) && request.Levels <= 0
+					&& request.Item.GetAttribute("expand") != "1")
 				{
 					continue;
 				}

@@ -3,13 +3,13 @@ using Aras.Server.Licensing;
 
 namespace Aras.Server.Replication.Licensing
 {
-  /// <summary>Consumes the replication feature licence once per process; throws an InnovatorServerException when it is refused.</summary>
+  /// <summary>Consumes the replication feature licence once per licence service (the server's one); throws an InnovatorServerException when it is refused.</summary>
   internal sealed record ConsumeAndCacheReplicationLicense : IAction;
 
   internal sealed class ConsumeAndCacheReplicationLicenseHandler : IActionHandler<ConsumeAndCacheReplicationLicense>
   {
     private const string FeatureName = "Aras.Replication";
-    private static volatile bool _consumed;
+    private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<ILicenseManager, object> Consumed = new();
     private readonly ILicenseManager _licenseManager;
 
     public ConsumeAndCacheReplicationLicenseHandler(ILicenseManager licenseManager)
@@ -20,10 +20,10 @@ namespace Aras.Server.Replication.Licensing
     public void Invoke(ConsumeAndCacheReplicationLicense action)
     {
       // Only a licence the licence service granted is cached; a refusal is asked again next time.
-      if (!_consumed)
+      if (!Consumed.TryGetValue(_licenseManager, out _))
       {
         _licenseManager.ConsumeLicense(FeatureName);
-        _consumed = true;
+        Consumed.AddOrUpdate(_licenseManager, null);
       }
     }
   }
