@@ -124,9 +124,7 @@ namespace Aras.Server.Core
 			try
 			{
 				XmlElement result = outDom.MakeBordersImplementation();
-				var items = inDom.DocumentElement.LocalName == "Item"
-					? new[] { inDom.DocumentElement }
-					: inDom.DocumentElement.SelectNodes("Item").Cast<XmlElement>().ToArray();
+				var items = inDom.SelectNodes("//Item[not(ancestor::Item)]").Cast<XmlElement>().ToArray();
 				if (items.Length == 0)
 				{
 					throw new InnovatorServerException(_errorLookup.Lookup("Soap_RequestItemNotFound"));

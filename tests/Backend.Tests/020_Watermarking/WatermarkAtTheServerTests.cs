@@ -22,7 +22,8 @@ namespace Backend.Tests.Watermarking
         private readonly string _oauthUrl = InnovatorServerHost.FreeLoopbackUrl();
         private readonly OAuthServerHost _oauth;
 
-        public ConverterServer(IDictionary<string, string> settings = null)
+        /// <summary>Given registrations come after the server's (a test's own passing licences).</summary>
+        public ConverterServer(IDictionary<string, string> settings = null, Action<Autofac.ContainerBuilder> registrations = null)
         {
             var hostSettings = new Dictionary<string, string>(settings ?? new Dictionary<string, string>())
             {
@@ -30,7 +31,11 @@ namespace Backend.Tests.Watermarking
                 ["OAuthClient:ServerLocation:Url"] = _oauthUrl,
                 ["OperatingParameters:innovator_server_loopback_url"] = _serverUrl + "InnovatorServer.aspx",
             };
-            Server = new InnovatorServerHost(InnovatorServerHost.PassFrameworkLicence, hostSettings, _serverUrl);
+            Server = new InnovatorServerHost(builder =>
+            {
+                InnovatorServerHost.PassFrameworkLicence(builder);
+                registrations?.Invoke(builder);
+            }, hostSettings, _serverUrl);
             _oauth = new OAuthServerHost(_serverUrl + "InnovatorServer.aspx", Server.SigningCertificate, url: _oauthUrl);
         }
 
