@@ -1548,11 +1548,14 @@ INSERT INTO [innovator].[METHOD] ([ID], [KEYED_NAME], [NAME], [METHOD_TYPE], [ME
 GO
 
 -- The methods that the messages' discussions and forums (065) call by name: the items' aggregation
--- and a discussion's default visibility identity (its classes), and a user's alias identity and
+-- and a discussion's default visibility identity (its classes), the actions its classes name (a user's
+-- forums, an item's file for viewing), and a user's alias identity and
 -- all the identities the user's alias is a member of, directly or through others, joined by |.
 INSERT INTO [innovator].[METHOD] ([ID], [KEYED_NAME], [NAME], [METHOD_TYPE], [METHOD_CODE], [EXECUTION_ALLOWED_TO], [CONFIG_ID], [CREATED_ON], [CREATED_BY_ID], [PERMISSION_ID], [IS_CURRENT], [GENERATION], [MAJOR_REV], [IS_RELEASED], [NOT_LOCKABLE], [NEW_VERSION], [ITEMTYPE]) VALUES
 	('E5D1C0A2B3F44E6A8C9D0E1F2A3B4C04', N'VC_GetItemsForAggregation', N'VC_GetItemsForAggregation', N'Internal', N'Aras.Server.LORRELIN.GetItemsForAggregation,Aras.Server.Lorrelin', 'A73B655731924CD0B027E4F4D5FCC0A9', 'E5D1C0A2B3F44E6A8C9D0E1F2A3B4C04', GETDATE(), 'D68C7DF86C60B72BC4B739644881A3B6', '5DCBFD23621BF68173B5FCFD4D04727C', '1', 1, 'A', '0', '0', '0', '87879A09B8044DE380D59DF22DE1867F'),
 	('E5D1C0A2B3F44E6A8C9D0E1F2A3B4C05', N'VCMV_GetDefaultMVIdentity', N'VCMV_GetDefaultMVIdentity', N'Internal', N'Aras.Server.LORRELIN.GetDefaultVisibilityIdentity,Aras.Server.Lorrelin', 'A73B655731924CD0B027E4F4D5FCC0A9', 'E5D1C0A2B3F44E6A8C9D0E1F2A3B4C05', GETDATE(), 'D68C7DF86C60B72BC4B739644881A3B6', '5DCBFD23621BF68173B5FCFD4D04727C', '1', 1, 'A', '0', '0', '0', '87879A09B8044DE380D59DF22DE1867F'),
+	('E5D1C0A2B3F44E6A8C9D0E1F2A3B4C08', N'GetForumsForUser', N'GetForumsForUser', N'Internal', N'Aras.Server.LORRELIN.GetForumsForUser,Aras.Server.Lorrelin', 'A73B655731924CD0B027E4F4D5FCC0A9', 'E5D1C0A2B3F44E6A8C9D0E1F2A3B4C08', GETDATE(), 'D68C7DF86C60B72BC4B739644881A3B6', '5DCBFD23621BF68173B5FCFD4D04727C', '1', 1, 'A', '0', '0', '0', '87879A09B8044DE380D59DF22DE1867F'),
+	('E5D1C0A2B3F44E6A8C9D0E1F2A3B4C09', N'SelectViewFile', N'SelectViewFile', N'Internal', N'Aras.Server.LORRELIN.SelectViewFile,Aras.Server.Lorrelin', 'A73B655731924CD0B027E4F4D5FCC0A9', 'E5D1C0A2B3F44E6A8C9D0E1F2A3B4C09', GETDATE(), 'D68C7DF86C60B72BC4B739644881A3B6', '5DCBFD23621BF68173B5FCFD4D04727C', '1', 1, 'A', '0', '0', '0', '87879A09B8044DE380D59DF22DE1867F'),
 	('E5D1C0A2B3F44E6A8C9D0E1F2A3B4C06', N'VC_GetUserIsAliasIdentity', N'VC_GetUserIsAliasIdentity', N'C#', N'Item alias = innovator.newItem("Alias", "get");
 alias.setAttribute("select", "related_id");
 alias.setProperty("source_id", item.getID());

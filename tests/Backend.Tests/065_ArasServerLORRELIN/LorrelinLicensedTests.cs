@@ -33,10 +33,6 @@ namespace Backend.Tests.Lorrelin
             return server;
         }
 
-        /// <summary>A Method of the administrator's naming whose code names 065's class.</summary>
-        private static void AddMethod(InnovatorServerHost server, string id, string className) =>
-            ServerMethodTests.AddMethod(server, id, className, "Aras.Server.LORRELIN." + className + ",Aras.Server.Lorrelin", "Internal");
-
         private static string Fault(XmlDocument answer) => answer.SelectSingleNode("//faultstring")?.InnerText;
 
         [Fact]
@@ -63,7 +59,6 @@ namespace Backend.Tests.Lorrelin
         public async Task TheForumsOfAUser_AreTheActiveBookmarksOfItsIdentitiesAndTheForumsSharedWithThem_NotThoseOfOthers()
         {
             using var server = Server();
-            AddMethod(server, "A6500000000000000000000000000010", "GetForumsForUser");
             foreach (var (id, type, owner) in new[] { ("A6500000000000000000000000000011", "MyBookmarks", AdminAlias), ("A6500000000000000000000000000012", "Regular", AdminAlias),
                 ("A6500000000000000000000000000013", "MyBookmarks", World), ("A6500000000000000000000000000015", "MyBookmarks", Creator) })
             {
@@ -84,7 +79,6 @@ namespace Backend.Tests.Lorrelin
         public async Task SelectViewFile_AnswersTheItemsNativeFileWithItsScsRepresentation()
         {
             using var server = Server();
-            AddMethod(server, "A6500000000000000000000000000020", "SelectViewFile");
             // The administrator's property native_file of parts.
             server.Database.ExecuteSQL("ALTER TABLE [innovator].[PART] ADD [NATIVE_FILE] CHAR(32)");
             GetItemTests.Insert(server, "PROPERTY", ("ID", "A6500000000000000000000000000021"), ("CONFIG_ID", "A6500000000000000000000000000021"), ("SOURCE_ID", "0F6DEEDFCD199E4935060C92FE7AE12C"),
