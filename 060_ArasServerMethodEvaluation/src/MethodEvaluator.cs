@@ -11,8 +11,8 @@ namespace Aras.Server.MethodEvaluation
 {
     /// <summary>
     /// Runs a stored method: after the permission check, its code is compiled for the event (or
-    /// taken from the cache), an instance of the compiled class is made and called with the
-    /// server connection and both documents.
+    /// taken from the cache), an instance of the compiled class (an Item over the server
+    /// connection) is made and called with the connection and both documents.
     /// </summary>
     internal class MethodEvaluator : IMethodEvaluator
     {
@@ -42,7 +42,7 @@ namespace Aras.Server.MethodEvaluation
             _methodEvaluatorImpl.ExecuteMethodImplementation(method, inDom, outDom, eventData, permissionsMode, () =>
             {
                 var summary = _serverMethodCompiler.CompileMethod(method, eventSpecificData, true);
-                var methodInstance = Activator.CreateInstance(summary.Type);
+                var methodInstance = Activator.CreateInstance(summary.Type, _serverConnection);
                 _methodExecutionFactory.GetMethodExecutionLambda(eventSpecificData)(
                     new MethodExecutionContext(_serverConnection, methodInstance, eventData, inDom, outDom));
             });

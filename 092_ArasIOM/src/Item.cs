@@ -26,7 +26,7 @@ namespace Aras.IOM
         // The Items of a collection that is a part of dom (relationships, an XPath's matches).
         private List<XmlElement> _collection;
 
-        internal Item(IServerConnection connection)
+        protected internal Item(IServerConnection connection)
         {
             _connection = connection;
             dom = new XmlDocument();

@@ -23,11 +23,11 @@ namespace Backend.Tests.ArasServerCore
         private static Task<XmlDocument> Apply(InnovatorServerHost server, string aml) => server.SendSoapAsync("ApplyAML", "<AML>" + aml + "</AML>");
 
         [Fact]
-        public async Task AStoredCSharpMethod_RunsByItsNameAsTheItemsAction_AndAsTheSoapActionApplyMethod()
+        public async Task AStoredCSharpMethod_RunsByItsNameAsTheItemsAction_AndAsTheSoapActionApplyMethod_WithTheRequestsItemAsThis()
         {
             using var server = new InnovatorServerHost(InnovatorServerHost.PassFrameworkLicence);
             AddMethod(server, "F0000000000000000000000000000001", "Greet",
-                "return innovator.newResult(\"Hello \" + item.getProperty(\"name\") + \" from \" + innovator.getUserID());");
+                "Innovator inn = this.getInnovator();\nreturn inn.newResult(\"Hello \" + this.getProperty(\"name\") + \" from \" + inn.getUserID());");
 
             var byAction = await Apply(server, "<Item type='Part' action='Greet'><name>World</name></Item>");
             var byApplyMethod = await server.SendSoapAsync("ApplyMethod", "<Item type='Method' action='Greet'><name>Moon</name></Item>");
