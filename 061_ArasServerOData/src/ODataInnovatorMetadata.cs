@@ -82,8 +82,8 @@ namespace Aras.Server.OData
             PropertyInfo property;
             // Names with the "xp-" prefix are looked up among the allowed extended properties, and
             // the match is an ordinal, case-sensitive comparison. Regular properties go through
-            // the property cache, whose ItemNotFoundException is re-thrown here with the item type
-            // name added.
+            // the property cache, which answers null for a property the item type lacks; that (or
+            // its ItemNotFoundException) is thrown here with the item type name added.
             if (propertyName.StartsWith("xp-", StringComparison.Ordinal))
             {
                 property = _xProperties.GetAllowedXProperties(itemType.Id, true)
@@ -100,7 +100,7 @@ namespace Aras.Server.OData
             {
                 try
                 {
-                    property = _cacheProperties.GetPropertyInfo(itemType.Id, propertyName);
+                    property = _cacheProperties.GetPropertyInfo(itemType.Id, propertyName) ?? throw new ItemNotFoundException(propertyName);
                 }
                 catch (ItemNotFoundException)
                 {

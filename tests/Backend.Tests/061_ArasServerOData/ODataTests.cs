@@ -132,11 +132,13 @@ namespace Backend.Tests.OData
         }
 
         [Fact]
-        public async Task BadQueryOptions_AndABodyOfAnotherMediaType_AreRefused()
+        public async Task BadQueryOptions_UnknownProperties_AndABodyOfAnotherMediaType_AreRefused()
         {
             Assert.Equal(HttpStatusCode.NotImplemented, (await Send(HttpMethod.Get, "Part?$search=x")).Status);
             Assert.Equal(HttpStatusCode.BadRequest, (await Send(HttpMethod.Get, "Part?$top=-1")).Status);
             Assert.Equal(HttpStatusCode.BadRequest, (await Send(HttpMethod.Get, "Part?$filter=name eq 'open")).Status);
+            Assert.Equal(HttpStatusCode.NotFound, (await Send(HttpMethod.Get, "Part?$filter=no_such_property eq 1")).Status);
+            Assert.Equal(HttpStatusCode.NotFound, (await Send(HttpMethod.Get, $"Part('{Wheel}')/no_such_property")).Status);
             Assert.Equal(HttpStatusCode.UnsupportedMediaType, (await Send(HttpMethod.Post, "Part", "<Item/>", "text/xml")).Status);
         }
     }
