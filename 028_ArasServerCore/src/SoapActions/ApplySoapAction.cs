@@ -99,7 +99,9 @@ namespace Aras.Server.Core.SoapActions
     /// contracts (get, add, create, edit, update and merge, delete, purge, skip) and to its lock,
     /// unlock and version, a registered item action
     /// (promoteItem, getItemWhereUsed, ...) to its record, and any other to the server Method of
-    /// that name. Several Items answer their results in one Result; the first fault ends the request.
+    /// that name. Several Items answer their results in one Result; the first fault ends the request,
+    /// but an Item that finds nothing only adds nothing (its "no items" fault is the answer when
+    /// no Item answers any).
     /// </summary>
     internal sealed class ApplyAmlInternal : IApplyAml, IApplyItem
     {
@@ -126,10 +128,17 @@ namespace Aras.Server.Core.SoapActions
             }
 
             var result = Soap.MakeBordersImplementation(outDom);
+            XmlDocument noItems = null;
             foreach (var item in items)
             {
                 var itemOutDom = BaseXml.CreateNewXMLDocument();
                 ApplyItem(ItemDom(item), itemOutDom);
+                if (Soap.HasZeroFault(itemOutDom))
+                {
+                    noItems ??= itemOutDom;
+                    continue;
+                }
+
                 if (Soap.HasAnyFault(itemOutDom))
                 {
                     BaseXml.CopyXmlDocument(outDom, itemOutDom);
@@ -140,6 +149,11 @@ namespace Aras.Server.Core.SoapActions
                 {
                     result.AppendChild(outDom.ImportNode(node, true));
                 }
+            }
+
+            if (noItems != null && !result.HasChildNodes)
+            {
+                BaseXml.CopyXmlDocument(outDom, noItems);
             }
         }
 

@@ -82,12 +82,15 @@ public class ServerRoutesTests : IClassFixture<LicensedServer>
             + "<Item type='PresentationCommandBarSection' action='add'><related_id><Item type='CommandBarSection' action='add'><name>my.section</name></Item></related_id></Item></Relationships></Item>");
         var globalId = ((XmlElement)global.SelectSingleNode("//Result/Item")).GetAttribute("id");
         await Apply("<Item type='GlobalPresentationConfig' action='add'><client>js</client><presentation_id>" + globalId + "</presentation_id></Item>");
+        var (_, globalOnly) = await _server.SendAsync(HttpMethod.Get, "/Metadata.asmx/GetCuiCommands");
         await Apply("<Item type='ITPresentationConfiguration' action='add'><source_id>" + PartTypeId + "</source_id><client>js</client><related_id><Item type='PresentationConfiguration' action='add'><name>Part</name><Relationships>"
             + string.Format(command, "ItemView", "cmd.part", "<command_alias><Item type='CommandAlias' action='add'><name>cmd.alias</name></Item></command_alias>") + "</Relationships></Item></related_id></Item>");
 
         var configuration = await Get("/Metadata.asmx/GetPresentationConfiguration?id=" + globalId);
         var (status, commands) = await _server.SendAsync(HttpMethod.Get, "/Metadata.asmx/GetCuiCommands");
 
+        // With no item type's configuration yet, the global commands alone.
+        Assert.Equal("MainMenu", Xml(globalOnly).SelectSingleNode("//Result/Item[@type='CuiCommand'][name='cmd.global']/location")?.InnerText);
         Assert.Equal("my.section", configuration.SelectSingleNode("//Result/Item[@type='PresentationConfiguration']/Relationships/Item[@type='PresentationCommandBarSection']/related_id/@keyed_name")?.Value);
         Assert.Equal(200, status);
         var answered = Xml(commands);
