@@ -158,9 +158,10 @@ namespace Aras.Server.Core
 			}
 
 			var criteria = new PropertyCriteriaArgs(node, condition, value, node.GetAttribute("xml:lang"), ignorePermissions);
+			var validator = _serverRequest ? WhereClauseValidator.ServerRequests : _whereClauseValidator;
 			return valueReference == null
-				? builder.ConvertCriteriaToSqlClause(_cacheItemType, _cacheProperties, Db, _whereClauseValidator, reference.TableReference, criteria, queryDataInfo)
-				: builder.ConvertCriteriaToSqlClause(_cacheItemType, _cacheProperties, Db, _whereClauseValidator, reference.TableReference, criteria, queryDataInfo,
+				? builder.ConvertCriteriaToSqlClause(_cacheItemType, _cacheProperties, Db, validator, reference.TableReference, criteria, queryDataInfo)
+				: builder.ConvertCriteriaToSqlClause(_cacheItemType, _cacheProperties, Db, validator, reference.TableReference, criteria, queryDataInfo,
 					valueReference.TableReference, valueReference.PropertyInfo);
 		}
 

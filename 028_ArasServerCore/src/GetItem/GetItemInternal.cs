@@ -82,6 +82,7 @@ namespace Aras.Server.Core
 		private readonly ILogonUserInfo _logonUserInfo;
 		private readonly IWhereClauseValidator _whereClauseValidator;
 		private readonly IActionProcessor _actionProcessor;
+		private bool _serverRequest;
 
 		public GetItemInternal(IDatabase database, ICacheItemType cacheItemType, ICacheProperties cacheProperties, ICacheRelationshipType cacheRelationshipType,
 			Lazy<IPermissions> permissions, IXProperties xProperties, II18NHelper i18NHelper, ICacheI18NHelper cacheI18NHelper, ISessionI18nProvider sessionI18nProvider, IErrorLookup errorLookup,
@@ -119,8 +120,17 @@ namespace Aras.Server.Core
 
 		private InnovatorDatabase Db => _database.InnDatabase;
 
-		public void GetItem(XmlDocument inDom, XmlDocument outDom)
+		public void GetItem(XmlDocument inDom, XmlDocument outDom) => GetItem(inDom, outDom, true);
+
+		/// <summary>
+		/// The AML get of the server's own code (its handlers call IGetItem), whose "in" lists may
+		/// hold a sub-select, or, not serverRequest, of a request the dispatcher runs for a client
+		/// or a method (IApplyItem), whose "in" lists hold values.
+		/// </summary>
+		internal void GetItem(XmlDocument inDom, XmlDocument outDom, bool serverRequest)
 		{
+			bool outerRequest = _serverRequest;
+			_serverRequest = serverRequest;
 			try
 			{
 				XmlElement result = outDom.MakeBordersImplementation();
@@ -169,6 +179,10 @@ namespace Aras.Server.Core
 			catch (InnovatorServerException e)
 			{
 				e.ToSoapFault(outDom);
+			}
+			finally
+			{
+				_serverRequest = outerRequest;
 			}
 		}
 

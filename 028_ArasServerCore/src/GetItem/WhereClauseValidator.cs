@@ -9,14 +9,20 @@ namespace Aras.Server.Core
     /// Lets a where clause or an "in" list through as it is when it parses as the condition of one
     /// select (no second statement, no comment, balanced parentheses); anything else is refused.
     /// The values of an "in" list that are neither quoted nor numbers (ids as the query builder
-    /// sends them) are quoted first.
+    /// sends them) are quoted first; in the server's own requests, an "in" list that is one
+    /// sub-select goes as the code wrote it.
     /// </summary>
     internal class WhereClauseValidator : IWhereClauseValidator
     {
+        internal static readonly WhereClauseValidator ServerRequests = new WhereClauseValidator { _passesSubSelect = true };
+
+        private bool _passesSubSelect;
+
         public string ValidateAndEscapeInCondition(string inCondition)
         {
-            string escaped = string.Join(",", Regex.Matches(inCondition ?? string.Empty, @"N?'(?:[^']|'')*'|[^,]+").Select(value => value.Value.Trim())
-                .Select(value => Regex.IsMatch(value, @"^(N?'.*'|-?\d+(\.\d+)?)$") ? value : "'" + value.Replace("'", "''") + "'"));
+            string escaped = _passesSubSelect && Regex.IsMatch(inCondition ?? string.Empty, @"^\s*\(\s*SELECT\s", RegexOptions.IgnoreCase) ? inCondition
+                : string.Join(",", Regex.Matches(inCondition ?? string.Empty, @"N?'(?:[^']|'')*'|[^,]+").Select(value => value.Value.Trim())
+                    .Select(value => Regex.IsMatch(value, @"^(N?'.*'|-?\d+(\.\d+)?)$") ? value : "'" + value.Replace("'", "''") + "'"));
             return Validate("SELECT 1 WHERE 1 IN (" + escaped + ")", escaped);
         }
 

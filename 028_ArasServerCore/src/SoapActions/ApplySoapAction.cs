@@ -163,7 +163,7 @@ namespace Aras.Server.Core.SoapActions
             switch (action.ToLowerInvariant())
             {
                 case "get":
-                    _scope.Resolve<IGetItem>().GetItem(inDom, outDom);
+                    _scope.Resolve<GetItemInternal>().GetItem(inDom, outDom, false);
                     break;
                 case "add":
                     _scope.Resolve<IAddItem>().AddItem(inDom, outDom);

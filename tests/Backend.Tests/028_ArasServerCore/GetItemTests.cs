@@ -99,15 +99,17 @@ namespace Backend.Tests.ArasServerCore
         }
 
         [Fact]
-        public async Task Get_OfAMissingId_AnswersNoItemsFound_AndAWhereOfTwoStatementsIsRefused()
+        public async Task Get_OfAMissingId_AnswersNoItemsFound_AWhereOfTwoStatementsIsRefused_AndAClientsInListHoldsValuesOnly()
         {
             using var server = ServerWithParts();
 
             var missing = await Apply(server, "<Item type='Part' action='get' id='00000000000000000000000000000000'/>");
             var injected = await Apply(server, "<Item type='Part' action='get' where='1=1; DELETE FROM [innovator].[PART]'/>");
+            var subSelect = await Apply(server, "<Item type='Part' action='get'><id condition='in'>(SELECT [ID] FROM [innovator].[PART])</id></Item>");
 
             Assert.Equal(("0", "No items of type Part found."), (missing.SelectSingleNode("//faultcode")?.InnerText, missing.SelectSingleNode("//faultstring")?.InnerText));
             Assert.NotNull(injected.SelectSingleNode("//faultstring"));
+            Assert.Equal("0", subSelect.SelectSingleNode("//faultcode")?.InnerText);
             Assert.Equal(3, (await Get(server, "<Item type='Part' action='get' select='id'/>")).Length);
         }
 

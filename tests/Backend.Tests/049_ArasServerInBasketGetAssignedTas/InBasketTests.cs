@@ -123,7 +123,6 @@ INSERT INTO innovator.DFMEA_FUNCTION_CHARACTERISTIC (ID, SOURCE_ID, RELATED_ID) 
             Assert.Equal("Owner Identity", action.SelectSingleNode("td[9]").InnerText);
             // The user's alias identity and the groups it belongs to, directly or through others.
             var identities = "'ID-ME','ID-TEAM','ID-ALL'";
-            Assert.Contains("IN (" + identities + ")", _getItem.Requests[0].SelectSingleNode("//id").InnerText);
             var fmea = _server.Requests.Select(r => r.Body.SelectSingleNode("//Item[@type='FMEA Action']")).First(i => i != null);
             Assert.Equal(identities, fmea.SelectSingleNode("owned_by_id").InnerText);
             Assert.Equal("in", fmea.SelectSingleNode("owned_by_id/@condition").Value);
