@@ -2,8 +2,36 @@ using System.Collections.Specialized;
 
 namespace Aras.Server.OData
 {
+    /// <summary>An answer's body, status and headers; its content type is the kind's own.</summary>
+    public abstract class ODataResponse : IODataResponse
+    {
+        protected ODataResponse(string responseContent, int statusCode)
+        {
+            ResponseContent = responseContent;
+            StatusCode = statusCode;
+        }
+
+        public string Charset { get; set; }
+
+        public abstract string ContentType { get; }
+
+        public NameValueCollection Headers { get; } = new NameValueCollection();
+
+        public string ResponseContent { get; set; }
+
+        public int StatusCode { get; set; }
+
+        public NameValueCollection GetResponseHeaders() =>
+            new NameValueCollection
+            {
+                Headers,
+                { "OData-Version", "4.0" },
+                { "Content-Type", ContentType },
+            };
+    }
+
     /// <summary>A JSON answer; its content type names the OData metadata level.</summary>
-    public class JSONResponse : IODataResponse
+    public class JSONResponse : ODataResponse
     {
         /// <summary>A 200 answer with the given body.</summary>
         public JSONResponse(string responseContent)
@@ -12,9 +40,8 @@ namespace Aras.Server.OData
         }
 
         public JSONResponse(string responseContent, int statusCode)
+            : base(responseContent, statusCode)
         {
-            ResponseContent = responseContent;
-            StatusCode = statusCode;
         }
 
         public JSONResponse(string responseContent, int statusCode, bool isIeee754Compatible)
@@ -40,27 +67,11 @@ namespace Aras.Server.OData
 
         public MetadataLevel MetadataLevel { get; set; } = MetadataLevel.Minimal;
 
-        public string Charset { get; set; }
-
-        public virtual string ContentType => "application/json;odata.metadata=" + MetadataLevel.ToString().ToLowerInvariant() + (IsIeee754Compatible ? ";IEEE754Compatible=true" : string.Empty);
-
-        public NameValueCollection Headers { get; } = new NameValueCollection();
-
-        public string ResponseContent { get; set; }
-
-        public int StatusCode { get; set; }
-
-        public NameValueCollection GetResponseHeaders() =>
-            new NameValueCollection
-            {
-                Headers,
-                { "OData-Version", "4.0" },
-                { "Content-Type", ContentType },
-            };
+        public override string ContentType => "application/json;odata.metadata=" + MetadataLevel.ToString().ToLowerInvariant() + (IsIeee754Compatible ? ";IEEE754Compatible=true" : string.Empty);
     }
 
-    /// <summary>A plain text answer: a $count or $value, or an empty redirect.</summary>
-    public class TextResponse : JSONResponse
+    /// <summary>A plain text answer: a $count or $value, an empty answer (204) or an empty redirect; no JSON to rewrite.</summary>
+    public class TextResponse : ODataResponse
     {
         public TextResponse(string responseContent, int statusCode)
             : base(responseContent, statusCode)
@@ -71,7 +82,7 @@ namespace Aras.Server.OData
     }
 
     /// <summary>A 200 XML answer, such as the $metadata document.</summary>
-    public class XMLResponse : JSONResponse
+    public class XMLResponse : ODataResponse
     {
         public XMLResponse(string responseContent)
             : base(responseContent, 200)

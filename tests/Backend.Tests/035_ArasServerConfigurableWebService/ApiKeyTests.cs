@@ -40,7 +40,7 @@ namespace Backend.Tests.ConfigurableWebServices
             Insert(server, "CWS_WEBSERVICE", ("ID", Parts), ("CONFIG_ID", Parts), ("ENDPOINT_NAME", "parts"), ("PERMISSION_ID", SystemPermission));
             Insert(server, "CWS_WEBSERVICE", ("ID", "B0000000000000000000000000000002"), ("ENDPOINT_NAME", "orders"), ("PERMISSION_ID", SystemPermission));
             Insert(server, "CWS_ENDPOINTCONFIGURATION", ("ID", "B0000000000000000000000000000003"), ("SOURCE_ID", Parts), ("VERSION", "1"), ("IS_ACTIVE", "1"), ("PERMISSION_ID", SystemPermission),
-                ("SCHEMA_DEFINITION", "{\"Types\":{\"Parts\":{\"ItemType\":\"Part\",\"Actions\":[\"get\",\"getlist\"],\"Properties\":{\"item_number\":{\"Type\":\"String\"}}}}}"));
+                ("SCHEMA_DEFINITION", "{\"Types\":{\"Parts\":{\"ItemType\":\"Part\",\"Actions\":[\"get\",\"getlist\",\"add\",\"edit\",\"delete\"],\"Properties\":{\"id\":{\"Type\":\"String\"},\"item_number\":{\"Type\":\"String\"}}}}}"));
             // The key's user with the password it was made with, and its alias identity.
             Insert(server, "USER", ("ID", "D0000000000000000000000000000001"), ("LOGIN_NAME", "parts_client"), ("PASSWORD", "0f1e2d3c4b5a69788796a5b4c3d2e1f0"), ("LOGON_ENABLED", "1"), ("PERMISSION_ID", SystemPermission));
             Insert(server, "IDENTITY", ("ID", "D0000000000000000000000000000002"), ("NAME", "parts_client"), ("IS_ALIAS", "1"), ("PERMISSION_ID", SystemPermission));
@@ -59,12 +59,22 @@ namespace Backend.Tests.ConfigurableWebServices
             return server;
         }
 
-        private static Task<HttpResponseMessage> Send(InnovatorServerHost server, string path, string authorization)
+        private static Task<HttpResponseMessage> Send(InnovatorServerHost server, string path, string authorization, HttpMethod method = null, string body = null, string prefer = null)
         {
-            var request = new HttpRequestMessage(HttpMethod.Get, path);
+            var request = new HttpRequestMessage(method ?? HttpMethod.Get, path);
             if (authorization != null)
             {
                 request.Headers.TryAddWithoutValidation("Authorization", authorization);
+            }
+
+            if (prefer != null)
+            {
+                request.Headers.Add("Prefer", prefer);
+            }
+
+            if (body != null)
+            {
+                request.Content = new StringContent(body, System.Text.Encoding.UTF8, "application/json");
             }
 
             return server.Client.SendAsync(request);
@@ -100,6 +110,27 @@ namespace Backend.Tests.ConfigurableWebServices
             Assert.True(response.StatusCode == HttpStatusCode.OK, body);
             var parts = JsonDocument.Parse(body).RootElement.GetProperty("value").EnumerateArray().Select(p => p.GetProperty("item_number").GetString());
             Assert.Equal(new[] { "P-1" }, parts);
+        }
+
+        /// <summary>The web service's writes answer as /odata answers them: done and answered 204 without Prefer (the add's Location naming the schema's type), or the item in the schema's names as asked.</summary>
+        [Fact]
+        public async Task TheWebServicesWrites_AreDone_AndAnsweredAsOnOData()
+        {
+            using var server = WebServicesWithAKey();
+            string key = "apikey " + Key(PartsKeySecret);
+
+            var added = await Send(server, "/ws/parts/v1/Parts", key, HttpMethod.Post, "{\"item_number\":\"P-3\"}");
+            var shown = await Send(server, "/ws/parts/v1/Parts", key, HttpMethod.Post, "{\"item_number\":\"P-4\"}", "return=representation");
+            string part = added.Headers.Location?.ToString() ?? string.Empty;
+            var edited = await Send(server, part, key, new HttpMethod("PATCH"), "{\"item_number\":\"P-5\"}");
+            var read = await (await Send(server, part + "?$select=item_number", key)).Content.ReadAsStringAsync();
+            var deleted = await Send(server, part, key, HttpMethod.Delete);
+
+            Assert.Equal((HttpStatusCode.NoContent, HttpStatusCode.Created, HttpStatusCode.NoContent, HttpStatusCode.NoContent), (added.StatusCode, shown.StatusCode, edited.StatusCode, deleted.StatusCode));
+            Assert.StartsWith("http://localhost/ws/parts/v1/Parts('", part);
+            Assert.Equal("P-4", JsonDocument.Parse(await shown.Content.ReadAsStringAsync()).RootElement.GetProperty("item_number").GetString());
+            Assert.Equal("P-5", JsonDocument.Parse(read).RootElement.GetProperty("item_number").GetString());
+            Assert.Equal(HttpStatusCode.NotFound, (await Send(server, part, key)).StatusCode);
         }
 
         [Fact]
