@@ -7,7 +7,7 @@ namespace Aras.IOME
 {
     /// <summary>
     /// One cache segment: values by key (keys compare by their elements), and an index from each
-    /// item id a value depends on to the keys of those values, so a changed id drops them.
+    /// item id a value depends on, or its key holds, to the keys of those values, so a changed id drops them.
     /// </summary>
     public class ItemCache
     {
@@ -40,7 +40,7 @@ namespace Aras.IOME
                 RemoveKey(key);
                 var stored = new ArrayList(key);
                 _items[stored] = value;
-                foreach (var id in (value as ICacheable)?.GetGuidsItemDependsOn() ?? [])
+                foreach (var id in DependsOn(stored, value))
                 {
                     if (id == null)
                     {
@@ -111,7 +111,7 @@ namespace Aras.IOME
             }
 
             _items.Remove(key);
-            foreach (var id in (value as ICacheable)?.GetGuidsItemDependsOn() ?? [])
+            foreach (var id in DependsOn(key, value))
             {
                 if (id != null && _keysById.TryGetValue(id, out var keys) && keys.Remove(key) && keys.Count == 0)
                 {
@@ -119,6 +119,10 @@ namespace Aras.IOME
                 }
             }
         }
+
+        /// <summary>The ids that drop a value: those it depends on, and its key's own (such as its region's id).</summary>
+        private static IEnumerable<string> DependsOn(ArrayList key, object value) =>
+            ((value as ICacheable)?.GetGuidsItemDependsOn() ?? []).Concat(key.OfType<string>());
 
         private sealed class KeyComparer : IEqualityComparer<ArrayList>
         {
