@@ -1,58 +1,35 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using Aras.IOM;
 using Aras.Server.Core;
+using Aras.Server.Core.MethodInvocation.Compilers;
 using Aras.TreeGridView.Model;
 
 namespace Aras.TreeGridView
 {
     /// <summary>
-    /// Runs the builder method named by a column: a loaded class that implements
-    /// <see cref="IBuilderMethod"/> (as the server's methods made from the
-    /// "CSharp:Aras.TreeGridView.BuilderMethod" template are), found by its name or full name.
+    /// Runs the builder method named by a column: the Method of that id, compiled by the server as
+    /// the "CSharp:Aras.TreeGridView.BuilderMethod" template makes it (a class implementing
+    /// <see cref="IBuilderMethod"/>), one instance for the controller's life.
     /// </summary>
     internal class BuilderMethodController
     {
         private readonly string _builderMethodId;
         private readonly Innovator _innovator;
+        private readonly IServerMethodTypeCompiler _methodTypeCompiler;
         private IBuilderMethod _builderMethod;
 
-        internal BuilderMethodController(string builderMethodId, Innovator innovator)
+        internal BuilderMethodController(string builderMethodId, Innovator innovator, IServerMethodTypeCompiler methodTypeCompiler)
         {
             _builderMethodId = builderMethodId;
             _innovator = innovator;
+            _methodTypeCompiler = methodTypeCompiler;
         }
 
         internal BuilderMethodResult Execute(BuilderMethodArguments args)
         {
-            _builderMethod ??= CreateBuilderMethod();
+            _builderMethod ??= (IBuilderMethod)Activator.CreateInstance(_methodTypeCompiler.DoCompile(_builderMethodId));
             return _builderMethod.Execute(args);
-        }
-
-        private IBuilderMethod CreateBuilderMethod()
-        {
-            Type type = AppDomain.CurrentDomain.GetAssemblies()
-                .SelectMany(GetLoadableTypes)
-                .FirstOrDefault(t => typeof(IBuilderMethod).IsAssignableFrom(t) && !t.IsAbstract
-                    && (string.Equals(t.Name, _builderMethodId, StringComparison.Ordinal) || string.Equals(t.FullName, _builderMethodId, StringComparison.Ordinal)));
-            if (type == null)
-            {
-                throw new ArgumentException($"Builder method '{_builderMethodId}' is not found.");
-            }
-            return (IBuilderMethod)Activator.CreateInstance(type);
-        }
-
-        private static IEnumerable<Type> GetLoadableTypes(System.Reflection.Assembly assembly)
-        {
-            try
-            {
-                return assembly.GetTypes();
-            }
-            catch (System.Reflection.ReflectionTypeLoadException e)
-            {
-                return e.Types.Where(t => t != null);
-            }
         }
     }
 

@@ -3,6 +3,7 @@
 using Aras.IOM;
 using Aras.Server.Core;
 using Aras.Server.Core.Abstractions.Internal;
+using Aras.Server.Core.MethodInvocation.Compilers;
 using Aras.TreeGridView.Model;
 using System;
 using System.CodeDom;
@@ -27,6 +28,7 @@ namespace Aras.TreeGridView
     private readonly Innovator _innovator;
     private readonly IErrorLookup _errorLookup;
     private readonly IContextState _contextState;
+    private readonly IServerMethodTypeCompiler _methodTypeCompiler;
     private readonly TreeGridViewDefinition _viewDefinition;
     private readonly Dictionary<string, BuilderMethodController> _builderMethodControllerByMethodId;
     private readonly Dictionary<QueryDefinitionResultContextItems, TreeRow> _treeRowByContextItems;
@@ -37,12 +39,14 @@ namespace Aras.TreeGridView
       TreeGridViewDefinition viewDefinition,
       Innovator innovator,
       IErrorLookup errorLookup,
-      IContextState contextState)
+      IContextState contextState,
+      IServerMethodTypeCompiler methodTypeCompiler)
     {
       _viewDefinition = viewDefinition;
       _innovator = innovator;
       _errorLookup = errorLookup;
       _contextState = contextState;
+      _methodTypeCompiler = methodTypeCompiler;
 
       _builderMethodControllerByMethodId = new Dictionary<string, BuilderMethodController>();
       _treeRowByContextItems = new Dictionary<QueryDefinitionResultContextItems, TreeRow>();
@@ -108,7 +112,7 @@ namespace Aras.TreeGridView
         return builderMethodController;
       }
 
-      builderMethodController = new BuilderMethodController(builderMethodId, _innovator);
+      builderMethodController = new BuilderMethodController(builderMethodId, _innovator, _methodTypeCompiler);
       _builderMethodControllerByMethodId.Add(builderMethodId, builderMethodController);
       return builderMethodController;
     }

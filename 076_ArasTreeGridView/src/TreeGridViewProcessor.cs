@@ -7,6 +7,7 @@ using Aras.QueryBuilder.Formatters;
 using Aras.Server.Core;
 using Aras.Server.Core.Abstractions;
 using Aras.Server.Core.Abstractions.Internal;
+using Aras.Server.Core.MethodInvocation.Compilers;
 using Aras.Server.DirectedGraph;
 using Aras.Server.OData;
 using Aras.TreeGridView.Model;
@@ -29,6 +30,7 @@ namespace Aras.TreeGridView
         private TreeGridViewDefinition _viewDefinition;
         private readonly IInnovatorVariables _innovatorVariables;
         private readonly ILoggerFactory _loggerFactory;
+        private readonly IServerMethodTypeCompiler _methodTypeCompiler;
         public PathManager PathManager { get; }
 
         private const string MaxFetchItemsCountVariableName = "tgv_MaxFetchItemsCount";
@@ -44,7 +46,8 @@ namespace Aras.TreeGridView
             IContextState contextState,
             IMethodEvaluator methodEvaluator,
             IInnovatorVariables innovatorVariables,
-            ILoggerFactory loggerFactory)
+            ILoggerFactory loggerFactory,
+            IServerMethodTypeCompiler methodTypeCompiler)
         {
             _innovator = innovator;
             _errorLookup = errorLookup;
@@ -52,6 +55,7 @@ namespace Aras.TreeGridView
             _innovatorVariables = innovatorVariables;
 
             _loggerFactory = loggerFactory;
+            _methodTypeCompiler = methodTypeCompiler;
             _executeMethod = new QueryBuilderExecuteMethod(
                 _errorLookup,
                 serverConnection,
@@ -118,7 +122,7 @@ namespace Aras.TreeGridView
             // Cells are formatted only after the whole result tree exists, so builders can see the
             // complete rows.
             ProcessTreeRows(new QueryDefinitionResultFormatter(_viewDefinition, _innovator, _errorLookup,
-                _contextState), treeRows);
+                _contextState, _methodTypeCompiler), treeRows);
             return flatXml.RootTreeRow;
         }
 

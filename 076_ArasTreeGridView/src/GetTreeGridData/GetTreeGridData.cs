@@ -6,6 +6,7 @@ using Aras.IOM;
 using Aras.QueryBuilder.GetItemProxy;
 using Aras.Server.Core;
 using Aras.Server.Core.Abstractions.Internal;
+using Aras.Server.Core.MethodInvocation.Compilers;
 using Aras.Server.Core.QueryBuilder;
 using Aras.Server.OData;
 using Aras.TreeGridView.Model;
@@ -35,9 +36,11 @@ namespace Aras.TreeGridView.GetTreeGridData
         private readonly IMethodEvaluator _methodEvaluator;
         private readonly IInnovatorVariables _variables;
         private readonly ILoggerFactory _loggerFactory;
+        private readonly IServerMethodTypeCompiler _methodTypeCompiler;
 
         public GetTreeGridData(IServerConnection serverConnection, ServerCoreObjects serverCoreObjects, IGetItem getItem, IQueryBuilder queryBuilder, IErrorLookup errorLookup,
-            IGuidModule guidModule, IContextState contextState, IMethodEvaluator methodEvaluator, IInnovatorVariables variables, ILoggerFactory loggerFactory)
+            IGuidModule guidModule, IContextState contextState, IMethodEvaluator methodEvaluator, IInnovatorVariables variables, ILoggerFactory loggerFactory,
+            IServerMethodTypeCompiler methodTypeCompiler)
         {
             _serverConnection = serverConnection;
             _serverCoreObjects = serverCoreObjects;
@@ -49,6 +52,7 @@ namespace Aras.TreeGridView.GetTreeGridData
             _methodEvaluator = methodEvaluator;
             _variables = variables;
             _loggerFactory = loggerFactory;
+            _methodTypeCompiler = methodTypeCompiler;
         }
 
         public void Main(XmlDocument inDom, XmlDocument outDom, object eventData)
@@ -81,7 +85,7 @@ namespace Aras.TreeGridView.GetTreeGridData
                 LevelsToExpand = int.TryParse(request.SelectSingleNode("levels")?.InnerText, NumberStyles.Integer, CultureInfo.InvariantCulture, out int levels) ? levels : 0,
             };
             var processor = new TreeGridViewProcessor(innovator, _serverCoreObjects, _getItem, _serverConnection, _errorLookup, _guidModule, _contextState,
-                _methodEvaluator, _variables, _loggerFactory);
+                _methodEvaluator, _variables, _loggerFactory, _methodTypeCompiler);
             TreeRow rootRow = processor.ProcessTreeGridViewDefinition(args, viewDefinition, null);
 
             var transformer = new TreeGridRowsTransformer(args.ShowMoreOffsetInfo?.SkipRowsCount);

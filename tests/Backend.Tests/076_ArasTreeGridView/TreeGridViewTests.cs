@@ -1,12 +1,11 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Security;
 using System.Threading.Tasks;
 using System.Xml;
 using Aras.IOM;
 using Aras.TreeGridView;
 using Aras.TreeGridView.Model;
-using Backend.Tests.ArasServerCore;
-using Backend.Tests.QueryBuilder;
 using Backend.Tests.Support;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -14,66 +13,39 @@ using static Backend.Tests.QueryBuilder.QueryBuilderTests;
 
 namespace Backend.Tests.TreeGridView
 {
-    /// <summary>A builder method as a server method would hold it: the name of the row's first item.</summary>
-    public class TgvNameCell : IBuilderMethod
-    {
-        internal static int Calls;
-
-        public BuilderMethodResult Execute(BuilderMethodArguments args)
-        {
-            Calls++;
-            var item = args.ContextItems.First().QueryItemResult;
-            return new BuilderMethodResult { BuilderMethodResultItem = new BuilderMethodResultItem { TreeCell = new TreeCell { Value = item.GetProperty("name"), IconPath = "part.svg" } } };
-        }
-    }
-
     /// <summary>
-    /// Tree grid views read by the server (rb_GetTreeGridData): the parts P-100 Wheel, P-200 Axle and
-    /// P-300 Hub, in the order of their numbers (P), the lines of their BOM (B, in no row) and the
-    /// parts these point at (C).
+    /// Tree grid views read by the server (rb_GetTreeGridData), each made through AML with its
+    /// builder Method: the parts P-100 Wheel, P-200 Axle and P-300 Hub at the top (P), the lines of
+    /// their BOM (B, in no row) and the parts these point at (C).
     /// </summary>
     [Collection(nameof(InnovatorServerHost))]
     public class TreeGridViewTests
     {
         private const string View = "F0000000000000000000000000000001";
-        private const string SystemPermission = "5DCBFD23621BF68173B5FCFD4D04727C";
-        private static int _rows;
+        private const string Builder = "F0000000000000000000000000000003";
 
-        private static void Add(InnovatorServerHost server, string table, params (string Column, string Value)[] values) =>
-            GetItemTests.Insert(server, table, new[] { ("ID", (++_rows).ToString("X32")), ("PERMISSION_ID", SystemPermission) }.Concat(values).ToArray());
+        /// <summary>The cell of the row's first item: its name, and the number of the builder's call in the request.</summary>
+        private const string BuilderCode = @"//MethodTemplateName=CSharp:Aras.TreeGridView.BuilderMethod;
+int call = (int)(args.RequestState[""tgv_calls""] ?? 0) + 1;
+args.RequestState[""tgv_calls""] = call;
+string name = args.ContextItems.First().QueryItemResult.GetProperty(""name"");
+return new BuilderMethodResult { BuilderMethodResultItem = new BuilderMethodResultItem { TreeCell = new TreeCell { Value = name, IconPath = ""part.svg"", DataObject = call.ToString() } } };";
 
-        /// <summary>The view's rows: P at the top, the references given between P and C; its one column, the name.</summary>
-        private static InnovatorServerHost ServerWithView(string builderMethod = nameof(TgvNameCell), params (string Parent, string Child, string Type)[] references)
+        private static Task<XmlDocument> Apply(InnovatorServerHost server, string aml) => server.SendSoapAsync("ApplyAML", "<AML>" + aml + "</AML>");
+
+        /// <summary>The view's rows: P at the top, the references given between P and C; its one column, the name, built by the Method given.</summary>
+        private static async Task<InnovatorServerHost> ServerWithView(string builderMethod = Builder, params (string Parent, string Child, string Type)[] references)
         {
             var server = ServerWithParts();
-            const string definition = "F0000000000000000000000000000002";
-            GetItemTests.Insert(server, "QRY_QUERYDEFINITION", ("ID", definition), ("PERMISSION_ID", SystemPermission), ("NAME", "Parts"));
-            foreach (var (refId, type, select) in new[] { ("qP", Part, "name"), ("qB", PartBom, null), ("qC", Part, "name") })
-            {
-                string queryItem = (++_rows).ToString("X32");
-                GetItemTests.Insert(server, "QRY_QUERYITEM", ("ID", queryItem), ("PERMISSION_ID", SystemPermission), ("SOURCE_ID", definition), ("ALIAS", refId), ("ITEM_TYPE", type), ("REF_ID", refId));
-                if (select != null)
-                {
-                    Add(server, "QRY_QUERYITEMSELECTPROPERTY", ("SOURCE_ID", queryItem), ("PROPERTY_NAME", select));
-                    Add(server, "QRY_QUERYITEMSORTPROPERTY", ("SOURCE_ID", queryItem), ("PROPERTY_NAME", "item_number"), ("SORT_ORDER", "1"));
-                }
-            }
-
-            Add(server, "QRY_QUERYREFERENCE", ("SOURCE_ID", definition), ("REF_ID", "S"), ("CHILD_REF_ID", "qP"));
-            Add(server, "QRY_QUERYREFERENCE", ("SOURCE_ID", definition), ("REF_ID", "R1"), ("PARENT_REF_ID", "qP"), ("CHILD_REF_ID", "qB"),
-                ("FILTER_XML", "<condition><eq><property name='id' query_items_xpath=\"../Item[ref_id='qP']\"/><property name='source_id'/></eq></condition>"));
-            Add(server, "QRY_QUERYREFERENCE", ("SOURCE_ID", definition), ("REF_ID", "R2"), ("PARENT_REF_ID", "qB"), ("CHILD_REF_ID", "qC"),
-                ("FILTER_XML", "<condition><eq><property name='related_id' query_items_xpath=\"../Item[ref_id='qB']\"/><property name='id'/></eq></condition>"));
-
-            GetItemTests.Insert(server, "RB_TREEGRIDVIEW", ("ID", View), ("PERMISSION_ID", SystemPermission), ("NAME", "Parts"), ("QUERY_DEFINITION", definition));
-            Add(server, "RB_COLUMNDEFINITION", ("SOURCE_ID", View), ("NAME", "name"), ("BUILDER_METHOD", builderMethod));
-            Add(server, "RB_TREEROWDEFINITION", ("SOURCE_ID", View), ("REF_ID", "P"), ("QUERY_ITEM_REF_ID", "qP"));
-            Add(server, "RB_TREEROWDEFINITION", ("SOURCE_ID", View), ("REF_ID", "C"), ("QUERY_ITEM_REF_ID", "qC"));
-            foreach (var (parent, child, type) in new[] { ((string)null, "P", "Child") }.Concat(references))
-            {
-                Add(server, "RB_TREEROWREFERENCE", ("SOURCE_ID", View), ("PARENT_REF_ID", parent), ("CHILD_REF_ID", child), ("REFERENCE_TYPE", type));
-            }
-
+            var reply = await Apply(server, $"<Item type='Method' action='add' id='{Builder}'><name>tgv_NameCell</name><method_type>C#</method_type><method_code>{SecurityElement.Escape(BuilderCode)}</method_code></Item>"
+                + $"<Item type='rb_TreeGridView' action='add' id='{View}'><name>Parts</name><query_definition><Item type='qry_QueryDefinition' action='add'><name>Parts</name><Relationships>{AddedBomDefinition()}</Relationships></Item></query_definition><Relationships>"
+                + $"<Item type='rb_ColumnDefinition' action='add'><name>name</name><builder_method>{builderMethod}</builder_method></Item>"
+                + "<Item type='rb_TreeRowDefinition' action='add'><ref_id>P</ref_id><query_item_ref_id>P</query_item_ref_id></Item>"
+                + "<Item type='rb_TreeRowDefinition' action='add'><ref_id>C</ref_id><query_item_ref_id>C</query_item_ref_id></Item>"
+                + string.Concat(new[] { ((string)null, "P", "Child") }.Concat(references).Select(r =>
+                    $"<Item type='rb_TreeRowReference' action='add'><parent_ref_id>{r.Item1}</parent_ref_id><child_ref_id>{r.Item2}</child_ref_id><reference_type>{r.Item3}</reference_type></Item>"))
+                + "</Relationships></Item>");
+            Assert.Null(reply.SelectSingleNode("//faultstring")?.InnerText);
             return server;
         }
 
@@ -90,9 +62,8 @@ namespace Backend.Tests.TreeGridView
         [Fact]
         public async Task View_AnswersTheRowsOfItsQueryDefinition_WithTheirChildRows_AndRowsOfTheSameItemsShareTheirCells()
         {
-            using var server = ServerWithView(references: ("P", "C", "Child"));
-            GetItemTests.Insert(server, "PART_BOM", ("ID", "B0000000000000000000000000000003"), ("SOURCE_ID", Hub), ("RELATED_ID", Axle), ("QUANTITY", "1"), ("PERMISSION_ID", SystemPermission));
-            int calls = TgvNameCell.Calls;
+            using var server = await ServerWithView(references: ("P", "C", "Child"));
+            Assert.Null((await Apply(server, $"<Item type='Part BOM' action='add'><source_id>{Hub}</source_id><related_id>{Axle}</related_id><quantity>1</quantity></Item>")).SelectSingleNode("//faultstring"));
 
             var grid = await Grid(server, "<levels>2</levels>");
 
@@ -100,29 +71,29 @@ namespace Backend.Tests.TreeGridView
             Assert.Equal(new[] { "Wheel", "Axle", "Hub" }, Names(rows));
             Assert.Equal(new[] { "Axle", "Hub" }, Names(rows[0]["childRows"]));
             Assert.Equal(new[] { "Axle" }, Names(rows[2]["childRows"]));
-            Assert.Equal("qC=" + Axle, Ids(rows[2]["childRows"][0]));
+            Assert.Equal("C=" + Axle, Ids(rows[2]["childRows"][0]));
             Assert.True((bool)rows[0]["hasChildren"]);
             Assert.Equal("part.svg", (string)grid["iconPathByKey"][(string)rows[0]["iconPath"]]);
-            // Three parts at the top and two below them: the axle's cells below the wheel and the hub are one.
-            Assert.Equal(5, TgvNameCell.Calls - calls);
+            // Three parts at the top and two below them, five calls: the axle's cells below the wheel and the hub are one.
+            Assert.Equal(new[] { "1", "2", "3", "4", "5", "2" }, new[] { rows[0], rows[0]["childRows"][0], rows[0]["childRows"][1], rows[1], rows[2], rows[2]["childRows"][0] }.Select(row => (string)row["cells"][0]["dataObject"]));
         }
 
         [Fact]
         public async Task View_JoinsItemsIntoTheirMastersRow_EachJoinedItemInARowOfItsOwn()
         {
-            using var server = ServerWithView(references: ("P", "C", "Join"));
+            using var server = await ServerWithView(references: ("P", "C", "Join"));
 
             var grid = await Grid(server, "");
 
             var rows = grid["rows"];
-            Assert.Equal(new[] { "qP=" + Wheel + ",qC=" + Axle, "qP=" + Wheel + ",qC=" + Hub, "qP=" + Axle, "qP=" + Hub }, rows.Select(Ids));
-            Assert.Equal("/R1/R2", (string)grid["qbPathByKey"][(string)rows[0]["rowContextData"]["Entries"]["qC"]["QbPathKey"]]);
+            Assert.Equal(new[] { "P=" + Wheel + ",C=" + Axle, "P=" + Wheel + ",C=" + Hub, "P=" + Axle, "P=" + Hub }, rows.Select(Ids));
+            Assert.Equal("/R1/R2", (string)grid["qbPathByKey"][(string)rows[0]["rowContextData"]["Entries"]["C"]["QbPathKey"]]);
         }
 
         [Fact]
         public async Task View_BelowTheLevelsExpanded_TellsOnlyWhetherARowHasChildren()
         {
-            using var server = ServerWithView(references: ("P", "C", "Child"));
+            using var server = await ServerWithView(references: ("P", "C", "Child"));
 
             var rows = (await Grid(server, "<levels>1</levels>"))["rows"];
 
@@ -134,7 +105,7 @@ namespace Backend.Tests.TreeGridView
         [Fact]
         public async Task View_ReadByTheFetchCount_EndsWithAShowMoreRow_WhoseOffsetTheNextPageSkips()
         {
-            using var server = ServerWithView();
+            using var server = await ServerWithView();
 
             var first = (await Grid(server, "<fetch>1</fetch>"))["rows"];
             var second = await Grid(server, "<fetch>1</fetch><offset_info>{\"CurrentOffsetByQbPath\":{\"SkipRowsCount\":1}}</offset_info>");
@@ -149,11 +120,11 @@ namespace Backend.Tests.TreeGridView
         [Fact]
         public async Task View_ThatCannotBeBuilt_IsRefused()
         {
-            using var server = ServerWithView("", ("P", "C", "Child"), ("P", "C", "Join"));
-
+            using var server = await ServerWithView(Builder, ("P", "C", "Child"), ("P", "C", "Join"));
             var childAndJoin = await GetTreeGridData(server, "<levels>2</levels>");
-            server.Database.ExecuteSQL("DELETE FROM [innovator].[RB_TREEROWREFERENCE] WHERE [REFERENCE_TYPE] = 'Join'");
-            var noBuilderMethod = await GetTreeGridData(server, "");
+            using var withoutBuilder = await ServerWithView("");
+
+            var noBuilderMethod = await GetTreeGridData(withoutBuilder, "");
 
             Assert.NotNull(childAndJoin.SelectSingleNode("//faultstring"));
             Assert.Contains("rb_MissingBuilderMethod", noBuilderMethod.SelectSingleNode("//faultstring")?.InnerText);
@@ -162,8 +133,8 @@ namespace Backend.Tests.TreeGridView
         [Fact]
         public async Task View_OfMoreItemsThanTgvMaxFetchItemsCount_IsRefused()
         {
-            using var server = ServerWithView();
-            Add(server, "VARIABLE", ("NAME", "tgv_MaxFetchItemsCount"), ("VALUE", "2"));
+            using var server = await ServerWithView();
+            Assert.Null((await Apply(server, "<Item type='Variable' action='add'><name>tgv_MaxFetchItemsCount</name><value>2</value></Item>")).SelectSingleNode("//faultstring"));
 
             var tooMany = await GetTreeGridData(server, "");
 
