@@ -92,12 +92,14 @@ namespace Aras.Server.OData
             }
         }
 
-        /// <summary>The Prefer header: odata.maxpagesize (-1 when absent), return and continue-on-error.</summary>
+        /// <summary>The Prefer header: odata.maxpagesize (-1 when absent), return (representation when absent) and continue-on-error.</summary>
         private class ODataPreferences : IODataPreferences
         {
             public ODataPreferences(string prefer)
             {
                 Maxpagesize = -1;
+                // Without a return preference, a write answers its item (JSONBuilder gives the minimal answer only when it is asked).
+                Return = ReturnPreference.Representation;
                 foreach (var preference in (prefer ?? string.Empty).Split(',', ';').Select(x => x.Trim()).Where(x => x.Length > 0))
                 {
                     var pair = preference.Split(new[] { '=' }, 2);

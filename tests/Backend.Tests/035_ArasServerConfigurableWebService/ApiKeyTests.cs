@@ -112,7 +112,7 @@ namespace Backend.Tests.ConfigurableWebServices
             Assert.Equal(new[] { "P-1" }, parts);
         }
 
-        /// <summary>The web service's writes answer as /odata answers them: done and answered 204 without Prefer (the add's Location naming the schema's type), or the item in the schema's names as asked.</summary>
+        /// <summary>The web service's writes answer as /odata answers them without Prefer: the added item (201, its Location naming the schema's type) and the edited one (200) in the schema's names, the delete with 204.</summary>
         [Fact]
         public async Task TheWebServicesWrites_AreDone_AndAnsweredAsOnOData()
         {
@@ -120,16 +120,14 @@ namespace Backend.Tests.ConfigurableWebServices
             string key = "apikey " + Key(PartsKeySecret);
 
             var added = await Send(server, "/ws/parts/v1/Parts", key, HttpMethod.Post, "{\"item_number\":\"P-3\"}");
-            var shown = await Send(server, "/ws/parts/v1/Parts", key, HttpMethod.Post, "{\"item_number\":\"P-4\"}", "return=representation");
             string part = added.Headers.Location?.ToString() ?? string.Empty;
             var edited = await Send(server, part, key, new HttpMethod("PATCH"), "{\"item_number\":\"P-5\"}");
-            var read = await (await Send(server, part + "?$select=item_number", key)).Content.ReadAsStringAsync();
             var deleted = await Send(server, part, key, HttpMethod.Delete);
 
-            Assert.Equal((HttpStatusCode.NoContent, HttpStatusCode.Created, HttpStatusCode.NoContent, HttpStatusCode.NoContent), (added.StatusCode, shown.StatusCode, edited.StatusCode, deleted.StatusCode));
+            Assert.Equal((HttpStatusCode.Created, HttpStatusCode.OK, HttpStatusCode.NoContent), (added.StatusCode, edited.StatusCode, deleted.StatusCode));
             Assert.StartsWith("http://localhost/ws/parts/v1/Parts('", part);
-            Assert.Equal("P-4", JsonDocument.Parse(await shown.Content.ReadAsStringAsync()).RootElement.GetProperty("item_number").GetString());
-            Assert.Equal("P-5", JsonDocument.Parse(read).RootElement.GetProperty("item_number").GetString());
+            Assert.Equal("P-3", JsonDocument.Parse(await added.Content.ReadAsStringAsync()).RootElement.GetProperty("item_number").GetString());
+            Assert.Equal("P-5", JsonDocument.Parse(await edited.Content.ReadAsStringAsync()).RootElement.GetProperty("item_number").GetString());
             Assert.Equal(HttpStatusCode.NotFound, (await Send(server, part, key)).StatusCode);
         }
 
