@@ -12,6 +12,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using Aras.Client;
 using Aras.Client.JavaScript;
+using Aras.IOM.ServerExtensions;
 using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
@@ -27,7 +28,9 @@ public class ClientHostCollection : ICollectionFixture<ClientHost> { }
 /// <summary>
 /// The web client host as Program builds it, on a test server. It reads its config and content
 /// from the working directory, so this makes one (views, pages, esbuild and dojo linked from the part)
-/// and changes into it; the token certificate is made here.
+/// and changes into it; the token certificate is made here. Given a server, it takes that server's
+/// OAuth certificate and asks that server (its TypeScript methods, the OAuth server it names) in
+/// place of the one its ServerConfig.xml names.
 /// </summary>
 public sealed class ClientHost : IDisposable
 {
@@ -36,7 +39,11 @@ public sealed class ClientHost : IDisposable
     private readonly X509Certificate2 _certificate;
     private readonly IHost _host;
 
-    public ClientHost()
+    public ClientHost() : this(null, null)
+    {
+    }
+
+    internal ClientHost(X509Certificate2 signingCertificate, string serverUrl)
     {
         string part = AppContext.BaseDirectory;
         while (!File.Exists(Path.Combine(part, "002_Aras", "002_Aras.csproj"))) part = Path.GetDirectoryName(part.TrimEnd('/'));
@@ -53,17 +60,19 @@ public sealed class ClientHost : IDisposable
         Write("javascript/demo.js", "var x = 1;");
         Write("databaseMethods/m.ts", "export const add = (a: number, b: number): number => a + b;");
         using var rsa = RSA.Create(2048);
-        _certificate = new CertificateRequest("CN=OAuthServer", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
+        _certificate = signingCertificate ?? new CertificateRequest("CN=OAuthServer", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
             .CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(1));
         File.WriteAllBytes(Path.Combine(_folder, "signing.crt"), _certificate.Export(X509ContentType.Cert));
+        File.WriteAllBytes(Path.Combine(_folder, "signing.pfx"), _certificate.Export(X509ContentType.Pfx));
 
         Directory.SetCurrentDirectory(_folder);
-        // The methods come from the file system, the provider the host takes when the operating
-        // parameter GetTypeScriptMethodsFromFS is true.
+        // Without a server the methods come from the file system, the provider the host takes when
+        // the operating parameter GetTypeScriptMethodsFromFS is true.
         _host = Program.CreateHostBuilder(Array.Empty<string>())
             .ConfigureWebHost(webHost => webHost.UseTestServer())
-            .ConfigureServices(services => services.AddSingleton<ITypeScriptBundleProvider>(
-                new TypeScriptFileSystemBundleProvider(new FileSystem(), Path.Combine(_folder, "databaseMethods"))))
+            .ConfigureServices(services => _ = serverUrl == null
+                ? services.AddSingleton<ITypeScriptBundleProvider>(new TypeScriptFileSystemBundleProvider(new FileSystem(), Path.Combine(_folder, "databaseMethods")))
+                : services.PostConfigure<ServerConnectionConfiguration>(options => options.InnovatorServerUrl = serverUrl + "InnovatorServer.aspx"))
             .Start();
     }
 

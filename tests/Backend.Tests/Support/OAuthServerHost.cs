@@ -12,15 +12,22 @@ namespace Backend.Tests.Support;
 /// test: the server it checks users at (InnovatorServerUrl), its signing certificate, and its
 /// clients: the server (InnovatorServer) and the vault (VaultServer) impersonating users with their
 /// certificates, object model applications (IOMApp, password grant) and the web client
-/// (InnovatorClient, login page). It runs on ASP.NET Core's test server, or, given a URL, listens
-/// there, where the other programs reach it with their own HTTP clients.
+/// (InnovatorClient, login page), or the web client's registrations given in its place. It runs on
+/// ASP.NET Core's test server, or, given a URL, listens there, where the other programs reach it with
+/// their own HTTP clients.
 /// </summary>
 public sealed class OAuthServerHost : IDisposable
 {
     private readonly string _folder = Directory.CreateTempSubdirectory("oauth-server").FullName;
     private readonly IHost _host;
 
-    public OAuthServerHost(string innovatorServerUrl, X509Certificate2 signingCertificate, string plugins = null, string url = null, X509Certificate2 vaultCertificate = null)
+    private const string WebClientRegistry = @"<clientRegistry id=""InnovatorClient"">
+        <allowedScopes><scope name=""openid"" /><scope name=""Innovator"" /></allowedScopes>
+        <allowedGrantTypes><grantType name=""authorization_code"" /></allowedGrantTypes>
+        <redirectUris><redirectUri value=""http://127.0.0.1/client/"" /></redirectUris>
+      </clientRegistry>";
+
+    public OAuthServerHost(string innovatorServerUrl, X509Certificate2 signingCertificate, string plugins = null, string url = null, X509Certificate2 vaultCertificate = null, string webClientRegistries = null)
     {
         File.WriteAllBytes(Path.Combine(_folder, "signing.pfx"), signingCertificate.Export(X509ContentType.Pfx));
         File.WriteAllBytes(Path.Combine(_folder, "vault.crt"), (vaultCertificate ?? signingCertificate).Export(X509ContentType.Cert));
@@ -48,11 +55,7 @@ public sealed class OAuthServerHost : IDisposable
         <allowedScopes><scope name=""Innovator"" /></allowedScopes>
         <allowedGrantTypes><grantType name=""password"" /></allowedGrantTypes>
       </clientRegistry>
-      <clientRegistry id=""InnovatorClient"">
-        <allowedScopes><scope name=""openid"" /><scope name=""Innovator"" /></allowedScopes>
-        <allowedGrantTypes><grantType name=""authorization_code"" /></allowedGrantTypes>
-        <redirectUris><redirectUri value=""http://127.0.0.1/client/"" /></redirectUris>
-      </clientRegistry>
+      {webClientRegistries ?? WebClientRegistry}
     </clientRegistries>
     <scopes><scope name=""Innovator"" /></scopes>
     <tokenSigning><certificate filePath=""signing.pfx"" /></tokenSigning>
