@@ -15,6 +15,7 @@ namespace Aras.IOM.OAuth
             var root = document.RootElement;
             Issuer = GetString(root, "issuer");
             TokenEndpoint = GetString(root, "token_endpoint");
+            AuthorizationEndpoint = GetString(root, "authorization_endpoint");
             JwksUri = GetString(root, "jwks_uri");
             ProtocolType = ProtocolType.Standard;
             if (root.TryGetProperty("protocol_info", out var protocolInfo) && protocolInfo.ValueKind == JsonValueKind.Object
@@ -29,6 +30,8 @@ namespace Aras.IOM.OAuth
         public string Issuer { get; }
 
         public string TokenEndpoint { get; }
+
+        public string AuthorizationEndpoint { get; }
 
         public string JwksUri { get; }
 

@@ -48,7 +48,7 @@ public sealed class ClientHost : IDisposable
         string part = AppContext.BaseDirectory;
         while (!File.Exists(Path.Combine(part, "002_Aras", "002_Aras.csproj"))) part = Path.GetDirectoryName(part.TrimEnd('/'));
         part = Path.Combine(part, "002_Aras");
-        foreach (var link in new[] { "pages", "scripts", "nodejs", "javascript/dojo", "Modules/aras.innovator.core.Form", "Modules/aras.innovator.core.License" })
+        foreach (var link in new[] { "pages", "scripts", "nodejs", "javascript/dojo", "Modules/aras.innovator.core.Form", "Modules/aras.innovator.core.License", "Modules/aras.innovator.AuthenticationFramework" })
         {
             Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(_folder, link)));
             Directory.CreateSymbolicLink(Path.Combine(_folder, link), Path.Combine(part, link));

@@ -66,7 +66,49 @@ public sealed class WebClientPrograms : IDisposable
 [Collection(nameof(WebClientPrograms))]
 public class WebClientProgramsTests(WebClientPrograms programs)
 {
+    /// <summary>The sign-in page where 002's README starts it, which the shipped registration names.</summary>
+    private const string SignInPage = "http://127.0.0.1:5123/OAuth/SignIn";
+
     private readonly HttpClient _webClient = programs.WebClient.Client;
+
+    private static FormUrlEncodedContent Form(params (string Key, string Value)[] values) =>
+        new(values.Select(value => new KeyValuePair<string, string>(value.Key, value.Value)));
+
+    [Fact]
+    public async Task SignInAtTheOAuthServer_ReturnsToTheWebClientsPage_WhoseCodeRedeemsForTheUsersToken()
+    {
+        var page = await _webClient.GetStringAsync("/OAuth/SignIn");
+        var oauth = JsonDocument.Parse(Regex.Match(page, "const oauth = (.*);").Groups[1].Value).RootElement;
+        string verifier = Base64UrlEncoder.Encode(RandomNumberGenerator.GetBytes(32));
+        // The browser, as the page's script sends it to the login page and back.
+        using var browser = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }) { BaseAddress = new Uri(programs.OAuthUrl) };
+        var authorize = await browser.GetAsync(oauth.GetProperty("authorize").GetString() + "?" + await Form(("client_id", oauth.GetProperty("clientId").GetString()),
+            ("response_type", "code"), ("scope", "openid Innovator"), ("redirect_uri", SignInPage),
+            ("code_challenge", Base64UrlEncoder.Encode(SHA256.HashData(Encoding.ASCII.GetBytes(verifier)))), ("code_challenge_method", "S256")).ReadAsStringAsync());
+        var login = await browser.GetStringAsync(authorize.Headers.Location);
+        var signedIn = await browser.PostAsync("Account/Login", Form(("Database", "Backend"), ("AuthenticationType", "local"), ("Username", "admin"),
+            ("ReturnUrl", WebUtility.HtmlDecode(Regex.Match(login, "name=\"ReturnUrl\" value=\"([^\"]*)\"").Groups[1].Value)),
+            ("__RequestVerificationToken", Regex.Match(login, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]*)\"").Groups[1].Value),
+            ("EncryptedPassword", Convert.ToBase64String(programs.Server.SigningCertificate.GetRSAPublicKey().Encrypt(Encoding.UTF8.GetBytes("admin"), RSAEncryptionPadding.Pkcs1)))));
+        var back = (await browser.GetAsync(signedIn.Headers.Location)).Headers.Location;
+        var returned = await _webClient.GetAsync(back.PathAndQuery);
+        using var redeem = new HttpRequestMessage(HttpMethod.Post, oauth.GetProperty("token").GetString())
+        {
+            Content = Form(("grant_type", "authorization_code"), ("client_id", "InnovatorClient"), ("code", HttpUtility.ParseQueryString(back.Query)["code"]),
+                ("redirect_uri", SignInPage), ("code_verifier", verifier)),
+        };
+        redeem.Headers.Add("Origin", "http://127.0.0.1:5123");
+        var tokens = await browser.SendAsync(redeem);
+
+        Assert.Equal(programs.OAuthUrl + "connect/authorize", oauth.GetProperty("authorize").GetString());
+        Assert.StartsWith(SignInPage + "?code=", back.AbsoluteUri);
+        Assert.Equal(HttpStatusCode.OK, returned.StatusCode);
+        Assert.DoesNotContain("class=\"error\"", await returned.Content.ReadAsStringAsync());
+        Assert.Equal("http://127.0.0.1:5123", tokens.Headers.GetValues("Access-Control-Allow-Origin").Single());
+        var token = new JwtSecurityToken(JsonDocument.Parse(await tokens.Content.ReadAsStringAsync()).RootElement.GetProperty("access_token").GetString());
+        Assert.Equal("admin", token.Subject);
+        Assert.Equal("Backend", token.Claims.Single(claim => claim.Type == "database").Value);
+    }
 
     [Fact]
     public async Task TypeScriptMethodsOfTheServer_AreBundledForTheTokensCookie()
