@@ -98,7 +98,7 @@ namespace Aras.Server.Core
                 .GroupBy(alias => alias.RelatedId, StringComparer.OrdinalIgnoreCase)
                 .ToDictionary(group => group.Key, group => (IReadOnlyCollection<AliasInfo>)group.ToList(), StringComparer.OrdinalIgnoreCase));
 
-            var members = Rows(database, "SELECT [SOURCE_ID],[RELATED_ID] FROM " + database.GetTableName("Member"), rs => (Group: rs.GetValue<string>("SOURCE_ID"), Member: rs.GetValue<string>("RELATED_ID")));
+            var members = Rows(database, "SELECT [SOURCE_ID],[RELATED_ID] FROM " + database.GetTableName("Member") + " WHERE [RELATED_ID] IS NOT NULL", rs => (Group: rs.GetValue<string>("SOURCE_ID"), Member: rs.GetValue<string>("RELATED_ID")));
             info.Members = new MembersInfo(
                 members.GroupBy(m => m.Group, m => m.Member, StringComparer.OrdinalIgnoreCase).ToDictionary(g => g.Key, g => (IReadOnlyCollection<string>)g.ToList(), StringComparer.OrdinalIgnoreCase),
                 members.GroupBy(m => m.Member, m => m.Group, StringComparer.OrdinalIgnoreCase).ToDictionary(g => g.Key, g => (IReadOnlyCollection<string>)g.ToList(), StringComparer.OrdinalIgnoreCase));

@@ -83,12 +83,13 @@ namespace Aras.IOME
             }
         }
 
-        /// <summary>The values that depend on the id, or null when none does.</summary>
+        /// <summary>The values that depend on the id or hold it in their key (a cache type's id), or null when none does.</summary>
         public List<ICacheable> GetItemsById(string id)
         {
             lock (_sync)
             {
-                return _keysById.TryGetValue(id, out var keys) ? keys.Select(key => (ICacheable)_items[key]).ToList() : null;
+                var keys = _items.Keys.Where(key => key.Contains(id)).Union(_keysById.GetValueOrDefault(id) ?? [], KeyComparer.Instance).ToList();
+                return keys.Count > 0 ? keys.Select(key => (ICacheable)_items[key]).ToList() : null;
             }
         }
 

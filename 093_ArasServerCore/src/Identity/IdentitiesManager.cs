@@ -5,8 +5,8 @@ using Aras.Server.Core;
 namespace Aras.Server.Security
 {
 	/// <summary>
-	/// The identities a user acts as: the user's alias identities and every identity that holds
-	/// one of them as a member, directly or through other identities.
+	/// The identities a user acts as: the user's alias identities, World (every user's identity) and
+	/// every identity that holds one of them as a member, directly or through other identities.
 	/// </summary>
 	public sealed class IdentitiesManager
 	{
@@ -28,14 +28,14 @@ namespace Aras.Server.Security
 			return new IdentitiesManager(aliasIdentitiesList, allIdentitiesList);
 		}
 
-		/// <summary>Reads the user's Alias rows, then climbs the Member rows until no new identity comes.</summary>
+		/// <summary>Reads the user's Alias rows and adds World, then climbs the Member rows until no new identity comes.</summary>
 		public static IdentitiesManager Create(IInnovatorDatabase db, ICacheIdentity cacheIdentity, string userId)
 		{
 			var parameters = new InnovatorDBCommandParameterCollection { { "@user", InnovatorDataType.String, userId } };
 			var aliases = ReadIds(db, "SELECT RELATED_ID FROM " + db.GetTableName("Alias") + " WHERE SOURCE_ID=@user", parameters);
-			var all = new List<string>(aliases);
 			var found = new HashSet<string>(aliases);
-			var level = aliases;
+			var level = found.Add(SysIdentities.World) ? aliases.Append(SysIdentities.World).ToList() : aliases;
+			var all = new List<string>(level);
 			while (level.Count > 0)
 			{
 				var memberOf = new InnovatorDBCommandParameterCollection();

@@ -121,8 +121,8 @@ INSERT INTO innovator.DFMEA_FUNCTION_CHARACTERISTIC (ID, SOURCE_ID, RELATED_ID) 
             Assert.Equal("PN-100", action.SelectSingleNode("userdata[@key='part_number']/@value").Value);
             Assert.Equal("Seal & gasket", action.SelectSingleNode("userdata[@key='itemName']/@value").Value);
             Assert.Equal("Owner Identity", action.SelectSingleNode("td[9]").InnerText);
-            // The user's alias identity and the groups it belongs to, directly or through others.
-            var identities = "'ID-ME','ID-TEAM','ID-ALL'";
+            // The user's alias identity, World and the groups it belongs to, directly or through others.
+            var identities = "'ID-ME','A73B655731924CD0B027E4F4D5FCC0A9','ID-TEAM','ID-ALL'";
             Assert.Contains("IN (" + identities + ")", _getItem.Requests[0].SelectSingleNode("//id").InnerText);
             var fmea = _server.Requests.Select(r => r.Body.SelectSingleNode("//Item[@type='FMEA Action']")).First(i => i != null);
             Assert.Equal(identities, fmea.SelectSingleNode("owned_by_id").InnerText);

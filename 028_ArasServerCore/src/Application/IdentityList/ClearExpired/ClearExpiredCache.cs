@@ -35,7 +35,8 @@ namespace Aras.Server.Core.Application.IdentityList.ClearExpired
             // Uses UTC, so LastActivityTime on cached items is compared as UTC.
             var expirationTime = DateTime.UtcNow.Subtract(GetCacheExpirationInterval());
 
-            return _cache.GetDatabaseCache(CacheSegmentType.Global)
+            // The segment IdentityListDbContainer's cache dependency stores the lists in.
+            return _cache.GetDatabaseCache(CacheSegmentType.Process)
                 .GetItemsById("F685F4A562294B98A5E377E4F7F5F7B2").Cast<IdentityListInfoCacheable>()
                 .Where(x => IsExpired(x, expirationTime))
                 .Select(x => x.IdentityListId)
