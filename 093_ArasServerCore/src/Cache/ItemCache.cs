@@ -88,8 +88,7 @@ namespace Aras.IOME
         {
             lock (_sync)
             {
-                var keys = _items.Keys.Where(key => key.Contains(id)).Union(_keysById.GetValueOrDefault(id) ?? [], KeyComparer.Instance).ToList();
-                return keys.Count > 0 ? keys.Select(key => (ICacheable)_items[key]).ToList() : null;
+                return _keysById.TryGetValue(id, out var keys) ? keys.Select(key => (ICacheable)_items[key]).ToList() : null;
             }
         }
 
