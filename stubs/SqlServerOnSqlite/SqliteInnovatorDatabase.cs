@@ -19,10 +19,10 @@ namespace SqlServerOnSqlite
 		protected override DbConnection CreateConnection() => new TSqlConnection(_connectionString);
 
 		/// <summary>
-		/// SQLite has one writer and no read committed: a second connection's write waits for this
-		/// connection's transaction, and once committed stays unseen by that transaction's reads. Within
-		/// a transaction the action runs on this connection, so what it writes is read back (and goes
-		/// with the transaction); without one it runs on a connection of its own, as on SQL Server.
+		/// SQLite has one writer: a second connection's write waits for this connection's transaction
+		/// once that has written. Within a transaction the action runs on this connection, so what it
+		/// writes is read back (and goes with the transaction); without one it runs on a connection of
+		/// its own, as on SQL Server.
 		/// </summary>
 		public override void ExecuteAsRegularInSeparateConnectionPool(System.Action action)
 		{

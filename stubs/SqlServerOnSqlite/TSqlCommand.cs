@@ -26,6 +26,13 @@ namespace SqlServerOnSqlite
 		{
 		}
 
+		/// <summary>The server's transactions (see TSqlConnection.BeginDbTransaction) are no SqliteTransaction: the command runs in the one SQLite has begun.</summary>
+		protected override DbTransaction DbTransaction
+		{
+			get => Transaction;
+			set => Transaction = value as SqliteTransaction;
+		}
+
 		/// <summary>Its reader is not a SqliteDataReader: read through DbCommand.ExecuteReader.</summary>
 		public override SqliteDataReader ExecuteReader(CommandBehavior behavior) =>
 			throw new NotSupportedException("Read a T-SQL command through DbCommand.ExecuteReader.");
@@ -62,6 +69,7 @@ namespace SqlServerOnSqlite
 			var connection = Connection as TSqlConnection ?? throw new InvalidOperationException("A T-SQL command needs a TSqlConnection.");
 			if (connection.State != ConnectionState.Open)
 				throw new InvalidOperationException("ExecuteReader requires an open connection.");
+			connection = connection.Host ?? connection;
 			var values = new Dictionary<string, object>(StringComparer.Ordinal);
 			var tableParameters = new Dictionary<string, string[]>(StringComparer.Ordinal);
 			foreach (SqliteParameter parameter in Parameters)
@@ -74,7 +82,7 @@ namespace SqlServerOnSqlite
 					values[name] = Value(parameter, name, tableParameters);
 			}
 			steps = TSqlTranslator.Translate(connection, CommandText, CommandType, tableParameters);
-			return new Runner(connection, (SqliteTransaction)Transaction ?? connection.ActiveTransaction, CommandTimeout, values);
+			return new Runner(connection, (SqliteTransaction)Transaction, CommandTimeout, values);
 		}
 
 		/// <summary>Values as SQLite stores them: dates as text, a table as a JSON array of its rows; the text of
@@ -128,7 +136,7 @@ namespace SqlServerOnSqlite
 
 		public SqliteCommand CreateCommand(SqlStep step)
 		{
-			var command = new SqliteCommand(step.Sql, _connection, _transaction) { CommandTimeout = _timeout };
+			var command = new SqliteCommand(step.Sql, _connection, _transaction ?? _connection.ActiveTransaction) { CommandTimeout = _timeout };
 			foreach (string name in step.Variables)
 			{
 				if (step.Constants.TryGetValue(name, out object constant))
@@ -149,6 +157,8 @@ namespace SqlServerOnSqlite
 				switch (step)
 				{
 					case SqlStep sql:
+						if (!sql.ReturnsRows)
+							_connection.Writing(_timeout);
 						using (var command = CreateCommand(sql))
 						{
 							if (sql.ReturnsRows && keepResults)

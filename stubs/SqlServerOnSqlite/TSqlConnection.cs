@@ -7,6 +7,7 @@ using System.Data;
 using System.Data.Common;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Microsoft.Data.Sqlite;
 
 namespace SqlServerOnSqlite
@@ -21,7 +22,10 @@ namespace SqlServerOnSqlite
 		public static readonly string[] Schemas = { "innovator", "application", "tz", "secured", "tokenprotected" };
 
 		private static readonly object CreationLock = new object();
+		/// <summary>The connection whose server transaction this flow (a request) began last.</summary>
+		private static readonly AsyncLocal<TSqlConnection> FlowTransaction = new AsyncLocal<TSqlConnection>();
 		private SqliteTransaction _transaction;
+		private ServerTransaction _serverTransaction;
 		private Catalog _catalog;
 
 		public TSqlConnection(string connectionString)
@@ -36,6 +40,9 @@ namespace SqlServerOnSqlite
 		public static string SchemaFolder { get; set; } = Path.Combine(AppContext.BaseDirectory, "Schema");
 
 		internal SqliteTransaction ActiveTransaction => _transaction?.Connection == null ? null : _transaction;
+
+		/// <summary>While this connection's transaction is a savepoint of another's: that connection, on which its commands run.</summary>
+		internal TSqlConnection Host { get; private set; }
 
 		internal Catalog Catalog => _catalog ??= Catalog.Load(this);
 
@@ -115,15 +122,111 @@ namespace SqlServerOnSqlite
 
 		/// <summary>
 		/// SQLite has no read committed or snapshot isolation: every level but read uncommitted
-		/// runs as serializable. Transactions are deferred, so a reading transaction does not hold
-		/// the single writer's lock.
+		/// runs as serializable.
 		/// </summary>
 		public override SqliteTransaction BeginTransaction(IsolationLevel isolationLevel, bool deferred)
 		{
 			var level = isolationLevel == IsolationLevel.ReadUncommitted || isolationLevel == IsolationLevel.Unspecified
 				? isolationLevel
 				: IsolationLevel.Serializable;
-			return _transaction = base.BeginTransaction(level, deferred: true);
+			return _transaction = base.BeginTransaction(level, deferred);
+		}
+
+		/// <summary>
+		/// The server's transaction. SQL Server reads what is committed; SQLite reads a snapshot taken
+		/// at a transaction's first statement, and a transaction whose snapshot is older than another's
+		/// commit can never write (it waits out the command timeout). So until its first write its
+		/// statements run outside it, each reading what is committed, and that write begins SQLite's
+		/// transaction with the one writer's lock (BEGIN IMMEDIATE), under which what it reads stays
+		/// current. One begun while another connection of the same flow and database has one open (a
+		/// separate transaction of the request) is a savepoint of that one: a transaction of its own
+		/// could not write before the request's ends, which waits for it.
+		/// </summary>
+		protected override DbTransaction BeginDbTransaction(IsolationLevel isolationLevel)
+		{
+			TSqlConnection open = FlowTransaction.Value;
+			if (open != null && open != this && open._serverTransaction != null && open.ConnectionString == ConnectionString)
+				return new Savepoint(this, open);
+			FlowTransaction.Value = this;
+			return _serverTransaction = new ServerTransaction(this, isolationLevel);
+		}
+
+		/// <summary>Before a statement that writes: begins the server's transaction in SQLite, waiting up to the timeout for the lock.</summary>
+		internal void Writing(int timeout)
+		{
+			if (_serverTransaction == null || ActiveTransaction != null)
+				return;
+			DefaultTimeout = timeout;
+			BeginTransaction(_serverTransaction.IsolationLevel, deferred: false);
+		}
+
+		private sealed class ServerTransaction : DbTransaction
+		{
+			private readonly TSqlConnection _connection;
+
+			public ServerTransaction(TSqlConnection connection, IsolationLevel isolationLevel)
+			{
+				_connection = connection;
+				IsolationLevel = isolationLevel;
+			}
+
+			public override IsolationLevel IsolationLevel { get; }
+
+			protected override DbConnection DbConnection => _connection;
+
+			public override void Commit() => End()?.Commit();
+
+			public override void Rollback() => End()?.Rollback();
+
+			protected override void Dispose(bool disposing)
+			{
+				if (_connection._serverTransaction == this)
+					End()?.Dispose();
+			}
+
+			/// <summary>SQLite's transaction, when a write has begun it.</summary>
+			private SqliteTransaction End()
+			{
+				_connection._serverTransaction = null;
+				return _connection.ActiveTransaction;
+			}
+		}
+
+		/// <summary>
+		/// Committed, it is released into the other transaction and goes with it: seen by others and
+		/// kept only when that one commits. Rolled back, its work alone is undone.
+		/// </summary>
+		private sealed class Savepoint : DbTransaction
+		{
+			private readonly TSqlConnection _connection;
+			private readonly SqliteTransaction _outer;
+			private readonly string _name = "separate" + Guid.NewGuid().ToString("N");
+
+			public Savepoint(TSqlConnection connection, TSqlConnection host)
+			{
+				host.Writing(host.DefaultTimeout);
+				_connection = connection;
+				_outer = host.ActiveTransaction;
+				_outer.Save(_name);
+				connection.Host = host;
+			}
+
+			public override IsolationLevel IsolationLevel => _outer.IsolationLevel;
+
+			protected override DbConnection DbConnection => _connection;
+
+			public override void Commit()
+			{
+				_connection.Host = null;
+				_outer.Release(_name);
+			}
+
+			public override void Rollback()
+			{
+				_connection.Host = null;
+				_outer.Rollback(_name);
+				_outer.Release(_name);
+			}
 		}
 	}
 }

@@ -12,7 +12,7 @@ namespace Backend.Tests.Jobs
     /// <summary>
     /// The scheduled jobs as the agent service (031) reaches them: the shipped Methods
     /// cjs_GetScheduledJobsToExecute and ProcessJob, which runs cjs_CreateJob and
-    /// cjs_CalculateNextExecutionTime by name.
+    /// cjs_CalculateNextExecutionTime by name; and cjs_RunJob, as 052's background service sends it.
     /// </summary>
     [Collection(nameof(InnovatorServerHost))]
     public class JobsServerTests
@@ -20,6 +20,8 @@ namespace Backend.Tests.Jobs
         private const string Admin = "D68C7DF86C60B72BC4B739644881A3B6";
         private const string SystemPermission = "5DCBFD23621BF68173B5FCFD4D04727C";
         private const string Schedule = "D0000000000000000000000000000001";
+        private const string Method = "D0000000000000000000000000000002";
+        private const string AddJobPart = "var part = innovator.newItem(\"Part\", \"add\"); part.setProperty(\"item_number\", item.getProperty(\"part\")); return part.apply();";
 
         internal static string[] Rows(InnovatorServerHost server, string sql, params string[] columns)
         {
@@ -61,5 +63,30 @@ namespace Backend.Tests.Jobs
             Assert.Equal(new[] { $"{Admin} {{\"part\":\"P1\"}}" }, Rows(server, $"SELECT USER_ID, PARAMETERS FROM innovator.CJS_JOB WHERE TEMPLATE = '{Schedule}'", "USER_ID", "PARAMETERS"));
             Assert.Equal(new[] { $"{Schedule} 20250303 90000" }, Rows(server, "SELECT JOB_ID, EXECUTE_ON_DAY, EXECUTE_ON_TIME FROM application.SCHEDULED_JOBS", "JOB_ID", "EXECUTE_ON_DAY", "EXECUTE_ON_TIME"));
         }
+
+        [Fact]
+        public async Task RunJob_RunsTheMethodOfTheJobsSchedule_AndRecordsItsSuccess_WhileTheServerAnswersOthers()
+        {
+            const string Job = "D0000000000000000000000000000003";
+            using var server = new InnovatorServerHost(InnovatorServerHost.PassFrameworkLicence);
+            ServerMethodTests.AddMethod(server, Method, "AddJobPart", AddJobPart);
+            GetItemTests.Insert(server, "CJS_SCHEDULED_JOB", ("ID", Schedule), ("CONFIG_ID", Schedule), ("METHOD", Method), ("PERMISSION_ID", SystemPermission), ("IS_CURRENT", "1"), ("GENERATION", "1"));
+            GetItemTests.Insert(server, "CJS_JOB", ("ID", Job), ("CONFIG_ID", Job), ("USER_ID", Admin), ("TEMPLATE", Schedule), ("PARAMETERS", "{\"part\":\"JOB-1\"}"), ("STATUS", "awaiting"),
+                ("PERMISSION_ID", SystemPermission), ("IS_CURRENT", "1"), ("GENERATION", "1"));
+
+            // The user's identity list is stored by a first request: two first requests at once would both store it on the stand-in.
+            await Apply(server, "<Item type='Part' action='get'/>");
+
+            var run = Apply(server, $"<Item type='Method' action='cjs_RunJob'><job_id>{Job}</job_id></Item>");
+            var other = Apply(server, "<Item type='Method' action='get' select='name'><name>AddJobPart</name></Item>");
+
+            await Task.WhenAll(run, other).WaitAsync(TimeSpan.FromSeconds(60));
+            Assert.Null((await run).SelectSingleNode("//faultstring")?.InnerText);
+            Assert.Equal("AddJobPart", (await other).SelectSingleNode("//Result/Item/name")?.InnerText);
+            Assert.Equal(new[] { "success" }, Rows(server, $"SELECT STATUS FROM innovator.CJS_JOB WHERE ID = '{Job}'", "STATUS"));
+            Assert.Equal(new[] { "JOB-1" }, Rows(server, "SELECT ITEM_NUMBER FROM innovator.PART", "ITEM_NUMBER"));
+        }
+
+        private static Task<XmlDocument> Apply(InnovatorServerHost server, string aml) => server.SendSoapAsync("ApplyAML", "<AML>" + aml + "</AML>");
     }
 }

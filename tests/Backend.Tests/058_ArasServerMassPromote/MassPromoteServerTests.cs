@@ -1,4 +1,6 @@
+using System;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Xml;
 using Backend.Tests.Lifecycle;
 using Backend.Tests.Support;
@@ -7,10 +9,9 @@ using Xunit;
 namespace Backend.Tests.MassPromote
 {
     /// <summary>
-    /// Mass promotions as a user runs them: the Methods mpo_SetupOperation, mpo_CancelOperation and
-    /// mpo_GetAvailableStates as actions on an mpo_MassPromotion, on the server with the life cycle map
-    /// of Part. (mpo_PromoteAndUpdate promotes in a separate transaction, which the file database of the
-    /// stand-in cannot run beside the request's own: its tests stay in MassPromoteTests.)
+    /// Mass promotions as a user runs them: the Methods mpo_SetupOperation, mpo_PromoteAndUpdate,
+    /// mpo_CancelOperation and mpo_GetAvailableStates as actions on an mpo_MassPromotion, on the server
+    /// with the life cycle map of Part.
     /// </summary>
     [Collection(nameof(InnovatorServerHost))]
     public class MassPromoteServerTests(LifecycleServer server) : IClassFixture<LifecycleServer>
@@ -44,6 +45,24 @@ namespace Backend.Tests.MassPromote
 
             Assert.Equal(new[] { first + ":Pending", second + ":Pending" }.OrderBy(r => r), pending);
             Assert.Equal(new[] { first + ":Cancelled", second + ":Cancelled" }.OrderBy(r => r), Records(massPromotion));
+        }
+
+        [Fact]
+        public async Task PromoteAndUpdate_PromotesEachRecordsItemInItsOwnTransaction_WhileTheServerAnswersOthers()
+        {
+            string first = AddPart("MP-3"), second = AddPart("MP-4");
+            string massPromotion = Setup("In Review", first, second);
+
+            var promotions = Task.Run(() => new[] { first, second }.Select(part => server.Apply("<Item type='mpo_MassPromotion' action='mpo_PromoteAndUpdate'><id>"
+                + massPromotion + "</id><item_id>" + part + "</item_id></Item>")).ToArray());
+            var other = Task.Run(() => server.Apply("<Item type='mpo_MassPromotion' action='get' select='id' id='" + massPromotion + "'/>"));
+
+            await Task.WhenAll(promotions, other).WaitAsync(TimeSpan.FromSeconds(60));
+            Assert.All(await promotions, NoFault);
+            Assert.NotNull((await other).SelectSingleNode("//Result/Item"));
+            Assert.Equal(new[] { first + ":Complete", second + ":Complete" }.OrderBy(r => r), Records(massPromotion));
+            Assert.All(new[] { first, second }, part => Assert.Equal("In Review",
+                server.Apply("<Item type='Part' action='get' select='state' id='" + part + "'/>").SelectSingleNode("//Result/Item/state")?.InnerText));
         }
 
         [Fact]

@@ -40,34 +40,6 @@ namespace Backend.Tests.MassPromote
         public void Dispose() => _server.Dispose();
 
         [Fact]
-        public void PromoteAndUpdate_PromotesEachRecordsItem_AndSavesRecordComplete_UnderMpoManager()
-        {
-            _permissions.Identities.Add("OWNER1");
-            var method = PromoteMethod(new MemoryCache(new MemoryCacheOptions()), Transition("Owner", getComment: true));
-
-            foreach (var itemId in new[] { "P1", "P2" })
-            {
-                var outDom = new XmlDocument();
-                method.Main(PromoteRequest(itemId), outDom, null);
-                Assert.Equal("Complete", outDom.SelectSingleNode("//Relationships/Item/status").InnerText);
-            }
-
-            Assert.Equal(("P1", "Complete"), _records["R1"]);
-            Assert.Equal(("P2", "Complete"), _records["R2"]);
-            var promotions = Sent("Part", "promoteItem").ToList();
-            Assert.Equal(new[] { "P1", "P2" }, promotions.Select(p => p.Id));
-            Assert.All(promotions, p => Assert.Equal("Released", p.Item.GetItemProperty("state")));
-            // The transition the owner may take asks for a comment, so the mass promotion's comment goes along.
-            Assert.All(promotions, p => Assert.Equal("as planned", p.Item.GetItemProperty("comments")));
-            Assert.Equal(2, _transactions.SeparateRuns);
-            Assert.All(Sent("mpo_MassPromotionRecord", "update"), u => Assert.Equal("1", u.Item.GetItemProperty("is_promoted")));
-            Assert.All(_sent.Where(s => s.Type == "mpo_MassPromotionRecord"), s => Assert.Equal(new[] { "mpo_Manager" }, s.Granted));
-            Assert.Equal(new[] { "R1", "R2" }, Sent("mpo_MassPromotionRecord", "unlock").Select(u => u.Id));
-            // The mass promotion is read once and kept in the memory cache for the next record.
-            Assert.Single(Sent("mpo_MassPromotion", "get"));
-        }
-
-        [Fact]
         public void PromoteAndUpdate_TransitionUserMayNotTake_PromotesWithoutComment()
         {
             var method = PromoteMethod(new MemoryCache(new MemoryCacheOptions()), Transition("Owner", getComment: true));
@@ -238,7 +210,6 @@ namespace Backend.Tests.MassPromote
 
         private sealed class Transactions : ITransactionManager
         {
-            public int SeparateRuns;
             public InnovatorDatabase InnovatorDatabase => null;
             public bool HasActiveTransactions => false;
             public void BeginTransaction() { }
@@ -248,7 +219,6 @@ namespace Backend.Tests.MassPromote
             public void RollbackTransactions() { }
             public void ExecuteInSeparateTransaction(Action<InnovatorDatabase> action)
             {
-                SeparateRuns++;
                 action(null);
             }
         }
