@@ -56,14 +56,16 @@ namespace Backend.Tests.AgentService
 
         /// <summary>
         /// Writes the five config files as shipped (with these cycles) and builds the host through
-        /// Program.CreateHostBuilder.
+        /// Program.CreateHostBuilder. The agent signs in as the OAuth client given with its certificate,
+        /// else as AgentService with one made here.
         /// </summary>
-        private static IHost BuildAgent(string serverUrl, string jobsCycles = "[]", string conversionCycles = "", string replication = "<replication status='disabled'/>")
+        internal static IHost BuildAgent(string serverUrl, string jobsCycles = "[]", string conversionCycles = "", string replication = "<replication status='disabled'/>",
+            string clientId = "AgentService", X509Certificate2 certificate = null)
         {
             string folder = Directory.CreateTempSubdirectory("agent").FullName;
             using (var rsa = RSA.Create(2048))
             {
-                var certificate = new CertificateRequest("CN=AgentService", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
+                certificate ??= new CertificateRequest("CN=AgentService", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
                     .CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(1));
                 File.WriteAllBytes(Path.Combine(folder, "agent.pfx"), certificate.Export(X509ContentType.Pfx));
             }
@@ -72,7 +74,7 @@ namespace Backend.Tests.AgentService
                 + ",\"Kestrel\":{\"Endpoints\":{\"Http\":{\"Url\":\"http://127.0.0.1:0\"}}}}");
             File.WriteAllText(Path.Combine(folder, "AgentService.config"),
                 "<configuration><configSections><section name='oauth' type='Aras.OAuth.Configuration.OAuthSection, Aras.OAuth.Configuration'/></configSections>"
-                + "<oauth serverId='OAuthServer'><client id='AgentService'><secret type='JwtBearerAssertionClientSecret'><certificate filePath='agent.pfx'/></secret>"
+                + "<oauth serverId='OAuthServer'><client id='" + clientId + "'><secret type='JwtBearerAssertionClientSecret'><certificate filePath='agent.pfx'/></secret>"
                 + "<serverLocation url='" + serverUrl + "'/></client><tokenValidation><certificate filePath='agent.pfx'/></tokenValidation></oauth></configuration>");
             File.WriteAllText(Path.Combine(folder, "conversion.config"),
                 "<configuration><configSections><section name='Innovator' type='Aras.Server.Configuration.InnovatorConfigurationSection, Aras.Server.Agent.Configuration'/></configSections>"

@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Xml;
+using Backend.Tests.AgentService;
 using Backend.Tests.ArasServerCore;
 using Backend.Tests.Support;
 using Xunit;
@@ -12,7 +14,8 @@ namespace Backend.Tests.Jobs
     /// <summary>
     /// The scheduled jobs as the agent service (031) reaches them: the shipped Methods
     /// cjs_GetScheduledJobsToExecute and ProcessJob, which runs cjs_CreateJob and
-    /// cjs_CalculateNextExecutionTime by name; and cjs_RunJob, as 052's background service sends it.
+    /// cjs_CalculateNextExecutionTime by name; cjs_RunJob, as 052's background service sends it; and
+    /// a scheduled job added through AML, which its server events check and queue.
     /// </summary>
     [Collection(nameof(InnovatorServerHost))]
     public class JobsServerTests
@@ -88,5 +91,51 @@ namespace Backend.Tests.Jobs
         }
 
         private static Task<XmlDocument> Apply(InnovatorServerHost server, string aml) => server.SendSoapAsync("ApplyAML", "<AML>" + aml + "</AML>");
+
+        private static string AddSchedule(string start) => "<Item type='cjs_Scheduled Job' action='add'><name>Nightly</name><method>" + Method + "</method><run_as_user>" + Admin
+            + "</run_as_user><parameters>{\"part\":\"AGENT-1\"}</parameters><timezone>UTC</timezone><classification>Daily</classification><schedule_every>1</schedule_every><start_schedule_on>"
+            + start + "</start_schedule_on></Item>";
+
+        [Fact]
+        public async Task AScheduledJobAddedThroughAml_IsRunWhenDue_ByTheAgentService()
+        {
+            string serverUrl = InnovatorServerHost.FreeLoopbackUrl(), oauthUrl = InnovatorServerHost.FreeLoopbackUrl();
+            using var server = new InnovatorServerHost(InnovatorServerHost.PassFrameworkLicence, new Dictionary<string, string>
+            {
+                ["OAuthServers:OAuthServer"] = oauthUrl,
+                ["OAuthClient:ServerLocation:Url"] = oauthUrl,
+                ["OperatingParameters:innovator_server_loopback_url"] = serverUrl + "InnovatorServer.aspx",
+            }, serverUrl);
+            using var oauth = new OAuthServerHost(serverUrl + "InnovatorServer.aspx", server.SigningCertificate, url: oauthUrl);
+            ServerMethodTests.AddMethod(server, Method, "AddJobPart", AddJobPart);
+            var added = await Apply(server, AddSchedule(DateTime.UtcNow.AddSeconds(5).ToString("dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture)));
+            Assert.Null(added.SelectSingleNode("//faultstring")?.InnerText);
+            string schedule = ((XmlElement)added.SelectSingleNode("//Result/Item")).GetAttribute("id");
+            // The agent's jobs cycle runs as the administrator, with tokens from the test's OAuth server as the impersonating client that host registers.
+            using var agent = AgentServiceTests.BuildAgent(serverUrl + "InnovatorServer.aspx", jobsCycles: "[{\"DB\":\"Backend\",\"User\":\"admin\",\"Interval\":1}]",
+                clientId: "InnovatorServer", certificate: server.SigningCertificate);
+            async Task<string> JobStatus() => (await Apply(server, $"<Item type='cjs_Job' action='get' select='status'><template>{schedule}</template></Item>")).SelectSingleNode("//Result/Item/status")?.InnerText;
+
+            await agent.StartAsync();
+            for (var until = DateTime.UtcNow.AddSeconds(60); await JobStatus() != "success" && DateTime.UtcNow < until;)
+            {
+                await Task.Delay(200);
+            }
+            await agent.StopAsync();
+
+            Assert.Equal("success", await JobStatus());
+            Assert.NotNull((await Apply(server, "<Item type='Part' action='get' select='id'><item_number>AGENT-1</item_number></Item>")).SelectSingleNode("//Result/Item"));
+        }
+
+        [Fact]
+        public async Task AScheduledJobStartingInThePast_IsRefused()
+        {
+            using var server = new InnovatorServerHost(InnovatorServerHost.PassFrameworkLicence);
+
+            var answer = await Apply(server, AddSchedule("01/01/2020 10:00:00"));
+
+            Assert.Equal("StartScheduleOnMustBeGreaterCurrentTime", answer.SelectSingleNode("//faultstring")?.InnerText);
+            Assert.Empty(Rows(server, "SELECT ID FROM innovator.CJS_SCHEDULED_JOB", "ID"));
+        }
     }
 }
