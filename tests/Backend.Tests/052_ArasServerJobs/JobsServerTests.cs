@@ -93,7 +93,7 @@ namespace Backend.Tests.Jobs
         private static Task<XmlDocument> Apply(InnovatorServerHost server, string aml) => server.SendSoapAsync("ApplyAML", "<AML>" + aml + "</AML>");
 
         private static string AddSchedule(string start) => "<Item type='cjs_Scheduled Job' action='add'><name>Nightly</name><method>" + Method + "</method><run_as_user>" + Admin
-            + "</run_as_user><parameters>{\"part\":\"AGENT-1\"}</parameters><timezone>UTC</timezone><classification>Daily</classification><schedule_every>1</schedule_every><start_schedule_on>"
+            + "</run_as_user><parameters>{\"part\":\"AGENT-1\"}</parameters><timezone>UTC</timezone><classification>Once</classification><start_schedule_on>"
             + start + "</start_schedule_on></Item>";
 
         [Fact]
@@ -124,6 +124,8 @@ namespace Backend.Tests.Jobs
             await agent.StopAsync();
 
             Assert.Equal("success", await JobStatus());
+            // A job run once leaves its schedule Deactivated, through the Activated state the agent promoted it to.
+            Assert.Equal("Deactivated", (await Apply(server, $"<Item type='cjs_Scheduled Job' action='get' id='{schedule}' select='state'/>")).SelectSingleNode("//Result/Item/state")?.InnerText);
             Assert.NotNull((await Apply(server, "<Item type='Part' action='get' select='id'><item_number>AGENT-1</item_number></Item>")).SelectSingleNode("//Result/Item"));
         }
 
@@ -134,7 +136,7 @@ namespace Backend.Tests.Jobs
 
             var answer = await Apply(server, AddSchedule("01/01/2020 10:00:00"));
 
-            Assert.Equal("StartScheduleOnMustBeGreaterCurrentTime", answer.SelectSingleNode("//faultstring")?.InnerText);
+            Assert.Equal("Start Schedule On must be later than now.", answer.SelectSingleNode("//faultstring")?.InnerText);
             Assert.Empty(Rows(server, "SELECT ID FROM innovator.CJS_SCHEDULED_JOB", "ID"));
         }
     }
