@@ -1,4 +1,5 @@
 using Aras.Common;
+using Aras.ConversionFramework;
 using Aras.Net;
 using Aras.OAuth.Configuration;
 using Aras.OAuth.TokenValidation;
@@ -42,6 +43,10 @@ namespace Aras.Server.Agent.Service
             // IConfiguration passed to this class.
             ConfigurationManagerWrapper configuration = new("AgentService.config");
             ApplicationRequestProvider.Instance.UseConfig(configuration);
+
+            // The conversion server (084): the server's standard and legacy converters send it a task,
+            // which it converts with the converter its settings name.
+            services.AddConversionService(_configuration);
         }
 
         // This method gets called by the runtime. Use this method to configure the HTTP request pipeline.
@@ -82,6 +87,7 @@ namespace Aras.Server.Agent.Service
             {
                 endpoints.MapControllers();
                 endpoints.MapHealthChecks("/health");
+                endpoints.MapConversionService();
             });
         }
     }

@@ -149,6 +149,8 @@ namespace SqlServerOnSqlite
 				switch (step)
 				{
 					case SqlStep sql:
+						if (!sql.ReturnsRows)
+							BeginWriting();
 						using (var command = CreateCommand(sql))
 						{
 							if (sql.ReturnsRows && keepResults)
@@ -187,6 +189,26 @@ namespace SqlServerOnSqlite
 				}
 			}
 			return true;
+		}
+
+		/// <summary>
+		/// Before its first write, a transaction ends the snapshot its reads took (a commit of nothing)
+		/// and takes the single writer's lock with a fresh one, waiting for the writer of the moment:
+		/// as under SQL Server's read committed, a request that read while another one wrote and
+		/// committed still writes, where its old snapshot could never take the lock.
+		/// </summary>
+		private void BeginWriting()
+		{
+			if (_transaction == null || _connection.WritingTransaction == _transaction)
+				return;
+			// SQLite waits for the lock itself: a BEGIN refused on one of the attached schemas would
+			// roll back, which the provider takes for the end of the request's transaction.
+			SQLitePCL.raw.sqlite3_exec(_connection.Handle, "COMMIT");
+			SQLitePCL.raw.sqlite3_busy_timeout(_connection.Handle, _timeout > 0 ? _timeout * 1000 : int.MaxValue);
+			int result = SQLitePCL.raw.sqlite3_exec(_connection.Handle, "BEGIN IMMEDIATE");
+			SQLitePCL.raw.sqlite3_busy_timeout(_connection.Handle, 0);
+			SqliteException.ThrowExceptionForRC(result, _connection.Handle);
+			_connection.WritingTransaction = _transaction;
 		}
 
 		private bool IsTrue(SqlStep condition)

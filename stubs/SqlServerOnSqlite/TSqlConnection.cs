@@ -101,6 +101,9 @@ namespace SqlServerOnSqlite
 			}
 		}
 
+		/// <summary>The transaction that has taken the single writer's lock for its writes (see Runner).</summary>
+		internal SqliteTransaction WritingTransaction { get; set; }
+
 		private void Execute(string sql)
 		{
 			using var command = new SqliteCommand(sql, this, ActiveTransaction);

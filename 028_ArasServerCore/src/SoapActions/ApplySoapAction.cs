@@ -145,11 +145,13 @@ namespace Aras.Server.Core.SoapActions
 
         public void ApplyItem(XmlDocument inDom, XmlDocument outDom)
         {
-            string action = Soap.GetNotNullRequestItem(inDom, _errorLookup).GetAttribute("action");
+            XmlElement requestItem = Soap.GetNotNullRequestItem(inDom, _errorLookup);
+            string action = requestItem.GetAttribute("action");
             switch (action.ToLowerInvariant())
             {
                 case "get":
-                    _scope.Resolve<IGetItem>().GetItem(inDom, outDom);
+                    // An ApplyItem in its SOAP envelope (the object model's) is got as its item.
+                    _scope.Resolve<IGetItem>().GetItem(inDom.DocumentElement.LocalName == "Envelope" ? ItemDom(requestItem) : inDom, outDom);
                     break;
                 case "add":
                     _scope.Resolve<IAddItem>().AddItem(inDom, outDom);

@@ -228,13 +228,13 @@ namespace Aras.ConversionFramework.Models
                         // release its lock; after that it proceeds anyway.
                         WaitForUnlock(5, 1000);
 
-                        // Single throws unless exactly one OnConvert handler exists.
-                        var eventHandler = ConversionTaskEventHandlers.Single(handler => handler.EventType == ConversionTaskEventType.OnConvert);
-                        eventHandler.OnConversionTaskEventCompleted = () =>
+                        // SingleOrDefault throws when more than one OnConvert handler exists.
+                        var eventHandler = ConversionTaskEventHandlers.SingleOrDefault(handler => handler.EventType == ConversionTaskEventType.OnConvert);
+                        Action onConverted = () =>
                         {
                             if (result.Error != null)
                             {
-                                _logger?.LogError("Conversion Task(ID:{TaskId}) failed due to an error during {EventType} handler. Error: {Error}", ID, eventHandler.EventType, result.Error);
+                                _logger?.LogError("Conversion Task(ID:{TaskId}) failed due to an error during {EventType} handler. Error: {Error}", ID, ConversionTaskEventType.OnConvert, result.Error);
                                 // Raised inside the callback, so Execute wraps it in
                                 // EventCallbackErrorException and the task ends Failed.
                                 throw new Exception(string.Empty, result.Error);
@@ -255,10 +255,35 @@ namespace Aras.ConversionFramework.Models
                                 ConversionTaskResults.Add(taskResult);
                             }
 
-                            _logger?.LogError("Conversion Task(ID:{TaskId}): {EventType} handler finished", ID, eventHandler.EventType);
+                            _logger?.LogError("Conversion Task(ID:{TaskId}): {EventType} handler finished", ID, ConversionTaskEventType.OnConvert);
                         };
 
-                        Process();
+                        if (eventHandler != null)
+                        {
+                            eventHandler.OnConversionTaskEventCompleted = onConverted;
+                            Process();
+                            break;
+                        }
+
+                        // With no OnConvert handler to take it, the result is saved on the task as
+                        // Process saves one: its files and Succeeded, or Failed with the error.
+                        Apply("lock");
+                        try
+                        {
+                            onConverted();
+                            Status = ConversionTaskStatusType.Succeeded;
+                        }
+                        catch (Exception ex)
+                        {
+                            Status = ConversionTaskStatusType.Failed;
+                            Error = ex.ToString();
+                        }
+                        finally
+                        {
+                            FinishedOn = DateTime.Now;
+                            Apply("update");
+                            Apply("unlock");
+                        }
                         break;
                     }
             }

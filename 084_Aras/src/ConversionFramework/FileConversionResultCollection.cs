@@ -7,7 +7,7 @@ namespace Aras.ConversionFramework
     /// <summary>
     /// Collection of result files.
     /// </summary>
-    [CollectionDataContract(Namespace = "http://www.aras.example/Conversion")]
+    [CollectionDataContract(Namespace = "http://www.vendor.example/Conversion")]
     internal class FileConversionResultCollection : List<FileConversionResult>
     {
     }

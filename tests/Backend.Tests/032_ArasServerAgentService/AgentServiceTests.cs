@@ -56,20 +56,22 @@ namespace Backend.Tests.AgentService
 
         /// <summary>
         /// Writes the five config files as shipped (with these cycles) and builds the host through
-        /// Program.CreateHostBuilder.
+        /// Program.CreateHostBuilder; the certificate (one made for it unless given) signs its client
+        /// assertions and checks the tokens it is sent.
         /// </summary>
-        private static IHost BuildAgent(string serverUrl, string jobsCycles = "[]", string conversionCycles = "", string replication = "<replication status='disabled'/>")
+        internal static IHost BuildAgent(string serverUrl, string jobsCycles = "[]", string conversionCycles = "", string replication = "<replication status='disabled'/>",
+            string agentUrl = "http://127.0.0.1:0", X509Certificate2 certificate = null)
         {
             string folder = Directory.CreateTempSubdirectory("agent").FullName;
             using (var rsa = RSA.Create(2048))
             {
-                var certificate = new CertificateRequest("CN=AgentService", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
+                certificate ??= new CertificateRequest("CN=AgentService", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
                     .CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(1));
                 File.WriteAllBytes(Path.Combine(folder, "agent.pfx"), certificate.Export(X509ContentType.Pfx));
             }
             File.WriteAllText(Path.Combine(folder, "appsettings.json"),
                 "{\"AgentService\":{\"InnovatorServerUrl\":\"" + serverUrl + "\"},\"JobsProcessingCycles\":" + jobsCycles
-                + ",\"Kestrel\":{\"Endpoints\":{\"Http\":{\"Url\":\"http://127.0.0.1:0\"}}}}");
+                + ",\"Kestrel\":{\"Endpoints\":{\"Http\":{\"Url\":\"" + agentUrl + "\"}}}}");
             File.WriteAllText(Path.Combine(folder, "AgentService.config"),
                 "<configuration><configSections><section name='oauth' type='Aras.OAuth.Configuration.OAuthSection, Aras.OAuth.Configuration'/></configSections>"
                 + "<oauth serverId='OAuthServer'><client id='AgentService'><secret type='JwtBearerAssertionClientSecret'><certificate filePath='agent.pfx'/></secret>"

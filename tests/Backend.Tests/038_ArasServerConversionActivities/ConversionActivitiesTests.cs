@@ -8,24 +8,19 @@ using System.Net.Http;
 using System.Net.Sockets;
 using System.ServiceModel.Channels;
 using System.Text;
-using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Xml;
 using Aras.I18NUtils;
 using Aras.IOM;
-using Aras.IOM.OAuth;
 using Aras.IOM.ServerExtensions;
 using Aras.IOM.ServerExtensions.Authentication;
 using Aras.Mediator;
 using Aras.Mediator.Autofac;
-using Aras.Server.Conversion.Abstractions.Internal.Activities.StandardConverter;
 using Aras.Server.Conversion.Activities;
-using Aras.Server.Conversion.Activities.StandardConverter;
 using Aras.Server.Conversion.DependencyInjection;
 using Aras.Server.Core;
 using Aras.Server.Core.Abstractions.Internal;
-using Aras.Server.Security;
 using Autofac;
 using Backend.Tests.Support;
 using Microsoft.Extensions.Logging;
@@ -37,52 +32,33 @@ using MethodInfo = System.Reflection.MethodInfo;
 namespace Backend.Tests.ConversionActivities
 {
     /// <summary>
-    /// The conversion actions as the server joins them: the mediator with the conversion module, a
-    /// SQLite database with the conversion server tables, the server's own SOAP endpoint (the
-    /// loopback URL) played by a SoapServer, and the conversion server and the agent service
-    /// played by listeners on 127.0.0.1.
+    /// The conversion actions as the server joins them: the mediator with the conversion module, the
+    /// server's own SOAP endpoint (the loopback URL) played by a SoapServer, and the agent service
+    /// played by a listener on 127.0.0.1. The converters' actions are tried through the server
+    /// (ConversionTaskServerTests) and with the agent (ConversionThroughTheAgentTests).
     /// </summary>
     public sealed class ConversionActivitiesTests : IDisposable
     {
         private const string Session = "<Result><id>U1</id><i18nsessioncontext><time_zone>UTC</time_zone></i18nsessioncontext></Result>";
-        private const string ConvertResponse = "<s:Envelope xmlns:s='http://schemas.xmlsoap.org/soap/envelope/'><s:Body><ConvertResponse xmlns='http://schemas.example/Conversion'>"
-            + "<ConvertResult xmlns:a='http://www.vendor.example/Conversion'><a:FileConversionResult><a:FileID>F9</a:FileID><a:Kind>pdf</a:Kind></a:FileConversionResult></ConvertResult></ConvertResponse></s:Body></s:Envelope>";
 
         private readonly SoapServer _server;
-        private readonly Listener _converter;
-        private readonly TestDatabase _db = new TestDatabase();
         private readonly Listener _agent;
         private readonly IContainer _container;
         private readonly Tokens _tokens = new();
-        private Func<int, (int Status, string Body, string Authenticate)> _convert = _ => (200, ConvertResponse, null);
         private Func<XmlElement, string> _methods = _ => null;
-        private string _protocol = "WebService";
         private XmlDocument _rule;
 
         public ConversionActivitiesTests()
         {
             _server = new SoapServer(Loopback);
-            _converter = new Listener((n, request, body) => _convert(n));
             _agent = new Listener((n, request, body) => (request.Url.AbsolutePath == "/Conversion/Start" ? 202 : 404, string.Empty, null));
-            // One conversion server for the converter type, prioritised by the vault of file F1; it
-            // impersonates its own user, read through the token-protected USER function.
-            _db.ExecuteSQL($@"INSERT INTO innovator.CONVERSIONSERVER (ID, NAME, URL, IMPERSONATION_USER_ID) VALUES ('CS1', 'Main', '{_converter.Url}', 'U-IMP'), ('CS2', 'Other', 'http://unused/', 'U-IMP');
-INSERT INTO innovator.CONVERSIONTASK (ID, RULE_ID, FILE_ID, CREATED_BY_ID) VALUES ('T1', 'R1', 'F1', 'U-CREATOR');
-INSERT INTO innovator.CONVERSIONRULE (ID, CONVERTER_TYPE) VALUES ('R1', 'CT1');
-INSERT INTO innovator.CONVERSIONSERVERCONVERTERTYPE (ID, SOURCE_ID, RELATED_ID) VALUES ('CC1', 'CS1', 'CT1'), ('CC2', 'CS2', 'CT1');
-INSERT INTO innovator.LOCATED (ID, SOURCE_ID, RELATED_ID, FILE_VERSION) VALUES ('L1', 'F1', 'V-OLD', 1), ('L2', 'F1', 'V1', 2);
-INSERT INTO innovator.CONVERSIONSERVERPRIORITY (ID, SOURCE_ID, RELATED_ID, SORT_ORDER) VALUES ('CP1', 'V1', 'CS1', 1), ('CP2', 'V-OLD', 'CS2', 0);
-INSERT INTO innovator.[USER] (ID, LOGIN_NAME) VALUES ('U-IMP', 'impersonated'), ('U-CREATOR', 'creator');");
-            _db.ExecuteSQL("CREATE FUNCTION [protected].[getProtectionToken]() RETURNS CHAR(32) AS BEGIN RETURN 'secret' END");
-            _db.ExecuteSQL("CREATE " + new TokenProtectedFunction("USER").ToSqlNotation());
             var builder = new ContainerBuilder();
             builder.RegisterActionProcessor();
             builder.RegisterModule(new ConversionModule());
             builder.RegisterGeneric(typeof(NullLogger<>)).As(typeof(ILogger<>));
             builder.RegisterInstance<IErrorLookup>(new Errors());
             builder.RegisterInstance<IServerConnection>(new HttpServerConnection(_server.Url, "db", "admin", "pw", null, null));
-            builder.RegisterInstance(Proxy<IDatabase>.Create((m, a) => m == "get_Id" ? "db" : _db.Connect())).ExternallyOwned();
-            builder.RegisterInstance(Proxy<ITokenProtectedFunctionsPublicAPI>.Create((m, a) => "secret"));
+            builder.RegisterInstance(Proxy<IDatabase>.Create((m, a) => "db"));
             builder.RegisterInstance(Proxy<ILogonUserInfo>.Create((m, a) => m switch { "get_ArasUser" => "admin", "get_ArasUserPassword" => "pw", _ => "db" }));
             var config = Proxy<IInnovatorServerConfig>.Create((m, a) => (string)a[0] == "AgentServiceUrl" ? _agent.Url : a[1]);
             builder.RegisterInstance(Proxy<IServerEnvironment>.Create((m, a) => m switch
@@ -91,10 +67,7 @@ INSERT INTO innovator.[USER] (ID, LOGIN_NAME) VALUES ('U-IMP', 'impersonated'), 
                 "TransformUrl" => a[0],
                 _ => config,
             }));
-            builder.RegisterInstance(Proxy<IDiscoveryDocumentProvider>.Create((m, a) => System.Threading.Tasks.Task.FromResult(
-                new DiscoveryDocument("{\"token_endpoint\":\"" + _server.Url + "token\",\"protocol_info\":{\"protocol_type\":\"" + _protocol + "\"}}"))));
             builder.RegisterInstance<IAuthenticatorFactory>(_tokens);
-            builder.RegisterInstance<ITokenProviderFactory>(_tokens);
             builder.RegisterInstance<IInnovatorContext>(new Context());
             builder.RegisterInstance(Proxy<IGetItem>.Create((m, a) =>
             {
@@ -108,8 +81,6 @@ INSERT INTO innovator.[USER] (ID, LOGIN_NAME) VALUES ('U-IMP', 'impersonated'), 
         {
             _container.Dispose();
             _server.Dispose();
-            _converter.Dispose();
-            _db.Dispose();
             _agent.Dispose();
         }
 
@@ -153,88 +124,12 @@ INSERT INTO innovator.[USER] (ID, LOGIN_NAME) VALUES ('U-IMP', 'impersonated'), 
             _server.Requests.Select(request => (XmlElement)request.Body.SelectSingleNode("//Item"))
                 .Where(item => item != null && item.GetAttribute("type") == type && item.GetAttribute("action") == action);
 
-        private XmlElement WaitForSaved()
-        {
-            SpinWait.SpinUntil(() => Sent("ConversionTask", "update").Any(), TimeSpan.FromSeconds(20));
-            return Sent("ConversionTask", "update").Single();
-        }
-
         private XmlDocument Run<TMethod>(XmlDocument inDom) where TMethod : IInternalMethod
         {
             var outDom = new XmlDocument();
             using var scope = _container.BeginLifetimeScope(builder => builder.RegisterType<TMethod>());
             ((IInternalMethod)scope.Resolve<TMethod>()).Main(inDom, outDom, null);
             return outDom;
-        }
-
-        private static XmlElement SentTask(string body)
-        {
-            var envelope = Dom(body);
-            return Dom(envelope.SelectSingleNode("//*[local-name()='taskAML']").InnerText).DocumentElement;
-        }
-
-        [Fact]
-        public void InvokeStandardConverter_SendsTheTaskToTheServerOfItsFileVault_AndSavesTheReturnedFilesOnTheTask()
-        {
-            var outDom = Run<InvokeStandardConverterMethod>(Dom(TaskAml()));
-
-            var saved = WaitForSaved();
-            Assert.Equal("Succeeded", saved["status"].InnerText);
-            var result = (XmlElement)saved.SelectSingleNode("Relationships/Item[@type='ConversionTaskResult']");
-            Assert.Equal(("F9", "pdf"), (result["file_id"].InnerText, result["kind"].InnerText));
-            Assert.Equal("stored", saved["user_data"].InnerText);
-            var (_, headers, body) = Assert.Single(_converter.Requests);
-            Assert.Equal("Bearer T1 admin", headers["Authorization"]);
-            var context = JsonDocument.Parse(SentTask(body)["conversion_context"].InnerText).RootElement;
-            Assert.Equal(("impersonated", "db", false), (context.GetProperty("Credentials").GetProperty("UserName").GetString(),
-                context.GetProperty("Credentials").GetProperty("Database").GetString(), context.GetProperty("EnableNonblockingMode").GetBoolean()));
-            Assert.Equal("T1", outDom.SelectSingleNode("//Result/Item").Attributes["id"].Value);
-        }
-
-        [Fact]
-        public void InvokeLegacyConverterAsCreator_OnlyQueuesTheTaskAsItsCreator_AndSavesNothing()
-        {
-            _convert = _ => (200, ConvertResponse.Replace("<a:FileConversionResult><a:FileID>F9</a:FileID><a:Kind>pdf</a:Kind></a:FileConversionResult>", ""), null);
-
-            Run<InvokeLegacyConverterAsCreatorMethod>(Dom(TaskAml()));
-
-            SpinWait.SpinUntil(() => _converter.Requests.Count == 1, TimeSpan.FromSeconds(20));
-            var (_, headers, body) = Assert.Single(_converter.Requests);
-            Assert.Equal("Bearer T1 admin", headers["Authorization"]);
-            var context = JsonDocument.Parse(SentTask(body)["conversion_context"].InnerText).RootElement;
-            Assert.Equal(("creator", true), (context.GetProperty("Credentials").GetProperty("UserName").GetString(), context.GetProperty("EnableNonblockingMode").GetBoolean()));
-            Thread.Sleep(500);
-            Assert.Empty(Sent("ConversionTask", "update"));
-        }
-
-        [Fact]
-        public void InvokeStandardConverter_WithoutAServerForTheConverter_FailsBeforeSending()
-        {
-            var ex = Assert.ThrowsAny<Exception>(() => Run<InvokeStandardConverterMethod>(Dom(TaskAml().Replace("T1", "T2"))));
-
-            Assert.Contains("Conversion_MissedConversionServer T2", ex.Message);
-            Assert.Empty(_converter.Requests);
-        }
-
-        /// <summary>
-        /// A rejected token is renewed once: on the first try only, and only when the rejection is
-        /// the protocol's own (an invalid bearer token for web services, its status code for REST);
-        /// any other failure, or a second rejection, is saved as the task's failure.
-        /// </summary>
-        [Theory]
-        [InlineData("WebService", 401, 1, new[] { "Bearer T1 admin", "Bearer T2 admin" }, "Succeeded")]
-        [InlineData("WebService", 401, 2, new[] { "Bearer T1 admin", "Bearer T2 admin" }, "Failed")]
-        [InlineData("Rest", 498, 1, new[] { "Bearer T1 admin", "Bearer T2 admin" }, "Succeeded")]
-        [InlineData("WebService", 500, 1, new[] { "Bearer T1 admin" }, "Failed")]
-        public void RunConvertOperation_RenewsARejectedTokenOnlyOnTheFirstTry(string protocol, int status, int rejections, string[] sentTokens, string saved)
-        {
-            _protocol = protocol;
-            _convert = n => n <= rejections ? (status, string.Empty, "Bearer error=\"invalid_token\"") : (200, ConvertResponse, null);
-
-            Run<InvokeStandardConverterMethod>(Dom(TaskAml()));
-
-            Assert.Equal(saved, WaitForSaved()["status"].InnerText);
-            Assert.Equal(sentTokens, _converter.Requests.Select(request => request.Headers["Authorization"]));
         }
 
         [Fact]
@@ -274,12 +169,9 @@ INSERT INTO innovator.[USER] (ID, LOGIN_NAME) VALUES ('U-IMP', 'impersonated'), 
         }
 
         /// <summary>Impersonation tokens: T1 first, T2 once renewed, each naming its user.</summary>
-        private sealed class Tokens : IAuthenticatorFactory, ITokenProviderFactory
+        private sealed class Tokens : IAuthenticatorFactory
         {
             public IAuthenticator CreateImpersonateAuthenticator(string userName, string database, string initialToken) => new Authenticator(userName);
-
-            public ITokenProvider CreateImpersonateTokenProvider(string tokenEndpoint, string userName, string database) =>
-                Proxy<ITokenProvider>.Create((m, a) => System.Threading.Tasks.Task.FromResult("renewed"));
 
             private sealed class Authenticator : IAuthenticator
             {

@@ -72,20 +72,32 @@ namespace Backend.Tests.ConversionActivities
             Assert.Equal(("OnConvert", "CT_Convert", "1"), (handler["event_type"].InnerText, handler.SelectSingleNode("related_id/Item/name")?.InnerText, handler["sort_order"].InnerText));
         }
 
-        [Fact]
-        public async Task HandleConversionResult_AsTheConversionServiceSendsIt_SavesTheTaskSucceededWithItsFiles()
+        /// <summary>The result of a task with its OnConvert handler, or of one that has no handlers: Succeeded with its files, or Failed with the error.</summary>
+        [Theory]
+        [InlineData(true, "{\"Result\":[{\"FileID\":\"F9\",\"Kind\":\"pdf\"}]}", "Succeeded", "F9 pdf")]
+        [InlineData(false, "{\"Result\":[{\"FileID\":\"F9\",\"Kind\":\"pdf\"}]}", "Succeeded", "F9 pdf")]
+        [InlineData(false, "{\"ErrorMessage\":\"The file is damaged.\"}", "Failed", "The file is damaged.")]
+        public async Task HandleConversionResult_AsTheConversionServiceSendsIt_SavesTheResultOnTheTask(bool withHandler, string result, string status, string saved)
         {
             using var server = new ConverterServer();
             AddRule(server.Server);
             AddTask(server.Server);
+            string aml = TaskAml("HandleConversionResult", string.Empty).Replace("{\"Result\":[{\"FileID\":\"F9\",\"Kind\":\"pdf\"}]}", result);
+            if (!withHandler)
+            {
+                server.Server.Database.ExecuteSQL("DELETE FROM [innovator].[CONVERSIONTASKEVENTHANDLER]");
+                aml = aml.Remove(aml.IndexOf("<Relationships>", StringComparison.Ordinal), aml.IndexOf("</Relationships>", StringComparison.Ordinal) + "</Relationships>".Length - aml.IndexOf("<Relationships>", StringComparison.Ordinal));
+            }
 
-            var handled = await server.Server.SendSoapAsync("ApplyAML", TaskAml("HandleConversionResult", string.Empty));
+            var handled = await server.Server.SendSoapAsync("ApplyAML", aml);
 
             Assert.Null(handled.SelectSingleNode("//faultstring")?.InnerText);
-            var task = await server.Server.SendSoapAsync("ApplyAML", "<AML><Item type='ConversionTask' action='get' id='E6000000000000000000000000000038' select='status,user_data'>"
+            var task = await server.Server.SendSoapAsync("ApplyAML", "<AML><Item type='ConversionTask' action='get' id='E6000000000000000000000000000038' select='status,user_data,error'>"
                 + "<Relationships><Item type='ConversionTaskResult' action='get' select='file_id,kind'/></Relationships></Item></AML>");
-            Assert.Equal(("Succeeded", "stored"), (task.SelectSingleNode("//Result/Item/status")?.InnerText, task.SelectSingleNode("//Result/Item/user_data")?.InnerText));
-            Assert.Equal(("F9", "pdf"), (task.SelectSingleNode("//Item[@type='ConversionTaskResult']/file_id")?.InnerText, task.SelectSingleNode("//Item[@type='ConversionTaskResult']/kind")?.InnerText));
+            Assert.Equal((status, "stored"), (task.SelectSingleNode("//Result/Item/status")?.InnerText, task.SelectSingleNode("//Result/Item/user_data")?.InnerText));
+            Assert.Contains(saved, status == "Succeeded"
+                ? task.SelectSingleNode("//Item[@type='ConversionTaskResult']/file_id")?.InnerText + " " + task.SelectSingleNode("//Item[@type='ConversionTaskResult']/kind")?.InnerText
+                : task.SelectSingleNode("//Result/Item/error")?.InnerText);
         }
 
         [Fact]
@@ -111,6 +123,52 @@ namespace Backend.Tests.ConversionActivities
                     + "<Relationships><Item type='ConversionTaskResult' action='get' select='file_id'/></Relationships></Item></AML>");
             }
             Assert.Equal(("Succeeded", "F9"), (task.SelectSingleNode("//Result/Item/status")?.InnerText, task.SelectSingleNode("//Item[@type='ConversionTaskResult']/file_id")?.InnerText));
+        }
+
+        /// <summary>The conversion server of the rule's converter type, at that URL, impersonating the administrator.</summary>
+        private static void AddConversionServer(InnovatorServerHost server, string url)
+        {
+            server.Database.ExecuteSQL("UPDATE [innovator].[CONVERSIONRULE] SET [CONVERTER_TYPE] = 'E8000000000000000000000000000038' WHERE [ID] = 'E0000000000000000000000000000038'");
+            GetItemTests.Insert(server, "CONVERTERTYPE", ("ID", "E8000000000000000000000000000038"), ("NAME", "Pdf"), ("PERMISSION_ID", Permission));
+            GetItemTests.Insert(server, "CONVERSIONSERVER", ("ID", "E9000000000000000000000000000038"), ("NAME", "Main"), ("URL", url), ("IMPERSONATION_USER_ID", "D68C7DF86C60B72BC4B739644881A3B6"), ("PERMISSION_ID", Permission));
+            GetItemTests.Insert(server, "CONVERSIONSERVERCONVERTERTYPE", ("ID", "EA000000000000000000000000000038"), ("SOURCE_ID", "E9000000000000000000000000000038"), ("RELATED_ID", "E8000000000000000000000000000038"), ("PERMISSION_ID", Permission));
+            GetItemTests.Insert(server, "CONVERSIONSERVERPRIORITY", ("ID", "EB000000000000000000000000000038"), ("SOURCE_ID", "EC000000000000000000000000000038"), ("RELATED_ID", "E9000000000000000000000000000038"), ("SORT_ORDER", "1"), ("PERMISSION_ID", Permission));
+        }
+
+        private const string ConvertResponse = "<s:Envelope xmlns:s='http://schemas.xmlsoap.org/soap/envelope/'><s:Body><ConvertResponse xmlns='http://schemas.example/Conversion'>"
+            + "<ConvertResult xmlns:a='http://www.vendor.example/Conversion'><a:FileConversionResult><a:FileID>F9</a:FileID><a:Kind>pdf</a:Kind></a:FileConversionResult></ConvertResult></ConvertResponse></s:Body></s:Envelope>";
+
+        /// <summary>
+        /// The shipped InvokeStandardConverter, sent on a task as the agent sends it, finds the conversion server of the
+        /// rule's converter type through the token protected User function (made at the first password sign-in) and sends
+        /// it the task with an impersonating token, which is renewed once: on the first try only, and only when the
+        /// rejection is the web service's own; any other failure, or a second rejection, is saved as the task's failure.
+        /// </summary>
+        [Theory]
+        [InlineData(401, 1, 2, "Succeeded")]
+        [InlineData(401, 2, 2, "Failed")]
+        [InlineData(500, 1, 1, "Failed")]
+        public async Task InvokeStandardConverter_SendsTheTaskToTheConversionServer_RenewingARejectedTokenOnce(int status, int rejections, int sent, string saved)
+        {
+            using var converter = new ConversionActivitiesTests.Listener((n, request, body) => n <= rejections ? (status, string.Empty, "Bearer error=\"invalid_token\"") : (200, ConvertResponse, null));
+            using var server = new ConverterServer();
+            AddRule(server.Server);
+            AddTask(server.Server);
+            AddConversionServer(server.Server, converter.Url);
+            server.Connect();
+
+            var sentTask = await server.Server.SendSoapAsync("ApplyAML", TaskAml("InvokeStandardConverter", string.Empty), bearerToken: server.Server.CreateToken("Backend"));
+
+            Assert.Null(sentTask.SelectSingleNode("//faultstring")?.InnerText);
+            System.Xml.XmlDocument task = null;
+            for (int i = 0; i < 100 && task?.SelectSingleNode("//Result/Item/status")?.InnerText is not ("Succeeded" or "Failed"); i++)
+            {
+                await Task.Delay(200);
+                task = await server.Server.SendSoapAsync("ApplyAML", "<AML><Item type='ConversionTask' action='get' id='E6000000000000000000000000000038' select='status'/></AML>");
+            }
+            Assert.Equal(saved, task.SelectSingleNode("//Result/Item/status")?.InnerText);
+            Assert.Equal(sent, converter.Requests.Count);
+            Assert.Equal(sent, converter.Requests.Select(request => request.Headers["Authorization"]).Distinct().Count());
         }
 
         [Fact]

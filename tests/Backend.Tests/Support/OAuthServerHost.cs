@@ -39,6 +39,12 @@ public sealed class OAuthServerHost : IDisposable
         <allowedScopes><scope name=""Innovator"" /></allowedScopes>
         <allowedGrantTypes><grantType name=""impersonate"" /></allowedGrantTypes>
       </clientRegistry>
+      <!-- The agent service (032) with the signing certificate. -->
+      <clientRegistry id=""AgentService"">
+        <secrets><secret type=""JwtBearerAssertionServerSecret""><certificate filePath=""signing.pfx"" /></secret></secrets>
+        <allowedScopes><scope name=""Innovator"" /></allowedScopes>
+        <allowedGrantTypes><grantType name=""impersonate"" /></allowedGrantTypes>
+      </clientRegistry>
       <clientRegistry id=""VaultServer"">
         <secrets><secret type=""JwtBearerAssertionServerSecret""><certificate filePath=""vault.crt"" /></secret></secrets>
         <allowedScopes><scope name=""Innovator"" /></allowedScopes>
