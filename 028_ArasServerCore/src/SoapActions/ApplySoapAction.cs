@@ -159,7 +159,8 @@ namespace Aras.Server.Core.SoapActions
 
         public void ApplyItem(XmlDocument inDom, XmlDocument outDom)
         {
-            string action = Soap.GetNotNullRequestItem(inDom, _errorLookup).GetAttribute("action");
+            XmlElement requestItem = Soap.GetNotNullRequestItem(inDom, _errorLookup);
+            string action = requestItem.GetAttribute("action");
             switch (action.ToLowerInvariant())
             {
                 case "get":

@@ -56,11 +56,11 @@ namespace Backend.Tests.AgentService
 
         /// <summary>
         /// Writes the five config files as shipped (with these cycles) and builds the host through
-        /// Program.CreateHostBuilder. The agent signs in as the OAuth client given with its certificate,
-        /// else as AgentService with one made here.
+        /// Program.CreateHostBuilder. The agent signs in as the OAuth client given with its certificate
+        /// (one made here unless given), else as AgentService; the certificate also checks the tokens it is sent.
         /// </summary>
         internal static IHost BuildAgent(string serverUrl, string jobsCycles = "[]", string conversionCycles = "", string replication = "<replication status='disabled'/>",
-            string clientId = "AgentService", X509Certificate2 certificate = null)
+            string clientId = "AgentService", X509Certificate2 certificate = null, string agentUrl = "http://127.0.0.1:0")
         {
             string folder = Directory.CreateTempSubdirectory("agent").FullName;
             using (var rsa = RSA.Create(2048))
@@ -71,7 +71,7 @@ namespace Backend.Tests.AgentService
             }
             File.WriteAllText(Path.Combine(folder, "appsettings.json"),
                 "{\"AgentService\":{\"InnovatorServerUrl\":\"" + serverUrl + "\"},\"JobsProcessingCycles\":" + jobsCycles
-                + ",\"Kestrel\":{\"Endpoints\":{\"Http\":{\"Url\":\"http://127.0.0.1:0\"}}}}");
+                + ",\"Kestrel\":{\"Endpoints\":{\"Http\":{\"Url\":\"" + agentUrl + "\"}}}}");
             File.WriteAllText(Path.Combine(folder, "AgentService.config"),
                 "<configuration><configSections><section name='oauth' type='Aras.OAuth.Configuration.OAuthSection, Aras.OAuth.Configuration'/></configSections>"
                 + "<oauth serverId='OAuthServer'><client id='" + clientId + "'><secret type='JwtBearerAssertionClientSecret'><certificate filePath='agent.pfx'/></secret>"
