@@ -25,12 +25,11 @@ namespace Backend.Tests.Watermarking
         /// <summary>Given registrations come after the server's (a test's own passing licences).</summary>
         public ConverterServer(IDictionary<string, string> settings = null, Action<Autofac.ContainerBuilder> registrations = null)
         {
-            var hostSettings = new Dictionary<string, string>(settings ?? new Dictionary<string, string>())
+            var hostSettings = InnovatorServerHost.LoopbackSettings(_serverUrl, _oauthUrl);
+            foreach (var setting in settings ?? new Dictionary<string, string>())
             {
-                ["OAuthServers:OAuthServer"] = _oauthUrl,
-                ["OAuthClient:ServerLocation:Url"] = _oauthUrl,
-                ["OperatingParameters:innovator_server_loopback_url"] = _serverUrl + "InnovatorServer.aspx",
-            };
+                hostSettings[setting.Key] = setting.Value;
+            }
             Server = new InnovatorServerHost(builder =>
             {
                 InnovatorServerHost.PassFrameworkLicence(builder);

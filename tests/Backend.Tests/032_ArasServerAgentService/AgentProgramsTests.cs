@@ -25,13 +25,7 @@ namespace Backend.Tests.AgentService
         public async Task AConversionTaskAddedAtTheServer_IsSentToTheAgentService_WhichTakesItWithTheUsersToken()
         {
             string serverUrl = InnovatorServerHost.FreeLoopbackUrl(), oauthUrl = InnovatorServerHost.FreeLoopbackUrl(), agentUrl = InnovatorServerHost.FreeLoopbackUrl();
-            using var server = new InnovatorServerHost(InnovatorServerHost.PassFrameworkLicence, new Dictionary<string, string>
-            {
-                ["OAuthServers:OAuthServer"] = oauthUrl,
-                ["OAuthClient:ServerLocation:Url"] = oauthUrl,
-                ["OperatingParameters:innovator_server_loopback_url"] = serverUrl + "InnovatorServer.aspx",
-                ["OperatingParameters:AgentServiceUrl"] = agentUrl,
-            }, serverUrl);
+            using var server = new InnovatorServerHost(InnovatorServerHost.PassFrameworkLicence, new Dictionary<string, string>(InnovatorServerHost.LoopbackSettings(serverUrl, oauthUrl)) { ["OperatingParameters:AgentServiceUrl"] = agentUrl }, serverUrl);
             using var oauth = new OAuthServerHost(serverUrl + "InnovatorServer.aspx", server.SigningCertificate, url: oauthUrl);
             string folder = Directory.CreateTempSubdirectory("agent").FullName;
             File.WriteAllBytes(Path.Combine(folder, "oauth.crt"), server.SigningCertificate.Export(X509ContentType.Cert));

@@ -100,12 +100,7 @@ namespace Backend.Tests.Jobs
         public async Task AScheduledJobAddedThroughAml_IsRunWhenDue_ByTheAgentService()
         {
             string serverUrl = InnovatorServerHost.FreeLoopbackUrl(), oauthUrl = InnovatorServerHost.FreeLoopbackUrl();
-            using var server = new InnovatorServerHost(InnovatorServerHost.PassFrameworkLicence, new Dictionary<string, string>
-            {
-                ["OAuthServers:OAuthServer"] = oauthUrl,
-                ["OAuthClient:ServerLocation:Url"] = oauthUrl,
-                ["OperatingParameters:innovator_server_loopback_url"] = serverUrl + "InnovatorServer.aspx",
-            }, serverUrl);
+            using var server = new InnovatorServerHost(InnovatorServerHost.PassFrameworkLicence, InnovatorServerHost.LoopbackSettings(serverUrl, oauthUrl), serverUrl);
             using var oauth = new OAuthServerHost(serverUrl + "InnovatorServer.aspx", server.SigningCertificate, url: oauthUrl);
             ServerMethodTests.AddMethod(server, Method, "AddJobPart", AddJobPart);
             var added = await Apply(server, AddSchedule(DateTime.UtcNow.AddSeconds(5).ToString("dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture)));

@@ -36,12 +36,7 @@ public sealed class VaultProgramsTests : IDisposable
 
     public VaultProgramsTests()
     {
-        _server = new InnovatorServerHost(InnovatorServerHost.PassFrameworkLicence, new Dictionary<string, string>
-        {
-            ["OAuthServers:OAuthServer"] = _oauthUrl,
-            ["OAuthClient:ServerLocation:Url"] = _oauthUrl,
-            ["OperatingParameters:innovator_server_loopback_url"] = _serverUrl + "InnovatorServer.aspx",
-        }, _serverUrl);
+        _server = new InnovatorServerHost(InnovatorServerHost.PassFrameworkLicence, InnovatorServerHost.LoopbackSettings(_serverUrl, _oauthUrl), _serverUrl);
         using var rsa = RSA.Create(2048);
         var vaultCertificate = new CertificateRequest("CN=VaultServer", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
             .CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(365));

@@ -98,6 +98,14 @@ public sealed class InnovatorServerHost : IDisposable
         return $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/";
     }
 
+    /// <summary>The settings of a server listening at serverUrl whose OAuth server (013) listens at oauthUrl, as the other programs reach them.</summary>
+    public static Dictionary<string, string> LoopbackSettings(string serverUrl, string oauthUrl) => new Dictionary<string, string>
+    {
+        ["OAuthServers:OAuthServer"] = oauthUrl,
+        ["OAuthClient:ServerLocation:Url"] = oauthUrl,
+        ["OperatingParameters:innovator_server_loopback_url"] = serverUrl + "InnovatorServer.aspx",
+    };
+
     /// <summary>The server's project folder, its content root.</summary>
     public static string ServerFolder { get; } = FindServerFolder();
 
