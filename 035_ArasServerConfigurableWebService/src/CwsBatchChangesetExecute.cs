@@ -2,7 +2,6 @@ using System.Globalization;
 using Aras.IOM;
 using Aras.Server.ConfigurableWebServices.Services.ContextCreators;
 using Aras.Server.ConfigurableWebServices.Services.RequestProcessing;
-using OData = Aras.Server.ConfigurableWebServices.Services.RequestProcessing.OData;
 
 namespace Aras.Server.ConfigurableWebServices;
 

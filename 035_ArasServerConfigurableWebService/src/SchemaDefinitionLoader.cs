@@ -28,9 +28,9 @@ namespace Aras.Server.ConfigurableWebServices
 		{
 			var response = RequestSchema(webServiceName, webServiceVersion);
 
-			// A fault covers both a missing service and an inactive configuration, since the
-			// request asks only for is_active 1.
-			if (Soap.HasAnyFault(response))
+			// A fault is a missing service; a service without an active configuration of the
+			// version (the request asks only for is_active 1) is found without the relationship.
+			if (Soap.HasAnyFault(response) || Soap.GetResultNodeFromResponse(response).SelectSingleNode("./Item/Relationships/Item") == null)
 			{
 				throw new SchemaDefinitionNotFoundException("Schema Definition either not found or disabled.");
 			}

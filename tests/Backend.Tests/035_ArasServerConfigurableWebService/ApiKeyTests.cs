@@ -59,7 +59,7 @@ namespace Backend.Tests.ConfigurableWebServices
             return server;
         }
 
-        private static Task<HttpResponseMessage> Send(InnovatorServerHost server, string path, string authorization, HttpMethod method = null, string body = null, string prefer = null)
+        private static Task<HttpResponseMessage> Send(InnovatorServerHost server, string path, string authorization, HttpMethod method = null, string body = null, string prefer = null, string contentType = null)
         {
             var request = new HttpRequestMessage(method ?? HttpMethod.Get, path);
             if (authorization != null)
@@ -75,6 +75,10 @@ namespace Backend.Tests.ConfigurableWebServices
             if (body != null)
             {
                 request.Content = new StringContent(body, System.Text.Encoding.UTF8, "application/json");
+                if (contentType != null)
+                {
+                    request.Content.Headers.ContentType = System.Net.Http.Headers.MediaTypeHeaderValue.Parse(contentType);
+                }
             }
 
             return server.Client.SendAsync(request);
@@ -129,6 +133,35 @@ namespace Backend.Tests.ConfigurableWebServices
             Assert.Equal("P-3", JsonDocument.Parse(await added.Content.ReadAsStringAsync()).RootElement.GetProperty("item_number").GetString());
             Assert.Equal("P-5", JsonDocument.Parse(await edited.Content.ReadAsStringAsync()).RootElement.GetProperty("item_number").GetString());
             Assert.Equal(HttpStatusCode.NotFound, (await Send(server, part, key)).StatusCode);
+        }
+
+        [Fact]
+        public async Task AChangeSetOfTheWebService_AddsAllItsParts_OrNoneWhenOnePartFails()
+        {
+            using var server = WebServicesWithAKey();
+            string key = "apikey " + Key(PartsKeySecret);
+
+            var added = await Send(server, "/ws/parts/v1/$batch", key, HttpMethod.Post, OData.ODataTests.ChangeSet("/ws/parts/v1/Parts", "{\"item_number\":\"P-5\"}", "{\"item_number\":\"P-6\"}"), contentType: "multipart/mixed; boundary=b1");
+            var failed = await Send(server, "/ws/parts/v1/$batch", key, HttpMethod.Post, OData.ODataTests.ChangeSet("/ws/parts/v1/Parts", "{\"item_number\":\"P-7\"}", "{\"no_such_property\":\"x\"}"), contentType: "multipart/mixed; boundary=b1");
+            var parts = JsonDocument.Parse(await (await Send(server, "/ws/parts/v1/Parts", key)).Content.ReadAsStringAsync()).RootElement.GetProperty("value").EnumerateArray().Select(p => p.GetProperty("item_number").GetString());
+
+            string text = await added.Content.ReadAsStringAsync();
+            Assert.True(added.StatusCode == HttpStatusCode.OK, text);
+            Assert.Equal(2, text.Split("HTTP/1.1 201 Created").Length - 1);
+            Assert.Contains("\"item_number\": \"P-6\"", text);
+            Assert.Contains("HTTP/1.1 500 InternalServerError", await failed.Content.ReadAsStringAsync());
+            Assert.Equal(new[] { "P-1", "P-5", "P-6" }, parts.Order());
+        }
+
+        [Fact]
+        public async Task AVersionTheWebServiceHasNot_IsNotFound()
+        {
+            using var server = WebServicesWithAKey();
+
+            var response = await Send(server, "/ws/parts/v2/Parts", "apikey " + Key(PartsKeySecret));
+
+            Assert.Equal(HttpStatusCode.NotFound, response.StatusCode);
+            Assert.Contains("Schema Definition either not found or disabled.", await response.Content.ReadAsStringAsync());
         }
 
         [Fact]

@@ -131,6 +131,31 @@ namespace Backend.Tests.OData
             Assert.Contains("\"name\":\"Wheel\"", text);
         }
 
+        /// <summary>A $batch of one change set that POSTs each body to the path, its parts numbered from 1.</summary>
+        internal static string ChangeSet(string path, params string[] bodies) =>
+            "--b1\r\nContent-Type: multipart/mixed; boundary=c1\r\n\r\n" + string.Concat(bodies.Select((body, i) =>
+                $"--c1\r\nContent-Type: application/http\r\nContent-Transfer-Encoding: binary\r\nContent-ID: {i + 1}\r\n\r\n" +
+                $"POST {path} HTTP/1.1\r\nHost: localhost\r\nContent-Type: application/json\r\n\r\n{body}\r\n")) + "--c1--\r\n--b1--\r\n";
+
+        [Fact]
+        public async Task AChangeSetAddsAllItsParts_OrNoneWhenOnePartFails()
+        {
+            var (status, text) = await Send(HttpMethod.Post, "$batch", ChangeSet("/odata/Part", "{\"item_number\":\"P-5\"}", "{\"item_number\":\"P-6\"}"), "multipart/mixed; boundary=b1");
+            var (_, failed) = await Send(HttpMethod.Post, "$batch", ChangeSet("/odata/Part", "{\"item_number\":\"P-7\"}", "{\"cost\":\"x\"}"), "multipart/mixed; boundary=b1");
+            var added = await Json(HttpMethod.Get, "Part?$select=id,item_number&$filter=item_number eq 'P-5' or item_number eq 'P-6' or item_number eq 'P-7'&$orderby=item_number");
+            foreach (var part in added["value"])
+            {
+                await Json(HttpMethod.Delete, $"Part('{part["id"]}')");
+            }
+
+            Assert.True(status == HttpStatusCode.OK, text);
+            Assert.Equal(2, text.Split("HTTP/1.1 201 Created").Length - 1);
+            Assert.Contains("\"item_number\":\"P-6\"", text);
+            Assert.StartsWith("--b1\r\nContent-Type: application/http\r\n\r\nHTTP/1.1 500 InternalServerError\r\n", failed);
+            Assert.Contains("is not a value of the property \\u0027cost\\u0027", failed);
+            Assert.Equal(new[] { "P-5", "P-6" }, added["value"].Select(x => (string)x["item_number"]));
+        }
+
         [Fact]
         public async Task BadQueryOptions_UnknownProperties_AndABodyOfAnotherMediaType_AreRefused()
         {
