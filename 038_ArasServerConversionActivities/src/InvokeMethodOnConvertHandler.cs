@@ -67,6 +67,10 @@ namespace Aras.Server.Conversion.Activities
                     try
                     {
                         connection.Login();
+                        // A method may complete the task within its own request (065's notifications), where the
+                        // completion waits for the task's unlock while holding what the request wrote: the method runs
+                        // once the Process that invoked it has saved and unlocked the task, waiting as that completion does.
+                        new ConversionTask { Item = innovator.getItemById("ConversionTask", action.Ctask.ID) }.WaitForUnlock(5, 1000);
 
                         Item methodItem = innovator.newItem();
                         XmlElement amlNode = methodItem.dom.CreateElement("AML");

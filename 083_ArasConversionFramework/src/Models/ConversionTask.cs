@@ -289,7 +289,7 @@ namespace Aras.ConversionFramework.Models
             }
         }
 
-        private void WaitForUnlock(int tries, int interval)
+        internal void WaitForUnlock(int tries, int interval)
         {
             for (var i = 0; i < tries; i++)
             {

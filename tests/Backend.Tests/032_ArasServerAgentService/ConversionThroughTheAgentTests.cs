@@ -89,5 +89,37 @@ namespace Backend.Tests.AgentService
                 : task.getRelationships("ConversionTaskEventHandler").getItemByIndex(0).getRelationships("ConversionTaskHandlerError").getItemByIndex(0);
             Assert.Contains(saved, status == "Succeeded" ? result.getProperty("file_id") + " " + result.getProperty("kind") : result.getProperty("error_message"));
         }
+
+        /// <summary>
+        /// A message's notification, as 065 queues it (a task of the shipped rule LORRELIN.Notification.Rule whose OnConvert
+        /// handler is 038's InvokeMethodOnConvert naming VCN_ProcessLORRELINNotifications), is run by the agent at once: the
+        /// method writes each target's in-app message and reports the conversion completed, which ends the task.
+        /// </summary>
+        [Fact]
+        public async Task ANotificationTaskOfAMessage_IsRunByTheAgent_ToSucceeded_WithOneMessagePerTarget()
+        {
+            string agentUrl = InnovatorServerHost.FreeLoopbackUrl();
+            using var server = new ConverterServer(new Dictionary<string, string> { ["OperatingParameters:AgentServiceUrl"] = agentUrl });
+            string serverUrl = server.Server.Client.BaseAddress.ToString();
+            using var agent = AgentServiceTests.BuildAgent(serverUrl + "InnovatorServer.aspx", conversionCycles: "<cycle DB='Backend' User='admin' Interval='600000' MaxBatch='1'/>",
+                agentUrl: agentUrl, certificate: server.Server.SigningCertificate);
+            await agent.StartAsync();
+
+            var innovator = new Innovator(await Task.Run(server.Connect));
+            var created = innovator.applyAML("<AML><Item type='SecureMessage' action='VCN_CreateLORRELINNotificationTask' id='C0000000000000000000000000000065'><id>C0000000000000000000000000000065</id>"
+                + "<target_users>[{\"NotificationUserId\":\"" + Admin + "\",\"NotificationUserAliasIdentityId\":\"DEF00162B4EE45A3121CC1711EC3C692\",\"NotificationFlags\":1}]</target_users></Item></AML>");
+            Assert.False(created.isError(), created.isError() ? created.getErrorString() : null);
+            Item task = null;
+            for (int i = 0; i < 300 && task?.getProperty("status") is not ("Succeeded" or "Failed"); i++)
+            {
+                await Task.Delay(200);
+                task = innovator.applyAML("<AML><Item type='ConversionTask' action='get' select='status' id='" + created.getResult() + "'/></AML>");
+            }
+            await agent.StopAsync();
+
+            Assert.Equal("Succeeded", task.getProperty("status"));
+            Assert.Equal(new[] { "DEF00162B4EE45A3121CC1711EC3C692" }, Jobs.JobsServerTests.Rows(server.Server,
+                "SELECT TARGET FROM innovator.LORRELIN_NOTIFICATION_MESSAGE WHERE MESSAGE_ID = 'C0000000000000000000000000000065'", "TARGET"));
+        }
     }
 }
