@@ -41,8 +41,17 @@ namespace SqlServerOnSqlite
 
 		internal SqliteTransaction ActiveTransaction => _transaction?.Connection == null ? null : _transaction;
 
-		/// <summary>While this connection's transaction is a savepoint of another's: that connection, on which its commands run.</summary>
-		internal TSqlConnection Host { get; private set; }
+		private TSqlConnection _host;
+		private int _thread;
+
+		/// <summary>
+		/// The connection on which this one's commands run: while its transaction is a savepoint of
+		/// another's, that one; without a transaction of its own (a connection 043 clones), the
+		/// transaction this flow began, once that has written and when asked on the thread that began
+		/// it (a write of its own would wait for that transaction's end, which waits for it).
+		/// </summary>
+		internal TSqlConnection Host => _host ?? (FlowTransaction.Value is TSqlConnection open && open != this && _serverTransaction == null && open.ActiveTransaction != null
+			&& open._thread == Environment.CurrentManagedThreadId && open.ConnectionString == ConnectionString ? open : null);
 
 		internal Catalog Catalog => _catalog ??= Catalog.Load(this);
 
@@ -148,6 +157,7 @@ namespace SqlServerOnSqlite
 			if (open != null && open != this && open._serverTransaction != null && open.ConnectionString == ConnectionString)
 				return new Savepoint(this, open);
 			FlowTransaction.Value = this;
+			_thread = Environment.CurrentManagedThreadId;
 			return _serverTransaction = new ServerTransaction(this, isolationLevel);
 		}
 
@@ -208,7 +218,7 @@ namespace SqlServerOnSqlite
 				_connection = connection;
 				_outer = host.ActiveTransaction;
 				_outer.Save(_name);
-				connection.Host = host;
+				connection._host = host;
 			}
 
 			public override IsolationLevel IsolationLevel => _outer.IsolationLevel;
@@ -217,13 +227,13 @@ namespace SqlServerOnSqlite
 
 			public override void Commit()
 			{
-				_connection.Host = null;
+				_connection._host = null;
 				_outer.Release(_name);
 			}
 
 			public override void Rollback()
 			{
-				_connection.Host = null;
+				_connection._host = null;
 				_outer.Rollback(_name);
 				_outer.Release(_name);
 			}

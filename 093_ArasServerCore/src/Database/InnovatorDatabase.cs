@@ -65,10 +65,11 @@ namespace Aras.Server.Core
 
 		public void RollbackTransaction() => EndTransaction(false);
 
+		/// <summary>Without a transaction there is nothing to end: each command was committed as it ran.</summary>
 		private void EndTransaction(bool commit)
 		{
 			if (_transaction == null)
-				throw new InvalidOperationException("There is no active transaction.");
+				return;
 			try
 			{
 				if (commit)

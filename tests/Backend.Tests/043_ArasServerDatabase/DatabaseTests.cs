@@ -69,15 +69,6 @@ namespace Backend.Tests.Database
             Assert.Equal(Microsoft.Data.SqlClient.ApplicationIntent.ReadWrite,
                 new SqlConnectionStringBuilder(Create(Aras.Server.Core.ApplicationIntent.None).CurrentConnection.ConnectionString).ApplicationIntent);
         }
-
-        [Fact]
-        public void CommitOrRollback_WithoutATransaction_Throws()
-        {
-            var db = Create();
-            Assert.False(db.HasActiveTransaction);
-            Assert.Throws<InvalidOperationException>(() => db.CommitTransaction());
-            Assert.Throws<InvalidOperationException>(() => db.RollbackTransaction());
-        }
     }
 
     public class InnovatorDataSetTests
