@@ -137,13 +137,13 @@ namespace Backend.Tests.CmfPublishing
             return converter.Convert(new ConversionContext(connection, task, NullLogger.Instance, _folder));
         }
 
-        private static Dictionary<string, Cell> Cells(WorkbookPart workbook, string sheetName)
+        internal static Dictionary<string, Cell> Cells(WorkbookPart workbook, string sheetName)
         {
             var sheet = workbook.Workbook.Sheets.Elements<Sheet>().Single(s => s.Name == sheetName);
             return ((WorksheetPart)workbook.GetPartById(sheet.Id)).Worksheet.Descendants<Cell>().ToDictionary(c => c.CellReference.Value);
         }
 
-        private static string[] Merges(WorkbookPart workbook, string sheetName)
+        internal static string[] Merges(WorkbookPart workbook, string sheetName)
         {
             var sheet = workbook.Workbook.Sheets.Elements<Sheet>().Single(s => s.Name == sheetName);
             return ((WorksheetPart)workbook.GetPartById(sheet.Id)).Worksheet.Descendants<MergeCell>().Select(m => m.Reference.Value).ToArray();
@@ -199,19 +199,6 @@ namespace Backend.Tests.CmfPublishing
             Assert.DoesNotContain("A3", cells.Keys);
         }
 
-        [Fact]
-        public void Convert_AtTheServer_StopsAtTheExportFeatureLicenceBeforeReadingTheDocument()
-        {
-            using var server = new Backend.Tests.Watermarking.ConverterServer();
-            var task = new Task { UserData = "{\"documentId\":\"D1\",\"documentTypeName\":\"Doc\",\"username\":\"Jane\"}" };
-            using var converter = new ExcelExportConverter();
-
-            var error = Assert.Throws<System.ServiceModel.FaultException>(() => converter.Convert(new ConversionContext(server.Connect(), task, NullLogger.Instance, _folder)));
-
-            Assert.Contains("The feature 'Aras.CMFExportToExcel' is not licensed.", error.Message);
-            Assert.Empty(Directory.GetFiles(_folder));
-        }
-
         private const string PartType = "0F6DEEDFCD199E4935060C92FE7AE12C";
 
         /// <summary>A type as a content type's generation leaves it: a relationship of parts, its table and its properties.</summary>
@@ -235,13 +222,12 @@ namespace Backend.Tests.CmfPublishing
             }
         }
 
-        [Fact]
-        public void Convert_AtTheServer_PastItsLicence_WritesTheDocumentsElementsAsTheViewsSheetAndUploadsIt()
+        /// <summary>
+        /// The document Spec, a part (C4000000000000000000000000000020), of the content type Spec whose export to Excel
+        /// writes the view Steps view on the sheet Steps: one section Intro with the steps First and Second.
+        /// </summary>
+        internal static void AddSpecDocument(InnovatorServerHost host)
         {
-            using var vault = new Vault(Array.Empty<byte>());
-            PassingLicences licences = null;
-            using var server = new Backend.Tests.Watermarking.ConverterServer(registrations: builder => licences = PassingLicences.Register(builder, "Aras.CMFExportToExcel"));
-            var host = server.Server;
             // The content type Spec of parts: sections with a title, each with steps holding a text.
             AddGeneratedType(host, "C4000000000000000000000000000001", "Spec Section", "reference_id", "parent_reference_id", "sort_order", "bound_item_id", "bound_item_config_id", "tracking_mode");
             AddGeneratedType(host, "C4000000000000000000000000000002", "Spec Step", "reference_id", "parent_reference_id", "sort_order", "bound_item_id", "bound_item_config_id", "tracking_mode");
@@ -277,26 +263,6 @@ namespace Backend.Tests.CmfPublishing
             {
                 Backend.Tests.ArasServerCore.GetItemTests.Insert(host, table, new[] { ("ID", id), ("SOURCE_ID", "C4000000000000000000000000000020"), ("PERMISSION_ID", "5DCBFD23621BF68173B5FCFD4D04727C") }.Concat(values).ToArray());
             }
-            // The administrator's default vault: the test's stand-in of the vault server.
-            Backend.Tests.ArasServerCore.GetItemTests.Insert(host, "VAULT", ("ID", "C4000000000000000000000000000030"), ("CONFIG_ID", "C4000000000000000000000000000030"), ("NAME", "Excel"),
-                ("VAULT_URL", vault.Url), ("PERMISSION_ID", "5DCBFD23621BF68173B5FCFD4D04727C"), ("IS_CURRENT", "1"));
-            host.Database.ExecuteSQL("UPDATE [innovator].[USER] SET [DEFAULT_VAULT] = 'C4000000000000000000000000000030' WHERE [LOGIN_NAME] = 'admin'");
-            var task = new Task { UserData = "{\"documentId\":\"C4000000000000000000000000000020\",\"documentTypeName\":\"Part\",\"username\":\"Jane\"}" };
-            using var converter = new ExcelExportConverter();
-
-            var result = Assert.Single(converter.Convert(new ConversionContext(server.Connect(), task, NullLogger.Instance, _folder)));
-
-            Assert.Equal(new[] { "Aras.CMFExportToExcel" }, licences.Consumed);
-            Assert.Equal("NEW1", result.FileID);
-            Assert.Contains("<filename>report.xlsx</filename>", Assert.Single(vault.Uploads));
-            using var document = SpreadsheetDocument.Open(Path.Combine(_folder, "report.xlsx"), false);
-            var cells = Cells(document.WorkbookPart, "Steps");
-            Assert.Equal(new[] { "Title", "Step", "Intro", "First", "Second" }, new[] { "A1", "B1", "A2", "B2", "B3" }.Select(r => cells[r].CellValue.Text));
-            Assert.Equal(new[] { "A2:A3" }, Merges(document.WorkbookPart, "Steps"));
-            var properties = document.CustomFilePropertiesPart.Properties.Elements<DocumentFormat.OpenXml.CustomProperties.CustomDocumentProperty>()
-                .ToDictionary(p => p.Name.Value, p => p.VTLPWSTR.Text);
-            Assert.Equal("Spec", properties["Aras Document Name"]);
-            Assert.Equal("Jane", properties["Aras Document Publisher Name"]);
         }
 
         private static DocElementProperty Property(string id, string label, int order, string dataType = "string") =>

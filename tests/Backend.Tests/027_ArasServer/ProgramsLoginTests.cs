@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IdentityModel.Tokens.Jwt;
 using System.IO;
-using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Security.Cryptography;
@@ -15,9 +14,7 @@ using Aras.IOM;
 using Aras.IOM.OAuth;
 using Aras.IOM.ServerExtensions.Authentication;
 using Backend.Tests.Support;
-using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.TestHost;
-using Microsoft.Extensions.Hosting;
 using Xunit;
 
 namespace Backend.Tests.ArasServer;
@@ -171,11 +168,7 @@ public sealed class ProgramsLoginTests : IDisposable
         var folder = Directory.CreateDirectory(Path.Combine(root, "Backend", "A", "1B", FileId.Substring(3))).FullName;
         File.WriteAllText(Path.Combine(folder, "a.txt"), "vault file");
         _server.Database.ExecuteSQL("INSERT INTO [innovator].[FILE] ([ID],[FILENAME]) VALUES ('" + FileId + "','a.txt')");
-        File.WriteAllText("vault.config", "<configuration><configSections><section name='mimeTypeModule' type='Aras.Vault.Core.MimeTypeModuleConfigurationSection, Aras.Vault.Server'/></configSections><mimeTypeModule><mimeTypes/></mimeTypeModule></configuration>");
-        var settings = VaultServerSettings.Create(_serverUrl + "InnovatorServer.aspx", root, Path.Combine(certificates, "oauth.crt"), Path.Combine(certificates, "vault.pfx"));
-        using var vault = Aras.Vault.Server.Program.CreateHostBuilder(settings.Select(setting => "--" + setting.Key + "=" + setting.Value).ToArray())
-            .ConfigureWebHost(w => w.UseTestServer(o => o.AllowSynchronousIO = true))
-            .Start();
+        using var vault = VaultServerSettings.Start(VaultServerSettings.Create(_serverUrl + "InnovatorServer.aspx", root, Path.Combine(certificates, "oauth.crt"), Path.Combine(certificates, "vault.pfx")));
         var vaultClient = vault.GetTestClient();
 
         // The administrator's session asks the broker for a token, as the object model's getFileUrl does.

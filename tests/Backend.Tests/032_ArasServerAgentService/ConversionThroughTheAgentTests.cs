@@ -1,78 +1,89 @@
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Security.Cryptography.X509Certificates;
+using System.Text;
+using System.Text.Json;
 using System.Threading.Tasks;
 using Aras.IOM;
-using Backend.Tests.ArasServerCore;
+using Backend.Tests.CmfPublishing;
 using Backend.Tests.Support;
 using Backend.Tests.Watermarking;
+using DocumentFormat.OpenXml.Packaging;
 using Xunit;
 
 namespace Backend.Tests.AgentService
 {
     /// <summary>
     /// A conversion end to end, as the programs join it: the server and the OAuth server on
-    /// 127.0.0.1, and the agent service as its Program composes it, pointed at them and at the
-    /// database Backend by its settings, holding the conversion server whose settings name the
-    /// test's converter. The rule's OnConvert handler is a shipped converter Method, its
-    /// conversion server the agent's.
+    /// 127.0.0.1, the vault server (077) there as the shipped vault Default, and the agent service
+    /// as its Program composes it, pointed at them and at the database Backend by its settings,
+    /// holding the conversion server with the shipped converters of its conversion.config. The
+    /// shipped conversion server Default (the agent's, at the operating parameter
+    /// ConversionUrlDefaultConversionServer) converts the files of the vault Default.
     /// </summary>
     [Collection(nameof(InnovatorServerHost))]
     public class ConversionThroughTheAgentTests
     {
-        private const string Admin = "D68C7DF86C60B72BC4B739644881A3B6";
-        private const string Permission = "5DCBFD23621BF68173B5FCFD4D04727C";
         private const string InvokeStandardConverter = "32FA380638654F8BA846135EC17718F9";
         private const string InvokeLegacyConverterAsCreator = "82852631B83D48AC9284E53C28E3ED10";
         private const string Rule = "E0000000000000000000000000000032";
 
         /// <summary>
-        /// The administrator's data: a rule of a converter type whose OnConvert method is the given one; the agent the
-        /// conversion server of that type for the files of the vault V1, where the file's latest version is, another
-        /// server for the vault V0 of its first version.
-        /// </summary>
-        private static void AddRule(InnovatorServerHost server, string agentUrl, string onConvert, string converter)
-        {
-            GetItemTests.Insert(server, "CONVERTERTYPE", ("ID", "E2000000000000000000000000000032"), ("CONFIG_ID", "E2000000000000000000000000000032"), ("NAME", converter), ("PERMISSION_ID", Permission));
-            foreach (var (id, url, vault, version) in new[] { ("E1000000000000000000000000000032", agentUrl + "ConversionService", "V1", "2"), ("E1100000000000000000000000000032", "http://127.0.0.1:1/", "V0", "1") })
-            {
-                GetItemTests.Insert(server, "CONVERSIONSERVER", ("ID", id), ("CONFIG_ID", id), ("NAME", vault), ("URL", url), ("IMPERSONATION_USER_ID", Admin), ("PERMISSION_ID", Permission));
-                GetItemTests.Insert(server, "CONVERSIONSERVERCONVERTERTYPE", ("ID", "C" + id.Substring(1)), ("SOURCE_ID", id), ("RELATED_ID", "E2000000000000000000000000000032"), ("PERMISSION_ID", Permission));
-                GetItemTests.Insert(server, "CONVERSIONSERVERPRIORITY", ("ID", "D" + id.Substring(1)), ("SOURCE_ID", vault), ("RELATED_ID", id), ("SORT_ORDER", version), ("PERMISSION_ID", Permission));
-                GetItemTests.Insert(server, "LOCATED", ("ID", "A" + id.Substring(1)), ("SOURCE_ID", "F1000000000000000000000000000032"), ("RELATED_ID", vault), ("FILE_VERSION", version), ("PERMISSION_ID", Permission));
-            }
-            GetItemTests.Insert(server, "CONVERSIONRULE", ("ID", Rule), ("CONFIG_ID", Rule), ("NAME", "Pdf"), ("CONVERTER_TYPE", "E2000000000000000000000000000032"),
-                ("ENABLED", "1"), ("DELAY", "10"), ("TIMEOUT", "10"), ("CUTOFF", "24"), ("PERMISSION_ID", Permission));
-            GetItemTests.Insert(server, "CONVERSIONRULEFILETYPE", ("ID", "E7000000000000000000000000000032"), ("SOURCE_ID", Rule), ("RELATED_ID", "E8000000000000000000000000000032"), ("ENABLED", "1"), ("PERMISSION_ID", Permission));
-            GetItemTests.Insert(server, "CONVERSIONRULEEVENTTEMPLATE", ("ID", "E9000000000000000000000000000032"), ("SOURCE_ID", Rule), ("RELATED_ID", onConvert),
-                ("EVENT_TYPE", "OnConvert"), ("LOCK_DEPENDENCIES", "0"), ("SORT_ORDER", "1"), ("PERMISSION_ID", Permission));
-        }
-
-        /// <summary>
-        /// The standard converter waits for the files, the legacy one is answered at once and the conversion server
-        /// posts the result back (HandleConversionResult); a converter the conversion server does not have fails the
-        /// task with its error.
+        /// A rule of the shipped converter type ExcelExport on a text file uploaded through the vault: the standard
+        /// converter waits for the files, the legacy one is answered at once and the conversion server posts the result
+        /// back (HandleConversionResult). As shipped the converter stops at its feature licence and the task fails with
+        /// the refusal; past it (the test's own licence) the workbook of the document is in the vault.
         /// </summary>
         [Theory]
-        [InlineData(InvokeStandardConverter, "Test", "Succeeded", "F1000000000000000000000000000032 pdf")]
-        [InlineData(InvokeLegacyConverterAsCreator, "Test", "Succeeded", "F1000000000000000000000000000032 pdf")]
-        [InlineData(InvokeStandardConverter, "Missing", "Failed", "Missing converter is not specified in config file")]
-        public async Task ATaskAddedAtTheServer_IsTakenByTheAgent_AndConvertedByTheConverterOfItsRule(string onConvert, string converter, string status, string saved)
+        [InlineData(InvokeStandardConverter, false, "Failed")]
+        [InlineData(InvokeStandardConverter, true, "Succeeded")]
+        [InlineData(InvokeLegacyConverterAsCreator, true, "Succeeded")]
+        public async Task ARuleOfAShippedConverterOnAFileUploadedThroughTheVault_IsConvertedThroughTheAgent(string onConvert, bool licensed, string status)
         {
-            string agentUrl = InnovatorServerHost.FreeLoopbackUrl();
-            using var server = new ConverterServer(new Dictionary<string, string> { ["OperatingParameters:AgentServiceUrl"] = agentUrl });
+            string agentUrl = InnovatorServerHost.FreeLoopbackUrl(), vaultUrl = InnovatorServerHost.FreeLoopbackUrl();
+            using var server = new ConverterServer(new Dictionary<string, string>
+            {
+                ["OperatingParameters:AgentServiceUrl"] = agentUrl,
+                ["OperatingParameters:ConversionUrlDefaultConversionServer"] = agentUrl + "ConversionService",
+            }, builder => { if (licensed) PassingLicences.Register(builder, "Aras.CMFExportToExcel"); });
             string serverUrl = server.Server.Client.BaseAddress.ToString();
-            ConversionServerConfig.Write("<configuration><configSections><section name='ConversionServer' type='Aras.ConversionFramework.ConversionServer.Configuration.ConversionServerConfigurationSection, Aras.ConversionFramework'/>"
-                + "</configSections><ConversionServer><InnovatorServer url='" + serverUrl + "InnovatorServer.aspx'/><Converters><Converter name='Test' type='Backend.Tests.ConversionServer.TestConverter, Backend.Tests'/></Converters></ConversionServer></configuration>",
+            string root = Directory.CreateTempSubdirectory("vault").FullName;
+            File.WriteAllBytes(Path.Combine(root, "oauth.crt"), server.Server.SigningCertificate.Export(X509ContentType.Cert));
+            File.WriteAllBytes(Path.Combine(root, "vault.pfx"), server.Server.SigningCertificate.Export(X509ContentType.Pfx));
+            using var vault = VaultServerSettings.Start(VaultServerSettings.Create(serverUrl + "InnovatorServer.aspx", root, Path.Combine(root, "oauth.crt"), Path.Combine(root, "vault.pfx")), vaultUrl);
+            using var vaultClient = new HttpClient { BaseAddress = new System.Uri(vaultUrl) };
+            ConversionServerConfig.Write(File.ReadAllText("conversion.config").Replace("http://127.0.0.1:5000/", serverUrl),
                 section => section.InnovatorServer.Url.AbsoluteUri == serverUrl + "InnovatorServer.aspx");
-            AddRule(server.Server, agentUrl, onConvert, converter);
             using var agent = AgentServiceTests.BuildAgent(serverUrl + "InnovatorServer.aspx", conversionCycles: "<cycle DB='Backend' User='admin' Interval='600000' MaxBatch='1'/>",
                 agentUrl: agentUrl, certificate: server.Server.SigningCertificate);
             await agent.StartAsync();
 
+            // The administrator's data: the vault Default where it listens (and the administrator's default vault, where a
+            // conversion as the task's creator puts its files), a text file uploaded through the vault, and the rule of text
+            // files whose OnConvert handler is the given shipped converter Method; the document. Past the licence the
+            // conversion server impersonates the administrator, a Super User, who reads the document's types (made here by
+            // SQL, without secured functions).
+            var data = await server.Server.SendSoapAsync("ApplyAML", $"<AML><Item type='Vault' action='edit' id='9B9840DFE6764316AD0E3C9FF5EEDADF'><vault_url>{vaultUrl}VaultServer.aspx</vault_url></Item>"
+                + "<Item type='User' action='edit' id='D68C7DF86C60B72BC4B739644881A3B6'><default_vault>9B9840DFE6764316AD0E3C9FF5EEDADF</default_vault></Item>"
+                + (licensed ? "<Item type='ConversionServer' action='edit' id='2176FBC55A474640A84B7217BD3DBAF6'><impersonation_user_id>D68C7DF86C60B72BC4B739644881A3B6</impersonation_user_id></Item>" : "")
+                + $"<Item type='ConversionRule' action='add' id='{Rule}'><name>Excel</name><converter_type>4AFF894188624DE0A8870DCA5821E428</converter_type><enabled>1</enabled>"
+                + "<delay>10</delay><timeout>10</timeout><cutoff>24</cutoff><Relationships><Item type='ConversionRuleFileType' action='add'><related_id>BDBC883FEF574214AE7B93A6C366A2F3</related_id><enabled>1</enabled></Item>"
+                + $"<Item type='ConversionRuleEventTemplate' action='add'><related_id>{onConvert}</related_id><event_type>OnConvert</event_type><lock_dependencies>0</lock_dependencies><sort_order>1</sort_order></Item>"
+                + "</Relationships></Item></AML>");
+            Assert.Null(data.SelectSingleNode("//faultstring")?.InnerText);
+            ExcelExportTests.AddSpecDocument(server.Server);
+            using var upload = new HttpRequestMessage(HttpMethod.Post, "File?file_name=a.txt") { Content = new StringContent("text") };
+            upload.Headers.Authorization = new AuthenticationHeaderValue("Bearer", server.Server.CreateToken("Backend"));
+            string fileId = JsonDocument.Parse(await (await vaultClient.SendAsync(upload)).Content.ReadAsStringAsync()).RootElement.GetProperty("file_id").GetString();
+
             // The administrator signs in with a password, as a user does, and asks for the task as 065 does: the server
             // adds it and posts it to the agent's Conversion/Start.
             var innovator = new Innovator(await Task.Run(server.Connect));
-            var created = innovator.applyAML("<AML><Item type='ConversionTask' action='CreateConversionTask'><rule_id>" + Rule + "</rule_id>"
-                + "<file_id>F1000000000000000000000000000032</file_id><file_type>E8000000000000000000000000000032</file_type></Item></AML>");
+            var created = innovator.applyAML($"<AML><Item type='ConversionTask' action='CreateConversionTask'><rule_id>{Rule}</rule_id><file_id>{fileId}</file_id>"
+                + "<file_type>BDBC883FEF574214AE7B93A6C366A2F3</file_type><user_data>{\"documentId\":\"C4000000000000000000000000000020\",\"documentTypeName\":\"Part\",\"username\":\"Jane\"}</user_data></Item></AML>");
             Assert.False(created.isError(), created.isError() ? created.getErrorString() : null);
             Item task = null;
             for (int i = 0; i < 300 && task?.getProperty("status") is not ("Succeeded" or "Failed"); i++)
@@ -85,9 +96,33 @@ namespace Backend.Tests.AgentService
             await agent.StopAsync();
 
             Assert.Equal(status, task.getProperty("status"));
-            var result = status == "Succeeded" ? task.getRelationships("ConversionTaskResult").getItemByIndex(0)
-                : task.getRelationships("ConversionTaskEventHandler").getItemByIndex(0).getRelationships("ConversionTaskHandlerError").getItemByIndex(0);
-            Assert.Contains(saved, status == "Succeeded" ? result.getProperty("file_id") + " " + result.getProperty("kind") : result.getProperty("error_message"));
+            if (!licensed)
+            {
+                Assert.Contains("The feature 'Aras.CMFExportToExcel' is not licensed.",
+                    task.getRelationships("ConversionTaskEventHandler").getItemByIndex(0).getRelationships("ConversionTaskHandlerError").getItemByIndex(0).getProperty("error_message"));
+            }
+            else
+            {
+                await ReadBackTheWorkbook(server.Server, vaultClient, task.getRelationships("ConversionTaskResult").getItemByIndex(0));
+            }
+            Directory.Delete(root, true);
+        }
+
+        /// <summary>The workbook of the task's result, read back from the vault with the broker's download token.</summary>
+        private static async Task ReadBackTheWorkbook(InnovatorServerHost server, HttpClient vaultClient, Item result)
+        {
+            Assert.Equal("Excel", result.getProperty("kind"));
+            using var issued = await server.Client.PostAsync("/AuthenticationBroker.asmx/GetFileDownloadToken",
+                new StringContent("{\"param\":{\"fileId\":\"" + result.getProperty("file_id") + "\",\"dbName\":\"Backend\"}}", Encoding.UTF8, "application/json"));
+            string token = JsonDocument.Parse(await issued.Content.ReadAsStringAsync()).RootElement.GetProperty("d").GetString();
+            using var workbook = new MemoryStream(await vaultClient.GetByteArrayAsync($"VaultServer.aspx?fileId={result.getProperty("file_id")}&fileName=report.xlsx&dbName=Backend&token={token}"));
+            using var document = SpreadsheetDocument.Open(workbook, false);
+            var cells = ExcelExportTests.Cells(document.WorkbookPart, "Steps");
+            Assert.Equal(new[] { "Title", "Step", "Intro", "First", "Second" }, new[] { "A1", "B1", "A2", "B2", "B3" }.Select(r => cells[r].CellValue.Text));
+            Assert.Equal(new[] { "A2:A3" }, ExcelExportTests.Merges(document.WorkbookPart, "Steps"));
+            var properties = document.CustomFilePropertiesPart.Properties.Elements<DocumentFormat.OpenXml.CustomProperties.CustomDocumentProperty>()
+                .ToDictionary(p => p.Name.Value, p => p.VTLPWSTR.Text);
+            Assert.Equal(("Spec", "Jane"), (properties["Aras Document Name"], properties["Aras Document Publisher Name"]));
         }
     }
 }

@@ -33,8 +33,8 @@ namespace Backend.Tests.Replication
             {
                 GetItemTests.Insert(server, "VAULT", ("ID", id), ("CONFIG_ID", id), ("NAME", id), ("KEYED_NAME", id), ("VAULT_URL", url), ("PERMISSION_ID", SystemPermission));
             }
-            GetItemTests.Insert(server, "FILE", ("ID", FileId), ("CONFIG_ID", FileId), ("FILENAME", "a.txt"), ("PERMISSION_ID", SystemPermission));
-            GetItemTests.Insert(server, "LOCATED", ("ID", "C6200000000000000000000000000001"), ("SOURCE_ID", FileId), ("RELATED_ID", Source), ("FILE_VERSION", "1"), ("PERMISSION_ID", SystemPermission));
+            // The file as the vault server (077) adds an uploaded one.
+            await server.SendSoapAsync("ApplyAML", $"<AML><Item type='File' action='add' id='{FileId}'><filename>a.txt</filename><Relationships><Item type='Located' action='add'><related_id>{Source}</related_id></Item></Relationships></Item></AML>");
             GetItemTests.Insert(server, "REPLICATIONRULE", ("ID", "A6200000000000000000000000000001"), ("CONFIG_ID", "A6200000000000000000000000000001"), ("SOURCE_ID", Source),
                 ("RELATED_ID", "A73B655731924CD0B027E4F4D5FCC0A9"), ("INITIATOR_TYPE", "onEvent"), ("REPLICATION_MODE", "Immediate"), ("IS_ACTIVE", "1"), ("REPLICATION_TYPE", "Copy"),
                 ("MAX_WAIT", "0100"), ("PERMISSION_ID", SystemPermission));

@@ -31,8 +31,8 @@ namespace Backend.Tests.Replication
             {
                 GetItemTests.Insert(_server, "VAULT", ("ID", id), ("CONFIG_ID", id), ("NAME", name), ("KEYED_NAME", name), ("VAULT_URL", "http://127.0.0.1:1/" + name), ("PERMISSION_ID", SystemPermission));
             }
-            GetItemTests.Insert(_server, "FILE", ("ID", FileId), ("CONFIG_ID", FileId), ("FILENAME", "a.txt"), ("PERMISSION_ID", SystemPermission));
-            GetItemTests.Insert(_server, "LOCATED", ("ID", "C0000000000000000000000000000001"), ("SOURCE_ID", FileId), ("RELATED_ID", Source), ("FILE_VERSION", "1"), ("PERMISSION_ID", SystemPermission));
+            // The file as the vault server (077) adds an uploaded one.
+            _server.SendSoapAsync("ApplyAML", $"<AML><Item type='File' action='add' id='{FileId}'><filename>a.txt</filename><Relationships><Item type='Located' action='add'><related_id>{Source}</related_id></Item></Relationships></Item></AML>").GetAwaiter().GetResult();
         }
 
         public void Dispose() => _server.Dispose();

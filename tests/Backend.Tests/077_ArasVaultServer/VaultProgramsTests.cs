@@ -43,11 +43,7 @@ public sealed class VaultProgramsTests : IDisposable
         _oauth = new OAuthServerHost(_serverUrl + "InnovatorServer.aspx", _server.SigningCertificate, url: _oauthUrl, vaultCertificate: vaultCertificate);
         File.WriteAllBytes(Path.Combine(_root, "oauth.crt"), _server.SigningCertificate.Export(X509ContentType.Cert));
         File.WriteAllBytes(Path.Combine(_root, "vault.pfx"), vaultCertificate.Export(X509ContentType.Pfx));
-        File.WriteAllText("vault.config", "<configuration><configSections><section name='mimeTypeModule' type='Aras.Vault.Core.MimeTypeModuleConfigurationSection, Aras.Vault.Server'/></configSections><mimeTypeModule><mimeTypes/></mimeTypeModule></configuration>");
-        var settings = VaultServerSettings.Create(_serverUrl + "InnovatorServer.aspx", _root, Path.Combine(_root, "oauth.crt"), Path.Combine(_root, "vault.pfx"));
-        _vault = Aras.Vault.Server.Program.CreateHostBuilder(settings.Select(setting => "--" + setting.Key + "=" + setting.Value).ToArray())
-            .ConfigureWebHost(w => w.UseTestServer(o => o.AllowSynchronousIO = true))
-            .Start();
+        _vault = VaultServerSettings.Start(VaultServerSettings.Create(_serverUrl + "InnovatorServer.aspx", _root, Path.Combine(_root, "oauth.crt"), Path.Combine(_root, "vault.pfx")));
         _vaultClient = _vault.GetTestClient();
     }
 
@@ -101,7 +97,10 @@ public sealed class VaultProgramsTests : IDisposable
 
         Assert.Equal($"{{\"file_id\":\"{FileId(3)}\",\"error_string\":null}}", await response.Content.ReadAsStringAsync());
         Assert.Equal("simple upload", File.ReadAllText(Directory.GetFiles(Path.Combine(_root, "Backend"), "c.txt", SearchOption.AllDirectories).Single()));
-        var file = await _server.SendSoapAsync("ApplyAML", $"<AML><Item type='File' action='get' id='{FileId(3)}' select='filename,created_by_id'/></AML>");
+        var file = await _server.SendSoapAsync("ApplyAML", $"<AML><Item type='File' action='get' id='{FileId(3)}' select='filename,created_by_id'>"
+            + "<Relationships><Item type='Located' action='get' select='file_version'/></Relationships></Item></AML>");
         Assert.Equal(("c.txt", "D68C7DF86C60B72BC4B739644881A3B6"), (file.SelectSingleNode("//Result/Item/filename")?.InnerText, file.SelectSingleNode("//Result/Item/created_by_id")?.InnerText));
+        // The vault adds its Located without a version: the file's first.
+        Assert.Equal("1", file.SelectSingleNode("//Item[@type='Located']/file_version")?.InnerText);
     }
 }

@@ -1,4 +1,9 @@
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.TestHost;
+using Microsoft.Extensions.Hosting;
 
 namespace Backend.Tests.Support;
 
@@ -22,4 +27,20 @@ public static class VaultServerSettings
         ["OAuthClient:Secret:Certificate:SourceType"] = "File",
         ["OAuthClient:Secret:Certificate:FilePath"] = clientCertificatePath,
     };
+
+    /// <summary>
+    /// The vault server as its Program builds it with these settings and its shipped plug-ins, on ASP.NET Core's test
+    /// server, or, given a URL, listening there (over the Kestrel endpoint of the appsettings.json beside the tests).
+    /// </summary>
+    public static IHost Start(Dictionary<string, string> settings, string url = null)
+    {
+        File.WriteAllText("vault.config", "<configuration><configSections><section name='mimeTypeModule' type='Aras.Vault.Core.MimeTypeModuleConfigurationSection, Aras.Vault.Server'/></configSections><mimeTypeModule><mimeTypes/></mimeTypeModule></configuration>");
+        if (url != null)
+        {
+            settings["Kestrel:Endpoints:Http:Url"] = url;
+        }
+        return Aras.Vault.Server.Program.CreateHostBuilder(settings.Select(setting => "--" + setting.Key + "=" + setting.Value).ToArray())
+            .ConfigureWebHost(web => { if (url == null) web.UseTestServer(o => o.AllowSynchronousIO = true); })
+            .Start();
+    }
 }
