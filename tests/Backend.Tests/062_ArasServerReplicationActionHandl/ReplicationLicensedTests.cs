@@ -35,7 +35,7 @@ namespace Backend.Tests.Replication
                 + $"<is_active>1</is_active><replication_type>Copy</replication_type><max_wait>0100</max_wait><Relationships>"
                 + $"<Item type='ReplicationRuleTargetVault' action='add'><related_id>{Target}</related_id></Item></Relationships></Item></Relationships></Item>"
                 + $"<Item type='File' action='add' id='{FileId}'><filename>a.txt</filename><Relationships>"
-                + $"<Item type='Located' action='add'><related_id>{Source}</related_id><file_version>1</file_version></Item></Relationships></Item></AML>");
+                + $"<Item type='Located' action='add'><related_id>{Source}</related_id></Item></Relationships></Item></AML>");
             Assert.Null(made.SelectSingleNode("//faultstring")?.InnerText);
             await server.SendSoapAsync("ApplyItem", $"<Item type='File' action='VaultServerEvent' idlist='{FileId}' event='OnChange'><Relationships>"
                 + $"<Item type='Located'><related_id><Item type='Vault' id='{Source}'/></related_id></Item></Relationships></Item>");
