@@ -96,7 +96,7 @@ namespace Aras.Server.Core.SoapActions
 
     /// <summary>
     /// Applies AML: each top-level Item by its action. The actions of the engine go to its
-    /// contracts (get, add, create, edit, update and merge, delete, purge, skip) and to its lock,
+    /// contracts (get, also for an Item without action, add, create, edit, update and merge, delete, purge, skip) and to its lock,
     /// unlock and version, a registered item action
     /// (promoteItem, getItemWhereUsed, ...) to its record, and any other to the server Method of
     /// that name. Several Items answer their results in one Result; the first fault ends the request,
@@ -163,6 +163,7 @@ namespace Aras.Server.Core.SoapActions
             string action = requestItem.GetAttribute("action");
             switch (action.ToLowerInvariant())
             {
+                case "":
                 case "get":
                     _scope.Resolve<GetItemInternal>().GetItem(inDom, outDom, false);
                     break;

@@ -224,9 +224,10 @@ namespace Backend.Tests.CmfPublishing
 
         /// <summary>
         /// The document Spec, a part (C4000000000000000000000000000020), of the content type Spec whose export to Excel
-        /// writes the view Steps view on the sheet Steps: one section Intro with the steps First and Second.
+        /// writes the view Steps view on the sheet Steps (without exportSetting, the content type's one view: the sheet
+        /// Steps view): one section Intro with the steps First and Second.
         /// </summary>
-        internal static void AddSpecDocument(InnovatorServerHost host)
+        internal static void AddSpecDocument(InnovatorServerHost host, bool exportSetting)
         {
             // The content type Spec of parts: sections with a title, each with steps holding a text.
             AddGeneratedType(host, "C4000000000000000000000000000001", "Spec Section", "reference_id", "parent_reference_id", "sort_order", "bound_item_id", "bound_item_config_id", "tracking_mode");
@@ -244,9 +245,10 @@ namespace Backend.Tests.CmfPublishing
                 + "<Item type='cmf_ElementType' action='add' id='C4000000000000000000000000000015'><name>Spec Step</name><parent>C4000000000000000000000000000012</parent><generated_type>C4000000000000000000000000000002</generated_type><Relationships>"
                 + "<Item type='cmf_PropertyType' action='add' id='C4000000000000000000000000000014'><name>Spec Text</name><data_type>string</data_type><generated_type>C4000000000000000000000000000004</generated_type></Item>"
                 + "</Relationships></Item>"
-                + "<Item type='cmf_ContentTypeExportRel' action='add'><related_id><Item type='cmf_ContentTypeExportToExcel' action='add'><name>Steps</name><Relationships>"
+                + "<Item type='cmf_ContentTypeView' action='add'><related_id>C4000000000000000000000000000010</related_id></Item>"
+                + (exportSetting ? "<Item type='cmf_ContentTypeExportRel' action='add'><related_id><Item type='cmf_ContentTypeExportToExcel' action='add'><name>Steps</name><Relationships>"
                 + "<Item type='cmf_ExportToExcelViewConfig' action='add'><worksheet_name>Steps</worksheet_name><starting_row_number>1</starting_row_number><include_header>1</include_header>"
-                + "<tabular_view>C4000000000000000000000000000010</tabular_view></Item></Relationships></Item></related_id></Item>"
+                + "<tabular_view>C4000000000000000000000000000010</tabular_view></Item></Relationships></Item></related_id></Item>" : "")
                 + "</Relationships></Item>"
                 + "<Item type='Part' action='add' id='C4000000000000000000000000000020'><item_number>SPEC-1</item_number><name>Spec</name></Item></AML>").GetAwaiter().GetResult();
             Assert.Null(meta.SelectSingleNode("//faultstring")?.InnerText);

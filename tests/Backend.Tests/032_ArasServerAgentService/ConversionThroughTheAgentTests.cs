@@ -36,13 +36,15 @@ namespace Backend.Tests.AgentService
         /// A rule of the shipped converter type ExcelExport on a text file uploaded through the vault: the standard
         /// converter waits for the files, the legacy one is answered at once and the conversion server posts the result
         /// back (HandleConversionResult). As shipped the converter stops at its feature licence and the task fails with
-        /// the refusal; past it (the test's own licence) the workbook of the document is in the vault.
+        /// the refusal; past it (the test's own licence) the workbook of the document is in the vault, its sheet named by the
+        /// content type's export setting, or without one after the content type's view.
         /// </summary>
         [Theory]
-        [InlineData(InvokeStandardConverter, false, "Failed")]
-        [InlineData(InvokeStandardConverter, true, "Succeeded")]
-        [InlineData(InvokeLegacyConverterAsCreator, true, "Succeeded")]
-        public async Task ARuleOfAShippedConverterOnAFileUploadedThroughTheVault_IsConvertedThroughTheAgent(string onConvert, bool licensed, string status)
+        [InlineData(InvokeStandardConverter, false, "Failed", true)]
+        [InlineData(InvokeStandardConverter, true, "Succeeded", true)]
+        [InlineData(InvokeStandardConverter, true, "Succeeded", false)]
+        [InlineData(InvokeLegacyConverterAsCreator, true, "Succeeded", true)]
+        public async Task ARuleOfAShippedConverterOnAFileUploadedThroughTheVault_IsConvertedThroughTheAgent(string onConvert, bool licensed, string status, bool exportSetting)
         {
             string agentUrl = InnovatorServerHost.FreeLoopbackUrl(), vaultUrl = InnovatorServerHost.FreeLoopbackUrl();
             using var server = new ConverterServer(new Dictionary<string, string>
@@ -75,7 +77,7 @@ namespace Backend.Tests.AgentService
                 + $"<Item type='ConversionRuleEventTemplate' action='add'><related_id>{onConvert}</related_id><event_type>OnConvert</event_type><lock_dependencies>0</lock_dependencies><sort_order>1</sort_order></Item>"
                 + "</Relationships></Item></AML>");
             Assert.Null(data.SelectSingleNode("//faultstring")?.InnerText);
-            ExcelExportTests.AddSpecDocument(server.Server);
+            ExcelExportTests.AddSpecDocument(server.Server, exportSetting);
             using var upload = new HttpRequestMessage(HttpMethod.Post, "File?file_name=a.txt") { Content = new StringContent("text") };
             upload.Headers.Authorization = new AuthenticationHeaderValue("Bearer", server.Server.CreateToken("Backend"));
             string fileId = JsonDocument.Parse(await (await vaultClient.SendAsync(upload)).Content.ReadAsStringAsync()).RootElement.GetProperty("file_id").GetString();
@@ -104,13 +106,13 @@ namespace Backend.Tests.AgentService
             }
             else
             {
-                await ReadBackTheWorkbook(server.Server, vaultClient, task.getRelationships("ConversionTaskResult").getItemByIndex(0));
+                await ReadBackTheWorkbook(server.Server, vaultClient, task.getRelationships("ConversionTaskResult").getItemByIndex(0), exportSetting ? "Steps" : "Steps view");
             }
             Directory.Delete(root, true);
         }
 
         /// <summary>The workbook of the task's result, read back from the vault with the broker's download token.</summary>
-        private static async Task ReadBackTheWorkbook(InnovatorServerHost server, HttpClient vaultClient, Item result)
+        private static async Task ReadBackTheWorkbook(InnovatorServerHost server, HttpClient vaultClient, Item result, string sheet)
         {
             Assert.Equal("Excel", result.getProperty("kind"));
             using var issued = await server.Client.PostAsync("/AuthenticationBroker.asmx/GetFileDownloadToken",
@@ -118,9 +120,9 @@ namespace Backend.Tests.AgentService
             string token = JsonDocument.Parse(await issued.Content.ReadAsStringAsync()).RootElement.GetProperty("d").GetString();
             using var workbook = new MemoryStream(await vaultClient.GetByteArrayAsync($"VaultServer.aspx?fileId={result.getProperty("file_id")}&fileName=report.xlsx&dbName=Backend&token={token}"));
             using var document = SpreadsheetDocument.Open(workbook, false);
-            var cells = ExcelExportTests.Cells(document.WorkbookPart, "Steps");
+            var cells = ExcelExportTests.Cells(document.WorkbookPart, sheet);
             Assert.Equal(new[] { "Title", "Step", "Intro", "First", "Second" }, new[] { "A1", "B1", "A2", "B2", "B3" }.Select(r => cells[r].CellValue.Text));
-            Assert.Equal(new[] { "A2:A3" }, ExcelExportTests.Merges(document.WorkbookPart, "Steps"));
+            Assert.Equal(new[] { "A2:A3" }, ExcelExportTests.Merges(document.WorkbookPart, sheet));
             var properties = document.CustomFilePropertiesPart.Properties.Elements<DocumentFormat.OpenXml.CustomProperties.CustomDocumentProperty>()
                 .ToDictionary(p => p.Name.Value, p => p.VTLPWSTR.Text);
             Assert.Equal(("Spec", "Jane"), (properties["Aras Document Name"], properties["Aras Document Publisher Name"]));
