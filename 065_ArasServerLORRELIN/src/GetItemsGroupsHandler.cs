@@ -56,9 +56,7 @@ namespace Aras.Server.LORRELIN
                 foreach (
                     XmlNode node in doc.SelectNodes("/*[local-name()='Envelope' and (namespace-uri()='http://schemas.xmlsoap.org/soap/envelope/' or namespace-uri()='')]/*[local-name()='Body' and (namespace-uri()='http://schemas.xmlsoap.org/soap/envelope/' or namespace-uri()='')]/Result/Item"))    
                 {
-                    // The expression starts with //, so it searches the whole document rather than
-                    // only this result item.
-                    var feedNodes = node.SelectNodes("//Item/Relationships/Item[@type='Feed']");
+                    var feedNodes = node.SelectNodes("Relationships/Item[@type='Feed']");
                     var configId = XmlItem.GetItemProperty(node, "item_config_id");
                     // Throws if a returned item_config_id matches no remaining item, which also
                     // happens when the same config id comes back twice after the first match was

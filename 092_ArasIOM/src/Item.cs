@@ -611,7 +611,7 @@ namespace Aras.IOM
 
         private XmlElement Property(string propertyName, string lang)
         {
-            foreach (var child in Node().ChildNodes.OfType<XmlElement>())
+            foreach (var child in isError() ? Enumerable.Empty<XmlElement>() : Node().ChildNodes.OfType<XmlElement>())
             {
                 bool match = lang == null
                     ? child.Name == propertyName

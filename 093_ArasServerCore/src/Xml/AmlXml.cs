@@ -17,11 +17,11 @@ namespace Aras.Server.Core
 			property.SetAttribute(attribute, value);
 		}
 
-		/// <summary>Appends the relationship item to the source item's Relationships element, creating it when it is missing.</summary>
+		/// <summary>Appends the relationship item (imported into the source item's document) to the source item's Relationships element, creating it when it is missing.</summary>
 		public static void AddRelationship(this XmlElement relationship, XmlElement sourceItem)
 		{
 			var relationships = sourceItem.SelectSingleNode("Relationships") ?? sourceItem.AppendChild(sourceItem.OwnerDocument.CreateElement("Relationships"));
-			relationships.AppendChild(relationship);
+			relationships.AppendChild(sourceItem.OwnerDocument.ImportNode(relationship, true));
 		}
 
 		/// <summary>Takes the relationship item out of the source item's Relationships element.</summary>

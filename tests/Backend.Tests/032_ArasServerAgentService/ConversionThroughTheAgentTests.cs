@@ -129,23 +129,43 @@ namespace Backend.Tests.AgentService
         }
 
         /// <summary>
-        /// A message's notification, as 065 queues it (a task of the shipped rule LORRELIN.Notification.Rule whose OnConvert
-        /// handler is 038's InvokeMethodOnConvert naming VCN_ProcessLORRELINNotifications), is run by the agent at once: the
-        /// method writes each target's in-app message and reports the conversion completed, which ends the task.
+        /// A message posted on a part that is in a forum two users must or want to view, sent to VCN_CreateLORRELINNotificationTask as
+        /// the client holds it, becomes a task of the shipped rule LORRELIN.Notification.Rule that the agent runs at once: its
+        /// OnBeforeConvert handler (ResolveTargetedUsers) resolves the forum's viewers into the task's target_users, and its OnConvert
+        /// handler (038's InvokeMethodOnConvert naming VCN_ProcessLORRELINNotifications) writes each one's in-app message and reports the
+        /// conversion completed, which ends the task. A user who views no forum of the part gets none.
         /// </summary>
         [Fact]
-        public async Task ANotificationTaskOfAMessage_IsRunByTheAgent_ToSucceeded_WithOneMessagePerTarget()
+        public async Task AMessageOnAPartInAForum_IsNotifiedThroughTheAgent_ToEachOfTheForumsViewers()
         {
             string agentUrl = InnovatorServerHost.FreeLoopbackUrl();
-            using var server = new ConverterServer(new Dictionary<string, string> { ["OperatingParameters:AgentServiceUrl"] = agentUrl });
+            using var server = new ConverterServer(new Dictionary<string, string> { ["OperatingParameters:AgentServiceUrl"] = agentUrl },
+                builder => PassingLicences.Register(builder, "Aras.SecureSocial"));
             string serverUrl = server.Server.Client.BaseAddress.ToString();
             using var agent = AgentServiceTests.BuildAgent(serverUrl + "InnovatorServer.aspx", conversionCycles: "<cycle DB='Backend' User='admin' Interval='600000' MaxBatch='1'/>",
                 agentUrl: agentUrl, certificate: server.Server.SigningCertificate);
             await agent.StartAsync();
 
+            // The administrator's data: three users, each with its alias identity and in-app notifications only on; a part in a forum
+            // that the first must view and the second wants to view; the message on the part.
             var innovator = new Innovator(await Task.Run(server.Connect));
-            var created = innovator.applyAML("<AML><Item type='SecureMessage' action='VCN_CreateLORRELINNotificationTask' id='C0000000000000000000000000000065'><id>C0000000000000000000000000000065</id>"
-                + "<target_users>[{\"NotificationUserId\":\"" + Admin + "\",\"NotificationUserAliasIdentityId\":\"DEF00162B4EE45A3121CC1711EC3C692\",\"NotificationFlags\":1}]</target_users></Item></AML>");
+            string User(string name, string alias) => innovator.applyAML($"<AML><Item type='User' action='add'><login_name>{name}</login_name><logon_enabled>1</logon_enabled><Relationships><Item type='Alias' action='add'>"
+                + $"<related_id><Item type='Identity' action='add' id='{alias}'><name>{name}</name><is_alias>1</is_alias></Item></related_id></Item></Relationships></Item>"
+                + $"<Item type='Preference' action='add'><identity_id>{alias}</identity_id><Relationships><Item type='LORRELIN_Preferences' action='add'>"
+                + "<enable_in_app_notifications>1</enable_in_app_notifications><enable_immediate_notifications>0</enable_immediate_notifications>"
+                + "<enable_email_digest_notification>0</enable_email_digest_notification></Item></Relationships></Item></AML>").isError() ? null : alias;
+            string[] viewers = { User("jane", "A6500000000000000000000000000041"), User("john", "A6500000000000000000000000000042") };
+            Assert.NotNull(User("bob", "A6500000000000000000000000000043"));
+            var part = innovator.applyAML("<AML><Item type='Part' action='add'><item_number>P-65</item_number></Item></AML>");
+            var forum = innovator.applyAML($"<AML><Item type='Forum' action='add'><forum_type>Regular</forum_type><Relationships><Item type='ForumItem' action='add'><item_config_id>{part.getID()}</item_config_id></Item>"
+                + $"<Item type='ForumMustViewBy' action='add'><must_view_id>{viewers[0]}</must_view_id></Item><Item type='ForumWantViewBy' action='add'><want_view_id>{viewers[1]}</want_view_id></Item></Relationships></Item></AML>");
+            var message = innovator.applyAML($"<AML><Item type='SecureMessage' action='add'><item_id>{part.getID()}</item_id><item_config_id>{part.getID()}</item_config_id>"
+                + $"<item_type_name>Part</item_type_name><comments>Look at this</comments></Item></AML>");
+            Assert.False(forum.isError() || message.isError(), forum.getErrorString() + message.getErrorString());
+            message = innovator.getItemById("SecureMessage", message.getID());
+
+            message.setAction("VCN_CreateLORRELINNotificationTask");
+            var created = message.apply();
             Assert.False(created.isError(), created.isError() ? created.getErrorString() : null);
             Item task = null;
             for (int i = 0; i < 300 && task?.getProperty("status") is not ("Succeeded" or "Failed"); i++)
@@ -156,8 +176,8 @@ namespace Backend.Tests.AgentService
             await agent.StopAsync();
 
             Assert.Equal("Succeeded", task.getProperty("status"));
-            Assert.Equal(new[] { "DEF00162B4EE45A3121CC1711EC3C692" }, Jobs.JobsServerTests.Rows(server.Server,
-                "SELECT TARGET FROM innovator.LORRELIN_NOTIFICATION_MESSAGE WHERE MESSAGE_ID = 'C0000000000000000000000000000065'", "TARGET"));
+            Assert.Equal(viewers, Jobs.JobsServerTests.Rows(server.Server,
+                $"SELECT TARGET FROM innovator.LORRELIN_NOTIFICATION_MESSAGE WHERE MESSAGE_ID = '{message.getID()}' ORDER BY TARGET", "TARGET"));
         }
     }
 }

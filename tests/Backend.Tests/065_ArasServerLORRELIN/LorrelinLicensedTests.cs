@@ -9,17 +9,20 @@ namespace Backend.Tests.Lorrelin
 {
     /// <summary>
     /// The discussions' jobs behind their feature licence (Aras.SecureSocial), which the test's own
-    /// answer of the licence service passes: the aggregation of an item's discussions through its
-    /// shipped Method, a user's forums and a file selector, as a client sends them.
+    /// answer of the licence service passes: the aggregation of items' discussions through its
+    /// shipped Method, a user's forums, a message's flags, events and files, the identities offered
+    /// for a discussion and a file selector, as a client sends them, on data made through AML.
     /// </summary>
     [Collection(nameof(InnovatorServerHost))]
     public class LorrelinLicensedTests
     {
         private const string SystemPermission = "5DCBFD23621BF68173B5FCFD4D04727C";
         private const string World = "A73B655731924CD0B027E4F4D5FCC0A9";
-        private const string Creator = "8FE5430B42014D94AE83246F299D9CC4";
         private const string AdminAlias = "DEF00162B4EE45A3121CC1711EC3C692";
         private const string Part = "A6500000000000000000000000000001";
+        private const string PartType = "0F6DEEDFCD199E4935060C92FE7AE12C";
+        private const string Admin = "D68C7DF86C60B72BC4B739644881A3B6";
+        private const string Message = "A6500000000000000000000000000031";
 
         private static InnovatorServerHost Server()
         {
@@ -28,57 +31,139 @@ namespace Backend.Tests.Lorrelin
                 InnovatorServerHost.PassFrameworkLicence(builder);
                 PassingLicences.Register(builder, "Aras.SecureSocial");
             });
-            GetItemTests.Insert(server, "PART", ("ID", Part), ("CONFIG_ID", Part), ("ITEM_NUMBER", "P-65"), ("KEYED_NAME", "P-65"), ("PERMISSION_ID", SystemPermission),
-                ("IS_CURRENT", "1"), ("GENERATION", "1"), ("ITEMTYPE", "0F6DEEDFCD199E4935060C92FE7AE12C"));
             return server;
         }
 
         private static string Fault(XmlDocument answer) => answer.SelectSingleNode("//faultstring")?.InnerText;
 
-        [Fact]
-        public async Task TheAggregationOfAnItemsDiscussion_AnswersTheItemWithItsFeedsAndFileSelectors()
+        /// <summary>The administrator's AML, as a client sends it; answers the reply, which holds no fault.</summary>
+        private static async Task<XmlDocument> Apply(InnovatorServerHost server, string aml)
         {
-            using var server = Server();
-            GetItemTests.Insert(server, "DISCUSSIONDEFINITION", ("ID", "A6500000000000000000000000000002"), ("CONFIG_ID", "A6500000000000000000000000000002"), ("ITEM_CONFIG_ID", Part),
-                ("ITEM_TYPE_NAME", "Part"), ("PERMISSION_ID", SystemPermission), ("IS_CURRENT", "1"));
-            GetItemTests.Insert(server, "FEED", ("ID", "A6500000000000000000000000000003"), ("SOURCE_ID", "A6500000000000000000000000000002"), ("REFERENCE", "this"),
-                ("FEED_TYPE", "Board"), ("PERMISSION_ID", SystemPermission), ("IS_CURRENT", "1"));
-            GetItemTests.Insert(server, "FILESELECTOR", ("ID", "A6500000000000000000000000000004"), ("SOURCE_ID", "A6500000000000000000000000000003"), ("REFERENCE", "native_file"),
-                ("PERMISSION_ID", SystemPermission), ("IS_CURRENT", "1"));
+            var answer = await server.SendSoapAsync("ApplyAML", "<AML>" + aml + "</AML>");
+            Assert.True(Fault(answer) == null, Fault(answer));
+            return answer;
+        }
 
-            var answer = await server.SendSoapAsync("ApplyItem", $"<Item type='Method' action='VC_GetItemsForAggregation'><Relationships><Item type='Part' id='{Part}'/></Relationships></Item>");
+        /// <summary>A Method of type Internal naming the 065 class, as the administrator adds one for everyone.</summary>
+        private static Task<XmlDocument> AddMethod(InnovatorServerHost server, string className) => Apply(server, $"<Item type='Method' action='add'><name>{className}</name>"
+            + $"<method_type>Internal</method_type><method_code>Aras.Server.LORRELIN.{className},Aras.Server.Lorrelin</method_code><execution_allowed_to>{World}</execution_allowed_to></Item>");
 
-            Assert.Null(Fault(answer));
-            var item = (XmlElement)Assert.Single(answer.SelectNodes("//Result/Item").Cast<XmlNode>());
-            Assert.Equal(Part, item.GetAttribute("id"));
-            Assert.Contains("'FeedId':'A6500000000000000000000000000003'", item.GetAttribute("aggregation_data"));
-            Assert.Contains("'FileSelectorId':'A6500000000000000000000000000004'", item.GetAttribute("aggregation_data"));
+        /// <summary>A Part added through AML, with a discussion of its own when a feed is given: the feed of the part itself and its file selector.</summary>
+        private static async Task<XmlElement> AddPart(InnovatorServerHost server, string number, string feed = null, string fileSelector = null)
+        {
+            var part = (XmlElement)(await Apply(server, $"<Item type='Part' action='add'><item_number>{number}</item_number></Item>")).SelectSingleNode("//Result/Item");
+            if (feed != null)
+            {
+                await Apply(server, $"<Item type='DiscussionDefinition' action='add'><item_config_id>{part["config_id"].InnerText}</item_config_id><item_type_name>Part</item_type_name>"
+                    + $"<Relationships><Item type='Feed' action='add' id='{feed}'><reference>this</reference><feed_type>Board</feed_type><Relationships>"
+                    + $"<Item type='FileSelector' action='add' id='{fileSelector}'><reference>native_file</reference></Item></Relationships></Item></Relationships></Item>");
+            }
+            return part;
         }
 
         [Fact]
-        public async Task TheForumsOfAUser_AreTheActiveBookmarksOfItsIdentitiesAndTheForumsSharedWithThem_NotThoseOfOthers()
+        public async Task TheAggregationOfTwoItems_AnswersEachWithTheFeedsAndFileSelectorsOfItsOwnDiscussion()
         {
             using var server = Server();
-            foreach (var (id, type, owner) in new[] { ("A6500000000000000000000000000011", "MyBookmarks", AdminAlias), ("A6500000000000000000000000000012", "Regular", AdminAlias),
-                ("A6500000000000000000000000000013", "MyBookmarks", World), ("A6500000000000000000000000000015", "MyBookmarks", Creator) })
-            {
-                GetItemTests.Insert(server, "FORUM", ("ID", id), ("CONFIG_ID", id), ("KEYED_NAME", id), ("FORUM_TYPE", type), ("OWNED_BY_ID", owner), ("STATE", "Active"),
-                    ("PERMISSION_ID", SystemPermission), ("IS_CURRENT", "1"), ("GENERATION", "1"));
-            }
-            GetItemTests.Insert(server, "FORUMSHAREDWITH", ("ID", "A6500000000000000000000000000014"), ("SOURCE_ID", "A6500000000000000000000000000012"), ("SHARED_WITH_ID", World),
-                ("PERMISSION_ID", SystemPermission), ("IS_CURRENT", "1"));
+            var first = await AddPart(server, "P-651", "A6500000000000000000000000000003", "A6500000000000000000000000000004");
+            var second = await AddPart(server, "P-652", "A6500000000000000000000000000005", "A6500000000000000000000000000006");
+
+            var answer = await server.SendSoapAsync("ApplyItem", "<Item type='Method' action='VC_GetItemsForAggregation'><Relationships>"
+                + $"<Item type='Part' id='{first.GetAttribute("id")}'/><Item type='Part' id='{second.GetAttribute("id")}'/></Relationships></Item>");
+
+            Assert.Null(Fault(answer));
+            string Data(XmlElement part) => ((XmlElement)answer.SelectSingleNode($"//Result/Item[@id='{part.GetAttribute("id")}']")).GetAttribute("aggregation_data");
+            Assert.Equal("{'FeedList':[{'FeedId':'A6500000000000000000000000000003','FeedType':'Feed'}],'FileSelectors':[{'FileSelectorId':'A6500000000000000000000000000004','FileSelectorType':'FileSelector'}]}", Data(first));
+            Assert.Equal("{'FeedList':[{'FeedId':'A6500000000000000000000000000005','FeedType':'Feed'}],'FileSelectors':[{'FileSelectorId':'A6500000000000000000000000000006','FileSelectorType':'FileSelector'}]}", Data(second));
+        }
+
+        [Fact]
+        public async Task TheForumsOfAUser_AddedThroughAml_AreTheBookmarksOfItsIdentitiesAndTheForumsSharedWithThem_NotThoseOfOthers()
+        {
+            using var server = Server();
+            string Forum(string id, string type, string owner, string sharedWith = "") => $"<Item type='Forum' action='add' id='{id}'><forum_type>{type}</forum_type><owned_by_id>{owner}</owned_by_id>"
+                + (sharedWith.Length > 0 ? $"<Relationships><Item type='ForumSharedWith' action='add'><shared_with_id>{sharedWith}</shared_with_id></Item></Relationships>" : "") + "</Item>";
+            string jane = ((XmlElement)(await Apply(server, "<Item type='Identity' action='add'><name>Jane</name><is_alias>1</is_alias></Item>")).SelectSingleNode("//Result/Item")).GetAttribute("id");
+            await Apply(server, Forum("A6500000000000000000000000000011", "MyBookmarks", AdminAlias) + Forum("A6500000000000000000000000000012", "Regular", AdminAlias, World)
+                + Forum("A6500000000000000000000000000013", "MyBookmarks", jane));
 
             var answer = await server.SendSoapAsync("ApplyItem", "<Item type='User' action='GetForumsForUser'/>");
 
             Assert.Null(Fault(answer));
-            Assert.Equal(new[] { "A6500000000000000000000000000011", "A6500000000000000000000000000012", "A6500000000000000000000000000013" },
+            Assert.Equal(new[] { "A6500000000000000000000000000011", "A6500000000000000000000000000012" },
                 answer.SelectNodes("//Result/Item[@type='Forum']").Cast<XmlElement>().Select(forum => forum.GetAttribute("id")).OrderBy(id => id));
+        }
+
+        [Fact]
+        public async Task AMessage_IsFlaggedAndUnflaggedByItsReader()
+        {
+            using var server = Server();
+            await AddMethod(server, "UpdateFlaggedByIds");
+            await Apply(server, $"<Item type='SecureMessage' action='add' id='{Message}'><comments>Look at this</comments></Item>");
+
+            var flagged = await server.SendSoapAsync("ApplyItem", $"<Item type='SecureMessage' action='UpdateFlaggedByIds' id='{Message}' flag='1'><id>{Message}</id></Item>");
+            var unflagged = await server.SendSoapAsync("ApplyItem", $"<Item type='SecureMessage' action='UpdateFlaggedByIds' id='{Message}' flag='-1'><id>{Message}</id></Item>");
+
+            Assert.Null(Fault(flagged));
+            Assert.Equal(Admin, flagged.SelectSingleNode("//Result/Item/Relationships/Item[@type='SecureMessageFlaggedBy']/flagged_by_id")?.InnerText);
+            Assert.Null(Fault(unflagged));
+            Assert.Null(unflagged.SelectSingleNode("//Item[@type='SecureMessageFlaggedBy']"));
+            Assert.Empty(Jobs.JobsServerTests.Rows(server, $"SELECT ID FROM innovator.SECUREMESSAGEFLAGGEDBY WHERE SOURCE_ID = '{Message}'", "ID"));
+        }
+
+        [Fact]
+        public async Task ThePredefinedIdentityList_OfATypeWithoutDiscussionTemplate_IsDisabled_AndWithOne_OffersItsIdentities()
+        {
+            using var server = Server();
+            await AddMethod(server, "GetPredefinedIdentityList");
+            var part = await AddPart(server, "P-653");
+            // The part as the client holds it.
+            string request = $"<Item type='Part' action='GetPredefinedIdentityList' id='{part.GetAttribute("id")}'>{part.InnerXml}</Item>";
+
+            var withoutTemplate = await server.SendSoapAsync("ApplyItem", request);
+            await Apply(server, $"<Item type='DiscussionTemplate' action='add'><source_id>{PartType}</source_id><visibility_supported>1</visibility_supported></Item>");
+            var withTemplate = await server.SendSoapAsync("ApplyItem", request);
+
+            Assert.Null(Fault(withoutTemplate));
+            Assert.Equal("1", withoutTemplate.SelectSingleNode("//Result/Item/disabled")?.InnerText);
+            Assert.Null(Fault(withTemplate));
+            Assert.Equal("0", withTemplate.SelectSingleNode("//Result/Item/disabled")?.InnerText);
+            Assert.Equal(new[] { World, AdminAlias }, withTemplate.SelectNodes("//Result/Item/Relationships/Item[@type='Identity']").Cast<XmlElement>().Select(identity => identity.GetAttribute("id")));
+        }
+
+        [Fact]
+        public async Task AGetOfAMessage_AnswersItsMarkupsAudioAndVideo_AsItsEventAsksForThem()
+        {
+            using var server = Server();
+            await Apply(server, $"<Item type='SecureMessage' action='add' id='{Message}'><comments>Look at this</comments><Relationships>"
+                + "<Item type='SecureMessageMarkup' action='add'><markup_data>circle</markup_data></Item></Relationships></Item>");
+
+            var answer = await server.SendSoapAsync("ApplyItem", $"<Item type='SecureMessage' action='get' id='{Message}'/>");
+
+            Assert.Null(Fault(answer));
+            Assert.Equal("circle", answer.SelectSingleNode("//Result/Item/Relationships/Item[@type='SecureMessageMarkup']/markup_data")?.InnerText);
+        }
+
+        [Fact]
+        public async Task AnAudioMessage_AnswersItsMediaFile()
+        {
+            using var server = Server();
+            var file = (XmlElement)(await Apply(server, "<Item type='File' action='add'><filename>note.mp3</filename></Item>")).SelectSingleNode("//Result/Item");
+            await Apply(server, $"<Item type='SecureMessage' action='add' id='{Message}'><classification>Audio</classification><Relationships>"
+                + $"<Item type='SecureMessageAudio' action='add'><media_file>{file.GetAttribute("id")}</media_file></Item></Relationships></Item>");
+
+            var answer = await server.SendSoapAsync("ApplyItem", $"<Item type='SecureMessage' action='get' id='{Message}'/>");
+
+            Assert.Null(Fault(answer));
+            Assert.Equal(file.GetAttribute("id"), answer.SelectSingleNode("//Result/Item/Relationships/Item[@type='SecureMessageAudio']/media_file")?.InnerText);
         }
 
         [Fact]
         public async Task SelectViewFile_AnswersTheItemsNativeFileWithItsScsRepresentation()
         {
             using var server = Server();
+            GetItemTests.Insert(server, "PART", ("ID", Part), ("CONFIG_ID", Part), ("ITEM_NUMBER", "P-65"), ("KEYED_NAME", "P-65"), ("PERMISSION_ID", SystemPermission),
+                ("IS_CURRENT", "1"), ("GENERATION", "1"), ("ITEMTYPE", "0F6DEEDFCD199E4935060C92FE7AE12C"));
             // The administrator's property native_file of parts.
             server.Database.ExecuteSQL("ALTER TABLE [innovator].[PART] ADD [NATIVE_FILE] CHAR(32)");
             GetItemTests.Insert(server, "PROPERTY", ("ID", "A6500000000000000000000000000021"), ("CONFIG_ID", "A6500000000000000000000000000021"), ("SOURCE_ID", "0F6DEEDFCD199E4935060C92FE7AE12C"),

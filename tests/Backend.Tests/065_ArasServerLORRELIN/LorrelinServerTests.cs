@@ -32,7 +32,7 @@ namespace Backend.Tests.Lorrelin
             var task = Rows($"SELECT RULE_ID, STATUS, USER_DATA FROM innovator.CONVERSIONTASK WHERE ID = '{taskId}'", "RULE_ID", "STATUS", "USER_DATA").Single();
             Assert.StartsWith(NotificationRule + " NotStarted <Item", task);
             Assert.Contains("<comments>Look at this</comments>", task);
-            Assert.Equal(new[] { "OnConvert VCN_ProcessLORRELINNotifications" }, Rows($"SELECT EVENT_TYPE, USER_DATA FROM innovator.CONVERSIONTASKEVENTHANDLER WHERE SOURCE_ID = '{taskId}'", "EVENT_TYPE", "USER_DATA"));
+            Assert.Equal(new[] { "OnBeforeConvert ", "OnConvert VCN_ProcessLORRELINNotifications" }, Rows($"SELECT EVENT_TYPE, USER_DATA FROM innovator.CONVERSIONTASKEVENTHANDLER WHERE SOURCE_ID = '{taskId}' ORDER BY SORT_ORDER", "EVENT_TYPE", "USER_DATA"));
         }
 
         [Fact]

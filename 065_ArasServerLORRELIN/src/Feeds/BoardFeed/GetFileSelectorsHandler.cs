@@ -24,7 +24,7 @@ namespace Aras.Server.Lorrelin.Feeds.BoardFeed
                 // A feed of type "Feed" matches FileSelector relationships; any other type matches
                 // FileSelectorTemplate.
                 var fileSelectorsNodeList = feed.SelectNodes(
-                    $"//Item/Relationships/Item[@type='FileSelector{(((XmlElement)feed).GetAttribute("type") == "Feed" ? string.Empty : "Template")}']");
+                    $"Relationships/Item[@type='FileSelector{(((XmlElement)feed).GetAttribute("type") == "Feed" ? string.Empty : "Template")}']");
 
                 foreach (XmlNode fileSelectorNode in fileSelectorsNodeList)
                 {
