@@ -25,4 +25,11 @@ namespace Aras.Server.Core.Abstractions.Internal {
     /// </summary>
     [ItemAction( "VaultServerEvent" )]
     internal sealed record VaultServerEvent( XmlDocument InDom, XmlDocument OutDom ): IAction;
+
+    /// <summary>
+    /// A vault server's question whether the caller may get the files of the idlist (item action
+    /// "VaultServerCheckFilesPermissions" on File).
+    /// </summary>
+    [ItemAction( "VaultServerCheckFilesPermissions" )]
+    internal sealed record VaultServerCheckFilesPermissions( XmlDocument InDom, XmlDocument OutDom ): IAction;
 }

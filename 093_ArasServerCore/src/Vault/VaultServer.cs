@@ -4,6 +4,7 @@ using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
 using System.Xml;
+using Aras.IOM.ServerExtensions;
 using Aras.Server.Core.Abstractions.Internal;
 
 namespace Aras.Server.Core
@@ -11,21 +12,26 @@ namespace Aras.Server.Core
 	/// <summary>
 	/// The server's link to its vault servers over HTTP.
 	/// </summary>
-	public class VaultServer : IVaultServer
+	internal class VaultServer : IVaultServer
 	{
 		private readonly IDatabase _database;
 		private readonly IServerEnvironment _serverEnvironment;
 		private readonly IErrorLookup _errorLookup;
 		private readonly ILogonUserInfo _logonUserInfo;
 		private readonly Lazy<IApplyItem> _applyItem;
+		private readonly IInnovatorContext _context;
+		private readonly IAuthenticatorFactory _authenticatorFactory;
 
-		public VaultServer(IDatabase database, IServerEnvironment serverEnvironment, IErrorLookup errorLookup, ILogonUserInfo logonUserInfo, Lazy<IApplyItem> applyItem)
+		public VaultServer(IDatabase database, IServerEnvironment serverEnvironment, IErrorLookup errorLookup, ILogonUserInfo logonUserInfo, Lazy<IApplyItem> applyItem,
+			IInnovatorContext context, IAuthenticatorFactory authenticatorFactory)
 		{
 			_database = database;
 			_serverEnvironment = serverEnvironment;
 			_errorLookup = errorLookup;
 			_logonUserInfo = logonUserInfo;
 			_applyItem = applyItem;
+			_context = context;
+			_authenticatorFactory = authenticatorFactory;
 		}
 
 		public void TransformVaultServerUrl(XmlDocument inDom, XmlDocument outDom)
@@ -87,6 +93,9 @@ namespace Aras.Server.Core
 				{
 					request.Headers.Add(header.Key, header.Value);
 				}
+				// The vault wants an access token: one impersonating the user, the caller's own while it holds.
+				_authenticatorFactory.CreateImpersonateAuthenticator(userName, _logonUserInfo.ArasDataBaseName, _context.TokenValidationInfo?.Token)
+					.PreAuthenticate(request);
 				using HttpResponseMessage response = client.Send(request);
 				replyDom.LoadXml(response.Content.ReadAsStringAsync().GetAwaiter().GetResult());
 			}

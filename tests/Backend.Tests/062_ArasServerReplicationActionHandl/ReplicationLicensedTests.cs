@@ -1,8 +1,15 @@
 using System;
+using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
 using System.Xml;
 using Backend.Tests.Support;
+using Microsoft.Extensions.Hosting;
 using Xunit;
 
 namespace Backend.Tests.Replication
@@ -10,8 +17,8 @@ namespace Backend.Tests.Replication
     /// <summary>
     /// Vault replication behind its feature licence (Aras.Replication), which the test's own answer
     /// of the licence service passes: the agent service's queue pass sends the due copy to the
-    /// target vault (the test's stand-in of its endpoint), whose report of the copy the server records;
-    /// a copy that no vault answers fails its job in the same pass.
+    /// target vault, whose report of the copy the server records; a copy that no vault answers fails
+    /// its job in the same pass.
     /// </summary>
     [Collection(nameof(InnovatorServerHost))]
     public class ReplicationLicensedTests
@@ -21,54 +28,77 @@ namespace Backend.Tests.Replication
         private const string Source = "B6200000000000000000000000000001";
         private const string Target = "B6200000000000000000000000000002";
 
-        /// <summary>
-        /// Through AML: the source vault (which nobody serves) and the target vault, a File Located in
-        /// the source, the source's rule to copy its files to the target at once; then the vault's event
-        /// of the file, which queues the copy.
-        /// </summary>
-        private static async Task QueueACopy(InnovatorServerHost server, string targetUrl)
+        /// <summary>Through AML: the target vault and the source vault, with the source's rule to copy its files to the target at once.</summary>
+        private static async Task AddVaultsAndRule(InnovatorServerHost server, string sourceUrl, string targetUrl)
         {
             var made = await server.SendSoapAsync("ApplyAML", "<AML>"
                 + $"<Item type='Vault' action='add' id='{Target}'><name>Target</name><vault_url>{targetUrl}</vault_url></Item>"
-                + $"<Item type='Vault' action='add' id='{Source}'><name>Source</name><vault_url>http://127.0.0.1:1/Source</vault_url><Relationships>"
+                + $"<Item type='Vault' action='add' id='{Source}'><name>Source</name><vault_url>{sourceUrl}</vault_url><Relationships>"
                 + $"<Item type='ReplicationRule' action='add'><related_id>{World}</related_id><initiator_type>onEvent</initiator_type><replication_mode>Immediate</replication_mode>"
                 + $"<is_active>1</is_active><replication_type>Copy</replication_type><max_wait>0100</max_wait><Relationships>"
-                + $"<Item type='ReplicationRuleTargetVault' action='add'><related_id>{Target}</related_id></Item></Relationships></Item></Relationships></Item>"
-                + $"<Item type='File' action='add' id='{FileId}'><filename>a.txt</filename><Relationships>"
-                + $"<Item type='Located' action='add'><related_id>{Source}</related_id></Item></Relationships></Item></AML>");
+                + $"<Item type='ReplicationRuleTargetVault' action='add'><related_id>{Target}</related_id></Item></Relationships></Item></Relationships></Item></AML>");
             Assert.Null(made.SelectSingleNode("//faultstring")?.InnerText);
-            await server.SendSoapAsync("ApplyItem", $"<Item type='File' action='VaultServerEvent' idlist='{FileId}' event='OnChange'><Relationships>"
-                + $"<Item type='Located'><related_id><Item type='Vault' id='{Source}'/></related_id></Item></Relationships></Item>");
         }
 
+        /// <summary>
+        /// The two vaults as 077's Program runs them, listening, and the agent service (032) with its shipped replication.config
+        /// turned on (a pass each second): a file uploaded through the source vault is copied by the target vault, which the server
+        /// asks with a token of the agent's user, and which reads the file from the source vault with it and reports the copy.
+        /// </summary>
         [Fact]
-        public async Task TheAgentsQueuePass_SendsTheDueCopyToItsTargetVault_AndTheVaultsReportCompletesIt()
+        public async Task TheAgentsQueuePass_CopiesAFileUploadedThroughItsVault_ToTheTargetVault()
         {
-            using var vault = new SoapServer((action, body) => "<Result/>");
+            string serverUrl = InnovatorServerHost.FreeLoopbackUrl(), oauthUrl = InnovatorServerHost.FreeLoopbackUrl(), sourceUrl = InnovatorServerHost.FreeLoopbackUrl(), targetUrl = InnovatorServerHost.FreeLoopbackUrl();
             using var server = new InnovatorServerHost(builder =>
             {
                 InnovatorServerHost.PassFrameworkLicence(builder);
                 PassingLicences.Register(builder, "Aras.Replication");
-            });
-            await QueueACopy(server, vault.Url + "Target/VaultServer.aspx");
+            }, InnovatorServerHost.LoopbackSettings(serverUrl, oauthUrl), serverUrl);
+            using var rsa = RSA.Create(2048);
+            var vaultCertificate = new CertificateRequest("CN=VaultServer", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1).CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(1));
+            using var oauth = new OAuthServerHost(serverUrl + "InnovatorServer.aspx", server.SigningCertificate, url: oauthUrl, vaultCertificate: vaultCertificate);
+            string root = Directory.CreateTempSubdirectory("replication").FullName;
+            File.WriteAllBytes(Path.Combine(root, "oauth.crt"), server.SigningCertificate.Export(X509ContentType.Cert));
+            File.WriteAllBytes(Path.Combine(root, "vault.pfx"), vaultCertificate.Export(X509ContentType.Pfx));
+            IHost StartVault(string name, string url)
+            {
+                var settings = VaultServerSettings.Create(serverUrl + "InnovatorServer.aspx", Path.Combine(root, name), Path.Combine(root, "oauth.crt"), Path.Combine(root, "vault.pfx"));
+                settings["VaultServerName"] = name;
+                return VaultServerSettings.Start(settings, url);
+            }
+            using var source = StartVault("Source", sourceUrl);
+            using var target = StartVault("Target", targetUrl);
+            await AddVaultsAndRule(server, sourceUrl + "VaultServer.aspx", targetUrl + "VaultServer.aspx");
+            using var client = new HttpClient();
+            var upload = VaultServer.VaultProgramsTests.Upload(server.CreateToken("Backend"), (FileId, "a.txt", "replicated file"));
+            upload.RequestUri = new Uri(sourceUrl + "VaultServer.aspx");
+            upload.Headers.Add("VAULTID", Source);
+            Assert.Equal(HttpStatusCode.OK, (await client.SendAsync(upload)).StatusCode);
+            async Task Until(string table)
+            {
+                for (var until = DateTime.UtcNow.AddSeconds(60); !Jobs.JobsServerTests.Rows(server, "SELECT ID FROM innovator." + table, "ID").Any() && DateTime.UtcNow < until;)
+                {
+                    await Task.Delay(200);
+                }
+            }
+            // The vault reports the upload to the server, which queues the copy.
+            await Until("REPLICATIONTXN");
 
-            var pass = await server.SendSoapAsync("ProcessReplicationQueue", "<Item max_batch='25' max_pending='50' vault_timeout='5000' />");
+            string replication = File.ReadAllText(Path.Combine(InnovatorServerHost.ServerFolder, "..", "032_ArasServerAgentService", "replication.config")).Replace("\"disabled\"", "\"enabled\"").Replace("interval=\"60\"", "interval=\"1\"");
+            using var agent = AgentService.AgentServiceTests.BuildAgent(serverUrl + "InnovatorServer.aspx", replication: replication, certificate: server.SigningCertificate);
+            await agent.StartAsync();
+            // A pass sends the copy, the target vault reports it, the next pass logs the finished job.
+            await Until("REPLICATIONTXNLOG");
+            await agent.StopAsync();
 
-            Assert.Null(pass.SelectSingleNode("//faultstring")?.InnerText);
-            var (action, sent) = Assert.Single(vault.Requests);
-            Assert.Equal("PostReplicationTxn", action);
-            var copy = (XmlElement)sent.SelectSingleNode("/Item[@action='replicate']");
-            Assert.Equal(FileId, copy?.GetAttribute("id"));
-            Assert.Equal("http://127.0.0.1:1/Source", copy.SelectSingleNode("from_vault").InnerText);
-            string txn = copy.SelectSingleNode("txn_id").InnerText;
-            Assert.Equal(new[] { "Pending" }, Jobs.JobsServerTests.Rows(server, $"SELECT REPLICATION_STATUS FROM innovator.REPLICATIONTXN WHERE ID = '{txn}'", "REPLICATION_STATUS"));
-
-            // The vault's report once it has copied the file, as 077 sends it.
-            var report = await server.SendSoapAsync("ReplicationExecutionResult", $"<Item type='ReplicationTxn' id='{txn}'>\t<replication_status>Completed</replication_status>\t<error_msg></error_msg></Item>");
-
-            Assert.Null(report.SelectSingleNode("//faultstring")?.InnerText);
-            Assert.Equal(new[] { "Completed" }, Jobs.JobsServerTests.Rows(server, $"SELECT REPLICATION_STATUS FROM innovator.REPLICATIONTXN WHERE ID = '{txn}'", "REPLICATION_STATUS"));
+            var job = (await server.SendSoapAsync("ApplyAML", "<AML><Item type='ReplicationTxnLog' action='get' select='replication_status,error_msg'/></AML>")).SelectSingleNode("//Result/Item");
+            Assert.Equal(("Completed", ""), (job?.SelectSingleNode("replication_status")?.InnerText, job?.SelectSingleNode("error_msg")?.InnerText ?? ""));
             Assert.Equal(new[] { Source, Target }, Jobs.JobsServerTests.Rows(server, $"SELECT RELATED_ID FROM innovator.LOCATED WHERE SOURCE_ID = '{FileId}' ORDER BY RELATED_ID", "RELATED_ID"));
+            Assert.Equal("replicated file", File.ReadAllText(Directory.GetFiles(Path.Combine(root, "Target"), "a.txt", SearchOption.AllDirectories).Single()));
+            using var read = new HttpRequestMessage(HttpMethod.Get, $"{targetUrl}VaultServer.aspx?dbName=Backend&fileId={FileId}&fileName=a.txt");
+            read.Headers.Authorization = new AuthenticationHeaderValue("Bearer", server.CreateToken("Backend"));
+            Assert.Equal("replicated file", await (await client.SendAsync(read)).Content.ReadAsStringAsync());
+            Directory.Delete(root, true);
         }
 
         [Fact]
@@ -79,7 +109,12 @@ namespace Backend.Tests.Replication
                 InnovatorServerHost.PassFrameworkLicence(builder);
                 PassingLicences.Register(builder, "Aras.Replication");
             });
-            await QueueACopy(server, "http://127.0.0.1:1/Target");
+            // A File Located in the source vault (which nobody serves), and the vault's event of the file, which queues the copy.
+            await AddVaultsAndRule(server, "http://127.0.0.1:1/Source", "http://127.0.0.1:1/Target");
+            Assert.Null((await server.SendSoapAsync("ApplyAML", $"<AML><Item type='File' action='add' id='{FileId}'><filename>a.txt</filename><Relationships>"
+                + $"<Item type='Located' action='add'><related_id>{Source}</related_id></Item></Relationships></Item></AML>")).SelectSingleNode("//faultstring")?.InnerText);
+            await server.SendSoapAsync("ApplyItem", $"<Item type='File' action='VaultServerEvent' idlist='{FileId}' event='OnChange'><Relationships>"
+                + $"<Item type='Located'><related_id><Item type='Vault' id='{Source}'/></related_id></Item></Relationships></Item>");
 
             var pass = await server.SendSoapAsync("ProcessReplicationQueue", "<Item max_batch='25' max_pending='50' vault_timeout='5000' />").WaitAsync(TimeSpan.FromSeconds(60));
 

@@ -21,7 +21,8 @@ namespace Backend.Tests.VaultServer;
 /// The vault server (077) as its Program builds it, with its shipped plug-ins (the simple upload), working
 /// for the server (027) and the OAuth server (013), each as its own Program composes it and listening on
 /// 127.0.0.1, on the shipped database: its files go to the shipped vault Default, and the simple upload
-/// asks the server's ws/$token as the shipped vault administrator vadmin.
+/// asks the server's ws/$token as the shipped vault administrator vadmin. The test's answer of the licence
+/// service passes the concurrent user licence, which a user who is no administrator needs.
 /// </summary>
 [Collection(nameof(InnovatorServerHost))]
 public sealed class VaultProgramsTests : IDisposable
@@ -36,7 +37,11 @@ public sealed class VaultProgramsTests : IDisposable
 
     public VaultProgramsTests()
     {
-        _server = new InnovatorServerHost(InnovatorServerHost.PassFrameworkLicence, InnovatorServerHost.LoopbackSettings(_serverUrl, _oauthUrl), _serverUrl);
+        _server = new InnovatorServerHost(builder =>
+        {
+            InnovatorServerHost.PassFrameworkLicence(builder);
+            PassingLicences.Register(builder, "Aras.ConcurrentUser");
+        }, InnovatorServerHost.LoopbackSettings(_serverUrl, _oauthUrl), _serverUrl);
         using var rsa = RSA.Create(2048);
         var vaultCertificate = new CertificateRequest("CN=VaultServer", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
             .CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(365));
@@ -63,17 +68,24 @@ public sealed class VaultProgramsTests : IDisposable
         return request;
     }
 
+    /// <summary>The vault's upload of the files (id, name, content) with the AML that adds them, with the caller's access token.</summary>
+    internal static HttpRequestMessage Upload(string token, params (string Id, string Name, string Content)[] files)
+    {
+        var form = new MultipartFormDataContent { { new StringContent("<AML>" + string.Concat(files.Select(file => $"<Item type='File' action='add' id='{file.Id}'><filename>{file.Name}</filename></Item>")) + "</AML>"), "XMLdata" } };
+        foreach (var file in files)
+        {
+            form.Add(new StringContent(file.Content), file.Id, file.Name);
+        }
+        var upload = new HttpRequestMessage(HttpMethod.Post, "/VaultServer.aspx") { Content = form };
+        upload.Headers.Add("SOAPAction", "ApplyAML");
+        upload.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
+        return upload;
+    }
+
     [Fact]
     public async Task TwoFilesUploadedThroughTheVault_AreLocatedInTheVaultDefault_AndDownloadedAgainWithTheBrokersTokens()
     {
-        var form = new MultipartFormDataContent { { new StringContent($"<AML><Item type='File' action='add' id='{FileId(1)}'><filename>a.txt</filename></Item>"
-            + $"<Item type='File' action='add' id='{FileId(2)}'><filename>b.txt</filename></Item></AML>"), "XMLdata" } };
-        form.Add(new StringContent("first file"), FileId(1), "a.txt");
-        form.Add(new StringContent("second file"), FileId(2), "b.txt");
-        var upload = AsAdmin(new HttpRequestMessage(HttpMethod.Post, "/VaultServer.aspx") { Content = form });
-        upload.Headers.Add("SOAPAction", "ApplyAML");
-
-        var uploaded = await _vaultClient.SendAsync(upload);
+        var uploaded = await _vaultClient.SendAsync(Upload(_server.CreateToken("Backend"), (FileId(1), "a.txt", "first file"), (FileId(2), "b.txt", "second file")));
 
         Assert.Equal(HttpStatusCode.OK, uploaded.StatusCode);
         var located = await _server.SendSoapAsync("ApplyAML", $"<AML><Item type='File' action='get' id='{FileId(2)}' select='filename'>"
@@ -88,6 +100,31 @@ public sealed class VaultProgramsTests : IDisposable
             downloaded.Add(await _vaultClient.GetStringAsync($"/VaultServer.aspx?fileId={id}&fileName=f.txt&dbName=Backend&token={token}"));
         }
         Assert.Equal(new[] { "first file", "second file" }, downloaded);
+    }
+
+    [Fact]
+    public async Task AFileReadWithTheUsersAccessToken_IsAnsweredWhenTheUserMayGetIt_AndNotFoundOtherwise()
+    {
+        Assert.Equal(HttpStatusCode.OK, (await _vaultClient.SendAsync(Upload(_server.CreateToken("Backend"), (FileId(4), "open.txt", "open file"), (FileId(5), "closed.txt", "closed file")))).StatusCode);
+        // The user reader with its alias identity, and a permission that lets only the file administrators get its items, given to the second file.
+        var made = await _server.SendSoapAsync("ApplyAML", "<AML><Item type='User' action='add'><login_name>reader</login_name><logon_enabled>1</logon_enabled><Relationships><Item type='Alias' action='add'>"
+            + "<related_id><Item type='Identity' action='add'><name>Reader</name><is_alias>1</is_alias></Item></related_id></Item></Relationships></Item>"
+            + "<Item type='Permission' action='add' id='833DBC9751684374B927A7276BF390D4'><name>Closed</name><Relationships>"
+            + "<Item type='Access' action='add'><related_id>4ACA79F318F7448A955AE595511AC789</related_id><can_get>1</can_get></Item></Relationships></Item>"
+            + $"<Item type='File' action='edit' id='{FileId(5)}'><permission_id>833DBC9751684374B927A7276BF390D4</permission_id></Item></AML>");
+        Assert.Null(made.SelectSingleNode("//faultstring")?.InnerText);
+
+        // Read as the object model's file URL without a file token has it: with the user's access token.
+        var read = new List<HttpResponseMessage>();
+        foreach (var id in new[] { FileId(4), FileId(5) })
+        {
+            var request = new HttpRequestMessage(HttpMethod.Get, $"/VaultServer.aspx?dbName=Backend&fileId={id}&fileName=f.txt");
+            request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", _server.CreateToken("Backend", "reader"));
+            read.Add(await _vaultClient.SendAsync(request));
+        }
+
+        Assert.Equal("open file", await read[0].Content.ReadAsStringAsync());
+        Assert.Equal(HttpStatusCode.NotFound, read[1].StatusCode);
     }
 
     [Fact]
