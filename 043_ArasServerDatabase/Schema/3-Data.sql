@@ -1555,6 +1555,12 @@ INSERT INTO [innovator].[METHOD] ([ID], [KEYED_NAME], [NAME], [METHOD_TYPE], [ME
 	('DB31569F20B74BEAA4D12EF5CA41421C', N'cws_BatchChangesetExecute', N'cws_BatchChangesetExecute', N'Internal', N'Aras.Server.ConfigurableWebServices.CwsBatchChangesetExecute,Aras.Server.ConfigurableWebServices', 'A73B655731924CD0B027E4F4D5FCC0A9', 'DB31569F20B74BEAA4D12EF5CA41421C', GETDATE(), 'D68C7DF86C60B72BC4B739644881A3B6', '5DCBFD23621BF68173B5FCFD4D04727C', '1', 1, 'A', '0', '0', '0', '87879A09B8044DE380D59DF22DE1867F');
 GO
 
+-- The conversion of an OData request the vault server (077) carries in a transaction to AML, and of the
+-- AML it applied to the request's OData answer (061): a class of the server that everyone may run.
+INSERT INTO [innovator].[METHOD] ([ID], [KEYED_NAME], [NAME], [METHOD_TYPE], [METHOD_CODE], [EXECUTION_ALLOWED_TO], [CONFIG_ID], [CREATED_ON], [CREATED_BY_ID], [PERMISSION_ID], [IS_CURRENT], [GENERATION], [MAJOR_REV], [IS_RELEASED], [NOT_LOCKABLE], [NEW_VERSION], [ITEMTYPE]) VALUES
+	('99E7D1C280004CADA633EB68FBFC2AA9', N'ODataRequestConvert', N'ODataRequestConvert', N'Internal', N'Aras.Server.OData.ODataRequestConvert,Aras.Server.OData', 'A73B655731924CD0B027E4F4D5FCC0A9', '99E7D1C280004CADA633EB68FBFC2AA9', GETDATE(), 'D68C7DF86C60B72BC4B739644881A3B6', '5DCBFD23621BF68173B5FCFD4D04727C', '1', 1, 'A', '0', '0', '0', '87879A09B8044DE380D59DF22DE1867F');
+GO
+
 -- The builders of the graph navigation's (048) default node and connector types: classes derived from
 -- the graph navigation's own default builders.
 INSERT INTO [innovator].[METHOD] ([ID], [KEYED_NAME], [NAME], [METHOD_TYPE], [METHOD_CODE], [EXECUTION_ALLOWED_TO], [CONFIG_ID], [CREATED_ON], [CREATED_BY_ID], [PERMISSION_ID], [IS_CURRENT], [GENERATION], [MAJOR_REV], [IS_RELEASED], [NOT_LOCKABLE], [NEW_VERSION], [ITEMTYPE]) VALUES

@@ -91,7 +91,7 @@ namespace Aras.Server.OData
         }
 
         /// <summary>Runs the parts' AML in the method's own request: its reads as gets, the rest as its items.</summary>
-        private sealed class ChangesetRequestsExecutor : IInnovatorRequestsExecutor
+        internal sealed class ChangesetRequestsExecutor : IInnovatorRequestsExecutor
         {
             private readonly IApplyItem _applyItem;
             private readonly IGetItem _getItem;

@@ -103,4 +103,42 @@ public sealed class VaultProgramsTests : IDisposable
         // The vault adds its Located without a version: the file's first.
         Assert.Equal("1", file.SelectSingleNode("//Item[@type='Located']/file_version")?.InnerText);
     }
+
+    [Fact]
+    public async Task AnODataTransaction_AddsTheFileOfItsBatchPart_LocatedInTheVaultDefault_OrNothingWhenThePartHasABadValue()
+    {
+        async Task<HttpResponseMessage> UploadAndCommit(string id, string file)
+        {
+            HttpRequestMessage Call(string method, string transactionId, HttpContent content) =>
+                AsAdmin(new HttpRequestMessage(HttpMethod.Post, "/odata/vault." + method) { Content = content, Headers = { { "transactionid", transactionId } } });
+            var begin = await _vaultClient.SendAsync(AsAdmin(new HttpRequestMessage(HttpMethod.Post, "/odata/vault.BeginTransaction")));
+            var transactionId = JsonDocument.Parse(await begin.Content.ReadAsStringAsync()).RootElement.GetProperty("transactionId").GetString();
+            var chunk = new StringContent("odata upload");
+            chunk.Headers.Add("Content-Disposition", "attachment; filename*=utf-8''o.txt");
+            chunk.Headers.Add("Content-Range", "bytes 0-11/12");
+            var upload = Call("UploadFile", transactionId, chunk);
+            upload.RequestUri = new Uri("/odata/vault.UploadFile?fileId=" + id, UriKind.Relative);
+            Assert.Equal(HttpStatusCode.OK, (await _vaultClient.SendAsync(upload)).StatusCode);
+            var batch = new StringContent($"--b\r\nContent-Type: application/http\r\n\r\nPOST {_serverUrl}odata/File HTTP/1.1\r\nContent-Type: application/json\r\n\r\n{file}\r\n--b--\r\n");
+            batch.Headers.ContentType = MediaTypeHeaderValue.Parse("multipart/mixed; boundary=b");
+            return await _vaultClient.SendAsync(Call("CommitTransaction", transactionId, batch));
+        }
+
+        var committed = await UploadAndCommit(FileId(4), $"{{\"id\":\"{FileId(4)}\",\"filename\":\"o.txt\",\"file_size\":12,\"Located\":[{{\"related_id\":\"9B9840DFE6764316AD0E3C9FF5EEDADF\"}}]}}");
+        var refused = await UploadAndCommit(FileId(5), $"{{\"id\":\"{FileId(5)}\",\"filename\":\"p.txt\",\"Located\":[{{\"related_id\":\"9B9840DFE6764316AD0E3C9FF5EEDADF\",\"file_version\":\"first\"}}]}}");
+
+        var answer = await committed.Content.ReadAsStringAsync();
+        Assert.StartsWith("--b\r\nContent-Type: application/http\r\n\r\nHTTP/1.1 201 Created", answer);
+        Assert.Contains($"\"id\":\"{FileId(4)}\"", answer);
+        var located = await _server.SendSoapAsync("ApplyAML", $"<AML><Item type='File' action='get' id='{FileId(4)}' select='filename'>"
+            + "<Relationships><Item type='Located' action='get' select='related_id(name)'/></Relationships></Item></AML>");
+        Assert.Equal("Default", located.SelectSingleNode("//Item[@type='Located']/related_id/Item/name")?.InnerText);
+        using var issued = await _server.Client.PostAsync("/AuthenticationBroker.asmx/GetFileDownloadToken",
+            new StringContent("{\"param\":{\"fileId\":\"" + FileId(4) + "\",\"dbName\":\"Backend\"}}", Encoding.UTF8, "application/json"));
+        var token = JsonDocument.Parse(await issued.Content.ReadAsStringAsync()).RootElement.GetProperty("d").GetString();
+        Assert.Equal("odata upload", await _vaultClient.GetStringAsync($"/VaultServer.aspx?fileId={FileId(4)}&fileName=o.txt&dbName=Backend&token={token}"));
+        Assert.Equal(HttpStatusCode.InternalServerError, refused.StatusCode);
+        var notAdded = await _server.SendSoapAsync("ApplyAML", $"<AML><Item type='File' action='get' id='{FileId(5)}'/></AML>");
+        Assert.NotNull(notAdded.SelectSingleNode("//faultcode"));
+    }
 }
