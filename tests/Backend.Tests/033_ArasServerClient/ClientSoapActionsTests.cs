@@ -56,6 +56,21 @@ namespace Backend.Tests.ServerClient
         }
 
         [Fact]
+        public async Task GetArasMainWindowInfo_AnswersTheUsersFavoritesOfEachCategory_AsJson()
+        {
+            // The administrator's favorites are those its alias identity owns.
+            var added = await Apply("<Item type='Favorite' action='add'><category>Item</category><owned_by_id>DEF00162B4EE45A3121CC1711EC3C692</owned_by_id></Item>");
+            await Apply("<Item type='Favorite' action='add'><category>Search</category><owned_by_id>DEF00162B4EE45A3121CC1711EC3C692</owned_by_id></Item>");
+
+            var reply = await Apply("<Item type='Method' action='GetArasMainWindowInfo'><query_type>GetFavoriteItems, GetFavoriteItemTypes</query_type></Item>");
+
+            var favorite = Assert.Single(Newtonsoft.Json.Linq.JArray.Parse(Text(reply, "//Result/FavoriteItems/Result")));
+            Assert.Equal(((XmlElement)added.SelectSingleNode("//Result/Item")).GetAttribute("id"), (string)favorite["id"]);
+            Assert.Equal("Item", (string)favorite["category"]);
+            Assert.Equal("[]", Text(reply, "//Result/FavoriteItemTypes/Result"));
+        }
+
+        [Fact]
         public async Task GetFormForDisplay_AnswersTheNamedFormWithItsEventsBodyAndFields_AndGetItemTypeByFormIDItsItemType()
         {
             var formId = await AddForm("Part Form");

@@ -86,6 +86,42 @@ namespace Backend.Tests.EnterpriseSearch
         }
 
         [Fact]
+        public async Task AConfigurationMadeThroughAml_QueuesADeletedIndexedItem_AndLeavesANewVersionToIndex()
+        {
+            using var server = new InnovatorServerHost(InnovatorServerHost.PassFrameworkLicence);
+            async Task<string> Add(string aml)
+            {
+                var added = await Apply(server, aml);
+                Assert.True(Fault(added) == null, Fault(added));
+                return ((XmlElement)added.SelectSingleNode("//Result/Item")).GetAttribute("id");
+            }
+
+            await Add("<Item type='Method' action='add'><name>es_SetIndexed</name><method_type>Internal</method_type><method_code>Aras.Server.Core.EnterpriseSearch.EnterpriseSearchSetIndexedHandler,Aras.Server.Core</method_code></Item>");
+            // Parts at their root, and their documents through the versioned relationship Part Document.
+            var configuration = await Add($"<Item type='ES_IndexedConfiguration' action='add'><name>Parts</name><root_type>{PartType}</root_type></Item>");
+            foreach (var (type, path) in new[] { (PartType, "@root"), ("A1644B3F07333D70E6B91A2101AC3C61", "@root/Part Document/@IndexedType") })
+            {
+                var indexedType = await Add($"<Item type='ES_IndexedType' action='add'><indexed_type>{type}</indexed_type></Item>");
+                await Add($"<Item type='ES_IndexedConfigurationType' action='add'><source_id>{configuration}</source_id><related_id>{indexedType}</related_id><discovery_path>{path}</discovery_path></Item>");
+            }
+
+            var deleted = await Add("<Item type='Part' action='add'><item_number>ES-1</item_number></Item>");
+            var versioned = await Add("<Item type='Part' action='add'><item_number>ES-2</item_number></Item>");
+            Assert.Null(Fault(await Apply(server, $"<Item type='Part' action='es_SetIndexed' idlist='{deleted},{versioned}'><is_indexed>1</is_indexed></Item>")));
+
+            Assert.Null(Fault(await Apply(server, $"<Item type='Part' action='delete' id='{deleted}'/>")));
+            var version = await Add($"<Item type='Part' action='version' id='{versioned}'/>");
+
+            var queue = await Apply(server, "<Item type='ES_IndexQueue' action='get' select='indexed_id,root_id,operation_type,status'/>");
+            var entry = Assert.Single(queue.SelectNodes("//Result/Item").Cast<XmlElement>());
+            Assert.Equal(new[] { deleted, deleted, "Delete", "Not Started" },
+                new[] { "indexed_id", "root_id", "operation_type", "status" }.Select(p => entry.SelectSingleNode(p)?.InnerText));
+            // The new version is to be indexed (no indexed_on), the one before stays indexed.
+            var generations = await Apply(server, $"<Item type='Part' action='get' idlist='{versioned},{version}' select='indexed_on' orderBy='generation'/>");
+            Assert.Equal(new[] { true, false }, generations.SelectNodes("//Result/Item").Cast<XmlElement>().Select(i => i.SelectSingleNode("indexed_on") != null));
+        }
+
+        [Fact]
         public async Task SynchronizeUserMapping_MapsEveryUserOnce()
         {
             using var server = Server();

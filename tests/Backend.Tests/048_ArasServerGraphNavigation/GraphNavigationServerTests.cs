@@ -8,7 +8,8 @@ namespace Backend.Tests.GraphNavigation
 {
     /// <summary>
     /// The graph navigation's method sent to the running server: the view without a definition builds
-    /// its nodes and connectors with the shipped default builder Methods, compiled by the server.
+    /// its nodes and connectors with the shipped default builder Methods, compiled by the server; the
+    /// shipped Method GnGenerateGVDFromQD makes a view definition from its query definition.
     /// </summary>
     [Collection(nameof(InnovatorServerHost))]
     public class GraphNavigationServerTests : IClassFixture<LicensedServer>
@@ -47,6 +48,36 @@ namespace Backend.Tests.GraphNavigation
         }
 
         private static string Id(string kind, string n) => kind + n.PadLeft(31, '0');
+
+        /// <summary>A reference condition joining a property of the parent query item (by ref_id) to one of the child, as filter_xml holds it.</summary>
+        private static string Join(string parentRefId, string parentProperty, string childProperty) => System.Security.SecurityElement.Escape(
+            $"<condition><eq><property name=\"{parentProperty}\" query_items_xpath=\"../Item[ref_id='{parentRefId}']\"/><property name=\"{childProperty}\"/></eq></condition>");
+
+        [Fact]
+        public async Task GenerateGvdFromQd_MakesTheNodesAndConnectorsOfTheQueryDefinition_ABomRelationshipOneConnector()
+        {
+            var added = await _server.SendSoapAsync("ApplyAML", "<AML><Item type='gn_GraphViewDefinition' action='add'><name>Bom</name><query_definition_id>"
+                + "<Item type='qry_QueryDefinition' action='add'><name>Bom</name><Relationships>"
+                + "<Item type='qry_QueryItem' action='add'><alias>Part</alias><item_type>0F6DEEDFCD199E4935060C92FE7AE12C</item_type><ref_id>P</ref_id>"
+                + "<Relationships><Item type='qry_QueryItemSelectProperty' action='add'><property_name>name</property_name></Item></Relationships></Item>"
+                + "<Item type='qry_QueryItem' action='add'><alias>BOM</alias><item_type>BA75B56A4946CDF1076E67D9F2639DF3</item_type><ref_id>B</ref_id></Item>"
+                + "<Item type='qry_QueryItem' action='add'><alias>Child</alias><item_type>0F6DEEDFCD199E4935060C92FE7AE12C</item_type><ref_id>C</ref_id></Item>"
+                + "<Item type='qry_QueryReference' action='add'><ref_id>R0</ref_id><child_ref_id>P</child_ref_id></Item>"
+                + $"<Item type='qry_QueryReference' action='add'><ref_id>R1</ref_id><parent_ref_id>P</parent_ref_id><child_ref_id>B</child_ref_id><filter_xml>{Join("P", "id", "source_id")}</filter_xml></Item>"
+                + $"<Item type='qry_QueryReference' action='add'><ref_id>R2</ref_id><parent_ref_id>B</parent_ref_id><child_ref_id>C</child_ref_id><filter_xml>{Join("B", "related_id", "id")}</filter_xml></Item>"
+                + "</Relationships></Item></query_definition_id></Item></AML>");
+            var gvd = ((System.Xml.XmlElement)added.SelectSingleNode("//Result/Item")).GetAttribute("id");
+
+            var generated = await _server.SendSoapAsync("ApplyAML", "<AML><Item type='gn_GraphViewDefinition' action='GnGenerateGVDFromQD'><gvd_id>" + gvd + "</gvd_id></Item></AML>");
+            var view = await _server.SendSoapAsync("ApplyAML", "<AML><Item type='gn_GraphViewDefinition' action='get' id='" + gvd + "'><Relationships>"
+                + "<Item type='gn_GraphViewNode' action='get'/><Item type='gn_GraphViewConnector' action='get'/><Item type='gn_GraphViewItemType' action='get'/></Relationships></Item></AML>");
+
+            Assert.Null(generated.SelectSingleNode("//faultstring")?.InnerText);
+            Assert.Equal(2, view.SelectNodes("//Item[@type='gn_GraphViewNode']").Count);
+            // The BOM relationship between the two parts becomes one connector over both references.
+            Assert.Equal("R1/R2", view.SelectSingleNode("//Item[@type='gn_GraphViewConnector']/int_query_reference_path")?.InnerText);
+            Assert.Equal("0F6DEEDFCD199E4935060C92FE7AE12C", view.SelectSingleNode("//Item[@type='gn_GraphViewItemType']/related_id/Item/@id")?.InnerText);
+        }
 
         [Fact]
         public async Task GetGraph_WithoutViewDefinition_BuildsTheDefaultNode_WithItsRelationshipConnectorKeys()
