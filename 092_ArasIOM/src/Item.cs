@@ -440,6 +440,12 @@ namespace Aras.IOM
             return dom.SelectSingleNode(XPathFault + "/faultstring")?.InnerText ?? string.Empty;
         }
 
+        /// <summary>The item's AML (its Item element); the whole document when it is no single item (a fault, a collection).</summary>
+        public override string ToString()
+        {
+            return node?.OuterXml ?? dom.OuterXml;
+        }
+
         public string getErrorDetail()
         {
             return dom.SelectSingleNode(XPathFault + "/detail")?.InnerText ?? string.Empty;

@@ -14,7 +14,7 @@ namespace Aras.DerivedRelationships.Helpers
     {
         public void CleanupSystemProperties(Item item)
         {
-            foreach (XmlElement property in item.node.SelectNodes("descendant-or-self::*[not(Item) and ../self::Item]").Cast<XmlElement>().ToList())
+            foreach (XmlElement property in item.node.SelectNodes("descendant-or-self::*[../self::Item]").Cast<XmlElement>().ToList())
             {
                 if (SystemProperties.IsMatch(property.LocalName))
                 {

@@ -50,9 +50,10 @@ namespace Aras.DerivedRelationships.Persistence
 
             IEnumerable<UnidrRecord> resultRecords = new UnidrRecord[0];
 
-            // Ids returned here are dropped from the criteria by destination id. If none remain,
-            // no query runs and the result is empty.
-            var temporaryDestinationIds = _permissionsChecker.GetSkipCheckPermissionIds();
+            // Ids the checker skips (none without a checker, as a conversion task's generation has)
+            // are dropped from the criteria by destination id. If none remain, no query runs and the
+            // result is empty.
+            var temporaryDestinationIds = _permissionsChecker?.GetSkipCheckPermissionIds() ?? new HashSet<string>();
             if (temporaryDestinationIds.Any())
             {
                 unidrRecordsCriteria = unidrRecordsCriteria.Where(unidr => !temporaryDestinationIds.Contains(
@@ -158,7 +159,7 @@ namespace Aras.DerivedRelationships.Persistence
 
             criteriaIds = criteriaIds.Distinct();
 
-            var temporaryDestinationIds = _permissionsChecker.GetSkipCheckPermissionIds();
+            var temporaryDestinationIds = _permissionsChecker?.GetSkipCheckPermissionIds() ?? new HashSet<string>();
             if (temporaryDestinationIds.Any())
             {
                 criteriaIds = criteriaIds.Where(destinationId => !temporaryDestinationIds.Contains(

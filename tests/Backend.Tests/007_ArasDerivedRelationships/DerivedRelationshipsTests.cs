@@ -1,15 +1,16 @@
 using System.Collections.Generic;
-using System.Linq;
 using System.Threading.Tasks;
 using System.Xml;
 using Aras.Server.Core;
+using Backend.Tests.AgentService;
 using Backend.Tests.QueryBuilder;
 using Backend.Tests.Support;
+using Backend.Tests.Watermarking;
 using Xunit;
 
 namespace Backend.Tests.DerivedRelationships
 {
-    /// <summary>A persistent family of derived relationships, kept by the server as the items it is derived from change.</summary>
+    /// <summary>A persistent family of derived relationships, activated through its life cycle and kept by the server as the items it is derived from change.</summary>
     [Collection(nameof(InnovatorServerHost))]
     public class DerivedRelationshipsTests
     {
@@ -18,7 +19,7 @@ namespace Backend.Tests.DerivedRelationships
         private const string Relationship = "E0000000000000000000000000000001";
         private const string Bolt = "A0000000000000000000000000000004";
 
-        private static async Task<XmlElement> Apply(InnovatorServerHost server, string aml)
+        internal static async Task<XmlElement> Apply(InnovatorServerHost server, string aml)
         {
             var reply = await server.SendSoapAsync("ApplyAML", "<AML>" + aml + "</AML>");
             Assert.Null(reply.SelectSingleNode("//faultstring")?.InnerText);
@@ -26,28 +27,24 @@ namespace Backend.Tests.DerivedRelationships
         }
 
         /// <summary>
-        /// The persistent family "Part uses Part", made through AML in the given state (Active is the
-        /// shipped one): from a part (P) through its BOM lines (B) to the parts they point at (C); the
-        /// wheel's BOM holds the axle and the hub.
+        /// The persistent family "Part uses Part", made through AML (it starts Preliminary): from a part (P) through its BOM
+        /// lines (B) to the parts they point at (C).
         /// </summary>
-        private static async Task<InnovatorServerHost> ServerWithFamily(string state = "Active")
+        private static async Task AddFamily(InnovatorServerHost server)
         {
-            var server = QueryBuilderTests.ServerWithParts();
-            await Apply(server, $"<Item type='Part' action='add' id='{Bolt}'><item_number>P-400</item_number><name>Bolt</name></Item>"
-                + $"<Item type='qry_QueryDefinition' action='add' id='{Definition}'><name>Part uses Part</name><Relationships>{QueryBuilderTests.AddedBomDefinition()}</Relationships></Item>"
-                + $"<Item type='DR_Relationship' action='add' id='{Relationship}'><name>Part uses Part</name><departure_itemtype_id>{QueryBuilderTests.Part}</departure_itemtype_id><destination_itemtype_id>{QueryBuilderTests.Part}</destination_itemtype_id></Item>");
-            if (state != "Active")
-            {
-                await Apply(server, $"<Item type='Life Cycle Map' action='add'><name>Families</name><Relationships><Item type='Life Cycle State' action='add'><name>{state}</name></Item></Relationships></Item>");
-            }
-
-            var lifeCycleState = await Apply(server, $"<Item type='Life Cycle State' action='get' select='id'><name>{state}</name></Item>");
+            await Apply(server, $"<Item type='qry_QueryDefinition' action='add' id='{Definition}'><name>Part uses Part</name><Relationships>{QueryBuilderTests.AddedBomDefinition()}</Relationships></Item>"
+                + $"<Item type='dr_Relationship' action='add' id='{Relationship}'><name>Part uses Part</name><departure_itemtype_id>{QueryBuilderTests.Part}</departure_itemtype_id><destination_itemtype_id>{QueryBuilderTests.Part}</destination_itemtype_id></Item>");
             var child = await Apply(server, $"<Item type='qry_QueryItem' action='get' select='id'><source_id>{Definition}</source_id><ref_id>C</ref_id></Item>");
-            await Apply(server, $"<Item type='DR_RelationshipFamily' action='add' id='{Family}'><name>Part uses Part</name><query_definition_id>{Definition}</query_definition_id><drs_persistent_type>Persistent</drs_persistent_type>"
-                + $"<current_state>{lifeCycleState.GetAttribute("id")}</current_state><Relationships><Item type='DR_FamilyElement' action='add'><dr_relationship_id>{Relationship}</dr_relationship_id><Relationships>"
+            await Apply(server, $"<Item type='dr_RelationshipFamily' action='add' id='{Family}'><name>Part uses Part</name><query_definition_id>{Definition}</query_definition_id><drs_persistent_type>Persistent</drs_persistent_type>"
+                + $"<Relationships><Item type='dr_FamilyElement' action='add'><dr_relationship_id>{Relationship}</dr_relationship_id><Relationships>"
                 + $"<Item type='dr_FamilyElement qry_QueryItem' action='add'><related_id>{child.GetAttribute("id")}</related_id><parent_query_reference_ref_id>R2</parent_query_reference_ref_id></Item></Relationships></Item></Relationships></Item>");
-            return server;
         }
+
+        internal static Task<XmlDocument> Promote(InnovatorServerHost server, string type, string id, string state) =>
+            server.SendSoapAsync("ApplyAML", $"<AML><Item type='{type}' action='promoteItem' id='{id}'><state>{state}</state></Item></AML>");
+
+        internal static async Task<string> State(InnovatorServerHost server, string type, string id) =>
+            (await Apply(server, $"<Item type='{type}' action='get' id='{id}' select='state'/>")).SelectSingleNode("state")?.InnerText;
 
         private static List<string> Destinations(InnovatorServerHost server, string departureId)
         {
@@ -63,15 +60,59 @@ namespace Backend.Tests.DerivedRelationships
             return destinations;
         }
 
+        /// <summary>
+        /// Promoted to Persisting through its life cycle, the family queues a conversion task of its departure items,
+        /// which the agent service runs at the server: the derived relationships of the parts that were there before
+        /// are generated and the family goes Active; from Active, an administrator's promotion to Persisting is refused.
+        /// </summary>
+        [Fact]
+        public async Task AFamilyPromotedToPersisting_IsActivatedThroughTheAgentsConversionTask_WithTheRelationshipsOfTheItemsBefore()
+        {
+            string agentUrl = InnovatorServerHost.FreeLoopbackUrl();
+            using var converterServer = new ConverterServer(new Dictionary<string, string> { ["OperatingParameters:AgentServiceUrl"] = agentUrl });
+            var server = converterServer.Server;
+            await Apply(server, $"<Item type='Part' action='add' id='{QueryBuilderTests.Wheel}'><item_number>P-100</item_number><name>Wheel</name><Relationships>"
+                + $"<Item type='Part BOM' action='add'><quantity>4</quantity><related_id><Item type='Part' action='add' id='{QueryBuilderTests.Axle}'><item_number>P-200</item_number><name>Axle</name></Item></related_id></Item>"
+                + $"<Item type='Part BOM' action='add'><quantity>2</quantity><related_id><Item type='Part' action='add' id='{QueryBuilderTests.Hub}'><item_number>P-300</item_number><name>Hub</name></Item></related_id></Item>"
+                + "</Relationships></Item>");
+            await AddFamily(server);
+            using var agent = AgentServiceTests.BuildAgent(server.Client.BaseAddress + "InnovatorServer.aspx", conversionCycles: "<cycle DB='Backend' User='admin' Interval='600000' MaxBatch='1'/>",
+                agentUrl: agentUrl, certificate: server.SigningCertificate);
+            await agent.StartAsync();
+
+            var persisting = await Promote(server, "dr_RelationshipFamily", Family, "Persisting");
+            string state = null;
+            for (int i = 0; i < 300 && state != "Active"; i++)
+            {
+                await Task.Delay(200);
+                state = await State(server, "dr_RelationshipFamily", Family);
+            }
+            var refused = await Promote(server, "dr_RelationshipFamily", Family, "Persisting");
+            await agent.StopAsync();
+
+            Assert.Null(persisting.SelectSingleNode("//faultstring")?.InnerText);
+            Assert.Equal("Active", state);
+            Assert.Equal(new[] { QueryBuilderTests.Axle, QueryBuilderTests.Hub }, Destinations(server, QueryBuilderTests.Wheel));
+            Assert.Contains("can be promoted only to the state Active or Persisting", refused.SelectSingleNode("//faultstring")?.InnerText);
+            Assert.Equal("Active", await State(server, "dr_RelationshipFamily", Family));
+        }
+
+        /// <summary>A family without departure items goes Active at once, and then keeps the derived relationships of the items as they change.</summary>
         [Fact]
         public async Task AnActiveFamily_KeepsItsDerivedRelationships_AsTheItemsTheyAreDerivedFromChange()
         {
-            using var server = await ServerWithFamily();
+            using var server = new InnovatorServerHost(InnovatorServerHost.PassFrameworkLicence);
+            await AddFamily(server);
+            await Promote(server, "dr_RelationshipFamily", Family, "Persisting");
+            string state = await State(server, "dr_RelationshipFamily", Family);
 
+            await Apply(server, $"<Item type='Part' action='add' id='{QueryBuilderTests.Wheel}'><item_number>P-100</item_number><name>Wheel</name></Item>"
+                + $"<Item type='Part' action='add' id='{Bolt}'><item_number>P-400</item_number><name>Bolt</name></Item>");
             await Apply(server, $"<Item type='Part BOM' action='add' id='B0000000000000000000000000000003'><source_id>{QueryBuilderTests.Wheel}</source_id><related_id>{Bolt}</related_id><quantity>8</quantity></Item>");
             var added = Destinations(server, QueryBuilderTests.Wheel);
             await Apply(server, "<Item type='Part BOM' action='delete' id='B0000000000000000000000000000003'/>");
 
+            Assert.Equal("Active", state);
             Assert.Equal(new[] { Bolt }, added);
             Assert.Empty(Destinations(server, QueryBuilderTests.Wheel));
         }
@@ -79,10 +120,14 @@ namespace Backend.Tests.DerivedRelationships
         [Fact]
         public async Task APersistingFamily_RefusesChangesToTheItemsItIsDerivedFrom()
         {
-            using var server = await ServerWithFamily("Persisting");
+            using var server = QueryBuilderTests.ServerWithParts();
+            await Apply(server, $"<Item type='Part' action='add' id='{Bolt}'><item_number>P-400</item_number><name>Bolt</name></Item>");
+            await AddFamily(server);
+            await Promote(server, "dr_RelationshipFamily", Family, "Persisting");
 
             var reply = await server.SendSoapAsync("ApplyAML", $"<AML><Item type='Part BOM' action='add'><source_id>{QueryBuilderTests.Wheel}</source_id><related_id>{Bolt}</related_id></Item></AML>");
 
+            Assert.Equal("Persisting", await State(server, "dr_RelationshipFamily", Family));
             Assert.Contains("Persisting state", reply.SelectSingleNode("//faultstring")?.InnerText);
             Assert.Empty(Destinations(server, QueryBuilderTests.Wheel));
         }
