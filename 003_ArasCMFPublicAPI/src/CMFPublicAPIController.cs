@@ -1,4 +1,5 @@
 using System;
+using System.Xml;
 
 namespace Aras.CMF.PublicAPI
 {
@@ -7,9 +8,22 @@ namespace Aras.CMF.PublicAPI
   /// <summary>
   /// Entry point that sends an item to the controller for its action name.
   /// </summary>
-  public class CMFPublicAPIController
+  public class CMFPublicAPIController : IInternalMethod
   {
     private readonly IControllerFactory _controllerFactory;
+    private readonly IServerConnection _serverConnection;
+    /// <summary>
+    /// As the server makes it for the public API's Methods (type Internal, naming this class), with
+    /// the request's connection and services.
+    /// </summary>
+    public CMFPublicAPIController(IServerConnection serverConnection, Server.Core.Abstractions.Internal.IErrorLookup errorLookup, Server.Core.Abstractions.Internal.IGuidModule guidModule,
+      IDatabase database, ICache cache, ICacheItemType cacheItemType, ICacheProperties cacheProperties)
+    {
+      _serverConnection = serverConnection;
+      InnovatorWrapper wrappedInnovator = new InnovatorWrapper(new Innovator(serverConnection));
+      _controllerFactory = new ControllerFactory(wrappedInnovator, new ExceptionModule(wrappedInnovator, errorLookup), guidModule,
+        new ContentTypeCache(database, cache, cacheItemType, cacheProperties), cacheItemType);
+    }
     /// <summary>
     /// This overload stores the factory only and does not check innovator or callContext.
     /// </summary>
@@ -54,6 +68,20 @@ namespace Aras.CMF.PublicAPI
       }
       // A null item gives null, not an exception.
       return null;
+    }
+    public void Main(XmlDocument inDom, XmlDocument outDom, object eventData)
+    {
+      Item result = ProcessAction(new Innovator(_serverConnection).getItemInDom(inDom));
+      if (result != null && result.isError())
+      {
+        outDom.LoadXml(result.dom.OuterXml);
+        return;
+      }
+      XmlNode resultNode = Soap.MakeBordersImplementation(outDom);
+      for (int i = 0; i < (result?.getItemCount() ?? 0); i++)
+      {
+        resultNode.AppendChild(outDom.ImportNode(result.getItemByIndex(i).node, true));
+      }
     }
   }
 }

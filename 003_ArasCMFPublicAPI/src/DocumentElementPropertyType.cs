@@ -159,6 +159,7 @@ namespace Aras.CMF.PublicAPI
                     a.Description = "This was automatically generated for Content Modeling Framework.";
                     a.HideInAll = true;
                     a.ItemType = Context.New<ItemType>("add", __ => {
+                        __.ID = MethodUtils.NewId();
                         __.Name = Name;
                         __.UseSourceAccess = false;
                         __.EnforceDiscovery = true;

@@ -344,6 +344,7 @@ namespace Aras.CMF.PublicAPI
 						"add",
 						__ =>
 						{
+							__.ID = MethodUtils.NewId();
 							__.Name = this.Name;
 							__.UseSourceAccess = true;
 							__.AllowPrivatePermission = false;

@@ -77,7 +77,7 @@ namespace Aras.CMF.PublicAPI
             item.setProperty("source_id", "EFC5E36233D541FDA5B23B7BD374653C");
             item.setProperty("related_id", LinkedItemType.ID);
             var response = item.apply();
-            if (response.getItemCount() == 0)
+            if (response.isEmpty())
             {
                 polymorphicQueue.DocumentTypes.Add(LinkedItemType.ID);
             }

@@ -57,7 +57,7 @@ namespace Aras.Server.Core
         }
     }
 
-    /// <summary>The Methods of one item type's server events, by event name (in any case), in their sort order.</summary>
+    /// <summary>The Methods of one item type's server events and of those of the polymorphic item types it is a Morphae of, by event name (in any case), in their sort order.</summary>
     internal sealed class ServerEventsInfo : ICacheable
     {
         private readonly string _itemTypeId;
@@ -73,7 +73,7 @@ namespace Aras.Server.Core
 
         public string[] GetGuidsItemDependsOn() => new[] { "Server Event", _itemTypeId };
 
-        internal static CacheItemTypeRegion GetItemTypeDependencies() => new CacheItemTypeRegion(new[] { "Server Event" }, "Server Event");
+        internal static CacheItemTypeRegion GetItemTypeDependencies() => new CacheItemTypeRegion(new[] { "Server Event", "Morphae" }, "Server Event");
 
         internal static ArrayList GetKey(string itemTypeId) => new ArrayList { "GetServerEventsFromCache", itemTypeId };
 
@@ -81,7 +81,7 @@ namespace Aras.Server.Core
         {
             var events = new List<(string Event, string MethodId)>();
             using (var rows = database.ExecuteSelectCommand("SELECT [SERVER_EVENT],[RELATED_ID] FROM " + database.GetTableName("Server Event")
-                + " WHERE [SOURCE_ID]=@item_type_id ORDER BY [SORT_ORDER]",
+                + " WHERE [SOURCE_ID]=@item_type_id OR [SOURCE_ID] IN (SELECT [SOURCE_ID] FROM " + database.GetTableName("Morphae") + " WHERE [RELATED_ID]=@item_type_id) ORDER BY [SORT_ORDER]",
                 new InnovatorDBCommandParameterCollection { { "@item_type_id", InnovatorDataType.Id, itemTypeId } }))
             {
                 for (; !rows.Eof; rows.MoveNext())

@@ -92,6 +92,8 @@ SELECT lower(schema_name || '.' || name) AS object_id, name COLLATE NOCASE AS na
 FROM ({tables}) WHERE type IN ('table', 'view')
 UNION ALL SELECT lower('temp.' || name), name, 'temp', 'U', NULL, NULL, 'temp' FROM temp.sqlite_master WHERE type = 'table'
 UNION ALL SELECT lower(schema_name || '.' || name), name, schema_name, type, create_date, modify_date, schema_name FROM main.sys_modules;
+CREATE TEMP VIEW ""sys.sql_modules"" AS
+SELECT lower(schema_name || '.' || name) AS object_id, definition FROM main.sys_modules;
 CREATE TEMP VIEW ""sys.sql_expression_dependencies"" AS
 SELECT lower(m.schema_name || '.' || m.name) AS referencing_id, r.schema_name COLLATE NOCASE AS referenced_schema_name, r.name COLLATE NOCASE AS referenced_entity_name
 FROM main.sys_modules m JOIN main.sys_modules r ON NOT (m.schema_name = r.schema_name AND m.name = r.name) AND instr(lower(m.definition), lower(r.name)) > 0;

@@ -92,9 +92,9 @@ namespace Aras.CMF.PublicAPI.InternalMethods
             {
                 documentType.LinkedItemType.CheckUpdateClientEvents(itemObjectContext);
                 documentType.LinkedItemType.CheckUpdateItemActions(itemObjectContext);
-                // Assumes an earlier step in the same request stored a list under this content
-                // type id; a missing entry makes the cast give null and Count throw.
-                var deletedChildren = (List<string>)_requestState[documentType.ID];
+                // The generated types of removed children that an earlier step in the same request
+                // listed under this content type id; none when no step did.
+                var deletedChildren = (List<string>)_requestState[documentType.ID] ?? new List<string>();
                 if (deletedChildren.Count > 0)
                 {
                     // Generated types of removed children are deleted before the schema is

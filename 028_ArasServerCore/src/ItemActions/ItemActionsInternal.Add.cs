@@ -125,7 +125,9 @@ namespace Aras.Server.Core
 							.GetNewVersionValueForNewItem(item, _getItem).ToString(CultureInfo.InvariantCulture);
 						break;
 					case "major_rev": value ??= string.IsNullOrEmpty(itemType.Revisions) ? null : _revisions.GetFirstRevision(itemType); break;
-					case "permission_id": value ??= _permissions.CalculatePermissionIdForAddItem(itemType, lcMap); break;
+					case "permission_id":
+						value ??= itemType.IsRelationshipAndUseSrcAccess && string.IsNullOrEmpty(itemType.DefaultPermissionId) ? null : _permissions.CalculatePermissionIdForAddItem(itemType, lcMap);
+						break;
 					default:
 						if (element == null)
 						{
@@ -156,8 +158,18 @@ namespace Aras.Server.Core
 			}
 
 			ReadTranslations(itemType, item, values);
+			bool newTable = TakesNewTable(itemType, values);
 			IActionState changeState = _changeTracker.Value.BeforeAction("add", ChangeType.Add, itemType, new[] { id });
 			InsertRow(itemType, values, parameters => instructions.OnBeforeInsertHandler?.Invoke(parameters, itemType, id));
+			if (newTable)
+			{
+				CreateTable(id, (string)values["instance_data"]);
+			}
+			else if (itemType.Name == "Property")
+			{
+				AddColumn(values);
+			}
+
 			_changeTracker.Value.AfterAction("add", ChangeType.Add, itemType, new[] { id }, null, changeState);
 			if (itemType.IsVersionable)
 			{
@@ -177,6 +189,14 @@ namespace Aras.Server.Core
 			ApplyRelationships(item, id, instructions);
 			_actionProcessor.Process(new InstantiateWorkflowIfRequired(itemType, id));
 			_cache.ClearCachedItem(itemType.Name, new[] { id });
+			if (newTable)
+			{
+				RegenerateSecuredFunction(id);
+			}
+			else if (itemType.Name == "RelationshipType")
+			{
+				AddRelationshipProperties(values);
+			}
 		}
 
 		/// <summary>The next value of the Sequence item with that id.</summary>

@@ -51,13 +51,18 @@ namespace Aras.Server.Core
 			});
 		}
 
-		/// <summary>The skip action: the item stays as it is, the actions of its relationships are applied.</summary>
+		/// <summary>The skip action: the item stays as it is, the Items nested in its properties and the actions of its relationships are applied.</summary>
 		public void SkipItem(XmlDocument inDom, XmlDocument outDom)
 		{
 			Answer(outDom, () =>
 			{
 				XmlElement item = inDom.GetNotNullRequestItem(_errorLookup);
 				string id = item.GetNotEmptyId(_errorLookup);
+				foreach (XmlElement nested in item.ChildNodes.OfType<XmlElement>().Where(p => p.LocalName != "Relationships").Select(p => p["Item"]).Where(n => n != null))
+				{
+					ApplyNested(nested);
+				}
+
 				ApplyRelationships((XmlElement)item.CloneNode(true), id, null);
 				WriteAnswer(_cacheItemType.GetItemType(item), item, new[] { id }, outDom);
 			});

@@ -273,7 +273,8 @@ namespace Aras.Server.Core
 
 		/// <summary>
 		/// Applies a nested Item (of a property or a relationship) as the request's items are applied,
-		/// a get when it has no action (by its id alone when it has one, as an item a get answered);
+		/// a get when it has no action (by its id alone when it has one, as an item a get answered,
+		/// once the actions of its relationships are applied, as a skip applies them);
 		/// answers the id of its first answered item. A fault stops the action.
 		/// </summary>
 		private string ApplyNested(XmlElement nested)
@@ -285,6 +286,7 @@ namespace Aras.Server.Core
 				item.SetAttribute("action", "get");
 				if (item.HasAttribute("id"))
 				{
+					ApplyRelationships(item, item.GetAttribute("id"), null);
 					item.IsEmpty = true;
 					item.SetAttribute("select", "id");
 				}

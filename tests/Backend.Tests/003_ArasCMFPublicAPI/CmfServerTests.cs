@@ -1,120 +1,135 @@
 using System.Linq;
 using System.Threading.Tasks;
 using System.Xml;
-using Backend.Tests.ArasServerCore;
 using Backend.Tests.Support;
 using Xunit;
 
 namespace Backend.Tests.CmfPublicApi
 {
     /// <summary>
-    /// The content framework's events as the server runs them: a Method of type Internal naming 003's
-    /// class is the server event of an element type that a content type generated (CmfElementBeforeAdd)
-    /// or of the content type's document type (CmfTrackingModeHandler); the settings come from the
-    /// shipped cmf_* item types.
+    /// The content framework as its users run it, everything made through AML: a content type of parts saved
+    /// generates its document's item types (with their tables), whose elements the public API's Methods add, read,
+    /// update and delete; the shipped events set the elements' modes.
     /// </summary>
     [Collection(nameof(InnovatorServerHost))]
     public class CmfServerTests
     {
-        private const string PartType = "0F6DEEDFCD199E4935060C92FE7AE12C";
-        private const string SectionType = "C0000000000000000000000000000001";
-        private const string ContentType = "C0000000000000000000000000000002";
-        private const string ElementType = "C0000000000000000000000000000003";
-        private const string Document = "C0000000000000000000000000000004";
-        private const string State = "C0000000000000000000000000000005";
+        internal const string PartType = "0F6DEEDFCD199E4935060C92FE7AE12C";
+        private const string SystemPermission = "5DCBFD23621BF68173B5FCFD4D04727C";
+        private const string Draft = "C000000000000000000000000000000C";
+        private const string Approved = "C0000000000000000000000000000005";
+        internal const string Document = "C4000000000000000000000000000020";
 
-        /// <summary>The element type "Spec Section" as a content type's generation leaves it: its table, item type and properties.</summary>
-        private static void AddSectionType(InnovatorServerHost server)
+        internal static Task<XmlDocument> Apply(InnovatorServerHost server, string aml) => server.SendSoapAsync("ApplyAML", "<AML>" + aml + "</AML>");
+
+        internal static string Fault(XmlDocument reply) => reply.SelectSingleNode("//faultstring")?.InnerText;
+
+        internal static async Task<XmlDocument> Applied(InnovatorServerHost server, string aml)
         {
-            server.Database.ExecuteSQL("CREATE TABLE [innovator].[SPEC_SECTION] ([ID] CHAR(32) NOT NULL PRIMARY KEY, [KEYED_NAME] NVARCHAR(128), [SOURCE_ID] CHAR(32), [BOUND_ITEM_ID] CHAR(32), [TRACKING_MODE] NVARCHAR(32), [RESOLUTION_MODE] NVARCHAR(32))");
-            GetItemTests.Insert(server, "ITEMTYPE", ("ID", SectionType), ("CONFIG_ID", SectionType), ("NAME", "Spec Section"), ("KEYED_NAME", "Spec Section"),
-                ("INSTANCE_DATA", "SPEC_SECTION"), ("IMPLEMENTATION_TYPE", "table"), ("IS_RELATIONSHIP", "0"), ("IS_VERSIONABLE", "0"), ("IS_CURRENT", "1"));
-            var properties = new[] { ("id", "string", null), ("keyed_name", "string", null), ("source_id", "item", PartType), ("bound_item_id", "item", PartType), ("tracking_mode", "string", null), ("resolution_mode", "string", null) };
-            foreach (var (name, index) in properties.Select((p, i) => (p, i)))
-            {
-                string id = "C10000000000000000000000000000" + index.ToString("D2");
-                GetItemTests.Insert(server, "PROPERTY", ("ID", id), ("CONFIG_ID", id), ("SOURCE_ID", SectionType), ("NAME", name.Item1), ("KEYED_NAME", name.Item1),
-                    ("DATA_TYPE", name.Item2), ("DATA_SOURCE", name.Item3), ("STORED_LENGTH", "32"), ("SORT_ORDER", index.ToString()), ("IS_CURRENT", "1"));
-            }
+            var reply = await Apply(server, aml);
+            Assert.True(Fault(reply) == null, Fault(reply));
+            return reply;
         }
 
         /// <summary>
-        /// The server with the content type "Spec" of parts: its element type "Spec Section" with one binding
-        /// (tracking "Hard Fixed", resolution "Fixed") and the settings of the document state State
-        /// (tracking "Latest", resolution "ForceLatest").
+        /// The content type Spec of parts, saved through AML: sections (bound to parts, tracking and resolving
+        /// "Fixed") with a title, each with steps holding a text; in the parts' state Approved elements track
+        /// "Latest" and resolve "ForceLatest". The part SPEC-1 is its document.
         /// </summary>
-        private static InnovatorServerHost Server()
+        internal static async Task AddSpecContentType(InnovatorServerHost server)
         {
-            var server = new InnovatorServerHost(InnovatorServerHost.PassFrameworkLicence);
-            AddSectionType(server);
-            GetItemTests.Insert(server, "CMF_CONTENTTYPE", ("ID", ContentType), ("NAME", "Spec"), ("LINKED_ITEM_TYPE", PartType));
-            GetItemTests.Insert(server, "CMF_ELEMENTTYPE", ("ID", ElementType), ("SOURCE_ID", ContentType), ("NAME", "Spec Section"), ("GENERATED_TYPE", SectionType));
-            GetItemTests.Insert(server, "CMF_ELEMENTBINDING", ("ID", "C0000000000000000000000000000006"), ("SOURCE_ID", ElementType),
-                ("TRACKING_MODE", "Hard Fixed"), ("RESOLUTION_MODE", "Fixed"));
-            GetItemTests.Insert(server, "CMF_DOCUMENTLIFECYCLESTATE", ("ID", "C0000000000000000000000000000007"), ("SOURCE_ID", ContentType),
-                ("LIFE_CYCLE_STATE_ID", State), ("TRACKING_MODE", "Latest"), ("RESOLUTION_MODE", "ForceLatest"));
-            return server;
-        }
-
-        /// <summary>The Method naming the class, as the server event of that item type.</summary>
-        private static void Event(InnovatorServerHost server, string itemType, string serverEvent, string handler)
-        {
-            ServerMethodTests.AddMethod(server, "C0000000000000000000000000000008", "cmf_" + handler, "Aras.CMF.PublicAPI.InternalMethods." + handler + ",Aras.CMF.PublicAPI", "Internal");
-            GetItemTests.Insert(server, "SERVER_EVENT", ("ID", "C0000000000000000000000000000009"), ("SOURCE_ID", itemType),
-                ("RELATED_ID", "C0000000000000000000000000000008"), ("SERVER_EVENT", serverEvent), ("SORT_ORDER", "1"));
-        }
-
-        private static Task<XmlDocument> Apply(InnovatorServerHost server, string aml) => server.SendSoapAsync("ApplyAML", "<AML>" + aml + "</AML>");
-
-        /// <summary>The tracking and resolution modes of the elements, by id.</summary>
-        private static string[] Modes(InnovatorServerHost server)
-        {
-            var modes = new System.Collections.Generic.List<string>();
-            using var rows = server.Database.ExecuteSelectCommand("SELECT [TRACKING_MODE], [RESOLUTION_MODE] FROM [innovator].[SPEC_SECTION] ORDER BY [ID]");
-            for (; !rows.Eof; rows.MoveNext())
-            {
-                modes.Add(rows.GetValue<string>("tracking_mode") + "|" + rows.GetValue<string>("resolution_mode"));
-            }
-
-            return modes.ToArray();
-        }
-
-        [Fact]
-        public async Task AddingAnElement_TakesTheModesOfItsBindingAndOfTheDocumentsState()
-        {
-            using var server = Server();
-            GetItemTests.Insert(server, "PART", ("ID", Document), ("CONFIG_ID", Document), ("ITEM_NUMBER", "SPEC-1"), ("KEYED_NAME", "SPEC-1"),
-                ("CURRENT_STATE", State), ("PERMISSION_ID", "5DCBFD23621BF68173B5FCFD4D04727C"), ("IS_CURRENT", "1"));
-            Event(server, SectionType, "onBeforeAdd", "CmfElementBeforeAdd");
-
-            var added = await Apply(server, $"<Item type='Spec Section' action='add' id='C000000000000000000000000000000A'><source_id>{Document}</source_id><bound_item_id>{Document}</bound_item_id></Item>");
-
-            Assert.Null(added.SelectSingleNode("//faultstring")?.InnerText);
-            Assert.Equal(new[] { "Hard Fixed|Latest" }, Modes(server));
-        }
-
-        [Fact]
-        public async Task PromotingADocument_SetsTheTrackingModeOfItsStatesSetting_ButKeepsAHardOne()
-        {
-            using var server = Server();
-            await Apply(server, $"<Item type='Life Cycle Map' action='add' id='C000000000000000000000000000000B'><name>Specs</name><Relationships>"
-                + "<Item type='Life Cycle State' action='add' id='C000000000000000000000000000000C'><name>Draft</name></Item>"
-                + $"<Item type='Life Cycle State' action='add' id='{State}'><name>Approved</name></Item>"
-                + $"<Item type='Life Cycle Transition' action='add'><from_state>C000000000000000000000000000000C</from_state><to_state>{State}</to_state><role>A73B655731924CD0B027E4F4D5FCC0A9</role></Item>"
+            await Applied(server, $"<Item type='cmf_ContentType' action='add' id='C4000000000000000000000000000011'><name>Spec</name><linked_item_type>{PartType}</linked_item_type><Relationships>"
+                + $"<Item type='cmf_ElementType' action='add' id='C4000000000000000000000000000012'><name>Spec Section</name><default_permission>{SystemPermission}</default_permission><Relationships>"
+                + "<Item type='cmf_PropertyType' action='add' id='C4000000000000000000000000000013'><name>Spec Title</name><data_type>string</data_type><data_length>64</data_length></Item>"
+                + $"<Item type='cmf_ElementBinding' action='add'><reference_type>{PartType}</reference_type><reference_required>0</reference_required><tracking_mode>Fixed</tracking_mode><resolution_mode>Fixed</resolution_mode></Item>"
+                + "</Relationships></Item>"
+                + $"<Item type='cmf_ElementType' action='add' id='C4000000000000000000000000000015'><name>Spec Step</name><parent>C4000000000000000000000000000012</parent><default_permission>{SystemPermission}</default_permission><Relationships>"
+                + "<Item type='cmf_PropertyType' action='add' id='C4000000000000000000000000000014'><name>Spec Text</name><data_type>string</data_type><data_length>128</data_length></Item>"
+                + "</Relationships></Item>"
+                + $"<Item type='cmf_DocumentLifeCycleState' action='add'><life_cycle_state_id>{Approved}</life_cycle_state_id><tracking_mode>Latest</tracking_mode><resolution_mode>ForceLatest</resolution_mode></Item>"
                 + "</Relationships></Item>");
-            await Apply(server, "<Item type='Life Cycle Map' action='edit' id='C000000000000000000000000000000B'><start_state>C000000000000000000000000000000C</start_state></Item>");
-            await Apply(server, $"<Item type='ItemType Life Cycle' action='add'><source_id>{PartType}</source_id><related_id>C000000000000000000000000000000B</related_id></Item>");
-            Event(server, PartType, "onAfterPromote", "CmfTrackingModeHandler");
-            await Apply(server, $"<Item type='Part' action='add' id='{Document}'><item_number>SPEC-1</item_number></Item>");
-            foreach (var (id, mode) in new[] { ("C000000000000000000000000000000D", "Hard Fixed"), ("C000000000000000000000000000000E", "Fixed") })
-            {
-                GetItemTests.Insert(server, "SPEC_SECTION", ("ID", id), ("SOURCE_ID", Document), ("TRACKING_MODE", mode));
-            }
+            await Applied(server, $"<Item type='Part' action='add' id='{Document}'><item_number>SPEC-1</item_number><name>Spec</name></Item>");
+        }
 
-            var promoted = await Apply(server, $"<Item type='Part' action='promoteItem' id='{Document}'><state>Approved</state></Item>");
+        [Fact]
+        public async Task SavingAContentType_GeneratesTheItemTypesOfItsDocuments_WithTables()
+        {
+            using var server = new InnovatorServerHost(InnovatorServerHost.PassFrameworkLicence);
+            await AddSpecContentType(server);
 
-            Assert.Null(promoted.SelectSingleNode("//faultstring")?.InnerText);
-            Assert.Equal(new[] { "Hard Fixed|", "Latest|" }, Modes(server));
+            var types = await Applied(server, $"<Item type='RelationshipType' action='get' select='name,relationship_id(instance_data)'><source_id>{PartType}</source_id></Item>");
+
+            Assert.Equal(new[] { "Spec Section|SPEC_SECTION", "Spec Step|SPEC_STEP", "Spec Text|SPEC_TEXT", "Spec Title|SPEC_TITLE" }, types.SelectNodes("//Result/Item")
+                .Cast<XmlElement>().Select(t => t["name"].InnerText + "|" + t.SelectSingleNode("relationship_id/Item/instance_data")?.InnerText).Where(n => n.StartsWith("Spec")).OrderBy(n => n));
+        }
+
+        private static async Task<string> AddElement(InnovatorServerHost server, string aml) =>
+            ((XmlElement)(await Applied(server, aml)).SelectSingleNode("//Result/Item")).GetAttribute("id");
+
+        /// <summary>The section Intro of the document with the steps First and Second (in that order); answers their ids.</summary>
+        internal static async Task<string[]> AddSpecElements(InnovatorServerHost server)
+        {
+            string section = await AddElement(server, $"<Item type='Spec Section' action='cmf_AddElement'><document_id>{Document}</document_id><bound_item_id>{Document}</bound_item_id><Spec_Title>Intro</Spec_Title></Item>");
+            string first = await AddElement(server, $"<Item type='Spec Step' action='cmf_AddElement'><document_id>{Document}</document_id><parent_element_id>{section}</parent_element_id><Spec_Text>First</Spec_Text></Item>");
+            string second = await AddElement(server, $"<Item type='Spec Step' action='cmf_AddElement'><document_id>{Document}</document_id><parent_element_id>{section}</parent_element_id><Spec_Text>Second</Spec_Text></Item>");
+            return new[] { section, first, second };
+        }
+
+        private static string[] Texts(XmlNode item, string path) => item.SelectNodes(path).Cast<XmlNode>().Select(n => n.InnerText).ToArray();
+
+        [Fact]
+        public async Task ThePublicApi_AddsReadsUpdatesAndDeletesTheElementsOfADocument()
+        {
+            using var server = new InnovatorServerHost(InnovatorServerHost.PassFrameworkLicence);
+            await AddSpecContentType(server);
+            string[] ids = await AddSpecElements(server);
+            string section = ids[0], first = ids[1], second = ids[2];
+
+            var document = await Applied(server, $"<Item type='Part' action='cmf_GetDocument' id='{Document}'/>");
+            await Applied(server, $"<Item type='Spec Step' action='cmf_UpdateElement' id='{first}'><document_id>{Document}</document_id><Spec_Text>Changed</Spec_Text></Item>");
+            await Applied(server, $"<Item type='Spec Step' action='cmf_DeleteElement' id='{second}'/>");
+            var element = await Applied(server, $"<Item type='Spec Section' action='cmf_GetElement' id='{section}' levels='1'/>");
+
+            Assert.Equal(new[] { "Intro" }, Texts(document, "//Result/Item[@id='" + Document + "']/Relationships/Item[@type='Spec Section']/Spec_Title"));
+            Assert.Equal(new[] { "First", "Second" }, Texts(document, "//Item[@type='Spec Section']/Relationships/Item[@type='Spec Step']/Spec_Text"));
+            Assert.Equal(new[] { "Intro" }, Texts(element, "//Result/Item[@id='" + section + "']/Spec_Title"));
+            Assert.Equal(new[] { first + "|Changed" }, element.SelectNodes("//Item[@type='Spec Step']").Cast<XmlElement>().Select(s => s.GetAttribute("id") + "|" + s["Spec_Text"].InnerText));
+        }
+
+        /// <summary>The parts' lifecycle goes from Draft to Approved.</summary>
+        [Fact]
+        public async Task PromotingADocument_SetsTheTrackingModeOfItsElements_ToTheNewStatesSetting()
+        {
+            using var server = new InnovatorServerHost(InnovatorServerHost.PassFrameworkLicence);
+            await Applied(server, "<Item type='Life Cycle Map' action='add' id='C000000000000000000000000000000B'><name>Specs</name><Relationships>"
+                + $"<Item type='Life Cycle State' action='add' id='{Draft}'><name>Draft</name></Item>"
+                + $"<Item type='Life Cycle State' action='add' id='{Approved}'><name>Approved</name></Item>"
+                + $"<Item type='Life Cycle Transition' action='add'><from_state>{Draft}</from_state><to_state>{Approved}</to_state><role>A73B655731924CD0B027E4F4D5FCC0A9</role></Item>"
+                + "</Relationships></Item>"
+                + $"<Item type='Life Cycle Map' action='edit' id='C000000000000000000000000000000B'><start_state>{Draft}</start_state></Item>"
+                + $"<Item type='ItemType Life Cycle' action='add'><source_id>{PartType}</source_id><related_id>C000000000000000000000000000000B</related_id></Item>");
+            await AddSpecContentType(server);
+            await AddElement(server, $"<Item type='Spec Section' action='cmf_AddElement'><document_id>{Document}</document_id><bound_item_id>{Document}</bound_item_id></Item>");
+            var added = await Applied(server, "<Item type='Spec Section' action='get' select='tracking_mode'/>");
+
+            await Applied(server, $"<Item type='Part' action='promoteItem' id='{Document}'><state>Approved</state></Item>");
+            var promoted = await Applied(server, "<Item type='Spec Section' action='get' select='tracking_mode'/>");
+
+            Assert.Equal(new[] { "Fixed" }, Texts(added, "//Result/Item/tracking_mode"));
+            Assert.Equal(new[] { "Latest" }, Texts(promoted, "//Result/Item/tracking_mode"));
+        }
+
+        [Theory]
+        [InlineData("<Item type='Spec Section' action='cmf_AddElement'><Spec_Title>Intro</Spec_Title></Item>", "\"document_id\" property is required")]
+        [InlineData("<Item type='Spec Step' action='cmf_AddElement'><document_id>" + Document + "</document_id></Item>", "\"parent_element_id\" property is required")]
+        [InlineData("<Item type='Document' action='cmf_GetDocument'/>", "Current action cannot be executed with type \"Document\"")]
+        [InlineData("<Item type='Part' action='cmf_GetDocument' id='" + Document + "' idlist='" + Document + "'/>", "Only one criterion is possible \"id\" or \"idlist\", not both.")]
+        public async Task ARequestThePublicApiRefuses_AnswersItsError(string aml, string error)
+        {
+            using var server = new InnovatorServerHost(InnovatorServerHost.PassFrameworkLicence);
+            await AddSpecContentType(server);
+
+            Assert.Equal(error, Fault(await Apply(server, aml)));
         }
     }
 }

@@ -13,6 +13,7 @@ using Aras.Cmf.Publishing.Excel;
 using Aras.ConversionFramework.Converter;
 using Aras.ConversionFramework.Utilities;
 using Aras.IOM;
+using Backend.Tests.CmfPublicApi;
 using Backend.Tests.Support;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
@@ -199,72 +200,25 @@ namespace Backend.Tests.CmfPublishing
             Assert.DoesNotContain("A3", cells.Keys);
         }
 
-        private const string PartType = "0F6DEEDFCD199E4935060C92FE7AE12C";
-
-        /// <summary>A type as a content type's generation leaves it: a relationship of parts, its table and its properties.</summary>
-        private static void AddGeneratedType(InnovatorServerHost server, string id, string name, params string[] columns)
-        {
-            string table = name.Replace(' ', '_').ToUpperInvariant();
-            server.Database.ExecuteSQL($"CREATE TABLE [innovator].[{table}] ([ID] CHAR(32) NOT NULL PRIMARY KEY, [KEYED_NAME] NVARCHAR(128), [SOURCE_ID] CHAR(32), [PERMISSION_ID] CHAR(32), "
-                + string.Join(", ", columns.Select(c => $"[{c.ToUpperInvariant()}] " + (c == "sort_order" ? "INT" : "NVARCHAR(128)"))) + ")");
-            Backend.Tests.ArasServerCore.GetItemTests.Insert(server, "ITEMTYPE", ("ID", id), ("CONFIG_ID", id), ("NAME", name), ("KEYED_NAME", name), ("INSTANCE_DATA", table),
-                ("IMPLEMENTATION_TYPE", "table"), ("IS_RELATIONSHIP", "1"), ("IS_VERSIONABLE", "0"), ("IS_CURRENT", "1"));
-            foreach (var (column, index) in new[] { "id", "keyed_name", "source_id", "permission_id" }.Concat(columns).Select((c, i) => (c, i)))
-            {
-                string propertyId = id.Substring(0, 28) + id[31] + "0" + index.ToString("D2");
-                var values = new List<(string, string)> { ("ID", propertyId), ("CONFIG_ID", propertyId), ("SOURCE_ID", id), ("NAME", column), ("KEYED_NAME", column),
-                    ("DATA_TYPE", column == "sort_order" ? "integer" : column == "source_id" ? "item" : "string"), ("STORED_LENGTH", "128"), ("SORT_ORDER", index.ToString()), ("IS_CURRENT", "1") };
-                if (column == "source_id")
-                {
-                    values.Add(("DATA_SOURCE", PartType));
-                }
-                Backend.Tests.ArasServerCore.GetItemTests.Insert(server, "PROPERTY", values.ToArray());
-            }
-        }
-
         /// <summary>
         /// The document Spec, a part (C4000000000000000000000000000020), of the content type Spec whose export to Excel
         /// writes the view Steps view on the sheet Steps (without exportSetting, the content type's one view: the sheet
-        /// Steps view): one section Intro with the steps First and Second.
+        /// Steps view): one section Intro with the steps First and Second; all made through AML.
         /// </summary>
         internal static void AddSpecDocument(InnovatorServerHost host, bool exportSetting)
         {
-            // The content type Spec of parts: sections with a title, each with steps holding a text.
-            AddGeneratedType(host, "C4000000000000000000000000000001", "Spec Section", "reference_id", "parent_reference_id", "sort_order", "bound_item_id", "bound_item_config_id", "tracking_mode");
-            AddGeneratedType(host, "C4000000000000000000000000000002", "Spec Step", "reference_id", "parent_reference_id", "sort_order", "bound_item_id", "bound_item_config_id", "tracking_mode");
-            AddGeneratedType(host, "C4000000000000000000000000000003", "Spec Title", "element_reference_id", "value", "cmf_style");
-            AddGeneratedType(host, "C4000000000000000000000000000004", "Spec Text", "element_reference_id", "value", "cmf_style");
-            var meta = host.SendSoapAsync("ApplyAML", "<AML><Item type='cmf_TabularView' action='add' id='C4000000000000000000000000000010'><name>Steps view</name><Relationships>"
+            CmfServerTests.AddSpecContentType(host).GetAwaiter().GetResult();
+            CmfServerTests.Applied(host, "<Item type='cmf_TabularView' action='add' id='C4000000000000000000000000000010'><name>Steps view</name><Relationships>"
                 + "<Item type='cmf_TabularViewColumn' action='add'><header>Title</header><property>C4000000000000000000000000000013</property><col_order>1</col_order></Item>"
                 + "<Item type='cmf_TabularViewColumn' action='add'><header>Step</header><property>C4000000000000000000000000000014</property><col_order>2</col_order></Item>"
                 + "</Relationships></Item>"
-                + $"<Item type='cmf_ContentType' action='add' id='C4000000000000000000000000000011'><name>Spec</name><linked_item_type>{PartType}</linked_item_type><Relationships>"
-                + "<Item type='cmf_ElementType' action='add' id='C4000000000000000000000000000012'><name>Spec Section</name><generated_type>C4000000000000000000000000000001</generated_type><Relationships>"
-                + "<Item type='cmf_PropertyType' action='add' id='C4000000000000000000000000000013'><name>Spec Title</name><data_type>string</data_type><generated_type>C4000000000000000000000000000003</generated_type></Item>"
-                + "</Relationships></Item>"
-                + "<Item type='cmf_ElementType' action='add' id='C4000000000000000000000000000015'><name>Spec Step</name><parent>C4000000000000000000000000000012</parent><generated_type>C4000000000000000000000000000002</generated_type><Relationships>"
-                + "<Item type='cmf_PropertyType' action='add' id='C4000000000000000000000000000014'><name>Spec Text</name><data_type>string</data_type><generated_type>C4000000000000000000000000000004</generated_type></Item>"
-                + "</Relationships></Item>"
+                + "<Item type='cmf_ContentType' action='edit' id='C4000000000000000000000000000011'><Relationships>"
                 + "<Item type='cmf_ContentTypeView' action='add'><related_id>C4000000000000000000000000000010</related_id></Item>"
                 + (exportSetting ? "<Item type='cmf_ContentTypeExportRel' action='add'><related_id><Item type='cmf_ContentTypeExportToExcel' action='add'><name>Steps</name><Relationships>"
                 + "<Item type='cmf_ExportToExcelViewConfig' action='add'><worksheet_name>Steps</worksheet_name><starting_row_number>1</starting_row_number><include_header>1</include_header>"
                 + "<tabular_view>C4000000000000000000000000000010</tabular_view></Item></Relationships></Item></related_id></Item>" : "")
-                + "</Relationships></Item>"
-                + "<Item type='Part' action='add' id='C4000000000000000000000000000020'><item_number>SPEC-1</item_number><name>Spec</name></Item></AML>").GetAwaiter().GetResult();
-            Assert.Null(meta.SelectSingleNode("//faultstring")?.InnerText);
-            // The document: one section R1 with two steps, R3 sorting first.
-            foreach (var (table, id, values) in new[]
-            {
-                ("SPEC_SECTION", "C4000000000000000000000000000021", new[] { ("REFERENCE_ID", "R1"), ("SORT_ORDER", "1") }),
-                ("SPEC_STEP", "C4000000000000000000000000000022", new[] { ("REFERENCE_ID", "R2"), ("PARENT_REFERENCE_ID", "R1"), ("SORT_ORDER", "2") }),
-                ("SPEC_STEP", "C4000000000000000000000000000023", new[] { ("REFERENCE_ID", "R3"), ("PARENT_REFERENCE_ID", "R1"), ("SORT_ORDER", "1") }),
-                ("SPEC_TITLE", "C4000000000000000000000000000024", new[] { ("ELEMENT_REFERENCE_ID", "R1"), ("VALUE", "Intro") }),
-                ("SPEC_TEXT", "C4000000000000000000000000000025", new[] { ("ELEMENT_REFERENCE_ID", "R2"), ("VALUE", "Second") }),
-                ("SPEC_TEXT", "C4000000000000000000000000000026", new[] { ("ELEMENT_REFERENCE_ID", "R3"), ("VALUE", "First") }),
-            })
-            {
-                Backend.Tests.ArasServerCore.GetItemTests.Insert(host, table, new[] { ("ID", id), ("SOURCE_ID", "C4000000000000000000000000000020"), ("PERMISSION_ID", "5DCBFD23621BF68173B5FCFD4D04727C") }.Concat(values).ToArray());
-            }
+                + "</Relationships></Item>").GetAwaiter().GetResult();
+            CmfServerTests.AddSpecElements(host).GetAwaiter().GetResult();
         }
 
         private static DocElementProperty Property(string id, string label, int order, string dataType = "string") =>

@@ -70,6 +70,27 @@ namespace Backend.Tests.ArasServerCore
         }
 
         [Fact]
+        public async Task AnItemTypeAddedThroughAml_GetsItsTable_AndAPropertyAddedLater_ItsColumn()
+        {
+            using var server = Server();
+            var sign = await Item(server, "<Item type='ItemType' action='add'><name>Road Sign</name><Relationships>"
+                + "<Item type='Property' action='add'><name>shape</name><data_type>string</data_type><stored_length>32</stored_length></Item>"
+                + $"<Item type='Allowed Permission' action='add'><related_id>{SystemPermission}</related_id><is_default>1</is_default></Item>"
+                + "<Item type='Can Add' action='add'><related_id>735ABAD9FCA8F0EACF031C4FA2B3E9C5</related_id><can_add>1</can_add></Item></Relationships></Item>");
+            await Item(server, $"<Item type='Property' action='add'><source_id>{sign.GetAttribute("id")}</source_id><name>height</name><data_type>integer</data_type></Item>");
+            await Item(server, "<Item type='Property' action='add'><source_id>0F6DEEDFCD199E4935060C92FE7AE12C</source_id><name>zt_extra</name><data_type>string</data_type></Item>");
+
+            await Item(server, "<Item type='Road Sign' action='add'><shape>round</shape><height>3</height></Item>", "ana");
+            await Item(server, "<Item type='Part' action='add'><item_number>P-1</item_number><zt_extra>x</zt_extra></Item>", "ana");
+            var read = await Item(server, "<Item type='Road Sign' action='get' select='shape,height,created_by_id'/>", "ana");
+            var part = await Item(server, "<Item type='Part' action='get' select='zt_extra'><item_number>P-1</item_number></Item>", "ana");
+
+            Assert.Equal(("ROAD_SIGN", "table"), (Property(sign, "instance_data"), Property(sign, "implementation_type")));
+            Assert.Equal(("round", "3", "D0000000000000000000000000000001"), (Property(read, "shape"), Property(read, "height"), Property(read, "created_by_id")));
+            Assert.Equal("x", Property(part, "zt_extra"));
+        }
+
+        [Fact]
         public async Task Edit_WritesTheValuesAndTheKeyedName_AndAMissingItemIsTheNoItemsFault()
         {
             using var server = Server();

@@ -62,7 +62,7 @@ namespace Backend.Tests.ArasServerCore
         {
             using var first = new InnovatorServerHost(InnovatorServerHost.PassFrameworkLicence);
             await AddJane(first);
-            await Apply(first, "<Item type='ItemType' action='add'><name>Note</name><implementation_type>table</implementation_type></Item>");
+            await Apply(first, "<Item type='ItemType' action='add'><name>Note</name><implementation_type>polymorphic</implementation_type></Item>");
             await Apply(first, "<Item type='Identity' action='edit' id='" + World + "'><Relationships><Item type='Member' action='add'/></Relationships></Item>");
             // With the shipped licence service a user who is no administrator ends at the concurrent user licence.
             var refused = await first.SendSoapAsync("ValidateUser", "<Item/>", "jane");

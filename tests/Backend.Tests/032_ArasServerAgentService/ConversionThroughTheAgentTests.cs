@@ -67,8 +67,7 @@ namespace Backend.Tests.AgentService
             // The administrator's data: the vault Default where it listens (and the administrator's default vault, where a
             // conversion as the task's creator puts its files), a text file uploaded through the vault, and the rule of text
             // files whose OnConvert handler is the given shipped converter Method; the document. Past the licence the
-            // conversion server impersonates the administrator, a Super User, who reads the document's types (made here by
-            // SQL, without secured functions).
+            // conversion server impersonates the administrator, who reads the document of the content type saved through AML.
             var data = await server.Server.SendSoapAsync("ApplyAML", $"<AML><Item type='Vault' action='edit' id='9B9840DFE6764316AD0E3C9FF5EEDADF'><vault_url>{vaultUrl}VaultServer.aspx</vault_url></Item>"
                 + $"<Item type='User' action='edit' id='{Admin}'><default_vault>9B9840DFE6764316AD0E3C9FF5EEDADF</default_vault></Item>"
                 + (licensed ? $"<Item type='ConversionServer' action='edit' id='2176FBC55A474640A84B7217BD3DBAF6'><impersonation_user_id>{Admin}</impersonation_user_id></Item>" : "")
