@@ -126,7 +126,9 @@ namespace Aras.Server.Core
 						break;
 					case "major_rev": value ??= string.IsNullOrEmpty(itemType.Revisions) ? null : _revisions.GetFirstRevision(itemType); break;
 					case "permission_id":
-						value ??= itemType.IsRelationshipAndUseSrcAccess && string.IsNullOrEmpty(itemType.DefaultPermissionId) ? null : _permissions.CalculatePermissionIdForAddItem(itemType, lcMap);
+						value ??= itemType.IsRelationshipAndUseSrcAccess && string.IsNullOrEmpty(itemType.DefaultPermissionId)
+							? SourcePermission(itemType, item)
+							: _permissions.CalculatePermissionIdForAddItem(itemType, lcMap);
 						break;
 					default:
 						if (element == null)
@@ -189,6 +191,12 @@ namespace Aras.Server.Core
 			ApplyRelationships(item, id, instructions);
 			_actionProcessor.Process(new InstantiateWorkflowIfRequired(itemType, id));
 			_cache.ClearCachedItem(itemType.Name, new[] { id });
+			if (itemType.IsRelationship && itemType.SourceIdIfRelationship == _cacheItemType.GetItemTypeId("ItemType"))
+			{
+				// What is kept of the item type (its properties, lifecycles, relationship types, ...) is read anew.
+				_cache.ClearCachedItem("ItemType", new[] { item.GetItemProperty("source_id") });
+			}
+
 			if (newTable)
 			{
 				RegenerateSecuredFunction(id);
@@ -212,6 +220,15 @@ namespace Aras.Server.Core
 			}
 
 			return Soap.GetResultNodeFromResponse(outDom).InnerText;
+		}
+
+		/// <summary>The permission of the relationship's source item, which a relationship that uses its source's access carries.</summary>
+		private string SourcePermission(ItemTypeInfo itemType, XmlElement item)
+		{
+			ItemTypeInfo source = _cacheItemType.GetItemType(CriteriaType.Id, itemType.SourceIdIfRelationship);
+			using var rs = Db.ExecuteSelectCommand("SELECT [PERMISSION_ID] FROM " + Db.GetTableName(source) + " WHERE [ID]=@id",
+				new InnovatorDBCommandParameterCollection { { "@id", InnovatorDataType.Id, item.GetItemProperty("source_id") } });
+			return rs.Eof ? null : rs.GetValue<string>("PERMISSION_ID");
 		}
 
 		/// <summary>The onAdd event's data: the add the method replaces, and that add's answer.</summary>

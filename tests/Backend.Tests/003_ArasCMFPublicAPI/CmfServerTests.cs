@@ -96,23 +96,24 @@ namespace Backend.Tests.CmfPublicApi
             Assert.Equal(new[] { first + "|Changed" }, element.SelectNodes("//Item[@type='Spec Step']").Cast<XmlElement>().Select(s => s.GetAttribute("id") + "|" + s["Spec_Text"].InnerText));
         }
 
-        /// <summary>The parts' lifecycle goes from Draft to Approved.</summary>
+        /// <summary>The parts' lifecycle, from Draft to Approved, comes after the content type; SPEC-2 is added in it.</summary>
         [Fact]
         public async Task PromotingADocument_SetsTheTrackingModeOfItsElements_ToTheNewStatesSetting()
         {
             using var server = new InnovatorServerHost(InnovatorServerHost.PassFrameworkLicence);
+            await AddSpecContentType(server);
             await Applied(server, "<Item type='Life Cycle Map' action='add' id='C000000000000000000000000000000B'><name>Specs</name><Relationships>"
                 + $"<Item type='Life Cycle State' action='add' id='{Draft}'><name>Draft</name></Item>"
                 + $"<Item type='Life Cycle State' action='add' id='{Approved}'><name>Approved</name></Item>"
                 + $"<Item type='Life Cycle Transition' action='add'><from_state>{Draft}</from_state><to_state>{Approved}</to_state><role>A73B655731924CD0B027E4F4D5FCC0A9</role></Item>"
                 + "</Relationships></Item>"
                 + $"<Item type='Life Cycle Map' action='edit' id='C000000000000000000000000000000B'><start_state>{Draft}</start_state></Item>"
-                + $"<Item type='ItemType Life Cycle' action='add'><source_id>{PartType}</source_id><related_id>C000000000000000000000000000000B</related_id></Item>");
-            await AddSpecContentType(server);
-            await AddElement(server, $"<Item type='Spec Section' action='cmf_AddElement'><document_id>{Document}</document_id><bound_item_id>{Document}</bound_item_id></Item>");
+                + $"<Item type='ItemType Life Cycle' action='add'><source_id>{PartType}</source_id><related_id>C000000000000000000000000000000B</related_id></Item>"
+                + "<Item type='Part' action='add' id='C4000000000000000000000000000022'><item_number>SPEC-2</item_number></Item>");
+            await AddElement(server, "<Item type='Spec Section' action='cmf_AddElement'><document_id>C4000000000000000000000000000022</document_id><bound_item_id>C4000000000000000000000000000022</bound_item_id></Item>");
             var added = await Applied(server, "<Item type='Spec Section' action='get' select='tracking_mode'/>");
 
-            await Applied(server, $"<Item type='Part' action='promoteItem' id='{Document}'><state>Approved</state></Item>");
+            await Applied(server, "<Item type='Part' action='promoteItem' id='C4000000000000000000000000000022'><state>Approved</state></Item>");
             var promoted = await Applied(server, "<Item type='Spec Section' action='get' select='tracking_mode'/>");
 
             Assert.Equal(new[] { "Fixed" }, Texts(added, "//Result/Item/tracking_mode"));

@@ -78,6 +78,7 @@ namespace Backend.Tests.ArasServerCore
                 + $"<Item type='Allowed Permission' action='add'><related_id>{SystemPermission}</related_id><is_default>1</is_default></Item>"
                 + "<Item type='Can Add' action='add'><related_id>735ABAD9FCA8F0EACF031C4FA2B3E9C5</related_id><can_add>1</can_add></Item></Relationships></Item>");
             await Item(server, $"<Item type='Property' action='add'><source_id>{sign.GetAttribute("id")}</source_id><name>height</name><data_type>integer</data_type></Item>");
+            await Item(server, "<Item type='Part' action='add'><item_number>P-0</item_number></Item>", "ana");
             await Item(server, "<Item type='Property' action='add'><source_id>0F6DEEDFCD199E4935060C92FE7AE12C</source_id><name>zt_extra</name><data_type>string</data_type></Item>");
 
             await Item(server, "<Item type='Road Sign' action='add'><shape>round</shape><height>3</height></Item>", "ana");

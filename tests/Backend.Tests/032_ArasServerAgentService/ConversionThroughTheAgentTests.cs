@@ -67,10 +67,10 @@ namespace Backend.Tests.AgentService
             // The administrator's data: the vault Default where it listens (and the administrator's default vault, where a
             // conversion as the task's creator puts its files), a text file uploaded through the vault, and the rule of text
             // files whose OnConvert handler is the given shipped converter Method; the document. Past the licence the
-            // conversion server impersonates the administrator, who reads the document of the content type saved through AML.
+            // conversion server impersonates the shipped vault administrator, who reads the document through the secured
+            // functions of the item types its content type generated.
             var data = await server.Server.SendSoapAsync("ApplyAML", $"<AML><Item type='Vault' action='edit' id='9B9840DFE6764316AD0E3C9FF5EEDADF'><vault_url>{vaultUrl}VaultServer.aspx</vault_url></Item>"
                 + $"<Item type='User' action='edit' id='{Admin}'><default_vault>9B9840DFE6764316AD0E3C9FF5EEDADF</default_vault></Item>"
-                + (licensed ? $"<Item type='ConversionServer' action='edit' id='2176FBC55A474640A84B7217BD3DBAF6'><impersonation_user_id>{Admin}</impersonation_user_id></Item>" : "")
                 + $"<Item type='ConversionRule' action='add' id='{Rule}'><name>Excel</name><converter_type>4AFF894188624DE0A8870DCA5821E428</converter_type><enabled>1</enabled>"
                 + "<delay>10</delay><timeout>10</timeout><cutoff>24</cutoff><Relationships><Item type='ConversionRuleFileType' action='add'><related_id>BDBC883FEF574214AE7B93A6C366A2F3</related_id><enabled>1</enabled></Item>"
                 + $"<Item type='ConversionRuleEventTemplate' action='add'><related_id>{onConvert}</related_id><event_type>OnConvert</event_type><lock_dependencies>0</lock_dependencies><sort_order>1</sort_order></Item>"
