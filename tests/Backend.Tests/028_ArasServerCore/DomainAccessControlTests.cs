@@ -41,9 +41,8 @@ namespace Backend.Tests.ArasServerCore
                 InnovatorServerHost.PassFrameworkLicence(builder);
                 PassingLicences.Register(builder, "Aras.ConcurrentUser");
             });
-            await Apply(server, "<Item type='User' action='add'><login_name>jane</login_name><logon_enabled>1</logon_enabled><Relationships><Item type='Alias' action='add'>"
-                + "<related_id><Item type='Identity' action='add'><name>Jane</name><is_alias>1</is_alias></Item></related_id></Item></Relationships></Item>"
-                + $"<Item type='Permission' action='add' id='{Private}'><name>Private</name><Relationships><Item type='Access' action='add'><related_id>{Administrators}</related_id><can_get>1</can_get><can_update>1</can_update></Item></Relationships></Item>"
+            await SignInTests.AddJane(server);
+            await Apply(server, $"<Item type='Permission' action='add' id='{Private}'><name>Private</name><Relationships><Item type='Access' action='add'><related_id>{Administrators}</related_id><can_get>1</can_get><can_update>1</can_update></Item></Relationships></Item>"
                 + $"<Item type='Permission' action='add' id='{Readable}'><name>Readable</name><Relationships><Item type='Access' action='add'><related_id>{World}</related_id><can_get>1</can_get></Item></Relationships></Item>");
             await Apply(server, $"<Item type='Document' action='add'><item_number>P-200</item_number><permission_id>{Private}</permission_id></Item>"
                 + $"<Item type='Part' action='add'><item_number>P-200</item_number><permission_id>{Private}</permission_id></Item>"

@@ -13,7 +13,6 @@ namespace Backend.Tests.ArasServerCore
     public class MacPolicyTests
     {
         private const string PartType = "0F6DEEDFCD199E4935060C92FE7AE12C";
-        private const string JaneMd5 = "5844a15e76563fedd11840fd6f40ea7b";
 
         private static Task<XmlDocument> Apply(InnovatorServerHost server, string aml, string userName = "admin") => server.SendSoapAsync("ApplyAML", "<AML>" + aml + "</AML>", userName);
 
@@ -36,8 +35,7 @@ namespace Backend.Tests.ArasServerCore
                 InnovatorServerHost.PassFrameworkLicence(builder);
                 PassingLicences.Register(builder, "Aras.ConcurrentUser");
             });
-            Assert.Null(Fault(await Apply(server, "<Item type='User' action='add'><login_name>jane</login_name><password>" + JaneMd5 + "</password><logon_enabled>1</logon_enabled>"
-                + "<Relationships><Item type='Alias' action='add'><related_id><Item type='Identity' action='add'><name>Jane</name><is_alias>1</is_alias></Item></related_id></Item></Relationships></Item>")));
+            await SignInTests.AddJane(server);
             foreach (var name in new[] { "Open", "Secret" })
             {
                 Assert.Null(Fault(await Apply(server, "<Item type='Part' action='add'><item_number>MAC-" + name + "</item_number><name>" + name + "</name></Item>")));

@@ -20,7 +20,7 @@ namespace Backend.Tests.ArasServerCore
         private static string Fault(XmlDocument reply) => LoginTests.FaultString(reply);
 
         /// <summary>The administrator adds the user jane (password jane) with her alias identity, as a client adds one.</summary>
-        private static async Task AddJane(InnovatorServerHost server)
+        internal static async Task AddJane(InnovatorServerHost server)
         {
             var added = await Apply(server, "<Item type='User' action='add'><login_name>jane</login_name><password>" + JaneMd5 + "</password><logon_enabled>1</logon_enabled>"
                 + "<Relationships><Item type='Alias' action='add'><related_id><Item type='Identity' action='add'><name>Jane</name><is_alias>1</is_alias></Item></related_id></Item></Relationships></Item>");
