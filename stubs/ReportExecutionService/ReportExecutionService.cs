@@ -1,13 +1,16 @@
 // Stand-in for the SQL Server Reporting Services execution web service client (the SOAP client
 // generated for ReportExecution2005.asmx), which no package serves. A report server is a host
-// outside this build: this client reaches none and does not render. It opens executions, checks that
-// later calls name one, and refuses to render, so the calling code runs up to the render step.
-// Only the members the SSRS report part calls are here.
+// outside this build: this client reaches none and holds no report definitions, layouts or formats.
+// It opens an execution per loaded report path, keeps the parameters set on it, and renders it as
+// plain text (text/plain, UTF-8): the report path and the format asked for on the first line, then
+// one "name=value" line per parameter. Only the members the SSRS report part calls are here.
 using System;
 using System.Collections.Concurrent;
+using System.Linq;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
+using System.Text;
 using System.Threading.Tasks;
 
 namespace Aras.Server.SsrsReport
@@ -96,12 +99,11 @@ namespace Aras.Server.SsrsReport
 
     public class ReportExecutionServiceSoapClient : ReportExecutionServiceSoap
     {
-        private readonly ConcurrentDictionary<string, string> _executions = new();
-        private readonly EndpointAddress _remoteAddress;
+        private readonly ConcurrentDictionary<string, (string Report, ParameterValue[] Parameters)> _executions = new();
 
         public ReportExecutionServiceSoapClient(Binding binding, EndpointAddress remoteAddress)
         {
-            _remoteAddress = remoteAddress ?? throw new ArgumentNullException(nameof(remoteAddress));
+            ArgumentNullException.ThrowIfNull(remoteAddress);
         }
 
         public ClientCredentials ClientCredentials { get; } = new ClientCredentials();
@@ -109,30 +111,32 @@ namespace Aras.Server.SsrsReport
         public Task<LoadReportResponse> LoadReportAsync(LoadReportRequest request)
         {
             var header = new ExecutionHeader { ExecutionID = Guid.NewGuid().ToString("N") };
-            _executions[header.ExecutionID] = request.Report;
+            _executions[header.ExecutionID] = (request.Report, Array.Empty<ParameterValue>());
             return Task.FromResult(new LoadReportResponse { ExecutionHeader = header });
         }
 
         public Task<SetExecutionParametersResponse> SetExecutionParametersAsync(SetExecutionParametersRequest request)
         {
-            GetReport(request.ExecutionHeader);
+            var execution = GetExecution(request.ExecutionHeader);
+            _executions[request.ExecutionHeader.ExecutionID] = (execution.Report, request.Parameters ?? Array.Empty<ParameterValue>());
             return Task.FromResult(new SetExecutionParametersResponse());
         }
 
         public Task<RenderResponse> RenderAsync(RenderRequest request)
         {
-            var report = GetReport(request.ExecutionHeader);
-            throw new NotSupportedException($"No report server is available to this build: '{report}' cannot be rendered as {request.Format} at {_remoteAddress.Uri}.");
+            var execution = GetExecution(request.ExecutionHeader);
+            var text = $"{execution.Report} ({request.Format})\n" + string.Concat(execution.Parameters.Select(p => $"{p.Name}={p.Value}\n"));
+            return Task.FromResult(new RenderResponse { Result = Encoding.UTF8.GetBytes(text), MimeType = "text/plain; charset=utf-8" });
         }
 
-        private string GetReport(ExecutionHeader header)
+        private (string Report, ParameterValue[] Parameters) GetExecution(ExecutionHeader header)
         {
-            if (header?.ExecutionID == null || !_executions.TryGetValue(header.ExecutionID, out var report))
+            if (header?.ExecutionID == null || !_executions.TryGetValue(header.ExecutionID, out var execution))
             {
                 throw new InvalidOperationException("The execution was not opened by LoadReport.");
             }
 
-            return report;
+            return execution;
         }
     }
 }
