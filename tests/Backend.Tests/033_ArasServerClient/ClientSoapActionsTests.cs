@@ -143,6 +143,25 @@ namespace Backend.Tests.ServerClient
         }
 
         [Fact]
+        public async Task CommandBarSectionDependency_KeepsItsRelatedItemTypeAmongCuiDependencysMorphae_OnAddEditAndDelete()
+        {
+            const string Document = "A1644B3F07333D70E6B91A2101AC3C61";
+            async Task<string[]> Morphae() => (await Apply("<Item type='Morphae' action='get' select='related_id'><source_id>B6A2F38D0C5E4D7190E4C1A85F3D6B29</source_id></Item>"))
+                .SelectNodes("//Item[@type='Morphae']/related_id/@keyed_name").Cast<XmlNode>().Select(n => n.Value).ToArray();
+
+            var section = await Apply("<Item type='CommandBarSection' action='add'><name>Parts Bar</name><Relationships><Item type='CommandBarSectionDependency' action='add'><related_id>" + PartTypeId + "</related_id></Item></Relationships></Item>");
+            var added = await Morphae();
+            var dependency = ((XmlElement)(await Apply("<Item type='CommandBarSectionDependency' action='get' select='id'><source_id>" + ((XmlElement)section.SelectSingleNode("//Result/Item")).GetAttribute("id") + "</source_id></Item>")).SelectSingleNode("//Result/Item")).GetAttribute("id");
+            await Apply("<Item type='CommandBarSectionDependency' action='edit' id='" + dependency + "'><related_id>" + Document + "</related_id></Item>");
+            var edited = await Morphae();
+            await Apply("<Item type='CommandBarSectionDependency' action='delete' id='" + dependency + "'/>");
+
+            Assert.Equal(new[] { "Part" }, added);
+            Assert.Equal(new[] { "Document" }, edited);
+            Assert.Empty(await Morphae());
+        }
+
+        [Fact]
         public async Task GetConfigurableGridMetadata_DescribesTheGridsColumnsFromTheirProperties_AndRefusesAGridWithoutQueryOrMethod()
         {
             // A filter list property of another type, whose value has no label.
