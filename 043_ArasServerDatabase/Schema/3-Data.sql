@@ -1922,6 +1922,13 @@ FROM [innovator].[ITEMTYPE] it
 JOIN [innovator].[LIFE_CYCLE_MAP] lcm ON lcm.[NAME] = it.[NAME]
 WHERE it.[NAME] IN (N'Workflow Process', N'Activity');
 GO
+-- Adding an item whose type has a default workflow adds its process, activities, paths, assignments
+-- and Workflow relationship as the user who adds the item (070): everyone may add those.
+INSERT INTO [innovator].[CAN_ADD] ([ID], [SOURCE_ID], [RELATED_ID], [CAN_ADD], [SORT_ORDER], [CONFIG_ID], [CREATED_ON], [CREATED_BY_ID], [PERMISSION_ID], [IS_CURRENT], [GENERATION], [MAJOR_REV], [IS_RELEASED], [NOT_LOCKABLE], [NEW_VERSION], [ITEMTYPE])
+SELECT REPLACE(CONVERT(CHAR(36), NEWID()), '-', ''), it.[ID], 'A73B655731924CD0B027E4F4D5FCC0A9', '1', 2, REPLACE(CONVERT(CHAR(36), NEWID()), '-', ''), GETDATE(), 'D68C7DF86C60B72BC4B739644881A3B6', '5DCBFD23621BF68173B5FCFD4D04727C', '1', 1, 'A', '0', '0', '0', '530F2044F06654FBA3BF25D82C7A2EA6'
+FROM [innovator].[ITEMTYPE] it
+WHERE it.[NAME] IN (N'Workflow Process', N'Workflow Process Activity', N'Activity', N'Workflow Process Path', N'Activity Assignment', N'Workflow');
+GO
 -- The lifecycle of scheduled jobs (052), their item type's default: Inactive (the start), Activated
 -- when the agent's ProcessJob first runs it, Deactivated when no run remains; ProcessJob runs for
 -- Administrators, the transitions' role.

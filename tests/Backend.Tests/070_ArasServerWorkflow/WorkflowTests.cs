@@ -59,18 +59,24 @@ namespace Backend.Tests.Workflow
             GetItemTests.Insert(server, "ALIAS", ("ID", "D0000000000000000000000000000003"), ("SOURCE_ID", "D0000000000000000000000000000001"), ("RELATED_ID", Ana));
             GetItemTests.Insert(server, "MEMBER", ("ID", "D0000000000000000000000000000004"), ("SOURCE_ID", Administrators), ("RELATED_ID", Ana));
             GetItemTests.Insert(server, "MEMBER", ("ID", "D0000000000000000000000000000005"), ("SOURCE_ID", World), ("RELATED_ID", Ana));
-            await Item(server, "<Item type='Workflow Map' action='add' id='" + Map + "'><name>Review</name><Relationships>"
-                + Template(Start, "Start", "<is_start>1</is_start><is_auto>1</is_auto>")
-                + Template(Review, "Review", "", "<Item type='Activity Template Assignment' action='add'><related_id>" + Administrators + "</related_id><voting_weight>100</voting_weight><is_required>1</is_required></Item>")
-                + Template(End, "End", "<is_end>1</is_end>")
-                + "</Relationships></Item>");
-            await Item(server, Path(Start, Review, "Go") + Path(Review, End, "Done"));
+            await AddMap(server, Administrators);
             if (defaultWorkflow)
             {
                 await AllowMap(server);
             }
 
             return server;
+        }
+
+        /// <summary>The map Review, whose Review is assigned to the assignee.</summary>
+        private static async Task AddMap(InnovatorServerHost server, string assignee)
+        {
+            await Item(server, "<Item type='Workflow Map' action='add' id='" + Map + "'><name>Review</name><Relationships>"
+                + Template(Start, "Start", "<is_start>1</is_start><is_auto>1</is_auto>")
+                + Template(Review, "Review", "", "<Item type='Activity Template Assignment' action='add'><related_id>" + assignee + "</related_id><voting_weight>100</voting_weight><is_required>1</is_required></Item>")
+                + Template(End, "End", "<is_end>1</is_end>")
+                + "</Relationships></Item>");
+            await Item(server, Path(Start, Review, "Go") + Path(Review, End, "Done"));
         }
 
         private static Task<XmlElement> AllowMap(InnovatorServerHost server) => Item(server, "<Item type='ItemType' action='skip' id='" + PartType + "'><Relationships>"
@@ -136,6 +142,28 @@ namespace Backend.Tests.Workflow
 
             Assert.Equal(("Active", "Closed", "Active"), (Text(process, "state"), Text(start, "state"), Text(review, "state")));
             Assert.Equal("Administrators", Text(review, "Relationships/Item/related_id/@keyed_name"));
+        }
+
+        [Fact]
+        public async Task AUserGivenCanAddOnPart_AddsAPart_WhoseProcessStarts_AndTheReviewAssignedToTheUserShowsInTheUsersInBasket()
+        {
+            using var server = new InnovatorServerHost(builder =>
+            {
+                InnovatorServerHost.PassFrameworkLicence(builder);
+                PassingLicences.Register(builder, "Aras.ConcurrentUser");
+            });
+            await SignInTests.AddJane(server);
+            string jane = (await Item(server, "<Item type='Identity' action='get' select='id'><name>Jane</name></Item>")).GetAttribute("id");
+            await Item(server, "<Item type='ItemType' action='edit' id='" + PartType + "'><Relationships><Item type='Can Add' action='add'><related_id>" + jane + "</related_id><can_add>1</can_add></Item></Relationships></Item>");
+            await AddMap(server, jane);
+            await AllowMap(server);
+
+            var part = await Item(server, "<Item type='Part' action='add'><item_number>P-1</item_number></Item>", "jane");
+            var inBasket = await server.SendSoapAsync("GetAssignedTasks", "<params><workflowTasks>1</workflowTasks><projectTasks>0</projectTasks><actionTasks>0</actionTasks><inBasketViewMode>Active</inBasketViewMode></params>", "jane");
+
+            Assert.Equal("Active", Text(await Process(server, part), "state"));
+            Assert.Contains("<td><![CDATA[P-1]]></td><td><![CDATA[Review]]></td><td><![CDATA[Active]]></td>", Text(inBasket, "//Result/Item"));
+            Assert.Contains("<td><![CDATA[Jane]]></td>", Text(inBasket, "//Result/Item"));
         }
 
         [Fact]
