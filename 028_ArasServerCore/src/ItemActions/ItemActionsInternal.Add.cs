@@ -70,6 +70,14 @@ namespace Aras.Server.Core
 				RaiseEvent(itemType, itemDom, "onBeforeAdd", EventSpecificData.None, null);
 			}
 
+			if (itemType.Name == "User" && item.SelectSingleNode("Relationships/Item[@type='Alias']") == null)
+			{
+				// A user signs in with its alias identities: one added without any gets one of its login name.
+				XmlElement alias = BaseXml.CreateNewXMLDocument("<Item type='Alias' action='add'><related_id><Item type='Identity' action='add'><is_alias>1</is_alias></Item></related_id></Item>").DocumentElement;
+				((XmlElement)alias.SelectSingleNode("related_id/Item")).SetItemProperty("name", item.GetItemProperty("login_name"));
+				alias.AddRelationship(item);
+			}
+
 			var onAdd = new AddEventArgs(outDom =>
 			{
 				Insert(itemType, item, id, instructions);

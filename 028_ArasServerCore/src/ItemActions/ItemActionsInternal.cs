@@ -97,7 +97,8 @@ namespace Aras.Server.Core
 
 		/// <summary>
 		/// The answer of a write: the items as the get engine reads them with the request's select,
-		/// or only their type and ids when the request sends doGetItem="0".
+		/// after the item type's onAfterGet methods as a get's, or only their type and ids when the
+		/// request sends doGetItem="0".
 		/// </summary>
 		private void WriteAnswer(ItemTypeInfo itemType, XmlElement request, IList<string> ids, XmlDocument outDom)
 		{
@@ -123,6 +124,10 @@ namespace Aras.Server.Core
 			}
 
 			_getItem.GetItem_Implementation(get, false, 0, 0, true, outDom);
+			if (request.GetAttribute("serverEvents") != "0" && !Soap.HasNonZeroFault(outDom))
+			{
+				_actionProcessor.Process(new ExecuteOnXxxServerEvent(itemType, outDom, BaseXml.CreateNewXMLDocument(), "onAfterGet", EventSpecificData.None, null));
+			}
 		}
 
 		/// <summary>

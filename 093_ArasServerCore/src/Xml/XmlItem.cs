@@ -43,8 +43,8 @@ namespace Aras.Server.Core
 		public static string GetItemPropertyAttribute(XmlElement item, string name, string attribute) =>
 			(item.SelectSingleNode(name) as XmlElement)?.GetAttribute(attribute);
 
-		/// <summary>The text of the item's property element, or null when it has none.</summary>
-		public static string GetItemProperty(XmlElement item, string name) => AmlXml.GetItemProperty(item, name);
+		/// <summary>The text of the item's property element (or of the node a path from the item names), or null when it has none.</summary>
+		public static string GetItemProperty(XmlElement item, string name) => name.StartsWith('/') ? item.SelectSingleNode(name)?.InnerText : AmlXml.GetItemProperty(item, name);
 
 		public static string GetItemProperty(XmlNode item, string name) => AmlXml.GetItemProperty(item, name);
 
