@@ -28,7 +28,7 @@ namespace Aras.Server.Core
 				RelatedExpand = item.GetAttribute("related_expand") != "0";
 				if (item.HasAttribute("id") || item.HasAttribute("idlist"))
 				{
-					Ids = (item.HasAttribute("id") ? item.GetAttribute("id") : item.GetAttribute("idlist"))
+					Ids = (item.GetAttribute("id") is { Length: > 0 } id ? id : item.GetAttribute("idlist"))
 						.Split(',').Select(id => id.Trim().Trim('\'')).Where(id => id.Length > 0).ToList();
 				}
 

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Security;
 using System.Threading.Tasks;
 using System.Xml;
 using Aras.Server.Core;
@@ -18,6 +19,7 @@ namespace Backend.Tests.DerivedRelationships
         private const string Definition = "D0000000000000000000000000000001";
         private const string Relationship = "E0000000000000000000000000000001";
         private const string Bolt = "A0000000000000000000000000000004";
+        private const string Document = "A1644B3F07333D70E6B91A2101AC3C61";
 
         internal static async Task<XmlElement> Apply(InnovatorServerHost server, string aml)
         {
@@ -30,9 +32,9 @@ namespace Backend.Tests.DerivedRelationships
         /// The persistent family "Part uses Part", made through AML (it starts Preliminary): from a part (P) through its BOM
         /// lines (B) to the parts they point at (C).
         /// </summary>
-        private static async Task AddFamily(InnovatorServerHost server)
+        private static async Task AddFamily(InnovatorServerHost server, string partFilter = "")
         {
-            await Apply(server, $"<Item type='qry_QueryDefinition' action='add' id='{Definition}'><name>Part uses Part</name><Relationships>{QueryBuilderTests.AddedBomDefinition()}</Relationships></Item>"
+            await Apply(server, $"<Item type='qry_QueryDefinition' action='add' id='{Definition}'><name>Part uses Part</name><Relationships>{QueryBuilderTests.AddedBomDefinition(partFilter)}</Relationships></Item>"
                 + $"<Item type='dr_Relationship' action='add' id='{Relationship}'><name>Part uses Part</name><departure_itemtype_id>{QueryBuilderTests.Part}</departure_itemtype_id><destination_itemtype_id>{QueryBuilderTests.Part}</destination_itemtype_id></Item>");
             var child = await Apply(server, $"<Item type='qry_QueryItem' action='get' select='id'><source_id>{Definition}</source_id><ref_id>C</ref_id></Item>");
             await Apply(server, $"<Item type='dr_RelationshipFamily' action='add' id='{Family}'><name>Part uses Part</name><query_definition_id>{Definition}</query_definition_id><drs_persistent_type>Persistent</drs_persistent_type>"
@@ -115,6 +117,35 @@ namespace Backend.Tests.DerivedRelationships
             Assert.Equal("Active", state);
             Assert.Equal(new[] { Bolt }, added);
             Assert.Empty(Destinations(server, QueryBuilderTests.Wheel));
+        }
+
+        /// <summary>A derived relationship saved with only its implementation query (documents to the parts of their number) takes its departure and destination item types from it.</summary>
+        [Fact]
+        public async Task ADerivedRelationshipSavedWithAnImplementationQuery_GetsItsDepartureAndDestinationTypes()
+        {
+            using var server = new InnovatorServerHost(InnovatorServerHost.PassFrameworkLicence);
+            string query = "<Item type='qry_QueryDefinition'><Relationships>" + QueryBuilderTests.QueryItem("D", "Document", Document, "", "item_number")
+                + QueryBuilderTests.QueryItem("P", "Part", QueryBuilderTests.Part, "", "item_number") + QueryBuilderTests.QueryReference("S", "", "D", "")
+                + QueryBuilderTests.QueryReference("R", "D", "P", "<condition><eq><property name='item_number' query_items_xpath=\"../Item[ref_id='D']\"/><property name='item_number'/></eq></condition>") + "</Relationships></Item>";
+
+            await Apply(server, $"<Item type='dr_Relationship' action='add' id='{Relationship}'><name>Document describes Part</name><implementation_query>{SecurityElement.Escape(query)}</implementation_query></Item>");
+            var saved = await Apply(server, $"<Item type='dr_Relationship' action='get' id='{Relationship}' select='departure_itemtype_id,destination_itemtype_id'/>");
+
+            Assert.Equal(Document, saved.SelectSingleNode("departure_itemtype_id")?.InnerText);
+            Assert.Equal(QueryBuilderTests.Part, saved.SelectSingleNode("destination_itemtype_id")?.InnerText);
+        }
+
+        /// <summary>A family whose query definition counts the parts' BOM lines is refused at its promotion and stays Preliminary.</summary>
+        [Fact]
+        public async Task AFamilyWithAnUnsupportedCondition_IsRefusedAtItsPromotion()
+        {
+            using var server = new InnovatorServerHost(InnovatorServerHost.PassFrameworkLicence);
+            await AddFamily(server, "<condition><gt><count><query_reference_path>R1</query_reference_path></count><constant>0</constant></gt></condition>");
+
+            var refused = await Promote(server, "dr_RelationshipFamily", Family, "Persisting");
+
+            Assert.Contains("holds a condition that is not supported", refused.SelectSingleNode("//faultstring")?.InnerText);
+            Assert.Equal("Preliminary", await State(server, "dr_RelationshipFamily", Family));
         }
 
         [Fact]

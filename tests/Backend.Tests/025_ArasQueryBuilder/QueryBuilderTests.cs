@@ -50,7 +50,7 @@ namespace Backend.Tests.QueryBuilder
             + QueryReference("R2", "B", "C", "<condition><eq><property name='related_id' query_items_xpath=\"../Item[ref_id='B']\"/><property name='id'/></eq></condition>");
 
         /// <summary>The definition's items as a user adds them with their query definition.</summary>
-        internal static string AddedBomDefinition() => BomDefinition("").Replace("<Item type=", "<Item action='add' type=");
+        internal static string AddedBomDefinition(string partFilter = "") => BomDefinition(partFilter).Replace("<Item type=", "<Item action='add' type=");
 
         [Fact]
         public async Task QueryDefinition_AnswersItsItems_WithTheirNestedRelationships()
