@@ -232,7 +232,9 @@ namespace Aras.Server.Core
 
 			if (request.Item.HasAttribute("where"))
 			{
-				queryDataInfo.WhereConditions.Add(_whereClauseValidator.ValidateAndEscapeWhereClause(request.Item.GetAttribute("where")));
+				// A column named by the table's full name (065's where clauses) is the alias's: the table is read through its secured function.
+				queryDataInfo.WhereConditions.Add(_whereClauseValidator.ValidateAndEscapeWhereClause(request.Item.GetAttribute("where"))
+					.Replace(Db.GetTableName(itemType.InstanceData) + ".", table, StringComparison.OrdinalIgnoreCase));
 			}
 
 			if (!request.IgnorePermissions && permissionType == "can_get")

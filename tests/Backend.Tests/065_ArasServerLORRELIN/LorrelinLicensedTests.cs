@@ -112,6 +112,28 @@ namespace Backend.Tests.Lorrelin
         }
 
         [Fact]
+        public async Task AUserWhoIsNoAdministrator_PostsAMessageWithAMarkupOnAPart_AndFlagsIt()
+        {
+            using var server = new InnovatorServerHost(builder =>
+            {
+                InnovatorServerHost.PassFrameworkLicence(builder);
+                PassingLicences.Register(builder, "Aras.SecureSocial", "Aras.ConcurrentUser");
+            });
+            await SignInTests.AddJane(server);
+            await AddMethod(server, "UpdateFlaggedByIds");
+            string part = (await AddPart(server, "P-654")).GetAttribute("id");
+
+            var posted = await server.SendSoapAsync("ApplyAML", $"<AML><Item type='SecureMessage' action='add' id='{Message}'><item_id>{part}</item_id><item_config_id>{part}</item_config_id>"
+                + "<item_type_name>Part</item_type_name><comments>hello</comments><Relationships><Item type='SecureMessageMarkup' action='add'><markup_data>circle</markup_data></Item></Relationships></Item></AML>", "jane");
+            var flagged = await server.SendSoapAsync("ApplyItem", $"<Item type='SecureMessage' action='UpdateFlaggedByIds' id='{Message}' flag='1'><id>{Message}</id></Item>", "jane");
+
+            Assert.True(Fault(posted) == null, Fault(posted));
+            Assert.True(Fault(flagged) == null, Fault(flagged));
+            Assert.Equal(posted.SelectSingleNode("//Result/Item/created_by_id").InnerText,
+                flagged.SelectSingleNode("//Result/Item/Relationships/Item[@type='SecureMessageFlaggedBy']/flagged_by_id")?.InnerText);
+        }
+
+        [Fact]
         public async Task ThePredefinedIdentityList_OfATypeWithoutDiscussionTemplate_IsDisabled_AndWithOne_OffersItsIdentities()
         {
             using var server = Server();
