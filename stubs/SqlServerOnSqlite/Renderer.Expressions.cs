@@ -200,6 +200,10 @@ namespace SqlServerOnSqlite
 			return columns.FirstOrDefault(c => c.Equals(name.Identifiers.Last().Value, StringComparison.OrdinalIgnoreCase));
 		}
 
+		/// <summary>Whether a three-part name reads a column of a table function by its schema and name (its alias here is the name alone).</summary>
+		private bool IsFunctionColumn(MultiPartIdentifier name) =>
+			name?.Count == 3 && _context.Catalog.Find(name.Identifiers[0].Value, name.Identifiers[1].Value)?.Type is "IF" or "TF";
+
 		private static string JsonColumn(string alias, string column, bool lower = true) =>
 			"json_extract(" + Quote(alias) + ".value, '$.\"" + (lower ? column.ToLowerInvariant() : column).Replace("'", "''").Replace("\"", "\\\"") + "\"')";
 

@@ -87,6 +87,8 @@ namespace SqlServerOnSqlite
 						+ Quote(SchemaOf(c.Object)) + "." + Quote(c.Index.Value)));
 				case DropTableStatement drop:
 					return drop.Objects.Select(o => Sql(() => "DROP TABLE " + (drop.IsIfExists ? "IF EXISTS " : string.Empty) + R(o)));
+				case CreateViewStatement or CreateOrAlterViewStatement:
+					return CreateView((ViewStatementBody)statement);
 				case CreateFunctionStatement or CreateProcedureStatement or CreateTypeTableStatement:
 					return new[] { SaveModule(statement, "INSERT INTO main.sys_modules VALUES (@__schema, @__name, @__type, @__definition, getdate(), getdate())", null) };
 				case AlterFunctionStatement or AlterProcedureStatement:
@@ -402,6 +404,31 @@ namespace SqlServerOnSqlite
 			foreach (var index in create.Definition.Indexes)
 				steps.Add(Sql(() => "CREATE " + (index.Unique ? "UNIQUE " : string.Empty) + "INDEX " + Quote(SchemaOf(name)) + "." + Quote(index.Name.Value) + " ON " + Quote(name.BaseIdentifier.Value)
 					+ " (" + string.Join(", ", index.Columns.Select(c => Quote(c.Column.MultiPartIdentifier.Identifiers.Last().Value))) + ")"));
+			return steps;
+		}
+
+		/// <summary>
+		/// CREATE VIEW (CREATE OR ALTER VIEW drops the one there first): a view of an attached schema's
+		/// file names its tables without their schema, as SQLite finds them in that file.
+		/// </summary>
+		private IEnumerable<Step> CreateView(ViewStatementBody view)
+		{
+			var steps = new List<Step>();
+			if (view is CreateOrAlterViewStatement)
+				steps.Add(Sql(() => "DROP VIEW IF EXISTS " + R(view.SchemaObjectName)));
+			steps.Add(Sql(() =>
+			{
+				string name = R(view.SchemaObjectName);
+				_viewSchema = SchemaOf(view.SchemaObjectName);
+				try
+				{
+					return "CREATE VIEW " + name + " AS " + Select(view.SelectStatement);
+				}
+				finally
+				{
+					_viewSchema = null;
+				}
+			}));
 			return steps;
 		}
 

@@ -23,6 +23,8 @@ namespace SqlServerOnSqlite
 		private readonly Dictionary<string, List<string>> _applyColumns = new Dictionary<string, List<string>>(StringComparer.OrdinalIgnoreCase);
 		private readonly Dictionary<QuerySpecification, string> _extraColumns = new Dictionary<QuerySpecification, string>();
 		private HashSet<string> _variables = new HashSet<string>(StringComparer.Ordinal);
+		/// <summary>The schema of the view being created, whose tables are named without it.</summary>
+		private string _viewSchema;
 
 		public Renderer(TranslationContext context, TSqlFragment root, IReadOnlyDictionary<string, Argument> arguments)
 		{
@@ -197,7 +199,7 @@ namespace SqlServerOnSqlite
 				case SelectSetVariable:
 					return true;
 				case ColumnReferenceExpression column:
-					return ApplyColumn(column.MultiPartIdentifier) != null;
+					return ApplyColumn(column.MultiPartIdentifier) != null || IsFunctionColumn(column.MultiPartIdentifier);
 				case SelectStarExpression star:
 					return star.Qualifier != null && _applyColumns.ContainsKey(star.Qualifier.Identifiers.Last().Value);
 				case BinaryExpression binary:
@@ -242,6 +244,8 @@ namespace SqlServerOnSqlite
 					if (variable.AssignmentKind != AssignmentKind.Equals)
 						throw NotSupported("compound assignment in SELECT");
 					return R(variable.Expression);
+				case ColumnReferenceExpression column when IsFunctionColumn(column.MultiPartIdentifier):
+					return Quote(column.MultiPartIdentifier.Identifiers[1].Value) + "." + Quote(column.MultiPartIdentifier.Identifiers[2].Value);
 				case ColumnReferenceExpression column:
 					return JsonColumn(column.MultiPartIdentifier.Identifiers[column.MultiPartIdentifier.Count - 2].Value, column.MultiPartIdentifier.Identifiers.Last().Value)
 						+ (column.Collation != null ? " COLLATE " + Collation(column.Collation.Value) : string.Empty);
@@ -285,7 +289,7 @@ namespace SqlServerOnSqlite
 		/// <summary>
 		/// A table's name: a #temporary table is in SQLite's temp schema, the catalog views
 		/// (sys.*, INFORMATION_SCHEMA.*) are temporary views, a name with no schema or dbo is
-		/// looked up in the attached schemas.
+		/// looked up in the attached schemas; a view's own schema is not named inside it.
 		/// </summary>
 		private string TableName(SchemaObjectName name)
 		{
@@ -297,6 +301,8 @@ namespace SqlServerOnSqlite
 				return Quote(baseName);
 			if (schema.Equals("sys", StringComparison.OrdinalIgnoreCase) || schema.Equals("INFORMATION_SCHEMA", StringComparison.OrdinalIgnoreCase))
 				return "temp." + Quote(schema + "." + baseName);
+			if (schema.Equals(_viewSchema, StringComparison.OrdinalIgnoreCase))
+				return Quote(baseName);
 			return Quote(schema.ToLowerInvariant()) + "." + Quote(baseName);
 		}
 

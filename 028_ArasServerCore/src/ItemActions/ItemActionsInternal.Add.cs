@@ -205,6 +205,10 @@ namespace Aras.Server.Core
 			{
 				AddRelationshipProperties(values);
 			}
+			else if (itemType.Name == "Morphae")
+			{
+				CreatePolymorphicView((string)values["source_id"]);
+			}
 		}
 
 		/// <summary>The next value of the Sequence item with that id.</summary>

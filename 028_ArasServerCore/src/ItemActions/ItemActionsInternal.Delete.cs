@@ -103,6 +103,15 @@ namespace Aras.Server.Core
 			{
 				RaiseEvent(itemType, itemDom, "onAfterDelete", EventSpecificData.OnAfterDelete, null);
 			}
+
+			if (itemType.Name == "Morphae")
+			{
+				foreach (string polymorphicId in rows.Select(r => Text(r, "source_id")).Distinct())
+				{
+					_cache.ClearCachedItem("ItemType", new[] { polymorphicId });
+					CreatePolymorphicView(polymorphicId);
+				}
+			}
 		}
 
 		/// <summary>Deletes the items' relationships (each by its own delete), then their rows.</summary>

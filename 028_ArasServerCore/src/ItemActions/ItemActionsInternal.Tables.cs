@@ -104,6 +104,63 @@ namespace Aras.Server.Core
 			}
 		}
 
+		/// <summary>
+		/// The instance data of a polymorphic item type: the view of its sources' (Morphae) rows over its
+		/// properties, NULL where a source's table lacks one; made anew, with its secured function, when
+		/// its Morphae change. A source without a table adds no rows; with none the view has none.
+		/// </summary>
+		private void CreatePolymorphicView(string itemTypeId)
+		{
+			var parameters = new InnovatorDBCommandParameterCollection
+			{
+				{ "@id", InnovatorDataType.Id, itemTypeId }, { "@implementation_type", InnovatorDataType.String, "polymorphic" }, { "@schema", InnovatorDataType.String, "innovator" },
+			};
+			string view;
+			using (var rs = Db.ExecuteSelectCommand("SELECT [INSTANCE_DATA] FROM [innovator].[ITEMTYPE] WHERE [ID]=@id AND [IMPLEMENTATION_TYPE]=@implementation_type", parameters))
+			{
+				view = rs.Eof ? null : rs.GetValue<string>("INSTANCE_DATA");
+			}
+
+			if (string.IsNullOrEmpty(view))
+			{
+				return;
+			}
+
+			var properties = new List<string>();
+			using (var rs = Db.ExecuteSelectCommand("SELECT [NAME], [DATA_TYPE] FROM [innovator].[PROPERTY] WHERE [SOURCE_ID]=@id ORDER BY [NAME]", parameters))
+			{
+				for (; !rs.Eof; rs.MoveNext())
+				{
+					if (DataTypesConverter.StringToInnDataTypes(rs.GetValue<string>("DATA_TYPE")) is not (InnovatorDataType.Foreign or InnovatorDataType.Federated))
+					{
+						properties.Add(rs.GetValue<string>("NAME"));
+					}
+				}
+			}
+
+			var sources = new List<(string Table, HashSet<string> Columns)>();
+			using (var rs = Db.ExecuteSelectCommand("SELECT it.[INSTANCE_DATA], c.[COLUMN_NAME] FROM [innovator].[MORPHAE] m JOIN [innovator].[ITEMTYPE] it ON it.[ID]=m.[RELATED_ID]"
+				+ " JOIN [INFORMATION_SCHEMA].[COLUMNS] c ON c.[TABLE_SCHEMA]=@schema AND c.[TABLE_NAME]=it.[INSTANCE_DATA] WHERE m.[SOURCE_ID]=@id ORDER BY it.[INSTANCE_DATA]", parameters))
+			{
+				for (; !rs.Eof; rs.MoveNext())
+				{
+					string table = rs.GetValue<string>("INSTANCE_DATA");
+					if (sources.Count == 0 || !string.Equals(sources[^1].Table, table, StringComparison.OrdinalIgnoreCase))
+					{
+						sources.Add((table, new HashSet<string>(StringComparer.OrdinalIgnoreCase)));
+					}
+
+					sources[^1].Columns.Add(rs.GetValue<string>("COLUMN_NAME"));
+				}
+			}
+
+			string Branch(HashSet<string> columns) => "SELECT " + string.Join(", ", properties.Select(p => (columns.Contains(p) ? Db.QuoteName(p) : "NULL") + " AS " + Db.QuoteName(p)));
+			string select = sources.Count == 0 ? Branch(new HashSet<string>()) + " WHERE 1=0"
+				: string.Join(" UNION ALL ", sources.Select(source => Branch(source.Columns) + " FROM " + Db.GetTableName(source.Table)));
+			Db.ExecuteSQL("CREATE OR ALTER VIEW " + Db.GetTableName(view) + " AS " + select);
+			RegenerateSecuredFunction(itemTypeId);
+		}
+
 		/// <summary>Makes (or remakes) the secured function of the item type through which its rows are read.</summary>
 		private void RegenerateSecuredFunction(string itemTypeId)
 		{

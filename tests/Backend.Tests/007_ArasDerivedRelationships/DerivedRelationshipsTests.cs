@@ -14,9 +14,9 @@ namespace Backend.Tests.DerivedRelationships
     [Collection(nameof(InnovatorServerHost))]
     public class DerivedRelationshipsTests
     {
-        private const string Family = "F0000000000000000000000000000001";
+        internal const string Family = "F0000000000000000000000000000001";
         private const string Definition = "D0000000000000000000000000000001";
-        private const string Relationship = "E0000000000000000000000000000001";
+        internal const string Relationship = "E0000000000000000000000000000001";
         private const string Bolt = "A0000000000000000000000000000004";
 
         internal static async Task<XmlElement> Apply(InnovatorServerHost server, string aml)
@@ -30,7 +30,7 @@ namespace Backend.Tests.DerivedRelationships
         /// The persistent family "Part uses Part", made through AML (it starts Preliminary): from a part (P) through its BOM
         /// lines (B) to the parts they point at (C).
         /// </summary>
-        private static async Task AddFamily(InnovatorServerHost server)
+        internal static async Task AddFamily(InnovatorServerHost server)
         {
             await Apply(server, $"<Item type='qry_QueryDefinition' action='add' id='{Definition}'><name>Part uses Part</name><Relationships>{QueryBuilderTests.AddedBomDefinition()}</Relationships></Item>"
                 + $"<Item type='dr_Relationship' action='add' id='{Relationship}'><name>Part uses Part</name><departure_itemtype_id>{QueryBuilderTests.Part}</departure_itemtype_id><destination_itemtype_id>{QueryBuilderTests.Part}</destination_itemtype_id></Item>");
