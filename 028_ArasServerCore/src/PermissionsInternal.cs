@@ -695,8 +695,7 @@ namespace Aras.Server.Core
         {
           var indexParam = "@index_" + i.ToString();
           parameters.Add(indexParam, InnovatorDataType.Integer, i);
-          // Only types flagged UseSrcAccess are included. With none flagged, the UNION ALL list is
-          // empty, and the SQL is built with an empty FROM subquery.
+          // Only types flagged UseSrcAccess are included.
           relshipTableQueresList.Add(" SELECT [ID], \r\n" + //<- Select all Relationship Item IDs
                 "[SOURCE_ID], \r\n" + //<- Select all Source IDs of each Relationship Item
                 indexParam + " AS relship_idx \r\n" + //<- Constant parameter added for SQL select, indexParam contains
@@ -704,6 +703,9 @@ namespace Aras.Server.Core
                 "FROM " + _transactionManager.InnovatorDatabase.GetTableName(rsType.InstanceData));
         }
       }
+
+      // With none flagged there are no rows to select.
+      if (relshipTableQueresList.Count == 0) return rsItemsList;
 
       var sql = "SELECT a.id, \r\n" + //Select from SQL sub-query
         "a.relship_idx \r\n" + //Selects already added constant parameter

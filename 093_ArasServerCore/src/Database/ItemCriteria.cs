@@ -16,7 +16,8 @@ namespace Aras.Server.Core
 
 	/// <summary>
 	/// A condition that a column holds one of the given ids, as SQL text with one parameter per id,
-	/// or the where clause of a request item.
+	/// or the where clause of a request item. Without a column, the one id's parameter to compare a
+	/// column with, or the rows of the ids (a column ID) to join as a row source (SqlClause).
 	/// </summary>
 	public class ItemCriteria
 	{
@@ -38,7 +39,7 @@ namespace Aras.Server.Core
 			}
 			_columnName = columnName;
 			_ids = ids;
-			CriteriaType = ItemCriteriaType.IdList;
+			CriteriaType = columnName == null && ids.Count > 1 ? ItemCriteriaType.SqlClause : ItemCriteriaType.IdList;
 			CriteriaValue = string.Join(",", ids);
 		}
 
@@ -76,6 +77,8 @@ namespace Aras.Server.Core
 				var names = new List<string>();
 				for (int i = 0; i < _ids.Count; i++)
 					names.Add(ParamName + i.ToString(CultureInfo.InvariantCulture));
+				if (_columnName == null)
+					return names.Count == 1 ? names[0] : "(SELECT " + string.Join(" AS ID UNION ALL SELECT ", names) + " AS ID)";
 				return _columnName + " IN (" + string.Join(",", names) + ")";
 			}
 		}

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Xml;
 using Backend.Tests.ArasServerCore;
 using Backend.Tests.Support;
@@ -139,6 +140,91 @@ namespace Backend.Tests.Lifecycle
 
             var states = next.SelectNodes("//Result/Item[@type='Life Cycle Transition']/to_state/Item/name");
             Assert.Equal("Released", Assert.Single(states.Cast<XmlNode>()).InnerText);
+        }
+    }
+
+    /// <summary>
+    /// Promotion into a state that sets a permission or the behavior of the relationships, each on a
+    /// server of its own with jane and Part's map Preliminary -> Released (World), added through AML.
+    /// </summary>
+    [Collection(nameof(InnovatorServerHost))]
+    public class PromotionSettingsTests
+    {
+        private const string World = "A73B655731924CD0B027E4F4D5FCC0A9";
+        private const string PartType = "0F6DEEDFCD199E4935060C92FE7AE12C";
+        private const string Editing = "C0000000000000000000000000000001", Reading = "C0000000000000000000000000000002";
+
+        private static Task<XmlDocument> Apply(InnovatorServerHost server, string aml, string user = "admin") => server.SendSoapAsync("ApplyAML", "<AML>" + aml + "</AML>", user);
+
+        private static string Fault(XmlDocument answer) => answer.SelectSingleNode("//faultstring")?.InnerText;
+
+        private static async Task<XmlElement> Item(InnovatorServerHost server, string aml, string user = "admin")
+        {
+            var answer = await Apply(server, aml, user);
+            Assert.True(Fault(answer) == null, Fault(answer));
+            return (XmlElement)answer.SelectSingleNode("//Result/Item");
+        }
+
+        /// <summary>The server, its Released holding the given settings, and the permissions Editing and Reading (World's).</summary>
+        private static async Task<InnovatorServerHost> Server(string released)
+        {
+            var server = new InnovatorServerHost(builder =>
+            {
+                InnovatorServerHost.PassFrameworkLicence(builder);
+                PassingLicences.Register(builder, "Aras.ConcurrentUser");
+            });
+            await SignInTests.AddJane(server);
+            await Item(server, $"<Item type='Permission' action='add' id='{Editing}'><name>Editing</name><Relationships><Item type='Access' action='add'><related_id>{World}</related_id><can_get>1</can_get><can_update>1</can_update></Item></Relationships></Item>");
+            await Item(server, $"<Item type='Permission' action='add' id='{Reading}'><name>Reading</name><Relationships><Item type='Access' action='add'><related_id>{World}</related_id><can_get>1</can_get></Item></Relationships></Item>");
+            var map = await Item(server, "<Item type='Life Cycle Map' action='add'><name>Parts</name><Relationships>"
+                + "<Item type='Life Cycle State' action='add' id='E0000000000000000000000000000001'><name>Preliminary</name></Item>"
+                + "<Item type='Life Cycle State' action='add' id='E0000000000000000000000000000002'><name>Released</name>" + released + "</Item>"
+                + $"<Item type='Life Cycle Transition' action='add'><from_state>E0000000000000000000000000000001</from_state><to_state>E0000000000000000000000000000002</to_state><role>{World}</role></Item>"
+                + "</Relationships></Item>");
+            await Item(server, $"<Item type='Life Cycle Map' action='edit' id='{map.GetAttribute("id")}'><start_state>E0000000000000000000000000000001</start_state></Item>");
+            await Item(server, $"<Item type='ItemType Life Cycle' action='add'><source_id>{PartType}</source_id><related_id>{map.GetAttribute("id")}</related_id></Item>");
+            return server;
+        }
+
+        /// <summary>A part, readable and editable by World, with a BOM line of the behavior float; answers its id.</summary>
+        private static async Task<string> AddPart(InnovatorServerHost server, string number, string relationships = "") =>
+            (await Item(server, $"<Item type='Part' action='add'><item_number>{number}</item_number><permission_id>{Editing}</permission_id><Relationships>"
+                + $"<Item type='Part BOM' action='add'><behavior>float</behavior><related_id><Item type='Part' action='add'><item_number>{number}-1</item_number></Item></related_id></Item>"
+                + relationships + "</Relationships></Item>")).GetAttribute("id");
+
+        [Fact]
+        public async Task Promote_ToAStateWithAPermission_GivesItThePartAndTheRowsThatUseThePartsAccess_SoAUserWhoEditedThePartNoLongerMay()
+        {
+            using var server = await Server($"<state_permission_id>{Reading}</state_permission_id>");
+            // The edit answers the part's current generation.
+            string id = (await Item(server, $"<Item type='Part' action='edit' id='{await AddPart(server, "PS-1")}'><name>edited</name></Item>", "jane")).GetAttribute("id");
+
+            var promoted = await Apply(server, $"<Item type='Part' action='promoteItem' id='{id}'><state>Released</state></Item>");
+            // Then with a relationship type of Part that uses its source's access.
+            string note = (await Item(server, "<Item type='ItemType' action='add'><name>Part Note</name><is_relationship>1</is_relationship><use_src_access>1</use_src_access></Item>")).GetAttribute("id");
+            await Item(server, $"<Item type='RelationshipType' action='add'><name>Part Note</name><source_id>{PartType}</source_id><relationship_id>{note}</relationship_id></Item>");
+            string noted = await AddPart(server, "PS-2", "<Item type='Part Note' action='add'/>");
+            var promotedNoted = await Apply(server, $"<Item type='Part' action='promoteItem' id='{noted}'><state>Released</state></Item>");
+
+            Assert.True(Fault(promoted) == null, Fault(promoted));
+            var part = await Item(server, $"<Item type='Part' action='get' id='{id}' select='state,permission_id'/>", "jane");
+            Assert.Equal(("Released", Reading), (part.SelectSingleNode("state").InnerText, part.SelectSingleNode("permission_id").InnerText));
+            Assert.Equal($"You have no Update permission on the Part items {id}.", Fault(await Apply(server, $"<Item type='Part' action='edit' id='{id}'><name>again</name></Item>", "jane")));
+            Assert.True(Fault(promotedNoted) == null, Fault(promotedNoted));
+            Assert.Equal(Reading, (await Item(server, $"<Item type='Part Note' action='get' select='permission_id'><source_id>{noted}</source_id></Item>")).SelectSingleNode("permission_id").InnerText);
+        }
+
+        [Fact]
+        public async Task Promote_OfTwoPartsAtOnce_ToAStateWithAnItemBehavior_GivesBothTheirBomLinesThatBehavior()
+        {
+            using var server = await Server("<item_behavior>fixed</item_behavior>");
+            string first = await AddPart(server, "PS-3"), second = await AddPart(server, "PS-4");
+
+            var promoted = await Apply(server, $"<Item type='Part' action='promoteItem' idlist='{first},{second}'><state>Released</state></Item>");
+
+            Assert.True(Fault(promoted) == null, Fault(promoted));
+            var lines = await Apply(server, "<Item type='Part BOM' action='get' select='behavior'/>");
+            Assert.Equal(new[] { "fixed", "fixed" }, lines.SelectNodes("//Result/Item/behavior").Cast<XmlNode>().Select(n => n.InnerText));
         }
     }
 }
