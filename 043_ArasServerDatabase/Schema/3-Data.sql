@@ -666,7 +666,8 @@ INSERT INTO [innovator].[VALUE] ([ID], [SOURCE_ID], [VALUE], [LABEL], [SORT_ORDE
 	('9B1E0C52D4A84F6B8E2C7A31F05D6E44', '9B1E0C52D4A84F6B8E2C7A31F05D6E40', N'hard_fixed', N'hard_fixed', 4, '9B1E0C52D4A84F6B8E2C7A31F05D6E44', GETDATE(), 'D68C7DF86C60B72BC4B739644881A3B6', '5DCBFD23621BF68173B5FCFD4D04727C', '1', 1, 'A', '0', '0', '0', '4749E8145DEED6D32BDD7AF17548FB92');
 GO
 
--- The relationship item types' properties: source and related point at the relationship type's ends.
+-- The relationship item types' properties: source and related point at the relationship type's ends. The
+-- workflow's tasks and variables relate nothing, yet 070 copies their related_id with them.
 INSERT INTO [innovator].[PROPERTY] ([ID], [SOURCE_ID], [KEYED_NAME], [NAME], [LABEL], [DATA_TYPE], [DATA_SOURCE], [STORED_LENGTH], [SORT_ORDER], [IS_REQUIRED], [IS_KEYED], [IS_HIDDEN], [IS_HIDDEN2], [READONLY], [IS_FEDERATED], [IS_DISCOVERABLE], [CONFIG_ID], [CREATED_ON], [CREATED_BY_ID], [PERMISSION_ID], [IS_CURRENT], [GENERATION], [MAJOR_REV], [IS_RELEASED], [NOT_LOCKABLE], [NEW_VERSION], [ITEMTYPE])
 SELECT REPLACE(CONVERT(CHAR(36), NEWID()), '-', ''), it.[ID], p.[NAME], p.[NAME], p.[NAME], p.[DATA_TYPE],
 	CASE p.[NAME] WHEN 'source_id' THEN rt.[SOURCE_ID] WHEN 'related_id' THEN rt.[RELATED_ID] WHEN 'behavior' THEN '9B1E0C52D4A84F6B8E2C7A31F05D6E40' END, p.[STORED_LENGTH], p.[SORT_ORDER], '0', '0', '0', '0', '0', '0', '0', REPLACE(CONVERT(CHAR(36), NEWID()), '-', ''), GETDATE(), 'D68C7DF86C60B72BC4B739644881A3B6', '5DCBFD23621BF68173B5FCFD4D04727C', '1', 1, 'A', '0', '0', '0', 'CFE69AE150136BBC8D035FD9DD1AFC54'
@@ -678,7 +679,8 @@ CROSS JOIN (VALUES
 	(N'sort_order', N'integer', NULL, 3),
 	(N'behavior', N'list', 64, 4)
 ) AS p([NAME], [DATA_TYPE], [STORED_LENGTH], [SORT_ORDER])
-WHERE it.[IS_RELATIONSHIP] = '1' AND (p.[NAME] <> 'related_id' OR rt.[RELATED_ID] IS NOT NULL);
+WHERE it.[IS_RELATIONSHIP] = '1' AND (p.[NAME] <> 'related_id' OR rt.[RELATED_ID] IS NOT NULL
+	OR it.[NAME] IN (N'Workflow Map Variable', N'Activity Template Task', N'Activity Template Variable', N'Activity Task', N'Activity Variable'));
 GO
 
 -- Each item type's own properties.
@@ -1108,6 +1110,7 @@ FROM (VALUES
 	(N'Activity Task Value', N'task', N'item', N'Activity Task', 32, 1),
 	(N'Activity Task Value', N'completed_by', N'item', N'User', 32, 2),
 	(N'Activity Task Value', N'completed_on', N'date', NULL, NULL, 3),
+	(N'Activity Task Value', N'comments', N'text', NULL, NULL, 4),
 	(N'Activity Variable', N'name', N'string', NULL, 64, 1),
 	(N'Activity Variable', N'label', N'string', NULL, 64, 2),
 	(N'Activity Variable', N'data_type', N'string', NULL, 32, 3),
@@ -1942,12 +1945,14 @@ FROM [innovator].[ITEMTYPE] it
 JOIN [innovator].[LIFE_CYCLE_MAP] lcm ON lcm.[NAME] = it.[NAME]
 WHERE it.[NAME] IN (N'Workflow Process', N'Activity');
 GO
--- Adding an item whose type has a default workflow adds its process, activities, paths, assignments
--- and Workflow relationship as the user who adds the item (070): everyone may add those.
+-- Adding an item whose type has a default workflow adds its process, activities, paths, assignments,
+-- tasks, variables (and the assignments' task and variable values) and Workflow relationship as the
+-- user who adds the item (070): everyone may add those.
 INSERT INTO [innovator].[CAN_ADD] ([ID], [SOURCE_ID], [RELATED_ID], [CAN_ADD], [SORT_ORDER], [CONFIG_ID], [CREATED_ON], [CREATED_BY_ID], [PERMISSION_ID], [IS_CURRENT], [GENERATION], [MAJOR_REV], [IS_RELEASED], [NOT_LOCKABLE], [NEW_VERSION], [ITEMTYPE])
 SELECT REPLACE(CONVERT(CHAR(36), NEWID()), '-', ''), it.[ID], 'A73B655731924CD0B027E4F4D5FCC0A9', '1', 2, REPLACE(CONVERT(CHAR(36), NEWID()), '-', ''), GETDATE(), 'D68C7DF86C60B72BC4B739644881A3B6', '5DCBFD23621BF68173B5FCFD4D04727C', '1', 1, 'A', '0', '0', '0', '530F2044F06654FBA3BF25D82C7A2EA6'
 FROM [innovator].[ITEMTYPE] it
-WHERE it.[NAME] IN (N'Workflow Process', N'Workflow Process Activity', N'Activity', N'Workflow Process Path', N'Activity Assignment', N'Workflow');
+WHERE it.[NAME] IN (N'Workflow Process', N'Workflow Process Activity', N'Activity', N'Workflow Process Path', N'Activity Assignment', N'Workflow',
+	N'Activity Task', N'Activity Variable', N'Workflow Process Variable', N'Activity Task Value', N'Activity Variable Value');
 GO
 -- The lifecycle of scheduled jobs (052), their item type's default: Inactive (the start), Activated
 -- when the agent's ProcessJob first runs it, Deactivated when no run remains; ProcessJob runs for

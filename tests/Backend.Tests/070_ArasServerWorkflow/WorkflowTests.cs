@@ -31,6 +31,9 @@ namespace Backend.Tests.Workflow
         private const string AdminPassword = "21232f297a57a5a743894a0e4a801fc3";
         private const string SystemPermission = "5DCBFD23621BF68173B5FCFD4D04727C";
 
+        private const string TaskAndVariable = "<Item type='Activity Template Task' action='add'><description>Check the drawing</description><sequence>1</sequence><is_required>1</is_required></Item>"
+            + "<Item type='Activity Template Variable' action='add'><name>approved</name><label>Approved</label><data_type>Boolean</data_type><default_value>0</default_value></Item>";
+
         private static Task<XmlDocument> Apply(InnovatorServerHost server, string aml, string user = "admin") => server.SendSoapAsync("ApplyAML", "<AML>" + aml + "</AML>", user);
 
         private static async Task<XmlElement> Item(InnovatorServerHost server, string aml, string user = "admin")
@@ -48,10 +51,10 @@ namespace Backend.Tests.Workflow
             "<Item type='Workflow Map Path' action='add'><source_id>" + from + "</source_id><related_id>" + to + "</related_id><name>" + name + "</name><is_default>1</is_default></Item>";
 
         /// <summary>
-        /// The server with the map Review, Part's default workflow unless told otherwise, and ana, a
-        /// second user who is one of the Administrators.
+        /// The server with the map Review (with the Review's further relationships given), Part's
+        /// default workflow unless told otherwise, and ana, a second user who is one of the Administrators.
         /// </summary>
-        private static async Task<InnovatorServerHost> Server(bool defaultWorkflow = true)
+        private static async Task<InnovatorServerHost> Server(bool defaultWorkflow = true, string review = "")
         {
             var server = new InnovatorServerHost(InnovatorServerHost.PassFrameworkLicence);
             GetItemTests.Insert(server, "USER", ("ID", "D0000000000000000000000000000001"), ("LOGIN_NAME", "ana"), ("KEYED_NAME", "Ana"), ("LOGON_ENABLED", "1"), ("PERMISSION_ID", SystemPermission));
@@ -59,7 +62,7 @@ namespace Backend.Tests.Workflow
             GetItemTests.Insert(server, "ALIAS", ("ID", "D0000000000000000000000000000003"), ("SOURCE_ID", "D0000000000000000000000000000001"), ("RELATED_ID", Ana));
             GetItemTests.Insert(server, "MEMBER", ("ID", "D0000000000000000000000000000004"), ("SOURCE_ID", Administrators), ("RELATED_ID", Ana));
             GetItemTests.Insert(server, "MEMBER", ("ID", "D0000000000000000000000000000005"), ("SOURCE_ID", World), ("RELATED_ID", Ana));
-            await AddMap(server, Administrators);
+            await AddMap(server, Administrators, review);
             if (defaultWorkflow)
             {
                 await AllowMap(server);
@@ -69,11 +72,11 @@ namespace Backend.Tests.Workflow
         }
 
         /// <summary>The map Review, whose Review is assigned to the assignee.</summary>
-        private static async Task AddMap(InnovatorServerHost server, string assignee)
+        private static async Task AddMap(InnovatorServerHost server, string assignee, string review = "")
         {
             await Item(server, "<Item type='Workflow Map' action='add' id='" + Map + "'><name>Review</name><Relationships>"
                 + Template(Start, "Start", "<is_start>1</is_start><is_auto>1</is_auto>")
-                + Template(Review, "Review", "", "<Item type='Activity Template Assignment' action='add'><related_id>" + assignee + "</related_id><voting_weight>100</voting_weight><is_required>1</is_required></Item>")
+                + Template(Review, "Review", "", "<Item type='Activity Template Assignment' action='add'><related_id>" + assignee + "</related_id><voting_weight>100</voting_weight><is_required>1</is_required></Item>" + review)
                 + Template(End, "End", "<is_end>1</is_end>")
                 + "</Relationships></Item>");
             await Item(server, Path(Start, Review, "Go") + Path(Review, End, "Done"));
@@ -96,14 +99,14 @@ namespace Backend.Tests.Workflow
         /// A vote on the Review's assignment (of the assignee when given) along Done, or along Delegate
         /// to the identity delegateTo, as the user sends it, with the user's password when given.
         /// </summary>
-        private static async Task<XmlDocument> Vote(InnovatorServerHost server, string soapAction, string user = "admin", string password = null, string assignee = null, string delegateTo = null)
+        private static async Task<XmlDocument> Vote(InnovatorServerHost server, string soapAction, string user = "admin", string password = null, string assignee = null, string delegateTo = null, string tasksAndVariables = "<Tasks/><Variables/>")
         {
             var review = await Activity(server, "Review");
             string assignment = ((XmlElement)review.SelectSingleNode("Relationships/Item" + (assignee == null ? "" : "[related_id/Item/@id='" + assignee + "']"))).GetAttribute("id");
             var done = await Item(server, "<Item type='Workflow Process Path' action='get' select='name'><source_id>" + review.GetAttribute("id") + "</source_id></Item>");
             return await server.SendSoapAsync(soapAction, "<Item type='Activity' action='" + soapAction + "'><Activity>" + review.GetAttribute("id") + "</Activity>"
                 + "<ActivityAssignment>" + assignment + "</ActivityAssignment><Paths>" + (delegateTo == null ? "<Path id='" + done.GetAttribute("id") + "'>Done</Path>" : "<Path>Delegate</Path>") + "</Paths>"
-                + "<DelegateTo>" + (delegateTo ?? "0") + "</DelegateTo><Tasks/><Variables/><Authentication mode='" + (password == null ? "" : "password") + "'>" + password + "</Authentication>"
+                + "<DelegateTo>" + (delegateTo ?? "0") + "</DelegateTo>" + tasksAndVariables + "<Authentication mode='" + (password == null ? "" : "password") + "'>" + password + "</Authentication>"
                 + "<Comments>ok</Comments><Complete>1</Complete></Item>", user);
         }
 
@@ -144,10 +147,13 @@ namespace Backend.Tests.Workflow
             Assert.Equal("Administrators", Text(review, "Relationships/Item/related_id/@keyed_name"));
         }
 
-        [Fact]
-        public async Task AUserGivenCanAddOnPart_AddsAPart_WhoseProcessStarts_AndTheReviewAssignedToTheUserShowsInTheUsersInBasket()
+        /// <summary>
+        /// The server with jane, added through AML and given Can Add on Part, and the map Review (with the
+        /// Review's further relationships given) assigned to jane, Part's default workflow.
+        /// </summary>
+        private static async Task<InnovatorServerHost> JaneServer(string review = "")
         {
-            using var server = new InnovatorServerHost(builder =>
+            var server = new InnovatorServerHost(builder =>
             {
                 InnovatorServerHost.PassFrameworkLicence(builder);
                 PassingLicences.Register(builder, "Aras.ConcurrentUser");
@@ -155,8 +161,15 @@ namespace Backend.Tests.Workflow
             await SignInTests.AddJane(server);
             string jane = (await Item(server, "<Item type='Identity' action='get' select='id'><name>Jane</name></Item>")).GetAttribute("id");
             await Item(server, "<Item type='ItemType' action='edit' id='" + PartType + "'><Relationships><Item type='Can Add' action='add'><related_id>" + jane + "</related_id><can_add>1</can_add></Item></Relationships></Item>");
-            await AddMap(server, jane);
+            await AddMap(server, jane, review);
             await AllowMap(server);
+            return server;
+        }
+
+        [Fact]
+        public async Task AUserGivenCanAddOnPart_AddsAPart_WhoseProcessStarts_AndTheReviewAssignedToTheUserShowsInTheUsersInBasket()
+        {
+            using var server = await JaneServer();
 
             var part = await Item(server, "<Item type='Part' action='add'><item_number>P-1</item_number></Item>", "jane");
             var inBasket = await server.SendSoapAsync("GetAssignedTasks", "<params><workflowTasks>1</workflowTasks><projectTasks>0</projectTasks><actionTasks>0</actionTasks><inBasketViewMode>Active</inBasketViewMode></params>", "jane");
@@ -164,6 +177,40 @@ namespace Backend.Tests.Workflow
             Assert.Equal("Active", Text(await Process(server, part), "state"));
             Assert.Contains("<td><![CDATA[P-1]]></td><td><![CDATA[Review]]></td><td><![CDATA[Active]]></td>", Text(inBasket, "//Result/Item"));
             Assert.Contains("<td><![CDATA[Jane]]></td>", Text(inBasket, "//Result/Item"));
+        }
+
+        [Fact]
+        public async Task AUsersPartUnderAMapWithATaskAndAVariable_ShowsThemInTheUsersInBasket_AndTheVoteCompletingTheTaskAndSettingTheVariable_ClosesTheProcess()
+        {
+            using var server = await JaneServer(TaskAndVariable);
+            var part = await Item(server, "<Item type='Part' action='add'><item_number>P-1</item_number></Item>", "jane");
+
+            var inBasket = await server.SendSoapAsync("GetAssignedActivities", "<params><inBasketViewMode>Active</inBasketViewMode></params>", "jane");
+            var review = (XmlElement)inBasket.SelectSingleNode("//Result/Item[@type='Activity']");
+            string task = ((XmlElement)review.SelectSingleNode("Relationships/Item[@type='Activity Task']")).GetAttribute("id");
+            string variable = ((XmlElement)review.SelectSingleNode("Relationships/Item[@type='Activity Variable']")).GetAttribute("id");
+            var vote = await Vote(server, "EvaluateActivity", "jane", tasksAndVariables: "<Tasks><Task id='" + task + "' completed='1'/></Tasks><Variables><Variable id='" + variable + "'>1</Variable></Variables>");
+
+            Assert.Equal(("Check the drawing", "approved", task, "0"), (Text(review, "Relationships/Item[@type='Activity Task']/description"), Text(review, "Relationships/Item[@type='Activity Variable']/name"),
+                Text(review, "Relationships/Item/Relationships/Item[@type='Activity Task Value']/task"), Text(review, "Relationships/Item/Relationships/Item[@type='Activity Variable Value']/value")));
+            Assert.Null(Text(vote, "//faultstring"));
+            var values = await Item(server, "<Item type='Activity Assignment' action='get' select='id'><Relationships><Item type='Activity Task Value' action='get' select='completed_by'/><Item type='Activity Variable Value' action='get' select='value'/></Relationships></Item>");
+            string janeUser = (await Item(server, "<Item type='User' action='get' select='id'><login_name>jane</login_name></Item>")).GetAttribute("id");
+            Assert.Equal((janeUser, "1"), (Text(values, "Relationships/Item[@type='Activity Task Value']/completed_by"), Text(values, "Relationships/Item[@type='Activity Variable Value']/value")));
+            Assert.Equal("Closed", Text(await Activity(server, "Review"), "state"));
+            Assert.Equal("Closed", Text(await Process(server, part), "state"));
+        }
+
+        [Fact]
+        public async Task AVoteLeavingTheRequiredTaskOfTheReviewOpen_IsRefused_AndTheReviewStaysActive()
+        {
+            using var server = await Server(review: TaskAndVariable);
+            await AddPart(server);
+
+            var vote = await Vote(server, "EvaluateActivity");
+
+            Assert.Equal("The required tasks of the activity are not complete.", Text(vote, "//faultstring"));
+            Assert.Equal("Active", Text(await Activity(server, "Review"), "state"));
         }
 
         [Fact]

@@ -5,6 +5,8 @@ using Aras.Server.Workflow.Abstractions.Internal.Activities.Activation.Assignmen
 using Aras.Server.Workflow.Abstractions.Internal.Activities.Activation.Assignments.Creation;
 using Aras.Server.Workflow.Abstractions.Internal.Activities.Escalation;
 using Aras.Mediator;
+using Aras.Server.Core;
+using Aras.Server.Core.Abstractions.Internal;
 
 namespace Aras.Server.Workflow.Activities.Activation.Assignments
 {
@@ -13,10 +15,14 @@ namespace Aras.Server.Workflow.Activities.Activation.Assignments
     : IActionHandler<CreateAssignments>
   {
     private readonly IActionProcessor _actionProcessor;
+    private readonly ICacheItemType _cacheItemType;
+    private readonly ISkipItemModule _skipItem;
 
-    public CreateAssignmentsHandler(IActionProcessor actionProcessor)
+    public CreateAssignmentsHandler(IActionProcessor actionProcessor, ICacheItemType cacheItemType, ISkipItemModule skipItem)
     {
       _actionProcessor = actionProcessor;
+      _cacheItemType = cacheItemType;
+      _skipItem = skipItem;
     }
 
     public void Invoke(CreateAssignments action)
@@ -37,6 +43,19 @@ namespace Aras.Server.Workflow.Activities.Activation.Assignments
       }
       else
       {
+        // The assignments copied with the activity get the values of its tasks and variables now
+        // that these are stored, as an assignment added to the activity gets them.
+        foreach (var assignment in assignmentsToCreate)
+        {
+          var assignmentNode = BaseXml.CreateNewXMLDocument("<Item type='Activity Assignment' id='" + assignment.Id + "'/>").DocumentElement;
+          _actionProcessor.Process(new CopyRelationshipsFromTemplate(assignmentNode, activityThatWeWantToActivate.Id, _cacheItemType.GetItemType(CriteriaType.Name, "Activity Variable"), "Activity Variable Value", "variable"));
+          _actionProcessor.Process(new CopyRelationshipsFromTemplate(assignmentNode, activityThatWeWantToActivate.Id, _cacheItemType.GetItemType(CriteriaType.Name, "Activity Task"), "Activity Task Value", "task"));
+          var resultDom = BaseXml.CreateNewXMLDocument();
+          _skipItem.SkipItem(assignmentNode.OwnerDocument, resultDom);
+          if (Soap.HasAnyFault(resultDom))
+            throw new InnovatorServerException(resultDom);
+        }
+
         // Only assignments flagged for all members are split; all other assignments are left as
         // they are.
         foreach (var assignToSplit in assignmentsToCreate.Where(p => p.ForAllMembers))
