@@ -92,8 +92,9 @@ namespace Aras.Server.Core
 
 		/// <summary>
 		/// The conditions of the node's property elements joined by op (" AND " or " OR "); and, or
-		/// and not elements nest, Relationships and elements with isCriteria="0" are no conditions. A
-		/// property element holding an Item is met by the ids that item's get finds.
+		/// and not elements nest, elements with isCriteria="0" are no conditions. A property element
+		/// holding an Item is met by the ids that item's get finds; a relationship item of Relationships
+		/// by the sources of the relationships its get finds.
 		/// </summary>
 		public string GetCondition(XmlNode node, string op, QueryDataInfo queryDataInfo, bool ignorePermissions, TwoSidePropertyNodeParser parser, ItemTypeInfo itemType)
 		{
@@ -113,9 +114,13 @@ namespace Aras.Server.Core
 					queryDataInfo.NotConditionsCount--;
 					condition = condition.Length == 0 ? condition : "NOT (" + condition + ")";
 				}
-				else if (name == "relationships" || child.GetAttribute("isCriteria") == "0")
+				else if (child.GetAttribute("isCriteria") == "0")
 				{
 					continue;
+				}
+				else if (name == "relationships")
+				{
+					condition = GetRelationshipsCondition(child, queryDataInfo, ignorePermissions, parser);
 				}
 				else
 				{
@@ -145,7 +150,9 @@ namespace Aras.Server.Core
 				ItemTypeInfo target = nested.HasAttribute("type") || nested.HasAttribute("typeId")
 					? _cacheItemType.GetItemType(nested)
 					: _cacheItemType.GetItemType(CriteriaType.Id, reference.PropertyInfo.DataSource);
-				var ids = ReadIds(new GetRequest(this, target, nested, ignorePermissions, 0, 0));
+				var ids = string.Equals(nested.GetAttribute("action"), "getxClassAndAllDescendants", StringComparison.OrdinalIgnoreCase)
+					? ReadIdsAndDescendants(target, nested, ignorePermissions)
+					: ReadIds(new GetRequest(this, target, nested, ignorePermissions, 0, 0));
 				return InList(queryDataInfo, builder.GetPropertyReference(Db, reference.TableReference, "in", null, queryDataInfo, ignorePermissions), ids);
 			}
 
@@ -165,11 +172,25 @@ namespace Aras.Server.Core
 					valueReference.TableReference, valueReference.PropertyInfo);
 		}
 
-		/// <summary>Whether a request item narrows what it gets: ids, a where clause or property conditions.</summary>
+		/// <summary>The items that hold a relationship the get of each relationship item with criteria finds.</summary>
+		private string GetRelationshipsCondition(XmlElement relationships, QueryDataInfo queryDataInfo, bool ignorePermissions, TwoSidePropertyNodeParser parser)
+		{
+			PropertyReference id = parser.GetPropertyReference(relationships.OwnerDocument.CreateElement("id"));
+			string column = id.PropertyInfo.GetSqlQueryBuilderInstance().GetPropertyReference(Db, id.TableReference, "in", null, queryDataInfo, ignorePermissions);
+			return string.Join(" AND ", relationships.ChildNodes.OfType<XmlElement>().Where(r => r.LocalName == "Item" && r.GetAttribute("isCriteria") != "0" && HasCriteria(r))
+				.Select(r => "(" + InList(queryDataInfo, column, ReadIds(new GetRequest(this, _cacheItemType.GetItemType(r), r, ignorePermissions, 0, 0), "source_id").Distinct()) + ")"));
+		}
+
+		/// <summary>
+		/// Whether a request item narrows what it gets: ids, a where clause, property conditions (a
+		/// nested Item's only when it has criteria) or relationship items with criteria.
+		/// </summary>
 		private static bool HasCriteria(XmlElement item)
 		{
 			return item.HasAttribute("id") || item.HasAttribute("idlist") || item.HasAttribute("where")
-				|| item.ChildNodes.OfType<XmlElement>().Any(c => c.LocalName != "Relationships" && c.GetAttribute("isCriteria") != "0");
+				|| item.ChildNodes.OfType<XmlElement>().Any(c => c.GetAttribute("isCriteria") != "0" && (c.LocalName == "Relationships"
+					? c.ChildNodes.OfType<XmlElement>().Any(r => r.GetAttribute("isCriteria") != "0" && HasCriteria(r))
+					: c.SelectSingleNode("Item") is not XmlElement nested || HasCriteria(nested)));
 		}
 
 		/// <summary>The column holds one of the ids, each sent as a parameter; no ids hold for no row.</summary>
@@ -331,15 +352,30 @@ namespace Aras.Server.Core
 				+ (fetch == null ? string.Empty : " FETCH NEXT " + fetch.Value.ToString(CultureInfo.InvariantCulture) + " ROWS ONLY");
 		}
 
-		/// <summary>The ids of the items the request gets.</summary>
-		private List<string> ReadIds(GetRequest request)
+		/// <summary>The ids (or the values of another id column) of the items the request gets.</summary>
+		private List<string> ReadIds(GetRequest request, string column = "id")
 		{
 			request.Columns.Clear();
-			request.Columns.Add(FindProperty(request.ItemType, "id"));
+			request.Columns.Add(FindProperty(request.ItemType, column));
 			request.Translations.Clear();
 			var queryDataInfo = BuildQuery(request, "can_get", null);
 			using var rows = Db.ExecuteSelectCommand(ComposeSelect(queryDataInfo, false, request), queryDataInfo.DbCommandParameters);
-			return rows.Enumerate().Select(r => r.GetValue<string>("id")).ToList();
+			return rows.Enumerate().Select(r => r.GetValue<string>(column)).ToList();
+		}
+
+		/// <summary>The ids of the items the request item gets and, at every depth, of the items whose parent is one of them.</summary>
+		private List<string> ReadIdsAndDescendants(ItemTypeInfo itemType, XmlElement item, bool ignorePermissions)
+		{
+			var ids = ReadIds(new GetRequest(this, itemType, item, ignorePermissions, 0, 0));
+			for (var level = ids; level.Count > 0; ids.AddRange(level))
+			{
+				var children = NewRequest(itemType.Name, null).DocumentElement;
+				var parents = (XmlElement)children.AppendChild(children.OwnerDocument.CreateElement("parent")).AppendChild(children.OwnerDocument.CreateElement("Item"));
+				parents.SetAttribute("idlist", string.Join(",", level));
+				level = ReadIds(new GetRequest(this, itemType, children, ignorePermissions, 0, 0)).Except(ids).ToList();
+			}
+
+			return ids;
 		}
 	}
 }

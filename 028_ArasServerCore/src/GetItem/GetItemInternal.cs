@@ -184,6 +184,29 @@ namespace Aras.Server.Core
 			}
 		}
 
+		/// <summary>
+		/// The getxClassAndAllDescendants action: the items (xClasses) the request gets and, at every
+		/// depth, those whose parent is one of them, read as a get of their ids.
+		/// </summary>
+		internal void GetItemAndAllDescendants(XmlDocument inDom, XmlDocument outDom)
+		{
+			try
+			{
+				XmlElement item = inDom.GetNotNullRequestItem(_errorLookup);
+				var ids = ReadIdsAndDescendants(_cacheItemType.GetItemType(item), item, IgnoresPermissions(true));
+				var get = BaseXml.CreateNewXMLDocument(item.CloneNode(false).OuterXml);
+				get.DocumentElement.RemoveAttribute("id");
+				get.DocumentElement.RemoveAttribute("where");
+				get.DocumentElement.SetAttribute("action", "get");
+				get.DocumentElement.SetAttribute("idlist", string.Join(",", ids));
+				GetItem(get, outDom, false);
+			}
+			catch (InnovatorServerException e)
+			{
+				e.ToSoapFault(outDom);
+			}
+		}
+
 		/// <summary>The onGet event's data: the get of the (possibly adjusted) request the method replaces.</summary>
 		private sealed class GetEventArgs : OnGetEventArgs
 		{

@@ -39,6 +39,56 @@ namespace Aras.Server.Core
 		}
 
 		/// <summary>
+		/// The copyAsNew action: the item the request names, read with its relationships, added anew
+		/// (as the user adds an item) with its properties but for the system ones the add sets, and its
+		/// relationships each with its own id. Answers the new item.
+		/// </summary>
+		internal void CopyAsNew(XmlDocument inDom, XmlDocument outDom)
+		{
+			Answer(outDom, () =>
+			{
+				XmlElement request = inDom.GetNotNullRequestItem(_errorLookup);
+				ItemTypeInfo itemType = _cacheItemType.GetItemType(request);
+				var get = BaseXml.CreateNewXMLDocument("<Item action='get'><Relationships/></Item>");
+				get.DocumentElement.SetAttribute("type", itemType.Name);
+				get.DocumentElement.SetAttribute("id", request.GetAttribute("id"));
+				foreach (RelationshipTypeInfo relationshipType in _cacheRelationshipType.GetRelTypesList(itemType.Id, false))
+				{
+					if (_cacheItemType.TryGetItemType(CriteriaType.Id, relationshipType.RelationshipId) is ItemTypeInfo relationshipItemType)
+					{
+						var relationship = (XmlElement)get.DocumentElement.FirstChild.AppendChild(get.CreateElement("Item"));
+						relationship.SetAttribute("type", relationshipItemType.Name);
+						relationship.SetAttribute("related_expand", "0");
+					}
+				}
+
+				var copy = (XmlElement)_getItem.GetItemWithPropertyConditions(get).GetResultNodeFromResponse().SelectSingleNode("Item");
+				AsNew(copy);
+				WriteAnswer(itemType, request, new[] { Add(copy, new AddItemInternal.AddItemImplementationAdditionalInfo()) }, outDom);
+			});
+		}
+
+		/// <summary>An item read made its add: its type and properties, but no id, system properties, keyed name or source; its relationships added with it.</summary>
+		private static void AsNew(XmlElement item)
+		{
+			foreach (XmlAttribute attribute in item.Attributes.Cast<XmlAttribute>().Where(a => a.Name != "type").ToList())
+			{
+				item.Attributes.Remove(attribute);
+			}
+
+			item.SetAttribute("action", "add");
+			foreach (XmlElement property in item.ChildNodes.OfType<XmlElement>().Where(e => SystemProperties.Contains(e.LocalName) || e.LocalName is "keyed_name" or "source_id").ToList())
+			{
+				item.RemoveChild(property);
+			}
+
+			foreach (XmlElement relationship in item.SelectNodes("Relationships/Item"))
+			{
+				AsNew(relationship);
+			}
+		}
+
+		/// <summary>
 		/// Adds the item (given an id when it has none, which its events read as its id property) once the user may add it: onBeforeAdd, the
 		/// row and its relationships (or the onAdd method in their place), onAfterAdd. Answers its id.
 		/// </summary>

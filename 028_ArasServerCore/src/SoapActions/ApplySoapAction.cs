@@ -97,7 +97,7 @@ namespace Aras.Server.Core.SoapActions
     /// <summary>
     /// Applies AML: each top-level Item by its action. The actions of the engine go to its
     /// contracts (get, also for an Item without action, add, create, edit, update and merge, delete, purge, skip) and to its lock,
-    /// unlock and version, a registered item action
+    /// unlock, version, copyAsNew and getxClassAndAllDescendants, a registered item action
     /// (promoteItem, getItemWhereUsed, ...) to its record, and any other to the server Method of
     /// that name. Several Items answer their results in one Result; the first fault ends the request,
     /// but an Item that finds nothing only adds nothing (its "no items" fault is the answer when
@@ -193,6 +193,12 @@ namespace Aras.Server.Core.SoapActions
                     break;
                 case "version":
                     _scope.Resolve<ItemActionsInternal>().VersionItem(inDom, outDom);
+                    break;
+                case "copyasnew":
+                    _scope.Resolve<ItemActionsInternal>().CopyAsNew(inDom, outDom);
+                    break;
+                case "getxclassandalldescendants":
+                    _scope.Resolve<GetItemInternal>().GetItemAndAllDescendants(inDom, outDom);
                     break;
                 default:
                     var itemAction = _actions.FindItemAction(action);

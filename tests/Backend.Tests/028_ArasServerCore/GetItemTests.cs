@@ -99,6 +99,31 @@ namespace Backend.Tests.ArasServerCore
         }
 
         [Fact]
+        public async Task Get_WithARelationshipItemOfCriteria_AnswersTheItemsHoldingSuchARelationship_UnlessItIsNoCriteria()
+        {
+            using var server = new InnovatorServerHost(InnovatorServerHost.PassFrameworkLicence);
+            await Apply(server, "<Item type='Part' action='add'><item_number>P-1</item_number><Relationships><Item type='Part BOM' action='add'><quantity>77</quantity>"
+                + "<related_id><Item type='Part' action='add'><item_number>P-2</item_number></Item></related_id></Item></Relationships></Item>"
+                + "<Item type='Part' action='add'><item_number>P-3</item_number><Relationships><Item type='Part BOM' action='add'><quantity>3</quantity>"
+                + "<related_id><Item type='Part'><item_number>P-2</item_number></Item></related_id></Item></Relationships></Item>");
+            string Bom(string line, string attributes = "") => "<Item type='Part' action='get' select='item_number' orderBy='item_number'><Relationships>"
+                + "<Item type='Part BOM' action='get'" + attributes + ">" + line + "</Item></Relationships></Item>";
+
+            var criteria = await Get(server, Bom("<quantity>77</quantity>"));
+            var noCriteria = await Get(server, Bom("<quantity>77</quantity>", " isCriteria='0'"));
+            var byRelated = await Get(server, Bom("<related_id><Item type='Part'><item_number>P-2</item_number></Item></related_id>"));
+            var relatedRead = await Get(server, Bom("<related_id><Item type='Part' select='name'/></related_id>"));
+            var none = await Apply(server, Bom("<quantity>99</quantity>"));
+
+            Assert.Equal(new[] { "P-1" }, Texts(criteria, "item_number"));
+            Assert.Equal(new[] { "77" }, Texts(criteria, "Relationships/Item/quantity"));
+            Assert.Equal(new[] { "P-1", "P-2", "P-3" }, Texts(noCriteria, "item_number"));
+            Assert.Equal(new[] { "P-1", "P-3" }, Texts(byRelated, "item_number"));
+            Assert.Equal(new[] { "P-1", "P-2", "P-3" }, Texts(relatedRead, "item_number"));
+            Assert.Equal("No items of type Part found.", none.SelectSingleNode("//faultstring")?.InnerText);
+        }
+
+        [Fact]
         public async Task Get_OfAMissingId_AnswersNoItemsFound_AWhereOfTwoStatementsIsRefused_AndAClientsInListHoldsValuesOnly()
         {
             using var server = ServerWithParts();

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -221,6 +222,41 @@ namespace Backend.Tests.ArasServerCore
             Assert.False(added.isError(), added.isError() ? added.getErrorString() : null);
             Assert.Equal(("P-500", Admin), (added.getProperty("keyed_name"), locked.getProperty("locked_by_id")));
             Assert.Equal("The signing certificate expires soon.", notices.GetValue<string>("TITLE"));
+        }
+
+        /// <summary>A part as 003's public API wraps an item.</summary>
+        private sealed class PartContext : Aras.CMF.PublicAPI.ItemContext
+        {
+            public PartContext() : base("Part")
+            {
+            }
+
+            public PartContext(Item item) : this() => Initialize(null, item);
+        }
+
+        [Fact]
+        public async Task CopyAsNew_ThroughThePublicApi_AddsANewPartOfThePropertiesAndBomLines_AndLeavesTheOriginal()
+        {
+            using var server = Server();
+            string id = (await AddWheel(server)).GetAttribute("id");
+            using var connection = new HttpServerConnection("http://localhost/InnovatorServer.aspx", new Token(server.CreateToken("Backend")), ProtocolType.Standard, null, null)
+            {
+                RequestSender = new TestServerSender(server),
+            };
+            var innovator = new Innovator(connection);
+            var part = new Aras.CMF.PublicAPI.ItemObjectContext(innovator).New<PartContext>(innovator.getItemById("Part", id));
+
+            var copy = Assert.Single(Aras.CMF.PublicAPI.ItemContextGroupOperations.Copy(new List<PartContext> { part }));
+            Task<XmlElement> Read(string partId) => Item(server, "<Item type='Part' action='get' select='item_number,name,config_id' id='" + partId
+                + "'><Relationships><Item type='Part BOM' action='get' select='quantity,related_id' related_expand='0'/></Relationships></Item>");
+            var original = await Read(id);
+            var copied = await Read(copy.ID);
+
+            Assert.NotEqual(id, copy.ID);
+            Assert.Equal(("P-100", "Wheel", copy.ID), (Property(copied, "item_number"), Property(copied, "name"), Property(copied, "config_id")));
+            Assert.Equal(("4", Property(original, "Relationships/Item/related_id")), (Property(copied, "Relationships/Item/quantity"), Property(copied, "Relationships/Item/related_id")));
+            Assert.NotEqual(((XmlElement)original.SelectSingleNode("Relationships/Item")).GetAttribute("id"), ((XmlElement)copied.SelectSingleNode("Relationships/Item")).GetAttribute("id"));
+            Assert.Equal((1, 1, id), (original.SelectNodes("Relationships/Item").Count, copied.SelectNodes("Relationships/Item").Count, Property(original, "config_id")));
         }
 
         private sealed class Token(string token) : ITokenProvider

@@ -156,6 +156,40 @@ namespace Backend.Tests.OData
             Assert.Equal(new[] { "P-5", "P-6" }, added["value"].Select(x => (string)x["item_number"]));
         }
 
+        /// <summary>
+        /// The classification tree Drives: Motors and, under it, Pumps; the relationship type Part_xClass (to xClass)
+        /// classifies M-1 as Motors, P-1 as Pumps; X-1 has no class.
+        /// </summary>
+        [Fact]
+        public async Task IsofXClass_AnswersThePartsOfTheClass_AndIsofXClassOrDescendants_AlsoThoseOfItsSubclasses()
+        {
+            using var server = new InnovatorServerHost(InnovatorServerHost.PassFrameworkLicence);
+            const string Motors = "C0000000000000000000000000000001";
+            string Classified(string number, string xClass) => $"<Item type='Part' action='add'><item_number>{number}</item_number>"
+                + (xClass == null ? "" : $"<Relationships><Item type='Part_xClass' action='add'><related_id>{xClass}</related_id></Item></Relationships>") + "</Item>";
+            var added = await server.SendSoapAsync("ApplyAML", "<AML><Item type='RelationshipType' action='add'><name>Part_xClass</name><source_id>0F6DEEDFCD199E4935060C92FE7AE12C</source_id>"
+                + "<related_id>903F54E4E13D41528A561CD01BAF31F6</related_id><relationship_id><Item type='ItemType' action='add'><name>Part_xClass</name><is_relationship>1</is_relationship>"
+                + $"<Relationships><Item type='Allowed Permission' action='add'><related_id>{SystemPermission}</related_id><is_default>1</is_default></Item></Relationships></Item></relationship_id></Item>"
+                + $"<Item type='xClassificationTree' action='add'><name>Drives</name><Relationships><Item type='xClass' action='add' id='{Motors}'><name>Motors</name></Item>"
+                + $"<Item type='xClass' action='add' id='C0000000000000000000000000000002'><name>Pumps</name><parent>{Motors}</parent></Item></Relationships></Item>"
+                + Classified("M-1", Motors) + Classified("P-1", "C0000000000000000000000000000002") + Classified("X-1", null) + "</AML>");
+            async Task<string[]> Numbers(string filter)
+            {
+                var request = new HttpRequestMessage(HttpMethod.Get, "/odata/Part?$select=item_number&$orderby=item_number&$filter=" + filter);
+                request.Headers.Add("Authorization", "Bearer " + server.CreateToken("Backend"));
+                var text = await (await server.Client.SendAsync(request)).Content.ReadAsStringAsync();
+                return JObject.Parse(text)["value"].Select(x => (string)x["item_number"]).ToArray();
+            }
+
+            var descendants = await server.SendSoapAsync("ApplyAML", "<AML><Item type='xClass' action='getxClassAndAllDescendants' select='name' orderBy='name'><name>Motors</name></Item></AML>");
+
+            Assert.Null(added.SelectSingleNode("//faultstring")?.InnerText);
+            Assert.Equal(new[] { "M-1" }, await Numbers("isof_xclass('Motors')"));
+            Assert.Equal(new[] { "M-1", "P-1" }, await Numbers("isof_xclassordescendants('Motors')"));
+            Assert.Equal(new[] { "P-1" }, await Numbers("isof_xclassordescendants('Pumps')"));
+            Assert.Equal(new[] { "Motors", "Pumps" }, descendants.SelectNodes("//Result/Item/name").Cast<System.Xml.XmlNode>().Select(n => n.InnerText));
+        }
+
         [Fact]
         public async Task BadQueryOptions_UnknownProperties_AndABodyOfAnotherMediaType_AreRefused()
         {

@@ -78,11 +78,12 @@ namespace Backend.Tests.Lorrelin
         }
 
         [Fact]
-        public async Task TheForumsOfAUser_AddedThroughAml_AreTheBookmarksOfItsIdentitiesAndTheForumsSharedWithThem_NotThoseOfOthers()
+        public async Task TheForumsOfAUser_AddedThroughAml_AreTheBookmarksOfItsIdentitiesAndTheForumsSharedWithThemForThemToView_NotThoseOfOthers()
         {
             using var server = Server();
             string Forum(string id, string type, string owner, string sharedWith = "") => $"<Item type='Forum' action='add' id='{id}'><forum_type>{type}</forum_type><owned_by_id>{owner}</owned_by_id>"
-                + (sharedWith.Length > 0 ? $"<Relationships><Item type='ForumSharedWith' action='add'><shared_with_id>{sharedWith}</shared_with_id></Item></Relationships>" : "") + "</Item>";
+                + (sharedWith.Length > 0 ? $"<Relationships><Item type='ForumSharedWith' action='add'><shared_with_id>{sharedWith}</shared_with_id></Item>"
+                    + $"<Item type='ForumMustViewBy' action='add'><must_view_id>{sharedWith}</must_view_id></Item></Relationships>" : "") + "</Item>";
             string jane = ((XmlElement)(await Apply(server, "<Item type='Identity' action='add'><name>Jane</name><is_alias>1</is_alias></Item>")).SelectSingleNode("//Result/Item")).GetAttribute("id");
             await Apply(server, Forum("A6500000000000000000000000000011", "MyBookmarks", AdminAlias) + Forum("A6500000000000000000000000000012", "Regular", AdminAlias, World)
                 + Forum("A6500000000000000000000000000013", "MyBookmarks", jane));
