@@ -128,25 +128,26 @@ namespace Backend.Tests.AgentService
         }
 
         /// <summary>
-        /// A message posted on a part that is in a forum two users must or want to view, sent to VCN_CreateLORRELINNotificationTask as
-        /// the client holds it, becomes a task of the shipped rule LORRELIN.Notification.Rule that the agent runs at once: its
-        /// OnBeforeConvert handler (ResolveTargetedUsers) resolves the forum's viewers into the task's target_users, and its OnConvert
-        /// handler (038's InvokeMethodOnConvert naming VCN_ProcessLORRELINNotifications) writes each one's in-app message and reports the
-        /// conversion completed, which ends the task. A user who views no forum of the part gets none.
+        /// A message that a user who is no administrator posts on a part that is in a forum two users must or want to view, visible to
+        /// them only, sent by him to VCN_CreateLORRELINNotificationTask as the client holds it, becomes a task of the shipped rule
+        /// LORRELIN.Notification.Rule (added as the Conversion Manager) that the agent runs at once: its OnBeforeConvert handler
+        /// (ResolveTargetedUsers) resolves the forum's viewers into the task's target_users, and its OnConvert handler (038's
+        /// InvokeMethodOnConvert naming VCN_ProcessLORRELINNotifications) writes each one's in-app message and reports the conversion
+        /// completed, which ends the task. The poster, who views no forum of the part, gets none.
         /// </summary>
         [Fact]
         public async Task AMessageOnAPartInAForum_IsNotifiedThroughTheAgent_ToEachOfTheForumsViewers()
         {
             string agentUrl = InnovatorServerHost.FreeLoopbackUrl();
             using var server = new ConverterServer(new Dictionary<string, string> { ["OperatingParameters:AgentServiceUrl"] = agentUrl },
-                builder => PassingLicences.Register(builder, "Aras.SecureSocial"));
+                builder => PassingLicences.Register(builder, "Aras.SecureSocial", "Aras.ConcurrentUser"));
             string serverUrl = server.Server.Client.BaseAddress.ToString();
             using var agent = AgentServiceTests.BuildAgent(serverUrl + "InnovatorServer.aspx", conversionCycles: "<cycle DB='Backend' User='admin' Interval='600000' MaxBatch='1'/>",
                 agentUrl: agentUrl, certificate: server.Server.SigningCertificate);
             await agent.StartAsync();
 
             // The administrator's data: three users, each with its alias identity and in-app notifications only on; a part in a forum
-            // that the first must view and the second wants to view; the message on the part.
+            // that the first must view and the second wants to view. The third posts the message on the part, visible to the two.
             var innovator = new Innovator(await Task.Run(server.Connect));
             string User(string name, string alias) => innovator.applyAML($"<AML><Item type='User' action='add'><login_name>{name}</login_name><logon_enabled>1</logon_enabled><Relationships><Item type='Alias' action='add'>"
                 + $"<related_id><Item type='Identity' action='add' id='{alias}'><name>{name}</name><is_alias>1</is_alias></Item></related_id></Item></Relationships></Item>"
@@ -158,25 +159,26 @@ namespace Backend.Tests.AgentService
             var part = innovator.applyAML("<AML><Item type='Part' action='add'><item_number>P-65</item_number></Item></AML>");
             var forum = innovator.applyAML($"<AML><Item type='Forum' action='add'><forum_type>Regular</forum_type><Relationships><Item type='ForumItem' action='add'><item_config_id>{part.getID()}</item_config_id></Item>"
                 + $"<Item type='ForumMustViewBy' action='add'><must_view_id>{viewers[0]}</must_view_id></Item><Item type='ForumWantViewBy' action='add'><want_view_id>{viewers[1]}</want_view_id></Item></Relationships></Item></AML>");
-            var message = innovator.applyAML($"<AML><Item type='SecureMessage' action='add'><item_id>{part.getID()}</item_id><item_config_id>{part.getID()}</item_config_id>"
-                + $"<item_type_name>Part</item_type_name><comments>Look at this</comments></Item></AML>");
-            Assert.False(forum.isError() || message.isError(), forum.getErrorString() + message.getErrorString());
-            message = innovator.getItemById("SecureMessage", message.getID());
+            var posted = await server.Server.SendSoapAsync("ApplyAML", $"<AML><Item type='SecureMessage' action='add'><item_id>{part.getID()}</item_id><item_config_id>{part.getID()}</item_config_id>"
+                + $"<item_type_name>Part</item_type_name><comments>Look at this</comments><Relationships><Item type='SecureMessageVisibilityFilter' action='add'><related_id>{viewers[0]}</related_id></Item>"
+                + $"<Item type='SecureMessageVisibilityFilter' action='add'><related_id>{viewers[1]}</related_id></Item></Relationships></Item></AML>", "bob");
+            Assert.False(forum.isError() || posted.SelectSingleNode("//faultstring") != null, forum.getErrorString() + posted.SelectSingleNode("//faultstring")?.InnerText);
+            var message = (System.Xml.XmlElement)posted.SelectSingleNode("//Result/Item");
 
-            message.setAction("VCN_CreateLORRELINNotificationTask");
-            var created = message.apply();
-            Assert.False(created.isError(), created.isError() ? created.getErrorString() : null);
+            message.SetAttribute("action", "VCN_CreateLORRELINNotificationTask");
+            var created = await server.Server.SendSoapAsync("ApplyItem", message.OuterXml, "bob");
+            Assert.True(created.SelectSingleNode("//faultstring") == null, created.SelectSingleNode("//faultstring")?.InnerText);
             Item task = null;
             for (int i = 0; i < 300 && task?.getProperty("status") is not ("Succeeded" or "Failed"); i++)
             {
                 await Task.Delay(200);
-                task = innovator.applyAML("<AML><Item type='ConversionTask' action='get' select='status' id='" + created.getResult() + "'/></AML>");
+                task = innovator.applyAML("<AML><Item type='ConversionTask' action='get' select='status' id='" + created.SelectSingleNode("//Result").InnerText + "'/></AML>");
             }
             await agent.StopAsync();
 
             Assert.Equal("Succeeded", task.getProperty("status"));
             Assert.Equal(viewers, Jobs.JobsServerTests.Rows(server.Server,
-                $"SELECT TARGET FROM innovator.LORRELIN_NOTIFICATION_MESSAGE WHERE MESSAGE_ID = '{message.getID()}' ORDER BY TARGET", "TARGET"));
+                $"SELECT TARGET FROM innovator.LORRELIN_NOTIFICATION_MESSAGE WHERE MESSAGE_ID = '{message.GetAttribute("id")}' ORDER BY TARGET", "TARGET"));
         }
     }
 }
