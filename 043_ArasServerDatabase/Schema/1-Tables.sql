@@ -7207,6 +7207,20 @@ CREATE TABLE [innovator].[PART] (
 );
 GO
 
+-- The instance data of the poly item type LORRELINItems (3-Data.sql): the view of its sources' rows over
+-- its properties, as the server makes it anew when its Morphae change.
+CREATE VIEW [innovator].[SSVCITEMS] AS SELECT [classification] AS [classification],
+	[config_id] AS [config_id], [created_by_id] AS [created_by_id], [created_on] AS [created_on], [css] AS [css],
+	[current_state] AS [current_state], [effective_date] AS [effective_date], [generation] AS [generation],
+	[id] AS [id], [is_current] AS [is_current], [is_released] AS [is_released], [itemtype] AS [itemtype],
+	[keyed_name] AS [keyed_name], [locked_by_id] AS [locked_by_id], [major_rev] AS [major_rev],
+	[managed_by_id] AS [managed_by_id], [minor_rev] AS [minor_rev], [modified_by_id] AS [modified_by_id],
+	[modified_on] AS [modified_on], [new_version] AS [new_version], [not_lockable] AS [not_lockable],
+	[owned_by_id] AS [owned_by_id], [permission_id] AS [permission_id], [release_date] AS [release_date],
+	[state] AS [state], [superseded_date] AS [superseded_date], [team_id] AS [team_id]
+	FROM [innovator].[PART];
+GO
+
 CREATE TABLE [innovator].[DOCUMENT] (
 	[ID] CHAR(32) NOT NULL PRIMARY KEY,
 	[CLASSIFICATION] NVARCHAR(512),

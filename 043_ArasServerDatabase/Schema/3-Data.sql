@@ -612,8 +612,10 @@ JOIN [innovator].[ITEMTYPE] it ON it.[NAME] = p.[ITEMTYPE]
 LEFT JOIN [innovator].[ITEMTYPE] ds ON ds.[NAME] = p.[DATA_SOURCE];
 GO
 
--- The content modelling framework's polymorphic item types (003, below), with every item type's system properties.
+-- The content modelling framework's polymorphic item types (003, below), and LORRELINItems, the discussed items
+-- whose secured functions 028 reads for a message's (065, below), with every item type's system properties.
 INSERT INTO [innovator].[ITEMTYPE] ([ID], [KEYED_NAME], [NAME], [INSTANCE_DATA], [IMPLEMENTATION_TYPE], [IS_RELATIONSHIP], [IS_VERSIONABLE], [CORE], [CONFIG_ID], [CREATED_ON], [CREATED_BY_ID], [PERMISSION_ID], [IS_CURRENT], [GENERATION], [MAJOR_REV], [IS_RELEASED], [NOT_LOCKABLE], [NEW_VERSION], [ITEMTYPE]) VALUES
+	('2291B47373654126ACE4D8DF96CE06E6', N'LORRELINItems', N'LORRELINItems', N'SSVCITEMS', N'polymorphic', N'0', N'0', N'1', '2291B47373654126ACE4D8DF96CE06E6', GETDATE(), 'D68C7DF86C60B72BC4B739644881A3B6', '5DCBFD23621BF68173B5FCFD4D04727C', '1', 1, 'A', '0', '0', '0', '13742573FA01499B884310C02136B0D3'),
 	('EFC5E36233D541FDA5B23B7BD374653C', N'cmf_Document', N'cmf_Document', N'CMF_DOCUMENT', N'polymorphic', N'0', N'0', N'1', 'EFC5E36233D541FDA5B23B7BD374653C', GETDATE(), 'D68C7DF86C60B72BC4B739644881A3B6', '5DCBFD23621BF68173B5FCFD4D04727C', '1', 1, 'A', '0', '0', '0', '13742573FA01499B884310C02136B0D3'),
 	('FC1A83F673B542C7AC8EEC29F25C602E', N'cmf_Element', N'cmf_Element', N'CMF_ELEMENT', N'polymorphic', N'0', N'0', N'1', 'FC1A83F673B542C7AC8EEC29F25C602E', GETDATE(), 'D68C7DF86C60B72BC4B739644881A3B6', '5DCBFD23621BF68173B5FCFD4D04727C', '1', 1, 'A', '0', '0', '0', '13742573FA01499B884310C02136B0D3'),
 	('D003393AB1E447B3A8D3B274CAA70F69', N'cmf_Property', N'cmf_Property', N'CMF_PROPERTY', N'polymorphic', N'0', N'0', N'1', 'D003393AB1E447B3A8D3B274CAA70F69', GETDATE(), 'D68C7DF86C60B72BC4B739644881A3B6', '5DCBFD23621BF68173B5FCFD4D04727C', '1', 1, 'A', '0', '0', '0', '13742573FA01499B884310C02136B0D3');
@@ -2063,11 +2065,18 @@ $method_code
 GO
 
 -- Who may post, flag and disable messages (065). Everyone may add a message, with its markups, audio,
--- video and visibility filters; its permission SecureMessage lets the administrators do everything,
--- everyone read, its creator update it (DisableSecureMessage) and SecureMessageReaderWriter, which 065
--- grants to add and delete a reader's flag, delete (a flag's access is its message's). The Conversion
--- Manager, which 065 and 038 grant to add a conversion task, adds it with its event handlers. The
--- notification flags of a LORRELIN_Preferences are off unless set.
+-- video and visibility filters. A message is for those who may get its item (item_type_id, item_config_id)
+-- as an item of LORRELINItems, whose one source is Part, the discussed item type, and, when it has
+-- visibility filters, hold an identity of one: 028's secured function of SecureMessage (and of its
+-- markups), which reads no permission, gives them its every access: they update (DisableSecureMessage)
+-- and delete it, and a reader's flag is added and deleted as SecureMessageReaderWriter, which 065
+-- grants (a flag's access is its message's); the permission SecureMessage (administrators do everything,
+-- everyone reads, the creator updates, SecureMessageReaderWriter deletes) is the one 028 falls back on
+-- without LORRELINItems. The Conversion Manager, which 065 and 038 grant to add a conversion task, adds
+-- it with its event handlers. The notification flags of a LORRELIN_Preferences are off unless set.
+INSERT INTO [innovator].[MORPHAE] ([ID], [SOURCE_ID], [RELATED_ID], [SORT_ORDER], [CONFIG_ID], [CREATED_ON], [CREATED_BY_ID], [PERMISSION_ID], [IS_CURRENT], [GENERATION], [MAJOR_REV], [IS_RELEASED], [NOT_LOCKABLE], [NEW_VERSION], [ITEMTYPE]) VALUES
+	('5A59CCD7CA044AE3BE204C84639EE064', '2291B47373654126ACE4D8DF96CE06E6', '0F6DEEDFCD199E4935060C92FE7AE12C', 1, '5A59CCD7CA044AE3BE204C84639EE064', GETDATE(), 'D68C7DF86C60B72BC4B739644881A3B6', '5DCBFD23621BF68173B5FCFD4D04727C', '1', 1, 'A', '0', '0', '0', 'C1E061163132CD5DF3D028A618ECDA97');
+GO
 INSERT INTO [innovator].[PERMISSION] ([ID], [KEYED_NAME], [NAME], [DESCRIPTION], [IS_PRIVATE], [CONFIG_ID], [CREATED_ON], [CREATED_BY_ID], [PERMISSION_ID], [IS_CURRENT], [GENERATION], [MAJOR_REV], [IS_RELEASED], [NOT_LOCKABLE], [NEW_VERSION], [ITEMTYPE]) VALUES
 	('4B8FE5765E0C4BF18A09260051281301', N'SecureMessage', N'SecureMessage', N'Administrators do everything, everyone reads, the creator updates', N'0', '4B8FE5765E0C4BF18A09260051281301', GETDATE(), 'D68C7DF86C60B72BC4B739644881A3B6', '5DCBFD23621BF68173B5FCFD4D04727C', '1', 1, 'A', '0', '0', '0', '89EFD332D76955727D75D8B365B52DC4');
 GO

@@ -7752,6 +7752,48 @@ WHERE [permission_value].id_$_permission > 0
 )
 GO
 
+-- LORRELINItems (a poly item type whose one source is Part): its secured function, the union of its
+-- sources', and GetLORRELINItem, the config id of its source's item that the user may access, which the
+-- secured functions of SecureMessage and SecureMessageMarkup read; the server makes both anew when its
+-- Morphae change.
+CREATE FUNCTION [secured].[SSVCITEMS]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT [secured].[PART].[classification] AS [classification], [secured].[PART].[config_id] AS [config_id], [secured].[PART].[created_by_id] AS [created_by_id], [secured].[PART].[created_on] AS [created_on], [secured].[PART].[css] AS [css], [secured].[PART].[current_state] AS [current_state], [secured].[PART].[effective_date] AS [effective_date], [secured].[PART].[generation] AS [generation], [secured].[PART].[id] AS [id], [secured].[PART].[is_current] AS [is_current], [secured].[PART].[is_released] AS [is_released], [secured].[PART].[keyed_name] AS [keyed_name], [secured].[PART].[locked_by_id] AS [locked_by_id], [secured].[PART].[major_rev] AS [major_rev], [secured].[PART].[managed_by_id] AS [managed_by_id], [secured].[PART].[minor_rev] AS [minor_rev], [secured].[PART].[modified_by_id] AS [modified_by_id], [secured].[PART].[modified_on] AS [modified_on], [secured].[PART].[new_version] AS [new_version], [secured].[PART].[not_lockable] AS [not_lockable], [secured].[PART].[owned_by_id] AS [owned_by_id], [secured].[PART].[permission_id] AS [permission_id], [secured].[PART].[release_date] AS [release_date], [secured].[PART].[state] AS [state], [secured].[PART].[superseded_date] AS [superseded_date], [secured].[PART].[team_id] AS [team_id], COALESCE ('0F6DEEDFCD199E4935060C92FE7AE12C', NULL) AS ITEMTYPE,[secured].[PART].id_$_permission AS id_$_permission FROM [secured].[PART](@type, @identity_list, @identity_list_id, @cur_user_id, @perms_having_can_get, @env_attrs)
+)
+GO
+
+CREATE FUNCTION [innovator].GetLORRELINItem
+(
+	@perm_type_id char(32),
+	@item_id char(32),
+	@perm_type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id char(32),
+	@cur_user_id CHAR(32),
+	@env_attrs XML)
+RETURNS @IDS TABLE(ID CHAR(32) COLLATE database_default PRIMARY KEY)
+AS
+BEGIN
+	IF @perm_type_id = '0F6DEEDFCD199E4935060C92FE7AE12C'
+		INSERT INTO @IDS
+		SELECT TOP 1 CONFIG_ID FROM [secured].[PART](@perm_type, @identity_list, @identity_list_id, @cur_user_id, NULL, @env_attrs)
+		WHERE CONFIG_ID = @item_id
+
+	RETURN
+END
+GO
+
 CREATE FUNCTION [secured].[DOCUMENT]
 (
 	@type VARCHAR(32),
@@ -9677,16 +9719,14 @@ RETURNS TABLE
 AS
 RETURN
 (
-	
-SELECT item.*, gdp.id_$_permission
-FROM [innovator].[SECUREMESSAGE] item
-CROSS APPLY (
-	SELECT id_$_permission = CASE
-		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
-		ELSE (SELECT p FROM innovator.EvaluatePermissions(@type, item.PERMISSION_ID, item.created_by_id, item.managed_by_id, item.owned_by_id, item.team_id, @identity_list, @identity_list_id, @cur_user_id, /*Creator*/ '8FE5430B42014D94AE83246F299D9CC4', /*Manager*/ '9200A800443E4A5AAA80D0BCE5760307', /*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
-	END
-) gdp
-WHERE gdp.id_$_permission > 0
+
+SELECT
+	securemessage.*,
+	9 as id_$_permission
+FROM innovator.[SECUREMESSAGE] securemessage
+WHERE EXISTS(
+	SELECT id FROM [innovator].[GetLORRELINItem](securemessage.[item_type_id], securemessage.[item_config_id], 'can_get', @identity_list, @identity_list_id, @cur_user_id, @env_attrs)
+) AND (NOT EXISTS(SELECT TOP 1 id FROM innovator.[SECUREMESSAGEVISIBILITYFILTER] WHERE source_id = securemessage.id) OR EXISTS (SELECT TOP 1 id FROM innovator.[SECUREMESSAGEVISIBILITYFILTER] WHERE source_id = securemessage.id AND CHARINDEX(related_id COLLATE Latin1_General_BIN2, @identity_list) > 0))
 )
 GO
 
@@ -9769,16 +9809,17 @@ RETURNS TABLE
 AS
 RETURN
 (
-	
-SELECT item.*, gdp.id_$_permission
-FROM [innovator].[SECUREMESSAGEMARKUP] item
-CROSS APPLY (
-	SELECT id_$_permission = CASE
-		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
-		ELSE (SELECT p FROM innovator.EvaluatePermissions(@type, item.PERMISSION_ID, item.created_by_id, item.managed_by_id, item.owned_by_id, item.team_id, @identity_list, @identity_list_id, @cur_user_id, /*Creator*/ '8FE5430B42014D94AE83246F299D9CC4', /*Manager*/ '9200A800443E4A5AAA80D0BCE5760307', /*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
-	END
-) gdp
-WHERE gdp.id_$_permission > 0
+
+SELECT
+	securemessagemarkup.*,
+	9 as id_$_permission
+FROM innovator.[SECUREMESSAGEMARKUP] securemessagemarkup
+WHERE EXISTS(
+	SELECT id FROM [innovator].[GetLORRELINItem](securemessagemarkup.[markup_holder_type_id], securemessagemarkup.[markup_holder_config_id], 'can_get', @identity_list, @identity_list_id, @cur_user_id, @env_attrs)
+) AND
+EXISTS(
+	SELECT id FROM secured.[SECUREMESSAGE](@type, @identity_list, @identity_list_id, @cur_user_id, @perms_having_can_get, @env_attrs) WHERE id = securemessagemarkup.source_id
+)
 )
 GO
 

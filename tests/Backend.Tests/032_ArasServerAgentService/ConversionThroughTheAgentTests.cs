@@ -160,7 +160,7 @@ namespace Backend.Tests.AgentService
             var forum = innovator.applyAML($"<AML><Item type='Forum' action='add'><forum_type>Regular</forum_type><Relationships><Item type='ForumItem' action='add'><item_config_id>{part.getID()}</item_config_id></Item>"
                 + $"<Item type='ForumMustViewBy' action='add'><must_view_id>{viewers[0]}</must_view_id></Item><Item type='ForumWantViewBy' action='add'><want_view_id>{viewers[1]}</want_view_id></Item></Relationships></Item></AML>");
             var posted = await server.Server.SendSoapAsync("ApplyAML", $"<AML><Item type='SecureMessage' action='add'><item_id>{part.getID()}</item_id><item_config_id>{part.getID()}</item_config_id>"
-                + $"<item_type_name>Part</item_type_name><comments>Look at this</comments><Relationships><Item type='SecureMessageVisibilityFilter' action='add'><related_id>{viewers[0]}</related_id></Item>"
+                + $"<item_type_id>{part.getAttribute("typeId")}</item_type_id><item_type_name>Part</item_type_name><comments>Look at this</comments><Relationships><Item type='SecureMessageVisibilityFilter' action='add'><related_id>{viewers[0]}</related_id></Item>"
                 + $"<Item type='SecureMessageVisibilityFilter' action='add'><related_id>{viewers[1]}</related_id></Item></Relationships></Item></AML>", "bob");
             Assert.False(forum.isError() || posted.SelectSingleNode("//faultstring") != null, forum.getErrorString() + posted.SelectSingleNode("//faultstring")?.InnerText);
             var message = (System.Xml.XmlElement)posted.SelectSingleNode("//Result/Item");

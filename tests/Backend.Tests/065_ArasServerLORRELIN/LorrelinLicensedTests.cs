@@ -123,14 +123,54 @@ namespace Backend.Tests.Lorrelin
             await AddMethod(server, "UpdateFlaggedByIds");
             string part = (await AddPart(server, "P-654")).GetAttribute("id");
 
-            var posted = await server.SendSoapAsync("ApplyAML", $"<AML><Item type='SecureMessage' action='add' id='{Message}'><item_id>{part}</item_id><item_config_id>{part}</item_config_id>"
-                + "<item_type_name>Part</item_type_name><comments>hello</comments><Relationships><Item type='SecureMessageMarkup' action='add'><markup_data>circle</markup_data></Item></Relationships></Item></AML>", "jane");
+            var posted = await server.SendSoapAsync("ApplyAML", $"<AML><Item type='SecureMessage' action='add' id='{Message}'><item_id>{part}</item_id><item_config_id>{part}</item_config_id><item_type_id>{PartType}</item_type_id>"
+                + $"<item_type_name>Part</item_type_name><comments>hello</comments><Relationships><Item type='SecureMessageMarkup' action='add'><markup_data>circle</markup_data><markup_holder_type_id>{PartType}</markup_holder_type_id>"
+                + $"<markup_holder_config_id>{part}</markup_holder_config_id></Item></Relationships></Item></AML>", "jane");
             var flagged = await server.SendSoapAsync("ApplyItem", $"<Item type='SecureMessage' action='UpdateFlaggedByIds' id='{Message}' flag='1'><id>{Message}</id></Item>", "jane");
 
             Assert.True(Fault(posted) == null, Fault(posted));
             Assert.True(Fault(flagged) == null, Fault(flagged));
             Assert.Equal(posted.SelectSingleNode("//Result/Item/created_by_id").InnerText,
                 flagged.SelectSingleNode("//Result/Item/Relationships/Item[@type='SecureMessageFlaggedBy']/flagged_by_id")?.InnerText);
+        }
+
+        /// <summary>
+        /// Messages a user who is no administrator posts on parts as the client posts them (the part's item type and config id) are
+        /// read by those who may get the part, an item of the shipped LORRELINItems, and a message with a visibility filter only by the
+        /// identities it names (028's secured function of SecureMessage): b reads all three, c neither the one for b nor those on a
+        /// part only a and b may get.
+        /// </summary>
+        [Fact]
+        public async Task MessagesOnAPart_AreReadByWhoMayGetThePart_AndOneWithAVisibilityFilter_ByItsIdentitiesOnly()
+        {
+            using var server = new InnovatorServerHost(builder =>
+            {
+                InnovatorServerHost.PassFrameworkLicence(builder);
+                PassingLicences.Register(builder, "Aras.SecureSocial", "Aras.ConcurrentUser");
+            });
+            string[] aliases = { "A6500000000000000000000000000051", "A6500000000000000000000000000052", "A6500000000000000000000000000053" };
+            foreach (var (name, alias) in new[] { "a", "b", "c" }.Zip(aliases))
+            {
+                await Apply(server, $"<Item type='User' action='add'><login_name>{name}</login_name><logon_enabled>1</logon_enabled><Relationships><Item type='Alias' action='add'>"
+                    + $"<related_id><Item type='Identity' action='add' id='{alias}'><name>{name}</name><is_alias>1</is_alias></Item></related_id></Item></Relationships></Item>");
+            }
+            await Apply(server, $"<Item type='Permission' action='add' id='A6500000000000000000000000000054'><name>a and b</name><Relationships><Item type='Access' action='add'><related_id>{aliases[0]}</related_id>"
+                + $"<can_get>1</can_get></Item><Item type='Access' action='add'><related_id>{aliases[1]}</related_id><can_get>1</can_get></Item></Relationships></Item>");
+            string part = (await AddPart(server, "P-655")).GetAttribute("id");
+            string theirs = ((XmlElement)(await Apply(server, "<Item type='Part' action='add'><item_number>P-656</item_number><permission_id>A6500000000000000000000000000054</permission_id></Item>"))
+                .SelectSingleNode("//Result/Item")).GetAttribute("id");
+            async Task Post(string on, string comments, string visibleTo = null) => Assert.Null(Fault(await server.SendSoapAsync("ApplyAML", $"<AML><Item type='SecureMessage' action='add'>"
+                + $"<item_id>{on}</item_id><item_config_id>{on}</item_config_id><item_type_id>{PartType}</item_type_id><item_type_name>Part</item_type_name><comments>{comments}</comments>"
+                + (visibleTo == null ? "" : $"<Relationships><Item type='SecureMessageVisibilityFilter' action='add'><related_id>{visibleTo}</related_id></Item></Relationships>") + "</Item></AML>", "a")));
+            await Post(part, "for b", aliases[1]);
+            await Post(part, "for all");
+            await Post(theirs, "for a and b");
+
+            async Task<string[]> Read(string user) => (await server.SendSoapAsync("ApplyItem", "<Item type='SecureMessage' action='get' select='comments'/>", user))
+                .SelectNodes("//Result/Item/comments").Cast<XmlElement>().Select(comments => comments.InnerText).OrderBy(text => text).ToArray();
+
+            Assert.Equal(new[] { "for a and b", "for all", "for b" }, await Read("b"));
+            Assert.Equal(new[] { "for all" }, await Read("c"));
         }
 
         [Fact]
