@@ -18,6 +18,7 @@ namespace Aras.ConversionFramework.Converter
         private FileSystemWatcher _basicConfigWatcher;
         private FileSystemWatcher _configWatcher;
         private string _configFilePath = String.Empty;
+        private readonly object _reloading = new object();
 
         public static ConversionConfigurationManager GetInstance()
         {
@@ -169,17 +170,21 @@ namespace Aras.ConversionFramework.Converter
             }
             // Both watchers pause during Load, so events raised while reloading, including
             // LastAccess from its own reads, are not handled re-entrantly. The finally block
-            // re-enables them even if Load throws.
-            _configWatcher.EnableRaisingEvents = false;
-            _basicConfigWatcher.EnableRaisingEvents = false;
-            try
+            // re-enables them even if Load throws. Each watcher raises its events on its own
+            // thread, so one reload runs at a time.
+            lock (_reloading)
             {
-                Load();
-            }
-            finally
-            {
-                _configWatcher.EnableRaisingEvents = true;
-                _basicConfigWatcher.EnableRaisingEvents = true;
+                _configWatcher.EnableRaisingEvents = false;
+                _basicConfigWatcher.EnableRaisingEvents = false;
+                try
+                {
+                    Load();
+                }
+                finally
+                {
+                    _configWatcher.EnableRaisingEvents = true;
+                    _basicConfigWatcher.EnableRaisingEvents = true;
+                }
             }
         }
 

@@ -23,7 +23,8 @@ namespace Backend.Tests.ConversionFramework
 
         /// <summary>
         /// The locator beside the application's folder names the config; the manager reads it
-        /// and again when the config changes.
+        /// and again when the config changes, also after the locator and the config were read at once
+        /// (a read changes the last access, which both watchers report) again and again.
         /// </summary>
         [Fact]
         public void GetConverterConfiguration_ReadsTheLocatedConfigAndReloadsItWhenItChanges()
@@ -32,8 +33,14 @@ namespace Backend.Tests.ConversionFramework
             Assert.Equal(new Uri("http://localhost/InnovatorServer/Server/InnovatorServer.aspx"), section.InnovatorServer.Url);
             Assert.Null(section.InnovatorClient.PublicUrl);
 
-            var changed = ConversionServerConfig.Write(string.Format(Config, Server, "Second, Converters"), s => ConverterType(s) == "Second, Converters");
-            Assert.NotNull(changed);
+            string locator = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "ConversionServer.xml");
+            string config = System.Xml.Linq.XElement.Load(locator).Attribute("value").Value;
+            for (int i = 0; i < 100; i++)
+            {
+                System.Threading.Tasks.Parallel.Invoke(() => File.ReadAllBytes(locator), () => File.ReadAllBytes(config));
+                Thread.Sleep(5);
+            }
+            ConversionServerConfig.Write(string.Format(Config, Server, "Second, Converters"), s => ConverterType(s) == "Second, Converters");
         }
 
         [Fact]

@@ -10,7 +10,8 @@ namespace Backend.Tests.Support;
 /// <summary>
 /// The one locator (ConversionServer.xml beside the test output) and config file that the
 /// process-wide conversion configuration manager reads. Tests write the config and wait until
-/// the manager's watcher has reloaded it; a write whose change event fell into a reload is made again.
+/// the manager's watcher has reloaded it; a write whose change event fell into a reload is made again,
+/// and a config the manager never loads fails the test that wrote it.
 /// </summary>
 public static class ConversionServerConfig
 {
@@ -42,6 +43,6 @@ public static class ConversionServerConfig
                 Thread.Sleep(50);
             }
         }
-        return null;
+        throw new Xunit.Sdk.XunitException("The conversion configuration manager did not load the config written to " + ConfigPath + ": its file watchers reported no change.");
     }
 }
