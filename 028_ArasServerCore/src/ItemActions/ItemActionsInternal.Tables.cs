@@ -18,6 +18,9 @@ namespace Aras.Server.Core
 			("effective_date", "date", null, null), ("superseded_date", "date", null, null), ("itemtype", "item", "ItemType", "32"),
 		};
 
+		/// <summary>The shipped List Relationship Behavior, of a relationship's behavior.</summary>
+		private const string RelationshipBehaviorList = "9B1E0C52D4A84F6B8E2C7A31F05D6E40";
+
 		/// <summary>An ItemType added without instance_data, as a table (or of no implementation type), gets the table named after it.</summary>
 		private bool TakesNewTable(ItemTypeInfo itemType, IDictionary<string, object> values)
 		{
@@ -41,7 +44,10 @@ namespace Aras.Server.Core
 			}
 		}
 
-		/// <summary>A relationship type's item type holds its source_id and related_id (pointing at its ends) and sort_order.</summary>
+		/// <summary>
+		/// A relationship type's item type holds its source_id and related_id (pointing at its ends, related_id also when it relates
+		/// nothing, as 053's promotion reads it of every relationship), sort_order and behavior (of the list Relationship Behavior).
+		/// </summary>
 		private void AddRelationshipProperties(IDictionary<string, object> values)
 		{
 			string itemTypeId = (string)values["relationship_id"];
@@ -51,12 +57,9 @@ namespace Aras.Server.Core
 			}
 
 			AddProperty(itemTypeId, "source_id", "item", (string)values["source_id"], "32");
-			if (values["related_id"] != null)
-			{
-				AddProperty(itemTypeId, "related_id", "item", (string)values["related_id"], "32");
-			}
-
+			AddProperty(itemTypeId, "related_id", "item", (string)values["related_id"], "32");
 			AddProperty(itemTypeId, "sort_order", "integer", null, null);
+			AddProperty(itemTypeId, "behavior", "list", RelationshipBehaviorList, "64");
 			_cache.ClearCachedItem("ItemType", new[] { itemTypeId });
 			RegenerateSecuredFunction(itemTypeId);
 		}

@@ -215,16 +215,20 @@ namespace Backend.Tests.Lifecycle
         }
 
         [Fact]
-        public async Task Promote_OfTwoPartsAtOnce_ToAStateWithAnItemBehavior_GivesBothTheirBomLinesThatBehavior()
+        public async Task Promote_OfTwoPartsAtOnce_ToAStateWithAnItemBehavior_GivesBothTheirRelationshipsThatBehavior()
         {
             using var server = await Server("<item_behavior>fixed</item_behavior>");
-            string first = await AddPart(server, "PS-3"), second = await AddPart(server, "PS-4");
+            // Part also has a relationship type added through AML, which relates nothing.
+            string note = (await Item(server, "<Item type='ItemType' action='add'><name>Part Note</name><is_relationship>1</is_relationship><use_src_access>1</use_src_access></Item>")).GetAttribute("id");
+            await Item(server, $"<Item type='RelationshipType' action='add'><name>Part Note</name><source_id>{PartType}</source_id><relationship_id>{note}</relationship_id></Item>");
+            string first = await AddPart(server, "PS-3", "<Item type='Part Note' action='add'><behavior>float</behavior></Item>"), second = await AddPart(server, "PS-4");
 
             var promoted = await Apply(server, $"<Item type='Part' action='promoteItem' idlist='{first},{second}'><state>Released</state></Item>");
 
             Assert.True(Fault(promoted) == null, Fault(promoted));
             var lines = await Apply(server, "<Item type='Part BOM' action='get' select='behavior'/>");
             Assert.Equal(new[] { "fixed", "fixed" }, lines.SelectNodes("//Result/Item/behavior").Cast<XmlNode>().Select(n => n.InnerText));
+            Assert.Equal("fixed", (await Item(server, "<Item type='Part Note' action='get' select='behavior'/>")).SelectSingleNode("behavior").InnerText);
         }
     }
 }
