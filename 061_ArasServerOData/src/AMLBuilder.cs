@@ -203,6 +203,12 @@ namespace Aras.Server.OData
               lastNode = relationshipsNode;
 
               itemNode = CreateItemElement(currentSegment.SegmentName, methodName, currentSegment.KeyValue);
+              // A navigation collection is read among its parent's relationships, as $expand reads
+              // them: its key and filter do not narrow the parent.
+              if (methodName == "get")
+              {
+                itemNode.SetAttribute("isCriteria", "0");
+              }
 
               lastNode.AppendChild(itemNode);
               lastNode = itemNode;

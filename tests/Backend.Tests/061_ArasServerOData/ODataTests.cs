@@ -90,6 +90,17 @@ namespace Backend.Tests.OData
         }
 
         [Fact]
+        public async Task AFilterOnANavigationCollectionThatMatchesNoLine_AnswersNoneAndACountOf0()
+        {
+            await _server.SendSoapAsync("ApplyAML", $"<AML><Item type='Part BOM' action='add'><source_id>{Wheel}</source_id><related_id>A0000000000000000000000000000002</related_id><quantity>4</quantity></Item></AML>");
+            var lines = await Json(HttpMethod.Get, $"Part('{Wheel}')/Part BOM?$select=quantity&$filter=quantity eq 999");
+            var count = await Send(HttpMethod.Get, $"Part('{Wheel}')/Part BOM/$count?$filter=quantity eq 999");
+
+            Assert.Empty(lines["value"]);
+            Assert.Equal((HttpStatusCode.OK, "0"), count);
+        }
+
+        [Fact]
         public async Task MaxPageSizeAnswersAPage_AndLinksTheNext()
         {
             var first = await Json(HttpMethod.Get, "Part?$select=item_number&$orderby=item_number", null, ("Prefer", "odata.maxpagesize=2"));
