@@ -221,6 +221,41 @@ namespace Backend.Tests.Lorrelin
             Assert.Equal(file.GetAttribute("id"), answer.SelectSingleNode("//Result/Item/Relationships/Item[@type='SecureMessageAudio']/media_file")?.InnerText);
         }
 
+        /// <summary>
+        /// Two parts whose file selector picks native_file, a Text file whose type has a LORRELIN viewer and a file of no type, sent
+        /// back as their aggregation answers them: each file with its selector and markup holder, the Text file with its viewer; a
+        /// filter of the selectors naming another file type leaves the Text file out.
+        /// </summary>
+        [Fact]
+        public async Task TheFilesForViewing_OfAggregatedParts_AreTheirSelectedFilesWithTheirTypesViewers_AndAFilterLeavesOtherTypesOut()
+        {
+            using var server = Server();
+            await AddMethod(server, "GetFilesForViewing");
+            const string Text = "BDBC883FEF574214AE7B93A6C366A2F3";
+            await Apply(server, $"<Item type='ItemType' action='edit' id='{PartType}'><Relationships><Item type='Property' action='add'><name>native_file</name><data_type>item</data_type>"
+                + $"<data_source>8052A558B9084D41B9F11805E464F443</data_source></Item></Relationships></Item><Item type='FileType' action='edit' id='{Text}'><Relationships><Item type='View With' action='add'>"
+                + "<application>LORRELIN</application><related_id><Item type='Viewer' action='add'><viewer_url>text.html</viewer_url></Item></related_id></Item></Relationships></Item>"
+                + $"<Item type='File' action='add' id='A6500000000000000000000000000061'><filename>a.txt</filename><file_type>{Text}</file_type></Item>"
+                + "<Item type='File' action='add' id='A6500000000000000000000000000062'><filename>b.bin</filename></Item>");
+            var parts = new[] { await AddPart(server, "P-657", "A6500000000000000000000000000063", "A6500000000000000000000000000064"),
+                await AddPart(server, "P-658", "A6500000000000000000000000000065", "A6500000000000000000000000000066") };
+            await Apply(server, string.Concat(parts.Select((part, i) => $"<Item type='Part' action='edit' id='{part.GetAttribute("id")}'><native_file>A650000000000000000000000000006{i + 1}</native_file></Item>")));
+            var aggregated = await server.SendSoapAsync("ApplyItem", "<Item type='Method' action='VC_GetItemsForAggregation'><Relationships>"
+                + string.Concat(parts.Select(part => $"<Item type='Part' id='{part.GetAttribute("id")}'/>")) + "</Relationships></Item>");
+            string request = "<Item type='Method' action='GetFilesForViewing'><Relationships>" + aggregated.SelectSingleNode("//Result").InnerXml + "</Relationships></Item>";
+            string[] Files(XmlDocument answer) => answer.SelectNodes("//Result/Item").Cast<XmlElement>()
+                .Select(file => $"{file.GetAttribute("id")} {file.GetAttribute("file_selector_id")} {file.GetAttribute("markup_holder_id")}").OrderBy(file => file).ToArray();
+
+            var files = await server.SendSoapAsync("ApplyItem", request);
+            await Apply(server, $"<Item type='FileSelector' action='edit' idlist='A6500000000000000000000000000064,A6500000000000000000000000000066'><filter>{PartType}</filter></Item>");
+            var filtered = await server.SendSoapAsync("ApplyItem", request);
+
+            Assert.Equal(new[] { $"A6500000000000000000000000000061 A6500000000000000000000000000064 {parts[0].GetAttribute("id")}",
+                $"A6500000000000000000000000000062 A6500000000000000000000000000066 {parts[1].GetAttribute("id")}" }, Files(files));
+            Assert.Equal("text.html", files.SelectSingleNode("//Result/Item/file_type/Item/Relationships/Item[@type='View With']/related_id/Item/viewer_url")?.InnerText);
+            Assert.Equal(new[] { $"A6500000000000000000000000000062 A6500000000000000000000000000066 {parts[1].GetAttribute("id")}" }, Files(filtered));
+        }
+
         [Fact]
         public async Task SelectViewFile_AnswersTheItemsNativeFileWithItsScsRepresentation()
         {

@@ -109,11 +109,11 @@ namespace Aras.Server.Lorrelin.LorrelinManager.ItemsByReference
         {
           selectProperties = $"select='id,filename,file_type,keyed_name'";
           // This fragment fills template slot {3} and fetches each file's type with its viewer URL
-          // for the LORRELIN application.
+          // for the LORRELIN application; the viewers are read, no criterion of the files.
           fileTypeToRequestItems = "\t\t<file_type>" +
             "\t\t\t<Item type=\"FileType\" action=\"get\" select=\"id\">" +
             "\t\t\t\t<Relationships>" +
-            "\t\t\t\t\t<Item type=\"View With\" action=\"get\" select=\"related_id(viewer_url)\" where=\"application='LORRELIN'\" />" +
+            "\t\t\t\t\t<Item type=\"View With\" action=\"get\" select=\"related_id(viewer_url)\" where=\"application='LORRELIN'\" isCriteria=\"0\" />" +
             "\t\t\t\t</Relationships>" +
             "\t\t\t</Item>" +
             "\t\t</file_type>";
