@@ -220,6 +220,7 @@ INSERT INTO [innovator].[ITEMTYPE] ([ID], [KEYED_NAME], [NAME], [INSTANCE_DATA],
 	('6F9580E1C30A3C0395A177832D211CA9', N'LORRELIN_Preferences', N'LORRELIN_Preferences', N'LORRELIN_PREFERENCES', N'table', N'1', N'0', N'1', '6F9580E1C30A3C0395A177832D211CA9', GETDATE(), 'D68C7DF86C60B72BC4B739644881A3B6', '5DCBFD23621BF68173B5FCFD4D04727C', '1', 1, 'A', '0', '0', '0', '13742573FA01499B884310C02136B0D3'),
 	('8B93F682B106DC48CC7CFC0C1C243DB7', N'LORRELINEmailDigestEntry', N'LORRELINEmailDigestEntry', N'SSVCEMAILDIGESTENTRY', N'table', N'0', N'0', N'1', '8B93F682B106DC48CC7CFC0C1C243DB7', GETDATE(), 'D68C7DF86C60B72BC4B739644881A3B6', '5DCBFD23621BF68173B5FCFD4D04727C', '1', 1, 'A', '0', '0', '0', '13742573FA01499B884310C02136B0D3'),
 	('063F1611455CF0B432B324F01AF371D1', N'LORRELIN Notification Message', N'LORRELIN Notification Message', N'LORRELIN_NOTIFICATION_MESSAGE', N'table', N'0', N'0', N'1', '063F1611455CF0B432B324F01AF371D1', GETDATE(), 'D68C7DF86C60B72BC4B739644881A3B6', '5DCBFD23621BF68173B5FCFD4D04727C', '1', 1, 'A', '0', '0', '0', '13742573FA01499B884310C02136B0D3'),
+	('3CD1D90F284146448473823360D4CAD4', N'SecureMessageViewTemplate', N'SecureMessageViewTemplate', N'SECUREMESSAGEVIEWTEMPLATE', N'table', N'0', N'0', N'1', '3CD1D90F284146448473823360D4CAD4', GETDATE(), 'D68C7DF86C60B72BC4B739644881A3B6', '5DCBFD23621BF68173B5FCFD4D04727C', '1', 1, 'A', '0', '0', '0', '13742573FA01499B884310C02136B0D3'),
 	('1276F2BA8CE14FAF81DDF6071340B31A', N'cws_WebService', N'cws_WebService', N'CWS_WEBSERVICE', N'table', N'0', N'0', N'1', '1276F2BA8CE14FAF81DDF6071340B31A', GETDATE(), 'D68C7DF86C60B72BC4B739644881A3B6', '5DCBFD23621BF68173B5FCFD4D04727C', '1', 1, 'A', '0', '0', '0', '13742573FA01499B884310C02136B0D3'),
 	('07807988A97E4E61BF44A52793DC45E4', N'cws_EndpointConfiguration', N'cws_EndpointConfiguration', N'CWS_ENDPOINTCONFIGURATION', N'table', N'1', N'0', N'1', '07807988A97E4E61BF44A52793DC45E4', GETDATE(), 'D68C7DF86C60B72BC4B739644881A3B6', '5DCBFD23621BF68173B5FCFD4D04727C', '1', 1, 'A', '0', '0', '0', '13742573FA01499B884310C02136B0D3'),
 	('128CCC6B3ACE48C98A7C1E2B2B97B275', N'cws_ApiKey', N'cws_ApiKey', N'CWS_APIKEY', N'table', N'1', N'0', N'1', '128CCC6B3ACE48C98A7C1E2B2B97B275', GETDATE(), 'D68C7DF86C60B72BC4B739644881A3B6', '5DCBFD23621BF68173B5FCFD4D04727C', '1', 1, 'A', '0', '0', '0', '13742573FA01499B884310C02136B0D3'),
@@ -1379,6 +1380,7 @@ FROM (VALUES
 	(N'LORRELINEmailDigestEntry', N'item_version', N'string', NULL, 32, 15),
 	(N'LORRELIN Notification Message', N'target', N'item', N'Identity', 32, 1),
 	(N'LORRELIN Notification Message', N'message_id', N'item', N'SecureMessage', 32, 2),
+	(N'SecureMessageViewTemplate', N'template', N'text', NULL, NULL, 1),
 	(N'cws_WebService', N'endpoint_name', N'string', NULL, 128, 1),
 	(N'cws_EndpointConfiguration', N'version', N'integer', NULL, NULL, 1),
 	(N'cws_EndpointConfiguration', N'is_active', N'boolean', NULL, 1, 2),
@@ -2133,6 +2135,27 @@ INSERT INTO [innovator].[CONVERSIONRULEEVENTTEMPLATE] ([ID], [SOURCE_ID], [RELAT
 	('C1233FB658FE4A378A07943EDA4D1B24', '43C6AC18D7D048728AA73EC68FC086E4', '69C3F031A987492892C00E32F54835F7', N'OnBeforeConvert', '0', 128, 'C1233FB658FE4A378A07943EDA4D1B24', GETDATE(), 'D68C7DF86C60B72BC4B739644881A3B6', '5DCBFD23621BF68173B5FCFD4D04727C', '1', 1, 'A', '0', '0', '0', '9AFBD19395154469B464D296F0E97487');
 GO
 
+-- The messages' e-mails (065): the XSL that renders the messages (LORRELINEmailDigestEntry items, with the item type's
+-- color, the author's keyed_name, the local time and the link to the item that 065 sets), a reply with the reply icon,
+-- and the EMail Message whose body_html takes the notification's description and the rendered messages.
+INSERT INTO [innovator].[SECUREMESSAGEVIEWTEMPLATE] ([ID], [KEYED_NAME], [TEMPLATE], [CONFIG_ID], [CREATED_ON], [CREATED_BY_ID], [PERMISSION_ID], [IS_CURRENT], [GENERATION], [MAJOR_REV], [IS_RELEASED], [NOT_LOCKABLE], [NEW_VERSION], [ITEMTYPE]) VALUES
+	('D4D8BD6555CB4CD6888F2987F7F72DBA', N'D4D8BD6555CB4CD6888F2987F7F72DBA', N'<xsl:stylesheet version="1.0" xmlns:xsl="http://www.w3.org/1999/XSL/Transform">
+<xsl:output method="html"/>
+<xsl:template match="/Result">
+<xsl:for-each select="Item">
+<div style="margin:8px 0;padding:4px 8px;border-right:6px solid {item_type_color};">
+<xsl:choose><xsl:when test="message_is_reply=''1''"><img alt="" src="cid:replyMessageIcon"/></xsl:when><xsl:otherwise><img alt="" src="cid:messageIcon"/></xsl:otherwise></xsl:choose>
+<a href="{link_to_item}"><xsl:value-of select="item_keyed_name"/></a><xsl:value-of select="concat('' '', item_major_rev, '' '', item_version, '' '', item_state)"/>
+<div><b><xsl:value-of select="message_created_by_id/@keyed_name"/></b><xsl:value-of select="concat('' '', message_created_on)"/></div>
+<div><xsl:copy-of select="message_comments/node()"/></div>
+</div>
+</xsl:for-each>
+</xsl:template>
+</xsl:stylesheet>', 'D4D8BD6555CB4CD6888F2987F7F72DBA', GETDATE(), 'D68C7DF86C60B72BC4B739644881A3B6', '5DCBFD23621BF68173B5FCFD4D04727C', '1', 1, 'A', '0', '0', '0', '3CD1D90F284146448473823360D4CAD4');
+GO
+INSERT INTO [innovator].[EMAIL_MESSAGE] ([ID], [KEYED_NAME], [NAME], [BODY_HTML], [CONFIG_ID], [CREATED_ON], [CREATED_BY_ID], [PERMISSION_ID], [IS_CURRENT], [GENERATION], [MAJOR_REV], [IS_RELEASED], [NOT_LOCKABLE], [NEW_VERSION], [ITEMTYPE]) VALUES
+	('21FF528AFB51472DA7A6BE94DD904339', N'LORRELIN Notification', N'LORRELIN Notification', N'<html><body><p>{NotificationDescription}</p>{Messages}</body></html>', '21FF528AFB51472DA7A6BE94DD904339', GETDATE(), 'D68C7DF86C60B72BC4B739644881A3B6', '5DCBFD23621BF68173B5FCFD4D04727C', '1', 1, 'A', '0', '0', '0', '0148DA1F739B6CFF7B7B5B7179B9C30F');
+GO
 -- The data synchronization's methods (044), which the administrators run on the items another
 -- database sends: server classes named in the server's internal method map.
 INSERT INTO [innovator].[METHOD] ([ID], [KEYED_NAME], [NAME], [METHOD_TYPE], [METHOD_CODE], [EXECUTION_ALLOWED_TO], [CONFIG_ID], [CREATED_ON], [CREATED_BY_ID], [PERMISSION_ID], [IS_CURRENT], [GENERATION], [MAJOR_REV], [IS_RELEASED], [NOT_LOCKABLE], [NEW_VERSION], [ITEMTYPE]) VALUES

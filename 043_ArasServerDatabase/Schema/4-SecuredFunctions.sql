@@ -7383,6 +7383,47 @@ WHERE [permission_value].id_$_permission > 0
 )
 GO
 
+CREATE FUNCTION [secured].[SECUREMESSAGEVIEWTEMPLATE]
+(
+	@type VARCHAR(32),
+	@identity_list VARCHAR(MAX),
+	@identity_list_id CHAR(32),
+	@cur_user_id CHAR(32),
+	@perms_having_can_get NVARCHAR(MAX),
+	@env_attrs XML
+)
+RETURNS TABLE
+AS
+RETURN
+(
+	SELECT item.*, [permission_value].[id_$_permission] AS id_$_permission
+FROM [innovator].[SECUREMESSAGEVIEWTEMPLATE] AS item
+/* Role-based access control */
+CROSS APPLY (
+	SELECT id_$_permission = CASE
+		WHEN CHARINDEX(item.PERMISSION_ID COLLATE Latin1_General_BIN2, @perms_having_can_get) > 0 THEN 9
+		ELSE (SELECT p FROM innovator.EvaluatePermissions(
+			@type,
+			item.PERMISSION_ID,
+			item.created_by_id,
+			item.managed_by_id,
+			item.owned_by_id,
+			item.team_id,
+			@identity_list,
+			@identity_list_id,
+			@cur_user_id,
+			/*Creator*/ '8FE5430B42014D94AE83246F299D9CC4',
+			/*Manager*/ '9200A800443E4A5AAA80D0BCE5760307',
+			/*Owner*/ '538B300BB2A347F396C436E9EEE1976C'))
+	END
+) rbac
+
+
+CROSS APPLY (SELECT id_$_permission = rbac.id_$_permission) permission_value
+WHERE [permission_value].id_$_permission > 0
+)
+GO
+
 CREATE FUNCTION [secured].[LORRELIN_NOTIFICATION_MESSAGE]
 (
 	@type VARCHAR(32),

@@ -132,27 +132,31 @@ namespace Backend.Tests.AgentService
         /// them only, sent by him to VCN_CreateLORRELINNotificationTask as the client holds it, becomes a task of the shipped rule
         /// LORRELIN.Notification.Rule (added as the Conversion Manager) that the agent runs at once: its OnBeforeConvert handler
         /// (ResolveTargetedUsers) resolves the forum's viewers into the task's target_users, and its OnConvert handler (038's
-        /// InvokeMethodOnConvert naming VCN_ProcessLORRELINNotifications) writes each one's in-app message and reports the conversion
-        /// completed, which ends the task. The poster, who views no forum of the part, gets none.
+        /// InvokeMethodOnConvert naming VCN_ProcessLORRELINNotifications) writes each one's in-app message, mails each one the message with
+        /// its item's keyed name from the agent's user (in the mail file) and reports the conversion completed, which ends the task. The
+        /// poster, who views no forum of the part, gets none.
         /// </summary>
         [Fact]
         public async Task AMessageOnAPartInAForum_IsNotifiedThroughTheAgent_ToEachOfTheForumsViewers()
         {
             string agentUrl = InnovatorServerHost.FreeLoopbackUrl();
-            using var server = new ConverterServer(new Dictionary<string, string> { ["OperatingParameters:AgentServiceUrl"] = agentUrl },
+            using var server = new ConverterServer(new Dictionary<string, string> { ["OperatingParameters:AgentServiceUrl"] = agentUrl, ["OperatingParameters:email_debug_option"] = "file" },
                 builder => PassingLicences.Register(builder, "Aras.SecureSocial", "Aras.ConcurrentUser"));
+            var since = System.DateTime.Now.AddSeconds(-1);
             string serverUrl = server.Server.Client.BaseAddress.ToString();
             using var agent = AgentServiceTests.BuildAgent(serverUrl + "InnovatorServer.aspx", conversionCycles: "<cycle DB='Backend' User='admin' Interval='600000' MaxBatch='1'/>",
                 agentUrl: agentUrl, certificate: server.Server.SigningCertificate);
             await agent.StartAsync();
 
-            // The administrator's data: three users, each with its alias identity and in-app notifications only on; a part in a forum
-            // that the first must view and the second wants to view. The third posts the message on the part, visible to the two.
+            // The administrator's data: the agent's user's e-mail address (the mails' sender); three users, each with an e-mail address,
+            // its alias identity and in-app and immediate notifications on; a part in a forum that the first must view and the second
+            // wants to view. The third posts the message on the part, visible to the two.
             var innovator = new Innovator(await Task.Run(server.Connect));
-            string User(string name, string alias) => innovator.applyAML($"<AML><Item type='User' action='add'><login_name>{name}</login_name><logon_enabled>1</logon_enabled><Relationships><Item type='Alias' action='add'>"
+            Assert.False(innovator.applyAML($"<AML><Item type='User' action='edit' id='{Admin}'><email>admin@example.test</email></Item></AML>").isError());
+            string User(string name, string alias) => innovator.applyAML($"<AML><Item type='User' action='add'><login_name>{name}</login_name><email>{name}@example.test</email><logon_enabled>1</logon_enabled><Relationships><Item type='Alias' action='add'>"
                 + $"<related_id><Item type='Identity' action='add' id='{alias}'><name>{name}</name><is_alias>1</is_alias></Item></related_id></Item></Relationships></Item>"
                 + $"<Item type='Preference' action='add'><identity_id>{alias}</identity_id><Relationships><Item type='LORRELIN_Preferences' action='add'>"
-                + "<enable_in_app_notifications>1</enable_in_app_notifications><enable_immediate_notifications>0</enable_immediate_notifications>"
+                + "<enable_in_app_notifications>1</enable_in_app_notifications><enable_immediate_notifications>1</enable_immediate_notifications>"
                 + "<enable_email_digest_notification>0</enable_email_digest_notification></Item></Relationships></Item></AML>").isError() ? null : alias;
             string[] viewers = { User("jane", "A6500000000000000000000000000041"), User("john", "A6500000000000000000000000000042") };
             Assert.NotNull(User("bob", "A6500000000000000000000000000043"));
@@ -160,7 +164,7 @@ namespace Backend.Tests.AgentService
             var forum = innovator.applyAML($"<AML><Item type='Forum' action='add'><forum_type>Regular</forum_type><Relationships><Item type='ForumItem' action='add'><item_config_id>{part.getID()}</item_config_id></Item>"
                 + $"<Item type='ForumMustViewBy' action='add'><must_view_id>{viewers[0]}</must_view_id></Item><Item type='ForumWantViewBy' action='add'><want_view_id>{viewers[1]}</want_view_id></Item></Relationships></Item></AML>");
             var posted = await server.Server.SendSoapAsync("ApplyAML", $"<AML><Item type='SecureMessage' action='add'><item_id>{part.getID()}</item_id><item_config_id>{part.getID()}</item_config_id>"
-                + $"<item_type_id>{part.getAttribute("typeId")}</item_type_id><item_type_name>Part</item_type_name><comments>Look at this</comments><Relationships><Item type='SecureMessageVisibilityFilter' action='add'><related_id>{viewers[0]}</related_id></Item>"
+                + $"<item_type_id>{part.getAttribute("typeId")}</item_type_id><item_type_name>Part</item_type_name><item_keyed_name>P-65</item_keyed_name><comments>Look at this</comments><Relationships><Item type='SecureMessageVisibilityFilter' action='add'><related_id>{viewers[0]}</related_id></Item>"
                 + $"<Item type='SecureMessageVisibilityFilter' action='add'><related_id>{viewers[1]}</related_id></Item></Relationships></Item></AML>", "bob");
             Assert.False(forum.isError() || posted.SelectSingleNode("//faultstring") != null, forum.getErrorString() + posted.SelectSingleNode("//faultstring")?.InnerText);
             var message = (System.Xml.XmlElement)posted.SelectSingleNode("//Result/Item");
@@ -179,6 +183,9 @@ namespace Backend.Tests.AgentService
             Assert.Equal("Succeeded", task.getProperty("status"));
             Assert.Equal(viewers, Jobs.JobsServerTests.Rows(server.Server,
                 $"SELECT TARGET FROM innovator.LORRELIN_NOTIFICATION_MESSAGE WHERE MESSAGE_ID = '{message.GetAttribute("id")}' ORDER BY TARGET", "TARGET"));
+            var mails = new DirectoryInfo(Path.GetTempPath()).GetFiles("*.txt").Where(f => f.LastWriteTime >= since).Select(f => File.ReadAllText(f.FullName)).Where(m => m.Contains("Part:" + part.getID())).ToArray();
+            Assert.Equal(new[] { "jane", "john" }, mails.Select(m => System.Text.RegularExpressions.Regex.Match(m, @"^TO: .*<(\w+)@example\.test>").Groups[1].Value).Order());
+            Assert.All(mails, m => Assert.Matches(@"FROM: .*<admin@example\.test>[\s\S]*>P-65</a>[\s\S]*Look at this", m));
         }
     }
 }

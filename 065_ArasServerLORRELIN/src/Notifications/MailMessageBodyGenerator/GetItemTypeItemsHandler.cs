@@ -27,7 +27,8 @@ internal sealed class GetItemTypeItemsHandler(IServerConnection serverConnection
         itPresentationConfigQuery.setAttribute("select", "related_id");
         itPresentationConfigQuery.setProperty("client", "js");
         // Asks for each type's JavaScript presentation configuration along with the type itself,
-        // in the same request.
+        // in the same request; not as a criterion, so a type without one is answered too.
+        itPresentationConfigQuery.setAttribute("isCriteria", "0");
         itemType.addRelationship(itPresentationConfigQuery);
         itemType = itemType.apply();
 
