@@ -505,6 +505,7 @@ namespace Aras.CMF.PublicAPI
             var request = _innovator.newItem(propertyName, "get");
             request.setProperty("element_reference_id", elementReferenceId);
             request.setAttribute("select", "cmf_style, permission_id, value, element_reference_id");
+            request.setAttribute("isCriteria", "0");
             sourceRequest.addRelationship(request);
         }
 

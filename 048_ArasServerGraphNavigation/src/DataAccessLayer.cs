@@ -146,6 +146,7 @@ internal class DataAccessLayer : IDataAccessLayer
 		Item propertyItem = _innovator.newItem("Property", "get");
 		propertyItem.setAttribute("select", "name,data_source");
 		propertyItem.setProperty("data_type", "item");
+		propertyItem.setAttribute("isCriteria", "0");
 
 		itemTypeItem.addRelationship(propertyItem);
 		propertyItem = itemTypeItem.apply().getRelationships("Property");

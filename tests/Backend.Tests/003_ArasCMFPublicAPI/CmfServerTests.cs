@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Threading.Tasks;
 using System.Xml;
+using Backend.Tests.ArasServerCore;
 using Backend.Tests.Support;
 using Xunit;
 
@@ -118,6 +119,31 @@ namespace Backend.Tests.CmfPublicApi
 
             Assert.Equal(new[] { "Fixed" }, Texts(added, "//Result/Item/tracking_mode"));
             Assert.Equal(new[] { "Latest" }, Texts(promoted, "//Result/Item/tracking_mode"));
+        }
+
+        /// <summary>
+        /// jane reads an element of the content type Memo, whose Memo Secret values have a permission only the
+        /// identity Nobody may get: that value is answered as denied, the Memo Title as it is.
+        /// </summary>
+        [Fact]
+        public async Task AnElementRead_ByAUserWhoMayNotGetOneOfItsValues_AnswersThatValueDenied_AndTheOthers()
+        {
+            using var server = new InnovatorServerHost(builder => { InnovatorServerHost.PassFrameworkLicence(builder); PassingLicences.Register(builder, "Aras.ConcurrentUser"); });
+            await SignInTests.AddJane(server);
+            await Applied(server, "<Item type='Permission' action='add' id='C4000000000000000000000000000099'><name>Secret</name><Relationships><Item type='Access' action='add'>"
+                + "<related_id><Item type='Identity' action='add'><name>Nobody</name></Item></related_id><can_get>1</can_get></Item></Relationships></Item>");
+            await Applied(server, $"<Item type='cmf_ContentType' action='add'><name>Memo</name><linked_item_type>{PartType}</linked_item_type><Relationships>"
+                + $"<Item type='cmf_ElementType' action='add'><name>Memo Section</name><default_permission>{SystemPermission}</default_permission><Relationships>"
+                + "<Item type='cmf_PropertyType' action='add'><name>Memo Title</name><data_type>string</data_type><data_length>64</data_length></Item>"
+                + "<Item type='cmf_PropertyType' action='add'><name>Memo Secret</name><data_type>string</data_type><data_length>64</data_length><default_permission>C4000000000000000000000000000099</default_permission></Item>"
+                + $"</Relationships></Item></Relationships></Item><Item type='Part' action='add' id='{Document}'><item_number>MEMO-1</item_number></Item>");
+            string section = await AddElement(server, $"<Item type='Memo Section' action='cmf_AddElement'><document_id>{Document}</document_id><Memo_Title>Intro</Memo_Title><Memo_Secret>Hidden</Memo_Secret></Item>");
+
+            var element = await server.SendSoapAsync("ApplyAML", $"<AML><Item type='Memo Section' action='cmf_GetElement' id='{section}'/></AML>", "jane");
+
+            Assert.True(Fault(element) == null, Fault(element));
+            var secret = (XmlElement)element.SelectSingleNode("//Result/Item/Memo_Secret");
+            Assert.Equal(("Intro", "1", ""), (element.SelectSingleNode("//Result/Item/Memo_Title").InnerText, secret.GetAttribute("access_denied"), secret.InnerText));
         }
 
         [Theory]

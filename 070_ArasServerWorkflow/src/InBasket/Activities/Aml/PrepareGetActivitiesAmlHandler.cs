@@ -30,7 +30,7 @@ namespace Aras.Server.Workflow.InBasket.Activities.Aml
         outDomGetApplyActivities.LoadXml(
           "<Item type='Activity' action='get' select='name,keyed_name,can_delegate,can_refuse,state,message,active_date,label' orderBy='active_date'>" +
           "	<Relationships>" +
-          "		<Item type='Activity Assignment' select='comments'>" +
+          "		<Item type='Activity Assignment' select='comments' isCriteria='0'>" +
           "			<closed_on condition='is null' />" +
           "			<Relationships>" +
           "				<Item type='Activity Task Value' select='task,completed_on' />" +
@@ -39,7 +39,7 @@ namespace Aras.Server.Workflow.InBasket.Activities.Aml
           "		</Item>" +
           "		<Item type='Activity Task' select='sequence,is_required,description' />" +
           "		<Item type='Activity Variable' select='is_hidden,sequence,name,datatype,source,is_required' />" +
-          "		<Item type='Workflow Process Path' select='name, authentication'>" +
+          "		<Item type='Workflow Process Path' select='name, authentication' isCriteria='0'>" +
           "			<is_complete>0</is_complete>" +
           "			<related_id>" +
           "				<Item type='Activity' select='id'>" +
