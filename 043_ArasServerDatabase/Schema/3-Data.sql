@@ -1505,6 +1505,10 @@ GO
 UPDATE [innovator].[PROPERTY] SET [KEYED_NAME_ORDER] = 1
 WHERE [NAME] = 'item_number' OR ([IS_KEYED] = '1' AND [SOURCE_ID] NOT IN (SELECT [SOURCE_ID] FROM [innovator].[PROPERTY] WHERE [NAME] = 'item_number'));
 GO
+-- A user's is its first and last name.
+UPDATE [innovator].[PROPERTY] SET [KEYED_NAME_ORDER] = CASE [NAME] WHEN 'first_name' THEN 1 ELSE 2 END
+WHERE [NAME] IN ('first_name', 'last_name') AND [SOURCE_ID] = (SELECT [ID] FROM [innovator].[ITEMTYPE] WHERE [NAME] = N'User');
+GO
 
 -- Parts and documents are versioned, their revisions following the Default sequence A to Z.
 INSERT INTO [innovator].[REVISION] ([ID], [KEYED_NAME], [NAME], [REVISION], [CONFIG_ID], [CREATED_ON], [CREATED_BY_ID], [PERMISSION_ID], [IS_CURRENT], [GENERATION], [MAJOR_REV], [IS_RELEASED], [NOT_LOCKABLE], [NEW_VERSION], [ITEMTYPE]) VALUES

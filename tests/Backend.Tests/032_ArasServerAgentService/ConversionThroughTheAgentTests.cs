@@ -133,7 +133,7 @@ namespace Backend.Tests.AgentService
         /// LORRELIN.Notification.Rule (added as the Conversion Manager) that the agent runs at once: its OnBeforeConvert handler
         /// (ResolveTargetedUsers) resolves the forum's viewers into the task's target_users, and its OnConvert handler (038's
         /// InvokeMethodOnConvert naming VCN_ProcessLORRELINNotifications) writes each one's in-app message, mails each one the message with
-        /// its item's keyed name from the agent's user (in the mail file) and reports the conversion completed, which ends the task. The
+        /// its item's keyed name and its author's name from the agent's user (in the mail file) and reports the conversion completed, which ends the task. The
         /// poster, who views no forum of the part, gets none.
         /// </summary>
         [Fact]
@@ -148,12 +148,12 @@ namespace Backend.Tests.AgentService
                 agentUrl: agentUrl, certificate: server.Server.SigningCertificate);
             await agent.StartAsync();
 
-            // The administrator's data: the agent's user's e-mail address (the mails' sender); three users, each with an e-mail address,
+            // The administrator's data: the agent's user's e-mail address (the mails' sender); three users, each with a first and last name and an e-mail address,
             // its alias identity and in-app and immediate notifications on; a part in a forum that the first must view and the second
             // wants to view. The third posts the message on the part, visible to the two.
             var innovator = new Innovator(await Task.Run(server.Connect));
             Assert.False(innovator.applyAML($"<AML><Item type='User' action='edit' id='{Admin}'><email>admin@example.test</email></Item></AML>").isError());
-            string User(string name, string alias) => innovator.applyAML($"<AML><Item type='User' action='add'><login_name>{name}</login_name><email>{name}@example.test</email><logon_enabled>1</logon_enabled><Relationships><Item type='Alias' action='add'>"
+            string User(string name, string alias) => innovator.applyAML($"<AML><Item type='User' action='add'><login_name>{name}</login_name><first_name>{name}</first_name><last_name>Doe</last_name><email>{name}@example.test</email><logon_enabled>1</logon_enabled><Relationships><Item type='Alias' action='add'>"
                 + $"<related_id><Item type='Identity' action='add' id='{alias}'><name>{name}</name><is_alias>1</is_alias></Item></related_id></Item></Relationships></Item>"
                 + $"<Item type='Preference' action='add'><identity_id>{alias}</identity_id><Relationships><Item type='LORRELIN_Preferences' action='add'>"
                 + "<enable_in_app_notifications>1</enable_in_app_notifications><enable_immediate_notifications>1</enable_immediate_notifications>"
@@ -185,7 +185,7 @@ namespace Backend.Tests.AgentService
                 $"SELECT TARGET FROM innovator.LORRELIN_NOTIFICATION_MESSAGE WHERE MESSAGE_ID = '{message.GetAttribute("id")}' ORDER BY TARGET", "TARGET"));
             var mails = new DirectoryInfo(Path.GetTempPath()).GetFiles("*.txt").Where(f => f.LastWriteTime >= since).Select(f => File.ReadAllText(f.FullName)).Where(m => m.Contains("Part:" + part.getID())).ToArray();
             Assert.Equal(new[] { "jane", "john" }, mails.Select(m => System.Text.RegularExpressions.Regex.Match(m, @"^TO: .*<(\w+)@example\.test>").Groups[1].Value).Order());
-            Assert.All(mails, m => Assert.Matches(@"FROM: .*<admin@example\.test>[\s\S]*>P-65</a>[\s\S]*Look at this", m));
+            Assert.All(mails, m => Assert.Matches(@"FROM: .*<admin@example\.test>[\s\S]*>P-65</a>[\s\S]*bob Doe[\s\S]*Look at this", m));
         }
     }
 }
