@@ -132,7 +132,7 @@ namespace Aras.Analyzers
 		/// </summary>
 		private bool IsRuleViolated(SyntaxNode declaringSyntax, INamedTypeSymbol candidateType, SemanticModel semanticModel)
 		{
-			var declaration = (IVariableDeclaratorOperation) semanticModel.GetOperation(declaringSyntax);
+			var declaration = semanticModel.GetOperation(declaringSyntax) as IVariableDeclaratorOperation;
 			IOperation assignmentValue = declaration?.Initializer?.Value;
 			return assignmentValue != null && assignmentValue.Kind == OperationKind.Invocation && IsRuleViolated((IInvocationOperation) assignmentValue, candidateType);
 		}
@@ -146,9 +146,15 @@ namespace Aras.Analyzers
 
 		private bool IsRuleViolated(IFieldReferenceOperation fieldRefOperation, INamedTypeSymbol candidateType, SemanticModel semanticModel)
 		{
-			// Looking the field's declarator up through this semantic model assumes it lies in the
-			// same syntax tree as the call.
-			SyntaxNode declaringSyntax = fieldRefOperation.Field.DeclaringSyntaxReferences.Last().GetSyntax();
+			// Looking the field's declarator up through this semantic model needs it to lie in the
+			// same syntax tree as the call; a field declared elsewhere is skipped.
+			SyntaxReference reference = fieldRefOperation.Field.DeclaringSyntaxReferences.LastOrDefault();
+			if (reference == null || reference.SyntaxTree != semanticModel.SyntaxTree)
+			{
+				return false;
+			}
+
+			SyntaxNode declaringSyntax = reference.GetSyntax();
 			return IsRuleViolated(declaringSyntax, candidateType, semanticModel);
 		}
 	}
