@@ -67,11 +67,16 @@ namespace Aras.Analyzers
                     if (!(expressionSymbol.ContainingType?.Equals(itemType) ?? false))
                         return;
 
-                    // Any enclosing return, initializer, array or object creation, outer call or
-                    // assignment counts as using the result, at any depth. So a call nested
+                    // Any enclosing return, yield return, expression body of a member that
+                    // returns a value, foreach source,
+                    // initializer, array or object creation, outer call or assignment counts as
+                    // using the result, at any depth. So a call nested
                     // anywhere inside another invocation, even as the receiver of a chained call
                     // or inside a lambda body passed as an argument, is never reported.
                     if (invocation.Ancestors().Any(ancestor => ancestor.IsKind(SyntaxKind.ReturnStatement)
+                                                            || ancestor.IsKind(SyntaxKind.YieldReturnStatement)
+                                                            || (ancestor.IsKind(SyntaxKind.ArrowExpressionClause) && !(syntaxNodeAnalysisContext.SemanticModel.GetDeclaredSymbol(ancestor.Parent) is IMethodSymbol member && member.ReturnsVoid))
+                                                            || (ancestor is ForEachStatementSyntax forEach && forEach.Expression.Span.Contains(invocation.Span))
                                                             || ancestor.IsKind(SyntaxKind.EqualsValueClause)
                                                             || ancestor.IsKind(SyntaxKind.ArrayInitializerExpression)
                                                             || ancestor.IsKind(SyntaxKind.ObjectCreationExpression)
