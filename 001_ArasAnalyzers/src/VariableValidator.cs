@@ -327,6 +327,10 @@ namespace Aras.Analyzers
         private bool IsAnyAssignmentVulnerable(SyntaxNode node, SyntaxNodeAnalysisContext context)
         {
             var nodeDeclaration = GetNodeDeclaringSyntax(node, context);
+            if (nodeDeclaration != null && nodeDeclaration.SyntaxTree != context.SemanticModel.SyntaxTree)
+            {
+                nodeDeclaration = null;
+            }
             var reAssignmentsList = GetNodeReassignments(node, context);
 
             // Assignments whose source is the symbol itself, such as x = Escape(x), are left out
