@@ -8,14 +8,13 @@ namespace Aras.Client.Filters
     internal sealed class PdfViewerExceptionHandlingFilter : Attribute, IExceptionFilter
     {
         /// <summary>
-        /// Turns any exception into a JSON body carrying message and stack trace with status 500.
+        /// Turns any exception into a JSON body carrying its message with status 500.
         /// </summary>
         public void OnException(ExceptionContext context)
         {
             context.Result = new JsonResult(new
             {
-                Message = context.Exception.Message,
-                StackTrace = context.Exception.StackTrace
+                Message = context.Exception.Message
             })
             {
                 StatusCode = 500
