@@ -182,7 +182,7 @@ namespace Aras.Client
             var info = new XmlSchemaInfo();
             try
             {
-                validator.ValidateEndElement(null);
+                validator.ValidateEndElement(info);
             }
             catch (Exception)
             {
