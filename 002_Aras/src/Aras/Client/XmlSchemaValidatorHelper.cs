@@ -166,8 +166,8 @@ namespace Aras.Client
         }
 
         /// <summary>
-        /// maxOccurs is added only when it is bounded. When it is empty or "unbounded" the key is
-        /// left out, so clients must treat a missing key as no limit.
+        /// maxOccurs is added only when it is bounded; an unset maxOccurs is the schema default of 1.
+        /// When it is "unbounded" the key is left out, so clients must treat a missing key as no limit.
         /// </summary>
         private IDictionary GetElementDescriptionJSON(XmlSchemaElement schemaElement)
         {
@@ -182,14 +182,13 @@ namespace Aras.Client
                 SchemaNodeDataTypes schemaElementDataType = this.GetXmlSchemaTypeByNodeName(schemaElement.QualifiedName);
 
                 elementDescription.Add("name", schemaElementName);
-                // Convert.ToInt32 returns 0 for a null string, so an unset MinOccursString reads
-                // as 0.
-                elementDescription.Add("minOccurs", Convert.ToInt32(schemaElement.MinOccursString, System.Globalization.CultureInfo.InvariantCulture));
+                // MinOccurs falls back to the schema default of 1 when the attribute is not set.
+                elementDescription.Add("minOccurs", Convert.ToInt32(schemaElement.MinOccurs, System.Globalization.CultureInfo.InvariantCulture));
                 elementDescription.Add("schemaType", schemaElementDataType);
 
-                if (!string.IsNullOrEmpty(schemaElement.MaxOccursString) && !string.Equals(schemaElement.MaxOccursString, "unbounded", StringComparison.Ordinal))
+                if (schemaElement.MaxOccurs != decimal.MaxValue)
                 {
-                    elementDescription.Add("maxOccurs", Convert.ToInt32(schemaElement.MaxOccursString, System.Globalization.CultureInfo.InvariantCulture));
+                    elementDescription.Add("maxOccurs", Convert.ToInt32(schemaElement.MaxOccurs, System.Globalization.CultureInfo.InvariantCulture));
                 }
 
                 return elementDescription;
