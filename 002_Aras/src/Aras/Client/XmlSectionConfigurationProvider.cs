@@ -35,7 +35,7 @@ namespace Aras.Client
             var selectedNode = document.SelectSingleNode(_sectionPath);
             if (selectedNode != null)
             {
-                var dictionary = new Dictionary<string, string>();
+                var dictionary = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
                 int counter = 0;
 
                 // Only element children advance the counter, so comments and text nodes do not
