@@ -9,7 +9,7 @@ namespace Models.AML.Fields
         /// <summary>
         /// Written as an xml:lang attribute marking the language of this value.
         /// </summary>
-        [XmlAttribute("xml:lang")]
+        [XmlAttribute("lang", Namespace = "http://www.w3.org/XML/1998/namespace")]
         public string Lang { get; set; }
     }
 }
