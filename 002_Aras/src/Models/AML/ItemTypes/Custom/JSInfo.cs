@@ -33,7 +33,7 @@ namespace Models.AML.ItemTypes.Custom
         /// colon, slash, plus or hyphen, so a trailing space fails.
         /// </summary>
         [XmlElement("itemTypeLastModifiedDate")]
-        [RegularExpression(@"^(?:[a-zA-Z0-9][ \.a-zA-Z0-9:/+-]*)*[a-zA-Z0-9]$", ErrorMessage = "Property 'mode' has invalid value")]
+        [RegularExpression(@"^[a-zA-Z0-9](?:[ \.a-zA-Z0-9:/+-]*[a-zA-Z0-9])?$", ErrorMessage = "Property 'mode' has invalid value")]
         public string ItemTypeLastModifiedDate { get; set; }
 
         /// <summary>
@@ -44,7 +44,7 @@ namespace Models.AML.ItemTypes.Custom
         public string LanguageCode { get; set; }
 
         [XmlElement("formLastModifiedDate")]
-        [RegularExpression(@"^(?:[a-zA-Z0-9][ \.a-zA-Z0-9:/+-]*)*[a-zA-Z0-9]$", ErrorMessage = "Property 'mode' has invalid value")]
+        [RegularExpression(@"^[a-zA-Z0-9](?:[ \.a-zA-Z0-9:/+-]*[a-zA-Z0-9])?$", ErrorMessage = "Property 'mode' has invalid value")]
         public string FormLastModifiedDate { get; set; }
 
         /// <summary>
