@@ -24,7 +24,7 @@ namespace Models
 
         // date/time strings
         // combination of letters and numbers seperated by some special symbol :,+,., -, / or space
-        internal const string DateTimeExp = @"^(?:[" + AlphaNumericsGroup + @"][ \.a-zA-Z0-9:/+-]*)*[" + AlphaNumericsGroup + @"]$";
+        internal const string DateTimeExp = @"^(?:[" + AlphaNumericsGroup + @"][ \.a-zA-Z0-9:/+-]*)?[" + AlphaNumericsGroup + @"]$";
 
         /// <summary>
         /// Matches an empty string or text that begins with &lt;Item and ends with &lt;/Item&gt;;
