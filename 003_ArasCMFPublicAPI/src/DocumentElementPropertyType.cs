@@ -681,7 +681,7 @@ namespace Aras.CMF.PublicAPI
             }
             else
             {
-                this._migrationAdditionApplied = true;
+                this._migrationAdditionApplied = false;
                 this.MigrationAddProperty(newParent);
             }
         }
