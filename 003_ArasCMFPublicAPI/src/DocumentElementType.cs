@@ -653,6 +653,7 @@ namespace Aras.CMF.PublicAPI
 					newParentItem.setProperty("reference_id", newReferenceId);
 					newParentItem.setProperty("parent_reference_id", refParentId);
 					newParentItem.apply();
+					parentsMap[refParentId] = newReferenceId;
 
 					// Each property of the new parent gets one empty row tied to the new reference
 					// id, matching the rows other element instances have.
