@@ -165,6 +165,10 @@ namespace Aras.CMF.PublicAPI
             // empty result becomes a not-found item.
             foreach (var elementId in idList.Split(','))
             {
+                if (string.IsNullOrWhiteSpace(elementId))
+                {
+                    continue;
+                }
                 var result = GetByElementId(sourceModel, contentTypeInfo, contextElementType, elementId, conditionTree);
                 if (result != null)
                 {
