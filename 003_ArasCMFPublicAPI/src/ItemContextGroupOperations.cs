@@ -176,14 +176,13 @@ namespace Aras.CMF.PublicAPI
             items.InvokeActionByGroup(
                 item =>
                 {
-                    // The group key joins the case-insensitive hash of every parameter value, e.g.
-                    // "123-45". Items with equal values get the same key, but different values can
-                    // also collide.
+                    // The group key joins the length and exact value of every parameter value, e.g.
+                    // "3:abc2:de". Items get the same key only when all their values are equal.
                     var groupPart = string.Empty;
                     foreach (var param in updateParameterNames)
                     {
-                        var groupPartValue = item.Item.getProperty(param, string.Empty).GetHashCode(StringComparison.InvariantCultureIgnoreCase);
-                        groupPart += groupPartValue.ToString(CultureInfo.InvariantCulture);
+                        var groupPartValue = item.Item.getProperty(param, string.Empty);
+                        groupPart += groupPartValue.Length.ToString(CultureInfo.InvariantCulture) + ":" + groupPartValue;
                     }
 
                     return groupPart;
