@@ -141,6 +141,7 @@ namespace Aras.CMF.PublicAPI
         public override void RebindRecursive(Item item)
         {
             base.RebindRecursive(item);
+            AllowedPermissions.RebindRecursive(item);
         }
 
         [SuppressMessage("Microsoft.Maintainability", "CA1502:AvoidExcessiveComplexity")]

@@ -319,6 +319,7 @@ namespace Aras.CMF.PublicAPI
 
 			Properties.RebindRecursive(item);
 			Bindings.RebindRecursive(item);
+			AllowedPermissions.RebindRecursive(item);
 		}
 
 		/// <summary>

@@ -122,6 +122,8 @@ namespace Aras.CMF.PublicAPI
             RelationshipTypes.RebindRecursive(item);
             Permissions.RebindRecursive(item);
             CanAdd.RebindRecursive(item);
+            ClientEvents.RebindRecursive(item);
+            Actions.RebindRecursive(item);
         }
 
         internal void CheckUpdateItemActions(ItemObjectContext context)
