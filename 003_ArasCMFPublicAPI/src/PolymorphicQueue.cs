@@ -47,7 +47,11 @@ namespace Aras.CMF.PublicAPI
             // a'b becomes 'a''b'.
             morphae.setAttribute("where", string.Format(CultureInfo.InvariantCulture, "[related_id] in ('{0}')", string.Join("','", itemTypeIds.Select(id => id?.Replace("'", "''")))));
             itemType.addRelationship(morphae);
-            itemType.apply();
+            var result = itemType.apply();
+            if (result.isError())
+            {
+                throw new InvalidOperationException(result.getErrorString());
+            }
         }
 
         [SuppressMessage("Microsoft.Usage", "CA2201:DoNotRaiseReservedExceptionTypes")]
@@ -78,7 +82,11 @@ namespace Aras.CMF.PublicAPI
 
                 polymorphicItemType.addRelationship(morphin);
             }
-            polymorphicItemType.apply();
+            var result = polymorphicItemType.apply();
+            if (result.isError())
+            {
+                throw new InvalidOperationException(result.getErrorString());
+            }
         }
 
     }
