@@ -246,8 +246,9 @@ namespace Aras.CMF.PublicAPI
 			this.BindIfNotInitialized();
 			if (_list.Remove(item))
 			{
-				// Removing only drops the wrapper and its source link; the relationship stays on
+				// Removing drops the wrapper and its source link, and removes the relationship from
 				// the source item.
+				SourceItem.Item.removeRelationship(item.Item);
 				item.SourceID = default(TSource);
 				return true;
 			}
