@@ -342,16 +342,15 @@ namespace Aras.Cmf.Publishing.Core
             result.Sort(new ColumnGroupComparer());
 
             // When the first group does not start at column 1, a filler group is inserted in
-            // front. With a single defined group the filler stretches to the last column instead
-            // of stopping before that group, so for 10 columns and one group 4..6 the filler
-            // covers 1..10.
+            // front. The filler stops before that group, so for 10 columns and one group 4..6 the
+            // filler covers 1..3.
             if(result.Count != 0 && result[0].start != 1)
             {
                 var columnGroup = new ColumnGroup()
                 {
                     level = 2,
                     start = 1,
-                    end = result.Count == 1 ? spreadSheetColumns.Count : result[0].start - 1,
+                    end = result[0].start - 1,
                     label = string.Empty
                 };
                 result.Insert(0, columnGroup);
@@ -638,14 +637,14 @@ namespace Aras.Cmf.Publishing.Core
         /// <returns>Aml (aras markup language) text</returns>
         private static string GenerateAmlForItems(List<DocElementInline> docElemList, string itemId, List<ViewMetaData> viewsMetaData, string currentAction)
         {
-            // The item type comes from the first element type, so the list must not be empty or
-            // this throws.
-            var docTypeName = docElemList[0].docTypeName;
+            // The item type comes from the first element type. Without element types no stored
+            // elements are requested.
+            var docTypeName = docElemList.FirstOrDefault()?.docTypeName;
 
             StringBuilder aml = new StringBuilder("<AML>");
             // For an item that is still being added, only label methods and styles are requested,
             // and stored elements and values are not.
-            if (currentAction != "add")
+            if (currentAction != "add" && docElemList.Count > 0)
             {
                 aml.Append("<Item type=\"");
                 aml.Append(docTypeName);
