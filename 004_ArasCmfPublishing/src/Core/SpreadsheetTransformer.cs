@@ -129,7 +129,11 @@ internal class SpreadsheetTransformer
             {
                 // Throws KeyNotFoundException if a grouped property id is missing from
                 // propertyTypeList.
-                groupProperties.Add(propertyTypeList[currentGroup.propertyIds[j]]);
+                DocElementProperty groupProperty = propertyTypeList[currentGroup.propertyIds[j]];
+                if (!groupProperties.Contains(groupProperty))
+                {
+                    groupProperties.Add(groupProperty);
+                }
             }
             groupProperties.Sort(new DocumentElementPropertyComparer());
             for (int k = 0; k < currentGroup.children.Count; k++)
