@@ -251,12 +251,16 @@ internal class CmfStyleManager
             };
         }
 
-        if (!String.IsNullOrEmpty(cmfStyle.fontSize))
+        if (!String.IsNullOrEmpty(cmfStyle.fontSize)
+            && double.TryParse(
+                cmfStyle.fontSize.Trim().TrimEnd("abcdefghijklmnopqrstuvwxyzABCDEFGHIJKLMNOPQRSTUVWXYZ%".ToCharArray()),
+                NumberStyles.Float, CultureInfo.InvariantCulture, out double parsedFontSize))
         {
-            // Throws FormatException for a non-integer size such as "10.5" or "10px".
+            // Accepts a fractional size such as "10.5" and ignores a trailing unit such as "10px";
+            // a size that cannot be read is left unset.
             font.FontSize = new FontSize()
             {
-                Val = int.Parse(cmfStyle.fontSize, CultureInfo.InvariantCulture)
+                Val = parsedFontSize
             };
         }
 
