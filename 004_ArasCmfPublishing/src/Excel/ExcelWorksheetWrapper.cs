@@ -161,8 +161,9 @@ namespace Aras.Cmf.Publishing.Excel
                 // Cells must be in sequential order according to CellReference.
                 // Determine where to insert the new cell.
                 Cell refCell = row.Elements<Cell>().FirstOrDefault
-                    (cell => cell.CellReference.Value.Length == cellReference.Length
-                    && string.Compare(cell.CellReference.Value, cellReference, StringComparison.OrdinalIgnoreCase) > 0);
+                    (cell => cell.CellReference.Value.Length > cellReference.Length
+                    || (cell.CellReference.Value.Length == cellReference.Length
+                    && string.Compare(cell.CellReference.Value, cellReference, StringComparison.OrdinalIgnoreCase) > 0));
                 row.InsertBefore(cell, refCell);
             }
             return cell;
