@@ -17,7 +17,7 @@ internal class AddOrUpdateUniversalPolysources : IInternalMethod
 {
     private readonly Innovator _innovator;
     /// <summary>
-    /// These sets are never cleared, so ids collected for one family are sent again for every later
+    /// The merge sets are never cleared, so ids collected for one family are sent again for every later
     /// family handled by the same instance; "merge" keeps that repetition harmless.
     /// </summary>
     private readonly HashSet<string> _departureItemTypeIds = new HashSet<string>();
@@ -67,8 +67,14 @@ internal class AddOrUpdateUniversalPolysources : IInternalMethod
 
     private void RemovePolysources(string id)
     {
+        // Ids already removed for an earlier family of the same batch are not deleted again.
+        var removedDepartureItemTypeIds = new HashSet<string>(this._departureItemTypeIdsToRemove);
+        var removedDestinationItemTypeIds = new HashSet<string>(this._destinationItemTypeIdsToRemove);
         this.CollectItemTypeIdsToRemove(id);
-        this.ProcessPolysources(this._departureItemTypeIdsToRemove, this._destinationItemTypeIdsToRemove, "delete");
+        this.ProcessPolysources(
+            new HashSet<string>(this._departureItemTypeIdsToRemove.Except(removedDepartureItemTypeIds)),
+            new HashSet<string>(this._destinationItemTypeIdsToRemove.Except(removedDestinationItemTypeIds)),
+            "delete");
     }
 
     /// <summary>
