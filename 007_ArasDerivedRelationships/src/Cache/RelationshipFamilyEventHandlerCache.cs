@@ -109,9 +109,9 @@ namespace Aras.DerivedRelationships.Cache
 
     internal static CacheItemTypeRegion GetItemTypeDependencies()
     {
-      // The only dependency declared is on the family type, so the handler snapshot is rebuilt
-      // when families change.
-      var region = new CacheItemTypeRegion(new[] { "dr_RelationshipFamily" }, RegionId);
+      // Dependencies are declared on the family type and the handler type, so the handler snapshot
+      // is rebuilt when families or handlers change.
+      var region = new CacheItemTypeRegion(new[] { "dr_RelationshipFamily", "dr_FamilyEventHandler" }, RegionId);
       return region;
     }
 
