@@ -191,7 +191,11 @@ namespace Aras.DerivedRelationships
             // All edits are wrapped in one AML envelope and separated by CRLF, so they are
             // submitted as a single request.
             var aml = string.Format(CultureInfo.InvariantCulture, "<AML>{0}</AML>", string.Join("\r\n", relationshipItems));
-            _innovator.applyAML(aml);
+            var result = _innovator.applyAML(aml);
+            if (result.isError())
+            {
+                throw new InnovatorServerException(result.dom);
+            }
         }
 
         private static List<string> GetRelationshipFamilyIds(object eventData)
