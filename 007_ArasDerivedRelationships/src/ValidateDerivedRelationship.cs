@@ -118,9 +118,11 @@ namespace Aras.DerivedRelationships
 			bool destinationEmpty = string.IsNullOrEmpty(destinationItemTypeId);
 			if (departureEmpty || destinationEmpty)
 			{
-				derivedRelationshipItem.setAction("get");
-				derivedRelationshipItem.setAttribute("select", "departure_itemtype_id, destination_itemtype_id");
-				var storedRelationshipItem = derivedRelationshipItem.apply();
+				var queryItem = derivedRelationshipItem.getInnovator().newItem();
+				queryItem.loadAML(derivedRelationshipItem.node.OuterXml);
+				queryItem.setAction("get");
+				queryItem.setAttribute("select", "departure_itemtype_id, destination_itemtype_id");
+				var storedRelationshipItem = queryItem.apply();
 				if (!storedRelationshipItem.isError())
 				{
 					if (departureEmpty)
