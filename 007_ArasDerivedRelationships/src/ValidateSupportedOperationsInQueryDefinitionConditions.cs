@@ -65,7 +65,11 @@ namespace Aras.DerivedRelationships
 			derivedRelationship.setID(relationshipItem.getID());
 			derivedRelationship.setAttribute("idlist", relationshipItem.getAttribute("idlist"));
 			derivedRelationship.setAttribute("select", "id, query_definition_id");
-			var queryDefinitionId = derivedRelationship.apply().getProperty("query_definition_id");
+			var derivedRelationships = derivedRelationship.apply();
+			for (var i = 0; i < derivedRelationships.getItemCount(); i++)
+			{
+			var queryDefinitionId = derivedRelationships.getItemByIndex(i).getProperty("query_definition_id");
+			_visitedQueryItemsRefIds.Clear();
 
 			var qbInnovator = relationshipItem.newItem();
 			var queryDefinitionAmlPlaceholder = @"<AML>
@@ -105,6 +109,7 @@ namespace Aras.DerivedRelationships
 			catch (Exception e) when (e is InvalidOperationException)
 			{
 				throw new InnovatorServerException(_errorLookup.Lookup("dr_InvalidConditionInQueryDefinition"));
+			}
 			}
 
 		}
