@@ -120,8 +120,8 @@ namespace Aras.DerivedRelationships.Synchronization
 		}
 
 		/// <summary>
-		/// Overwrites any earlier mode for this successor, so the result of the last predecessor
-		/// processed wins.
+		/// Keeps an earlier Full mode for this successor; otherwise takes this predecessor's mode,
+		/// listing it for an incremental union.
 		/// </summary>
 		private static void EnsureOriginalSuccessorExistsInProcessingList(QualifiedItem origSuccessor, Dictionary<QualifiedItem, QrgNodeRecalculationInfo> qualifiedItemsToAddToProcessList, QrgNodeProcessingResult result, bool onlyInOriginalSuccessors)
 		{
@@ -133,28 +133,43 @@ namespace Aras.DerivedRelationships.Synchronization
 
 			var positionInSuccessors = onlyInOriginalSuccessors ? PositionInSuccessors.OnlyInOriginal : PositionInSuccessors.InBoth;
 
-			info.RecalculationMode = GetRecalculationMode(result, positionInSuccessors);
-		}
-
-		private static void EnsureSuccessorExistsInProcessingList(QualifiedItem successor, Dictionary<QualifiedItem, QrgNodeRecalculationInfo> qualifiedItemsToAddToProcessList, QrgNodeProcessingResult result)
-		{
-			// An existing Full or None entry is left as it is; only incremental entries collect
-			// this node as an extra predecessor to union.
-			if (qualifiedItemsToAddToProcessList.TryGetValue(successor, out var info))
+			var mode = GetRecalculationMode(result, positionInSuccessors);
+			if (info.RecalculationMode != QrgNodeRecalculationMode.Full)
 			{
-				if (info.RecalculationMode == QrgNodeRecalculationMode.Incremental)
+				info.RecalculationMode = mode;
+				if (mode == QrgNodeRecalculationMode.Incremental)
 				{
 					info.IncrementByPredecessors.Add(result.QrgNode.QualifiedItem);
 				}
 			}
+		}
+
+		private static void EnsureSuccessorExistsInProcessingList(QualifiedItem successor, Dictionary<QualifiedItem, QrgNodeRecalculationInfo> qualifiedItemsToAddToProcessList, QrgNodeProcessingResult result)
+		{
+			// A node with no OriginalSuccessors has no changed edges, so every current
+			// successor counts as newly linked.
+			var onlyInSuccessors = result.QrgNode.OriginalSuccessors?.All(originalSuccessor => originalSuccessor != successor) ?? true;
+			var position = onlyInSuccessors ? PositionInSuccessors.OnlyInSuccessors : PositionInSuccessors.InBoth;
+			var mode = GetRecalculationMode(result, position);
+
+			// An existing Full or None entry is left as it is; an incremental entry becomes Full
+			// when this node needs it, and otherwise collects this node as an extra predecessor.
+			if (qualifiedItemsToAddToProcessList.TryGetValue(successor, out var info))
+			{
+				if (info.RecalculationMode == QrgNodeRecalculationMode.Incremental)
+				{
+					if (mode == QrgNodeRecalculationMode.Full)
+					{
+						info.RecalculationMode = QrgNodeRecalculationMode.Full;
+					}
+					else
+					{
+						info.IncrementByPredecessors.Add(result.QrgNode.QualifiedItem);
+					}
+				}
+			}
 			else
 			{
-				// A node with no OriginalSuccessors has no changed edges, so every current
-				// successor counts as newly linked.
-				var onlyInSuccessors = result.QrgNode.OriginalSuccessors?.All(originalSuccessor => originalSuccessor != successor) ?? true;
-				var position = onlyInSuccessors ? PositionInSuccessors.OnlyInSuccessors : PositionInSuccessors.InBoth;
-				var mode = GetRecalculationMode(result, position);
-
 				info = new QrgNodeRecalculationInfo
 				{
 					RecalculationMode = mode,
