@@ -37,9 +37,8 @@ namespace Aras.OAuth.Server
 
                 var result = await _userCredentialsValidator.ValidateInnovatorUserCredentialsAsync(userCredentialsValidationContext);
 
-                // The subject is the user name as sent in the request, while the claims carry the
-                // values returned by the validator.
-                var sub = context.UserName;
+                // The subject and the claims carry the values returned by the validator.
+                var sub = result.UserName;
                 var claims = new List<System.Security.Claims.Claim>
                 {
                     new System.Security.Claims.Claim("username", result.UserName),
