@@ -70,9 +70,9 @@ namespace Aras.OAuth.Server
             });
 
             // Keys match case-insensitively. If a key appears twice, the first entry wins. When
-            // both the requested culture and English failed, the cached list is null and this line
-            // throws.
-            var localizedResourceData = localizedResources.FirstOrDefault(localizedResourceData => string.Equals(localizedResourceData.Key, name, StringComparison.OrdinalIgnoreCase));
+            // both the requested culture and English failed, the cached list is null and no entry
+            // is found.
+            var localizedResourceData = localizedResources?.FirstOrDefault(localizedResourceData => string.Equals(localizedResourceData.Key, name, StringComparison.OrdinalIgnoreCase));
 
             return localizedResourceData?.Value;
         }
