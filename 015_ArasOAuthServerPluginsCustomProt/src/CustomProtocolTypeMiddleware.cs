@@ -27,22 +27,26 @@ internal class CustomProtocolTypeMiddleware
             ProtocolInfo.Standard.AuthorizationHeader
         );
 
-        await _next.Invoke(context);
-
         var response = context.Response;
-        // The status is swapped only when a bearer challenge was actually moved and the status is
-        // still the standard unauthorized code.
-        if (
-            RenameBearerAuthenticationHeaders(
-                response.Headers,
-                ProtocolInfo.Standard.WwwAuthenticateHeader,
-                ProtocolInfo.Custom.WwwAuthenticateHeader
-            )
-            && response.StatusCode == ProtocolInfo.Standard.UnauthorizedStatusCode
-        )
+        response.OnStarting(() =>
         {
-            response.StatusCode = ProtocolInfo.Custom.UnauthorizedStatusCode;
-        }
+            // The status is swapped only when a bearer challenge was actually moved and the status is
+            // still the standard unauthorized code.
+            if (
+                RenameBearerAuthenticationHeaders(
+                    response.Headers,
+                    ProtocolInfo.Standard.WwwAuthenticateHeader,
+                    ProtocolInfo.Custom.WwwAuthenticateHeader
+                )
+                && response.StatusCode == ProtocolInfo.Standard.UnauthorizedStatusCode
+            )
+            {
+                response.StatusCode = ProtocolInfo.Custom.UnauthorizedStatusCode;
+            }
+            return Task.CompletedTask;
+        });
+
+        await _next.Invoke(context);
     }
 
     /// <summary>
