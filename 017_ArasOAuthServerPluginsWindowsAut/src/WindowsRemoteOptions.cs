@@ -22,7 +22,13 @@ internal class WindowsRemoteOptions : RemoteAuthenticationOptions
         Events = new WindowsRemoteEvents();
         // Scopes the correlation cookie to the request path base so it is sent back on the return
         // path.
-        CorrelationCookie = new RequestPathBaseCookieBuilder();
+        var defaultCorrelationCookie = CorrelationCookie;
+        CorrelationCookie = new RequestPathBaseCookieBuilder
+        {
+            Name = defaultCorrelationCookie.Name,
+            HttpOnly = defaultCorrelationCookie.HttpOnly,
+            IsEssential = defaultCorrelationCookie.IsEssential,
+        };
     }
 
     /// <summary>
