@@ -49,9 +49,8 @@ namespace Aras.OAuth.TokenValidation
             if (authenticateContext == null)
             {
                 authenticateContext = await context.AuthenticateAsync("Bearer");
-                // None counts as not failed, yet the Ticket dereference below then throws for a
-                // None result.
-                if (authenticateContext == null || (!authenticateContext.Succeeded && !authenticateContext.None))
+                // Any result other than success, including None, is rejected as unauthorized.
+                if (authenticateContext == null || !authenticateContext.Succeeded)
                 {
                     var protocolInfo = ProtocolInfo.Get(context.Get<ProtocolType>(Constants.OwinEnvironment.ProtocolType));
                     requestResponseContext.Response.StatusCode = protocolInfo.UnauthorizedStatusCode;
@@ -59,7 +58,7 @@ namespace Aras.OAuth.TokenValidation
                     return;
                 }
 
-                // Only successful or None results are cached; failures are retried on every
+                // Only successful results are cached; failures are retried on every
                 // request.
                 _cache?.Add(token!, authenticateContext);
             }
