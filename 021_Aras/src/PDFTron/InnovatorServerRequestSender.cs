@@ -84,8 +84,8 @@ namespace Aras.PDFTron
             webRequest.Headers.Add("SOAPAction", "Logoff");
             webRequest.Headers.Add("AUTHUSERTOKEN", userToken);
             webRequest.Headers.Add("DATABASE", dbName);
-            // Only the logoff body is written. Its response is never requested, so the method does
-            // not wait for the logoff reply.
+            // The logoff body is written and its response is requested and released, so the method
+            // waits for the logoff reply.
             stream = webRequest.GetRequestStream();
 
             try
@@ -96,6 +96,10 @@ namespace Aras.PDFTron
             {
                 stream.Flush();
                 stream.Dispose();
+            }
+
+            using (webRequest.GetResponse())
+            {
             }
 
             return result;
