@@ -167,8 +167,8 @@ namespace Aras.PDFTron
 
         private byte[] GetDocAsByteArray()
         {
-            // With a blank key the cache lookup is skipped, but the download below is still stored
-            // under that same key.
+            // With a blank key the cache is skipped, both for the lookup and for storing the
+            // download below.
             var key = GetFileCacheKey();
             byte[] result = null;
             if (!string.IsNullOrWhiteSpace(key))
@@ -187,11 +187,14 @@ namespace Aras.PDFTron
                         result = memoryStream.ToArray();
                         // The sliding window keeps a file cached for as long as it is requested at
                         // least once every 30 minutes.
-                        _cache.Set(key, result, new MemoryCacheEntryOptions
+                        if (!string.IsNullOrWhiteSpace(key))
                         {
-                            AbsoluteExpiration = DateTimeOffset.MaxValue,
-                            SlidingExpiration = TimeSpan.FromMinutes(FileSlidingExpirationMinutes)
-                        });
+                            _cache.Set(key, result, new MemoryCacheEntryOptions
+                            {
+                                AbsoluteExpiration = DateTimeOffset.MaxValue,
+                                SlidingExpiration = TimeSpan.FromMinutes(FileSlidingExpirationMinutes)
+                            });
+                        }
                     }
                 }
             }
@@ -404,8 +407,8 @@ namespace Aras.PDFTron
         }
 
         /// <summary>
-        /// Returns PNG bytes of one page, cached per file, page, angle and layers. The dpi is not
-        /// part of the key, so a cached page is returned whatever dpi is asked for.
+        /// Returns PNG bytes of one page, cached per file, page, angle and layers. A given dpi is
+        /// also part of the key, so each dpi is cached separately.
         /// </summary>
         private byte[] GetPageBytes(string page, string angle, string dpi, string layers)
         {
@@ -416,6 +419,10 @@ namespace Aras.PDFTron
             try
             {
                 var key = GetObjectCacheKey(page, angle, layers);
+                if (!string.IsNullOrWhiteSpace(dpi))
+                {
+                    key += "Dpi" + dpi;
+                }
                 byte[] result = null;
                 if (!string.IsNullOrWhiteSpace(key))
                 {
