@@ -310,7 +310,7 @@ namespace Aras.QueryBuilder
                         // Parents are grouped by their key value because more than one parent item
                         // can share the same key.
                         var parentRefIdToItemMap = currArgs.ParentCollection
-                                                        .GroupBy(i => i.KeyPropertyValueByName[parentPropertyName])
+                                                        .GroupBy(i => i.KeyPropertyValueByName[parentPropertyName] ?? string.Empty)
                                                         .ToDictionary(i => i.Key, i => i.ToList());
 
                         loopItemsContainer.Clear();
@@ -322,7 +322,12 @@ namespace Aras.QueryBuilder
 
                             // Each child is attached to every parent it joins to, so one child
                             // object can appear under several parents.
-                            foreach (var parentPropValue in parentKeysToCurrentKeysMap[entryPropValue])
+                            // A child with an empty or null key joins to the parents whose key is
+                            // empty or null, since such keys are not in the join map.
+                            IEnumerable<string> parentPropValues = useSimpleJoin && string.IsNullOrEmpty(entryPropValue)
+                                ? parentRefIdToItemMap.Keys.Where(string.IsNullOrEmpty)
+                                : parentKeysToCurrentKeysMap[entryPropValue];
+                            foreach (var parentPropValue in parentPropValues)
                             {
                                 foreach (QueryResultItem parent in parentRefIdToItemMap[parentPropValue])
                                 {
