@@ -40,7 +40,7 @@ namespace Aras.QueryBuilder.DataModel
             {
                 var hashCode = 17 * 23;
                 hashCode = hashCode + (PropertyName?.GetHashCode(StringComparison.Ordinal) ?? 0);
-                hashCode = hashCode * 23 + (RefIdPath?.GetHashCode() ?? 0);
+                hashCode = hashCode * 23 + (RefIdPath != null && RefIdPath.Count > 0 ? RefIdPath[0]?.GetHashCode(StringComparison.Ordinal) ?? 0 : 0);
                 return hashCode;
             }
         }
