@@ -40,7 +40,7 @@ namespace Aras.QueryBuilder.DataModel
             unchecked
             {
                 result *= 23;
-                result = (result + (PropertyName?.GetHashCode(StringComparison.Ordinal) ?? 0)) * 23 + (RefIdPath?.GetHashCode() ?? 0);
+                result = (result + (PropertyName?.GetHashCode(StringComparison.Ordinal) ?? 0)) * 23 + (RefIdPath != null && RefIdPath.Count > 0 ? RefIdPath[0]?.GetHashCode(StringComparison.Ordinal) ?? 0 : 0);
             }
 
             return result;
