@@ -31,7 +31,7 @@ namespace Aras.QueryBuilder
         {
             unchecked
             {
-                return ((Name != null ? Name.GetHashCode(StringComparison.Ordinal) : 0) * 397) ^
+                return ((Name != null ? Name.GetHashCode(StringComparison.OrdinalIgnoreCase) : 0) * 397) ^
                        (QueryItem != null ? QueryItem.GetHashCode() : 0);
             }
         }
