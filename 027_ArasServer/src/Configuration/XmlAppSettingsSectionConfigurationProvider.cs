@@ -38,7 +38,7 @@ namespace Aras.Server.Configuration
       XmlNode appSettingsNode = xmlDocument.SelectSingleNode(AppSettingsSectionPath);
       if (appSettingsNode != null)
       {
-        var configValues = new Dictionary<string, string>();
+        var configValues = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
         foreach (XmlNode childNode in appSettingsNode)
         {
