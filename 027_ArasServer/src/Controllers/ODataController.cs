@@ -12,7 +12,7 @@ namespace Aras.Server.Controllers
 {
   [ApiController]
   [Route("/odata/")]
-  [ResponseCache(Duration = 31104000)]
+  [ResponseCache(Location = ResponseCacheLocation.None, NoStore = true)]
   [DatabaseResourceFilter]
   [AuthenticationFilter]
   [AuthorizationFilter]
