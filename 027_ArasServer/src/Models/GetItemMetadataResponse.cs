@@ -74,7 +74,7 @@ namespace Aras.Server.Models
             ",open_icon" +
             ",history_template" +
             ",instance_data" +
-            "&$expand=history_template($select=id;$expand=History Template Action($select=reated_id;$expand=related_id($select=name)))" +
+            "&$expand=history_template($select=id;$expand=History Template Action($select=related_id;$expand=related_id($select=name)))" +
             ",Property($select=id,name,label,data_type,data_source,class_path" +
             ",category_by,column_alignment,column_width,default_search" +
             ",default_value" +
