@@ -331,7 +331,7 @@ namespace Aras.Server.ResponseConverters
                 if (!string.IsNullOrEmpty(currentObjectPatentId))
                 {
                     var parentObject =
-                        menu.FirstOrDefault(x => string.Equals(x.Value<string>("@id"), currentObjectPatentId, StringComparison.OrdinalIgnoreCase)) as JObject;
+                        menu.FirstOrDefault(x => string.Equals(x.Value<string>("@id"), currentObjectPatentId, StringComparison.Ordinal)) as JObject;
                     if (parentObject == null)
                     {
                         // Any parent id with no matching "@id" in the same array aborts the whole
