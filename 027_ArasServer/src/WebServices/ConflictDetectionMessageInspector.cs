@@ -20,7 +20,7 @@ namespace Aras.Server.WebServices
             var body = buffer.CreateMessage().GetBody<XmlElement>();
             message = buffer.CreateMessage();
             buffer.Close();
-            if (body.Name.Equals("CheckForConflicts", System.StringComparison.OrdinalIgnoreCase))
+            if (body.LocalName.Equals("CheckForConflicts", System.StringComparison.OrdinalIgnoreCase))
             {
                 var doc = new XmlDocument();
                 doc.LoadXml(body.OuterXml);
