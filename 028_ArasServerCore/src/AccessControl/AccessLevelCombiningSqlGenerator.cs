@@ -71,12 +71,13 @@ namespace Aras.Server.Core.AccessControl
 
 			const string separator = " AND ";
 
-			// When there are no 'OR' identifiers, the disjunction joins to an empty string and
-			// still adds "()" as a conjunct.
+			// When there are no 'OR' identifiers, no disjunction is added as a conjunct.
 			return string.Join(
 				separator,
 				unionConditions
-					.Concat(new List<string> { string.Join(" OR ", intersectConditions) })
+					.Concat(intersectConditions.Any()
+						? new List<string> { string.Join(" OR ", intersectConditions) }
+						: new List<string>())
 					.Select(c => FormattableString.Invariant($"({c})")));
 		}
 
