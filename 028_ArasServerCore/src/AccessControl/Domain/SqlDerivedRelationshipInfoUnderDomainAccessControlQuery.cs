@@ -95,9 +95,9 @@ ORDER BY domainDefinition.ID";
 
             if (_derivedRelationshipIdsByItemTypeId == null)
             {
-                // Assigned before the query runs, so if the select throws, the empty dictionary
-                // stays and later calls return null for every item type.
-                _derivedRelationshipIdsByItemTypeId = new Dictionary<string, List<DerivedRelationshipInfo>>();
+                // Assigned only after the query completes, so if the select throws, the next call
+                // runs it again.
+                var derivedRelationshipIdsByItemTypeId = new Dictionary<string, List<DerivedRelationshipInfo>>();
 
                 var emptyParameters = new InnovatorDBCommandParameterCollection();
 
@@ -106,8 +106,8 @@ ORDER BY domainDefinition.ID";
                     var destinationItemTypeId = (string)innovatorDataSet["DESTINATION_ITEMTYPE_ID"];
                     // Groups rows by destination item type id; the lookup is case sensitive
                     // because the dictionary uses the default string comparer.
-                    if (!_derivedRelationshipIdsByItemTypeId.ContainsKey(destinationItemTypeId))
-                        _derivedRelationshipIdsByItemTypeId.Add(destinationItemTypeId,
+                    if (!derivedRelationshipIdsByItemTypeId.ContainsKey(destinationItemTypeId))
+                        derivedRelationshipIdsByItemTypeId.Add(destinationItemTypeId,
                             new List<DerivedRelationshipInfo>());
 
                     var derivedRelationshipId = (string)innovatorDataSet["DR_RELATIONSHIP_ID"];
@@ -116,9 +116,11 @@ ORDER BY domainDefinition.ID";
                     var implementationQuery = innovatorDataSet["IMPLEMENTATION_QUERY"] as string;
                     var departureItemTypeId = innovatorDataSet["DEPARTURE_ITEMTYPE_ID"] as string;
 
-                    _derivedRelationshipIdsByItemTypeId[destinationItemTypeId].Add(new DerivedRelationshipInfo(
+                    derivedRelationshipIdsByItemTypeId[destinationItemTypeId].Add(new DerivedRelationshipInfo(
                         derivedRelationshipId, implementationQuery, departureItemTypeId, destinationItemTypeId));
                 }
+
+                _derivedRelationshipIdsByItemTypeId = derivedRelationshipIdsByItemTypeId;
             }
 
             // The returned list is the cached instance itself, so a caller that changes it changes
