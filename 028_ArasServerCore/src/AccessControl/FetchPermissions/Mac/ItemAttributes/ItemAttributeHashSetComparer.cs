@@ -12,6 +12,8 @@ namespace Aras.Server.Core.AccessControl.FetchPermissions.Mac.ItemAttributes
     {
         private static readonly StringComparer IgnoringNonSpacingCharactersComparer = StringComparer.Create(CultureInfo.InvariantCulture, CompareOptions.IgnoreNonSpace);
 
+        private static readonly StringComparer IgnoringCaseAndNonSpacingCharactersComparer = StringComparer.Create(CultureInfo.InvariantCulture, CompareOptions.IgnoreCase | CompareOptions.IgnoreNonSpace);
+
         public bool Equals(object x, object y)
         {
             switch (x)
@@ -35,10 +37,10 @@ namespace Aras.Server.Core.AccessControl.FetchPermissions.Mac.ItemAttributes
 
         public int GetHashCode(object obj)
         {
-            // Hash is case-insensitive only; a non-null object is required, as obj.GetHashCode is
-            // called directly.
+            // Hash ignores both case and non-spacing marks; a non-null object is required, as
+            // obj.GetHashCode is called directly.
             return obj is string
-                ? StringComparer.InvariantCultureIgnoreCase.GetHashCode(obj)
+                ? IgnoringCaseAndNonSpacingCharactersComparer.GetHashCode(obj)
                 : obj.GetHashCode();
         }
     }
