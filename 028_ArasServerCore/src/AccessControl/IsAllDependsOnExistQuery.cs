@@ -52,7 +52,7 @@ namespace Aras.Server.Core.AccessControl
 
         while (!set.Eof)
         {
-          _existedSecuredFunctionNames.Add(set.GetValue<string>("TABLE_NAME"));
+          _existedSecuredFunctionNames.Add(set.GetValue<string>("TABLE_NAME").ToUpperInvariant());
           set.MoveNext();
         }
 
