@@ -65,9 +65,9 @@ OUTER APPLY [innovator].[ParseEnvironmentAttributes](@env_attrs) [attribute]
 			}
 
 			var functionPermissionValues = policiesNecessaryDataTuples.Select(s => s.Item1).ToList();
-			// Joins are collected per policy in a case-insensitive set, but they are not
+			// Joins are collected per policy in a case-insensitive set, and are also
 			// deduplicated across policies.
-			var necessaryJoins = string.Join("\r\n", policiesNecessaryDataTuples.SelectMany(s => s.Item3));
+			var necessaryJoins = string.Join("\r\n", policiesNecessaryDataTuples.SelectMany(s => s.Item3).Distinct(StringComparer.OrdinalIgnoreCase));
 			var functionBody = string.Join(string.Empty, policiesNecessaryDataTuples.Select(s => s.Item2));
 			var sqlStatement = string.Format(CultureInfo.InvariantCulture, MandatoryAccessCalculatingTemplate, necessaryJoins, functionBody);
 
