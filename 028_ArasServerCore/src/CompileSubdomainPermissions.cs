@@ -130,7 +130,11 @@ namespace Aras.Server.Core
             domainCompiled.setProperty("destination_lcs_id", destinationLCStateId);
             domainCompiled.setProperty("departure_permission_id", departurePermissionId);
             domainCompiled.setProperty("subdomain_permission_id", subdomainPermissionId);
-            domainCompiled.apply("add");
+            var addResult = domainCompiled.apply("add");
+            if (addResult.isError())
+            {
+                throw new InnovatorServerException(addResult.getErrorString());
+            }
         }
 
         private static bool IsPromoteToActive(LifeCycleTransitionInfo info)
