@@ -15,9 +15,9 @@ namespace Aras.Server.Core
     private readonly ICacheItemType _cacheItemType;
     private readonly Innovator _innovator;
     /// <summary>
-    /// A single section instance is reused; each build replaces its rows.
+    /// Each build creates a new section instance holding its rows.
     /// </summary>
-    private readonly Models.ItemMethodSection _itemMethodSection = new Models.ItemMethodSection();
+    private Models.ItemMethodSection _itemMethodSection = new Models.ItemMethodSection();
 
     public ItemMethodSectionBuilder(ICacheItemType cacheItemType, IServerConnection serverConnection)
     {
@@ -73,7 +73,7 @@ namespace Aras.Server.Core
       var itemTypeClientEventItems = GetEventItems("Client Event", itemTypeId);
       rows.AddRange(CreateItemTypeMethodReportRows(itemTypeClientEventItems, false));
 
-      this._itemMethodSection.ItemMethodReportRows = rows;
+      this._itemMethodSection = new Models.ItemMethodSection { ItemMethodReportRows = rows };
       
     }
 
