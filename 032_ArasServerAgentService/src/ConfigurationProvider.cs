@@ -45,7 +45,7 @@ namespace Aras.Server.Agent.Service
             using (var xmlReader = XmlReader.Create(configPath))
             {
                 // Moves onto the root element so its status attribute can be read.
-                xmlReader.Read();
+                xmlReader.MoveToContent();
                 string status = xmlReader.GetAttribute("status");
                 if ("enabled".Equals(status, StringComparison.OrdinalIgnoreCase))
                 {
