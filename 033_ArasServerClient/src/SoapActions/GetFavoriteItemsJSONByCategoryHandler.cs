@@ -5,6 +5,7 @@ using Aras.Server.Core.Abstractions.Internal;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Globalization;
+using System.Security;
 using System.Xml;
 
 namespace Aras.Server.Client.SoapActions
@@ -65,9 +66,8 @@ namespace Aras.Server.Client.SoapActions
                 isFavoriteRequiredCondition = string.Empty;
             }
 
-            // The category is inserted unescaped into the XML, so a value containing markup
-            // characters changes the query or fails to load.
-            XmlDocument favoritesDom = _actionProcessor.Process(new CreateAndLoadXmlDocument($"<Item type=\"Favorite\" action=\"get\"><category>{action.FavoriteCategory}</category>{isFavoriteRequiredCondition}</Item>"));
+            // The category is escaped before it is inserted into the XML.
+            XmlDocument favoritesDom = _actionProcessor.Process(new CreateAndLoadXmlDocument($"<Item type=\"Favorite\" action=\"get\"><category>{SecurityElement.Escape(action.FavoriteCategory)}</category>{isFavoriteRequiredCondition}</Item>"));
 
             XmlDocument favoritesResponse = _getItem.GetItem(favoritesDom);
             if (Soap.HasAnyFault(favoritesResponse))
