@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Globalization;
+using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
 using Autofac;
@@ -325,6 +326,10 @@ namespace Aras.Server.Client.SoapActions
 
                     iPropIndex++;
                 }
+                else
+                {
+                    sb.Append("<tr>");
+                }
 
                 if (rsPropColsInfo.Count > 0)
                 {
@@ -419,7 +424,7 @@ namespace Aras.Server.Client.SoapActions
                         {
                             if (!string.IsNullOrEmpty(strDispValue))
                             {
-                                strDispValue = "<img src='" + strDispValue + "' />";
+                                strDispValue = "<img src='" + WebUtility.HtmlEncode(strDispValue) + "' />";
                             }
                         }
                         else if (propType == InnovatorDataType.Date)
@@ -440,6 +445,10 @@ namespace Aras.Server.Client.SoapActions
                         }
                         strValue = newLineRegex.Replace(strValue, "\\n");
                         strDispValue = newLineRegex.Replace(strDispValue, "\\n");
+                        if (propType != InnovatorDataType.Boolean && propType != InnovatorDataType.Image)
+                        {
+                            strDispValue = WebUtility.HtmlEncode(strDispValue);
+                        }
                         if (string.IsNullOrEmpty(strDispValue))
                         {
                             strDispValue = "&nbsp;";
