@@ -124,11 +124,13 @@ namespace Aras.Server.ConfigurableWebServices
 
         internal virtual XmlDocument BuildGetSingleItemRequest(string id, string type, string[] relationshipsToExpand)
         {
-            // The id and type are placed into the XML text without escaping, so a quote or angle
-            // bracket in either makes LoadXml throw.
-            var literal = $"<Item id=\"{id}\" type=\"{type}\" action=\"get\" ></Item>";
+            // The id and type are set as attribute values after parsing, so their characters are
+            // escaped by the document rather than read as markup.
+            var literal = "<Item id=\"\" type=\"\" action=\"get\" ></Item>";
             var document = new XmlDocument();
             document.LoadXml(literal);
+            ((XmlElement)document.FirstChild).SetAttribute("id", id);
+            ((XmlElement)document.FirstChild).SetAttribute("type", type);
             // For each requested relationship type, an empty Item of that type is added under
             // Relationships so the get expands those relationships.
             if (relationshipsToExpand.Length > 0)
