@@ -21,7 +21,7 @@ namespace Aras.Server.ConfigurableWebServices
 		private static bool IsIncorrectValueSegment(ODataPath odataPath)
 		{
 			// $value is allowed after a property segment or on the File entity type.
-			return !(odataPath.SecondLast() is PropertySegment) && (odataPath.SecondLast().EdmType as EdmEntityType).Name != "File";
+			return !(odataPath.SecondLast() is PropertySegment) && (odataPath.SecondLast().EdmType as IEdmEntityType)?.Name != "File";
 		}
 
 		private static bool IsIncorrectReference(ODataPath odataPath)
