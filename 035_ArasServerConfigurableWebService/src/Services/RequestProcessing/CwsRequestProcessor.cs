@@ -83,10 +83,11 @@ internal class CwsRequestProcessor :
         try
         {
             var responseEntityCollection = processingContext.AmlResponse;
-            // Passed by ref, yet only the local copy changes; the context's AmlResponse is never
-            // reassigned here.
+            // Passed by ref through a local copy, which is then stored back as the context's
+            // AmlResponse.
             ODataRequestController.PostProcessCountQueryOptionIfNeeded(ref responseEntityCollection,
                 processingContext.ODataRules, processingContext.ODataMetadata, processingContext.RequestExecutor);
+            processingContext.AmlResponse = responseEntityCollection;
         }
         catch (InnovatorServerException e)
         {
