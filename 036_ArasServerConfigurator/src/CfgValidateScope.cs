@@ -87,7 +87,7 @@ namespace Aras.Server.Configurator
 
       var varToNC = new Dictionary<string, string>();
       var ncToVar = new Dictionary<string, string>();
-      var conflicts = new Dictionary<string, string>();
+      var conflicts = new List<KeyValuePair<string, string>>();
 
       var selectedErrorCount = 0;
       foreach (var variable in _scope.VariableList)
@@ -123,11 +123,11 @@ namespace Aras.Server.Configurator
             ncToVar.Add(namedConstant.Id, namedConstant.Name);
           }
 
-          // Keyed by named-constant id, so a second variable sharing the same constant id would
-          // make Add throw.
+          // Stored as named-constant/variable pairs, so variables sharing the same constant id are
+          // each listed.
           if (string.IsNullOrEmpty(conflicts.FirstOrDefault(x => x.Key == namedConstant.Id && x.Value == variable.Id).Key))
           {
-            conflicts.Add(namedConstant.Id, variable.Id);
+            conflicts.Add(new KeyValuePair<string, string>(namedConstant.Id, variable.Id));
           }
           selectedErrorCount++;
         }
@@ -140,12 +140,13 @@ namespace Aras.Server.Configurator
                                              .SetName("Scope Named Constants Availability Validate")
                                              .SetMessage(string.Format(CultureInfo.InvariantCulture, "{0} values are not available", selectedErrorCount))
                                              .SetDetails();
-        foreach (var nc in conflicts.Keys)
+        foreach (var conflict in conflicts)
         {
+          var nc = conflict.Key;
           var eq = errorDetails.AddNode("EQ");
           eq.AddNode("variable")
-            .SetAttribute("name", varToNC[conflicts[nc]])
-            .SetAttribute("id", conflicts[nc]);
+            .SetAttribute("name", varToNC[conflict.Value])
+            .SetAttribute("id", conflict.Value);
           eq.AddNode("named-constant")
             .SetAttribute("name", ncToVar[nc])
             .SetAttribute("id", nc);
