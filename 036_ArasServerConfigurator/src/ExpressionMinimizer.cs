@@ -118,7 +118,11 @@ internal class ExpressionMinimizer
                 AppendCombinationResult(groupIndex, CombineMintermsLevels);
             }
 
-            AppendCombinationResult(currentTable.Count - 1, CombineLastLevel);
+            if (currentTable.Count > 0)
+            {
+                AppendCombinationResult(currentTable.Count - 1, CombineLastLevel);
+            }
+
             // Stops when a pass changes nothing: same keys, same counts, and each row holds the
             // same values in the same order. Otherwise the merged table is pushed and merged
             // again.
@@ -154,11 +158,9 @@ internal class ExpressionMinimizer
             {
                 var minterm = currentRow.Value.ElementAt(j);
                 var intermediateTableMinterm = intermediateRow.Value.ElementAt(j);
-                // Except compares as sets, so only values present in the current row and absent
-                // from the new one count as a change. With three symbols at most, "1-0" against
-                // "10-" counts as unchanged.
-                var compareResult = minterm.Except(intermediateTableMinterm);
-                if (compareResult.Any())
+                // Values are compared position by position, so "1-0" against "10-" counts as a
+                // change.
+                if (!minterm.SequenceEqual(intermediateTableMinterm))
                 {
                     return false;
                 }
