@@ -66,9 +66,19 @@ namespace Aras.Server.Configurator
     /// </summary>
     public ISolverStateSnapshot CreateStateSnapshot() => new SatSolverStateSnapshot(solver.CreateStateSnapshot(), new HashSet<string>(_complementaryTermBooleanIds));
 
-    public bool FindAllDecisions(out List<Dictionary<string, bool>> decisions) => solver.FindAllDecisions(out decisions);
+    public bool FindAllDecisions(out List<Dictionary<string, bool>> decisions)
+    {
+      var found = solver.FindAllDecisions(out decisions);
+      decisions = decisions?.Select(FilterSolverResults).ToList();
+      return found;
+    }
 
-    public bool FindDecisions(out List<Dictionary<string, bool>> decisions, int countDecisions) => solver.FindDecisions(out decisions, countDecisions);
+    public bool FindDecisions(out List<Dictionary<string, bool>> decisions, int countDecisions)
+    {
+      var found = solver.FindDecisions(out decisions, countDecisions);
+      decisions = decisions?.Select(FilterSolverResults).ToList();
+      return found;
+    }
 
     public bool PartialSolve(IEnumerable<KeyValuePair<string, bool>> clause, out Dictionary<string, bool> result) => solver.PartialSolve(clause, out result);
 
