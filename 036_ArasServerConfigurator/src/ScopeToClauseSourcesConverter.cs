@@ -23,15 +23,14 @@ namespace Aras.Server.Configurator
 
         internal IEnumerable<ClauseSource> GetClauseSources()
         {
-            // Only the first enumeration for a scope hunts for missing terms; later ones replay
-            // the cached set.
+            // Enumerations hunt for missing terms until one for the scope runs to the end; later
+            // ones replay the cached set.
             bool doHuntMissingTerms = !Scope.TryGetItem(ScopeMissingTermCacheKey2Scope, out HashSet<ExpressionTerm> cachedScopeMissingTerms);
             if (doHuntMissingTerms)
             {
                 cachedScopeMissingTerms = new HashSet<ExpressionTerm>();
-                // The empty set is stored before hunting and filled while enumerating, so a run
-                // stopped early leaves a partial cache that later runs take as complete.
-                Scope.AddOrUpdateItem(ScopeMissingTermCacheKey2Scope, cachedScopeMissingTerms);
+                // The set is filled while enumerating and stored only once every rule has been
+                // hunted, so a run stopped early leaves no cache behind.
             }
 
             foreach (var variable in Scope.VariableList)
@@ -67,6 +66,10 @@ namespace Aras.Server.Configurator
                 {
                     yield return new MissingTermClauseSource(term, _supportExtendedTermForms);
                 }
+            }
+            else
+            {
+                Scope.AddOrUpdateItem(ScopeMissingTermCacheKey2Scope, cachedScopeMissingTerms);
             }
         }
     }
