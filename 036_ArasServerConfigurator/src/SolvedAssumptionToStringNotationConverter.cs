@@ -171,9 +171,9 @@ namespace Aras.Server.Configurator
 					responseConverterStrategy.ProcessValue(valuesString, value);
 					valuesString.Append(',');
 				}
-				// The last trailing comma is dropped. If no value was recorded, the length becomes
-				// -1 and ToString throws.
-				combinationsBuilder.Replace("#values#", valuesString.ToString(0, valuesString.Length - 1));
+				// The last trailing comma is dropped. If no value was recorded, the list stays
+				// empty.
+				combinationsBuilder.Replace("#values#", valuesString.ToString(0, Math.Max(0, valuesString.Length - 1)));
 			}
 
 			return combinationsBuilder.ToString();
