@@ -24,7 +24,7 @@ namespace Aras.Server.Conversion.Activities.TaskCreation
             var conversionManager = new InnovatorConversionManager(_serverConnection);
             if (string.IsNullOrEmpty(idListValue))
             {
-                conversionManager.ProcessRequest(item.GetNodeElement("id"), inDom);
+                conversionManager.ProcessRequest(item.GetAttribute("id"), inDom);
             }
             else
             {
