@@ -92,7 +92,10 @@ namespace Aras.Server.CustomizationsFramework.Autofac.CustomizationsResolver.Ass
           _logger.Information("Found shared.txt file in {Directory}.", customizationDirectory);
 
           // Include shared DLLs dynamically
-          allSharedDllsPathes = _filesystem.File.ReadAllLines(sharedTxtPath);
+          allSharedDllsPathes = _filesystem.File.ReadAllLines(sharedTxtPath)
+            .Select(line => line.Trim())
+            .Where(line => line.Length > 0)
+            .ToArray();
         }
 
         // The context is named after the subfolder, for example "Plugins/Acme" gives "Acme".
