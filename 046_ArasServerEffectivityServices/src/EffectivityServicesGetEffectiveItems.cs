@@ -240,10 +240,13 @@ namespace Aras.Server.EffectivityServices
 
     private static void SetSelectAttrBeforeContinueOnGet(XmlElement itemXmlElement)
     {
-      // A missing select attribute reads as an empty string, giving ",id,definition,source_id";
+      // A missing select attribute is left missing, so all default properties are returned;
       // select "name" gives "name,id,definition,source_id".
-      string select = (itemXmlElement.GetAttribute("select") ?? string.Empty) + ",id,definition,source_id";
-      itemXmlElement.SetAttribute("select", select);
+      string select = itemXmlElement.GetAttribute("select") ?? string.Empty;
+      if (!string.IsNullOrEmpty(select))
+      {
+        itemXmlElement.SetAttribute("select", select + ",id,definition,source_id");
+      }
     }
 
     private void ResolveExpressionItems(
