@@ -174,7 +174,7 @@ namespace Aras.Server.Core.EnterpriseSearch
                 .FindIndexedItemTypeByRelationshipId(relationshipId).DiscoveryPath;
 
             // An unchanged path leaves the groupings as they are.
-            if (oldParsedPath.OriginalPath != newPath)
+            if (newPath != null && oldParsedPath.OriginalPath != newPath)
             {
                 ItemTypeInfo indexedItemType = getIndexedItemType(thisItem);
                 ParsedDiscoveryPath newParsedPath = new(oldParsedPath.RootType, indexedItemType,
