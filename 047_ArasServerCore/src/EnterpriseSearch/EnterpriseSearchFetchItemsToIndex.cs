@@ -214,9 +214,9 @@ namespace Aras.Server.Core.EnterpriseSearch
                         results = fileCrawlerExtensions;
                         break;
                     }
-                    else if (fileCrawlerExtensions.Contains(extension))
+                    else if (fileCrawlerExtensions.Contains(extension.ToUpperInvariant()))
                     {
-                        results.Add(extension);
+                        results.Add(extension.ToUpperInvariant());
                     }
                 }
             }
@@ -351,8 +351,8 @@ namespace Aras.Server.Core.EnterpriseSearch
                     if (fileTypeIds.Count > 0)
                     {
                         // A file subquery follows a UNION whenever a child subquery or an earlier
-                        // file configuration came before it.
-                        result.AppendWindowsLine(childConfigurations.Count > 0 || i > 0 ? "UNION" : string.Empty);
+                        // file subquery was added before it.
+                        result.AppendWindowsLine(sqlCount > 0 ? "UNION" : string.Empty);
                         var fileTypeIdsString = string.Join(",", fileTypeIds.ToArray());
                         // The key carries the configuration index so every file configuration gets
                         // its own parameter.
