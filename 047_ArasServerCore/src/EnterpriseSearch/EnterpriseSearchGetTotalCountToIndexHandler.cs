@@ -147,9 +147,9 @@ namespace Aras.Server.Core.EnterpriseSearch
 
             foreach (var fileExtension in fileExtensions)
             {
-                // Configured extensions are matched ordinally against upper-cased system
-                // extensions, so a lower-case configured extension never matches.
-                var setFileTypeIds = systemFileTypesExts.Where(x => string.Equals(x.Value, fileExtension, StringComparison.Ordinal) 
+                // Configured extensions are matched case-insensitively against each of the
+                // upper-cased system extensions of a file type.
+                var setFileTypeIds = systemFileTypesExts.Where(x => x.Value.Split(',').Contains(fileExtension, StringComparer.OrdinalIgnoreCase) 
                     && !string.IsNullOrEmpty(x.Key))
                     .Select(y => string.Format(CultureInfo.InvariantCulture, "'{0}'", y.Key));
                 result.AddRange(setFileTypeIds);
@@ -159,8 +159,8 @@ namespace Aras.Server.Core.EnterpriseSearch
         }
 
         /// <summary>
-        /// Maps file type id to one extension; since a key is added only once, only the first
-        /// extension of a comma list is kept, e.g. "JPG,JPEG" keeps only JPG.
+        /// Maps file type id to its upper-cased extensions as a comma list, e.g. "JPG,JPEG"
+        /// keeps both JPG and JPEG.
         /// </summary>
         private Dictionary<string, string> GetSystemFileTypesExtensions()
         {
@@ -178,6 +178,10 @@ namespace Aras.Server.Core.EnterpriseSearch
                         if (!result.ContainsKey(fileTypeId))
                         {
                             result.Add(fileTypeId, ext.ToUpperInvariant());
+                        }
+                        else
+                        {
+                            result[fileTypeId] += "," + ext.ToUpperInvariant();
                         }
                     }
                 }
