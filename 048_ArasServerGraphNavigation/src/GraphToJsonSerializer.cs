@@ -26,10 +26,10 @@ namespace Aras.Server.GraphNavigation
             // The JSON is built by hand, so every appended fragment must keep brackets and commas
             // balanced.
             var resultJson = new StringBuilder("{ ");
-            // Name and view definition id go in unescaped, so a quote or backslash in them would
-            // break the JSON.
-            resultJson.AppendFormat(CultureInfo.InvariantCulture, "\"name\": \"{0}\",", graph.Name);
-            resultJson.AppendFormat(CultureInfo.InvariantCulture, "\"gvdId\": \"{0}\",", graph.GraphViewDefinitionId);
+            // Name and view definition id are escaped, so a quote or backslash in them keeps
+            // the JSON valid.
+            resultJson.AppendFormat(CultureInfo.InvariantCulture, "\"name\": \"{0}\",", HttpUtility.JavaScriptStringEncode(Convert.ToString(graph.Name, CultureInfo.InvariantCulture)));
+            resultJson.AppendFormat(CultureInfo.InvariantCulture, "\"gvdId\": \"{0}\",", HttpUtility.JavaScriptStringEncode(Convert.ToString(graph.GraphViewDefinitionId, CultureInfo.InvariantCulture)));
             resultJson.Append("\"nodes\": [ ");
             WriteNodes(resultJson, graph.Nodes);
             resultJson.Append(" ], \"connectors\": [");
