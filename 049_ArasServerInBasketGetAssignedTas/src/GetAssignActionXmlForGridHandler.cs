@@ -40,7 +40,7 @@ namespace Aras.Server.InBasket.GetAssignedTasksInternal {
       var ownedById = actAssign.getProperty("owned_by_id");
       var identityInfo = _cacheIdentity.GetIdentityInfo(CriteriaType.Id, ownedById, true);
       actAssignItemXml.Append("<td><![CDATA[" + (identityInfo != null ? identityInfo.KeyedName : string.Empty) + "]]></td>");
-      actAssignItemXml.Append("<userdata key=\"actionSourceName\"   value=\"" + wfProj + "\" />");
+      actAssignItemXml.Append("<userdata key=\"actionSourceName\"   value=\"" + wfProj.EscapeXml() + "\" />");
       actAssignItemXml.Append("<userdata key=\"actionSourceType\"   value=\"" + wfProjType + "\" />");
       actAssignItemXml.Append("<userdata key=\"actionSourceID\"     value=\"" + wfProjId + "\" />");
       actAssignItemXml.Append("<userdata key=\"assignmentType\"     value=\"action\" />");
