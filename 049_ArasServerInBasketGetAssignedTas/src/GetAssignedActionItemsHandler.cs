@@ -14,7 +14,7 @@ namespace Aras.Server.InBasket.GetAssignedTasksInternal {
       string inBasketViewMode = action.InBasketViewMode;
       XmlDocument responseDom = action.ResponseDom;
       Aras.IOM.Item actAssignItemsOuterResult = _actionProcessor.Process(new GetFMEAActions(userId, inBasketViewMode));
-      if (actAssignItemsOuterResult.isError() && actAssignItemsOuterResult.isEmpty()) {
+      if (actAssignItemsOuterResult.isError() && !actAssignItemsOuterResult.isEmpty()) {
         Soap.SetErrorMessage(responseDom, FaultCodes.Aras_GeneralServerFault,
             actAssignItemsOuterResult.getErrorString());
         return string.Empty;
