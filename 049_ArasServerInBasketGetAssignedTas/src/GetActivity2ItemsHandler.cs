@@ -30,8 +30,8 @@ internal sealed class GetActivity2ItemsHandler(IDatabase db, IGetItem getItem) :
             : String.Format(CultureInfo.InvariantCulture, "'{0}'",
                 System.Security.SecurityElement.Escape(inase2InBasketViewMode?.Replace("'", "''")));
         // Identities is a preformatted, quoted SQL list inserted unchanged into both the subquery
-        // and the managed_by_id condition. Project numbers are joined unescaped, so an empty array
-        // yields the single value ''.
+        // and the managed_by_id condition. Project numbers are text, so each has its quotes doubled
+        // and is XML-escaped like the state; an empty array yields the single value ''.
         var query = String.Format(
             CultureInfo.InvariantCulture,
             "<Item type='Activity2' action='get' select='status,id,proj_num,keyed_name,"
@@ -41,12 +41,13 @@ internal sealed class GetActivity2ItemsHandler(IDatabase db, IGetItem getItem) :
             + "<id condition='in'>{1}</id>"
             + "<managed_by_id condition='in'>{2}</managed_by_id>"
             + "</OR>"
-            + "<proj_num condition='in'>'" + string.Join("','", projectNumbers) + "'</proj_num>"
+            + "<proj_num condition='in'>'{3}'</proj_num>"
             + "</Item>",
             inboxStateCondition,
             "(SELECT SOURCE_ID FROM " + _db.InnDatabase.GetTableName("activity2_assignment")
             + " WHERE related_id IN (" + identities + ") AND STATE != 'Complete')",
-            identities);
+            identities,
+            string.Join("','", projectNumbers.Select(number => System.Security.SecurityElement.Escape(number.Replace("'", "''")))));
 
         var qryI = BaseXml.CreateNewXMLDocument();
         var resI = BaseXml.CreateNewXMLDocument();

@@ -32,9 +32,8 @@ internal sealed class SelectActiveProjectsPropsHandler(IDatabase db)
 
 		while (!selectedProjects.Eof)
 		{
-			// Read as int and formatted invariantly, so keys are plain digits whatever the server
-			// locale; 42 gives "42".
-			key = ((IInnovatorDataSet)selectedProjects).GetValue<int>("project_number").ToString(CultureInfo.InvariantCulture);
+			// Read as text, so the key is the project number as stored; 42 gives "42".
+			key = ((IInnovatorDataSet)selectedProjects).GetValue<string>("project_number");
 			if (!string.IsNullOrEmpty(key))
 			{
 				// A repeated project number keeps the last row read.
