@@ -96,7 +96,14 @@ namespace Aras.Server.ItemAnalysis.Suppressions
         // The element name under suppressions is used as the rule category.
         var category = suppressionNode.Name;
         // Each suppression element must have a template child element.
-        var template = suppressionNode["template"].InnerText;
+        var templateNode = suppressionNode["template"];
+        if (templateNode == null)
+        {
+          _errors.Add($"Suppression '{category}' has no template element.");
+          continue;
+        }
+
+        var template = templateNode.InnerText;
         ISuppressedRule loadedItemRule = null;
         try
         {
