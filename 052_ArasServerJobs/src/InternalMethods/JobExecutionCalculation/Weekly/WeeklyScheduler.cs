@@ -38,12 +38,12 @@ internal class WeeklyScheduler: IWeeklyScheduler
         if (previousScheduledExecution is null)
         {
             string startScheduledDayOfWeek = jobItem.StartScheduleOnDateTime.DayOfWeek.ToString();
-            // The start day itself is used only if its time of day is still ahead of the current
-            // local time. Only the time is compared, not the date.
+            // The start day itself is used only if its date and time are still ahead of the current
+            // local time.
             if (jobItem.DaysToBeRecurred.Contains(startScheduledDayOfWeek))
             {
                 DateTime utcDateTime = DateTimeFormatter.ConvertDateTimeFromUtcWithTimezone(utcNow, jobItem.Timezone);
-                if (jobItem.StartScheduleOnDateTime.TimeOfDay > utcDateTime.TimeOfDay)
+                if (jobItem.StartScheduleOnDateTime > utcDateTime)
                 {
                     nextRecurringDayOfThisWeek = startScheduledDayOfWeek;
                 }
