@@ -184,7 +184,7 @@ namespace Aras.Server.Jobs.InternalMethods
         /// </summary>
         private static XmlDocument CreateInDomForMethod(JobItem jobItem)
         {
-            XmlDocument xmlNodes = JsonConvert.DeserializeXmlNode(jobItem.Parameters, "root");
+            XmlDocument xmlNodes = string.IsNullOrEmpty(jobItem.Parameters) ? null : JsonConvert.DeserializeXmlNode(jobItem.Parameters, "root");
             return BaseXml.CreateNewXMLDocument($"<Item><job_id>{jobItem.Id}</job_id>{xmlNodes?.FirstChild?.InnerXml}</Item>");
         }
     }
