@@ -69,6 +69,11 @@ namespace Aras.Server.Lifecycle.Entrypoints
                 return;
             }
 
+            if (promoteItemInfo == null)
+            {
+                return;
+            }
+
             var currentStateInfo = _cacheLifecycle.GetLCSInfo(promoteItemInfo.CurrentStateId);
 
             var nextLifeCycleTransitionsIdList =
