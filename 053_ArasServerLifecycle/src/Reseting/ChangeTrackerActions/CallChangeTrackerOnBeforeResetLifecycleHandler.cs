@@ -19,9 +19,10 @@ namespace Aras.Server.Lifecycle.Reseting.ChangeTrackerActions {
         public IActionState Invoke(CallChangeTrackerOnBeforeResetLifecycle action) {
             ItemTypeInfo itemType = action.ItemType;
             Dictionary<string, ResetDefaultLifecycleInfo> resetInfoDictByItem = action.ResetInfoDictByItem;
-            // A reset of type HasNoActiveRelatedItem is tracked as a state reset, and every other
-            // type as setting the default lifecycle.
-            string eventName = action.ResetType == ResetDefaultLifecycleInfo.LifecycleResetType.HasNoActiveRelatedItem ? "ResetLifeCycleState" : "SetDefaultLifecycle";
+            // Resets of type HasNoActiveRelatedItem or ToStartStateOfCurrentMap are tracked as a state reset,
+            // and every other type as setting the default lifecycle.
+            string eventName = action.ResetType == ResetDefaultLifecycleInfo.LifecycleResetType.HasNoActiveRelatedItem
+                || action.ResetType == ResetDefaultLifecycleInfo.LifecycleResetType.ToStartStateOfCurrentMap ? "ResetLifeCycleState" : "SetDefaultLifecycle";
             return _changeTracker.BeforeAction(eventName, ChangeType.Reset, itemType, resetInfoDictByItem.Keys.ToArray());
         }
     }
