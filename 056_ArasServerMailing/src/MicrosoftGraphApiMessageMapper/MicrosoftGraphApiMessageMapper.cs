@@ -40,7 +40,7 @@ namespace Aras.Server.Mailing.MicrosoftGraphApiMessageMapper
             graphApiMessage.Body = new ItemBody()
             {
                 ContentType = BodyType.Html,
-                Content = System.Text.Encoding.GetEncoding(firstView.ContentType.CharSet).GetString(htmlContent)
+                Content = (string.IsNullOrEmpty(firstView.ContentType.CharSet) ? System.Text.Encoding.UTF8 : System.Text.Encoding.GetEncoding(firstView.ContentType.CharSet)).GetString(htmlContent)
             };
             // Inline resources are named by ContentId so cid references in the HTML still resolve.
             // Attachments must already be set, as the mapper below does.
