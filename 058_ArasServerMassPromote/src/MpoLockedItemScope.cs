@@ -33,10 +33,10 @@ namespace Aras.Server.MassPromote
         public
         void UpdateItem()
         {
-            // Applies the item's current properties as an update; the result is not checked.
+            // Applies the item's current properties as an update; an error result throws.
             using (OpenMpoManagerScope())
             {
-                _item.apply("update");
+                ItemHelper.AssertItem(_item.apply("update"));
             }
         }
         
