@@ -295,7 +295,10 @@ namespace Aras.Server.Core
                 var ids = names.Where(dependency => !string.IsNullOrEmpty(dependency.ItemTypeRegion.RegionId))
                     .Select(dependency => dependency.ItemTypeRegion.RegionId).ToList();
 
-                relatedIds.AddRange(idList);
+                if (idList != null)
+                {
+                    relatedIds.AddRange(idList);
+                }
                 relatedIds.AddRange(ids);
 
                 if (relatedIds.Any())
