@@ -77,7 +77,7 @@ namespace Aras.Server.Core
 
         private void StartCacheSynchronization(CacheSegmentType cacheSegmentType)
         {
-            var cache = (ItemCache)MemoryCache.Default[EnhanceSegmentName(cacheSegmentType)];
+            var cache = GetCacheSegment(cacheSegmentType);
 
             var synchronization = new CacheSynchronization(cache, cacheSegmentType, _database, _innovatorSession, _serverConfig, _logger);
             synchronization.Sync();
