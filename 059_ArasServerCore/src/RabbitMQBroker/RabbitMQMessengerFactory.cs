@@ -1,6 +1,7 @@
 #nullable enable
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Threading;
 using Aras.Server.Core.Configuration;
 using Microsoft.Extensions.Logging;
@@ -27,7 +28,7 @@ namespace Aras.Server.Core.RabbitMQBroker
             var key = $"{cacheSegmentType}_{databaseName}";
             // GetOrAdd can run the factory twice under contention, but only one Lazy is kept, and
             // Value builds the messenger exactly once.
-            return _messengers.GetOrAdd(key, _ =>
+            var messengerLazy = _messengers.GetOrAdd(key, _ =>
             {
                 var exchangeName = $"{_rabbitMQConfig.RabbitExchange}-{cacheSegmentType}-{databaseName}";
 
@@ -44,7 +45,18 @@ namespace Aras.Server.Core.RabbitMQBroker
                     _rabbitMQConfig), LazyThreadSafetyMode.ExecutionAndPublication);
 
                 return rmqMessengerLazy;
-            }).Value;
+            });
+
+            try
+            {
+                return messengerLazy.Value;
+            }
+            catch
+            {
+                ((ICollection<KeyValuePair<string, Lazy<RabbitMQMessenger>>>)_messengers).Remove(
+                    new KeyValuePair<string, Lazy<RabbitMQMessenger>>(key, messengerLazy));
+                throw;
+            }
         }
 
         public void Dispose()
