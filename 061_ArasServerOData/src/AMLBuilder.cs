@@ -1344,8 +1344,9 @@ namespace Aras.Server.OData
       itemElt.SetAttribute("type", itemType);
       itemElt.SetAttribute("action", action);
 
-      // On POST every created Item gets an id: the one given, or a new one from the GUID module.
-      if (_oDataRules.RequestHttpMethod == HttpRequestMethod.Post && string.IsNullOrEmpty(id))
+      // On POST every created Item gets an id: the one given, or a new one from the GUID module
+      // when one was supplied.
+      if (_oDataRules.RequestHttpMethod == HttpRequestMethod.Post && string.IsNullOrEmpty(id) && _guidModule != null)
       {
         id = _guidModule.NewId();
       }
