@@ -421,15 +421,18 @@ namespace Aras.Server.OData
             for (int i = 0; i < itemsToProcessCount; i++)
             {
                 var itemNode = (XmlElement)itemsList[i];
-                // Items marked is_null are skipped, but the comma depends only on the index.
-                // Skipping the last item can therefore leave a trailing comma, and skipping others
-                // can leave a doubled one.
+                // Items marked is_null are skipped. Each written item ends with a comma, and the
+                // last one is trimmed after the loop.
                 if (!itemNode.HasAttribute("is_null"))
                 {
-                    resultJson.AppendFormat(CultureInfo.InvariantCulture, "{{{0}}}{1}", ProcessItemNode(itemNode, _oDataRules.QueryOptions), i != itemsToProcessCount - 1 ? "," : string.Empty);
+                    resultJson.AppendFormat(CultureInfo.InvariantCulture, "{{{0}}},", ProcessItemNode(itemNode, _oDataRules.QueryOptions));
                 }
             }
 
+            if (resultJson[resultJson.Length - 1] == ',')
+            {
+                --resultJson.Length;
+            }
             resultJson.Append("]}");
             return new JSONResponse(resultJson.ToString(), 200, _isIeee754Compatible);
         }
