@@ -44,6 +44,6 @@ internal sealed class GetFirstNotStaleVaultHandler : IActionHandler<GetFirstNotS
 
         // bestLocated stays null when the list has no items, or when every version is zero or
         // less.
-        return bestLocated.getRelatedItemID();
+        return bestLocated?.getRelatedItemID();
     }
 }
