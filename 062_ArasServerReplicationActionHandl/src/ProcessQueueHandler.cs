@@ -126,6 +126,7 @@ namespace Aras.Server.Replication.ActionHandlers
             try
             {
               _database.InnDatabase = _database.GetDatabaseOrThrowException(DatabaseGetType.Clone);
+              _transactionManager.BeginTransaction();
               _actionProcessor.Process(new UpdateTxn(txnItem, "Failed", detailedError, null));
               // cSucceeded counts jobs successfully marked Failed here; it is the success count
               // passed to BuildResponse.
