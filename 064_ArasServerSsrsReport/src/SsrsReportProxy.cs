@@ -1,6 +1,7 @@
 using System;
 using System.Xml;
 using System.Net;
+using System.ServiceModel;
 using System.Threading.Tasks;
 using Aras.Server.Core;
 using Aras.Server.Core.Abstractions.Internal;
@@ -139,20 +140,53 @@ internal class SsrsReportProxy : ISsrsReportProxy
         chId.InnerText = parameters;
         devInfo.FirstChild.AppendChild(chId);
         
-        // Load must run first; its execution header ties the later parameter and render calls to
-        // the same server session.
-        var loadReportResponse = await reportExecutionService.LoadReportAsync(new LoadReportRequest(null, reportPath, historyID));
-
-        // Parameters are sent with a fixed "en-us" language, so dates and numbers are read in that
-        // culture.
-        await reportExecutionService.SetExecutionParametersAsync(new SetExecutionParametersRequest(loadReportResponse.ExecutionHeader, null, requestQuery.ParametersList.ToArray(), "en-us"));
-
-        var renderRequest = new RenderRequest(loadReportResponse.ExecutionHeader, null, format, devInfo.OuterXml);
-        var renderResponse = await reportExecutionService.RenderAsync(renderRequest);
-        return new ReportRenderResponse
+        try
         {
-            MimeType = renderResponse.MimeType,
-            Result = renderResponse.Result,
-        };
+            // Load must run first; its execution header ties the later parameter and render calls to
+            // the same server session.
+            var loadReportResponse = await reportExecutionService.LoadReportAsync(new LoadReportRequest(null, reportPath, historyID));
+
+            // Parameters are sent with a fixed "en-us" language, so dates and numbers are read in that
+            // culture.
+            await reportExecutionService.SetExecutionParametersAsync(new SetExecutionParametersRequest(loadReportResponse.ExecutionHeader, null, requestQuery.ParametersList.ToArray(), "en-us"));
+
+            var renderRequest = new RenderRequest(loadReportResponse.ExecutionHeader, null, format, devInfo.OuterXml);
+            var renderResponse = await reportExecutionService.RenderAsync(renderRequest);
+            return new ReportRenderResponse
+            {
+                MimeType = renderResponse.MimeType,
+                Result = renderResponse.Result,
+            };
+        }
+        finally
+        {
+            CloseChannel(reportExecutionService);
+        }
+    }
+
+    private static void CloseChannel(object channel)
+    {
+        if (channel is ICommunicationObject communicationObject)
+        {
+            try
+            {
+                if (communicationObject.State == CommunicationState.Faulted)
+                {
+                    communicationObject.Abort();
+                }
+                else
+                {
+                    communicationObject.Close();
+                }
+            }
+            catch (CommunicationException)
+            {
+                communicationObject.Abort();
+            }
+            catch (TimeoutException)
+            {
+                communicationObject.Abort();
+            }
+        }
     }
 }
