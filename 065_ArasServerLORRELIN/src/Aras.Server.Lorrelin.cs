@@ -120,7 +120,7 @@ namespace Aras.Server.LORRELIN
           _applyItem.ApplyItem(inDom, outDom);
           if (!Soap.HasAnyFault(outDom))
           {
-            return Soap.GetNotNullRequestItem(outDom, _errorLookup).GetItemProperty(select);
+            return Soap.GetNotNullResponseItem(outDom, _errorLookup).GetItemProperty(select);
           }
         }
         catch(ItemTypeNotFoundException)
