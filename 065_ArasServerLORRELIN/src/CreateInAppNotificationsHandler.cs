@@ -53,7 +53,9 @@ namespace Aras.Server.LORRELIN
                     batchItem.appendItem(notificationEntryItem);
             }
 
-            // With an empty user list, batchItem stays null and this dereference throws.
+            // With an empty user list, batchItem stays null and there is nothing to post.
+            if (batchItem == null)
+                return;
             var resultItem = innovator.applyAML(batchItem.dom.OuterXml);
             if (resultItem.isError())
                 throw new InnovatorServerException(resultItem.dom);
