@@ -89,7 +89,9 @@ namespace Aras.Server.LORRELIN
 				ItemAnalysisRequestXmlValidator.Validate(item.dom);
 
 				item = item.apply();
-				ProcessResult(item);
+				if (!item.isEmpty()) {
+					ProcessResult(item);
+				}
 
 				return item;
 			}
