@@ -75,6 +75,12 @@ namespace Aras.Server.LORRELIN
                                 .Cast<XmlNode>()
                                 .ToArray();
 
+                            // A user whose entries the get does not return gets no empty digest.
+                            if (collectedMessages.Length == 0)
+                            {
+                                continue;
+                            }
+
                             _actionProcessor.Process(
                                 new SendEmailNotification(
                                     NotificationType.DigestNotification,

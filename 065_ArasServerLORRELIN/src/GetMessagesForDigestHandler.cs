@@ -23,7 +23,7 @@ namespace Aras.Server.LORRELIN
 	</Item>
 </AML>");
             item = item.apply("get");
-            if (item.isError())
+            if (item.isError() && !item.isEmpty())
             {
                 throw new InnovatorServerException(item.dom);
             }
