@@ -158,9 +158,9 @@ namespace Aras.Server.Lorrelin.LorrelinManager.FilesForViewing
                       LORRELIN.MarkupHolder markupHolder2 = dictionary[attribute];
                       string markupHolderVersion = markupHolder2.MarkupHolderVersion;
                       string markupHolder1Version = markupHolder1.MarkupHolderVersion;
-                      // For the same config, the holder with the greater generation wins. This is
-                      // a string comparison, so "9" sorts above "10".
-                      if (Operators.CompareString(markupHolderVersion, markupHolder1Version, false) < 0)
+                      // For the same config, the holder with the greater generation wins. Numeric
+                      // generations are compared as numbers, others as strings.
+                      if (int.TryParse(markupHolderVersion, NumberStyles.Integer, CultureInfo.InvariantCulture, out int holderGeneration) && int.TryParse(markupHolder1Version, NumberStyles.Integer, CultureInfo.InvariantCulture, out int holder1Generation) ? holderGeneration < holder1Generation : Operators.CompareString(markupHolderVersion, markupHolder1Version, false) < 0)
                         dictionary[attribute] = markupHolder1;
                     }
                     else
