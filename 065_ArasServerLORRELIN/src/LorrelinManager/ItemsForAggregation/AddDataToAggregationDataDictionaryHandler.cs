@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Linq;
 using System.Xml;
 using Aras.Mediator;
@@ -55,9 +56,9 @@ namespace Aras.Server.Lorrelin.LorrelinManager.ItemsForAggregation
                 else
                 {
                     aggrData.FeedList.Add(feedItem);
-                    // The passed collection is stored as is, so later additions for this id go
-                    // into that same collection.
-                    aggrData.FileSelectors = fileSelectors;
+                    // A copy of the passed collection is stored, so later additions for this id
+                    // stay with this item.
+                    aggrData.FileSelectors = new Collection<FileselectorItem>(fileSelectors.ToList());
                     aggrDataDict.Add(id, aggrData);
                 }
 
