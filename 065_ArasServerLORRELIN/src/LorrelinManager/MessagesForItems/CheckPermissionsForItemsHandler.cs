@@ -56,7 +56,11 @@ namespace Aras.Server.Lorrelin.LorrelinManager.MessagesForItems
                 for (int i = itemElements.Count - 1; i >= 0; i += -1)
                 {
                     var itemElement = itemElements[i];
-                    var itemId = itemElement.Attributes["id"].Value;
+                    var itemId = itemElement.Attributes?["id"]?.Value;
+                    if (itemId == null)
+                    {
+                        continue;
+                    }
                     
                     // Ids are compared exactly, with case mattering.
                     bool found = resultItems.Any(resultItem =>
