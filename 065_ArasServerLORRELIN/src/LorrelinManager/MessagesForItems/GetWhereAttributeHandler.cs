@@ -84,7 +84,7 @@ namespace Aras.Server.Lorrelin.LorrelinManager.MessagesForItems
                 return string.Format(
                     CultureInfo.InvariantCulture,
                     "({0}.CLASSIFICATION in ('Markup', 'Manual', 'Video', 'Audio') or {0}.CLASSIFICATION is null)" +
-                    " AND {0}.CLASSIFICATION <> 'History'",
+                    " AND ({0}.CLASSIFICATION is null or {0}.CLASSIFICATION <> 'History')",
                     _db.InnDatabase.GetTableName("SecureMessage")
                 );
             }
