@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Xml;
 using Aras.Mediator;
 using Aras.Server.Core;
@@ -85,7 +86,7 @@ namespace Aras.Server.Lorrelin.LorrelinManager.SecureMessage
                 // Any requested relationship type outside the two known ones is dropped. A known
                 // type is kept as the client sent it and is marked so no default is appended for
                 // it.
-                foreach (XmlNode relationship in relationships.SelectNodes("Item"))
+                foreach (XmlNode relationship in relationships.SelectNodes("Item").Cast<XmlNode>().ToList())
                 {
                     var type = ((XmlElement) relationship).GetAttribute("type");
                     if (!necessaryRelationshipTypes.ContainsKey(type))
