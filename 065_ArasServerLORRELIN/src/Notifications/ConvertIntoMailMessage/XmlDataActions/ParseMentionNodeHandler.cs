@@ -25,9 +25,15 @@ namespace Aras.Server.Lorrelin.Notifications.ConvertIntoMailMessage.XmlDataActio
             var sourceLine = action.SourceLine;
             var startMentionIndex = action.StartMentionIndex;
 
-            // The end tag is searched from the start of the line, so it has to come after
-            // startMentionIndex. Otherwise the computed length is negative and Substring throws.
-            var endMentionIndex = sourceLine.IndexOf(endMentionTag, StringComparison.OrdinalIgnoreCase);
+            // The end tag is searched after the start tag, so the computed length is never negative.
+            var endMentionIndex = sourceLine.IndexOf(endMentionTag, startMentionIndex + startMentionTag.Length, StringComparison.OrdinalIgnoreCase);
+
+            // without an end tag the text up to the end of the start tag is kept as plain text
+            if (endMentionIndex < 0)
+            {
+                _actionProcessor.Process(new AppendTextNode(xmlDocument, sourceLine.Substring(0, startMentionIndex + startMentionTag.Length)));
+                return sourceLine.Substring(startMentionIndex + startMentionTag.Length);
+            }
 
             // get text between start and end mention tags
             var endIndex =  endMentionIndex - startMentionIndex - startMentionTag.Length;
