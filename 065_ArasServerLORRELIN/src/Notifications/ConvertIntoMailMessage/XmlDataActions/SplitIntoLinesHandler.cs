@@ -37,11 +37,11 @@ namespace Aras.Server.Lorrelin.Notifications.ConvertIntoMailMessage.XmlDataActio
                     if (line2.Length > maxLineLength)
                     {
                         var message = _actionProcessor.Process(new GetMessageFromNodes(xmlDoc, startChildIndex, childIndex));
-                        // The minus one keeps the finished line one character below the limit.
+                        // The chunk fills the finished line up to the limit.
                         // Example: limit 10 with 4 characters already on the line leaves a
-                        // 5-character chunk. If line is already at the limit the value is negative
-                        // and Substring throws.
-                        var lastChunkLength = maxLineLength - line.Length - 1;
+                        // 6-character chunk. If line is already at the limit the chunk is empty
+                        // and the whole text moves to the next line.
+                        var lastChunkLength = maxLineLength - line.Length;
 
                         // add first chunk of node text to current line, then finish that line
                         lines.Add(message + child.InnerText.Substring(0, lastChunkLength));
