@@ -14,10 +14,10 @@ namespace Aras.Server.Lorrelin.Notifications.ConvertIntoMailMessage.XmlDataActio
         public bool Invoke(LastChildIsMention action)
         {
             var document = action.Document;
-            // The last child is checked before the null test runs. An empty document element
-            // passes null to IsUserMentionNode, so the null check here does not guard that call.
-            var isMentionNode = _actionProcessor.Process(new IsUserMentionNode(document.DocumentElement.LastChild));
-            return document.DocumentElement.LastChild != null && isMentionNode;
+            // The null test runs before the last child is checked. An empty document element
+            // is not passed to IsUserMentionNode, so the null check here guards that call.
+            var isMentionNode = document.DocumentElement.LastChild != null && _actionProcessor.Process(new IsUserMentionNode(document.DocumentElement.LastChild));
+            return isMentionNode;
         }
     }
 }
