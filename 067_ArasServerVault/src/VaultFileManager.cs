@@ -256,10 +256,11 @@ internal class VaultFileManager : IVaultFileManager
                 string inMsg = string.Format(System.Globalization.CultureInfo.InvariantCulture, "<Item type='Located' action='delete' id='{0}'/>", System.Security.SecurityElement.Escape(((System.Xml.XmlElement)locatedNode).GetAttribute("id")));
                 inDom = BaseXml.CreateNewXMLDocument();
                 inDom.LoadXml(inMsg);
-                _deleteItem.DeleteItem(inDom, tempOutDom);
-                if (Soap.HasAnyFault(tempOutDom))
+                var deleteOutDom = BaseXml.CreateNewXMLDocument();
+                _deleteItem.DeleteItem(inDom, deleteOutDom);
+                if (Soap.HasAnyFault(deleteOutDom))
                 {
-                    throw new InnovatorServerException(tempOutDom);
+                    throw new InnovatorServerException(deleteOutDom);
                 }
             }
             else
