@@ -78,7 +78,7 @@ WHERE	xp.[DATA_SOURCE] = @id");
             // Rows are read lazily, so the query runs only when the caller starts enumerating.
             while (!rs.Eof)
             {
-                yield return ((string)rs[1], rs.GetValue<string>("CONTAINER_ID"), (string)rs[0]);
+                yield return ((string)rs[0], (string)rs[1], rs.GetValue<string>("CONTAINER_ID"));
                 rs.MoveNext();
             }
         }
