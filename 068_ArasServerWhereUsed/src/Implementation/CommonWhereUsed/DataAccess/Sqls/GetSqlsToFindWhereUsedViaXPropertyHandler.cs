@@ -119,8 +119,8 @@ namespace Aras.Server.WhereUsed.Implementation.CommonWhereUsed.DataAccess.Sqls
             // so an empty result leaves cmdParams without them.
             if (queriesByStorageTable.Count > 0)
             {
-                // Permission type is the Execute name, lower-cased.
-                cmdParams.Add("@permType", InnovatorDataType.String, PermissionsImplementation.PermissionTypeConvert.ToString(PermissionType.Execute).ToLowerInvariant());
+                // Permission type is the Get name, lower-cased.
+                cmdParams.Add("@permType", InnovatorDataType.String, PermissionsImplementation.PermissionTypeConvert.ToString(PermissionType.Get).ToLowerInvariant());
                 // The current user's identities are passed as one comma-separated string.
                 cmdParams.Add("@identityList", InnovatorDataType.String, string.Join(",", _permissions.CurrentSecurityPermissions.CurrentUserIdentitiesList));
                 cmdParams.Add("@identityListId", InnovatorDataType.Id, _permissions.CurrentSecurityPermissions.IdentityListId);
