@@ -59,9 +59,9 @@ namespace Aras.Server.Workflow.Activities.Evaluation.Delegation.Assignments.Cons
                 "  WHERE [id]=@id";
 
       var parms = new InnovatorDBCommandParameterCollection();
-      // The value is the text "voting_weight-" followed by the number, bound as a Float parameter.
-      // How that text is converted is up to the database layer.
-      parms.Add("@voting_weight", InnovatorDataType.Float, "voting_weight-" + action.VotingWeight);
+      // The value is the number, bound as a Float parameter.
+      // How that value is converted is up to the database layer.
+      parms.Add("@voting_weight", InnovatorDataType.Float, action.VotingWeight);
       parms.Add("@utcNow", InnovatorDataType.Date, System.DateTime.UtcNow);
       parms.Add("@closed_by", InnovatorDataType.String, _logonUserInfo.ArasUserId);
       parms.Add("@id", InnovatorDataType.String, action.AssignmentId);
