@@ -78,8 +78,7 @@ namespace Aras.Server.Workflow.InBasket
                     continue;
                 }
 
-                var itemNode = itemsByActivitiesIds[info.Id];
-                if (itemNode == null)
+                if (!itemsByActivitiesIds.TryGetValue(info.Id, out var itemNode) || itemNode == null)
                 {
                     continue;
                 }
