@@ -1,3 +1,4 @@
+using System.Security;
 using Aras.Mediator;
 using Aras.Server.Core;
 using Aras.Server.Workflow.Abstractions.Internal.Activities;
@@ -22,7 +23,7 @@ namespace Aras.Server.Workflow.Process.Closing
             string pathsList = "<Paths>";
             foreach (var path in action.Paths)
             {
-                pathsList += "<Path id='" + path.Id + "'>" + path.Name + "</Path>";
+                pathsList += "<Path id='" + path.Id + "'>" + SecurityElement.Escape(path.Name) + "</Path>";
             }
             pathsList += "</Paths>";
 
