@@ -50,9 +50,14 @@ internal sealed class CheckEntryExitPathForAllActivitiesHandler(IDatabase databa
         };
 
         var resultDataSet = _database.InnDatabase.ExecuteSelectCommand(selectCommand, queryParams);
-        // No rows means the map has no intermediate activities, which counts as valid. Columns 2
-        // and 3 are exit_path_count and entry_path_count.
-        return resultDataSet.Eof || 
-            (Conversions.ToLong(resultDataSet[2]) >= 1 && Conversions.ToLong(resultDataSet[3]) >= 1);
+        // Every row is checked; no rows means the map has no intermediate activities, which
+        // counts as valid. Columns 2 and 3 are exit_path_count and entry_path_count.
+        while (!resultDataSet.Eof)
+        {
+            if (Conversions.ToLong(resultDataSet[2]) < 1 || Conversions.ToLong(resultDataSet[3]) < 1)
+                return false;
+            resultDataSet.MoveNext();
+        }
+        return true;
     }
 }
