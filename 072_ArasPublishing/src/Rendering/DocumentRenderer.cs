@@ -127,9 +127,10 @@ namespace Aras.Publishing.Rendering
         {
           if (documentInfo != null)
           {
-            // Renderers are dropped per document so none carries over, while the factory and
-            // validator stay from the last Init.
+            // Renderers are dropped per document so none carries over, and the factory and
+            // validator are set from each document's schema.
             this.ClearCache();
+            this.Init(documentInfo);
             // documentInfo.Xml must be set, or this line throws.
             XmlElement topLevelElement =  documentInfo.Xml.DocumentElement;
             ElementRenderer topLevelElementRenderer = GetElementRenderer(topLevelElement);
