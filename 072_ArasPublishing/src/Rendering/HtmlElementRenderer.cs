@@ -71,9 +71,9 @@ namespace Aras.Publishing.Rendering
         {
             if (targetNode != null && writer != null && targetNode.NodeType == XmlNodeType.Element)
             {
-                // The class attribute is written first, so a source attribute named "class" would
-                // be written a second time.
-                writer.WriteAttributeString("class", this.GetClassString(targetNode));
+                // The class attribute is written first and carries any source "class" value, so
+                // the loop below does not write that attribute again.
+                writer.WriteAttributeString("class", (this.GetClassString(targetNode) + " " + targetNode.Attributes["class"]?.Value).TrimEnd());
                 foreach (XmlAttribute attribute in targetNode.Attributes)
                 {
                     // Namespace declarations for the default namespace are left out of the HTML.
@@ -85,7 +85,7 @@ namespace Aras.Publishing.Rendering
                             // by the writer.
                             writer.WriteAttributeString(attribute.Prefix, attribute.LocalName, null, attribute.Value);
                         }
-                        else
+                        else if (attribute.Name != "class")
                         {
                             writer.WriteAttributeString(attribute.Name, attribute.Value);
                         }
@@ -155,7 +155,7 @@ namespace Aras.Publishing.Rendering
         {
             if (schemaNode != null && writer != null)
             {
-                writer.WriteAttributeString("class", this.GetClassString(schemaNode));
+                writer.WriteAttributeString("class", (this.GetClassString(schemaNode) + " " + schemaNode.Origin.Attributes["class"]?.Value).TrimEnd());
                 foreach (XmlAttribute attribute in schemaNode.Origin.Attributes)
                 {
                     if (!DocumentationUtilities.IsDefaultNamespaceAttribute(attribute, this.documentRenderer.NamespaceManager))
@@ -164,7 +164,7 @@ namespace Aras.Publishing.Rendering
                         {
                             writer.WriteAttributeString(attribute.Prefix, attribute.LocalName, null, attribute.Value);
                         }
-                        else
+                        else if (attribute.Name != "class")
                         {
                             writer.WriteAttributeString(attribute.Name, attribute.Value);
                         }
