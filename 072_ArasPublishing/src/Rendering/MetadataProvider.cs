@@ -34,15 +34,18 @@ namespace Aras.Publishing.Rendering
 
         public Item getList(string id, string type = "list")
         {
-            // Returns null when the id is not found; getListValueLabel would then throw on that
-            // null.
+            // Returns null when the id is not found; getListValueLabel then falls back to the raw
+            // value.
             return getLists(new string[] { id }, type).FirstOrDefault() as Item;
         }
 
         public string getListValueLabel(string id, string value, string type = "list")
         {
             // Filter lists keep their values under a different relationship type than plain lists.
-            var filtered = getList(id, type).getRelationships(String.Equals(type, "filter list", StringComparison.OrdinalIgnoreCase) ? "Filter Value" : "Value");
+            var list = getList(id, type);
+            if (list == null)
+                return value;
+            var filtered = list.getRelationships(String.Equals(type, "filter list", StringComparison.OrdinalIgnoreCase) ? "Filter Value" : "Value");
             int j = filtered.getItemCount();
 
             for (int i = 0; i < j; i++)
