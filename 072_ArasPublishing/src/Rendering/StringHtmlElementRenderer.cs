@@ -152,7 +152,7 @@ namespace Aras.Publishing.Rendering
                     }
                     else
                     {
-                        RenderOpenTag(schemaNode.Origin);
+                        RenderOpenTag(schemaNode.Origin, writer);
                     }
                 }
             }
