@@ -99,10 +99,10 @@ internal class ArasSqlClientMetrics : IDisposable
         double GetDuration()
         {
             // Uses the driver's ExecutionTime statistic when present; otherwise falls back to the
-            // current activity's duration. The listener drops events with no current activity.
+            // time elapsed since the current activity started. The listener drops events with no current activity.
             if (Get(payload, "Statistics") is not System.Collections.IDictionary statistics)
             {
-                return Activity.Current!.Duration.TotalMilliseconds;
+                return (DateTime.UtcNow - Activity.Current!.StartTimeUtc).TotalMilliseconds;
             }
 
             var milliseconds = statistics["ExecutionTime"];
@@ -111,7 +111,7 @@ internal class ArasSqlClientMetrics : IDisposable
                 return (long)milliseconds;
             }
 
-            return Activity.Current!.Duration.TotalMilliseconds;
+            return (DateTime.UtcNow - Activity.Current!.StartTimeUtc).TotalMilliseconds;
         }
     }
 
