@@ -139,7 +139,7 @@ namespace Aras.Telemetry.Exporter.AppInsights
             dependencyTelemetry.Name = tagsDictionary["http.request.method"] + " " + absoluteUri.AbsolutePath;
             dependencyTelemetry.Data = absoluteUri.AbsoluteUri;
             dependencyTelemetry.Type = "Http";
-            dependencyTelemetry.Target = tagsDictionary["http.host"];
+            dependencyTelemetry.Target = !string.IsNullOrEmpty(tagsDictionary["server.address"]) ? tagsDictionary["server.address"] : tagsDictionary["http.host"];
             dependencyTelemetry.ResultCode = tagsDictionary["http.response.status_code"];
 
             return dependencyTelemetry;
