@@ -203,7 +203,7 @@ namespace Aras.TreeGridView.GetTreeGridData
                 {
                     // Both parts are XML-escaped, with null turned into empty, before being joined
                     // with quote-comma separators.
-                    newCell.link = (Escape(itemView.TypeName) ?? string.Empty) + "','" + (Escape(itemView.Id) ?? string.Empty) + "'";
+                    newCell.link = "'" + (Escape(itemView.TypeName) ?? string.Empty) + "','" + (Escape(itemView.Id) ?? string.Empty) + "'";
                 }
                 else if (TryCast(builderMethodResult.BuilderMethodResultItem.TreeCell.CellView, out CellView.ListView lView))
                 {
