@@ -61,22 +61,26 @@ namespace Aras.TreeGridView.Model
         /// <summary>
         /// A unique identifier of the column mapping - the Innovator item ID.
         /// </summary>
-        public string SourceId { get; }
+        [JsonProperty]
+        public string SourceId { get; private set; }
 
         /// <summary>
         /// A reference ID to an Innovator <see cref="TreeRowDefinition"/>.
         /// </summary>
-        public string TreeRowRefId { get; }
+        [JsonProperty]
+        public string TreeRowRefId { get; private set; }
 
         /// <summary>
         /// The type of JS CellView class which should be applied in the header and all rows.
         /// </summary>
-        public string CellViewType { get; }
+        [JsonProperty]
+        public string CellViewType { get; private set; }
 
         /// <summary>
         /// A predefined template with placeholders which could be applied to the tree row cells.
         /// </summary>
-        public string Template { get; }
+        [JsonProperty]
+        public string Template { get; private set; }
 
         /// <summary>
         /// A template with <see cref="QueryItemPropertyDefinition"/> contents - placeholders for property values with specific format, which are described in the BNF in <see cref="Model.QueryDefinition.ParseQueryDefinitionXml"/>.
@@ -88,13 +92,15 @@ namespace Aras.TreeGridView.Model
         /// If the value of item.config_id is 'EE8298000AC14FBA8336B0DDF1902C19' and item.keyed_name is 'Track MMO', then the data_template can be '{0}: {1}'.
         /// After resolving the data template for this item it should be 'EE8298000AC14FBA8336B0DDF1902C19: Track MMO'.
         /// </example>
-        public string DataTemplate { get; }
+        [JsonProperty]
+        public string DataTemplate { get; private set; }
 
         /// <summary>
         /// Switch used for the property <see cref="TreeCell.IsSetterAllowed"/> of all cells under this rows for the related column.
         /// It defines whether the value of the particular cell can be set - if the value of the property <see cref="TreeCell.Value"/> can be changed.
         /// </summary>
-        public bool? IsSetterAllowed { get; }
+        [JsonProperty]
+        public bool? IsSetterAllowed { get; private set; }
 
         /// <summary>
         /// It is the name of the defined static in the context item type method.
@@ -104,6 +110,7 @@ namespace Aras.TreeGridView.Model
         /// <br />
         /// The server-side script returns a <see cref="TreeCell"/>.
         /// </summary>
-        public string BuilderMethod { get; }
+        [JsonProperty]
+        public string BuilderMethod { get; private set; }
     }
 }
