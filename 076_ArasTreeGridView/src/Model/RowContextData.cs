@@ -38,9 +38,9 @@ namespace Aras.TreeGridView.Model
         /// <inheritdoc />
         public override int GetHashCode()
         {
-            // Based on the reference of the dictionary, not its contents, so two objects that
-            // Equals treats as equal can still produce different hash codes.
-            return Entries.GetHashCode();
+            // Based on the keys of the dictionary, so two objects that Equals treats as equal
+            // produce the same hash code.
+            return Entries.Keys.Aggregate(Entries.Count, (hash, key) => hash ^ key.GetHashCode());
         }
     }
 }
