@@ -53,9 +53,8 @@ namespace Aras.TreeGridView
       do
       {
         // Stops once the count reaches fetch plus offset plus one. The extra tuple lets a caller
-        // see that more rows exist. Equality is checked, not "greater or equal", so the limit is
-        // only tested at the start of each step. A recursive call can add several tuples at once
-        // and step past it.
+        // see that more rows exist. The limit is only tested at the start of each step. A recursive
+        // call can add several tuples at once and step past it, so "greater or equal" is checked.
         if (EnoughLittlePot(newTuples))
         {
           // Arrived pot size
@@ -197,7 +196,7 @@ namespace Aras.TreeGridView
 
     private bool EnoughLittlePot(List<PathNodeTuple> newTuples)
     {
-      return _fetchPlusOffset.HasValue && newTuples.Count == _fetchPlusOffset + 1;
+      return _fetchPlusOffset.HasValue && newTuples.Count >= _fetchPlusOffset + 1;
     }
 
     static private void PopulateDictionaries(IEnumerable<PathNode> pathNodesJoinedSelfOrDescendant, out SortedDictionary<string, List<PathNode>> nodesByQueryReferenceRefId, out SortedDictionary<string, int> lastIndexByQueryReferenceRefId)
