@@ -114,7 +114,7 @@ namespace Aras.Server.Core
                 else
                 {
                     httpPathServer = string.Empty;
-                    httpFolderServer = scriptDirectoryName.Substring(1);
+                    httpFolderServer = scriptDirectoryName;
                 }
             }
             else
