@@ -23,7 +23,7 @@ namespace Aras.Vault.Server
 			// Empty lines are dropped, so the first remaining line is taken as the request line
 			// and the rest as headers.
 			var headers = headerDataList.Split("\r\n", StringSplitOptions.RemoveEmptyEntries);
-			var request = headers[0];
+			var request = headers.Length > 0 ? headers[0] : string.Empty;
 			var allHeaders = headers.Skip(1);
 
 			RawHeadersData = string.Join("\r\n", allHeaders);
