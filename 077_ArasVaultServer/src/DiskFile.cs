@@ -272,10 +272,11 @@ namespace Aras.Vault.Server
                 {
                     // If need to read last block, read only part of it.
                     var readByteCount = await fileStream.ReadAsync(buffer, 0, remainToRead > bufferSize ? bufferSize : (int) remainToRead, cancellationToken);
+                    if (readByteCount == 0)
+                        break;
                     await targetStream.WriteAsync(buffer, 0, readByteCount, cancellationToken);
 
-                    // A read returning 0 before the range is satisfied leaves remainToRead
-                    // unchanged and the loop keeps reading.
+                    // A read returning 0 before the range is satisfied ends the copy early.
                     remainToRead -= readByteCount;
                 } while (remainToRead > 0L);
             }
@@ -419,7 +420,8 @@ namespace Aras.Vault.Server
 
                     // Key is the path up to the database folder plus its next segment, e.g.
                     // Db/.transactions for a transaction file.
-                    key = firstPart + secondPart.Substring(0, secondPart.IndexOf(Path.DirectorySeparatorChar, StringComparison.Ordinal));
+                    var separatorIndex = secondPart.IndexOf(Path.DirectorySeparatorChar, StringComparison.Ordinal);
+                    key = firstPart + (separatorIndex > -1 ? secondPart.Substring(0, separatorIndex) : secondPart);
                 }
             }
 
@@ -463,7 +465,7 @@ namespace Aras.Vault.Server
                     // rethrown.
                     Thread.Sleep(10);
                 }
-            } while (current < delayCount);
+            } while (current <= delayCount);
         }
     }
 }
