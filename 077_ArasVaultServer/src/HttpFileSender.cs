@@ -191,7 +191,7 @@ internal static class HttpFileSender
                         long[] range = rangeList[i];
                         string[] headerLines = multipartHeaderList[i];
                         foreach (var line in headerLines)
-                            await writer.WriteLineAsync(HtmlEncoder.Default.Encode(line)).ConfigureAwait(false);
+                            await writer.WriteLineAsync(line).ConfigureAwait(false);
 
                         await writer.WriteLineAsync().ConfigureAwait(false);
                         // The writer must be flushed before file bytes go straight to
