@@ -522,7 +522,7 @@ namespace Aras.Vault.Server.HttpMethodController {
                     
                     var downloadUri = new Uri(string.Format(CultureInfo.InvariantCulture,
                         "{0}?dbName={1}&fileId={2}&fileName={3}", sourceVault,
-                        Vault.DatabaseName, oldFileId, oldFileName));
+                        Vault.DatabaseName, oldFileId, Uri.EscapeDataString(oldFileName)));
                     
                     try
                     {
