@@ -202,7 +202,7 @@ internal class ReplicationTaskManager
             {
                 var request = string.Format(
                     System.Globalization.CultureInfo.InvariantCulture,
-                    "{0}<{1}><Item type='File' action='{1}' id='{2}' /></{1}>{3}", "<SOAP-ENV:Envelope xmlns:SOAP-ENV=\"http://schemas.xmlsoap.org/soap/envelope/\"><SOAP-ENV:Body>", action, fileId, "</SOAP-ENV:Body></SOAP-ENV:Envelope>");
+                    "{0}<{1}><Item type='File' action='{1}' id='{2}' /></{1}>{3}", "<SOAP-ENV:Envelope xmlns:SOAP-ENV=\"http://schemas.xmlsoap.org/soap/envelope/\"><SOAP-ENV:Body>", action, System.Security.SecurityElement.Escape(fileId), "</SOAP-ENV:Body></SOAP-ENV:Envelope>");
 
                 // The VREPLICATION header marks these requests as coming from replication.
                 var result = await _vaultRequestService.SendRequestAsync(_requestSender, vaultUrl, request, GetRequestHeaders(action, true));
