@@ -14,7 +14,7 @@ namespace Aras.Vault.Server.Utils
     // (for example, to ensure that Aras SignOutUsers method works as expected)
     internal class HttpRequestService : IHttpRequestService
     {
-        private readonly IHttpClientFactory _httpClientFactory;
+        private IHttpClientFactory _httpClientFactory;
         private readonly HttpClient _httpClient;
         private readonly CookieContainer _container;
 
@@ -43,8 +43,10 @@ namespace Aras.Vault.Server.Utils
         /// <returns>New instance of <see cref="HttpRequestService"/>.</returns>
         public HttpRequestService Clone()
         {
-            return new HttpRequestService(_httpClientFactory.CreateClient("Aras.Vault.Server.InnovatorServerHttpClient"), 
+            var clone = new HttpRequestService(_httpClientFactory.CreateClient("Aras.Vault.Server.InnovatorServerHttpClient"), 
                 _container);
+            clone._httpClientFactory = _httpClientFactory;
+            return clone;
         }
 
         public async Task<XmlDocument> SendRequestAsync(IRequestSender requestSender, Uri url, string aml, 
@@ -104,7 +106,10 @@ namespace Aras.Vault.Server.Utils
                     var responseString = await streamReader.ReadToEndAsync();
                     // A non-empty body that is not well-formed XML throws here instead of yielding
                     // an empty document.
-                    result.LoadXml(responseString);
+                    if (!string.IsNullOrEmpty(responseString))
+                    {
+                        result.LoadXml(responseString);
+                    }
                 }
             }
 
