@@ -151,10 +151,13 @@ namespace Aras.Vault.Server.Utils
             // For example "304 Not Modified" or "415 Unsupported Media Type" etc.
             if (responseMessage.Content != null)
             {
-                var stream = await responseMessage.Content.ReadAsStreamAsync();
-                // Unlike HttpRequestService, this neither disposes the stream nor the response,
-                // and an empty body makes Load throw.
-                result.Load(stream);
+                var bytes = await responseMessage.Content.ReadAsByteArrayAsync();
+                // Unlike HttpRequestService, this does not dispose the response,
+                // and an empty body leaves the document empty.
+                if (bytes.Length > 0)
+                {
+                    result.Load(new MemoryStream(bytes));
+                }
             }
             return result;
         }
