@@ -205,12 +205,12 @@ namespace Aras.Vault.Server
                 return true;
             }
 
-            if (str.IndexOf('\\', StringComparison.Ordinal) > 0)
+            if (str.IndexOf('\\', StringComparison.Ordinal) >= 0)
             {
                 return true;
             }
 
-            if (str.IndexOf('/', StringComparison.Ordinal) > 0)
+            if (str.IndexOf('/', StringComparison.Ordinal) >= 0)
             {
                 return true;
             }
