@@ -12,8 +12,8 @@ namespace Aras.Vault.Server
     internal static class VaultServiceCollectionExtensions
     {
         /// <summary>
-        /// The origin list is read when the policy is built. Entries are split on commas without
-        /// trimming, so "a, b" keeps a leading space.
+        /// The origin list is read when the policy is built. Entries are split on commas and
+        /// trimmed, so "a, b" yields "a" and "b".
         /// </summary>
         internal static IServiceCollection AddVaultCors(this IServiceCollection services, string policyName, IConfiguration vaultServerConfig)
         {
@@ -40,7 +40,7 @@ namespace Aras.Vault.Server
                     var originValue = vaultServerConfig["AccessControlAllowOrigin"];
                     if (!string.IsNullOrWhiteSpace(originValue))
                     {
-                        string[] origins = originValue.Split(',');
+                        string[] origins = originValue.Split(',').Select(o => o.Trim()).ToArray();
                         // Any "*" entry allows every origin through a predicate. AllowAnyOrigin
                         // cannot be combined with AllowCredentials.
                         if (origins.Contains("*"))
