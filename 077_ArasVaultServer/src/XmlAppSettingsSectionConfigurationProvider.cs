@@ -42,7 +42,7 @@ namespace Aras.Vault.Server
 
             if (section is not null)
             {
-                var data = new Dictionary<string, string>();
+                var data = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
                 foreach (XmlNode node in section)
                 {
                     if (node.NodeType == XmlNodeType.Element)
