@@ -92,7 +92,7 @@ namespace Aras.Vault.Server.Plugins.SimpleFileUpload
           await PrepareExceptionResponseAsync(
              context.Response,
              httpRequestException.Message,
-             (int)httpRequestException.StatusCode!);
+             (int)(httpRequestException.StatusCode ?? HttpStatusCode.InternalServerError));
         }
         catch (Exception ex)
         {
@@ -168,10 +168,15 @@ namespace Aras.Vault.Server.Plugins.SimpleFileUpload
         }, context);
 
         await PutResponseDataToOriginalResponseStream(FillResponseData(fileId, response.StatusCode), response.Body, originalBodyStream);
-
-        // Restores the client stream for components that run after this one.
-        response.Body = originalBodyStream;
       }
+      else
+      {
+        response.Body.Seek(0, SeekOrigin.Begin);
+        await response.Body.CopyToAsync(originalBodyStream);
+      }
+
+      // Restores the client stream for components that run after this one.
+      response.Body = originalBodyStream;
     }
 
     private CwsFileUploadTokenRequestData GetCwsRequestDataFromHeaders(IHeaderDictionary requestHeaders, out string requestAuthorizationHeader)
