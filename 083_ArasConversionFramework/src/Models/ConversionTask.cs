@@ -330,9 +330,11 @@ namespace Aras.ConversionFramework.Models
                     }
                     catch (DelayNotReachedException)
                     {
-                        // No return here: the loop goes on to the next handler with the flag set,
-                        // so nothing is saved for this or later handlers.
+                        // The flag stops the run here, so nothing is saved for this handler or
+                        // the task.
                         _doDelayTask = true;
+
+                        return false;
                     }
                     catch (ItemErrorException ex)
                     {
