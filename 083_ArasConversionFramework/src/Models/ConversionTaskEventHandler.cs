@@ -92,6 +92,7 @@ namespace Aras.ConversionFramework.Models
 
         internal bool Execute(ConversionTask task)
         {
+            var recordFinish = true;
             try
             {
                 // A first attempt records its start; the cutoff is measured in hours from that
@@ -106,6 +107,7 @@ namespace Aras.ConversionFramework.Models
                 }
                 else if (Status == ConversionTaskHandlerStatusType.Failed && FinishedOn.AddMinutes(task.Rule.Delay) > DateTime.Now)
                 {
+                    recordFinish = false;
                     throw new DelayNotReachedException("Conversion Task Event Handler should be delayed.");
                 }
                 else if (EventType == ConversionTaskEventType.OnConvert && Status == ConversionTaskHandlerStatusType.InProgress)
@@ -133,6 +135,7 @@ namespace Aras.ConversionFramework.Models
                     }
                     else if (FinishedOn.AddMinutes(task.Rule.Timeout) > DateTime.Now)
                     {
+                        recordFinish = false;
                         return false;
                     }
                     else
@@ -183,9 +186,12 @@ namespace Aras.ConversionFramework.Models
             }
             finally
             {
-                // Runs on success, failure and delay alike, so FinishedOn marks the latest
-                // attempt.
-                FinishedOn = DateTime.Now;
+                // Runs on success and failure, but not on delay or while waiting, so FinishedOn
+                // marks the latest attempt.
+                if (recordFinish)
+                {
+                    FinishedOn = DateTime.Now;
+                }
             }
         }
 
