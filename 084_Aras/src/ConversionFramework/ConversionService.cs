@@ -90,7 +90,7 @@ namespace Aras.ConversionFramework
                 var context = GetContext(taskAML);
                 // The task's own context supplies the user and database. No token is passed, so
                 // the connection uses an impersonation token.
-                var connectionData = GetConnectionData(context.Credentials.UserName, context.Credentials.Database);
+                var connectionData = GetConnectionData(context?.Credentials?.UserName, context?.Credentials?.Database);
                 connection = CreateConnection(connectionData);
                 var task = ConstructConversionTask(taskAML, connection);
                 using var ___ = _logger.BeginScope(
