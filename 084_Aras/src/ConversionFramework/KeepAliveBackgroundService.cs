@@ -62,6 +62,13 @@ namespace Aras.ConversionFramework
                 catch (Exception ex)
                 {
                     _logger.LogWarning(ex, "KeepAlive background service failed.");
+                    try
+                    {
+                        await Task.Delay(delay, stoppingToken); // Wait before retrying
+                    }
+                    catch (OperationCanceledException)
+                    {
+                    }
                 }
             }
         }
