@@ -63,6 +63,7 @@ namespace Aras.IOM.ServerExtensions.Authentication
             // The initial token is used until a renewal is forced, or until a renewal returns a
             // new value.
             _tokenStorage = new BearerTokenStorage(initialToken, tokenProvider);
+            _tokenProviderSession = tokenProvider as ITokenProviderSession;
             _protocolInfo = ProtocolInfo.Get(protocolType);
             TokenProvider = tokenProvider;
         }
