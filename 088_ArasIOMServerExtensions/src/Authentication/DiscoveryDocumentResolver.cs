@@ -73,10 +73,10 @@ namespace Aras.IOM.ServerExtensions.Authentication
                     _cache[LastAccessibleUrlKey] = oauthServerUrl;
                     return discoveryDocument;
                 }
-                catch (Exception e) when (!(e is OperationCanceledException))
+                catch (Exception e) when (!(e is OperationCanceledException) || !cancellationToken.IsCancellationRequested)
                 {
-                    // Cancellation is excluded from the filter and propagates at once instead of
-                    // moving on to the next URL.
+                    // Cancellation by the caller is excluded from the filter and propagates at once
+                    // instead of moving on to the next URL; a request timeout moves on.
                     var ex = new InvalidOperationException(
                         FormattableString.Invariant($"Cannot get OAuthServer discovery document from '{oauthServerUrl}' url."),
                         e
