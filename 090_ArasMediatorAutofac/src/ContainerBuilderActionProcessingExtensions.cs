@@ -111,10 +111,11 @@ public static class ContainerBuilderActionProcessingExtensions
         // Yields one pair per implemented handler interface, so a class handling two action types
         // is registered twice, once per closed interface. Only closed generic interfaces match,
         // because GetGenericTypeDefinition is compared against the open definitions. Abstract and
-        // generic classes in the assembly are not filtered out. GetTypes throws
+        // open generic classes in the assembly are skipped. GetTypes throws
         // ReflectionTypeLoadException if any type in the assembly cannot be loaded.
         return assembly
             .GetTypes()
+            .Where(implementationType => !implementationType.IsAbstract && !implementationType.IsGenericTypeDefinition)
             .SelectMany(implementationType => implementationType.GetInterfaces(),
                 (implementationType, interfaceType) => new { interfaceType, implementationType })
             .Where(tpl => tpl.interfaceType.IsGenericType &&
