@@ -74,8 +74,15 @@ namespace pdftron.PDF
 			// The buffer holds four bytes per element, so {2, 5, 4, 3} takes 16 bytes. A null
 			// array throws here, before any native call.
 			IntPtr unmanagedArray = Marshal.AllocHGlobal(in_arr.Length * sizeof(int));
-			Marshal.Copy(in_arr, 0, unmanagedArray, in_arr.Length);
-			Common.PDFNetException.REX(PDFNetPINVOKE.TRN_ObjectIdentifierCreateFromIntArray(ref unmanagedArray, new IntPtr(in_arr.Length), ref m_impl));
+			try
+			{
+				Marshal.Copy(in_arr, 0, unmanagedArray, in_arr.Length);
+				Common.PDFNetException.REX(PDFNetPINVOKE.TRN_ObjectIdentifierCreateFromIntArray(ref unmanagedArray, new IntPtr(in_arr.Length), ref m_impl));
+			}
+			finally
+			{
+				Marshal.FreeHGlobal(unmanagedArray);
+			}
 		}
 
 	}
