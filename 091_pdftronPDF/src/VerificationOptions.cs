@@ -91,7 +91,14 @@ public partial class VerificationOptions : IDisposable
         IntPtr pointer = pinnedArray.AddrOfPinnedObject();
         // The byte count goes across as a pointer-sized integer, so a 1,200-byte DER certificate
         // passes new IntPtr(1200).
-        PDFNetException.REX(PDFNetPINVOKE.TRN_VerificationOptionsAddTrustedCertificate(m_impl, pointer, new IntPtr(in_certificate_data.Length)));
+        try
+        {
+            PDFNetException.REX(PDFNetPINVOKE.TRN_VerificationOptionsAddTrustedCertificate(m_impl, pointer, new IntPtr(in_certificate_data.Length)));
+        }
+        finally
+        {
+            pinnedArray.Free();
+        }
     }
 
     /// <summary>
@@ -108,7 +115,14 @@ public partial class VerificationOptions : IDisposable
         GCHandle pinnedArray = GCHandle.Alloc(in_P7C_binary_DER_certificates_file_data, GCHandleType.Pinned);
         IntPtr pointer = pinnedArray.AddrOfPinnedObject();
         // The length is the size of the whole buffer, not a certificate count.
-        PDFNetException.REX(PDFNetPINVOKE.TRN_VerificationOptionsAddTrustedCertificates(m_impl, pointer, new IntPtr(in_P7C_binary_DER_certificates_file_data.Length)));
+        try
+        {
+            PDFNetException.REX(PDFNetPINVOKE.TRN_VerificationOptionsAddTrustedCertificates(m_impl, pointer, new IntPtr(in_P7C_binary_DER_certificates_file_data.Length)));
+        }
+        finally
+        {
+            pinnedArray.Free();
+        }
     }
 
     public void AddTrustedCertificate (string in_filepath)
