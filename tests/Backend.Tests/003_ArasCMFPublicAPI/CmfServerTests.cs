@@ -97,6 +97,18 @@ namespace Backend.Tests.CmfPublicApi
             Assert.Equal(new[] { first + "|Changed" }, element.SelectNodes("//Item[@type='Spec Step']").Cast<XmlElement>().Select(s => s.GetAttribute("id") + "|" + s["Spec_Text"].InnerText));
         }
 
+        [Fact]
+        public async Task AnElementIdListWithATrailingComma_AnswersOnlyTheListedElement()
+        {
+            using var server = new InnovatorServerHost(InnovatorServerHost.PassFrameworkLicence);
+            await AddSpecContentType(server);
+            string[] ids = await AddSpecElements(server);
+
+            var element = await Applied(server, $"<Item type='Spec Step' action='cmf_GetElement' idlist='{ids[1]},'/>");
+
+            Assert.Equal(new[] { ids[1] + "|First" }, element.SelectNodes("//Result/Item[@type='Spec Step']").Cast<XmlElement>().Select(s => s.GetAttribute("id") + "|" + s["Spec_Text"].InnerText));
+        }
+
         /// <summary>The parts' lifecycle, from Draft to Approved, comes after the content type; SPEC-2 is added in it.</summary>
         [Fact]
         public async Task PromotingADocument_SetsTheTrackingModeOfItsElements_ToTheNewStatesSetting()
