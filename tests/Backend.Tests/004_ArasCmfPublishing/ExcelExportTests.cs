@@ -278,6 +278,29 @@ namespace Backend.Tests.CmfPublishing
         }
 
         [Fact]
+        public void Export_AppliesAFractionalFontSizeOfAStyle()
+        {
+            var group = new ColumnGroupElement { label = "Main" };
+            group.addProperty(Property("P1", "One", 1));
+            group.properties[0].contentStyle = new CmfStyle { fontSize = "10.5" };
+            var subRow = new SubRowDictionary { ["P1"] = new TableItemModel { value = "a", rowSpan = 1 } };
+            var groups = new ColumnGroupCollection();
+            groups.ColumnGroups.Add(group);
+            var data = new SpreadsheetData(groups, new Collection<GridDataRow> { new GridDataRow(new Collection<SubRowDictionary> { subRow }) }) { ViewId = "V" };
+            var settings = new ExcelExportSettings();
+            settings.SpreadsheetExportSettings.Add(new SpreadsheetExportSetting { ViewId = "V", SpreadsheetName = "S", FirstRow = 1 });
+            string path = BlankCopy();
+
+            new ExcelExport(null).Export(path, new[] { data }, settings);
+
+            using var document = SpreadsheetDocument.Open(path, false);
+            var cell = Cells(document.WorkbookPart, "S").Values.Single(c => c.CellValue?.Text == "a");
+            var stylesheet = document.WorkbookPart.WorkbookStylesPart.Stylesheet;
+            var format = stylesheet.CellFormats.Elements<CellFormat>().ElementAt((int)cell.StyleIndex.Value);
+            Assert.Equal(10.5, stylesheet.Fonts.Elements<Font>().ElementAt((int)format.FontId.Value).FontSize.Val.Value);
+        }
+
+        [Fact]
         public void Export_DownloadsAnImageCellAndFitsItCentredIntoTheCell()
         {
             byte[] jpeg;
