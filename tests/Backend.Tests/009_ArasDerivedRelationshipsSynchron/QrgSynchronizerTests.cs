@@ -113,6 +113,30 @@ namespace Backend.Tests.DerivedRelationshipsSynchronization
         }
 
         [Fact]
+        public void SharedSuccessorQueuedIncrementallyIsRebuiltWhenAnotherPredecessorLosesRoots()
+        {
+            var d2 = new QualifiedItem("D2", "D");
+            var d3 = new QualifiedItem("D3", "D");
+            var s1 = new QualifiedItem("S1", "S");
+            var loader = new GraphLoader();
+            loader.Edges.AddRange(new[] { (D1, A1), (d2, B1), (d3, B1), (A1, s1), (B1, s1) });
+            loader.Stored[A1] = new[] { "D1" };
+            loader.Stored[B1] = new[] { "D2", "D3" };
+            loader.Stored[s1] = new[] { "D1", "D2", "D3" };
+            var sync = Create(loader, new QrgLockingBehaviorStrict());
+
+            sync.AddToProcessList(new[] { Info(d2), Info(d3) }, true);
+            loader.Edges.Add((d2, A1));
+            loader.Edges.Remove((d3, B1));
+            sync.AddToProcessList(new[] { Info(d2), Info(d3) }, false);
+            var result = sync.Execute();
+
+            Assert.Equal(new[] { ("A1", "D2") }, result.UnidrInfosToAdd.Select(u => (u.QualifiedItem.ItemId, u.RootId)));
+            Assert.Equal(new[] { ("B1", "D3"), ("S1", "D3") },
+                result.UnidrInfosToDelete.Select(u => (u.QualifiedItem.ItemId, u.RootId)).OrderBy(u => u.ItemId));
+        }
+
+        [Fact]
         public void CachedNodeIsReloadedOnlyForAStrongerLock()
         {
             var loader = new GraphLoader();
