@@ -154,5 +154,14 @@ namespace Backend.Tests.AgentService
 
             Assert.Contains("attribute 'db' is missing", error.Message);
         }
+
+        [Fact]
+        public void ReplicationConfigWithXmlDeclaration_IsRead()
+        {
+            // The node without a db fails the start only when the enabled settings are read past the declaration.
+            var error = Assert.Throws<ArgumentException>(() => BuildAgent("http://127.0.0.1:1/", replication: "<?xml version='1.0' encoding='utf-8'?>\n<replication status='enabled'><rnode user='vadmin'/></replication>"));
+
+            Assert.Contains("attribute 'db' is missing", error.Message);
+        }
     }
 }
