@@ -46,11 +46,14 @@ namespace Backend.Tests.ConflictDetection
             public void Dispose() => Server.Dispose();
         }
 
-        private async Task<(int Status, XmlDocument Reply)> Check(string aml, params string[] ruleNames)
+        private Task<(int Status, XmlDocument Reply)> Check(string aml, params string[] ruleNames) => Check("", aml, ruleNames);
+
+        /// <summary>The body's elements are written with the prefix given for their namespace ("c:"), or with none ("").</summary>
+        private async Task<(int Status, XmlDocument Reply)> Check(string prefix, string aml, string[] ruleNames)
         {
-            var rules = string.Concat(ruleNames.Select(n => "<ServiceConflictDetectionRule><Name>" + n + "</Name></ServiceConflictDetectionRule>"));
-            var envelope = "<s:Envelope xmlns:s=\"http://schemas.xmlsoap.org/soap/envelope/\"><s:Body><CheckForConflicts xmlns=\"http://www.plm-vendor.example/\">" +
-                "<configurationElement><AML xmlns=\"\">" + aml + "</AML></configurationElement><rules>" + rules + "</rules></CheckForConflicts></s:Body></s:Envelope>";
+            var rules = string.Concat(ruleNames.Select(n => "<" + prefix + "ServiceConflictDetectionRule><" + prefix + "Name>" + n + "</" + prefix + "Name></" + prefix + "ServiceConflictDetectionRule>"));
+            var envelope = "<s:Envelope xmlns:s=\"http://schemas.xmlsoap.org/soap/envelope/\"><s:Body><" + prefix + "CheckForConflicts xmlns" + (prefix == "" ? "" : ":" + prefix.TrimEnd(':')) + "=\"http://www.plm-vendor.example/\">" +
+                "<" + prefix + "configurationElement><AML xmlns=\"\">" + aml + "</AML></" + prefix + "configurationElement><" + prefix + "rules>" + rules + "</" + prefix + "rules></" + prefix + "CheckForConflicts></s:Body></s:Envelope>";
             using var request = new HttpRequestMessage(HttpMethod.Post, "/ConflictDetectionService.asmx") { Content = new StringContent(envelope, Encoding.UTF8, "text/xml") };
             request.Headers.Add("SOAPAction", "\"http://www.plm-vendor.example/CheckForConflicts\"");
             request.Headers.Add("AUTHUSERTOKEN", _server.CreateToken("Backend"));
@@ -89,6 +92,15 @@ namespace Backend.Tests.ConflictDetection
 
             Assert.Equal(500, status);
             Assert.Empty(Lines(reply));
+        }
+
+        [Fact]
+        public async Task ABodyWhoseElementsCarryANamespacePrefix_IsCheckedAlike()
+        {
+            var (status, reply) = await Check("c:", "<Item type=\"Part\" id=\"A0000000000000000000000000000002\"/>", new[] { "ConflictDetection_NOT_LATEST" });
+
+            Assert.True(status == 200, reply.OuterXml);
+            Assert.Equal(new[] { "ConflictDetection_NOT_LATEST Part A0000000000000000000000000000002 not the latest generation" }, Lines(reply));
         }
     }
 }
