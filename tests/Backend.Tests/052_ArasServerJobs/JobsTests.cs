@@ -136,6 +136,20 @@ namespace Backend.Tests.Jobs
         }
 
         [Fact]
+        public void WeeklyFirstRun_OnAStartDayLaterThisWeekAtAnEarlierClockTime_IsTheStartItself()
+        {
+            // Monday 10 March 2025 10:00; the job starts on Wednesday 12 March at 09:00, its only day.
+            var start = new DateTime(2025, 3, 12, 9, 0, 0);
+            var job = new Aras.Server.Jobs.InternalMethods.Models.RecurringWeeklyJobItem(
+                new Aras.Server.Jobs.InternalMethods.Models.ScheduledJobItem("SJ", "UTC", "Weekly", start) { ScheduleEvery = 1 }, "Wednesday");
+
+            var next = Aras.Server.Jobs.InternalMethods.JobExecutionCalculation.Weekly.WeeklyScheduler.GetNextWeeklyExecutionDate(
+                job, null, new DateTime(2025, 3, 10, 10, 0, 0, DateTimeKind.Utc));
+
+            Assert.Equal(start, next);
+        }
+
+        [Fact]
         public void CreateJob_StoresTheJobAndQueuesItForItsUsersLogin()
         {
             _items = item => item.GetAttribute("type") == "User"
