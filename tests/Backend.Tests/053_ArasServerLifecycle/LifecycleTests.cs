@@ -141,6 +141,18 @@ namespace Backend.Tests.Lifecycle
             var states = next.SelectNodes("//Result/Item[@type='Life Cycle Transition']/to_state/Item/name");
             Assert.Equal("Released", Assert.Single(states.Cast<XmlNode>()).InnerText);
         }
+
+        [Fact]
+        public void NextStates_OfAPartThatIsNoLongerThere_AreNone()
+        {
+            string id = AddPart("LC-8");
+            server.Apply("<Item type='Part' action='delete' id='" + id + "'/>");
+
+            var next = server.Apply("<Item type='Part' action='getItemNextStates' id='" + id + "'/>");
+
+            Assert.Null(Fault(next));
+            Assert.Empty(next.SelectNodes("//Result/Item").Cast<XmlNode>());
+        }
     }
 
     /// <summary>
