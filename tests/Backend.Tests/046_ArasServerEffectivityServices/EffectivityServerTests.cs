@@ -105,6 +105,19 @@ public override Scope BuildScope()
         }
 
         [Fact]
+        public async Task GetExpressions_WithoutASelect_AnswerTheirOtherPropertiesToo()
+        {
+            await AddDocument("SEL-BLUE", "Blue");
+
+            var reply = await _server.SendSoapAsync("ApplyAML", "<AML><Item type='Document Effectivity Expression' action='get'>"
+                + $"<effs_scope_id>{Scope}</effs_scope_id><definition condition='eq'>{Is("Blue")}</definition></Item></AML>");
+
+            Assert.Null(reply.SelectSingleNode("//faultstring")?.InnerText);
+            var expression = reply.SelectNodes("//Result/Item").Cast<XmlElement>().Single(item => item.SelectSingleNode("source_id/@keyed_name")?.Value == "SEL-BLUE");
+            Assert.Equal(Scope, expression.SelectSingleNode("effs_scope_id")?.InnerText);
+        }
+
+        [Fact]
         public async Task GetDocuments_RefuseAnotherConditionThanEquality_AndAnswerNoItemsWhenNoneHolds()
         {
             await AddDocument("NONE-BLUE", "Blue");
