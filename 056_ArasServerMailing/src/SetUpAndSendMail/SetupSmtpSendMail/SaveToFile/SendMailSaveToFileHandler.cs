@@ -64,7 +64,7 @@ internal sealed class SendMailSaveToFileHandler(
           byte[] somebytes = new byte[content.Length];
           // Only the bytes a single Read returns are decoded, so a short read leaves the tail out
           // rather than adding zero bytes.
-          string strContent = Encoding.GetEncoding(alternateView.ContentType.CharSet).GetString(somebytes, 0, content.Read(somebytes, 0, somebytes.Length));
+          string strContent = (string.IsNullOrEmpty(alternateView.ContentType.CharSet) ? Encoding.UTF8 : Encoding.GetEncoding(alternateView.ContentType.CharSet)).GetString(somebytes, 0, content.Read(somebytes, 0, somebytes.Length));
 
           streamWriter.WriteLine("--- Alternate view #" + (i + 1) + ", type = " + alternateView.ContentType.MediaType + " ---");
           streamWriter.Write(strContent);
