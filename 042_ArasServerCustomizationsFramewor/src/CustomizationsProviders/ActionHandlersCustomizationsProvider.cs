@@ -27,6 +27,7 @@ internal sealed class ActionHandlersCustomizationsProvider : BaseCustomizationsP
     private static IEnumerable<(Type, Type)> GetAllTypesImplementingOpenGenericType(Type[] openGenericTypes,
         Assembly assembly) =>
         from implementationType in assembly.GetTypes()
+        where !implementationType.IsAbstract && !implementationType.IsGenericTypeDefinition
         from interfaceType in implementationType.GetInterfaces()
         let tpl = (interfaceType, implementationType)
         where tpl.interfaceType.IsGenericType && openGenericTypes.Any(t => t.IsAssignableFrom(tpl.interfaceType.GetGenericTypeDefinition()))
