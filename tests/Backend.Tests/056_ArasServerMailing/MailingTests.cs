@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net.Mail;
 using System.Reflection;
+using System.Text;
 using System.Xml;
 using Aras.Mediator;
 using Aras.Mediator.Autofac;
@@ -16,6 +17,7 @@ using Aras.Server.Mailing.Abstractions;
 using Aras.Server.Mailing.Abstractions.ApplyItem;
 using Aras.Server.Mailing.Abstractions.Internal.SendEmailIdentity;
 using Aras.Server.Mailing.Abstractions.Internal.SetupSmtpSendMail;
+using Aras.Server.Mailing.MicrosoftGraphApiMessageMapper;
 using Autofac;
 using Backend.Tests.Support;
 using Microsoft.Extensions.Logging;
@@ -147,6 +149,19 @@ namespace Backend.Tests.Mailing
             var e = Assert.Throws<InnovatorServerException>(() => Processor.Process(new SetupSmtpToSendMail(msg)));
             Assert.Contains("Failed to send an email: licence refused", e.Message);
             Assert.Equal(1, _rollbacks);
+        }
+
+        [Fact]
+        public void HtmlViewWithoutCharset_IsMappedForGraph_AndSavedToFile()
+        {
+            using var msg = new MailMessage("admin@example.test", "ann@example.test", "s", "");
+            msg.AlternateViews.Add(new AlternateView(new MemoryStream(Encoding.UTF8.GetBytes("<b>hi</b>")), "text/html"));
+
+            Assert.Equal("<b>hi</b>", Processor.Process(new MapToGraphApiMessage(msg)).Body.Content);
+
+            _debugOption = "supress";
+            Processor.Process(new SetupSmtpToSendMail(msg));
+            Assert.EndsWith("<b>hi</b>", Assert.Single(Mails()));
         }
 
         private static XmlDocument Request(string content)
