@@ -166,6 +166,34 @@ namespace Backend.Tests.ConversionFrameworkCore
             Assert.Single(SentItems(server, "ConversionTask", "unlock"));
         }
 
+        [Fact]
+        public void Process_HandlerInsideItsDelay_RunsNoLaterStage()
+        {
+            using var server = new SoapServer(Answer(item => null));
+            var task = LoadTask(server, Task(Handler("H1", "OnBeforeConvert", "CT_Prepare", "Failed", 1, 30, 1), Handler("H2", "OnConvert", "CT_Convert")));
+
+            task.Process();
+
+            Assert.Empty(SentItems(server, "ConversionTask", "CT_Convert"));
+            Assert.Empty(SentItems(server, "ConversionTask", "update"));
+        }
+
+        [Fact]
+        public void Process_OnConvertWaitingInsideItsTimeout_KeepsItsFinishedOn()
+        {
+            using var server = new SoapServer(Answer(item => null));
+            var handler = Handler("H1", "OnConvert", "CT_Convert", "InProgress", 1, 30, 5);
+            var loaded = new XmlDocument();
+            loaded.LoadXml(handler);
+            var task = LoadTask(server, Task(handler));
+
+            task.Process();
+
+            var saved = (XmlElement)SentItems(server, "ConversionTask", "update").Single().SelectSingleNode("Relationships/Item[@id='H1']");
+            Assert.Equal("InProgress", saved["status"].InnerText);
+            Assert.Equal(loaded.DocumentElement["finished_on"].InnerText, saved["finished_on"].InnerText);
+        }
+
         private const string DefaultMethod = "<Result><Item type='Method' id='9F6ABD00E4AC4A62A0ACE212EC152B68'><name>CT_Convert</name></Item></Result>";
 
         [Fact]
