@@ -24,6 +24,7 @@ namespace Backend.Tests.MassPromote
             ["R1"] = ("P1", "Pending"), ["R2"] = ("P2", "Pending"), ["R3"] = ("P3", "Complete"),
         };
         private readonly HashSet<string> _refusedPromotions = new();
+        private readonly HashSet<string> _refusedUpdates = new();
         private readonly List<(string Action, string Type, string Id, XmlElement Item, string[] Granted)> _sent = new();
         private readonly Permissions _permissions = new();
         private readonly Transactions _transactions = new();
@@ -103,6 +104,18 @@ namespace Backend.Tests.MassPromote
             Assert.Empty(Sent("mpo_MassPromotion", "add"));
         }
 
+        [Fact]
+        public void Cancel_ServerRefusesARecordsUpdate_FailsInsteadOfReportingItCancelled()
+        {
+            _refusedUpdates.Add("R1");
+            var cancel = new MpoCancelOperation(new ErrorLookup(), _connection, _permissions);
+
+            Assert.Throws<ItemErrorException>(() => cancel.Main(Request("<id>MP1</id>"), new XmlDocument(), null));
+
+            Assert.Equal(("P1", "Pending"), _records["R1"]);
+            Assert.Single(Sent("mpo_MassPromotionRecord", "unlock"));
+        }
+
         private MpoPromoteAndUpdate PromoteMethod(IMemoryCache cache, LifeCycleTransitionInfo transition) =>
             new(new ErrorLookup(), new Lifecycle(transition), new Team(), _connection, _transactions, _permissions, cache);
 
@@ -143,6 +156,8 @@ namespace Backend.Tests.MassPromote
                 case ("mpo_MassPromotion", "get"):
                     return "<Result><Item type='mpo_MassPromotion' id='MP1'><id>MP1</id><itemtype_name>Part</itemtype_name><target_state>Released</target_state>"
                         + "<transition_comment>as planned</transition_comment><Relationships>" + string.Concat(_records.Keys.Select(Record)) + "</Relationships></Item></Result>";
+                case ("mpo_MassPromotionRecord", "update") when _refusedUpdates.Contains(id):
+                    return string.Format(Fault, "No permission to update");
                 case ("mpo_MassPromotionRecord", "update"):
                     _records[id] = (_records[id].ItemId, item.GetItemProperty("status_error"));
                     return $"<Result>{Record(id)}</Result>";
