@@ -134,6 +134,19 @@ namespace Backend.Tests.Workflow
         }
 
         [Fact]
+        public async Task ValidateWorkflowMap_RefusesTheMap_WhenAnActivityAfterTheReviewHasNoPathOutOfIt()
+        {
+            using var server = await Server(defaultWorkflow: false);
+            const string check = "A0000000000000000000000000000005";
+            await Item(server, "<Item type='Workflow Map' action='skip' id='" + Map + "'><Relationships>" + Template(check, "Check", "") + "</Relationships></Item>");
+            await Item(server, Path(Review, check, "Check"));
+
+            var answer = await Apply(server, "<Item type='Workflow Map' action='ValidateWorkflowMap' id='" + Map + "'/>");
+
+            Assert.Equal("An activity of the workflow map has no path into it or no path out of it.", Text(answer, "//faultstring"));
+        }
+
+        [Fact]
         public async Task AnAddedPart_StartsItsDefaultWorkflow_WhoseAutomaticStartGoesOnToTheReviewOfTheAdministrators()
         {
             using var server = await Server();
