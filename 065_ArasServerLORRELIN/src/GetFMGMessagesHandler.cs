@@ -331,7 +331,7 @@ namespace Aras.Server.LORRELIN
 	FROM
 		innovator.{0} ssm
 	WHERE
-		ssm.[CLASSIFICATION] <> 'History'
+		(ssm.[CLASSIFICATION] IS NULL OR ssm.[CLASSIFICATION] <> 'History')
 		AND (
 			ssm.[CREATED_BY_ID] = '{1}'
 			OR
