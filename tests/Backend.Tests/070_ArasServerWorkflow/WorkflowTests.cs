@@ -310,6 +310,26 @@ namespace Backend.Tests.Workflow
         }
 
         [Fact]
+        public async Task ADelegationBelowTheFullWeight_ClosesTheDelegatorsAssignmentWithTheSummedWeight()
+        {
+            using var server = await Server();
+            await AddPart(server);
+            var review = await Activity(server, "Review");
+            await Item(server, "<Item type='Activity' action='edit' id='" + review.GetAttribute("id") + "'><can_delegate>1</can_delegate><consolidate_ondelegate>1</consolidate_ondelegate></Item>");
+            string administrators = ((XmlElement)review.SelectSingleNode("Relationships/Item[related_id/Item/@id='" + Administrators + "']")).GetAttribute("id");
+            await Item(server, "<Item type='Activity Assignment' action='edit' id='" + administrators + "'><voting_weight>40</voting_weight><is_required>0</is_required></Item>");
+            await Item(server, "<Item type='Activity Assignment' action='add'><source_id>" + review.GetAttribute("id") + "</source_id><related_id>" + Ana
+                + "</related_id><voting_weight>30</voting_weight><is_required>0</is_required><is_disabled>0</is_disabled></Item>");
+            await Vote(server, "EvaluateActivity", "ana", assignee: Ana);
+
+            var delegation = await Vote(server, "EvaluateActivity", assignee: Administrators, delegateTo: Ana);
+
+            Assert.Null(Text(delegation, "//faultstring"));
+            var assignment = await Item(server, "<Item type='Activity Assignment' action='get' id='" + administrators + "' select='path,voting_weight'/>");
+            Assert.Equal(("Done", 70), (Text(assignment, "path"), (int)double.Parse(Text(assignment, "voting_weight"), System.Globalization.CultureInfo.InvariantCulture)));
+        }
+
+        [Fact]
         public async Task ReassignActivity_HandsTheReviewToAna_WhoseVoteCounts_WhileTheAdministratorsIsRefused()
         {
             using var server = await Server();
