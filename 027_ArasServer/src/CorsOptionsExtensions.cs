@@ -15,9 +15,8 @@ namespace Aras.Server
                 // With no origins configured, the policy allows no origin.
                 if (!string.IsNullOrWhiteSpace(origins))
                 {
-                    // Entries are not trimmed, so "a, b" keeps a leading space on the second
-                    // origin.
-                    var originCollection = origins.Split(',');
+                    // Entries are trimmed, so "a, b" yields "a" and "b".
+                    var originCollection = origins.Split(',').Select(o => o.Trim()).ToArray();
                     // A "*" entry anywhere in the list allows every origin. SetIsOriginAllowed is
                     // used because a literal wildcard cannot be combined with AllowCredentials.
                     if (originCollection.Contains("*"))
