@@ -118,6 +118,20 @@ return new BuilderMethodResult { BuilderMethodResultItem = new BuilderMethodResu
         }
 
         [Fact]
+        public async Task View_CellOfAnItemView_LinksToTheItemByItsTypeAndId()
+        {
+            using var server = await ServerWithView();
+            const string linkCode = @"//MethodTemplateName=CSharp:Aras.TreeGridView.BuilderMethod;
+var result = args.ContextItems.First().QueryItemResult;
+return new BuilderMethodResult { BuilderMethodResultItem = new BuilderMethodResultItem { TreeCell = new TreeCell { Value = result.GetProperty(""name""), CellView = new Aras.TreeGridView.Model.CellView.ItemView { TypeName = ""Part"", Id = result.ItemId } } } };";
+            Assert.Null((await Apply(server, $"<Item type='Method' action='edit' id='{Builder}'><method_code>{SecurityElement.Escape(linkCode)}</method_code></Item>")).SelectSingleNode("//faultstring"));
+
+            var rows = (await Grid(server, ""))["rows"];
+
+            Assert.Equal("'Part','" + Wheel + "'", (string)rows[0]["cells"][0]["link"]);
+        }
+
+        [Fact]
         public async Task View_ThatCannotBeBuilt_IsRefused()
         {
             using var server = await ServerWithView(Builder, ("P", "C", "Child"), ("P", "C", "Join"));
