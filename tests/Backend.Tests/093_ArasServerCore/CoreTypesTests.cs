@@ -54,5 +54,20 @@ namespace Backend.Tests.ServerCore
             Assert.NotNull(doc.SelectSingleNode("/Item/relatedItems/Item/relatedItems/Item[@id='G']"));
             Assert.Null(new XmlDocument { InnerXml = root.ToString(false) }.SelectSingleNode("/Item/relatedItems"));
         }
+
+        [Theory]
+        [InlineData("/Server/InnovatorServer.aspx", "http://host/Server|http://host/vault/VaultServer.aspx")]
+        [InlineData("/A/Server/InnovatorServer.aspx", "http://host/A/Server|http://host/A/vault/VaultServer.aspx")]
+        public void UrlPattern_JoinsTheServerPathAndFolderWithTheirSlashes(string scriptName, string urls)
+        {
+            var values = new System.Collections.Specialized.NameValueCollection
+            {
+                ["SCRIPT_NAME"] = scriptName, ["URL"] = scriptName, ["SERVER_NAME"] = "host", ["HTTP_HOST"] = "host",
+                ["SERVER_PORT"] = "80", ["SERVER_PORT_SECURE"] = "0", ["HTTPS"] = "off",
+            };
+
+            Assert.Equal(urls, CoreCommonUtilities.TransformUrlPatternToUrl(
+                "$[HTTP_PREFIX_SERVER]$[HTTP_HOST_SERVER]$[HTTP_PORT_SERVER]$[HTTP_PATH_SERVER]$[HTTP_FOLDER_SERVER]|$[HTTP_PREFIX_SERVER]$[HTTP_HOST_SERVER]$[HTTP_PORT_SERVER]$[HTTP_PATH_SERVER]/vault/VaultServer.aspx", values, null));
+        }
     }
 }
