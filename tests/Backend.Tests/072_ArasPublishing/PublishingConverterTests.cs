@@ -149,6 +149,16 @@ namespace Backend.Tests.Publishing
         }
 
         [Fact]
+        public void HtmlConverter_AddsTheClassOfASourceElementToItsOwnClass()
+        {
+            string withClass = Document.Replace("<Title aras:id='t1'>", "<Title aras:id='t1' class='note'>");
+            var (results, upload, _) = Convert(new HtmlPublishingConverter(), "{\"documentId\":\"D1\",\"fileExtension\":\"html\"}", document: withClass);
+
+            Assert.Single(results);
+            Assert.Contains("<span class=\"Title ArasElement ArasStringElement note\" id=\"link_", upload);
+        }
+
+        [Fact]
         public void XmlConverter_WritesTheDocumentByTheOutputSettingAndKeepsOnlyBlocksTheFilterAllows()
         {
             // Without links in it, the document is published as the root of the group all the same.
