@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 
-using Aras.VisualBasic.CompilerServices;
+using Microsoft.VisualBasic.CompilerServices;
 
 using Aras.Server.Core.Abstractions.Internal;
 

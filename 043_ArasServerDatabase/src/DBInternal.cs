@@ -8,7 +8,7 @@ using Aras.Mediator.Autofac;
 using Aras.Server.Core;
 using Aras.Server.Core.Abstractions.Internal;
 using Aras.Server.Core.ConfigSections;
-using Aras.VisualBasic.CompilerServices;
+using Microsoft.VisualBasic.CompilerServices;
 using Microsoft.Extensions.Logging;
 
 namespace Aras.Server.Database

@@ -9,7 +9,7 @@ using Aras.IOME;
 using Aras.Server.Core;
 using Aras.Server.Core.Abstractions.Internal;
 using Aras.Veracode;
-using Aras.VisualBasic.CompilerServices;
+using Microsoft.VisualBasic.CompilerServices;
 using Microsoft.Extensions.Logging;
 
 namespace Aras.Server.Core

@@ -5,7 +5,7 @@ using Aras.Server.Core.Abstractions.Internal;
 
 namespace Aras.Server.Replication.ActionHandlers;
 
-using Aras.VisualBasic.CompilerServices;
+using Microsoft.VisualBasic.CompilerServices;
 
 internal sealed class HowManyLockedByOthersHandler : IActionHandler<HowManyLockedByOthers, int>
 {

@@ -1,7 +1,7 @@
 using System.Xml;
 using Aras.Mediator;
 using Aras.Server.Core;
-using Aras.VisualBasic.CompilerServices;
+using Microsoft.VisualBasic.CompilerServices;
 
 namespace Aras.Server.LORRELIN
 {

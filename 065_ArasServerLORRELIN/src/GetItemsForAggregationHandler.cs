@@ -1,6 +1,6 @@
 using System.Xml;
 using Aras.Server.Core;
-using Aras.VisualBasic.CompilerServices;
+using Microsoft.VisualBasic.CompilerServices;
 
 namespace Aras.Server.LORRELIN
 {

@@ -147,13 +147,13 @@ namespace Aras.Server.LORRELIN
             if (isItemDepthRequired)
             {
                 string itemDepth = XmlItem.GetItemProperty(discussion, "item_selection_depth");
-                aggregationItemsGroup.ItemSelDepth = Aras.VisualBasic.CompilerServices.Conversions.ToInteger(itemDepth);
+                aggregationItemsGroup.ItemSelDepth = Microsoft.VisualBasic.CompilerServices.Conversions.ToInteger(itemDepth);
             }
 
             if (isFileDepthRequired)
             {
                 string fileDepth = XmlItem.GetItemProperty(discussion, "file_selection_depth");
-                aggregationItemsGroup.FileSelDepth = Aras.VisualBasic.CompilerServices.Conversions.ToInteger(fileDepth);
+                aggregationItemsGroup.FileSelDepth = Microsoft.VisualBasic.CompilerServices.Conversions.ToInteger(fileDepth);
             }
         }
     }

@@ -2,7 +2,7 @@ using Aras.Mediator;
 using Aras.Server.Client.Abstractions.Internal;
 using Aras.Server.Core;
 using Aras.Server.Core.Abstractions.Internal;
-using Aras.VisualBasic.CompilerServices;
+using Microsoft.VisualBasic.CompilerServices;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -5,7 +5,7 @@ using Aras.Mediator;
 using Aras.Server.Client.Abstractions.Internal;
 using Aras.Server.Core;
 using Aras.Server.Core.Abstractions.Internal;
-using Aras.VisualBasic.CompilerServices;
+using Microsoft.VisualBasic.CompilerServices;
 
 namespace Aras.Server.Client.SoapActions
 {

@@ -9,7 +9,7 @@ using Aras.Mediator;
 using Aras.Server.Core;
 using Aras.Server.Core.Abstractions.Internal;
 using System.Xml;
-using Aras.VisualBasic.CompilerServices;
+using Microsoft.VisualBasic.CompilerServices;
 using Aras.Server.Client.Abstractions.Internal;
 using I18NSessionContext = Aras.IOM.I18NSessionContext;
 using Innovator = Aras.IOM.Innovator;

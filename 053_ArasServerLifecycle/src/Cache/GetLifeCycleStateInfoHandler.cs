@@ -1,4 +1,4 @@
-using Aras.VisualBasic.CompilerServices;
+using Microsoft.VisualBasic.CompilerServices;
 using Aras.Mediator;
 using Aras.Server.Core;
 using Aras.Server.Lifecycle.Abstractions.Internal.Cache;

@@ -3,7 +3,7 @@ using System.IO;
 using Aras.Server.Core;
 using Aras.Server.Core.Abstractions.Internal;
 using Aras.Server.MethodEvaluation.Compilers.Abstractions;
-using Aras.VisualBasic.CompilerServices;
+using Microsoft.VisualBasic.CompilerServices;
 
 namespace Aras.Server.MethodEvaluation.Compilers
 {

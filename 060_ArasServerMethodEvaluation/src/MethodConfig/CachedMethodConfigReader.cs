@@ -2,7 +2,7 @@ using System.Xml;
 using Aras.Server.Core;
 using Aras.Server.Core.Abstractions.Internal;
 using Aras.Server.Core.MethodInvocation;
-using Aras.VisualBasic.CompilerServices;
+using Microsoft.VisualBasic.CompilerServices;
 
 namespace Aras.Server.MethodEvaluation.MethodConfig
 {

@@ -1,5 +1,5 @@
 using Aras.Server.Core.Abstractions.Internal;
-using Aras.VisualBasic.CompilerServices;
+using Microsoft.VisualBasic.CompilerServices;
 
 namespace Aras.Server.MethodEvaluation.MethodConfig
 {

@@ -1,5 +1,5 @@
 using Aras.Server.Core.Abstractions.Internal;
-using Aras.VisualBasic.CompilerServices;
+using Microsoft.VisualBasic.CompilerServices;
 using Aras.Workflow;
 
 namespace Aras.Server.Workflow.Assignments;

@@ -1,6 +1,6 @@
 using Aras.Mediator;
 using Aras.Server.Workflow.Abstractions.Internal.Assignments;
-using Aras.VisualBasic.CompilerServices;
+using Microsoft.VisualBasic.CompilerServices;
 using System.Collections.Generic;
 
 namespace Aras.Server.Workflow.Assignments;

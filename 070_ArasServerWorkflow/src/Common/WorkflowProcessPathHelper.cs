@@ -1,7 +1,7 @@
 using Aras.Server.Core;
 using Aras.Server.Core.Abstractions.Internal;
 using Aras.Server.Workflow.Abstractions.Internal;
-using Aras.VisualBasic.CompilerServices;
+using Microsoft.VisualBasic.CompilerServices;
 using Aras.Workflow;
 
 namespace Aras.Server.Workflow.Common;

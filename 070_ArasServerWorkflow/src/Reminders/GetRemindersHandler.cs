@@ -45,11 +45,11 @@ namespace Aras.Server.Workflow.Reminders
         /// </summary>
         private ReminderInfo CreateReminderInfo(IInnovatorDataSet rs)
         {
-            DateTime reminderDate = Aras.VisualBasic.CompilerServices.Conversions.ToDate(rs["active_date"]);
-            int remindersCount = Aras.VisualBasic.CompilerServices.Conversions.ToInteger(rs["reminder_count"]);
-            int remindersSent = Aras.VisualBasic.CompilerServices.Conversions.ToInteger(rs["reminders_sent"]);
-            int reminderInterval = Aras.VisualBasic.CompilerServices.Conversions.ToInteger(rs["reminder_interval"]);
-            int expectedDuration = Aras.VisualBasic.CompilerServices.Conversions.ToInteger(rs["expected_duration"]);
+            DateTime reminderDate = Microsoft.VisualBasic.CompilerServices.Conversions.ToDate(rs["active_date"]);
+            int remindersCount = Microsoft.VisualBasic.CompilerServices.Conversions.ToInteger(rs["reminder_count"]);
+            int remindersSent = Microsoft.VisualBasic.CompilerServices.Conversions.ToInteger(rs["reminders_sent"]);
+            int reminderInterval = Microsoft.VisualBasic.CompilerServices.Conversions.ToInteger(rs["reminder_interval"]);
+            int expectedDuration = Microsoft.VisualBasic.CompilerServices.Conversions.ToInteger(rs["expected_duration"]);
             // Due date moves back one interval per reminder still unsent: with duration 10, count
             // 3, sent 1 and interval 2, it is 10 - 2*2 = 6 days after the active date.
             long toReminder = expectedDuration - (remindersCount - remindersSent) * reminderInterval;
@@ -64,7 +64,7 @@ namespace Aras.Server.Workflow.Reminders
             WorkflowProcess process = _actionProcessor.Process<WorkflowProcess>(
                 new GetProcessByProcessId(processId));
             // A missing is_overdue column reads as false.
-            bool isOverdue = Aras.VisualBasic.CompilerServices.Conversions.ToBoolean(rs["is_overdue", false]);
+            bool isOverdue = Microsoft.VisualBasic.CompilerServices.Conversions.ToBoolean(rs["is_overdue", false]);
 
             // Overdue date is the full expected duration after the active date, independent of
             // reminders.

@@ -9,7 +9,7 @@ using Aras.Server.Core.Abstractions.Internal;
 using Aras.Server.Lorrelin.FileSelectorParsing;
 using Aras.Server.Lorrelin.LorrelinManager.ItemsByReference;
 using Aras.Server.Lorrelin.LorrelinManager.TooltipTemplate;
-using Aras.VisualBasic.CompilerServices;
+using Microsoft.VisualBasic.CompilerServices;
 
 namespace Aras.Server.Lorrelin.LorrelinManager.FilesForViewing
 {

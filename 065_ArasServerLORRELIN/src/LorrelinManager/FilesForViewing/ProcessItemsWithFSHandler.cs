@@ -3,7 +3,7 @@ using System.Linq;
 using System.Xml;
 
 using Aras.Mediator;
-using Aras.VisualBasic.CompilerServices;
+using Microsoft.VisualBasic.CompilerServices;
 
 namespace Aras.Server.Lorrelin.LorrelinManager.FilesForViewing
 {

@@ -3,7 +3,7 @@ using System.IO;
 using System.Xml;
 using Aras.Server.Core;
 using Aras.Server.Core.Abstractions.Internal;
-using Aras.VisualBasic.CompilerServices;
+using Microsoft.VisualBasic.CompilerServices;
 using System.Collections;
 using System.Diagnostics;
 using Aras.Server.Workflow.Abstractions.Internal;

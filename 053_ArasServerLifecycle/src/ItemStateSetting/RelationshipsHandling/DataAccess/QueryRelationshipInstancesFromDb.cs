@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Aras.Mediator;
 using Aras.Server.Core;
 using Aras.Server.Core.Abstractions.Internal;
-using Aras.VisualBasic.CompilerServices;
+using Microsoft.VisualBasic.CompilerServices;
 
 namespace Aras.Server.Lifecycle.ItemStateSetting.RelationshipsHandling.DataAccess
 {

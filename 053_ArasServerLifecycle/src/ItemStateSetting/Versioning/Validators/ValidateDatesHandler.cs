@@ -5,7 +5,7 @@ using Aras.Server.Core;
 using Aras.Server.Core.Abstractions.Internal;
 using Aras.Server.Lifecycle.Abstractions.Internal.ItemStateSetting.Versioning.Validators;
 using Aras.Server.Lifecycle.Abstractions.Internal.ItemStateSetting.Versioning.Validators.DataAccess;
-using Aras.VisualBasic.CompilerServices;
+using Microsoft.VisualBasic.CompilerServices;
 
 namespace Aras.Server.Lifecycle.ItemStateSetting.Versioning.Validators {
     /// <summary>

@@ -4,7 +4,7 @@ using Aras.Mediator;
 using Aras.Server.Core;
 using Aras.Server.WhereUsed.Abstractions.Internal.Implementation.CommonWhereUsed.DataAccess;
 using Aras.Server.WhereUsed.Implementation.CommonWhereUsed.DataAccess.Sqls;
-using Aras.VisualBasic.CompilerServices;
+using Microsoft.VisualBasic.CompilerServices;
 
 namespace Aras.Server.WhereUsed.Implementation.CommonWhereUsed.DataAccess
 {

@@ -6,7 +6,7 @@ using Aras.Server.Workflow.Abstractions.Internal.Activities.Activation.Assignmen
 using Aras.Server.Workflow.Abstractions.Internal.Activities.Activation.Assignments.DataAccess;
 using Aras.Mediator;
 using Aras.Server.Core.Abstractions.Internal;
-using Aras.VisualBasic.CompilerServices;
+using Microsoft.VisualBasic.CompilerServices;
 
 namespace Aras.Server.Workflow.Activities.Activation.Assignments
 {

@@ -3,7 +3,7 @@ using Aras.Mediator;
 using Aras.Server.Core.Abstractions.Internal;
 using Aras.Server.Workflow.Abstractions.Internal.Activities.Emails.Sending;
 using Aras.Server.Workflow.Abstractions.Internal.Activities.Emails.Sending.Transformation;
-using Aras.VisualBasic.CompilerServices;
+using Microsoft.VisualBasic.CompilerServices;
 
 namespace Aras.Server.Workflow.Activities.Emails.Sending;
 

@@ -4,7 +4,7 @@ using Aras.Server.Workflow.Abstractions.Internal.Activities.Activation.Assignmen
 using Aras.Server.Workflow.Abstractions.Internal.Activities.Activation.Assignments.Creation.Identities;
 using Aras.Server.Workflow.Abstractions.Internal.Assignments;
 using Aras.Mediator;
-using Aras.VisualBasic.CompilerServices;
+using Microsoft.VisualBasic.CompilerServices;
 
 namespace Aras.Server.Workflow.Activities.Activation.Assignments.Creation
 {

@@ -4,7 +4,7 @@ using Aras.Server.Core;
 using Aras.Server.Core.Abstractions.Internal;
 using Aras.Server.Core.DBClasses.Interfaces;
 using Aras.Server.Core.Utils;
-using Aras.VisualBasic.CompilerServices;
+using Microsoft.VisualBasic.CompilerServices;
 using Microsoft.Extensions.Logging;
 using Aras.Server.Workflow.Abstractions.Internal.Activities.Emails.Sending.Transformation.Query;
 

@@ -1,7 +1,7 @@
 using Aras.Mediator;
 using Aras.Server.Core;
 using Aras.Server.Workflow.Abstractions.Internal.Activities.Evaluation.Delegation.Assignments.Consolidation;
-using Aras.VisualBasic.CompilerServices;
+using Microsoft.VisualBasic.CompilerServices;
 
 namespace Aras.Server.Workflow.Activities.Evaluation.Delegation.Assignments.Consolidation
 {

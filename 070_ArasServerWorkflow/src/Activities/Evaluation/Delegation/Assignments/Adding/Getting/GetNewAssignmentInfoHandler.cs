@@ -1,6 +1,6 @@
 using System.Data.Common;
 using Aras.Mediator;
-using Aras.VisualBasic.CompilerServices;
+using Microsoft.VisualBasic.CompilerServices;
 
 using SvrCoreAbstractionsInternal = Aras.Server.Core.Abstractions.Internal;
 using EvaluationDelegation = Aras.Server.Workflow.Abstractions.Internal.Activities.Evaluation.Delegation;

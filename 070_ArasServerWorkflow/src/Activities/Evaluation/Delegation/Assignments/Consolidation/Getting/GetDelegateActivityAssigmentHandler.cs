@@ -2,7 +2,7 @@ using System.Data;
 using Aras.Server.Core;
 using Aras.Mediator;
 using Aras.Server.Core.Abstractions.Internal;
-using Aras.VisualBasic.CompilerServices;
+using Microsoft.VisualBasic.CompilerServices;
 
 namespace Aras.Server.Workflow.Activities.Evaluation.Delegation.Assignments.Consolidation.Getting
 {

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Aras.Mediator;
 using Aras.Server.Core.Abstractions.Internal;
 using Aras.Server.Workflow.Abstractions.Internal.Activities.Evaluation.Delegation.Assignments.Consolidation.Voting;
-using Aras.VisualBasic.CompilerServices;
+using Microsoft.VisualBasic.CompilerServices;
 using DataSetActivityVotingWeightModel = Aras.Server.Workflow.Abstractions.Internal.Activities.Evaluation.Delegation.Assignments.Consolidation.Voting.DataAccess.GetActivityVotingWeightsDataSet;
 
 namespace Aras.Server.Workflow.Activities.Evaluation.Delegation.Assignments.Consolidation.Voting
