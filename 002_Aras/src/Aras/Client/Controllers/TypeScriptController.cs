@@ -30,7 +30,7 @@ namespace Aras.Client.Controllers
         /// One lock object per database name, so compiles for different databases do not block each
         /// other.
         /// </summary>
-        private static ConcurrentDictionary<string, object> _methodsCompileLockOjbects = new ConcurrentDictionary<string, object>();
+        private static ConcurrentDictionary<string, object> _methodsCompileLockObjects = new ConcurrentDictionary<string, object>();
 
         public TypeScriptController(IOptions<ServerConnectionConfiguration> config, IDistributedCache distributedCache, ITypeScriptBundleProvider typeScriptBundleProvider, IJavaScriptCompiler javaScriptCompiler)
         {
@@ -146,7 +146,7 @@ namespace Aras.Client.Controllers
 
         private object GetLockObjectForDB(string database)
         {
-            return _methodsCompileLockOjbects.GetOrAdd(database, (a) => new object());
+            return _methodsCompileLockObjects.GetOrAdd(database, (a) => new object());
         }
 
         private string GetCacheKey(string database, string keyType)
