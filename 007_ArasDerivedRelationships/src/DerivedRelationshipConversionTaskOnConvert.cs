@@ -64,10 +64,15 @@ namespace Aras.DerivedRelationships
           throw new InvalidOperationException("The ConversionTask was removed");
         }
 
+        // An error is raised as this method's fault, so the task's runner sees the generation fail.
+        if (generatedDerivedRelationshipResult.isError())
+        {
+          throw new InnovatorServerException(generatedDerivedRelationshipResult.dom);
+        }
+
         string conversionResult = generatedDerivedRelationshipResult.getResult();
-        // An error, or an empty result, is passed back unchanged as the SOAP result.
-        if (generatedDerivedRelationshipResult.isError()
-            || string.IsNullOrEmpty(conversionResult))
+        // An empty result is passed back unchanged as the SOAP result.
+        if (string.IsNullOrEmpty(conversionResult))
         {
           Soap.SetResult(outDom, conversionResult);
           return;

@@ -148,6 +148,19 @@ namespace Backend.Tests.DerivedRelationships
             Assert.Equal("Preliminary", await State(server, "dr_RelationshipFamily", Family));
         }
 
+        /// <summary>A conversion task whose user data names no family: its generation fails, and the task's method answers that fault, not an empty result.</summary>
+        [Fact]
+        public async Task AConversionTaskWhoseGenerationFails_AnswersTheFault()
+        {
+            using var server = new InnovatorServerHost(InnovatorServerHost.PassFrameworkLicence);
+            var task = await Apply(server, "<Item type='ConversionTask' action='add'><rule_id>56FBFE9272D34D50BD8811AEB7F5B76C</rule_id><status>NotStarted</status></Item>");
+            string userData = SecurityElement.Escape($"<AML><Item type='dr_RelationshipFamily'><departure_ids>{QueryBuilderTests.Wheel}</departure_ids></Item></AML>");
+
+            var reply = await server.SendSoapAsync("ApplyAML", $"<AML><Item type='ConversionTask' action='dr_ConversionTaskOnConvert' id='{task.GetAttribute("id")}'><user_data>{userData}</user_data></Item></AML>");
+
+            Assert.Equal("The item has no id.", reply.SelectSingleNode("//faultstring")?.InnerText);
+        }
+
         [Fact]
         public async Task APersistingFamily_RefusesChangesToTheItemsItIsDerivedFrom()
         {
