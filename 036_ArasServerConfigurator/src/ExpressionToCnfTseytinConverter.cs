@@ -91,9 +91,10 @@ namespace Aras.Server.Configurator
 
                 case ExpressionType.Disjunction:
                     var innerExpressions = simplifiedExpression.InnerExpressions;
-                    // An empty OR yields no clause rather than an empty, unsatisfiable one.
+                    // An empty OR is FALSE and yields an empty clause, which no assignment satisfies.
                     if (innerExpressions.Count == 0)
                     {
+                        yield return new List<ClauseLiteral>();
                         yield break;
                     }
 
@@ -164,11 +165,11 @@ namespace Aras.Server.Configurator
                             continue;
                         }
 
-                        // A non-term with no children is dropped, whatever operator it is.
-                        // Dropping it keeps it out of the clauses.
+                        // A non-term with no children is here the other operator: an empty OR
+                        // (FALSE) in an AND or an empty AND (TRUE) in an OR, which decides it.
                         if (tempExpression.ExpressionType != ExpressionType.Term && tempExpression.InnerExpressions.Count == 0) // TRUE / FALSE
                         {
-                            continue;
+                            return tempExpression;
                         }
 
                         transformedExpression.InnerExpressions.Add(tempExpression);
@@ -244,7 +245,8 @@ namespace Aras.Server.Configurator
             var atMostOneTransformExpression = GetConjunctionRepresentingMacroOperatorAtMostOne(atMostOneTerms);
 
             // Adds the at-least-one OR, so with terms A, B the result is (A' OR B') AND (A OR B).
-            if (atMostOneTerms.Count > 1)
+            // With no terms the OR is empty, so the result is FALSE.
+            if (atMostOneTerms.Count != 1)
             {
                 var transformedExpression = new ExpressionLogical(ExpressionType.Disjunction);
                 transformedExpression.InnerExpressions.AddRange(atMostOneTerms);

@@ -66,6 +66,18 @@ namespace Backend.Tests.Configurator
 			Assert.Empty( Solve( NewScope(), Is( "Color", "Green" ) ) );
 		}
 
+		// An AT_LEAST_ONE or EXACTLY_ONE with no term is FALSE and an AT_MOST_ONE with none TRUE, also
+		// inside an AND or an OR.
+		[Theory]
+		[InlineData( ExpressionType.Conjunction, ExpressionType.AtLeastOne, "" )]
+		[InlineData( ExpressionType.Conjunction, ExpressionType.ExactlyOne, "" )]
+		[InlineData( ExpressionType.Disjunction, ExpressionType.AtMostOne, "Blue,L|Blue,S|L,Red" )]
+		public void EmptyMacroOperatorInAConditionIsFalseOrTrue( ExpressionType outer, ExpressionType macro, string combinations )
+		{
+			var condition = new ExpressionLogical( outer ) { InnerExpressions = { Is( "Size", "S" ), new ExpressionLogical( macro ) } };
+			Assert.Equal( combinations, string.Join( "|", Solve( NewScope(), condition ) ) );
+		}
+
 		[Fact]
 		public void ExpressionXmlRoundTrips()
 		{
