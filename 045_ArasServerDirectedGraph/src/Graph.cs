@@ -48,8 +48,12 @@ namespace Aras.Server.DirectedGraph
                         }
 
                         // A joined edge runs from the incoming edge's parent to the outgoing
-                        // edge's child; adding one that already exists between that pair throws.
-                        AddEdge(outcomingEdge.ConcatWithIncomingEdge(incomingEdge));
+                        // edge's child; an edge that already joins that pair is kept instead.
+                        var joinedEdge = outcomingEdge.ConcatWithIncomingEdge(incomingEdge);
+                        if (!HasEdge(joinedEdge.ParentKey, joinedEdge.ChildKey))
+                        {
+                            AddEdge(joinedEdge);
+                        }
                     }
                 }
             }
