@@ -18,9 +18,9 @@ namespace Aras.Server.GraphNavigation
 			var innovator = new Innovator(_serverConnection);
 			var itemParameter = innovator.getItemInDom(inDom);
 			var itemPropertyItem = itemParameter.getPropertyItem("item");
-			// An item passed as "item" takes precedence; its id attribute is used as the item type
-			// id, and item_type_id is the fallback.
-			string itemTypeId = itemPropertyItem != null ? itemPropertyItem.getAttribute("id") : itemParameter.getProperty("item_type_id");
+			// An item passed as "item" takes precedence; its typeId attribute is used as the item
+			// type id, and item_type_id is the fallback.
+			string itemTypeId = itemPropertyItem != null ? itemPropertyItem.getAttribute("typeId") : itemParameter.getProperty("item_type_id");
 			if (string.IsNullOrEmpty(itemTypeId))
 			{
 				throw new InnovatorServerException("Either item or item type id parameter should be passed.");

@@ -114,5 +114,22 @@ namespace Backend.Tests.GraphNavigation
             Assert.Equal(bom, (string)connector["target_node_key"]["tiid"]);
             Assert.Equal(bom, (string)connector["connector_key"]["rtid"]);
         }
+
+        [Fact]
+        public async Task GetGvdList_OfAnItemPassedAsItem_AnswersTheViewsOfItsItemType()
+        {
+            ArasServerCore.ServerMethodTests.AddMethod(_server, "F4800000000000000000000000000002", "GnGetGVDList",
+                "Aras.Server.GraphNavigation.GnGetGVDList,Aras.Server.GraphNavigation", "Internal");
+            await AddPartWithBom("3");
+            var added = await _server.SendSoapAsync("ApplyAML", "<AML><Item type='gn_GraphViewDefinition' action='add'><name>Parts only</name><Relationships>"
+                + "<Item type='gn_GraphViewItemType' action='add'><related_id>0F6DEEDFCD199E4935060C92FE7AE12C</related_id></Item></Relationships></Item></AML>");
+            var gvd = ((System.Xml.XmlElement)added.SelectSingleNode("//Result/Item")).GetAttribute("id");
+            var part = await _server.SendSoapAsync("ApplyAML", "<AML><Item type='Part' action='get' id='" + Id("P", "3") + "' select='id'/></AML>");
+
+            var reply = await _server.SendSoapAsync("ApplyMethod", "<Item type='Method' action='GnGetGVDList'><item>" + part.SelectSingleNode("//Result/Item").OuterXml + "</item></Item>");
+
+            Assert.Null(reply.SelectSingleNode("//faultstring")?.InnerText);
+            Assert.NotNull(reply.SelectSingleNode("//Item[@type='gn_GraphViewDefinition'][@id='" + gvd + "']"));
+        }
     }
 }
