@@ -64,6 +64,19 @@ namespace Backend.Tests.WhereUsed
         }
 
         [Fact]
+        public void GetItemWhereUsed_OfAFileInNoContainer_AnswersTheFileAlone()
+        {
+            var added = server.Apply("<Item type='File' action='add'><filename>notes.txt</filename></Item>");
+            var file = ((XmlElement)added.SelectSingleNode("//Result/Item")).GetAttribute("id");
+            var keyedName = added.SelectSingleNode("//Result/Item/keyed_name").InnerText;
+
+            var answer = server.Apply("<Item type='File' action='getItemWhereUsed' id='" + file + "'/>");
+
+            Assert.Equal(["File:" + file + ":File - " + keyedName + " - A.1"], Items(answer, "//Result/Item"));
+            Assert.Empty(Items(answer, "//Result/Item/relatedItems/Item"));
+        }
+
+        [Fact]
         public void GetItemWhereUsed_OfAnItemWithoutId_IsAFault()
         {
             Assert.NotNull(server.Apply("<Item type='Part' action='getItemWhereUsed'/>").SelectSingleNode("//faultstring"));

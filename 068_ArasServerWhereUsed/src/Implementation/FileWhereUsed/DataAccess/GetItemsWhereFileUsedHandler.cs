@@ -25,12 +25,12 @@ namespace Aras.Server.WhereUsed.Implementation.FileWhereUsed.DataAccess
 
             InnovatorDBCommandParameterCollection dbParameterCollection = new InnovatorDBCommandParameterCollection();
             // DISTINCT keeps each container id once even when the locator holds several rows for
-            // it.
-            var query = $"SELECT DISTINCT fcl.container_id, f.keyed_name FROM {_database.InnDatabase.GetTableName("FileContainerLocator")} AS fcl INNER JOIN {_database.InnDatabase.GetTableName("File")} AS f ON fcl.file_id = f.id WHERE file_id = @file_id";
+            // it; a file without locator rows gives one row with a null container id.
+            var query = $"SELECT DISTINCT fcl.container_id, f.keyed_name FROM {_database.InnDatabase.GetTableName("File")} AS f LEFT JOIN {_database.InnDatabase.GetTableName("FileContainerLocator")} AS fcl ON fcl.file_id = f.id WHERE f.id = @file_id";
             dbParameterCollection.Add("@file_id", InnovatorDataType.Id, fileId);
 
             var items = _database.InnDatabase.ExecuteSelectCommand(query, dbParameterCollection);
-            // No locator rows means the file is unused, so callers get null, never an empty list.
+            // No row means there is no such file, so callers get null; an unused file gets an empty list.
             if (items.Eof)
             {
                 return null;
@@ -43,7 +43,10 @@ namespace Aras.Server.WhereUsed.Implementation.FileWhereUsed.DataAccess
             while (!items.Eof)
             {
                 var containerId = items.GetValue<string>(0);
-                containerIds.Add(containerId);
+                if (containerId != null)
+                {
+                    containerIds.Add(containerId);
+                }
                 items.MoveNext();
             }
             return (containerType, containerIds);
