@@ -330,6 +330,25 @@ namespace Backend.Tests.Workflow
         }
 
         [Fact]
+        public async Task ADelegationOfTheAdministratorsReviewByAnaWithTwoAliases_ToWorld_AssignsNeitherOfHerAliases()
+        {
+            using var server = await Server();
+            string deputy = (await Item(server, "<Item type='Identity' action='add'><name>Ana Deputy</name><is_alias>1</is_alias></Item>")).GetAttribute("id");
+            await Item(server, "<Item type='User' action='edit' id='D0000000000000000000000000000001'><Relationships><Item type='Alias' action='add'><related_id>" + deputy + "</related_id></Item></Relationships></Item>");
+            await Item(server, "<Item type='Identity' action='edit' id='" + Administrators + "'><Relationships><Item type='Member' action='add'><related_id>" + deputy + "</related_id></Item></Relationships></Item>");
+            await AddPart(server);
+            var review = await Activity(server, "Review");
+            await Item(server, "<Item type='Activity' action='edit' id='" + review.GetAttribute("id") + "'><can_delegate>1</can_delegate></Item>");
+
+            var delegation = await Vote(server, "EvaluateActivity", "ana", assignee: Administrators, delegateTo: World);
+
+            Assert.Null(Text(delegation, "//faultstring"));
+            review = await Activity(server, "Review");
+            Assert.NotNull(review.SelectSingleNode("Relationships/Item[related_id/Item/@id='" + World + "']"));
+            Assert.Null(review.SelectSingleNode("Relationships/Item[related_id/Item/@id='" + Ana + "' or related_id/Item/@id='" + deputy + "']"));
+        }
+
+        [Fact]
         public async Task ReassignActivity_HandsTheReviewToAna_WhoseVoteCounts_WhileTheAdministratorsIsRefused()
         {
             using var server = await Server();

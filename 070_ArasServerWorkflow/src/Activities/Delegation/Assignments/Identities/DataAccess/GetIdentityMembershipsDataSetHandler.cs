@@ -1,3 +1,4 @@
+using System.Linq;
 using Aras.Mediator;
 using Aras.Server.Core;
 using Aras.Server.Core.Abstractions.Internal;
@@ -20,16 +21,20 @@ namespace Aras.Server.Workflow.Activities.Delegation.Assignments.Identities.Data
 
 			// The join on IDENTITY keeps only memberships whose source is an existing identity.
 			// Only direct members are returned, without walking nested memberships.
+			var aliasIds = _secutiryPermissions.GetIsAliasIdentitiesList().ToList();
 			var strSQL = " SELECT member.related_id " +
 				" FROM " + _db.InnDatabase.GetTableName("MEMBER") + " member, " + innDb.GetTableName("IDENTITY") + " ident " +
 				" WHERE member.source_id = @id AND ident.id = member.source_id" +
-				" AND member.related_id NOT IN (@aliasIdList)";
+				(aliasIds.Count == 0 ? "" : " AND member.related_id NOT IN (" + string.Join(",", aliasIds.Select((_, i) => "@aliasId" + i)) + ")");
 
 			var cParameters = new InnovatorDBCommandParameterCollection();
 			cParameters.Add("@id", InnovatorDataType.Id, action.IdentityId);
-			// The alias identity ids are joined by commas into a single string parameter, so NOT
-			// IN compares each related_id against that one whole string value.
-			cParameters.Add("@aliasIdList", InnovatorDataType.String, string.Join(",", _secutiryPermissions.GetIsAliasIdentitiesList()));
+			// Each alias identity id goes in its own parameter of the NOT IN list; without any, no
+			// member is left out.
+			for (int i = 0; i < aliasIds.Count; i++)
+			{
+				cParameters.Add("@aliasId" + i, InnovatorDataType.Id, aliasIds[i]);
+			}
 
 			var rs = innDb.ExecuteSelectCommand(strSQL, cParameters);
 
