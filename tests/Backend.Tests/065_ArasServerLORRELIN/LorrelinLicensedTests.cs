@@ -78,6 +78,19 @@ namespace Backend.Tests.Lorrelin
         }
 
         [Fact]
+        public void AFeedsAmlTemplate_TakesTheItemsAttributeValueAsText()
+        {
+            var item = new XmlDocument();
+            item.LoadXml("<Item type='Part' keyed_name='Nuts &amp; Bolts'/>");
+            var template = new XmlDocument();
+
+            template.LoadXml(new Aras.Server.Lorrelin.Feeds.BoardFeed.EditReferenceHandler().Invoke(new Aras.Server.Lorrelin.Feeds.BoardFeed.EditReference(
+                item.DocumentElement, "<Item type='Part' action='get'><keyed_name>${keyed_name}</keyed_name></Item>", "${keyed_name}", @"(?<=\{).*(?=\})")));
+
+            Assert.Equal("Nuts & Bolts", template.SelectSingleNode("Item/keyed_name").InnerText);
+        }
+
+        [Fact]
         public async Task TheForumsOfAUser_AddedThroughAml_AreTheBookmarksOfItsIdentitiesAndTheForumsSharedWithThemForThemToView_NotThoseOfOthers()
         {
             using var server = Server();

@@ -1,3 +1,4 @@
+using System.Security;
 using System.Text.RegularExpressions;
 using System.Xml;
 using Aras.Mediator;
@@ -33,8 +34,9 @@ internal sealed class EditReferenceHandler : IActionHandler<EditReference, strin
 		// The pattern picks the attribute name out of Prop.
 		var m = Regex.Match(Prop, Match);
 		// GetAttribute returns an empty string for a missing attribute, so the placeholder is
-		// removed rather than kept. The cast throws if Item is not an element.
-		var edit = ((XmlElement)Item).GetAttribute(m.Value) ?? string.Empty;
+		// removed rather than kept. The cast throws if Item is not an element. The value is
+		// escaped, since the reference is AML that is loaded and applied.
+		var edit = SecurityElement.Escape(((XmlElement)Item).GetAttribute(m.Value) ?? string.Empty);
 		// Every occurrence of Prop in the reference is replaced, not only the first.
 		reference = reference.Replace(Prop, edit);
 
