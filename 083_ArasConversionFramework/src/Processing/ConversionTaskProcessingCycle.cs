@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Threading;
 using Aras.ConversionFramework.Settings;
@@ -12,6 +13,10 @@ namespace Aras.ConversionFramework.Processing
     /// </summary>
     public class ConversionTaskProcessingCycle
     {
+        // One lock table per database and rule name, shared by the cycles of that pair, so two of
+        // them never claim the same tasks at once.
+        private static readonly ConcurrentDictionary<string, ProcessingCyclesLocks> CyclesLocks = new ConcurrentDictionary<string, ProcessingCyclesLocks>();
+
         private Thread _currentThread;
         private InnovatorConversionTaskProcessor _innovatorConversionTaskProcessor;
 
@@ -61,7 +66,8 @@ namespace Aras.ConversionFramework.Processing
         {
             // The processor is built on the worker thread with no logger, so its structured
             // logging is skipped on this path.
-            _innovatorConversionTaskProcessor = new InnovatorConversionTaskProcessor(this.ServerConnection, this.ConversionSettings, this.ProcessingCycleConfig, logger: null);
+            var processingCyclesLocks = CyclesLocks.GetOrAdd($"{ProcessingCycleConfig?.DB}_{ProcessingCycleConfig?.ConversionRuleName}", _ => new ProcessingCyclesLocks(new[] { ProcessingCycleConfig }));
+            _innovatorConversionTaskProcessor = new InnovatorConversionTaskProcessor(this.ServerConnection, this.ConversionSettings, this.ProcessingCycleConfig, processingCyclesLocks, logger: null);
 
             while (!IsStopped)
             {

@@ -268,6 +268,29 @@ namespace Backend.Tests.ConversionFrameworkCore
             cycle.Stop();
         }
 
+        /// <summary>
+        /// Two cycles of one database and rule take turns: each counts its free slots and fetches
+        /// its tasks before the other counts, so they never claim the same tasks at once.
+        /// </summary>
+        [Fact]
+        public void ProcessingCycles_OfOneDbAndRuleNeverCountAndFetchAtOnce()
+        {
+            using var server = new SoapServer(Answer(item =>
+            {
+                Thread.Sleep(20);
+                return null;
+            }));
+            var cycles = Enumerable.Range(0, 2).Select(_ => new ConversionTaskProcessingCycle(new HttpServerConnection(server.Url, "db", "admin", "pw", null, null), null, new Cycle { ConversionRuleName = "Pdf" })).ToList();
+
+            cycles.ForEach(cycle => cycle.Start());
+            Thread.Sleep(1500);
+            cycles.ForEach(cycle => cycle.Stop());
+
+            var steps = string.Concat(SentItems(server, "ConversionTask", "get").Select(item => item.HasAttribute("pagesize") ? "f" : "c"));
+            Assert.True(steps.Length > 10, steps);
+            Assert.DoesNotContain("cc", steps);
+        }
+
         [Fact]
         public void ProcessingCyclesLocks_CyclesOfOneDbAndRuleShareALock_OthersTheDefault()
         {
