@@ -180,6 +180,12 @@ namespace Aras.ConversionFramework.Converter
                 {
                     Load();
                 }
+                catch (Exception ex) when (ex is ConfigurationErrorsException || ex is XmlException)
+                {
+                    // A malformed or partly written file keeps the last loaded configuration, and
+                    // the change that completes the save reloads it. Thrown on, the exception would
+                    // reach the watcher's thread, which on Windows ends the process.
+                }
                 finally
                 {
                     _configWatcher.EnableRaisingEvents = true;
