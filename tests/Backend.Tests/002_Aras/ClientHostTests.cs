@@ -173,6 +173,24 @@ public class ClientHostTests(ClientHost host)
     }
 
     [Fact]
+    public async Task WorkbookCellsAreNamedByColumnLettersAndEachColumnHasItsOwnWidth()
+    {
+        var response = await Send(HttpMethod.Post, "/ExcelConverter", content: Json(
+            @"[{""Title"":""Parts"",""WorksheetCells"":[{""ColumnIndex"":0,""RowIndex"":0,""Value"":""P-1""},{""ColumnIndex"":27,""RowIndex"":1,""Value"":""Q""}],""ColumnsSettings"":[{""ColumnIndex"":1,""Width"":40}]}]"));
+        using var file = new MemoryStream();
+        await (await response.Content.ReadAsStreamAsync()).CopyToAsync(file);
+
+        using var workbook = DocumentFormat.OpenXml.Packaging.SpreadsheetDocument.Open(file, false);
+        var sheet = workbook.WorkbookPart.WorksheetParts.Single().Worksheet;
+        var cells = sheet.Descendants<DocumentFormat.OpenXml.Spreadsheet.Cell>().ToList();
+        var columns = sheet.Descendants<DocumentFormat.OpenXml.Spreadsheet.Column>().ToList();
+        Assert.Equal(("A1", "P-1"), (cells[0].CellReference.Value, cells[0].CellValue.Text));
+        Assert.Equal(("AB2", "Q"), (cells[^1].CellReference.Value, cells[^1].CellValue.Text));
+        Assert.Equal(Enumerable.Range(1, 28).Select(i => ((uint)i, (uint)i)), columns.Select(c => (c.Min.Value, c.Max.Value)));
+        Assert.NotEqual(columns[0].Width.Value, columns[1].Width.Value);
+    }
+
+    [Fact]
     public async Task ImageBrowserListsPicturesAndAPathOutsideFallsBackToImages()
     {
         Assert.Contains("<li path=\"images/parts\">parts</li>", await (await Send(HttpMethod.Post, "/scripts/InnovatorClient.asmx/GetXmlForImageBrowserDirectoryViewer?path=")).Content.ReadAsStringAsync());

@@ -366,7 +366,7 @@ public class JsonToExcelConverter
                     columns.Append(new Column
                     {
                         Min = (uint)(i + 1),
-                        Max = (uint)columnCount,
+                        Max = (uint)(i + 1),
                         Width = width,
                         CustomWidth = true
                     });
@@ -454,12 +454,16 @@ public class JsonToExcelConverter
 
         Cell? refCell = null;
 
-        // rowIndex should start from 1, excel start coordsinate system from 1
-        var cellRef = (uint)(columnIndex + 1);
+        // a cell reference is the column letters then the row number, both counted from 1 (A1, AB2)
+        var cellRef = string.Empty;
+        for (var column = columnIndex + 1; column > 0; column = (column - 1) / 26)
+        {
+            cellRef = (char)('A' + ((column - 1) % 26)) + cellRef;
+        }
 
         var newCell = new Cell
         {
-            CellReference = $"{cellRef}:{row.RowIndex}",
+            CellReference = $"{cellRef}{row.RowIndex}",
             StyleIndex = excelStyleIndex
         };
 
