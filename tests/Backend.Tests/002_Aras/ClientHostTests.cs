@@ -191,6 +191,25 @@ public class ClientHostTests(ClientHost host)
     }
 
     [Fact]
+    public void ADateCellHoldsAnInvariantNumberUnderAGermanCulture()
+    {
+        var culture = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+        using var file = new MemoryStream();
+        try
+        {
+            new Aras.Client.ExcelConverter.JsonToExcelConverter(new[] { new Aras.Client.ExcelConverter.Models.Worksheet { Title = "Dates", WorksheetCells = new[] { new Aras.Client.ExcelConverter.Models.WorksheetCell { Type = "date", Value = "2024-01-02T12:00:00" } } } }, file).Convert();
+        }
+        finally
+        {
+            System.Globalization.CultureInfo.CurrentCulture = culture;
+        }
+
+        using var workbook = DocumentFormat.OpenXml.Packaging.SpreadsheetDocument.Open(file, false);
+        Assert.Equal("45293.5", workbook.WorkbookPart.WorksheetParts.Single().Worksheet.Descendants<DocumentFormat.OpenXml.Spreadsheet.CellValue>().Single().Text);
+    }
+
+    [Fact]
     public async Task ImageBrowserListsPicturesAndAPathOutsideFallsBackToImages()
     {
         Assert.Contains("<li path=\"images/parts\">parts</li>", await (await Send(HttpMethod.Post, "/scripts/InnovatorClient.asmx/GetXmlForImageBrowserDirectoryViewer?path=")).Content.ReadAsStringAsync());

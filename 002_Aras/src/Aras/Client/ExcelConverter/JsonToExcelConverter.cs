@@ -111,7 +111,7 @@ public class JsonToExcelConverter
 
         // parse DateTime
         var value = cell.Value;
-        var culture = CultureInfo.CurrentCulture;
+        var culture = CultureInfo.InvariantCulture;
         var requiredFormat = "yyyy-MM-ddTHH:mm:ss";
 
         if (DateTime.TryParseExact(value, requiredFormat, culture, DateTimeStyles.None, out var dateTime))
