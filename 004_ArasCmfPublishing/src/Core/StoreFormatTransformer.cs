@@ -153,7 +153,7 @@ internal class StoreFormatTransformer(Aras.IOM.Innovator aras)
                 }
                 else
                 {
-                    generatedCellCount = 1;
+                    generatedCellCount = getValueRowCount(node, dataStore);
                 }
                 node.maxNodesOneType = generatedCellCount;
                 var childrenWithSameGroupIdType = rowSpanChilderNodeTypeArray.Where(element => element.id == node.documentElementType.groupId).ToList();
@@ -168,12 +168,18 @@ internal class StoreFormatTransformer(Aras.IOM.Innovator aras)
                     rowSpanChilderNodeTypeArray.Add(new RowSpanChilderNodeType() { id = node.documentElementType.groupId, value = generatedCellCount });
                 }
             }
-            return rowSpanChilderNodeTypeArray.Select(elem => elem.value).Max();
+            return Math.Max(getValueRowCount(currentNode, dataStore), rowSpanChilderNodeTypeArray.Select(elem => elem.value).Max());
         }
         else
         {
-            return 1;
+            return getValueRowCount(currentNode, dataStore);
         }
+    }
+
+    /*a node needs one row for each value of its displayed property with the most values, so that no value gets a row span of 0*/
+    private static int getValueRowCount(TreeItemModel node, DataStore dataStore)
+    {
+        return dataStore.getPropertyElements(node).Where(element => element.property?.display == true).GroupBy(element => element.propertyId).Select(group => group.Count()).DefaultIfEmpty(1).Max();
     }
     /*
         create for all posible child list the table items if they are empty (every Document Data Element needs)*/

@@ -109,7 +109,7 @@ namespace Backend.Tests.CmfPublishing
         public void Dispose() => Directory.Delete(_folder, true);
 
         /// <summary>The server's replies for a document D1 of type Doc; exportConfig is the cmf_ContentTypeExportToExcel item, or null for none.</summary>
-        private static string Answer(string action, XmlDocument body, string vaultUrl, string exportConfig, string imageName = null)
+        private static string Answer(string action, XmlDocument body, string vaultUrl, string exportConfig, string imageName = null, string elements = Elements)
         {
             var item = (XmlElement)body.SelectSingleNode("//Item");
             string type = item?.GetAttribute("type");
@@ -121,7 +121,7 @@ namespace Backend.Tests.CmfPublishing
                 _ when type == "Vault" => $"<Result><Item type='Vault' id='V1'><vault_url>{vaultUrl}</vault_url></Item></Result>",
                 _ when type == "File" => $"<Result><Item type='File' id='IMG1'><filename>{imageName}</filename><Relationships><Item type='Located'><related_id>V1</related_id></Item></Relationships></Item></Result>",
                 _ when type == "Doc" && item["Relationships"] == null => "<Result><Item type='Doc' id='D1' typeId='IT1'><name>Spec</name><major_rev>A</major_rev><generation>3</generation></Item></Result>",
-                _ when type == "Doc" => $"<Result>{Elements}</Result>",
+                _ when type == "Doc" => $"<Result>{elements}</Result>",
                 _ when type == "cmf_ContentType" && item.GetAttribute("select") == "id" => exportConfig == null ? "<Result/>"
                     : $"<Result><Item type='cmf_ContentType' id='CT1'><Relationships><Item type='cmf_ContentTypeExportRel'><related_id>{exportConfig}</related_id></Item></Relationships></Item></Result>",
                 _ when type == "cmf_TabularView" => "<Result><Item type='cmf_TabularView' id='TV1'><name>Steps view</name></Item><Item type='cmf_ContentType' id='CT1'/></Result>",
@@ -198,6 +198,28 @@ namespace Backend.Tests.CmfPublishing
             Assert.Equal("Intro", cells["A4"].CellValue.Text);
             Assert.Equal("Second", cells["B5"].CellValue.Text);
             Assert.DoesNotContain("A3", cells.Keys);
+        }
+
+        [Fact]
+        public void Convert_GivesEachValueOfAPropertyItsOwnRowWhenAnElementHasMoreValuesThanChildren()
+        {
+            const string elements = "<Item type='Doc' id='D1'><Relationships>"
+                + "<Item type='Doc_Section' id='S1'><reference_id>R1</reference_id><sort_order>1</sort_order></Item>"
+                + "<Item type='Doc_Step' id='S2'><reference_id>R2</reference_id><parent_reference_id>R1</parent_reference_id><sort_order>1</sort_order></Item>"
+                + "<Item type='Doc_Title' id='X1' typeId='GT1'><element_reference_id>R1</element_reference_id><value>Intro</value></Item>"
+                + "<Item type='Doc_Title' id='X2' typeId='GT1'><element_reference_id>R1</element_reference_id><value>Overview</value></Item>"
+                + "<Item type='Doc_Text' id='X3' typeId='GT2'><element_reference_id>R2</element_reference_id><value>First</value></Item>"
+                + "<Item type='Doc_Text' id='X4' typeId='GT2'><element_reference_id>R2</element_reference_id><value>Again</value></Item>"
+                + "</Relationships></Item>";
+            using var vault = new Vault(Array.Empty<byte>());
+            using var server = new SoapServer((action, body) => Answer(action, body, vault.Url, null, elements: elements));
+
+            Convert(server);
+
+            using var document = SpreadsheetDocument.Open(Path.Combine(_folder, "report.xlsx"), false);
+            var cells = Cells(document.WorkbookPart, "Steps view");
+            Assert.Equal(new[] { "Intro", "Overview" }, new[] { "A2", "A3" }.Select(r => cells.GetValueOrDefault(r)?.CellValue?.Text).Order());
+            Assert.Equal(new[] { "Again", "First" }, new[] { "B2", "B3" }.Select(r => cells.GetValueOrDefault(r)?.CellValue?.Text).Order());
         }
 
         /// <summary>
