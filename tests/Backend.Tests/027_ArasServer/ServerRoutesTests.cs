@@ -116,6 +116,22 @@ public class ServerRoutesTests : IClassFixture<LicensedServer>
     }
 
     [Fact]
+    public async Task Metadata_GetAllXClassificationTrees_AnswersEachItemWithItsOwnTypeId()
+    {
+        var added = await Apply("<Item type='xClassificationTree' action='add'><name>Sizes</name><Relationships><Item type='xClass' action='add'><name>Large</name><Relationships>"
+            + "<Item type='xClass_xPropertyDefinition' action='add'><related_id><Item type='xPropertyDefinition' action='add'><name>xp-length</name><data_type>string</data_type></Item></related_id></Item>"
+            + "</Relationships></Item></Relationships></Item>");
+
+        var trees = await Get("/Metadata.asmx/GetAllXClassificationTrees");
+
+        Assert.Null(added.SelectSingleNode("//faultstring")?.InnerText);
+        var xClass = trees.SelectSingleNode("//Item[@type='xClassificationTree'][name='Sizes']/Relationships/Item[@type='xClass']");
+        Assert.Equal("903F54E4E13D41528A561CD01BAF31F6", xClass?.Attributes["typeId"]?.Value);
+        Assert.Equal("530CECDD66045388585563E5BFCF59A2", xClass.SelectSingleNode("Relationships/Item[@type='xClass_xPropertyDefinition']/@typeId")?.Value);
+        Assert.Equal("D8ABB7FA44534D19A638297CDA0DD323", xClass.SelectSingleNode("Relationships/Item/related_id/Item[@type='xPropertyDefinition'][name='xp-length']/@typeId")?.Value);
+    }
+
+    [Fact]
     public async Task Notifications_AnswerTheMessagesOfTheUsersIdentitiesNotExpiredAtTheDateSent()
     {
         await Apply("<Item type='Message' action='add'><target>" + World + "</target><expiration_date>2030-01-01T00:00:00</expiration_date><title>Live</title></Item>");

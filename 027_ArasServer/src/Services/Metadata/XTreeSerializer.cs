@@ -16,7 +16,7 @@ namespace Aras.Server.Services.Metadata
         private const string XClassificationTreeItemTypeTypeId = "7E3F5B16139B4CD0822E54C25E24EF26";
 
         private const string XClassTypeId = "903F54E4E13D41528A561CD01BAF31F6";
-        private const string XClassXPropertyDefinitionTypeId = "D8ABB7FA44534D19A638297CDA0DD323";
+        private const string XClassXPropertyDefinitionTypeId = "530CECDD66045388585563E5BFCF59A2";
         private const string XPropertyDefinitionTypeId = "D8ABB7FA44534D19A638297CDA0DD323";
         // ReSharper restore InconsistentNaming
         
