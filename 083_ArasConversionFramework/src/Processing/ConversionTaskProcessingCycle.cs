@@ -66,7 +66,7 @@ namespace Aras.ConversionFramework.Processing
         {
             // The processor is built on the worker thread with no logger, so its structured
             // logging is skipped on this path.
-            var processingCyclesLocks = CyclesLocks.GetOrAdd($"{ProcessingCycleConfig?.DB}_{ProcessingCycleConfig?.ConversionRuleName}", _ => new ProcessingCyclesLocks(new[] { ProcessingCycleConfig }));
+            var processingCyclesLocks = CyclesLocks.GetOrAdd(ProcessingCyclesLocks.GetKey(ProcessingCycleConfig), _ => new ProcessingCyclesLocks(new[] { ProcessingCycleConfig }));
             _innovatorConversionTaskProcessor = new InnovatorConversionTaskProcessor(this.ServerConnection, this.ConversionSettings, this.ProcessingCycleConfig, processingCyclesLocks, logger: null);
 
             while (!IsStopped)

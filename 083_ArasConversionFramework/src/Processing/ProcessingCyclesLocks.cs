@@ -47,7 +47,7 @@ namespace Aras.ConversionFramework.Processing
             }
         }
 
-        private static string GetKey(IProcessingCycleSettings processingCycleSetting)
+        internal static string GetKey(IProcessingCycleSettings processingCycleSetting)
         {
             if (processingCycleSetting == null)
             {
