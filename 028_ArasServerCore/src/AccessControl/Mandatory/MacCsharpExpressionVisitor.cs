@@ -176,19 +176,19 @@ namespace Aras.Server.Core.AccessControl.Mandatory
 		}
 
 		/// <summary>
-		/// Bool becomes "1"/"0", to match how comparisons treat bool. For a nullable type, .Value
-		/// is read; null operands are handled by the outer null checks.
+		/// For a nullable type, .Value is read first; null operands are handled by the outer null
+		/// checks. Bool, nullable or not, becomes "1"/"0", to match how comparisons treat bool.
 		/// </summary>
 		private static Expression ConvertObjectValueToStringExpression(Expression valueExpression)
 		{
-			if (valueExpression.Type == typeof(bool))
-			{
-				return ConvertBoolValueToStringExpression(valueExpression);
-			}
-
 			if (Nullable.GetUnderlyingType(valueExpression.Type) != null)
 			{
 				valueExpression = Expression.Property(valueExpression, nameof(Nullable<bool>.Value));
+			}
+
+			if (valueExpression.Type == typeof(bool))
+			{
+				return ConvertBoolValueToStringExpression(valueExpression);
 			}
 
 			return CreateToStringMethodExpressionCall(valueExpression);
