@@ -58,8 +58,8 @@ namespace Aras.Server.Jobs.InternalMethods
             }
 
             JobItem jobItem = GetJobItem(job_id);
-            // Guards against starting the same job twice; any status other than "awaiting"
-            // (case-insensitive) is refused.
+            // Any status other than "awaiting" (case-insensitive) is refused; a run that passes here
+            // at the same time as another is refused when it claims the job.
             if (!IsJobInAwaitingStatus(jobItem.Status))
             {
                 throw new InnovatorServerException(_errorLookup.Lookup("JobAlreadyStarted", jobItem.Id));
@@ -101,11 +101,25 @@ namespace Aras.Server.Jobs.InternalMethods
         }
 
         /// <summary>
+        /// Claims the job: only the first run still finds it "awaiting" here; any other is refused.
         /// The start time is set only here; finished_on is set only on success.
         /// </summary>
         private void SetJobItemInProgressInSeparateTransaction(JobItem jobItem)
         {
-            _transactionManager.ExecuteInSeparateTransaction(_ => EditJobItem(jobItem.Id, "in_progress", true));
+            _transactionManager.ExecuteInSeparateTransaction(database =>
+            {
+                string sql = "UPDATE innovator.[CJS_JOB] SET status=@status WHERE id=@id AND status=@awaiting";
+                InnovatorDBCommandParameterCollection parameters = new InnovatorDBCommandParameterCollection();
+                parameters.Add("@status", InnovatorDataType.String, "in_progress");
+                parameters.Add("@id", InnovatorDataType.String, jobItem.Id);
+                parameters.Add("@awaiting", InnovatorDataType.String, "awaiting");
+                if (database.ExecuteSQL(sql, parameters) == 0)
+                {
+                    throw new InnovatorServerException(_errorLookup.Lookup("JobAlreadyStarted", jobItem.Id));
+                }
+
+                EditJobItem(jobItem.Id, "in_progress", true);
+            });
         }
 
         private void SetJobItemFailed(JobItem jobItem, string resultMessage)

@@ -90,6 +90,22 @@ namespace Backend.Tests.Jobs
             Assert.Equal(new[] { "JOB-1" }, Rows(server, "SELECT ITEM_NUMBER FROM innovator.PART", "ITEM_NUMBER"));
         }
 
+        [Fact]
+        public async Task RunJob_SentTwiceAtOnce_RunsTheMethodOnce_AndRefusesTheOtherRun()
+        {
+            using var server = new InnovatorServerHost(InnovatorServerHost.PassFrameworkLicence);
+            // The method takes long enough for both runs to find the job awaiting before either request ends.
+            ServerMethodTests.AddMethod(server, Method, "AddJobPart", "System.Threading.Thread.Sleep(3000); " + AddJobPart);
+            string schedule = ((XmlElement)(await Apply(server, AddSchedule(DateTime.UtcNow.AddDays(1).ToString("dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture)))).SelectSingleNode("//Result/Item")).GetAttribute("id");
+            var job = (XmlElement)(await Apply(server, $"<Item type='cjs_Job' action='add'><user_id>{Admin}</user_id><template>{schedule}</template><parameters>{{\"part\":\"JOB-1\"}}</parameters></Item>")).SelectSingleNode("//Result/Item");
+            string run = $"<Item type='Method' action='cjs_RunJob'><job_id>{job.GetAttribute("id")}</job_id></Item>";
+
+            var answers = await Task.WhenAll(Apply(server, run), Apply(server, run)).WaitAsync(TimeSpan.FromSeconds(90));
+
+            Assert.Equal(new[] { null, $"The job {job.GetAttribute("id")} has already started." }, answers.Select(a => a.SelectSingleNode("//faultstring")?.InnerText).OrderBy(f => f));
+            Assert.Equal(new[] { "JOB-1" }, Rows(server, "SELECT ITEM_NUMBER FROM innovator.PART", "ITEM_NUMBER"));
+        }
+
         private static Task<XmlDocument> Apply(InnovatorServerHost server, string aml) => server.SendSoapAsync("ApplyAML", "<AML>" + aml + "</AML>");
 
         private static string AddSchedule(string start) => "<Item type='cjs_Scheduled Job' action='add'><name>Nightly</name><method>" + Method + "</method><run_as_user>" + Admin
