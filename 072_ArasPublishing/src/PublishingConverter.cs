@@ -726,7 +726,7 @@ namespace Aras.Publishing
         }
 
         /// <summary>
-        /// Filter JSON maps a key to its allowed values. A block is dropped when, for the last key
+        /// Filter JSON maps a key to its allowed values. A block is dropped when, for any key
         /// it shares with the filter, none of its values is allowed. Keys not in the filter never
         /// drop a block.
         /// </summary>
@@ -746,8 +746,7 @@ namespace Aras.Publishing
 
                     Dictionary<string, List<string>> blockConditions = JsonConvert.DeserializeObject<Dictionary<string, List<string>>>(appliedCondition.Value);
                     bool shouldBeKept = true;
-                    // shouldBeKept is recomputed for each shared key, so an earlier failing key
-                    // can be overridden by a later match.
+                    // The first shared key without an allowed value decides that the block is dropped.
                     foreach (KeyValuePair<string, List<string>> pair in blockConditions)
                     {
                         string key = pair.Key;
@@ -761,6 +760,11 @@ namespace Aras.Publishing
                                     shouldBeKept = true;
                                     break;
                                 }
+                            }
+
+                            if (!shouldBeKept)
+                            {
+                                break;
                             }
                         }
                     }

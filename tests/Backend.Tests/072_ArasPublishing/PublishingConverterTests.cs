@@ -162,8 +162,10 @@ namespace Backend.Tests.Publishing
         public void XmlConverter_WritesTheDocumentByTheOutputSettingAndKeepsOnlyBlocksTheFilterAllows()
         {
             // Without links in it, the document is published as the root of the group all the same.
-            string withoutLinks = Document.Replace("<Title aras:id='t2' link='1' linktype='internalelement' url='t1'>see above</Title>", string.Empty);
-            var (results, upload, _) = Convert(new XmlPublishingConverter(), "{\"documentId\":\"D1\",\"fileExtension\":\".xml\",\"outputSettingId\":\"OS1\",\"filterCondition\":\"{\\\"market\\\":[\\\"EU\\\"]}\"}", document: withoutLinks);
+            // Both conditional blocks also carry a second key the filter allows; only the first key rules US out.
+            string withoutLinks = Document.Replace("<Title aras:id='t2' link='1' linktype='internalelement' url='t1'>see above</Title>", string.Empty)
+                .Replace("]}'>", "],\"lang\":[\"en\"]}'>");
+            var (results, upload, _) = Convert(new XmlPublishingConverter(), "{\"documentId\":\"D1\",\"fileExtension\":\".xml\",\"outputSettingId\":\"OS1\",\"filterCondition\":\"{\\\"market\\\":[\\\"EU\\\"],\\\"lang\\\":[\\\"en\\\"]}\"}", document: withoutLinks);
 
             Assert.Single(results);
             Assert.Contains("filename=D1_en.xml", upload);
