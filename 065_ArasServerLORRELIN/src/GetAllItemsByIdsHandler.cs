@@ -47,7 +47,7 @@ namespace Aras.Server.LORRELIN
                 // Type and id are escaped because they are placed in an attribute and element
                 // text; each item is queried with its own "in" condition.
                 itemNodes = itemNodes
-                            + string.Format(CultureInfo.InvariantCulture, "<Item action='get' type='{0}' select='config_id,generation,id,type,classification,keyed_name'><id condition='in'>{1}</id></Item>", 
+                            + string.Format(CultureInfo.InvariantCulture, "<Item action='get' type='{0}' select='config_id,generation,id,itemtype,classification,keyed_name'><id condition='in'>{1}</id></Item>", 
                                 SecurityElement.Escape(node.GetAttribute("type")), SecurityElement.Escape(id));
             }
 

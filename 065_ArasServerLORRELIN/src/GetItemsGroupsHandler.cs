@@ -115,10 +115,14 @@ namespace Aras.Server.LORRELIN
                                 // the same pair avoid another server call.
                                 feedNodes = node.SelectNodes("//Item/Relationships/Item[@type='FeedTemplate']");
                                 feedTemplateCache.AddFeeds(feedNodes, classification, singleItem.ItemTypeId);
-                                // Depths are only set when templates were fetched from the server;
-                                // a cache hit leaves them unset for this group.
                                 SetDepthIfRequired(aggregationItem, node, isItemDepthRequired, isFileDepthRequired);
                             }
+                        }
+                        else if (feedNodes.Count > 0)
+                        {
+                            // A cache hit reads the depths from the discussion template that holds
+                            // the cached feed templates.
+                            SetDepthIfRequired(aggregationItem, feedNodes[0].ParentNode.ParentNode, isItemDepthRequired, isFileDepthRequired);
                         }
                     }
 

@@ -77,6 +77,28 @@ namespace Backend.Tests.Lorrelin
             Assert.Equal("{'FeedList':[{'FeedId':'A6500000000000000000000000000005','FeedType':'Feed'}],'FileSelectors':[{'FileSelectorId':'A6500000000000000000000000000006','FileSelectorType':'FileSelector'}]}", Data(second));
         }
 
+        /// <summary>
+        /// Two parts of no discussion of their own, aggregated with one of its own (so each is a group of its own, the second from
+        /// the templates read for the first), each take the file selection depth of Part's discussion template: the template's feed
+        /// delivers each with the template's file selector.
+        /// </summary>
+        [Fact]
+        public async Task PartsAggregatedWithOneOfItsOwnDiscussion_EachTakeTheirTemplatesFileSelectionDepth()
+        {
+            using var server = Server();
+            await Apply(server, $"<Item type='DiscussionTemplate' action='add'><source_id>{PartType}</source_id><file_selection_depth>0</file_selection_depth><Relationships>"
+                + "<Item type='FeedTemplate' action='add' id='A6500000000000000000000000000071'><reference>&lt;Item type='Part' action='get' id='${id}'/&gt;</reference><feed_type>Board</feed_type>"
+                + "<Relationships><Item type='FileSelectorTemplate' action='add' id='A6500000000000000000000000000072'><reference>native_file</reference></Item></Relationships></Item></Relationships></Item>");
+            var parts = new[] { await AddPart(server, "P-659", "A6500000000000000000000000000073", "A6500000000000000000000000000074"), await AddPart(server, "P-660"), await AddPart(server, "P-661") };
+
+            var answer = await server.SendSoapAsync("ApplyItem", "<Item type='Method' action='VC_GetItemsForAggregation'><Relationships>"
+                + string.Concat(parts.Select(part => $"<Item type='Part' id='{part.GetAttribute("id")}'/>")) + "</Relationships></Item>");
+
+            Assert.Null(Fault(answer));
+            const string Data = "{'FeedList':[{'FeedId':'A6500000000000000000000000000071','FeedType':'FeedTemplate'}],'FileSelectors':[{'FileSelectorId':'A6500000000000000000000000000072','FileSelectorType':'FileSelectorTemplate'}]}";
+            Assert.All(parts.Skip(1), part => Assert.Equal(Data, ((XmlElement)answer.SelectSingleNode($"//Result/Item[@id='{part.GetAttribute("id")}']"))?.GetAttribute("aggregation_data")));
+        }
+
         [Fact]
         public void AFeedsAmlTemplate_TakesTheItemsAttributeValueAsText()
         {
