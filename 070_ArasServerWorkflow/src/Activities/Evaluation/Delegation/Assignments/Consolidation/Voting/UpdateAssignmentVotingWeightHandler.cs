@@ -26,7 +26,7 @@ namespace Aras.Server.Workflow.Activities.Evaluation.Delegation.Assignments.Cons
             // The weight is sent as text made by Conversions.ToString, though the parameter is
             // typed Float. Check both sides before changing either.
             innovatorParams.Add("@voting_weight", InnovatorDataType.Float, Conversions.ToString(action.VotingWeight));
-            innovatorParams.Add("@id", InnovatorDataType.Integer, action.AssignmentId);
+            innovatorParams.Add("@id", InnovatorDataType.String, action.AssignmentId);
 
             // The return value is discarded, so nothing here checks that a row was updated.
             _ = innDb.ExecuteSQL(innovatorSql, innovatorParams);

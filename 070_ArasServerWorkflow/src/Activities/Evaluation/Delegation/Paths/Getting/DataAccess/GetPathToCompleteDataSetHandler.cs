@@ -30,7 +30,7 @@ namespace Aras.Server.Workflow.Activities.Evaluation.Delegation.Paths.Getting.Da
                 + " WHERE [name]=@name AND [source_id]=@id order by sort_order";
 
             var innovatorParams = new InnovatorDBCommandParameterCollection();
-            innovatorParams.Add("@id", InnovatorDataType.Integer, action.ActivityId);
+            innovatorParams.Add("@id", InnovatorDataType.String, action.ActivityId);
             innovatorParams.Add("@name", InnovatorDataType.String, action.PathToComplete);
             // One parameter serves as the default for both flag columns.
             innovatorParams.Add("@str_0", InnovatorDataType.String, "0");

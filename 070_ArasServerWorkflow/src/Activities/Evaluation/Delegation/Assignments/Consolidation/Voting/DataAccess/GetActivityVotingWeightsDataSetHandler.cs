@@ -28,7 +28,7 @@ namespace Aras.Server.Workflow.Activities.Evaluation.Delegation.Assignments.Cons
                 + " WHERE is_disabled!=@str_1 AND closed_on IS NOT NULL AND source_id=@id AND path=@name";
 
             var innovatorParams = new InnovatorDBCommandParameterCollection();
-            innovatorParams.Add("@id", InnovatorDataType.Integer, action.ActivityId);
+            innovatorParams.Add("@id", InnovatorDataType.String, action.ActivityId);
             innovatorParams.Add("@name", InnovatorDataType.String, action.PathToComplete);
             // Default weight for assignments with none set.
             innovatorParams.Add("@voting_weight", InnovatorDataType.Float, 0);

@@ -28,7 +28,7 @@ namespace Aras.Server.Workflow.Activities.Evaluation.Delegation.Assignments.Cons
                 + " WHERE [id] = @id";
 
             var innovatorParams = new InnovatorDBCommandParameterCollection();
-            innovatorParams.Add("@id", InnovatorDataType.Integer, action.AssignmentId);
+            innovatorParams.Add("@id", InnovatorDataType.String, action.AssignmentId);
             // Default used when voting_weight is null.
             innovatorParams.Add("@voting_weight", InnovatorDataType.Float, 0);
             return innDb.ExecuteSelectCommand(innovatorSql, innovatorParams);
