@@ -37,7 +37,7 @@ namespace Aras.Server.Replication.ActionHandlers
       var txnCounter = action.TxnCounter;
       var queueParameters = action.QueueParameters;
 
-      // A null result means nothing to process; an empty response with zero successes is built.
+      // A null result means nothing to process; an empty response with zero failures is built.
       IIOM.Item queueItem = _actionProcessor.Process<IIOM.Item>(new GetTransactionsForProcessing(fManual));
       if (queueItem == null)
       {
@@ -128,8 +128,8 @@ namespace Aras.Server.Replication.ActionHandlers
               _database.InnDatabase = _database.GetDatabaseOrThrowException(DatabaseGetType.Clone);
               _transactionManager.BeginTransaction();
               _actionProcessor.Process(new UpdateTxn(txnItem, "Failed", detailedError, null));
-              // cSucceeded counts jobs successfully marked Failed here; it is the success count
-              // passed to BuildResponse.
+              // cSucceeded counts the jobs marked Failed here (once the mark is made, before its
+              // commit); BuildResponse takes it as the failed count.
               cSucceeded++;
               _transactionManager.CommitTransaction();
             }
